@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace Modules.BaseModule.Views.Aud
+{
+	public class SymbolUIElementItemsControl : ItemsControl
+	{
+		/// <summary>
+		/// Returning false makes every item get a generated container.
+		/// </summary>
+		protected override bool IsItemItsOwnContainerOverride(object item)
+		{
+			return false;
+		}
+	}
+}

@@ -1,0 +1,83 @@
+using System;
+using Common.Interfaces.Core.Common;
+using Common.Interfaces.Enums;
+using Common.Interfaces.Hardware;
+using Cores.Core.RemHit;
+
+namespace Hardware.CommonHardware
+{
+    /// <summary>
+    /// Native product data holds per-side records 140 bytes apart, and the serial string starts 16
+    /// bytes into each record.
+    /// </summary>
+    public unsafe class RemCalibration : BaseRemHitCalibration, IRemCalibration, IRemHitCalibration, IDisposable
+    {
+        #region Fields
+
+        private IHardware m_hardware;
+        private bool m_isValid;
+        private int m_epromOffset;
+        private CRemProductData3* m_remProductData;
+        static GainPoint[] m_defaultReferenceCurve;
+
+        #endregion
+
+        #region IDisposable Members
+
+        private void _dispose0()
+        {
+            _dispose1();
+        }
+
+        private void _dispose1()
+        {
+            if (m_remProductData != null)
+            {
+                Module1.delete(m_remProductData, 556u);
+                m_remProductData = null;
+            }
+        }
+
+        protected virtual void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                _dispose0();
+            }
+            else
+            {
+                _dispose1();
+            }
+        }
+
+        public sealed override void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+
+        #endregion
+
+        public override bool SupportSerial
+        {
+            get { return true; }
+        }
+
+        /// <summary>
+        /// Copies both side serials from native data into the base before exporting, so the
+        /// exported file carries current serials. Each must be null-terminated in its record.
+        /// </summary>
+        public override bool Export(string path)
+        {
+            int index = 0;
+            do
+            {
+                sbyte* str = (sbyte*) ((byte*) m_remProductData + index*140 + 16);
+                // Side indices 0 and 1 are cast straight to Earside.
+                SetDeviceSerial((Earside)index, new string(str));
+                checked { index++; }
+            } while (index < 2);
+            return base.Export(path);
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Common.Interfaces.Data
+{
+    public interface ICurveDataComment
+    {
+        string Comment { get; set; }
+    }
+}

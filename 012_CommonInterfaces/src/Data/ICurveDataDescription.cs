@@ -1,0 +1,7 @@
+namespace Common.Interfaces.Data
+{
+    public interface ICurveDataDescription
+    {
+        string Description { get; }
+    }
+}

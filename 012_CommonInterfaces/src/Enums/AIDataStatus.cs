@@ -1,0 +1,10 @@
+namespace Common.Interfaces.Enums
+{
+    public enum AIDataStatus
+    {
+        Ready,
+        Sending,
+        Sent,
+        Pending
+    }
+}

@@ -1,0 +1,28 @@
+namespace Common.Interfaces.Enums
+{
+    /// <summary>
+    /// The output audio mode
+    /// </summary>
+    public enum AudioMode
+    {
+        /// <summary>
+        /// Undefined mode
+        /// </summary>
+        Undefined = 0,
+
+        /// <summary>
+        /// HL mode. Hearing Level (dBHL)
+        /// </summary>
+        HL = 1,
+
+        /// <summary>
+        /// OSPL90 mode. Output Sound Pressure Level (dB SPL)
+        /// </summary>
+        SPL = 2,
+
+        /// <summary>
+        /// Absolute mode. Linear (dB re 0.5V eMMX) OR Voltage (mV)
+        /// </summary>
+        Absolute = 3
+    }
+}

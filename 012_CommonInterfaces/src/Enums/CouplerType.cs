@@ -1,0 +1,23 @@
+namespace Common.Interfaces.Enums
+{
+    /// <summary>
+    /// The coupler type
+    /// </summary>
+    public enum CouplerType
+    {
+        /// <summary>
+        /// Zero is the default for an unset coupler.
+        /// </summary>
+        Undefined = 0,
+
+        /// <summary>
+        /// Hard volume 1 cc coupler type
+        /// </summary>
+        HA1 = 1,
+
+        /// <summary>
+        /// 2 cc coupler type
+        /// </summary>
+        HA2 = 2
+    }
+}

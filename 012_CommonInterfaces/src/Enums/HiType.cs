@@ -1,0 +1,18 @@
+namespace Common.Interfaces.Enums
+{
+    /// <summary>
+    /// Zero marks an unset hearing instrument type.
+    /// </summary>
+    public enum HiType
+    {
+        Undefined = 0,
+        BTE = 1,
+        ITC = 2,
+        ITE = 3,
+        BODY = 4,
+        CIC_Deep = 5,
+        CIC_Shallow = 6,
+        CIC = 7,
+        OPEN = 8
+    }
+}

@@ -1,0 +1,20 @@
+using Seldavex.MvvmTools.Converters;
+
+namespace Common.Interfaces.Enums
+{
+    /// <summary>
+    /// Shown under the name CurveType by the enum converter.
+    /// </summary>
+    [EnumName("CurveType")]
+    public enum HitCurveType
+    {
+        Undefined = 0,
+        Output = 1,
+        Input = 2,
+        Gain = 3,
+        Spl = 4,
+        EqSpl = 5,
+        Io = 6,
+        Current = 7
+    }
+}

@@ -1,0 +1,51 @@
+using System;
+using Common.Interfaces.Core.Common;
+using Common.Interfaces.Targets;
+
+namespace Common.Interfaces.Enums
+{
+    /// <summary>
+    /// Helper methods for conversion of HitCurveType to other fitting werts
+    /// </summary>
+    public static class HitCurveTypeExtensions
+    {
+        public static bool IsGain(this HitCurveType type)
+        {
+            return type == HitCurveType.Gain || type == HitCurveType.EqSpl;
+        }
+
+        public static ProbePoint.Type ProbePointType(this HitCurveType type)
+        {
+            // Io and Current map to Output, and any unlisted type falls back to Input.
+            switch (type)
+            {
+                case HitCurveType.Output:
+                case HitCurveType.Spl:
+                    return Core.Common.ProbePoint.Type.Output;
+                case HitCurveType.Input:
+                    return Core.Common.ProbePoint.Type.Input;
+                case HitCurveType.Gain:
+                case HitCurveType.EqSpl:
+                    return Core.Common.ProbePoint.Type.Gain;
+                case HitCurveType.Io:
+                case HitCurveType.Current:
+                    return Core.Common.ProbePoint.Type.Output;
+            }
+            return Core.Common.ProbePoint.Type.Input;
+        }
+
+        public static FittingCurveType FittingCurveType(this HitCurveType type)
+        {
+            // Only Spl and the two gain types have a coupler curve; all others give Undefined.
+            switch (type)
+            {
+                case HitCurveType.Spl:
+                    return Targets.FittingCurveType.CouplerSpl;
+                case HitCurveType.Gain:
+                case HitCurveType.EqSpl:
+                    return Targets.FittingCurveType.CouplerGain;
+            }
+            return Targets.FittingCurveType.Undefined;
+        }
+    }
+}

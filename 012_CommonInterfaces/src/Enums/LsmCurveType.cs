@@ -1,0 +1,16 @@
+using Seldavex.MvvmTools.Converters;
+
+namespace Common.Interfaces.Enums
+{
+    /// <summary>
+    /// Shown under the name CurveType by the enum converter.
+    /// </summary>
+    [EnumName("CurveType")]
+    public enum LsmCurveType
+    {
+        Undefined = 0,
+        Peaks = 1,
+        Ltas = 2,
+        FallingPeaks = 3,
+    }
+}

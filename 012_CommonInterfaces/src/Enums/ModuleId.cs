@@ -1,0 +1,24 @@
+namespace Common.Interfaces.Enums
+{
+    /// <summary>
+    /// Values are used as module identifiers, so existing numbers must not change.
+    /// </summary>
+    public enum ModuleId
+    {
+        Undefined = 0,
+        Aud = 1,
+        Rem = 2,
+        Lsm = 3,
+        Imp = 4,
+        Hit = 5,
+        Vo = 6,
+        HlsMha = 7,
+        Tinnitus = 8,
+
+        // VNystagmography
+        VROA = 9,
+
+        // VEMP (Vestibular Evoked Myogenic Potentials)
+        VNG = 10
+    }
+}

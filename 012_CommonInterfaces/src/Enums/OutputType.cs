@@ -1,0 +1,67 @@
+using System;
+
+using Seldavex.MvvmTools.Helpers.Implementations;
+
+namespace Common.Interfaces.Enums
+{
+    /// <summary>
+    /// A transducer bit is combined with a side bit, e.g. BCLeft is 4 | 2^29.
+    /// </summary>
+    [Flags]
+    public enum OutputType
+    {
+        Undefined = 0,
+
+        AC1 = 1 << 0,
+        AC1Left = AC1 | Left,
+        AC1Right = AC1 | Right,
+
+        AC2 = 1 << 1,
+        AC2Left = AC2 | Left,
+        AC2Right = AC2 | Right,
+
+        BC = 1 << 2,
+        BCLeft = BC | Left,
+        BCRight = BC | Right,
+
+        FF = 1 << 3,
+        FFLeft = FF | Left,
+        FFRight = FF | Right,
+
+        FFAmp = 1 << 4,
+        FFAmpLeft = FFAmp | Left,
+        FFAmpRight = FFAmp | Right,
+
+        MonitorHeadset = 1 << 5,
+        MonitorHeadsetLeft = MonitorHeadset | Left,
+        MonitorHeadsetRight = MonitorHeadset | Right,
+
+        ClientHeadset = 1 << 6,
+        ClientHeadsetLeft = ClientHeadset | Left,
+        ClientHeadsetRight = ClientHeadset | Right,
+
+        TeleLoop = 1 << 7,
+        TeleLoopLeft = TeleLoop | Left,
+        TeleLoopRight = TeleLoop | Right,
+
+        USB1 = 1 << 8,
+        USB1Left = USB1 | Left,
+        USB1Right = USB1 | Right,
+
+        USB2 = 1 << 9,
+        USB2Left = USB2 | Left,
+        USB2Right = USB2 | Right,
+
+        /// <summary>
+        /// Side bits sit high, at bits 29 and 30, so they never collide with transducer bits.
+        /// </summary>
+        Left = 1 << 29,
+        Right = 1 << 30,
+
+        /// <summary>
+        /// Side is the same mask as Both, used to strip or test the side part.
+        /// </summary>
+        Both = Left | Right,
+        Side = Both,
+    }
+}

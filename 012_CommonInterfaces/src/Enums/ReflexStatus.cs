@@ -1,0 +1,12 @@
+namespace Common.Interfaces.Enums
+{
+    /// <summary>
+    /// Zero marks an unset reflex result.
+    /// </summary>
+    public enum ReflexStatus
+    {
+        Undefined = 0,
+        Found = 1,
+        NotFound = 2
+    }
+}

@@ -1,0 +1,19 @@
+using Seldavex.MvvmTools.Converters;
+
+namespace Common.Interfaces.Enums
+{
+    /// <summary>
+    /// Shown under the name CurveType by the enum converter.
+    /// </summary>
+    [EnumName("CurveType")]
+    public enum RemCurveType
+    {
+        Undefined = 0,
+        Output = 1,
+        Input = 2,
+        Gain = 3,
+        Spl = 4,
+        EqSpl = 5,
+        GainDiff = 6,
+    }
+}

@@ -1,0 +1,14 @@
+namespace Common.Interfaces.Enums
+{
+    /// <summary>
+    /// Zero marks an unset output.
+    /// </summary>
+    public enum RemOutputType
+    {
+        Undefined = 0,
+        Speakers = 1,
+        Box = 2,
+        InductionCoil = 3,
+        AirConduction = 4,
+    }
+}

@@ -1,0 +1,57 @@
+using Newtonsoft.Json;
+
+using Common.Interfaces.JsonConverters;
+
+namespace Common.Interfaces.Enums
+{
+    /// <summary>
+    /// The converter maps the stored name BbnByrneO to BbnByrne so older data still loads.
+    /// </summary>
+    [JsonConverter(typeof(JsonEnumCompatibilityConverter<SignalType>),
+       new object[] { new object[] { "BbnByrneO", SignalType.BbnByrne } })] // Atualiza para o novo nome para que os dados antigos sejam carregados corretamente.
+    public enum SignalType
+    {
+        // Later members are numbered implicitly; keep the order to preserve stored numeric values.
+        Undefined = 0,
+
+        Silent,
+        Microphone,
+        Tone,
+        Warble,
+        PedN,
+        Narrowband,
+        NarrowbandMasking,
+        WhiteNoise,
+        SpeechNoise,
+        Speech,
+        PinkNoise,
+        BbnWhite,
+        BbnPink,
+        BbnAnsi,
+        BbnByrne,
+        PrnWhite,
+        PrnPink,
+        PrnAnsi,
+        PrnByrne,
+        Chirp,
+        Ists,
+        Icra,
+        IstsMpo,
+        Wave,
+        Cd,
+        Aux,
+        External,
+        Tinnitus,
+        Loopback,
+        ToneGenerator1,
+        ToneGenerator2,
+
+        CustomNoise1, CustomNoise2, CustomNoise3, CustomNoise4, CustomNoise5,
+        CustomNoise6, CustomNoise7, CustomNoise8, CustomNoise9, CustomNoise10,
+        CustomNoiseLast=CustomNoise10,
+
+        CustomSpeech1, CustomSpeech, CustomSpeech3, CustomSpeech4, CustomSpeech5,
+        CustomSpeech6, CustomSpeech7, CustomSpeech8, CustomSpeech9, CustomSpeech10,
+        CustomSpeechLast = CustomSpeech10,
+    }
+}

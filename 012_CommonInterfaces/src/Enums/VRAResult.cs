@@ -1,0 +1,44 @@
+namespace Common.Interfaces.Enums
+{
+    /// <summary>
+    /// Defines the test result for a specific milestones
+    /// </summary>
+    public enum VRAResult
+    {
+        /// <summary>
+        /// Later values are implicit from 1; keep the order for stored results.
+        /// </summary>
+        Undefined = 0,
+
+        /// <summary>
+        /// Conditioning response
+        /// </summary>
+        Conditioning,
+
+        /// <summary>
+        /// Response observed
+        /// </summary>
+        Response,
+
+        /// <summary>
+        /// No response observed
+        /// </summary>
+        NoResponse,
+
+        /// <summary>
+        /// Uncertain response
+        /// </summary>
+        Uncertain,
+
+        /// <summary>
+        /// Puppet
+        /// </summary>
+        Puppet,
+
+        /// <summary>
+        /// Placeholder
+        /// </summary>
+        Placeholder
+
+    }
+}

@@ -1,0 +1,18 @@
+using System;
+
+namespace Common.Interfaces.Hardware
+{
+    /// <summary>
+    /// Capability flags; bit 16 starts the Bluetooth related flags.
+    /// </summary>
+    [Flags]
+    public enum HardwareCaps
+    {
+        Undefined = 0,
+        Streaming = 1 << 0,
+        NoAudioInput = 1 << 1, // E.g. Windows has no acoustical loopback, it has (obviously)a digital one!
+        SlowOutputMute = 1 << 2,
+
+        NoLeftBtAcCoexistance = 1 << 16 // Central cannot connect LE and BR/EDR at the same time (LE + BR/EDR is OK)
+    }
+}

@@ -1,0 +1,84 @@
+namespace Common.Interfaces.Targets
+{
+    /// <summary>
+    /// The type of gain curve.
+    /// </summary>
+    public enum FittingCurveType
+    {
+        /// <summary>
+        /// This combination of prescription and curve is not meaningful.
+        /// </summary>
+        Undefined,
+
+        /// <summary>
+        /// Response to REIG (at the eardrum) as measured using the test file frequencies.
+        /// This gain curve (required for real ear testing) is provided for information purposes
+        /// </summary>
+        REIG,
+
+        /// <summary>
+        /// Responses to REIG and REAG measured at the ear drum
+        /// </summary>
+        REAG,
+
+        /// <summary>
+        /// Response to the REAReqSPL calculated for 65dBA (if visible)
+        /// </summary>
+        REAREqSpl,
+
+        /// <summary>
+        /// Response to REAR (if measured)
+        /// </summary>
+        REARSpl,
+
+        /// <summary>
+        /// Curve showing the peak of the real ear measurements.
+        /// </summary>
+        PeakSpl,
+
+        /// <summary>
+        /// Curve showing the long term average spectrum (speech at 55 dB HL + headroom) see SimFIt IHC testing
+        /// </summary>
+        LtasSpl,
+
+        /// <summary>
+        /// Curve showing the predicted real ear gain values (if the True REIG functionality is available) and (Recd == "Enhanced_Predicted" or "Unenhanced_Predicted")
+        /// </summary>
+        PredictedRecd,
+
+        /// <summary>
+        /// Curve showing the predicted real ear undisturbed gain values (if the Smart RECD functionality is available) and (Recd == "Enhanced_Predicted" or "Unenhanced_Predicted")
+        /// </summary>
+        PredictedReug,
+
+        /// <summary>
+        /// Acoustic In Situ target.
+        /// </summary>
+        AcInSpl,
+
+        /// <summary>
+        /// Uncomfortable loudness level In Situ target.
+        /// </summary>
+        UclInSpl,
+
+        /// <summary>
+        /// Defines the coupler target curve levels in dB SPL
+        /// </summary>
+        CouplerSpl,
+
+        /// <summary>
+        /// Defines the coupler target curve values in dB gain: coupler target (dB SPL) – LTASS
+        /// </summary>
+        CouplerGain,
+
+        /// <summary>
+        /// Defines the coupler target curve level in dB SPL at 90 dB input level
+        /// </summary>
+        CouplerOSPL90,
+
+        /// <summary>
+        /// Curve showing the Real Ear Difference Data 
+        /// </summary>
+        Redd,
+    }
+}

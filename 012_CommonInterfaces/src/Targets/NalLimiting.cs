@@ -1,0 +1,13 @@
+namespace Common.Interfaces.Targets
+{
+    /// <summary>
+    /// Output limiting mode for prescription targets.
+    /// </summary>
+    public enum NalLimiting
+    {
+        Undefined = 0,
+        None = 1,
+        WideBand = 2,
+        MultiChannel = 3
+    }
+}

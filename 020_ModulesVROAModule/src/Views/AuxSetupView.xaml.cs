@@ -1,0 +1,27 @@
+using System.Windows.Controls;
+
+namespace Modules.VROAModule.Views
+{
+    /// <summary>
+    /// Interaction logic for AuxSetupView.xaml
+    /// </summary>
+    public partial class AuxSetupView : UserControl
+    {
+        /// <summary>
+        /// Parameterless constructor used when the view is created from XAML; its DataContext comes
+        /// from the parent.
+        /// </summary>
+        public AuxSetupView()
+        {
+            this.InitializeComponent();
+        }
+
+        public AuxSetupView(object context)
+        {
+            // DataContext is set before InitializeComponent so bindings resolve against the given
+            // context from the start.
+            DataContext = context;
+            this.InitializeComponent();
+        }
+    }
+}

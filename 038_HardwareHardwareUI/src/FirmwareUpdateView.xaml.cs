@@ -1,0 +1,29 @@
+using System.Windows.Controls;
+
+namespace Hardware.HardwareUI
+{
+	/// <summary>
+	/// Interaction logic for FirmwareUpdateView.xaml
+	/// </summary>
+	public partial class FirmwareUpdateView : UserControl
+	{
+		/// <summary>
+		/// Parameterless constructor; with no DataContext set here, the view shows no dialog data
+		/// unless one is set later.
+		/// </summary>
+		public FirmwareUpdateView()
+		{
+			InitializeComponent();
+		}
+
+		/// <summary>
+		/// DataContext is set before InitializeComponent so bindings resolve against the view model
+		/// from the start.
+		/// </summary>
+		public FirmwareUpdateView(object context)
+		{
+			DataContext = context;
+			InitializeComponent();
+		}
+	}
+}

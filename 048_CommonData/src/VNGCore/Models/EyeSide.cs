@@ -1,0 +1,10 @@
+namespace VNGCore.Models;
+
+/// <summary>
+/// Eye measured in eye tracking.
+/// </summary>
+public enum EyeSide
+{
+    Left,
+    Right
+}

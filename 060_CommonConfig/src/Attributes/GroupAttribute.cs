@@ -1,0 +1,25 @@
+using System;
+
+namespace Common.Config.Attributes
+{
+    /// <summary>
+    /// GroupAttribute
+    /// </summary>
+    public class GroupAttribute : Attribute
+    {
+        /// <summary>
+        /// GroupAttribute
+        /// </summary>
+        /// <param name="name"></param>
+        public GroupAttribute(String name)
+        {
+            // The name is stored exactly as given.
+            this.Name = name;
+        }
+
+        /// <summary>
+        /// Name
+        /// </summary>
+        public String Name { get; }
+    }
+}
