@@ -117,7 +117,7 @@ public class AutoGrid : Grid
     }
 
     public static readonly DependencyProperty AutoRowRemProperty =
-        DependencyProperty.RegisterAttached("AutoReminderRem", typeof(int), typeof(AutoGrid),
+        DependencyProperty.RegisterAttached("AutoRowRem", typeof(int), typeof(AutoGrid),
             new PropertyMetadata(0,
                                    OnAutoChanged));
 

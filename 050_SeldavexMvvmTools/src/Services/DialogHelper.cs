@@ -9,8 +9,8 @@ using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Threading;
 using Seldavex.MvvmTools.Helpers.Implementations;
-using Seldavex.MvvmTools.Helpers.Interfaces;
-using Seldavex.MvvmTools.Services.Interfaces;
+using Seldavex.MvvmTools.Controls;
+using Seldavex.MvvmTools.Interfaces;
 
 namespace Seldavex.MvvmTools.Services
 {
@@ -377,6 +377,9 @@ namespace Seldavex.MvvmTools.Services
             {
                 return;
             }
+            // The open dialog receives HandleKeyDown/HandleKeyUp until its window has closed.
+            m_dialogs.Add(vm);
+            dialog.Closed += (s, e) => m_dialogs.Remove(vm);
 
             // Show the dialog
             if (modal)

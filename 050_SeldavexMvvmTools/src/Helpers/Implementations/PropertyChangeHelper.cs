@@ -1,0 +1,34 @@
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Runtime.CompilerServices;
+
+namespace Seldavex.MvvmTools.Helpers.Implementations
+{
+    /// <summary>
+    /// Base class that raises PropertyChanged for its properties.
+    /// </summary>
+    public class PropertyChangeHelper : INotifyPropertyChanged
+    {
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+
+        /// <summary>
+        /// Stores the value and raises PropertyChanged; returns false, raising nothing, when the
+        /// value is unchanged.
+        /// </summary>
+        protected bool SetProperty<T>(T value, ref T field, [CallerMemberName] string propertyName = null)
+        {
+            if (EqualityComparer<T>.Default.Equals(field, value))
+            {
+                return false;
+            }
+            field = value;
+            OnPropertyChanged(propertyName);
+            return true;
+        }
+    }
+}
