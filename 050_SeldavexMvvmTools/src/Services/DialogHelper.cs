@@ -433,9 +433,7 @@ namespace Seldavex.MvvmTools.Services
                 dialog.Owner = owner;
             }
 
-            // The rect is passed unchanged from the caller, and the dialog is always shown modally
-            // here.
-            IntShowDialogWindow(dialog,true, viewModel, rect,true,topmost, outRect, timespan);
+            IntShowDialogWindow(dialog,true, viewModel, rect,modal,topmost, outRect, timespan);
 
             return viewModel.Result;
         }
