@@ -5,13 +5,13 @@ namespace Modules.VROA.VROAWrapper
 {
 	public enum VROAEventType
 	{
-		Undefined,
-		HandshakeOK,
-		ClientAppCloseConnection,
-		NetworkError,
-		EnterTest,
-		ClientAppQuitTest,
-		ModeEntry
+		UNKNOWN,
+		DEVICE_CONNECTED,
+		DEVICE_DISCONNECTED,
+		DEVICE_TIMEOUT,
+		DEVICE_PRESS_GO,
+		DEVICE_PRESS_STOP,
+		TEST_MODE_STATUS_CHANGED
 	}
 
 	public enum VROAModeType
@@ -208,7 +208,7 @@ namespace Modules.VROA.VROAWrapper
 				handler(value0, value1, value2);
 		}
 
-		private void RegisterCallbacks()
+		private unsafe void RegisterCallbacks()
 		{
 			NativeMethods.RegisterCallbackOnHandshakeOK(NativeMethods.HandshakeOKCallback);
 			NativeMethods.RegisterCallbackOnClientAppCloseConnection(NativeMethods.ClientAppCloseConnectionCallback);
@@ -304,7 +304,7 @@ namespace Modules.VROA.VROAWrapper
 
 		public void InternalOnModeEntry(int mode)
 		{
-			raise_VROAEvent(VROAEventType.ModeEntry, mode);
+			raise_VROAEvent(VROAEventType.TEST_MODE_STATUS_CHANGED, mode);
 		}
 
 		public void InternalOnPresentStimulus(int nStimulusType, int nEar, int freqID, int nLevel, int msLen)

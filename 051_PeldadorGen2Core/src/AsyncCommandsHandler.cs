@@ -63,7 +63,7 @@ namespace Peldador.Gen2.Core
                 CommandResult<TCommandType> cmdResult;
                 cmdResult = result;
 
-                if (cmdResult.ReturnValue == ProtocolReturnValue.ExecutionPending)
+                if (cmdResult.ReturnValue == ProtocolReturnValue.EXE_PENDING)
                 {
                     //Lets wait until the command finishes or an error occurs
                     m_autoResetEventForPendingCommand.Reset();
@@ -79,7 +79,7 @@ namespace Peldador.Gen2.Core
                         eventReceived = m_autoResetEventForPendingCommand.WaitOne(EXECUTION_PROGRESS_EVENTS_TIMEOUT);
                         pendingCommandReturnValue = m_commandResult;
                     }
-                    while (eventReceived && pendingCommandReturnValue == ProtocolReturnValue.ExecutionPending);
+                    while (eventReceived && pendingCommandReturnValue == ProtocolReturnValue.EXE_PENDING);
 
                     //If no event is received within the timeout, report that an unknown Exception has to be handled (as TimeoutException)
                     if (!eventReceived)
@@ -89,7 +89,7 @@ namespace Peldador.Gen2.Core
                     }
 
                     //If the event corresponds to an error during the command execution, report it to the client
-                    if (pendingCommandReturnValue != ProtocolReturnValue.ExecutionOk)
+                    if (pendingCommandReturnValue != ProtocolReturnValue.SUCCESS)
                     {
                         AsyncCommandError?.Invoke(this, EventArgs.Empty);
                         //Unexpected return value from the device

@@ -96,15 +96,15 @@ namespace Peldador.Gen2.Core
                 CommandResult<TCommandType> cmdResult = m_transport.SendCommand(cmd);
                 // Hardware errors are checked before the general return-value check so they follow
                 // the HardwareErrorException path, not the communication one.
-                if (cmdResult.ReturnValue == ProtocolReturnValue.RSP_HW_ERROR)
+                if (cmdResult.ReturnValue == ProtocolReturnValue.HW_ERROR)
                 {
                     throw new HardwareErrorException("Hardware error", true);
                 }
 
-                // RSP_EXE_PENDING counts as accepted. The caller gets the result back and must
+                // EXE_PENDING counts as accepted. The caller gets the result back and must
                 // deal with completion itself.
-                if (cmdResult.ReturnValue != ProtocolReturnValue.RSP_SUCCESS &&
-                    cmdResult.ReturnValue != ProtocolReturnValue.RSP_EXE_PENDING)
+                if (cmdResult.ReturnValue != ProtocolReturnValue.SUCCESS &&
+                    cmdResult.ReturnValue != ProtocolReturnValue.EXE_PENDING)
                 {
                     // AsReturnValue throws ArgumentException for an unmapped code. The general
                     // catch below then wraps it as a connection error.

@@ -169,31 +169,31 @@ namespace Peldador.Gen2.Core
             ReturnValue returnValue;
             switch (protocolReturnValue)
             {
-                case ProtocolReturnValue.RSP_NONE:
+                case ProtocolReturnValue.NONE:
                     returnValue = ReturnValue.NONE;
                     break;
-                case ProtocolReturnValue.RSP_SUCCESS:
+                case ProtocolReturnValue.SUCCESS:
                     returnValue = ReturnValue.SUCCESS;
                     break;
-                case ProtocolReturnValue.RSP_UNKNOWN:
+                case ProtocolReturnValue.UNKNOWN:
                     returnValue = ReturnValue.UNKNOWN;
                     break;
-                case ProtocolReturnValue.RSP_BUSY:
+                case ProtocolReturnValue.BUSY:
                     returnValue = ReturnValue.BUSY;
                     break;
-                case ProtocolReturnValue.RSP_EXE_ERROR:
+                case ProtocolReturnValue.EXE_ERROR:
                     returnValue = ReturnValue.EXE_ERROR;
                     break;
-                case ProtocolReturnValue.RSP_BAD_STATE:
+                case ProtocolReturnValue.BAD_STATE:
                     returnValue = ReturnValue.BAD_STATE;
                     break;
-                case ProtocolReturnValue.RSP_BAD_PARAM:
+                case ProtocolReturnValue.BAD_PARAM:
                     returnValue = ReturnValue.BAD_PARAM;
                     break;
-                case ProtocolReturnValue.RSP_EXE_PENDING:
+                case ProtocolReturnValue.EXE_PENDING:
                     returnValue = ReturnValue.EXE_PENDING;
                     break;
-                case ProtocolReturnValue.RSP_HW_ERROR:
+                case ProtocolReturnValue.HW_ERROR:
                     returnValue = ReturnValue.HW_ERROR;
                     break;
                 default:

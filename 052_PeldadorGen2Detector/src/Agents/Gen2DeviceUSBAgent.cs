@@ -40,7 +40,7 @@ namespace Peldador.Gen2.Detector.Agents
         {
             // An undefined model is rejected because its description is used as the substring
             // filter on device identifiers.
-            if (deviceModel == DeviceModelCode.Undefined)
+            if (deviceModel == DeviceModelCode.None)
             {
                 throw new ArgumentException("Invalid device model: " + deviceModel.ToDescription(), "deviceModel");
             }

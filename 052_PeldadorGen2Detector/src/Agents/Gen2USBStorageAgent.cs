@@ -28,8 +28,8 @@ namespace Peldador.Gen2.Detector.Agents
       protected Gen2USBStorageAgent(DeviceModelCode deviceModel, int deviceBoardType)
          : base()
       {
-         // Unknown is rejected so every log line and descriptor carries a real model.
-         if (deviceModel == DeviceModelCode.Unknown)
+         // None is rejected so every log line and descriptor carries a real model.
+         if (deviceModel == DeviceModelCode.None)
             throw new ArgumentException("Invalid device model: " + deviceModel.ToDescription(), "deviceModel");
 
          m_deviceModel = deviceModel;
@@ -89,7 +89,7 @@ namespace Peldador.Gen2.Detector.Agents
                               {
                                  String driveName = Convert.ToString(resLogicalDisk["Name"], CultureInfo.InvariantCulture);
                                  Gen2USBStorageDfuDescriptor devDescriptor =
-                                     new Gen2USBStorageDfuDescriptor(m_deviceModel, false, deviceSerialHigh, usbPortId, driveName, deviceSerialLow, hardwareCode);
+                                     new Gen2USBStorageDfuDescriptor(m_deviceModel, false, deviceSerialHigh, deviceSerialLow, hardwareCode, usbPortId, driveName);
 
                                  // At most one device is kept per USB port; later drives on the
                                  // same port only log a warning, so only the first drive letter is

@@ -1,4 +1,3 @@
-using Peldador.Gen2.Core.Domain;
 using Peldador.Gen2.Detector.EventArgTypes;
 using Peldador.Gen2.Detector.Interfaces;
 using log4net;
