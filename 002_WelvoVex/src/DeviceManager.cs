@@ -99,7 +99,7 @@ namespace WelvoVex
         /// </summary>
         protected override void m_usb_OnNewMessageReceived(object sender, UsbMessageReceivedEventArgs e)
         {
-            if (e.MessageCode == REQ_FIELDS.REQ_TIMPANI_DOCKING_STATUS)
+            if (e.MessageCode == (ushort)USBConst.USBCommands.USB_COM_IMDP_GET_TIMPANIDOCKINGSTATUS)
             {
                 if (!CheckCompatibility(e.MessageCode))
                 {
@@ -108,7 +108,7 @@ namespace WelvoVex
                 }
                 this.ParseTimpaniDockingStatus(e.MessageData);                
             }
-            else if (e.MessageCode == GENERIC_RESPONSE.REQ_GET_TRIANGLE_STATUS)
+            else if (e.MessageCode == (ushort)USBConst.USBCommands.USB_CMD_INPUT_STATE)
             {
                 // The button bitmask starts at byte offset 2 of the payload, read as a
                 // little-endian 16-bit word.
@@ -205,7 +205,7 @@ namespace WelvoVex
                         new ExtendedKeyboardKeyEventArgs(EXTENDED_KEYBOARD_KEY.RESET, currentResetKeyValue));
                 }
             }
-            else if (e.MessageCode == GENERIC_RESPONSE.WORD_INFO)
+            else if (e.MessageCode == (ushort)USBConst.USBCommands.USB_CMD_WORD)
             {
                 string word = String.Empty;
                 GetUSBString(e.MessageData, 0, ref word);
@@ -217,7 +217,7 @@ namespace WelvoVex
 
                 OnCurrentWordChanged?.Invoke(sender, word);
             }
-            else if(e.MessageCode == GENERIC_RESPONSE.REQ_ENCODER_STATUS)
+            else if(e.MessageCode == (ushort)USBConst.USBCommands.USB_COM_GET_KNOBSTATUS)
             {
                 // The previous knob values are captured before parsing overwrites TriangleStatus,
                 // so the comparisons below detect the change made by this message.
@@ -236,7 +236,7 @@ namespace WelvoVex
                     OnKnobStatusChanged?.Invoke(sender, new KnobEventArgs(1, this.TriangleStatus.RightKnobValue));
                 }
             }
-            else if (e.MessageCode == GENERIC_RESPONSE.REQ_LINEARIZATION_STATUS)
+            else if (e.MessageCode == (ushort)USBConst.USBCommands.USB_CMD_LINEARIZATION_STATUS)
             {
                 bool errorStatus;
                 LINE line;
@@ -354,11 +354,11 @@ namespace WelvoVex
                 int decayTime = 0;
                 if (channel == 0)
                 {
-                    decayTime = bs.DB_ch1;
+                    decayTime = (int)bs.DB_ch1;
                 }
                 else
                 {
-                    decayTime = bs.DB_ch2;
+                    decayTime = (int)bs.DB_ch2;
                 }
                 // The current level of the channel is used as the wait in milliseconds, clamped to
                 // 30..130; e.g. a level of 0 waits 30 ms, 200 waits 130 ms.

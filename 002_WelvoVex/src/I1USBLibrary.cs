@@ -589,7 +589,7 @@ namespace WelvoVex
 
 	public enum VRAToy
 	{
-		None = 0,
+		NOT_DEFINED = 0,
 		Left = 1,
 		Center = 2,
 		Right = 3
@@ -597,7 +597,7 @@ namespace WelvoVex
 
 	public enum VRAToyLightMode
 	{
-		None = 0,
+		NOT_DEFINED = 0,
 		Continuous = 1,
 		Pulsed = 2
 	}

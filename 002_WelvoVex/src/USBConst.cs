@@ -58,21 +58,6 @@ namespace WelvoVex
         internal const ushort USB_CMD_SPLIT_COMMAND_REV2 = 0x00FE;
 
         /// <summary>
-        /// These are static fields and not constants, so they stay zero until something assigns
-        /// them.
-        /// </summary>
-        internal static short EXT_GAIN_OFFSET;
-        internal static short INT_GAIN_OFFSET;
-        internal static short GAIN_OFF;
-
-        internal static Dictionary<USBCommands, CompProt> ValidCommands;
-        internal static Dictionary<USBCommands, CompProt> AU1PValidCommands;
-        internal static Dictionary<USBCommands, CompProt> IM1PAValidCommands;
-        internal static Dictionary<USBCommands, CompProt> IM1PBValidCommands;
-        internal static Dictionary<USBCommands, CompProt> AU1SAValidCommands;
-        internal static Dictionary<uint, string> Errors;
-
-        /// <summary>
         /// Response data starts at offset 2, so the leading length bytes are not counted as
         /// response content.
         /// </summary>
@@ -80,8 +65,7 @@ namespace WelvoVex
         internal const int IntervalForStatus = 100;
 
         /// <summary>
-        /// Returns the text stored for the code, or an empty string when the code has no entry;
-        /// Errors must be filled before the first call, since a null table throws.
+        /// Returns the text stored for the code, or an empty string when the code has no entry.
         /// </summary>
         internal static string GetErrorMessaggeFromCode(uint errorCode)
         {

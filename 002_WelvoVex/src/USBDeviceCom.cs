@@ -1161,7 +1161,7 @@ namespace WelvoVex
                                         byte[] responseMessaggeCopy = new byte[messaggeReceived.Length];
                                         Array.Copy(messaggeReceived, responseMessaggeCopy, messaggeReceived.Length);
                                         OnAsyncCommandProcessed.BeginInvoke(this, new UsbMessageReceivedEventArgs(responseCommand, responseMessaggeCopy,
-                                                                    ERROR_MSG.NO_ERRORS ), null, null);
+                                                                    ERROR_MSG.NO_ERRORS, m_currentMessaggeType), null, null);
                                     }
 
                                     m_commandObjToProcess.Reset();
