@@ -1,12 +1,12 @@
 namespace Common.Interfaces.Data
 {
     /// <summary>
-    /// Result of IDatabase.Connect. Only Ok means connected.
+    /// Result of IDatabase.Connect. Only Success means connected.
     /// </summary>
     public enum ConnectionResult
     {
         Undefined,
-        Ok,
+        Success,
         Canceled,
         NotRegistered,
         Failed

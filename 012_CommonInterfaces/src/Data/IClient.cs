@@ -1,4 +1,3 @@
-using Common.Interfaces.Converters;
 using Common.Interfaces.Enums;
 using Seldavex.MvvmTools.Collections.Interfaces;
 using Seldavex.MvvmTools.Helpers.Implementations;

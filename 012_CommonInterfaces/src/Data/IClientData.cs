@@ -1,4 +1,3 @@
-using Common.Interfaces.Converters;
 using Common.Interfaces.Enums;
 using System;
 using System.ComponentModel;

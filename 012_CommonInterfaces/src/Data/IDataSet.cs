@@ -1,5 +1,3 @@
-using Seldavex.MvvmTools.Helpers.Interfaces;
-using Common.Interfaces.Converters;
 using Common.Interfaces.Enums;
 using System;
 using System.ComponentModel;

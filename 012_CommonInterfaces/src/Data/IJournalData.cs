@@ -1,6 +1,4 @@
-using Seldavex.MvvmTools.Helpers.Interfaces;
 using Seldavex.MvvmTools.Interfaces;
-using Common.Interfaces.Converters;
 using Common.Interfaces.Enums;
 using System;
 using System.Collections.Generic;

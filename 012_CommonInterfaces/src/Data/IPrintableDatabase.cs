@@ -1,4 +1,3 @@
-using Common.MVVM.ViewModels;
 using System;
 using System.Diagnostics.Eventing.Reader;
 

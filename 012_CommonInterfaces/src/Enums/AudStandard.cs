@@ -1,9 +1,12 @@
+using Newtonsoft.Json;
+
 namespace Common.Interfaces.Enums
 {
     /// <summary>
     /// Values are in declaration order with Undefined at 0; HitStandard copies ANSI and IEC by
     /// value, so reordering here changes those.
     /// </summary>
+    [JsonConverter(typeof(JsonAudStandardConverter))]
     public enum AudStandard
     {
         /// <summary>

@@ -8,7 +8,7 @@ namespace Common.Interfaces.Enums
         /// <summary>
         /// Undefined mode
         /// </summary>
-        Undefined = 0,
+        None = 0,
 
         /// <summary>
         /// HL mode. Hearing Level (dBHL)

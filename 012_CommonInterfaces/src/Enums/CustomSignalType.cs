@@ -8,7 +8,7 @@ namespace Common.Interfaces.Enums
     [Flags]
     public enum CustomSignalType
     {
-        Undefined = 0,
+        None = 0,
         Main = 1 << 0,
         ToneMasking = 1 << 1,
         SpeechMasking = 1 << 2,

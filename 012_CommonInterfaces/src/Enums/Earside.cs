@@ -3,12 +3,12 @@ using Seldavex.MvvmTools.Helpers.Implementations;
 namespace Common.Interfaces.Enums
 {
     /// <summary>
-    /// Left and Right are 0 and 1 so they can serve as array indexes; Undefined is -1 to stay out
+    /// Left and Right are 0 and 1 so they can serve as array indexes; None is -1 to stay out
     /// of that range.
     /// </summary>
     public enum Earside
     {
-        Undefined = -1,
+        None = -1,
         Left = 0,
         Right = 1,
         /// <summary>

@@ -11,7 +11,7 @@ namespace Common.Interfaces.Enums
         {
             // These checks rely on the numeric order of AccessLevel; reordering the enum changes
             // every permission.
-            return l >= AccessLevel.Optician;
+            return l >= AccessLevel.Technician;
         }
 
         /// <summary> what could a <paramref name="l"/> create as a new user </summary>
@@ -23,19 +23,19 @@ namespace Common.Interfaces.Enums
 
         public static bool CanCalibrate(this AccessLevel l)
         {
-            return l >= AccessLevel.Audiologist;
+            return l >= AccessLevel.Calibrator;
         }
 
         public static bool CanLoadCalibration(this AccessLevel l)
         {
-            // Loading a calibration needs QmAdmin, while calibrating and deleting need only
-            // Audiologist.
-            return l >= AccessLevel.QmAdmin;
+            // Loading a calibration needs Manager, while calibrating and deleting need only
+            // Calibrator.
+            return l >= AccessLevel.Manager;
         }
 
         public static bool CanDeleteCalibration(this AccessLevel l)
         {
-            return l >= AccessLevel.Audiologist;
+            return l >= AccessLevel.Calibrator;
         }
 
         public static bool CanChangeAccess(this AccessLevel l)
@@ -161,8 +161,8 @@ namespace Common.Interfaces.Enums
         /// <summary>Return true if <paramref name="ip"/> is able to interpolate</summary>
         public static bool CanInterpolate(this InterpolationMethod ip)
         {
-            // Both Unkown and None mean no interpolation.
-            return (ip != InterpolationMethod.Unkown && ip != InterpolationMethod.None);
+            // Both Undefined and None mean no interpolation.
+            return (ip != InterpolationMethod.Undefined && ip != InterpolationMethod.None);
         }
     }
 }

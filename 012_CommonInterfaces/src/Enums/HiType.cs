@@ -5,7 +5,7 @@ namespace Common.Interfaces.Enums
     /// </summary>
     public enum HiType
     {
-        Undefined = 0,
+        None = 0,
         BTE = 1,
         ITC = 2,
         ITE = 3,

@@ -5,11 +5,11 @@ namespace Common.Interfaces.Enums
     /// </summary>
     public enum ModuleId
     {
-        Undefined = 0,
+        None = 0,
         Aud = 1,
         Rem = 2,
         Lsm = 3,
-        Imp = 4,
+        Impedance = 4,
         Hit = 5,
         Vo = 6,
         HlsMha = 7,

@@ -10,7 +10,7 @@ namespace Common.Interfaces.Enums
     [Flags]
     public enum OutputType
     {
-        Undefined = 0,
+        None = 0,
 
         AC1 = 1 << 0,
         AC1Left = AC1 | Left,

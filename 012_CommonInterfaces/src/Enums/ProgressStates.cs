@@ -3,7 +3,7 @@ namespace Common.Interfaces.Enums
     /// <summary>
     /// Undefined is zero, so an unset state reads as Undefined until progress is reported.
     /// </summary>
-    public enum ProgressStates
+    public enum ProgressState
     {
         Undefined = 0,
         Preparing = 1,

@@ -7,6 +7,6 @@ namespace Common.Interfaces.Enums
     {
         Undefined = 0,
         Continuous = 1,
-        Pulse = 2
+        Gated = 2
     }
 }

@@ -9,7 +9,7 @@ namespace Common.Interfaces.Enums
         /// <returns> True for validSide, and False for VoidSide</returns>
         public static bool IsAssigned(this ScreenSide screenSide)
         {
-            return screenSide != ScreenSide.Void;
+            return screenSide != ScreenSide.Undefined;
         }
 
         public static bool IsSide(this ScreenSide screenSide)

@@ -12,14 +12,14 @@ namespace Common.Interfaces.Enums
     public enum SignalType
     {
         // Later members are numbered implicitly; keep the order to preserve stored numeric values.
-        Undefined = 0,
+        None = 0,
 
         Silent,
         Microphone,
         Tone,
         Warble,
         PedN,
-        Narrowband,
+        NarrowBand,
         NarrowbandMasking,
         WhiteNoise,
         SpeechNoise,

@@ -6,8 +6,8 @@ namespace Common.Interfaces.Enums
         /// <summary>Returns true if <see cref="SpeechScoringType"/> includes the 50% point</summary>
         public static bool Has50(this SpeechScoringType type)
         {
-            // ReVerS includes the 50% point but not the 33% and 66% points.
-            return (type == SpeechScoringType.Weighted_33_50_66 || type == SpeechScoringType.ReVerS);
+            // Weighted_50 includes the 50% point but not the 33% and 66% points.
+            return (type == SpeechScoringType.Weighted_33_50_66 || type == SpeechScoringType.Weighted_50);
         }
 
         /// <summary>Returns true if <see cref="SpeechScoringType"/> includes the 33% and 66% points</summary>

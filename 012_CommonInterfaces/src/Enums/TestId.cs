@@ -5,14 +5,14 @@ namespace Common.Interfaces.Enums
     /// </summary>
     public enum TestId
     {
-        Undefined = 0,
+        None = 0,
 
         //// AUD
 
         /// <summary>
         /// Tone audiometry test
         /// </summary>
-        ToneAudiometry = 1,
+        Audiometry = 1,
 
         /// <summary>
         /// The Word Recognition test
@@ -52,7 +52,7 @@ namespace Common.Interfaces.Enums
         /// <summary>
         /// The Acoustic Comfort Threshold test
         /// </summary>
-        ACT = 9,
+        Act = 9,
 
         /// <summary>
         /// Reserved values keep later tests at fixed numbers.
@@ -280,6 +280,8 @@ namespace Common.Interfaces.Enums
         /// <summary>
         /// Mic test, to produce two clicks for each speaker
         /// </summary>
-        Sampling = 74
+        Sampling = 74,
+
+        AcousticRiseTime = 75
     }
 }

@@ -15,7 +15,7 @@ namespace Common.Interfaces.Enums
         AC = 1,
 
         [EnumMember]
-        BC = 2,
+        Bone = 2,
 
         [EnumMember]
         FF = 3

@@ -18,12 +18,12 @@ namespace Common.Interfaces.Enums
         /// <summary>
         /// Response observed
         /// </summary>
-        Response,
+        Present,
 
         /// <summary>
         /// No response observed
         /// </summary>
-        NoResponse,
+        Absent,
 
         /// <summary>
         /// Uncertain response

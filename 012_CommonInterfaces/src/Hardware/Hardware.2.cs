@@ -9,19 +9,17 @@ namespace Common.Interfaces.Hardware
         /// <summary>Returns the left = 0 or right = 1 side of the pin or -1 if this pin is in the middle</summary>
         public static int Side(this InputPinType type)
         {
-            // Both reference pins, RefLeft and RefRight, report side 0, and both tube pins report
-            // side 1, whatever their names say.
             switch (type)
             {
                 case InputPinType.Usb1:
                 case InputPinType.Mic1:
                 case InputPinType.RefLeft:
-                case InputPinType.RefRight:
+                case InputPinType.TubeLeft:
                 case InputPinType.Reference:
                     return 0;
                 case InputPinType.Usb2:
                 case InputPinType.Mic2:
-                case InputPinType.TubeLeft:
+                case InputPinType.RefRight:
                 case InputPinType.TubeRight:
                 case InputPinType.Coupler:
                     return 1;
@@ -89,7 +87,7 @@ namespace Common.Interfaces.Hardware
             {
                 return Enums.Earside.Right;
             }
-            return Enums.Earside.Undefined;
+            return Enums.Earside.None;
         }
 
         /// <summary>returns true if the specified <see cref="OutputPinType"/> is an airbone transducer (i.e. AC1 or AC2)</summary>

@@ -13,10 +13,9 @@ namespace Common.Interfaces.Hardware
         /// <summary>Helper to test the state for an error</summary>
         public static bool IsError(this ProgressState state)
         {
-            return (state == ProgressState.ErrorHardwareComm ||
-                    state == ProgressState.ErrorDevice ||
-                    state == ProgressState.ErrorGlobal ||
-                    state == ProgressState.ErrorConfig);
+            return (state == ProgressState.ComunicationError ||
+                    state == ProgressState.WriteError ||
+                    state == ProgressState.ConnectionError);
         }
     }
 

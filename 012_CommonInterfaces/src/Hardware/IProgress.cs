@@ -4,7 +4,7 @@ namespace Common.Interfaces.Hardware
 {
     public interface IProgress
     {
-        ProgressStates ProgressState { get; set; }
+        ProgressState ProgressState { get; set; }
         /// <summary>
         /// The member is spelled Precentage, and implementers and callers must use that exact name.
         /// </summary>

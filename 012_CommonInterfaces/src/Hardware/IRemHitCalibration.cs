@@ -5,12 +5,17 @@ namespace Common.Interfaces.Hardware
     /// <summary>
     /// Handlers receive the ear side and which calibration type changed.
     /// </summary>
-    public delegate void RemHitCalibrationChangedEvent(Earside earside, CalibrationType calType);
+    public delegate void RemHitCalibrationChangedEvent(Earside earside, RemHitCalibrationType calType);
+
+    /// <summary>The calibration of a REM/HIT device.</summary>
+    public interface IRemHitCalibration
+    {
+    }
 
     /// <summary>
     /// Undefined comes first, so it is the zero default.
     /// </summary>
-    public enum CalibrationType
+    public enum RemHitCalibrationType
     {
         Undefined,
         Reference,

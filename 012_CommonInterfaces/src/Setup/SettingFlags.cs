@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using Common.Interfaces.Enums;
-using Common.Interfaces.Functions.Base;
 using Seldavex.MvvmTools.Converters;
 
 namespace Common.Interfaces.Setup

@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using Common.Interfaces.Enums;
 using Seldavex.MvvmTools;
-using Seldavex.MvvmTools.BaseClasses;
 using Newtonsoft.Json;
 
 namespace Common.Interfaces.Symbol

@@ -37,13 +37,11 @@ namespace Common.Interfaces.Targets
             {
                 return FittingAge.Adult;
             }
-            // Age zero or negative (born this month or in the future) falls through to
-            // Months13To15, since it is not in 1..12 and is at most 15.
             var age = ToMonths(birthDate);
-            // Months 1 to 12 map straight onto their enum values.
-            if(age >= 1 && age <= 12)
+            // Months 1 to 12 map straight onto their enum values; born this month counts as Month1.
+            if(age <= 12)
             {
-                return (FittingAge)age;
+                return (FittingAge)Math.Max(age, 1);
             }
             if(age <= 15)
             {

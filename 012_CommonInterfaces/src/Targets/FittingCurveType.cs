@@ -80,5 +80,10 @@ namespace Common.Interfaces.Targets
         /// Curve showing the Real Ear Difference Data 
         /// </summary>
         Redd,
+        CouplerBridleTerm,
+        MinimalHearingLoss,
+        ComfortInNoice,
+        Wideband,
+        LimitOuput,
     }
 }

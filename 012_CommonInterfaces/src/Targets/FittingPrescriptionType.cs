@@ -13,7 +13,7 @@ namespace Common.Interfaces.Targets
         /// there might is something 'undefined' about it and one must 'know that uncertainty'
         /// because in all other cases it will be some dedicated constant value...)
         /// </summary>
-        Undefined,
+        None,
 
         /// <summary>
         /// Description strings are display names; renaming a member does not change what users see,
@@ -64,5 +64,13 @@ namespace Common.Interfaces.Targets
 
         [EnumName("Custom")]
         CustomDynamic,
+
+        NalNl1Static,
+        NalNl2Static,
+        NalNl3Static,
+        DslAdultStatic,
+        DslChildStatic,
+        MdAdultStatic,
+        MdChildStatic,
     }
 }

@@ -6,7 +6,7 @@ namespace Common.Interfaces.Targets
     public enum NalLimiting
     {
         Undefined = 0,
-        None = 1,
+        Off = 1,
         WideBand = 2,
         MultiChannel = 3
     }

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using Common.Interfaces.Enums;
-using Common.Interfaces.Session;
 
 namespace Common.Interfaces.Core.Aud
 {
@@ -65,7 +64,7 @@ public interface IAudiometryTestModel : INotifyPropertyChanged
 	bool IsSignalPresented { get; set; }
 
 	/// <summary>
-	/// All possible signals (<see cref="SignalType.Undefined"/>, <see cref="SignalType.Sweep"/> is not implemented as a <see cref="IAudiometryTestModel"/> test)
+	/// All possible signals (<see cref="SignalType.None"/>, <see cref="SignalType.Sweep"/> is not implemented as a <see cref="IAudiometryTestModel"/> test)
 	/// </summary>
 	SignalType SignalType { get; set; }
 

@@ -1,5 +1,4 @@
 using Common.Interfaces.Enums;
-using Common.Interfaces.Session;
 
 
 namespace Common.Interfaces.Core.Aud

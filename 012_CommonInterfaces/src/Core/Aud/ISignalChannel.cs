@@ -97,7 +97,7 @@ public interface ISignalChannel : INotifyPropertyChanged, ISuspendUpdate
 	///				null: this audiomode
 	///				other than null: given audiomode
 	/// <returns>Max level in dB </returns>
-	double GetMaxLevel(int frequency, SignalType signalType = SignalType.Undefined, AudioMode? audioMode = null);
+	double GetMaxLevel(int frequency, SignalType signalType = SignalType.None, AudioMode? audioMode = null);
 
 	///<summary>
 	/// Maximum spl limit, Null if not set

@@ -171,12 +171,12 @@ namespace Common.Interfaces.Core.Aud
         /// is not the intention and only want to clear a specific earside and signal type and retain the rest,
         /// pass null for that parameter.
         /// </summary>
-        void Clear(Earside earside = Earside.Both, SignalType signal = SignalType.Undefined);
+        void Clear(Earside earside = Earside.Both, SignalType signal = SignalType.None);
 
         /// <summary>
         /// Trims the calibration of an exact specified frequency list.
         /// </summary>
-        void Trim(IList<int> allowedFrequencies, Earside earside = Earside.Both, SignalType signal = SignalType.Undefined);
+        void Trim(IList<int> allowedFrequencies, Earside earside = Earside.Both, SignalType signal = SignalType.None);
 
         /// <summary>
         /// Prepares a TransducerCalibration for being saved, i.e. used to seal / freeze the calibration in a 

@@ -22,13 +22,11 @@ public static class SignalChannelExtensions
 	/// <param name="channel"> signal channel </param>
 	/// <returns> sides bitwise or'ed </returns>
 	public static Earside OutputEarside(this ISignalChannel channel) {
-		// Undefined is the starting value; the loop discards the result of Intersect, so
-		// output_side is returned as it was set here.
-		var output_side = Earside.Undefined;
+		var output_side = Earside.None;
 		// HasOutput and this loop read OutputChannels without a null check, so the list must not
 		// be null here.
 		foreach (var c in channel.OutputChannels)
-			output_side.Intersect(c.Earside);
+			output_side = output_side.Intersect(c.Earside);
 		return output_side;
 	}
 

@@ -1,5 +1,4 @@
 using System.ComponentModel;
-using AttributeUtil;
 using Common.Interfaces.Enums;
 
 namespace Common.Interfaces.Core.Common

@@ -1,4 +1,3 @@
-using Common.Interfaces.Converters;
 using Common.Interfaces.Core.Common;
 using System;
 using System.ComponentModel;

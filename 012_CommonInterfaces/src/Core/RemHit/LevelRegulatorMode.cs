@@ -1,4 +1,3 @@
-using Common.Interfaces.Converters;
 
 namespace Common.Interfaces.Core.RemHit
 {

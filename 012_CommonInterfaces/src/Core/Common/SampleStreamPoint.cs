@@ -1,0 +1,7 @@
+namespace Common.Interfaces.Core.Common
+{
+    /// <summary>A block of streamed samples.</summary>
+    public struct SampleStreamPoint
+    {
+    }
+}

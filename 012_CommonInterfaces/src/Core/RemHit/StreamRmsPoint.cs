@@ -1,0 +1,7 @@
+namespace Common.Interfaces.Core.RemHit
+{
+    /// <summary>An RMS value of a stream.</summary>
+    public struct StreamRmsPoint
+    {
+    }
+}

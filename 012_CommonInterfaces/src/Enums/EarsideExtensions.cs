@@ -1,0 +1,50 @@
+namespace Common.Interfaces.Enums
+{
+    /// <summary>Extensions to combine and compare <see cref="Earside"/> values.</summary>
+    public static class EarsideExtensions
+    {
+        /// <summary>The ears of a side as bits: 1 = left, 2 = right; none for the other values.</summary>
+        static int Ears(Earside earside)
+        {
+            switch (earside)
+            {
+                case Earside.Left:
+                    return 1;
+                case Earside.Right:
+                    return 2;
+                case Earside.Both:
+                case Earside.BothReversed:
+                    return 3;
+            }
+            return 0;
+        }
+
+        /// <summary>Returns true if <paramref name="earside"/> covers every ear of <paramref name="side"/></summary>
+        public static bool Includes(this Earside earside, Earside side)
+        {
+            int ears = Ears(side);
+            return ears != 0 && (Ears(earside) & ears) == ears;
+        }
+
+        /// <summary>Returns true if <paramref name="earside"/> covers the ear with the index <paramref name="index"/> (0 = left, 1 = right)</summary>
+        public static bool Includes(this Earside earside, int index)
+        {
+            return earside.Includes((Earside)index);
+        }
+
+        /// <summary>Joins the ears of both sides: Left with Right gives Both, None with Left gives Left</summary>
+        public static Earside Intersect(this Earside earside, Earside side)
+        {
+            switch (Ears(earside) | Ears(side))
+            {
+                case 1:
+                    return Earside.Left;
+                case 2:
+                    return Earside.Right;
+                case 3:
+                    return Earside.Both;
+            }
+            return Earside.None;
+        }
+    }
+}

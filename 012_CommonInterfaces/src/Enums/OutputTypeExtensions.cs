@@ -1,0 +1,50 @@
+namespace Common.Interfaces.Enums
+{
+    /// <summary>Extensions to split an <see cref="OutputType"/> into its output and its side.</summary>
+    public static class OutputTypeExtensions
+    {
+        /// <summary>The output without its side bits</summary>
+        public static OutputType Output(this OutputType type)
+        {
+            return type & ~OutputType.Side;
+        }
+
+        /// <summary>The side bits as an <see cref="Enums.Earside"/></summary>
+        public static Earside Earside(this OutputType type)
+        {
+            switch (type & OutputType.Side)
+            {
+                case OutputType.Both:
+                    return Enums.Earside.Both;
+                case OutputType.Left:
+                    return Enums.Earside.Left;
+                case OutputType.Right:
+                    return Enums.Earside.Right;
+            }
+            return Enums.Earside.None;
+        }
+
+        /// <summary>The output with the side bits of <paramref name="earside"/> in place of its own</summary>
+        public static OutputType AddEarside(this OutputType type, Earside earside)
+        {
+            var output = type.Output();
+            if (earside.Includes(Enums.Earside.Left))
+                output |= OutputType.Left;
+            if (earside.Includes(Enums.Earside.Right))
+                output |= OutputType.Right;
+            return output;
+        }
+
+        /// <summary>The kind of transducer that the output drives</summary>
+        public static TransducerType TransducerType(this OutputType type)
+        {
+            if ((type & (OutputType.AC1 | OutputType.AC2)) != 0)
+                return Enums.TransducerType.AC;
+            if ((type & OutputType.BC) != 0)
+                return Enums.TransducerType.Bone;
+            if ((type & (OutputType.FF | OutputType.FFAmp)) != 0)
+                return Enums.TransducerType.FF;
+            return Enums.TransducerType.Undefined;
+        }
+    }
+}

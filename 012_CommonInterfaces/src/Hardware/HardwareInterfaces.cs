@@ -1,0 +1,32 @@
+namespace Common.Interfaces.Hardware
+{
+    /// <summary>The listening monitor of a device.</summary>
+    public interface IHardwareMonitor
+    {
+    }
+
+    /// <summary>The talk forward path of a device.</summary>
+    public interface IHardwareTalkForward
+    {
+    }
+
+    /// <summary>Watches the state of the REM probes.</summary>
+    public interface IRemProbeStateMonitor
+    {
+    }
+
+    /// <summary>Finds and holds the sound level meters.</summary>
+    public interface ISplMeterManager
+    {
+    }
+
+    /// <summary>What a monitor can do.</summary>
+    public enum MonitorCaps
+    {
+    }
+
+    /// <summary>What a talk forward can do.</summary>
+    public enum TalkForwardCaps
+    {
+    }
+}

@@ -1,0 +1,40 @@
+using System;
+
+namespace Common.Interfaces.Hardware
+{
+    /// <summary>Role of an input pin of a device.</summary>
+    public enum InputPinType
+    {
+        Undefined = 0,
+        Usb1,
+        Usb2,
+        Mic1,
+        Mic2,
+        RefLeft,
+        TubeLeft,
+        RefRight,
+        TubeRight,
+        Reference,
+        Coupler,
+    }
+
+    /// <summary>Role of an output pin of a device: a transducer and side bits, optionally a pipeline.</summary>
+    [Flags]
+    public enum OutputPinType
+    {
+        Undefined = 0,
+
+        AC1 = 1 << 0,
+        AC2 = 1 << 1,
+        BC = 1 << 2,
+        FF = 1 << 3,
+        FFAmp = 1 << 4,
+
+        Pipeline1 = 1 << 24,
+        Pipeline2 = 1 << 25,
+
+        Left = 1 << 29,
+        Right = 1 << 30,
+        Both = Left | Right,
+    }
+}

@@ -1,0 +1,7 @@
+namespace Common.Interfaces.ModuleInterface
+{
+    /// <summary>What the host hands to a module: its services and its place in the program.</summary>
+    public interface IModuleController
+    {
+    }
+}

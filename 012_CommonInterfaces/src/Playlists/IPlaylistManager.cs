@@ -1,0 +1,7 @@
+namespace Common.Interfaces.Playlists
+{
+    /// <summary>Holds the playlists.</summary>
+    public interface IPlaylistManager
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace Common.Interfaces.Setup
+{
+    /// <summary>A settings object.</summary>
+    public interface ISettings
+    {
+    }
+}

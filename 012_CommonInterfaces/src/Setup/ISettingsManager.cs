@@ -1,0 +1,7 @@
+namespace Common.Interfaces.Setup
+{
+    /// <summary>Loads and saves the settings objects.</summary>
+    public interface ISettingsManager
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Seldavex.MvvmTools.Interfaces
+{
+    /// <summary>
+    /// An object whose notifications can be held back.
+    /// </summary>
+    public interface ISuppressable
+    {
+    }
+}
