@@ -53,7 +53,7 @@ namespace Peldador.Gen2.PortableMEA.Devices
                 throw new ArgumentNullException("deviceManager");
             if (string.IsNullOrWhiteSpace(serialnumber))
                 throw new ArgumentNullException("serialnumber");
-            if (modelCode == DeviceModelCode.Unknown)
+            if (modelCode == DeviceModelCode.None)
                 throw new ArgumentException("Invalid model code", nameof(modelCode));
 
             m_serialNumber = serialnumber;
@@ -189,7 +189,7 @@ namespace Peldador.Gen2.PortableMEA.Devices
 
                 List<USBDevice> lstDevices = new List<USBDevice>();
                 var e = m_deviceManager.GetUSBDeviceList(ref lstDevices);
-                if (e != WelvoVex.ERROR_MSG.SUCCESS)
+                if (e != WelvoVex.ERROR_MSG.NO_ERRORS)
                 {
                     throw new PortableMEACommunicationException("GetUSBDeviceList", e);
                 }
@@ -210,11 +210,11 @@ namespace Peldador.Gen2.PortableMEA.Devices
 
                 // ConnectTo takes the position within the list just returned by GetUSBDeviceList.
                 e = m_deviceManager.ConnectTo(index);
-                if (e != WelvoVex.ERROR_MSG.SUCCESS)
+                if (e != WelvoVex.ERROR_MSG.NO_ERRORS)
                     throw new PortableMEACommunicationException("ConnectTo", e);
 
                 e = m_deviceManager.SetTransferMode(true);
-                if (e != WelvoVex.ERROR_MSG.SUCCESS)
+                if (e != WelvoVex.ERROR_MSG.NO_ERRORS)
                 {
                     m_log.Error("Error setting transfer mode, attempting to disconnect");
                     // The result of this cleanup is ignored, so the caller sees the
@@ -272,12 +272,12 @@ namespace Peldador.Gen2.PortableMEA.Devices
                 m_isConnected = false;
 
                 var e = m_deviceManager.SetTransferMode(false);
-                if (e != WelvoVex.ERROR_MSG.SUCCESS)
+                if (e != WelvoVex.ERROR_MSG.NO_ERRORS)
                 {
                     throw new PortableMEACommunicationException("SetTransferMode", e);
                 }
                 e = m_deviceManager.DisconnectCurrent();
-                if (e != WelvoVex.ERROR_MSG.SUCCESS)
+                if (e != WelvoVex.ERROR_MSG.NO_ERRORS)
                 {
                     throw new PortableMEACommunicationException("DisconnectCurrent", e);
                 }

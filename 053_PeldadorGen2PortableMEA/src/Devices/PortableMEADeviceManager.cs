@@ -204,7 +204,7 @@ namespace Peldador.Gen2.PortableMEA.Devices
         public ERROR_MSG GetPortableMEAApiVersion(out int apiVersion)
         {
             ERROR_MSG error = m_deviceManager.USB_GetTimpaniDockingStatus();
-            if (error != ERROR_MSG.SUCCESS)
+            if (error != ERROR_MSG.NO_ERRORS)
             {
                 apiVersion = -1;
             }

@@ -87,7 +87,7 @@ namespace Peldador.Gen2.PortableMEA.Devices
                 throw new ArgumentNullException("serialnumber");
             }
 
-            if (modelCode == DeviceModelCode.Unknown)
+            if (modelCode == DeviceModelCode.None)
             {
                 throw new ArgumentException("Invalid model code", "modelCode");
             }
@@ -194,7 +194,7 @@ namespace Peldador.Gen2.PortableMEA.Devices
             string reportString = string.Empty;
             ERROR_MSG msg = m_deviceManager.USB_GetFirmwareRevision(ref reportString);
 
-            if (msg != ERROR_MSG.ERR_OK)
+            if (msg != ERROR_MSG.NO_ERRORS)
             {
                 throw new PortableMEACommunicationException("USB_GetFirmwareRevision", msg);
             }
@@ -245,7 +245,7 @@ namespace Peldador.Gen2.PortableMEA.Devices
             {
                 ERROR_MSG error = m_deviceManager.SetTransferMode(false);
                 // A transfer-mode failure is only logged so that the reset always completes.
-                if (error != ERROR_MSG.ERR_OK)
+                if (error != ERROR_MSG.NO_ERRORS)
                 {
                     m_log.ErrorFormat("Error resetting transfer mode of docked device: {0}", error);
                 }
@@ -256,7 +256,7 @@ namespace Peldador.Gen2.PortableMEA.Devices
         {
             //Check if the device supports our API level
             ERROR_MSG eResult = m_deviceManager.GetPortableMEAApiVersion(out int apiVersion);
-            if (eResult == ERROR_MSG.ERR_OK)
+            if (eResult == ERROR_MSG.NO_ERRORS)
             {
                 if (apiVersion != m_supportedApiVersion)
                 {
@@ -271,7 +271,7 @@ namespace Peldador.Gen2.PortableMEA.Devices
             }
 
             ERROR_MSG deviceError = m_deviceManager.SetTransferMode(true);
-            if (deviceError != ERROR_MSG.ERR_OK)
+            if (deviceError != ERROR_MSG.NO_ERRORS)
             {
                 m_log.ErrorFormat("Error setting transfer mode of docked device: {0}", deviceError);
                 throw new PortableMEACommunicationException("SetTransferMode", deviceError);
@@ -367,7 +367,7 @@ namespace Peldador.Gen2.PortableMEA.Devices
                 //Get a list of USB devices that the device manager can see
                 List<USBDevice> deviceList = new List<USBDevice>();
                 ERROR_MSG error = m_deviceManager.GetUSBDeviceList(ref deviceList);
-                if (error != ERROR_MSG.ERR_OK)
+                if (error != ERROR_MSG.NO_ERRORS)
                 {
                     throw new PortableMEACommunicationException("GetUSBDeviceList", error);
                 }
@@ -394,7 +394,7 @@ namespace Peldador.Gen2.PortableMEA.Devices
 
                 //Tell the device manager to talk to this device
                 error = m_deviceManager.ConnectTo(serialNumberDeviceIndex);
-                if (error != ERROR_MSG.ERR_OK)
+                if (error != ERROR_MSG.NO_ERRORS)
                 {
                     throw new PortableMEACommunicationException("ConnectTo", error);
                 }
@@ -506,7 +506,7 @@ namespace Peldador.Gen2.PortableMEA.Devices
                 //Disconnect from the device
                 m_isConnected = false;
                 ERROR_MSG error = this.m_deviceManager.DisconnectCurrent();
-                if (error != ERROR_MSG.ERR_OK)
+                if (error != ERROR_MSG.NO_ERRORS)
                 {
                     //throw an exception to the client so that they know
                     //there were issues disconnecting - this doesn't mean

@@ -1,5 +1,6 @@
 using WelvoVex;
 using Peldador.Gen2.PortableMEA.DTO;
+using Peldador.Gen2.PortableMEA.Exams;
 using Peldador.Gen2.PortableMEA.Exceptions;
 using Peldador.Gen2.PortableMEA.Interfaces;
 using System;
@@ -43,11 +44,11 @@ namespace Peldador.Gen2.PortableMEA.FeatureManagers
                 ERROR_MSG err = m_deviceManager.GetPatientIdList(out int[] patientIdList);
                 // The lock is tested before the general error check so a locked device raises its
                 // own exception rather than a communication error.
-                if (err == ERROR_MSG.DEVICE_LOCKED_ERROR)
+                if (err == ERROR_MSG.LOCKED)
                 {
                     throw new PortableMEADeviceLockedException("Unlock device before transferring data"); ;
                 }
-                if (err != ERROR_MSG.NO_ERROR)
+                if (err != ERROR_MSG.NO_ERRORS)
                 {
                     throw new PortableMEACommunicationException(nameof(m_deviceManager.GetPatientIdList), err);
                 }
@@ -69,21 +70,21 @@ namespace Peldador.Gen2.PortableMEA.FeatureManagers
                     err = m_deviceManager.GetPatientInfo(patientIdList[i], out PatientData patientDataDTO);
                     // Any failed device call throws and abandons the whole transfer, so patients
                     // already read are not returned.
-                    if (err != ERROR_MSG.NO_ERROR)
+                    if (err != ERROR_MSG.NO_ERRORS)
                     {
                         throw new PortableMEACommunicationException(nameof(m_deviceManager.GetPatientInfo), err);
                     }
 
                     // get all exam metadatas
                     err = m_deviceManager.GetExamMetadataForPatient(patientIdList[i], out ExamMetadataList examMetaData);
-                    if (err != ERROR_MSG.NO_ERROR)
+                    if (err != ERROR_MSG.NO_ERRORS)
                     {
                         throw new PortableMEACommunicationException(nameof(m_deviceManager.GetExamMetadataForPatient), err);
                     }
 
                     // get CRC for patient and its exams
                     err = m_deviceManager.GetCRCForPatient(patientIdList[i], out uint crc);
-                    if (err != ERROR_MSG.NO_ERROR)
+                    if (err != ERROR_MSG.NO_ERRORS)
                     {
                         throw new PortableMEACommunicationException(nameof(m_deviceManager.GetCRCForPatient), err);
                     }
@@ -96,15 +97,15 @@ namespace Peldador.Gen2.PortableMEA.FeatureManagers
                     {
                         switch (examData.Type)
                         {
-                            case ExamType.TYMPANOMETRY_TYPE:
+                            case global::WelvoVex.ExamType.TYMP:
                                 {
-                                    ITympanometryExamInfo exam = TransferTympanometryExam(patientIdList[i], examData.Id);
+                                    Tympanometry exam = TransferTympanometryExam(patientIdList[i], examData.Id);
                                     fullPatient.TympanometryExam = exam;
                                     break;
                                 }
-                            case ExamType.REFLEX_TYPE:
+                            case global::WelvoVex.ExamType.REFLEX:
                                 {
-                                    IReflexExamInfo exam = TransferAcousticReflexExam(patientIdList[i], examData.Id);
+                                    Reflex exam = TransferAcousticReflexExam(patientIdList[i], examData.Id);
                                     fullPatient.ReflexExam = exam;
                                     break;
                                 }

@@ -58,7 +58,7 @@ namespace Peldador.Gen2.PortableMEA.FeatureManagers
                 // the PIN instead of treating it as a link failure.
                 ERROR_MSG em = m_deviceManager.DeletePatient(patientId);
 
-                if (em == ERROR_MSG.USB_DEVICE_LOCKED)
+                if (em == ERROR_MSG.LOCKED)
                 {
                     m_log.Error("Device is locked. Cannot delete patient.");
                     throw new PortableMEADeviceLockedException("DeletePatient");
@@ -66,7 +66,7 @@ namespace Peldador.Gen2.PortableMEA.FeatureManagers
 
                 // Any other non-success code, including ones not listed here, becomes a
                 // communication exception carrying the raw code.
-                if (em != ERROR_MSG.USB_NO_ERROR)
+                if (em != ERROR_MSG.NO_ERRORS)
                 {
                     m_log.Error($"Error deleting patient {patientId} from device: {em}");
                     throw new PortableMEACommunicationException("DeletePatient", em);
@@ -85,13 +85,13 @@ namespace Peldador.Gen2.PortableMEA.FeatureManagers
 
                 // Checked before the generic error test; reversing the two checks would turn a
                 // locked device into a communication error.
-                if (em == ERROR_MSG.USB_DEVICE_LOCKED)
+                if (em == ERROR_MSG.LOCKED)
                 {
                     m_log.Error("Device is locked. Cannot delete patient exam.");
                     throw new PortableMEADeviceLockedException("DeletePatientExam");
                 }
 
-                if (em != ERROR_MSG.USB_NO_ERROR)
+                if (em != ERROR_MSG.NO_ERRORS)
                 {
                     m_log.Error($"Error deleting exam {examId} for patient {patientId} from device: {em}");
                     throw new PortableMEACommunicationException("DeletePatientExam", em);
@@ -105,11 +105,11 @@ namespace Peldador.Gen2.PortableMEA.FeatureManagers
         public int GetCurrentSessionId()
         {
             // No locked-device check here: a locked device surfaces as a plain communication
-            // exception with USB_DEVICE_LOCKED as its code.
+            // exception with LOCKED as its code.
             lock (m_transferLock)
             {
                 ERROR_MSG em = m_deviceManager.GetCurrentSessionId(out int sessionId);
-                if (em != ERROR_MSG.USB_NO_ERROR)
+                if (em != ERROR_MSG.NO_ERRORS)
                 {
                     m_log.ErrorFormat("Error getting current session ID from device: {0}", em);
                     throw new PortableMEACommunicationException("GetCurrentSessionId", em);
@@ -125,14 +125,14 @@ namespace Peldador.Gen2.PortableMEA.FeatureManagers
             lock (m_transferLock)
             {
                 ERROR_MSG em = m_deviceManager.GetExamMetadataForPatient(patientId, out ExamMetadataList examList);
-                if (em == ERROR_MSG.USB_DEVICE_LOCKED)
+                if (em == ERROR_MSG.LOCKED)
                 {
                     m_log.Error($"Device is locked. Cannot get exam info for patient {patientId}.");
                     throw new PortableMEADeviceLockedException("GetExamMetadataForPatient");
                 }
 
                 // This failure path throws without logging, unlike the delete methods.
-                if (em != ERROR_MSG.USB_NO_ERROR)
+                if (em != ERROR_MSG.NO_ERRORS)
                 {
                     throw new PortableMEACommunicationException("GetExamMetadataForPatient", em);
                 }
@@ -147,10 +147,10 @@ namespace Peldador.Gen2.PortableMEA.FeatureManagers
                     // fully qualified global:: names keep the two enums apart.
                     switch (meta.Type)
                     {
-                        case global::WelvoVex.ExamType.Tympanometry:
+                        case global::WelvoVex.ExamType.TYMP:
                             examType = ExamType.Tympanometry;
                             break;
-                        case global::WelvoVex.ExamType.Reflex:
+                        case global::WelvoVex.ExamType.REFLEX:
                             examType = ExamType.Reflex;
                             break;
                         // Exam types other than tympanometry and reflex are logged and dropped,
@@ -176,13 +176,13 @@ namespace Peldador.Gen2.PortableMEA.FeatureManagers
             lock (m_transferLock)
             {
                 ERROR_MSG em = m_deviceManager.GetCRCForPatient(patientId, out uint crcValue);
-                if (em == ERROR_MSG.USB_DEVICE_LOCKED)
+                if (em == ERROR_MSG.LOCKED)
                 {
                     m_log.Error($"Device is locked. Cannot get CRC for patient {patientId}.");
                     throw new PortableMEADeviceLockedException("GetCRCForPatient");
                 }
 
-                if (em != ERROR_MSG.USB_NO_ERROR)
+                if (em != ERROR_MSG.NO_ERRORS)
                 {
                     m_log.Error($"Error getting CRC for patient {patientId} from device: {em}");
                     throw new PortableMEACommunicationException("GetCRCForPatient", em);
@@ -199,13 +199,13 @@ namespace Peldador.Gen2.PortableMEA.FeatureManagers
             lock (m_transferLock)
             {
                 ERROR_MSG em = m_deviceManager.GetPatientIdList(out int[] patientIds);
-                if (em == ERROR_MSG.USB_DEVICE_LOCKED)
+                if (em == ERROR_MSG.LOCKED)
                 {
                     m_log.Error($"Device is locked. Cannot get patient ID list.");
                     throw new PortableMEADeviceLockedException("GetPatientIdList");
                 }
 
-                if (em != ERROR_MSG.USB_NO_ERROR)
+                if (em != ERROR_MSG.NO_ERRORS)
                 {
                     m_log.ErrorFormat("Error getting patient ID list from device: {0}", em);
                     throw new PortableMEACommunicationException("GetPatientIdList", em); ;
@@ -223,14 +223,14 @@ namespace Peldador.Gen2.PortableMEA.FeatureManagers
             lock (m_transferLock)
             {
                 ERROR_MSG em = m_deviceManager.GetPatientInfo(patientId, out PatientData patientData);
-                if (em == ERROR_MSG.USB_DEVICE_LOCKED)
+                if (em == ERROR_MSG.LOCKED)
                 {
                     m_log.Error($"Device is locked. Cannot get info for patient {patientId}.");
                     throw new PortableMEADeviceLockedException("GetPatientInfo");
                 }
 
                 // No log entry on this path, unlike the CRC read that follows.
-                if (em != ERROR_MSG.USB_NO_ERROR)
+                if (em != ERROR_MSG.NO_ERRORS)
                 {
                     throw new PortableMEACommunicationException("GetPatientInfo", em);
                 }
@@ -253,13 +253,13 @@ namespace Peldador.Gen2.PortableMEA.FeatureManagers
             lock (m_transferLock)
             {
                 ERROR_MSG em = m_deviceManager.MarkExamAsTransferred(patientId, examId);
-                if (em == ERROR_MSG.USB_DEVICE_LOCKED)
+                if (em == ERROR_MSG.LOCKED)
                 {
                     m_log.Error($"Device is locked. Cannot mark as transferred exam {examId} of patient {patientId}");
                     throw new PortableMEADeviceLockedException("MarkExamAsTransferred");
                 }
 
-                if (em != ERROR_MSG.USB_NO_ERROR)
+                if (em != ERROR_MSG.NO_ERRORS)
                 {
                     m_log.ErrorFormat("Error marking exam {0} for patient {1} as transferred on device: {2}", examId, patientId, em);
                     throw new PortableMEACommunicationException("MarkExamAsTransferred", em);

@@ -73,14 +73,14 @@ namespace Peldador.Gen2.PortableMEA.FeatureManagers
         private bool GetLockStatus()
         {
             // The device's locked state is probed indirectly: a patient list read that answers
-            // USB_DEVICE_LOCKED means locked, success means unlocked. The list itself is ignored.
+            // LOCKED means locked, success means unlocked. The list itself is ignored.
             ERROR_MSG em = m_deviceManager.GetPatientIdList(out int[] patients);
-            if (em == ERROR_MSG.USB_DEVICE_LOCKED)
+            if (em == ERROR_MSG.LOCKED)
             {
                 return true;
             }
 
-            if (em != ERROR_MSG.USB_NO_ERROR)
+            if (em != ERROR_MSG.NO_ERRORS)
             {
                 throw new PortableMEACommunicationException("GetPatientIdList", em);
             }
@@ -94,11 +94,11 @@ namespace Peldador.Gen2.PortableMEA.FeatureManagers
             ERROR_MSG em = m_deviceManager.USB_UnlockDevice(pin);
             // A wrong PIN gets its own exception and is not logged, unlike other failures; the
             // cached state stays as it was.
-            if (em == ERROR_MSG.USB_ERROR_HID_UNLOCK_INVALID_PIN)
+            if (em == ERROR_MSG.LOCKED)
             {
                 throw new PortableMEADeviceUnlockFailedException("Invalid PIN provided.");
             }
-            else if (em != ERROR_MSG.USB_NO_ERROR)
+            else if (em != ERROR_MSG.NO_ERRORS)
             {
                 m_log.Error($"Error unlocking device with provided PIN: {em}");
                 throw new PortableMEACommunicationException("USB_UnlockDevice", em);

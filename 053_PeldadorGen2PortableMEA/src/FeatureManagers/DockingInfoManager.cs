@@ -52,7 +52,7 @@ namespace Peldador.Gen2.PortableMEA.FeatureManagers
         {
             string version = string.Empty;
             ERROR_MSG em = m_deviceManager.USB_GetTimpaniDockingFirmwareRevisionAndDate(ref version);
-            if (em != ERROR_MSG.USB_NO_ERROR)
+            if (em != ERROR_MSG.NO_ERRORS)
             {
                 throw new PortableMEACommunicationException("USB_GetTimpaniDockingFirmwareRevisionAndDate", em);
             }
@@ -64,7 +64,7 @@ namespace Peldador.Gen2.PortableMEA.FeatureManagers
         {
             string version = string.Empty;
             ERROR_MSG error = m_deviceManager.USB_GetTimpaniDockingBootloaderRevsion(out version);
-            if (error != ERROR_MSG.USB_NO_ERROR)
+            if (error != ERROR_MSG.NO_ERRORS)
             {
                 throw new PortableMEACommunicationException("USB_GetTimpaniDockingBootloaderRevsion", error);
             }
@@ -79,7 +79,7 @@ namespace Peldador.Gen2.PortableMEA.FeatureManagers
             // model is discarded.
             BOARDMODEL boardModel = unchecked((BOARDMODEL)(-1));
             ERROR_MSG error = m_deviceManager.USB_GetTimpaniDockingHardwareRevision(ref boardModel, ref revision);
-            if (error != ERROR_MSG.USB_NO_ERROR)
+            if (error != ERROR_MSG.NO_ERRORS)
             {
                 throw new PortableMEACommunicationException("USB_GetTimpaniDockingHardwareRevision", error);
             }

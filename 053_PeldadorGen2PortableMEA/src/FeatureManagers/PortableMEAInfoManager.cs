@@ -128,7 +128,7 @@ namespace Peldador.Gen2.PortableMEA.FeatureManagers
             ERROR_MSG em = m_deviceManager.USB_GetCalibrationdate(ref cDate);
             // A null date is treated as a communication failure even when the call itself reports
             // success.
-            if (em != ERROR_MSG.USB_NO_ERROR || cDate == null)
+            if (em != ERROR_MSG.NO_ERRORS || cDate == null)
             {
                 throw new PortableMEACommunicationException("USB_GetCalibrationdate", em);
             }
@@ -157,7 +157,7 @@ namespace Peldador.Gen2.PortableMEA.FeatureManagers
             byte validity = 0;
             // The first argument is passed as false. The single byte returned is widened to int.
             ERROR_MSG em = m_deviceManager.USB_CalibrationExpiryDate(false, ref validity);
-            if (em != ERROR_MSG.USB_NO_ERROR)
+            if (em != ERROR_MSG.NO_ERRORS)
             {
                 throw new PortableMEACommunicationException(nameof(m_deviceManager.USB_CalibrationExpiryDate), em);
             }
@@ -168,7 +168,7 @@ namespace Peldador.Gen2.PortableMEA.FeatureManagers
         {
             string serialNumber = string.Empty;
             ERROR_MSG em = m_deviceManager.USB_GetSerialNumber(ref serialNumber);
-            if (em != ERROR_MSG.USB_NO_ERROR)
+            if (em != ERROR_MSG.NO_ERRORS)
             {
                 throw new PortableMEACommunicationException(nameof(m_deviceManager.USB_GetSerialNumber), em);
             }
@@ -180,7 +180,7 @@ namespace Peldador.Gen2.PortableMEA.FeatureManagers
         {
             string version = string.Empty;
             ERROR_MSG em = m_deviceManager.USB_GetFirmwareRevision(ref version);
-            if (em != ERROR_MSG.USB_NO_ERROR)
+            if (em != ERROR_MSG.NO_ERRORS)
             {
                 throw new PortableMEACommunicationException("USB_GetFirmwareRevision", em);
             }
@@ -192,7 +192,7 @@ namespace Peldador.Gen2.PortableMEA.FeatureManagers
         {
             string version = string.Empty;
             ERROR_MSG error = m_deviceManager.USB_GetDfuRevision(out version);
-            if (error != ERROR_MSG.USB_NO_ERROR)
+            if (error != ERROR_MSG.NO_ERRORS)
             {
                 throw new PortableMEACommunicationException("USB_GetDfuRevision", error);
             }
@@ -207,7 +207,7 @@ namespace Peldador.Gen2.PortableMEA.FeatureManagers
             byte revision = 0, uP_revision = 0;
             BOARDMODEL boardModel = unchecked((BOARDMODEL)(-1));
             ERROR_MSG error = m_deviceManager.USB_GetHardwareRevision(ref boardModel, ref revision, ref uP_revision);
-            if (error != ERROR_MSG.USB_NO_ERROR)
+            if (error != ERROR_MSG.NO_ERRORS)
             {
                 throw new PortableMEACommunicationException("USB_GetHardwareRevision", error);
             }

@@ -72,18 +72,18 @@ namespace Peldador.Gen2.PortableMEA.FeatureManagers
         /// Gets the tympanometry settings from the device.
         /// </summary>
         /// <returns><c>true</c> if the settings were loaded successfully; otherwise <c>false</c>.</returns>
-        /// <exception cref="PortableMEACommunicationException">For DLL errors other than USB_ERR_MODULE_NOT_SUPPORTED.</exception>
+        /// <exception cref="PortableMEACommunicationException">For DLL errors other than USB_COM_UNSUPPORTED_COMMAND.</exception>
         internal bool Initialize()
         {
             // Firmware without this command yields false, not an exception, so callers can carry
             // on without the settings.
             ERROR_MSG em = m_deviceManager.GetTympanometryNormalityRange(out WelvoVex.TympanometryNormalityRange normRange);
-            if (em == ERROR_MSG.USB_ERR_MODULE_NOT_SUPPORTED)
+            if (em == ERROR_MSG.USB_COM_UNSUPPORTED_COMMAND)
             {
                 m_log.Warn($"{nameof(m_deviceManager.GetTympanometryNormalityRange)} command is not supported by the device firmware.");
                 return false;
             }
-            else if (em != ERROR_MSG.USB_NO_ERROR)
+            else if (em != ERROR_MSG.NO_ERRORS)
             {
                 throw new PortableMEACommunicationException(nameof(m_deviceManager.GetTympanometryNormalityRange), em);
             }
@@ -95,12 +95,12 @@ namespace Peldador.Gen2.PortableMEA.FeatureManagers
             // Runs only after the range read succeeds; if this command is unsupported,
             // m_showPickInTympanometry keeps its previous value.
             em = m_deviceManager.GetTympanometryShowPassFailSetting(out bool showPickInTympanometry);
-            if (em == ERROR_MSG.USB_ERR_MODULE_NOT_SUPPORTED)
+            if (em == ERROR_MSG.USB_COM_UNSUPPORTED_COMMAND)
             {
                 m_log.Warn($"{nameof(m_deviceManager.GetTympanometryShowPassFailSetting)} command is not supported by the device firmware.");
                 return false;
             }
-            else if (em != ERROR_MSG.USB_NO_ERROR)
+            else if (em != ERROR_MSG.NO_ERRORS)
             {
                 throw new PortableMEACommunicationException(nameof(m_deviceManager.GetTympanometryShowPassFailSetting), em);
             }

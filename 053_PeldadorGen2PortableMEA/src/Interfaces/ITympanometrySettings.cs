@@ -1,3 +1,5 @@
+using WelvoVex;
+
 namespace Peldador.Gen2.PortableMEA.Interfaces
 {
     /// <summary>
