@@ -7,6 +7,7 @@ using System.Text;
 using System.Xml;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
+using Formatting = Newtonsoft.Json.Formatting;
 using Seldavex.MvvmTools.Helpers.Implementations;
 
 namespace Common.SuiteTools

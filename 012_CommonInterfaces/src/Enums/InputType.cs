@@ -21,6 +21,10 @@ namespace Common.Interfaces.Enums
         Coupler,
 
         ToneGenerator1,
-        ToneGenerator2
+        ToneGenerator2,
+
+        /// <summary>Port 3 of the RF1/RF2 inputs and the receiver pre-amplifier of a REM mixer.</summary>
+        RF1_2_PORT3,
+        TO_RX_PRE_AMP
     }
 }

@@ -53,6 +53,13 @@ namespace Common.Interfaces.Enums
         USB2Right = USB2 | Right,
 
         /// <summary>
+        /// Nodes of a REM mixer: amplifier input, monitor 3 and the tap feeding monitor 3.
+        /// </summary>
+        AMP_IN = 1 << 10,
+        MON3 = 1 << 11,
+        S_TO_MON3_TAP = 1 << 12,
+
+        /// <summary>
         /// Side bits sit high, at bits 29 and 30, so they never collide with transducer bits.
         /// </summary>
         Left = 1 << 29,

@@ -13,5 +13,8 @@ namespace Common.Interfaces.Hardware
 
         /// <summary>Options of the device by name</summary>
         IDictionary<string, string> Options { get; }
+
+        /// <summary>The device object</summary>
+        IHardwareDevice Device { get; }
     }
 }

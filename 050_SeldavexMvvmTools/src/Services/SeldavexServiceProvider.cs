@@ -10,11 +10,28 @@ namespace Seldavex.MvvmTools.Services
     {
         static readonly Dictionary<Type, object> s_services = new Dictionary<Type, object>();
 
-        /// <summary>Registers <paramref name="service"/> as the service of type <typeparamref name="T"/>, replacing an earlier one</summary>
-        public static void Register<T>(T service)
+        /// <summary>Registers <paramref name="service"/> as the service of type <typeparamref name="T"/>, replacing an earlier one; returns it</summary>
+        public static T Register<T>(object service)
         {
             lock (s_services)
-                s_services[typeof(T)] = service;
+                s_services[typeof(T)] = (T)service;
+            return (T)service;
+        }
+
+        /// <summary>Removes the service of type <typeparamref name="T"/></summary>
+        public static void UnRegister<T>()
+        {
+            lock (s_services)
+                s_services.Remove(typeof(T));
+        }
+
+        /// <summary>Removes <paramref name="service"/> under every type it is registered as</summary>
+        public static void UnRegister(object service)
+        {
+            lock (s_services)
+                foreach (var type in new List<Type>(s_services.Keys))
+                    if (ReferenceEquals(s_services[type], service))
+                        s_services.Remove(type);
         }
 
         /// <summary>The registered service of type <typeparamref name="T"/>, or its default when none is</summary>

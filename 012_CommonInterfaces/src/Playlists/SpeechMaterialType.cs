@@ -1,0 +1,8 @@
+namespace Common.Interfaces.Playlists
+{
+    public enum SpeechMaterialType
+    {
+        WordList,
+        QuickSIN,
+    }
+}

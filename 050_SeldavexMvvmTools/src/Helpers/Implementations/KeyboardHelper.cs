@@ -1,0 +1,20 @@
+using System.Windows.Input;
+
+namespace Seldavex.MvvmTools.Helpers.Implementations
+{
+    /// <summary>
+    /// Reads the current keyboard state.
+    /// </summary>
+    public static class KeyboardHelper
+    {
+        public static bool IsCtrlShiftDown
+        {
+            get { return (Keyboard.Modifiers & (ModifierKeys.Control | ModifierKeys.Shift)) == (ModifierKeys.Control | ModifierKeys.Shift); }
+        }
+
+        public static bool IsKeyDown(Key key)
+        {
+            return Keyboard.IsKeyDown(key);
+        }
+    }
+}
