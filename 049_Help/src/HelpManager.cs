@@ -67,18 +67,16 @@ namespace Help
             }
 
             string cultureHelpFile = null;
+            string helpFolder = Path.GetDirectoryName(m_path);
 
-            // m_path is the help file path itself, so the page is looked up beneath it as if it
-            // were a folder.
-            if (File.Exists(cultureHelpFile = Path.Combine(m_path, System.Globalization.CultureInfo.CurrentCulture.Name, name + ".html")))
+            // Pages are looked up in the help file's folder, the culture folder first.
+            if (File.Exists(cultureHelpFile = Path.Combine(helpFolder, System.Globalization.CultureInfo.CurrentCulture.Name, name + ".html")))
                 return cultureHelpFile;
 
-            if (File.Exists(cultureHelpFile = Path.Combine(m_path, name + ".html")))
+            if (File.Exists(cultureHelpFile = Path.Combine(helpFolder, name + ".html")))
                 return cultureHelpFile;
 
-            // When neither file exists this returns the last candidate path, not null, so callers
-            // get a non-null result for any non-empty name.
-            return cultureHelpFile;
+            return null;
         }
 
         public static bool IsInitialized

@@ -307,6 +307,9 @@ namespace Help.ViewModels
         {
             KeyIndex = new ObservableCollection<HelpTreeViewItem>();
 
+            if (IndexBuilder.IndexCollection.Count == 0)
+                IndexBuilder.DeserializeHelpIndex();
+
             foreach (var item in IndexBuilder.IndexCollection)
             {
                 KeyIndex.Add(item);
