@@ -103,18 +103,18 @@ namespace Common.Playlists.Helpers
 				{
 					case "nbn":
 					case "narrownoise":
-						return SignalType.NarrowBandNoise;
+						return SignalType.NarrowBand;
 					case "wbn":
 					case "whitenoise":
 						return SignalType.WhiteNoise;
 					case "swn":
 					case "speechnoise":
-						return SignalType.SpeechWeightedNoise;
+						return SignalType.SpeechNoise;
 					case "oppositechannel":
-						return SignalType.OppositeChannel;
+						return SignalType.Wave;
 				}
 			}
-			return SignalType.Off;
+			return SignalType.None;
 		}
 
 		internal static MaskingFlags ToMaskingFlags(this string text)

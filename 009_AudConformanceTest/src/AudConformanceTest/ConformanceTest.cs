@@ -114,7 +114,7 @@ namespace AudConformanceTest
             {
                 // Only HTL25dB is passed through as its own standard; every other hearing standard
                 // type falls back to the control's default.
-                CExtSDK.CAudTransducer.CStandard standard = m_audTest.AudStandard.StandardType == AudStandardType.HTL25dB
+                CExtSDK.CAudTransducer.CStandard standard = (AudStandardType)m_audTest.AudStandard == AudStandardType.HTL25dB
                     ? CExtSDK.CAudTransducer.CStandard.HTL25dB
                     : CExtSDK.CAudTransducer.CStandard.Default;
                 m_extAudiometryCtrl.SetStandard(standard);

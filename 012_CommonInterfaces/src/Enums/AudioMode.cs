@@ -23,6 +23,16 @@ namespace Common.Interfaces.Enums
         /// <summary>
         /// Absolute mode. Linear (dB re 0.5V eMMX) OR Voltage (mV)
         /// </summary>
-        Absolute = 3
+        Absolute = 3,
+
+        /// <summary>
+        /// Tinnitus matching: the signals come from the tinnitus control
+        /// </summary>
+        Tinnitus = 4,
+
+        /// <summary>
+        /// Calibration level: the level that gives the 70 dB system level output
+        /// </summary>
+        Calibration = 5
     }
 }

@@ -33,6 +33,24 @@ namespace Common.Interfaces.Enums
         }
 
         /// <summary>Joins the ears of both sides: Left with Right gives Both, None with Left gives Left</summary>
+        /// <summary>True for Both</summary>
+        public static bool IsDualSide(this Earside earside)
+        {
+            return earside == Earside.Both;
+        }
+
+        /// <summary>True for the sides that take both ears (Both, BothReversed)</summary>
+        public static bool IsLikeDualSide(this Earside earside)
+        {
+            return Ears(earside) == 3;
+        }
+
+        /// <summary>Index of the ear: 1 for Right, else 0</summary>
+        public static int Index(this Earside earside)
+        {
+            return earside == Earside.Right ? 1 : 0;
+        }
+
         public static Earside Intersect(this Earside earside, Earside side)
         {
             switch (Ears(earside) | Ears(side))

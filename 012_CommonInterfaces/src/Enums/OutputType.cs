@@ -60,6 +60,11 @@ namespace Common.Interfaces.Enums
         S_TO_MON3_TAP = 1 << 12,
 
         /// <summary>
+        /// The main output of a sound device.
+        /// </summary>
+        Main = 1 << 13,
+
+        /// <summary>
         /// Side bits sit high, at bits 29 and 30, so they never collide with transducer bits.
         /// </summary>
         Left = 1 << 29,

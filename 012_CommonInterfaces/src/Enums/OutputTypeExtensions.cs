@@ -36,6 +36,12 @@ namespace Common.Interfaces.Enums
         }
 
         /// <summary>The kind of transducer that the output drives</summary>
+        /// <summary>True for the outputs of an AC, BC or FF transducer</summary>
+        public static bool IsTransducer(this OutputType type)
+        {
+            return type.TransducerType() != Enums.TransducerType.Undefined;
+        }
+
         public static TransducerType TransducerType(this OutputType type)
         {
             if ((type & (OutputType.AC1 | OutputType.AC2)) != 0)

@@ -18,6 +18,8 @@ namespace Common.Interfaces.Hardware
     /// <summary>Finds and holds the sound level meters.</summary>
     public interface ISplMeterManager
     {
+        /// <summary>The meter chosen in the settings; null when none is.</summary>
+        ISplMeter SplMeter { get; }
     }
 
     /// <summary>What a monitor can do.</summary>

@@ -16,5 +16,8 @@ namespace Common.Interfaces.Hardware
 
         /// <summary>The device object</summary>
         IHardwareDevice Device { get; }
+
+        /// <summary>Name of the device</summary>
+        string Name { get; }
     }
 }

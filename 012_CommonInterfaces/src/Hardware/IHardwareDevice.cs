@@ -3,55 +3,57 @@ using Common.Interfaces.Enums;
 
 namespace Common.Interfaces.Hardware
 {
-    /// <summary>The device object of an <see cref="IHardware"/>; further abilities come through GetInterface.</summary>
+    /// <summary>A connected device: its state, outputs and the further interfaces it offers.</summary>
     public interface IHardwareDevice
     {
-        /// <summary>The hardware this device belongs to</summary>
-        IHardware Hardware { get; }
+        bool IsOpen { get; }
 
-        /// <summary>True for a simulated device without hardware</summary>
+        /// <summary>True when the device is simulated in software</summary>
         bool IsSimulated { get; }
 
-        /// <summary>Opens the device; a quick open skips the full initialisation</summary>
-        bool Open(bool quickOpen);
+        /// <summary>Outputs the device offers</summary>
+        IList<OutputType> Outputs { get; }
 
-        /// <summary>Returns the device, or a part of it, as <typeparamref name="T"/>; null if it has no such ability</summary>
+        HardwareCaps Capabilities { get; }
+
+        /// <summary>Returns the interface T of the device, or null when it has none</summary>
         T GetInterface<T>() where T : class;
 
         /// <summary>Reports an error of the device to its listeners</summary>
         void InvokeDeviceError(uint code, string message);
     }
 
-    /// <summary>A device whose inputs are routed to its outputs at set levels; changes take effect on Apply.</summary>
+    /// <summary>A device whose inputs are routed to its outputs with a level per output.</summary>
     public interface IRoutedHardwareDevice : IHardwareDevice
     {
-        IList<OutputType> Outputs { get; }
+        IHardware Hardware { get; }
 
         /// <summary>Time [ms] until a level change is heard</summary>
         double LevelLatency { get; }
 
-        void SetRoutingValue(OutputType outputType, InputType inputType, double value);
-        void ClearRoutingValues(OutputType outputType);
-        void SetLevel(OutputType outputType, double level);
-
-        /// <summary>Null <paramref name="outputTypes"/> means all outputs</summary>
+        /// <summary>Mutes or unmutes the outputs (all of them when null); true when anything changed</summary>
         bool MuteOutputs(IList<OutputType> outputTypes, bool mute, bool wait);
 
-        /// <summary>Highest level of an output for a signal; a null frequency asks for any frequency</summary>
+        /// <summary>Highest level of the output for the signal; frequency null for any</summary>
         double GetMaxLevel(OutputType outputType, SignalType signalType, int? frequency);
 
+        /// <summary>Gain range of the input; false when the input has no adjustable gain</summary>
+        bool GetInputGainRange(InputType inputType, ref double min, ref double max);
+
+        void SetLevel(OutputType outputType, double level);
+
+        /// <summary>Routes the input to the output with the damping value (dB)</summary>
+        void SetRoutingValue(OutputType outputType, InputType inputType, double value);
+
+        /// <summary>Removes every input from the output</summary>
+        void ClearRoutingValues(OutputType outputType);
+
+        /// <summary>Writes the pending levels and routing to the device</summary>
         void Apply();
     }
 
-    /// <summary>A REM/HIT device with switchable probe gains.</summary>
-    public interface IRemHitHardwareDevice
-    {
-        /// <summary>The probe gains [dB] in rising order; null if the gain is fixed</summary>
-        IList<double> ProbeGains { get; }
-    }
-
-    /// <summary>Level offsets of the inputs of a REM/HIT device.</summary>
-    public interface IRemHitHardwareOffsets
+    /// <summary>Watches which outputs of a device are powered.</summary>
+    public interface IHardwarePowerMonitor
     {
     }
 }

@@ -9,7 +9,8 @@ public enum AudStandardType
 {
 	Undefined,
 	ANSI,
-	IEC
+	IEC,
+	HTL25dB
 }
 
 /// <summary>
@@ -23,7 +24,9 @@ public enum AudiometerMode
 	DirectCalibration,
 	Playback,
 	ExternalStreaming,	// external streaming source
-	SharedStreaming     // common streaming source proxy channel
+	SharedStreaming,    // common streaming source proxy channel
+	Monitor,            // listening only: no signal is put out
+	Talk                // talk over: outputs beside the transducers are offered too
 }
 
 /// <summary>

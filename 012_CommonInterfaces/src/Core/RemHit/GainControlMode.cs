@@ -31,6 +31,10 @@ namespace Common.Interfaces.Core.RemHit
         /// clashing.
         /// </summary>
         AllowAutoIncreaseHighGain = 0x1000,
+        /// <summary>
+        /// Lets the automatic decrease also step down to a lower positive gain.
+        /// </summary>
+        AllowAutoDecreaseHighGain = 0x2000,
     }
 
     /// <summary>

@@ -1,0 +1,19 @@
+// Stand-in for the C functions of the PixAudio engine that the decompiled C++/CLI code calls as
+// members of <Module>.
+public static unsafe class Module1
+{
+    /// <summary>Clears the history of an IIR filter.</summary>
+    public static void pix_IIR_Release(CIIRFilter* filter)
+    {
+    }
+
+    /// <summary>Average input level of a channel as a fraction of full scale; 0 without input.</summary>
+    public static double pix_GainControl_AverageDataLevel(CGainControlFilter* filter, int channel)
+    {
+        return filter != null ? filter->AverageLevel[channel] : 0.0;
+    }
+
+    public static void pix_Audio_AddFilter(CPixAudio* audio, CPixAudioFilter* filter, bool first)
+    {
+    }
+}

@@ -1,0 +1,175 @@
+// Stand-in for the PixAudio engine: its context, the sound devices of the system and the audio
+// output of one device. The system has no sound device here, so nothing is enumerated, no
+// device is selected and nothing is played.
+using System;
+
+/// <summary>Process-wide state of the engine.</summary>
+public unsafe struct CPixContext
+{
+    private int m_reserved;
+}
+
+/// <summary>Name, ids and GUID of a sound endpoint.</summary>
+public unsafe struct __CPixDeviceData
+{
+    public struct GUID
+    {
+        public uint Id1;
+        public ushort Id2;
+        public ushort Id3;
+        public fixed byte Id4[8];
+    }
+
+    public fixed char Name[128];
+    public fixed char MMDeviceId[128];
+    public fixed char HardwareId[128];
+    public GUID Guid;
+}
+
+public unsafe struct CPixAudioDevice
+{
+    public __CPixDeviceData Device;
+    public bool IsConnected;
+}
+
+/// <summary>The endpoints of one direction (capture or render) and the selected one.</summary>
+public unsafe struct CPixAudioDevices
+{
+    public CPixAudioDevice Device;
+    public int Count;
+    public bool IsCapture;
+
+    public static CPixAudioDevices* Create(CPixContext* context, bool isCapture)
+    {
+        CPixAudioDevices* devices = (CPixAudioDevices*)NativeHeap.New(sizeof(CPixAudioDevices));
+        devices->IsCapture = isCapture;
+        devices->Count = 0;
+        return devices;
+    }
+
+    public CPixAudioDevice* GetDevice(int index)
+    {
+        throw new ArgumentOutOfRangeException(nameof(index));
+    }
+
+    /// <summary>Selects the endpoint of the hardware id into Device; false when there is none.</summary>
+    public bool Select(string hardwareId)
+    {
+        Device.IsConnected = false;
+        return false;
+    }
+}
+
+/// <summary>Audio output of one device, fed by one producer.</summary>
+public unsafe struct CPixAudio
+{
+    public enum CPixAudioAPI
+    {
+        WASAPI_Shared,
+        WASAPI_Exclusive,
+        RemHitStreamApi,
+    }
+
+    private static CPixContext* s_context;
+
+    public CPixAudioDevice* AudioDevice;
+    public CPixAudioAPI Api;
+    public CPixAudioProducer* Producer;
+    public bool IsRunning;
+
+    public static CPixContext* getContext()
+    {
+        if (s_context == null)
+            s_context = (CPixContext*)NativeHeap.New(sizeof(CPixContext));
+        return s_context;
+    }
+
+    public static CPixAudio* Create(CPixContext* context, CPixAudioDevice* device, CPixAudioAPI api, IntPtr hwnd)
+    {
+        CPixAudio* audio = (CPixAudio*)NativeHeap.New(sizeof(CPixAudio));
+        audio->AudioDevice = device;
+        audio->Api = api;
+        return audio;
+    }
+
+    public void SetProducer(CPixAudioProducer* producer)
+    {
+        Producer = producer;
+    }
+
+    /// <summary>Playing needs a connected device.</summary>
+    public void Start()
+    {
+        IsRunning = AudioDevice != null && AudioDevice->IsConnected;
+    }
+
+    public void Stop()
+    {
+        IsRunning = false;
+    }
+
+    public double GetLatency()
+    {
+        return 0.0;
+    }
+}
+
+/// <summary>Format of a stream of samples.</summary>
+public unsafe struct CPixAudioFormat
+{
+    public int SamplesPerSecond;
+    public int Channels;
+    public int BitsPerSample;
+    public bool IsFloat;
+
+    public static CPixAudioFormat* Create(int samplesPerSecond, int channels, int bitsPerSample, bool isFloat)
+    {
+        CPixAudioFormat* format = (CPixAudioFormat*)NativeHeap.New(sizeof(CPixAudioFormat));
+        format->SamplesPerSecond = samplesPerSecond;
+        format->Channels = channels;
+        format->BitsPerSample = bitsPerSample;
+        format->IsFloat = isFloat;
+        return format;
+    }
+}
+
+/// <summary>Volume control of the device.</summary>
+public unsafe struct CPixAudioMixer
+{
+    public CPixAudio* Audio;
+    public bool IsMonitorEnabled;
+    public bool IsActive;
+    public CPixMixerLine OutputLine;
+
+    public static CPixAudioMixer* Create(CPixAudio* audio, bool monitor)
+    {
+        CPixAudioMixer* mixer = (CPixAudioMixer*)NativeHeap.New(sizeof(CPixAudioMixer));
+        mixer->Audio = audio;
+        mixer->IsMonitorEnabled = monitor;
+        return mixer;
+    }
+
+    public CPixMixerLine* GetOutputLine()
+    {
+        fixed (CPixMixerLine* line = &OutputLine)
+            return line;
+    }
+
+    public void Activate(bool setMaxVolume)
+    {
+        IsActive = true;
+    }
+}
+
+/// <summary>Per-channel volume (dB) and mute of a mixer line.</summary>
+public unsafe struct CPixMixerLine
+{
+    public fixed double Volume[2];
+    public fixed bool Muted[2];
+
+    public void SetVolume(int channel, double decibels, bool mute)
+    {
+        Volume[channel] = decibels;
+        Muted[channel] = mute;
+    }
+}
