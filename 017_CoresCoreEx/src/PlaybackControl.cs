@@ -5,8 +5,8 @@ using Common.Interfaces.Core.Aud;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;
-using Cores.CoreEx.Players;
-using CPixAudio;
+using Tools.Players;
+using static CPixAudio;
 
 namespace Cores.CoreEx
 {
@@ -49,11 +49,11 @@ namespace Cores.CoreEx
     protected int m_frequency = 1000;
     protected double m_level = 0.0;
     protected CPixAudioAPI m_audioApi;
-    protected SignalType m_signalType = SignalType.Noise;
+    protected SignalType m_signalType = SignalType.WhiteNoise;
     protected OutputType m_outputType = OutputType.Main;
     protected OutputType m_oldOutputType = OutputType.Main;
     protected IList<OutputType> m_outputTypes = null;
-    protected Earside m_enabledOutput = Earside.Stereo;
+    protected Earside m_enabledOutput = Earside.Both;
     protected double m_maxLevel;
     protected IHardware m_hardware = null;
     protected IRoutedHardwareDevice m_device = null;
@@ -303,7 +303,22 @@ namespace Cores.CoreEx
 
     public virtual bool IsActive => m_isActive;
 
-    public virtual bool IsPlaying => m_isPlaying;
+    public virtual bool IsPlaying
+    {
+      get => m_isPlaying;
+
+      set
+      {
+        if (m_isPlaying != value)
+        {
+          m_isPlaying = value;
+
+          m_changeFlags |= (int)(ChangeFlags.Signal | ChangeFlags.OutputGain);
+
+          Update();
+        }
+      }
+    }
 
     public virtual int Frequency
     {
@@ -389,7 +404,7 @@ namespace Cores.CoreEx
     public virtual double GetInputGain(int channel)
     {
       // itt csak az adott csatornát kérdezem le
-      if (channel < 0 || channel >= (int)Earside.Stereo)
+      if (channel < 0 || channel >= (int)Earside.Both)
       {
         channel = ((int)Earside.Left); // default to left
       }
@@ -472,13 +487,13 @@ namespace Cores.CoreEx
       if (m_inputGainFilter != null)
       {
         // this manipulates the input gain of any (internal) channel
-        if (channel >= 0 && channel < (int)Earside.Stereo)
+        if (channel >= 0 && channel < (int)Earside.Both)
         {
           m_inputGainFilter->Base.SetDecibels(m_inputGains[channel], channel);
         }
         else
         {
-          for (var ch = (int)Earside.Left; ch < (int)Earside.Stereo; ++ch)
+          for (var ch = (int)Earside.Left; ch < (int)Earside.Both; ++ch)
           {
             m_inputGainFilter->Base.SetDecibels(m_inputGains[ch], ch);
           }
@@ -492,7 +507,7 @@ namespace Cores.CoreEx
 
     protected void OnPlayerPropertyChanged(object sender, PropertyChangedEventArgs e)
     {
-      if (e.PropertyName == nameof(IMediaPlayer.Producer))
+      if (e.PropertyName == "Producer")
       {
         UpdateProducer();
       }

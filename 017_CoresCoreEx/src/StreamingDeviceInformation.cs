@@ -1,5 +1,5 @@
 using Common.Interfaces.Core.Common;
-using CPixAudio;
+using static CPixAudio;
 using System;
 
 

@@ -40,5 +40,23 @@ namespace Seldavex.MvvmTools.Services
             lock (s_services)
                 return s_services.TryGetValue(typeof(T), out object service) ? (T)service : default;
         }
+
+        /// <summary>
+        /// The service registered as <paramref name="type"/>, else (with <paramref name="includeAssignable"/>)
+        /// the first one registered under another type that is a <paramref name="type"/>; else null
+        /// </summary>
+        public static object ResolveOrDefault(Type type, bool includeAssignable = false)
+        {
+            lock (s_services)
+            {
+                if (s_services.TryGetValue(type, out object service))
+                    return service;
+                if (includeAssignable)
+                    foreach (var registered in s_services.Values)
+                        if (type.IsInstanceOfType(registered))
+                            return registered;
+                return null;
+            }
+        }
     }
 }

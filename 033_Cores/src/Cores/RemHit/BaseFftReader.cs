@@ -83,6 +83,11 @@ namespace Cores.RemHit
             {
                 return m_gain[1];
             }
+            set
+            {
+                SetGain(1, value);
+                m_gainSwitchingTime = System.DateTime.Now;
+            }
         }
 
 		public virtual double ReferenceGain {
@@ -151,7 +156,7 @@ namespace Cores.RemHit
 
 				if(averageLevel < 0.3)
 				{ //increase gain if level is too low
-					if(((int)m_fft.ProbeGainControlMode  & (int)Common.Interfaces.Enums.GainControlModes.ALLOW_AUTOMATIC_GAIN_INCREASE) == 0) {
+					if(((int)m_fft.ProbeGainControlMode  & (int)Common.Interfaces.Core.RemHit.GainControlMode.AutoIncrease) == 0) {
 						return;
 					} // if
 
@@ -173,7 +178,7 @@ namespace Cores.RemHit
 						return;
 					} // if
 
-					if(((int)m_fft.ProbeGainControlMode  & (int)Common.Interfaces.Enums.GainControlModes.ALLOW_AUTOMATIC_GAIN_DECREASE) == 0)
+					if(((int)m_fft.ProbeGainControlMode  & (int)Common.Interfaces.Core.RemHit.GainControlMode.AutoDecrease) == 0)
 					{
 						return;
 					} // if
@@ -193,7 +198,7 @@ namespace Cores.RemHit
 						// A step down to a positive gain also needs
 						// ALLOW_GAIN_DECREASE_IN_NORMAL_OPERATION_MODE.
 						if(m_remHitDevice.ProbeGains[index - 1] > 0
-							&& ((int)m_fft.ProbeGainControlMode  & (int)Common.Interfaces.Enums.GainControlModes.ALLOW_GAIN_DECREASE_IN_NORMAL_OPERATION_MODE) == 0)
+							&& ((int)m_fft.ProbeGainControlMode  & (int)Common.Interfaces.Core.RemHit.GainControlMode.AllowAutoDecreaseHighGain) == 0)
 						{
 							GC.KeepAlive(this);
 							return;

@@ -7,7 +7,6 @@ namespace Cores.RemHit {
 	using Common.Interfaces.Core.RemHit;
 	using Common.Interfaces.Enums;
 	using Common.Interfaces.Hardware;
-	using Interop.PixAudio;
 	using System.Windows.Threading;
 	using System.Runtime.Remoting.Messaging;
 

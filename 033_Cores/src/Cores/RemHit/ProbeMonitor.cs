@@ -70,7 +70,7 @@ namespace Cores.RemHit
         {
             get
             {
-                return m_isEnabled ? 1 : 0;
+                return m_level;
             }
             set
             {

@@ -29,6 +29,26 @@ namespace Seldavex.MvvmTools.Helpers.Implementations
                 encoding ?? Encoding.UTF8);
         }
 
+        /// <summary>
+        /// The name with each character a file name cannot hold replaced by '_'; the wildcards '*'
+        /// and '?' stay when <paramref name="replaceWildcards"/> is false, so a search pattern keeps working
+        /// </summary>
+        public static string GetSafeFileName(this string fileName, bool replaceWildcards = true)
+        {
+            if (fileName == null)
+                return null;
+            var invalid = Path.GetInvalidFileNameChars();
+            var chars = fileName.ToCharArray();
+            for (int i = 0; i < chars.Length; i++)
+            {
+                if ((chars[i] == '*' || chars[i] == '?') && !replaceWildcards)
+                    continue;
+                if (Array.IndexOf(invalid, chars[i]) >= 0 || chars[i] == '*' || chars[i] == '?')
+                    chars[i] = '_';
+            }
+            return new string(chars);
+        }
+
         /// <summary>Grants the local users (or everyone) full control of the file; leaves it as it is where rights cannot be set</summary>
         public static void AllowFileAccess(string path, bool everyone = false)
         {

@@ -1,0 +1,56 @@
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.ComponentModel;
+using System.Threading;
+
+namespace Seldavex.MvvmTools.Collections
+{
+    /// <summary>
+    /// An observable collection that may be changed from any thread: its events are raised on the
+    /// synchronization context (the UI thread) it was created on, when there is one.
+    /// </summary>
+    public class AsyncObservableCollection<T> : ObservableCollection<T>
+    {
+        private readonly SynchronizationContext m_context = SynchronizationContext.Current;
+
+        public AsyncObservableCollection()
+        {
+        }
+
+        public AsyncObservableCollection(IEnumerable<T> items) : base(items)
+        {
+        }
+
+        protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
+        {
+            if (m_context == null || SynchronizationContext.Current == m_context)
+                base.OnCollectionChanged(e);
+            else
+                m_context.Send(_ => base.OnCollectionChanged(e), null);
+        }
+
+        protected override void OnPropertyChanged(PropertyChangedEventArgs e)
+        {
+            if (m_context == null || SynchronizationContext.Current == m_context)
+                base.OnPropertyChanged(e);
+            else
+                m_context.Send(_ => base.OnPropertyChanged(e), null);
+        }
+    }
+
+    /// <summary>
+    /// An <see cref="AsyncObservableCollection{T}"/> that keeps its items in ascending order: each
+    /// item goes in before the first larger one.
+    /// </summary>
+    public class AsyncOrderedObservableCollection<T> : AsyncObservableCollection<T>
+    {
+        protected override void InsertItem(int index, T item)
+        {
+            var comparer = Comparer<T>.Default;
+            index = 0;
+            while (index < Count && comparer.Compare(this[index], item) <= 0)
+                index++;
+            base.InsertItem(index, item);
+        }
+    }
+}

@@ -1,0 +1,27 @@
+using System.Collections.Generic;
+using Seldavex.MvvmTools.Collections.Interfaces;
+
+namespace Seldavex.MvvmTools.Collections
+{
+    /// <summary>
+    /// The framework's observable collection behind <see cref="IObservableCollection{T}"/>, with
+    /// AddRange.
+    /// </summary>
+    public class ObservableCollection<T> : System.Collections.ObjectModel.ObservableCollection<T>, IObservableCollection<T>
+    {
+        public ObservableCollection()
+        {
+        }
+
+        public ObservableCollection(IEnumerable<T> items) : base(items)
+        {
+        }
+
+        /// <summary>Adds the items one by one, each raising its own change event</summary>
+        public void AddRange(IEnumerable<T> items)
+        {
+            foreach (var item in items)
+                Add(item);
+        }
+    }
+}
