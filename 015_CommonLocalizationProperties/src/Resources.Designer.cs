@@ -53,9 +53,39 @@ namespace Common.Localization.Properties {
             }
         }
         
+        public static string Custom {
+            get {
+                return ResourceManager.GetString("Custom", resourceCulture);
+            }
+        }
+        
+        public static string Default {
+            get {
+                return ResourceManager.GetString("Default", resourceCulture);
+            }
+        }
+        
         public static string Error {
             get {
                 return ResourceManager.GetString("Error", resourceCulture);
+            }
+        }
+        
+        public static string FirmwareUpdate {
+            get {
+                return ResourceManager.GetString("FirmwareUpdate", resourceCulture);
+            }
+        }
+        
+        public static string FirmwareUpdatePrompt {
+            get {
+                return ResourceManager.GetString("FirmwareUpdatePrompt", resourceCulture);
+            }
+        }
+        
+        public static string FirmwareUpdated {
+            get {
+                return ResourceManager.GetString("FirmwareUpdated", resourceCulture);
             }
         }
         
@@ -65,9 +95,87 @@ namespace Common.Localization.Properties {
             }
         }
         
+        public static string Pair {
+            get {
+                return ResourceManager.GetString("Pair", resourceCulture);
+            }
+        }
+        
         public static string Question {
             get {
                 return ResourceManager.GetString("Question", resourceCulture);
+            }
+        }
+        
+        public static string Show5dBLevels_Desc {
+            get {
+                return ResourceManager.GetString("Show5dBLevels_Desc", resourceCulture);
+            }
+        }
+        
+        public static string ShowCommonSounds_Desc {
+            get {
+                return ResourceManager.GetString("ShowCommonSounds_Desc", resourceCulture);
+            }
+        }
+        
+        public static string ShowHearingLoss_Desc {
+            get {
+                return ResourceManager.GetString("ShowHearingLoss_Desc", resourceCulture);
+            }
+        }
+        
+        public static string ShowSpeechBanana_Desc {
+            get {
+                return ResourceManager.GetString("ShowSpeechBanana_Desc", resourceCulture);
+            }
+        }
+        
+        public static string ShowSpeechPhonemes_Desc {
+            get {
+                return ResourceManager.GetString("ShowSpeechPhonemes_Desc", resourceCulture);
+            }
+        }
+        
+        public static string ShowTransducerWatermark_Desc {
+            get {
+                return ResourceManager.GetString("ShowTransducerWatermark_Desc", resourceCulture);
+            }
+        }
+        
+        public static string ShowUnmaskedPoints_Desc {
+            get {
+                return ResourceManager.GetString("ShowUnmaskedPoints_Desc", resourceCulture);
+            }
+        }
+        
+        public static string Signal_Group {
+            get {
+                return ResourceManager.GetString("Signal_Group", resourceCulture);
+            }
+        }
+        
+        public static string Speech_Group {
+            get {
+                return ResourceManager.GetString("Speech_Group", resourceCulture);
+            }
+        }
+        
+        public static string SpeechNormCurve_Desc {
+            get {
+                return ResourceManager.GetString("SpeechNormCurve_Desc", resourceCulture);
+            }
+        }
+        
+        public static string UseDualPlot_Desc {
+            get {
+                return ResourceManager.GetString("UseDualPlot_Desc", resourceCulture);
+            }
+        }
+        
+        public static string View_Group {
+            get {
+                return ResourceManager.GetString("View_Group", resourceCulture);
             }
         }
         

@@ -32,8 +32,14 @@ namespace Common.SuiteTools
             HideFile = 0x200,
             AllowInvalid = 0x0400,
             ThrowException = 0x0800,
+            /// <summary>Indented even where NoFormatting is set</summary>
+            Indent = 0x1000,
+            /// <summary>Reference loops and members that fail are left out instead of failing the whole text</summary>
+            Lazy = 0x2000,
             Compact = NoFormatting | IgnoreNull,
             Minimal = NoTypenames | Compact | NoUTF8BOM,
+            /// <summary>Plain JSON for reading: no type names, enums by name</summary>
+            ReadableText = NoTypenames | StringEnumConverter,
         }
 
         #region Json public object interface
@@ -194,7 +200,7 @@ namespace Common.SuiteTools
         {
             var result = new JsonSerializer
             {
-                Formatting = flags.HasFlag(Flags.NoFormatting) ? Formatting.None : Formatting.Indented,
+                Formatting = flags.HasFlag(Flags.NoFormatting) && !flags.HasFlag(Flags.Indent) ? Formatting.None : Formatting.Indented,
                 TypeNameHandling = flags.HasFlag(Flags.NoTypenames) ? TypeNameHandling.None : TypeNameHandling.Auto,
                 NullValueHandling = flags.HasFlag(Flags.IgnoreNull) ? NullValueHandling.Ignore : NullValueHandling.Include,
                 ObjectCreationHandling = flags.HasFlag(Flags.ReplaceObjects) ? ObjectCreationHandling.Replace : ObjectCreationHandling.Auto,
@@ -217,7 +223,7 @@ namespace Common.SuiteTools
         {
             var result = new JsonSerializerSettings
             {
-                Formatting = flags.HasFlag(Flags.NoFormatting) ? Formatting.None : Formatting.Indented,
+                Formatting = flags.HasFlag(Flags.NoFormatting) && !flags.HasFlag(Flags.Indent) ? Formatting.None : Formatting.Indented,
                 TypeNameHandling = flags.HasFlag(Flags.NoTypenames) ? TypeNameHandling.None : TypeNameHandling.Auto,
                 NullValueHandling = flags.HasFlag(Flags.IgnoreNull) ? NullValueHandling.Ignore : NullValueHandling.Include,
                 ObjectCreationHandling = flags.HasFlag(Flags.ReplaceObjects) ? ObjectCreationHandling.Replace : ObjectCreationHandling.Auto,
@@ -232,16 +238,17 @@ namespace Common.SuiteTools
                 if (result.Converters is Array || result.Converters.IsReadOnly) result.Converters = result.Converters.ToList();
                 result.Converters.Add(new StringEnumConverter());
             }
+            if (flags.HasFlag(Flags.Lazy)) result.Error = (s, e) => e.ErrorContext.Handled = true;
             return result;
         }
 
         public static bool Load(object obj, string path, ICryptoTransform cryptoTransform, Flags flags = Flags.None, params JsonConverter[] converters) => Load(obj, path, DefaultSerializer(flags, converters), cryptoTransform, flags);
         public static bool Save(object obj, string path, ICryptoTransform cryptoTransform, Flags flags = Flags.None, params JsonConverter[] converters) => Save(obj, path, DefaultSerializer(flags, converters), cryptoTransform, flags, flags.HasFlag(Flags.NoUTF8BOM) ? new UTF8Encoding(false) : null);
 
-        public static bool Load(object obj, string fileName, Flags flags = Flags.None, params JsonConverter[] converters) => Load(obj, fileName, flags.HasFlag(Flags.Encrypted) ? SuiteProps.Configuration.DecryptorTransform : null, flags, converters);
+        public static bool Load(object obj, string path, Flags flags = Flags.None, params JsonConverter[] converters) => Load(obj, path, flags.HasFlag(Flags.Encrypted) ? SuiteProps.Configuration.DecryptorTransform : null, flags, converters);
         public static bool Load(object obj, string fileName, params JsonConverter[] converters) => Load(obj, fileName, Flags.None, converters);
 
-        public static bool Save(object obj, string fileName, Flags flags = Flags.None, params JsonConverter[] converters) => Save(obj, fileName, flags.HasFlag(Flags.Encrypted) ? SuiteProps.Configuration.EncryptorTransform : null, flags, converters);
+        public static bool Save(object obj, string path, Flags flags = Flags.None, params JsonConverter[] converters) => Save(obj, path, flags.HasFlag(Flags.Encrypted) ? SuiteProps.Configuration.EncryptorTransform : null, flags, converters);
         public static bool Save(object obj, string fileName, params JsonConverter[] converters) => Save(obj, fileName, Flags.None, converters);
 
         public static bool Save(object obj, out byte[] data, JsonSerializer serializer = null, ICryptoTransform cryptoTransform = null, Encoding encoding = null)

@@ -9,11 +9,6 @@ namespace Modules.VROA.AUXControl
     using Common;
     using Common.Interfaces.Core.Common;
     using Common.Interfaces.Hardware;
-    using Common.Interfaces.Loggers;
-    using Common.Interfaces.Loggers.Loggable;
-    using Common.Interfaces.Telemetry;
-    using Common.Logging;
-    using Common.Logging.LoggableClasses;
     using Common.SuiteTools;
     using Common.SuiteTools.Extensions;
     using Cores.CoreEx;

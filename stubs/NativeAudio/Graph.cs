@@ -4,7 +4,7 @@
 using System;
 
 /// <summary>Tone, warble or noise generator.</summary>
-public unsafe struct CPixSoundProducer
+public unsafe partial struct CPixSoundProducer
 {
     public CPixAudioProducer Base;
     public CPixAudioProducer.SoundType Type;
@@ -14,6 +14,7 @@ public unsafe struct CPixSoundProducer
     {
         CPixSoundProducer* producer = (CPixSoundProducer*)NativeHeap.New(sizeof(CPixSoundProducer));
         producer->Type = type;
+        producer->Base.SoundTypeId = (int)type + 1;
         return producer;
     }
 
@@ -24,7 +25,7 @@ public unsafe struct CPixSoundProducer
 }
 
 /// <summary>Adds its inputs (by id) into one signal.</summary>
-public unsafe struct CPixAudioMux
+public unsafe partial struct CPixAudioMux
 {
     public const int MaxInputs = 8;
 
@@ -104,7 +105,7 @@ public unsafe struct CPixAudioFilter
     }
 }
 
-public unsafe struct CPixGainFilter
+public unsafe partial struct CPixGainFilter
 {
     public CPixAudioFilter Base;
 
@@ -257,7 +258,7 @@ public unsafe struct CIIRFilter
 }
 
 /// <summary>Helper calls of the audio core on engine objects.</summary>
-public static unsafe class CAudCoreCalls
+public static unsafe partial class CAudCoreCalls
 {
     public static void SetProducer(CPixFilteredProducer* filteredProducer, CPixAudioProducer* producer)
     {
@@ -276,13 +277,15 @@ public static unsafe class CAudCoreCalls
         filteredProducer->FilterCount = 0;
     }
 
+    /// <summary>Destructor of equalization data: frees its points; the data itself is freed by a sized Delete.</summary>
     public static void DestroyEqData(CPixEqualizer.CEqData* data)
     {
         if (data == null)
             return;
         NativeHeap.Delete(data->Frequencies, 0);
         NativeHeap.Delete(data->Gains, 0);
-        NativeHeap.Delete(data, sizeof(CPixEqualizer.CEqData));
+        data->Frequencies = null;
+        data->Gains = null;
     }
 
     /// <summary>Deletes an engine object; null is ignored.</summary>

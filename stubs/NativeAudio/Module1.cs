@@ -1,6 +1,6 @@
 // Stand-in for the C functions of the PixAudio engine that the decompiled C++/CLI code calls as
 // members of <Module>.
-public static unsafe class Module1
+public static unsafe partial class Module1
 {
     /// <summary>Clears the history of an IIR filter.</summary>
     public static void pix_IIR_Release(CIIRFilter* filter)

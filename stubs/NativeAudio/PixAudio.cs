@@ -33,7 +33,7 @@ public unsafe struct CPixAudioDevice
 }
 
 /// <summary>The endpoints of one direction (capture or render) and the selected one.</summary>
-public unsafe struct CPixAudioDevices
+public unsafe partial struct CPixAudioDevices
 {
     public CPixAudioDevice Device;
     public int Count;

@@ -13,7 +13,7 @@ public enum AudioFileType
     eFlacFile,
 }
 
-public unsafe struct CPixAudioProducer
+public unsafe partial struct CPixAudioProducer
 {
     public const int EState_IsClosed = 0;
     public const int EState_IsOpen = 1;

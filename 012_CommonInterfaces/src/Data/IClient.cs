@@ -9,7 +9,7 @@ namespace Common.Interfaces.Data
     /// <summary>
     /// Client record with its sessions and journals, plus persistence operations.
     /// </summary>
-    public interface IClient : IClientData, IAddress, INotifyPropertyChanged
+    public interface IClient : IClientData, IAddress, INotifyPropertyChanged, IDatabaseObject
     {
         /// <summary>
         /// Excluded from Newtonsoft.Json serialization, so sessions and journals are not written

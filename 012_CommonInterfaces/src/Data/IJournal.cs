@@ -16,5 +16,9 @@ namespace Common.Interfaces.Data
         IClient Client { get; set; }
         bool IsReadOnly { get; }
         void Save();
+        /// <summary>
+        /// Removes the journal from the database.
+        /// </summary>
+        void Unlink();
     }
 }

@@ -27,6 +27,10 @@ namespace Common.Interfaces.Data
         /// one.
         /// </summary>
         bool Save(bool asNew = false);
+        /// <summary>
+        /// Removes the session from the database.
+        /// </summary>
+        void Unlink();
         bool IsReadOnly { get; }
     }
 }

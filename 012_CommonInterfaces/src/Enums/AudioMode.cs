@@ -33,6 +33,13 @@ namespace Common.Interfaces.Enums
         /// <summary>
         /// Calibration level: the level that gives the 70 dB system level output
         /// </summary>
-        Calibration = 5
+        Calibration = 5,
+
+        /// <summary>
+        /// Bone conduction force level
+        /// </summary>
+        Force = 6,
+
+        Tone = 7
     }
 }

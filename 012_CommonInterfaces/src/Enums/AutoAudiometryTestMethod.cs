@@ -7,6 +7,8 @@ namespace Common.Interfaces.Enums
     {
         Undefined = 0,
         Ascending = 1,
-        Bracketing = 2
+        Bracketing = 2,
+        US_Bell = 3,
+        UK_British_Society = 4
     }
 }

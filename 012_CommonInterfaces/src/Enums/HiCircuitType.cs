@@ -7,6 +7,7 @@ namespace Common.Interfaces.Enums
     {
         Undefined = 0,
         WDRC = 1,
-        Linear = 2
+        Linear = 2,
+        Digital = 3
     }
 }

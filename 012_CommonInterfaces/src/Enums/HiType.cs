@@ -13,6 +13,11 @@ namespace Common.Interfaces.Enums
         CIC_Deep = 5,
         CIC_Shallow = 6,
         CIC = 7,
-        OPEN = 8
+        OPEN = 8,
+        ITEFull = 9,
+        ITER = 10,
+        RIC = 11,
+        CustomBTE = 12,
+        CustomRITE = 13
     }
 }

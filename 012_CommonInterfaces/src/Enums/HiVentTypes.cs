@@ -51,6 +51,14 @@ namespace Common.Interfaces.Enums
         /// No vent
         /// </summary>
         Custom = 9,
+
+        Pinhole = 10,
+        Small = 11,
+        Medium = 12,
+        Large = 13,
+        XLarge = 14,
+        Mm4 = 15,
+        Mm5 = 16,
         
         /// <summary>
         /// None is an alias with the same value as Occluded, not a separate vent type.

@@ -8,6 +8,8 @@ namespace Common.Interfaces.Enums
         Undefined,
         None,
         Cosine,
-        Cubic
+        Cubic,
+        Linear,
+        CatmullRom
     }
 }

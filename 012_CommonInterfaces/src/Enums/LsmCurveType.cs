@@ -12,5 +12,7 @@ namespace Common.Interfaces.Enums
         Peaks = 1,
         Ltas = 2,
         FallingPeaks = 3,
+        Rising = 4,
+        Falling = 5,
     }
 }

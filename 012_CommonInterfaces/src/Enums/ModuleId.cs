@@ -19,6 +19,8 @@ namespace Common.Interfaces.Enums
         VROA = 9,
 
         // VEMP (Vestibular Evoked Myogenic Potentials)
-        VNG = 10
+        VNG = 10,
+
+        Diagnostic = 11
     }
 }

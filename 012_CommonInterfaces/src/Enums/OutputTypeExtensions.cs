@@ -52,5 +52,28 @@ namespace Common.Interfaces.Enums
                 return Enums.TransducerType.FF;
             return Enums.TransducerType.Undefined;
         }
+
+        public static bool IsBC(this OutputType type)
+        {
+            return type.TransducerType() == Enums.TransducerType.Bone;
+        }
+
+        /// <summary>True for the free-field (speaker) outputs, amplified or not</summary>
+        public static bool IsFF(this OutputType type)
+        {
+            return type.TransducerType() == Enums.TransducerType.FF;
+        }
+
+        /// <summary>True for the outputs that sound through the air: AC transducers and speakers</summary>
+        public static bool IsAir(this OutputType type)
+        {
+            return type.TransducerType() == Enums.TransducerType.AC || type.IsFF();
+        }
+
+        /// <summary>True for the outputs that can play sound to the client: the air outputs</summary>
+        public static bool IsPlayback(this OutputType type)
+        {
+            return type.IsAir();
+        }
     }
 }

@@ -7,6 +7,10 @@ namespace Common.Interfaces.Enums
     {
         Undefined = 0,
         Continuous = 1,
-        Gated = 2
+        Gated = 2,
+        ToneBurst = 3,
+        Short = 4,
+        Long = 5,
+        Intermittent = 6
     }
 }

@@ -15,5 +15,7 @@ namespace Common.Interfaces.Enums
         Spl = 4,
         EqSpl = 5,
         GainDiff = 6,
+        SplHl = 7,
+        Rem = 8,
     }
 }

@@ -53,5 +53,11 @@ namespace Common.Interfaces.Enums
         CustomSpeech1, CustomSpeech, CustomSpeech3, CustomSpeech4, CustomSpeech5,
         CustomSpeech6, CustomSpeech7, CustomSpeech8, CustomSpeech9, CustomSpeech10,
         CustomSpeechLast = CustomSpeech10,
+
+        Signal, WinKsprak, ModulatedTone,
+        REM_Speech, REM_Speech_ICRA_Noise, REM_Speech_Shaped_Noise_55, REM_Speech_Shaped_Noise_65,
+        REM_Speech_Shaped_Noise_75, REUR_Speech, Speech_Shaped_Noise_65, Speech_In_Quiet, Only_Noise,
+        Speech_And_ISTS_Noise, SpeechNR4, NR4Left, NR4Right, WordsSSpeakwRN, WordsSpeechweightedWhitenoise,
+        Passage, PassageLeft, PassageRight, Harking, HarkingRight, ModSpectrum,
     }
 }

@@ -33,6 +33,19 @@ namespace Common.Interfaces.Enums
             return signalType == SignalType.Microphone;
         }
 
+        /// <summary>True for the recorded signals played from a file or a CD</summary>
+        public static bool IsMedia(this SignalType signalType)
+        {
+            return signalType == SignalType.Wave || signalType == SignalType.Cd || signalType == SignalType.Speech
+                   || (signalType >= SignalType.CustomSpeech1 && signalType <= SignalType.CustomSpeechLast);
+        }
+
+        /// <summary>True for the one-channel signals, the same for either ear: all but media and line inputs</summary>
+        public static bool IsMono(this SignalType signalType)
+        {
+            return !signalType.IsMedia() && signalType != SignalType.Aux && signalType != SignalType.External;
+        }
+
         /// <summary>
         /// The input of the device that carries the signal: a microphone by microphone index, a tone
         /// generator, or else the sound of the PC on the USB channel of the index (0 or 1).

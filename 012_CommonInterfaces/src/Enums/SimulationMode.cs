@@ -10,6 +10,11 @@ namespace Common.Interfaces.Enums
         Moderate = 2,
         Normal = 3,
         Pronounced = 4,
-        Aggressive = 5
+        Aggressive = 5,
+        Speech = 6,
+        ConstantLevel = 7,
+        Static = 8,
+        DynamicContinuous = 9,
+        DynamicPeriodic = 10
     }
 }

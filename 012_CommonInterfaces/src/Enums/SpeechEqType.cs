@@ -29,6 +29,8 @@ namespace Common.Interfaces.Enums
         /// <summary>
         /// Defined curve by user.
         /// </summary>
-        Custom = 3
+        Custom = 3,
+        ICRA57 = 4,
+        Olsen = 5
     }
 }

@@ -7,6 +7,9 @@ namespace Common.Interfaces.Enums
     {
         HL,
         SPL,
-        SPLforFF
+        SPLforFF,
+        Unweighted,
+        Amplitude,
+        AmplitudeNoPost
     }
 }

@@ -282,6 +282,9 @@ namespace Common.Interfaces.Enums
         /// </summary>
         Sampling = 74,
 
-        AcousticRiseTime = 75
+        AcousticRiseTime = 75,
+
+        HintAidReceiver = 76,
+        HintReceiver = 77
     }
 }

@@ -9,6 +9,8 @@ namespace Common.Interfaces.Enums
         A = 1,
         B = 2,
         C = 3,
-        Z = 4
+        Z = 4,
+        CeilB = 5,
+        EqualEnergy = 6
     }
 }

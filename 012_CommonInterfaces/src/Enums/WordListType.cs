@@ -20,6 +20,9 @@ namespace Common.Interfaces.Enums
         BodyParts = 12,
         User1 = 13,
         User2 = 14,
-        User3 = 15
+        User3 = 15,
+        CID_W22 = 16,
+        NU_6 = 17,
+        CID_W1 = 18
     }
 }

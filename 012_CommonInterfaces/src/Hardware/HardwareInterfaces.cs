@@ -13,18 +13,44 @@ namespace Common.Interfaces.Hardware
     /// <summary>Watches the state of the REM probes.</summary>
     public interface IRemProbeStateMonitor
     {
+        /// <summary>What changed about a probe.</summary>
+        public enum StateChange
+        {
+        }
+
+        bool IsConnected(Enums.Earside earside);
+        bool IsReady(Enums.Earside earside);
+        /// <summary>Null when the calibration state is not known.</summary>
+        bool? IsCalibrated(Enums.Earside earside);
+        string GetSerial(Enums.Earside earside);
+        string GetLastConnectedSerial(Enums.Earside earside);
+        /// <summary>Null when no battery reading is available.</summary>
+        int? GetBatteryCharge(Enums.Earside earside);
+
+        bool IsPairingSupported { get; }
+        /// <summary>Shows the pairing dialog.</summary>
+        void ShowPairing();
+        /// <summary>Turns pairing on or off for the probes of the side; returns the previous state.</summary>
+        bool EnablePairing(Enums.Earside earside, bool enable);
+
+        /// <summary>Raised with the kind of change, the probe's side and the sender.</summary>
+        event System.Action<StateChange, Enums.Earside, IRemProbeStateMonitor> StateChanged;
     }
 
     /// <summary>Finds and holds the sound level meters.</summary>
-    public interface ISplMeterManager
+    public interface ISplMeterManager : System.ComponentModel.INotifyPropertyChanged
     {
         /// <summary>The meter chosen in the settings; null when none is.</summary>
         ISplMeter SplMeter { get; }
+
+        /// <summary>The manager's settings (the selected meter).</summary>
+        Common.Interfaces.Setup.ISettings Settings { get; }
     }
 
     /// <summary>What a monitor can do.</summary>
     public enum MonitorCaps
     {
+        mcAll = ~0,
     }
 
     /// <summary>What a talk forward can do.</summary>

@@ -5,6 +5,9 @@ namespace Common.Interfaces.Hardware
     /// <summary>A connected device with its identification and options.</summary>
     public interface IHardware
     {
+        /// <summary>Id of the device in the hardware list (e.g. the name given on the command line)</summary>
+        string Id { get; }
+
         /// <summary>Id of the device</summary>
         string HardwareId { get; }
 

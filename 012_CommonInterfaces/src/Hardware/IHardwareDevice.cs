@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Common.Interfaces.Enums;
 
@@ -11,6 +12,9 @@ namespace Common.Interfaces.Hardware
         /// <summary>True when the device is simulated in software</summary>
         bool IsSimulated { get; }
 
+        /// <summary>Serial of the device; null when unknown</summary>
+        string Serial { get; }
+
         /// <summary>Outputs the device offers</summary>
         IList<OutputType> Outputs { get; }
 
@@ -21,6 +25,12 @@ namespace Common.Interfaces.Hardware
 
         /// <summary>Reports an error of the device to its listeners</summary>
         void InvokeDeviceError(uint code, string message);
+
+        /// <summary>Errors of the device: code and message</summary>
+        event Action<uint, string> DeviceError;
+
+        /// <summary>Opens the device; a quick open skips what a first use does not need. False on failure</summary>
+        bool Open(bool quickOpen);
     }
 
     /// <summary>A device whose inputs are routed to its outputs with a level per output.</summary>

@@ -85,5 +85,18 @@ namespace Common.Interfaces.Targets
         ComfortInNoice,
         Wideband,
         LimitOuput,
+
+        /// <summary>
+        /// Test signals of a coupler verification, each with its DSL verification format.
+        /// </summary>
+        Npsp65Above,
+        Npsp55,
+        Npsp45,
+        Speechmap50,
+        Speechmap55,
+        Speechmap60,
+        Composite,
+        WhistleManual,
+        WhistleAutomatic,
     }
 }

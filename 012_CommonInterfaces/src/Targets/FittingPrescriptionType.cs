@@ -72,5 +72,12 @@ namespace Common.Interfaces.Targets
         DslChildStatic,
         MdAdultStatic,
         MdChildStatic,
+        QuietSmartCoerR,
+        NoiseSmartCoerR,
+        Cam2,
+        CamEq,
+        TwoCc,
+        TwoCcEq,
+        Noah3,
     }
 }

@@ -19,5 +19,8 @@ namespace Common.Interfaces.Targets
         Loudspeaker0 = 4,
         Loudspeaker45 = 5,
         Loudspeaker90 = 6,
+        AD629 = 7,
+        Sennheiser_HDA200 = 8,
+        Circumaural = 9,
     }
 }

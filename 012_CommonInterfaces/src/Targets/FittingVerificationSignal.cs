@@ -9,5 +9,7 @@ namespace Common.Interfaces.Targets
         Speech = 1,
         Puretone = 2,
         SpeechNoise = 3,
+        Normal = 4,
+        Diffuse = 5,
     }
 }

@@ -10,5 +10,10 @@ namespace Common.Interfaces.Targets
         HA1_Mold = 2,
         HA2_Tip = 3,
         HA2_Mold = 4,
+        // RECD transform procedures of the DSL fitting.
+        Standard = 5,
+        NalNl1 = 6,
+        NalNl2 = 7,
+        Dsl = 8,
     }
 }

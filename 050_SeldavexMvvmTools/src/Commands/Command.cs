@@ -15,6 +15,11 @@ namespace Seldavex.MvvmTools.Commands
             m_execute = execute;
         }
 
+        public Command(Action execute)
+            : this(_ => execute())
+        {
+        }
+
         public event EventHandler CanExecuteChanged
         {
             add { CommandManager.RequerySuggested += value; }

@@ -34,6 +34,13 @@ namespace Seldavex.MvvmTools.Services
                         s_services.Remove(type);
         }
 
+        /// <summary>The registered service of type <typeparamref name="T"/>; throws when none is</summary>
+        public static T Resolve<T>()
+        {
+            lock (s_services)
+                return s_services.TryGetValue(typeof(T), out object service) ? (T)service : throw new InvalidOperationException("No service registered for " + typeof(T).FullName);
+        }
+
         /// <summary>The registered service of type <typeparamref name="T"/>, or its default when none is</summary>
         public static T ResolveOrDefault<T>()
         {

@@ -18,5 +18,15 @@ namespace Common.Interfaces.Core.Common
     /// <summary>Compressor settings of an equalization or a signal channel.</summary>
     public class CompressorData
     {
+        /// <summary>Threshold [dB]</summary>
+        public double Threshold { get; set; }
+
+        public double Ratio { get; set; }
+
+        /// <summary>Attack time [ms]</summary>
+        public double AttackTime { get; set; }
+
+        /// <summary>Release time [ms]</summary>
+        public double ReleaseTime { get; set; }
     }
 }

@@ -49,6 +49,17 @@ namespace Seldavex.MvvmTools.Helpers.Implementations
             return new string(chars);
         }
 
+        /// <summary>Deletes the files of the directory that match the pattern, all but the newest <paramref name="keepCount"/></summary>
+        public static void Cleanup(string directory, string pattern, int keepCount)
+        {
+            if (!Directory.Exists(directory))
+                return;
+            var files = new DirectoryInfo(directory).GetFiles(pattern);
+            Array.Sort(files, (a, b) => b.LastWriteTimeUtc.CompareTo(a.LastWriteTimeUtc));
+            for (int i = keepCount; i < files.Length; i++)
+                files[i].Delete();
+        }
+
         /// <summary>Grants the local users (or everyone) full control of the file; leaves it as it is where rights cannot be set</summary>
         public static void AllowFileAccess(string path, bool everyone = false)
         {

@@ -1,0 +1,131 @@
+using System;
+using System.Collections.Generic;
+using Common.Interfaces.Enums;
+
+namespace Common.Interfaces.Hardware
+{
+    /// <summary>
+    /// Base of the device objects: the hardware they belong to, the open state, the interfaces they
+    /// offer and the errors they report. Opening on demand sets IsOpen; closing goes through CloseEx.
+    /// </summary>
+    public abstract class BaseHardwareDevice : IHardwareDevice, IDisposable
+    {
+        /// <summary>Damping [dB] from which an input counts as not routed (muted)</summary>
+        public const double MUTE_DAMPING = 200.0;
+
+        protected IHardware m_hardware;
+        private bool m_isOpen;
+
+        protected BaseHardwareDevice(IHardware hardware)
+        {
+            m_hardware = hardware;
+        }
+
+        /// <summary>Raised with the error code and its text</summary>
+        public event Action<uint, string> DeviceError;
+
+        public virtual bool IsOpen
+        {
+            get { return m_isOpen; }
+            set { m_isOpen = value; }
+        }
+
+        public virtual bool IsSimulated => false;
+
+        /// <summary>The serial of the product signature; null when the device has none</summary>
+        public virtual string Serial => GetInterface<IProductInfo>()?.Serial;
+
+        public virtual IList<OutputType> Outputs => null;
+
+        public virtual HardwareCaps Capabilities => HardwareCaps.Undefined;
+
+        /// <summary>Undecoded data that identifies the device; null when there is none</summary>
+        public virtual object DeviceData => null;
+
+        /// <summary>Serial with the product text; null when unknown</summary>
+        public virtual string LongSerial => null;
+
+        public virtual T GetInterface<T>() where T : class
+        {
+            return this as T;
+        }
+
+        /// <summary>Marks the device in use; quickOpen skips the start-up sequence of the device</summary>
+        public virtual bool Open(bool quickOpen)
+        {
+            return true;
+        }
+
+        public virtual void Close()
+        {
+            CloseEx(false);
+        }
+
+        /// <summary>Closes the device; shutdown also powers down what the device switched on</summary>
+        public virtual void CloseEx(bool shutdown)
+        {
+            IsOpen = false;
+        }
+
+        /// <summary>Text about the device, on several lines in the long format; null when unknown</summary>
+        public virtual string GetText(bool longFormat)
+        {
+            return null;
+        }
+
+        /// <summary>Reads the power state of the device into the power object (may be null); false when it cannot be read</summary>
+        public virtual bool UpdatePower(IHardwarePower power)
+        {
+            return false;
+        }
+
+        public void InvokeDeviceError(uint code, string message)
+        {
+            raise_DeviceError(code, message);
+        }
+
+        protected void raise_DeviceError(uint code, string message)
+        {
+            DeviceError?.Invoke(code, message);
+        }
+
+        protected virtual void Dispose(bool disposing)
+        {
+        }
+
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+    }
+
+    /// <summary>
+    /// Base of the devices whose inputs are routed to their outputs with a level per output.
+    /// </summary>
+    public abstract class BaseRoutedHardwareDevice : BaseHardwareDevice, IRoutedHardwareDevice
+    {
+        protected BaseRoutedHardwareDevice(IHardware hardware)
+            : base(hardware)
+        {
+        }
+
+        public IHardware Hardware => m_hardware;
+
+        public virtual double LevelLatency => 0.0;
+
+        public abstract bool MuteOutputs(IList<OutputType> outputTypes, bool mute, bool wait);
+
+        public abstract double GetMaxLevel(OutputType outputType, SignalType signalType, int? frequency);
+
+        public abstract bool GetInputGainRange(InputType inputType, ref double min, ref double max);
+
+        public abstract void SetLevel(OutputType outputType, double level);
+
+        public abstract void SetRoutingValue(OutputType outputType, InputType inputType, double value);
+
+        public abstract void ClearRoutingValues(OutputType outputType);
+
+        public abstract void Apply();
+    }
+}

@@ -1,0 +1,22 @@
+using System;
+using System.Collections.Generic;
+
+namespace Seldavex.MvvmTools.Collections
+{
+    public static class CollectionExtensions
+    {
+        /// <summary>Removes every item that matches, one by one (each removal raises its own change event); returns how many</summary>
+        public static int RemoveAll<T>(this IList<T> list, Func<T, bool> match)
+        {
+            int removed = 0;
+            for (int i = list.Count - 1; i >= 0; i--)
+            {
+                if (!match(list[i]))
+                    continue;
+                list.RemoveAt(i);
+                removed++;
+            }
+            return removed;
+        }
+    }
+}

@@ -1,0 +1,126 @@
+using System;
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Input;
+using Seldavex.MvvmTools.Commands;
+using Seldavex.MvvmTools.Helpers.Implementations;
+
+namespace Seldavex.MvvmTools.Interfaces
+{
+    /// <summary>
+    /// Base of the dialog view models. A pressed button calls Close with its ButtonType, which
+    /// stores it as Result and closes the dialog (IsShown = false). Showing the dialog calls
+    /// Activate, closing it Deactivate. The view comes from GenerateView.
+    /// </summary>
+    public abstract class BaseDialogViewModel : PropertyChangeHelper, IDialogViewModel
+    {
+        private string m_title;
+        private UIElement m_icon;
+        private ICommand m_helpCommand;
+        private IList<DialogButton> m_buttons;
+        private bool m_isShown;
+        private bool m_disableSystemClose;
+        private FrameworkElement m_view;
+
+        protected BaseDialogViewModel()
+        {
+            ButtonCommand = new Command(p => Pressed((DialogButton)p));
+        }
+
+        public string Title { get => m_title; set => SetProperty(value, ref m_title); }
+        public UIElement Icon { get => m_icon; set => SetProperty(value, ref m_icon); }
+        public ICommand HelpCommand { get => m_helpCommand; set => SetProperty(value, ref m_helpCommand); }
+        public object OwnerViewModel { get; set; }
+        public ButtonType Result { get; protected set; }
+
+        /// <summary>
+        /// The buttons of the dialog; the view binds each one to ButtonCommand with the button as
+        /// parameter.
+        /// </summary>
+        public IList<DialogButton> Buttons { get => m_buttons; set => SetProperty(value, ref m_buttons); }
+        public ICommand ButtonCommand { get; }
+
+        /// <summary>
+        /// Asked with the button type before the dialog closes (None for the window's close
+        /// button); null lets every close through.
+        /// </summary>
+        public Func<ButtonType, bool> CanClose { get; set; }
+        bool IDialogViewModel.CanClose => CanClose?.Invoke(ButtonType.None) ?? true;
+
+        /// <summary>
+        /// While true, the window's close button and the Escape key do not close the dialog.
+        /// </summary>
+        public bool DisableSystemClose { get => m_disableSystemClose; set => SetProperty(value, ref m_disableSystemClose); }
+
+        public FrameworkElement View => m_view ??= GenerateView();
+
+        protected abstract FrameworkElement GenerateView();
+
+        public virtual bool IsShown
+        {
+            get => m_isShown;
+            set
+            {
+                if (SetProperty(value, ref m_isShown))
+                {
+                    if (value)
+                        Activate();
+                    else
+                        Deactivate();
+                }
+            }
+        }
+
+        protected virtual void Activate()
+        {
+        }
+
+        protected virtual void Deactivate()
+        {
+        }
+
+        /// <summary>
+        /// Asks the buttons anew whether they are enabled.
+        /// </summary>
+        public virtual void Update()
+        {
+            if (m_buttons == null)
+                return;
+            foreach (var button in m_buttons)
+                button.Update();
+        }
+
+        /// <summary>
+        /// An enabled button closes the dialog with its type.
+        /// </summary>
+        public virtual void Pressed(DialogButton button)
+        {
+            if (button.IsEnabled)
+                Close(button.ButtonType);
+        }
+
+        /// <summary>
+        /// Ends the dialog with the button type, unless CanClose refuses it.
+        /// </summary>
+        public virtual void Close(ButtonType buttonType)
+        {
+            if (CanClose != null && !CanClose(buttonType))
+                return;
+            Result = buttonType;
+            IsShown = false;
+        }
+
+        /// <summary>
+        /// Escape cancels the dialog unless DisableSystemClose is set.
+        /// </summary>
+        public virtual bool HandleKeyDown(Key key, bool repeat)
+        {
+            if (key != Key.Escape || DisableSystemClose)
+                return false;
+            Close(ButtonType.Cancel);
+            return true;
+        }
+
+        public virtual bool HandleKeyUp(Key key) => false;
+    }
+}
