@@ -219,7 +219,7 @@ namespace Hardware.CommonHardware
                 FileHelper.Cleanup(GetEpromFileDir(), pattern, 0);
 
                 // Write new cache item!
-                SuiteProps.SaveJson(cache, cachePath, JsonTools.Flags.Compress);
+                SuiteProps.SaveJson(cache, cachePath, JsonTools.Flags.Compact);
 
                 // In case too many are piling up!
                 pattern = "*.eprom";
@@ -268,7 +268,7 @@ namespace Hardware.CommonHardware
         protected void SendTelemetry(string text)
         {
             if (m_telemetry != null)
-                m_telemetry.Trace("AudEpromStorage", text, null);
+                m_telemetry.Trace("AudEpromStorage", text);
         }
 
 

@@ -2,15 +2,15 @@ using System;
 using System.Runtime.InteropServices;
 using Common.Interfaces.Hardware;
 using Common.Interfaces.Core.Common;
-using SuiteTools;
-using ToolsClr;
+using Common.SuiteTools;
+using Tools;
 
 namespace Hardware.CommonHardware
 {
 	/// <summary>
 	/// AvantHardwareDevice class
 	/// </summary>
-	public abstract class AvantHardwareDevice : BaseRoutedHardwareDevice
+	public abstract partial class AvantHardwareDevice : BaseRoutedHardwareDevice
 	{
 		#region Protected fields
 

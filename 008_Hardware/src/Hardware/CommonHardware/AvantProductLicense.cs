@@ -2,7 +2,7 @@ using Common.Interfaces.Hardware;
 using System;
 using System.Runtime.ExceptionServices;
 using System.Runtime.InteropServices;
-using ToolsClr;
+using Tools;
 
 namespace Hardware.CommonHardware
 {

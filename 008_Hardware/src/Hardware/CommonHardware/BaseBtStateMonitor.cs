@@ -9,8 +9,7 @@ using System.Windows.Threading;
 using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
 using msclr;
-using std;
-using SuiteTools;
+using Common.SuiteTools;
 using Common.Interfaces.Hardware;
 using Common.Interfaces.Enums;
 using StateChange = Common.Interfaces.Hardware.IBtStateMonitor.StateChange;
@@ -114,6 +113,7 @@ namespace Hardware.CommonHardware
         public virtual bool IsActive
         {
             [return: MarshalAs(UnmanagedType.U1)] get => m_isActive;
+            set => SetActive(value);
         }
 
         /// <summary>
@@ -219,7 +219,7 @@ namespace Hardware.CommonHardware
             lock (state)
             {
                 // Only a real change marks the state Modified, which makes the update cycle read
-                // the serial back, and raises SERIAL_CHANGED. The last connected serial is stored
+                // the serial back, and raises Modified. The last connected serial is stored
                 // on the device even when the value is unchanged.
                 if (!Object.Equals(state.Serial, serial))
                 {
@@ -228,7 +228,7 @@ namespace Hardware.CommonHardware
                     state.DataStatus = BtDeviceState.DataStates.Modified;
                     Earside? earside = GetEarside(index);
 
-                    InvokeStateChanged(StateChange.SERIAL_CHANGED, index, earside, this);
+                    InvokeStateChanged(StateChange.Modified, index, earside, this);
                 }
                 m_device.SetLastConnectedSerial(index, serial);
             }
@@ -352,7 +352,7 @@ namespace Hardware.CommonHardware
             UpdatePollTiming();
 
             Earside? earside = GetEarside(index);
-            InvokeStateChanged(StateChange.CONNECTION_CHANGED, index, earside, this);
+            InvokeStateChanged(StateChange.IsConnected, index, earside, this);
 
             // The device is notified last, using the hardware bt index rather than the slot index.
             m_device.OnBtConnected(GetBtDeviceState(index).BtIndex, IsConnected(index));
@@ -417,7 +417,7 @@ namespace Hardware.CommonHardware
                     state.Serial = null;
                     UpdatePollTiming();
                     Earside? earside = GetEarside(index);
-                    InvokeStateChanged(StateChange.SPP_CHANGED, index, earside, this);
+                    InvokeStateChanged(StateChange.IsReady, index, earside, this);
                 }
             }
         }
@@ -425,7 +425,7 @@ namespace Hardware.CommonHardware
         protected virtual unsafe void ProcessBtDeviceError(int index, CBtRequest* request)
         {
             // The connected flag is captured before Reset, because Reset clears it. Without this,
-            // a device that dropped with an error would never raise CONNECTION_CHANGED.
+            // a device that dropped with an error would never raise IsConnected.
             bool wasConnected = GetBtDeviceState(index).IsConnected;
             GetBtDeviceState(index).Reset();
 

@@ -1,6 +1,5 @@
 using System;
 using Common.Interfaces.Enums;
-using Common.Interfaces.Events;
 using Common.Interfaces.Hardware;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
@@ -64,14 +63,14 @@ namespace Hardware.CommonHardware
         public BaseSoundMonitor()
         {
             // Force the properties!
-            m_signalSide = Earside.eLeft;
+            m_signalSide = Earside.Left;
             m_signalLevelRange = new Tuple<double, double>(0, 100);
             m_maskingLevelRange = new Tuple<double, double>(0, 100);
             m_talkBackLevelRange = new Tuple<double, double>(0, 50);
             m_signalLevel = -1;
             m_maskingLevel = -1;
             m_talkbackLevel = -1;
-            m_signalSide = Earside.eLeft;
+            m_signalSide = Earside.Left;
         }
 
 

@@ -67,14 +67,16 @@ namespace Hardware.CommonHardware
         {
             /// <summary>Данные не получены. Момент переключения DATAIND</summary>
             Empty = 0,
+            /// <summary>Data requested from the device, not received yet</summary>
+            Busy = 1,
             /// <summary>Данные разобраны фоновой задачей</summary>
-            Parsed = 1,
+            Parsed = 2,
             /// <summary>Некорректное значение</summary>
-            Invalid = 2,
+            Invalid = 3,
             /// <summary>Корректное значение</summary>
-            Valid = 3,
+            Valid = 4,
             /// <summary>Изменены заводские установки датчика с помощью задачи</summary>
-            Modified = 4
+            Modified = 5
         };
 
         /// <summary>

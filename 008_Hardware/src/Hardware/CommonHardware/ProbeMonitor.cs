@@ -1,12 +1,13 @@
 using System;
 using System.Collections.Generic;
+using Common.Interfaces.Core.Rem;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;
 
 namespace Hardware.CommonHardware
 {
     /// <summary>
-    /// Routes the probe signal to Earphone2 and controls its level; every change is applied to the
+    /// Routes the probe signal to MON3 and controls its level; every change is applied to the
     /// device at once.
     /// </summary>
     public class ProbeMonitor : IProbeMonitor
@@ -25,7 +26,7 @@ namespace Hardware.CommonHardware
             m_device = device as IRoutedHardwareDevice ?? device.GetInterface<IRoutedHardwareDevice>();
             if (m_device == null)
                 throw new Exception("ProbeMonitor: cannot get required interfaces");
-            m_monitorOutputs = new List<OutputType>() {OutputType.Earphone2};
+            m_monitorOutputs = new List<OutputType>() {OutputType.MON3};
         }
 
         /// <summary>
@@ -34,7 +35,7 @@ namespace Hardware.CommonHardware
         public ProbeMonitor(IRoutedHardwareDevice device)
         {
             m_device = device;
-            m_monitorOutputs = new List<OutputType>() { OutputType.Earphone2 };
+            m_monitorOutputs = new List<OutputType>() { OutputType.MON3 };
         }
 
         #region IProbeMonitor Members
@@ -51,15 +52,15 @@ namespace Hardware.CommonHardware
                     // open at a stale level. Disabling clears both routes and mutes again.
                     if (value)
                     {
-                        m_device.SetRoutingValue(OutputType.Event, InputType.CurrentArray, 0.0);
-                        m_device.SetRoutingValue(OutputType.CurrentArray, InputType.Event, 0.0);
-                        m_device.SetLevel(OutputType.Earphone2, m_level);
+                        m_device.SetRoutingValue(OutputType.AMP_IN, InputType.RF1_2_PORT3, 0.0);
+                        m_device.SetRoutingValue(OutputType.S_TO_MON3_TAP, InputType.TO_RX_PRE_AMP, 0.0);
+                        m_device.SetLevel(OutputType.MON3, m_level);
                         m_device.MuteOutputs(m_monitorOutputs, false, false);
                     }
                     else
                     {
-                        m_device.ClearRoutingValues(OutputType.Event);
-                        m_device.ClearRoutingValues(OutputType.CurrentArray);
+                        m_device.ClearRoutingValues(OutputType.AMP_IN);
+                        m_device.ClearRoutingValues(OutputType.S_TO_MON3_TAP);
                         m_device.MuteOutputs(m_monitorOutputs, true, false);
                     }
                     m_device.Apply();
@@ -79,7 +80,7 @@ namespace Hardware.CommonHardware
                 if (m_level != value)
                 {
                     m_level = value;
-                    m_device.SetLevel(OutputType.Earphone2, value);
+                    m_device.SetLevel(OutputType.MON3, value);
                     m_device.Apply();
                     OnPropertyChanged("Level");
                 }

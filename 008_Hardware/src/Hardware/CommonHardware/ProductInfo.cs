@@ -3,7 +3,7 @@ using System.Runtime.ExceptionServices;
 using System.Runtime.InteropServices;
 using Common.Interfaces.Hardware;
 using Common.Interfaces.Core.Common;
-using ToolsClr;
+using Tools;
 
 namespace Hardware.CommonHardware
 {

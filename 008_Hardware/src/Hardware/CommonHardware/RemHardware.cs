@@ -1,11 +1,8 @@
-using Common.Implementation;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;
-using Cores.Core.Hit;
-using Cores.Core.RemHit;
 using Common.Interfaces;
-using SuiteTools;
+using Common.SuiteTools;
 
 using File = System.IO.File;
 
@@ -13,13 +10,6 @@ internal delegate bool OnWriteDelegate();
 
 namespace Hardware.CommonHardware
 {
-    /// <summary>
-    /// Carries a native error code with its text.
-    /// </summary>
-    public delegate void DeviceErrorDelegate(uint code, string message);
-
-    public delegate void DeviceChangeDelegate(bool AddedOrRemoved);
-
     /// <summary>
     /// Bluetooth devices are addressed by btIndex; the mode switch is a native pointer owned by the
     /// device.

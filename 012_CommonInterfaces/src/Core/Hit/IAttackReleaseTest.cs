@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.ComponentModel;
-using Common.Interfaces.Core.Hit.Tests;
 
 namespace Common.Interfaces.Core.Hit
 {

@@ -1,4 +1,4 @@
-namespace Common.Interfaces.Core.Hit.Tests
+namespace Common.Interfaces.Core.Hit
 {
     /// <summary>
     /// Attack-Release data struct.

@@ -1,0 +1,9 @@
+namespace Common.Interfaces.Data
+{
+    /// <summary>
+    /// One curve of measured data.
+    /// </summary>
+    public interface ICurveData : IData
+    {
+    }
+}
