@@ -1,3 +1,4 @@
+using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;
 using Common.Localization.Properties;
 using Common.SuiteTools;

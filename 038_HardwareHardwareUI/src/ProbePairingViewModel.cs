@@ -142,17 +142,17 @@ namespace Hardware.HardwareUI
 
 		public bool SwapEarsides => m_swapEarsides; // Use this setting to set tab headers for pairing.
 
-		void OnProbeStateChanged(IBtStateMonitor.StateChange change, int index, Earside? earside, IBtStateMonitor stateMonitor)
+		void OnProbeStateChanged(IRemProbeStateMonitor.StateChange change, Earside earside, IRemProbeStateMonitor stateMonitor)
 		{
 			// A both-sides change refreshes both ears; a single side refreshes only its own entry,
 			// found by its index.
-			if(earside.Value.IsLikeDualSide())
+			if(earside.IsLikeDualSide())
 			{
 				PairingViewModel[0].Update();
 				PairingViewModel[1].Update();
 			}
 			else
-				PairingViewModel[earside.Value.Index()].Update();
+				PairingViewModel[earside.Index()].Update();
 		}
 
 		void OnPairingViewModelPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs agrs)

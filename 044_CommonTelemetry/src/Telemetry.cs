@@ -13,6 +13,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
+using StackFrame = System.Diagnostics.StackFrame;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -105,7 +106,7 @@ namespace Common.Telemetry
          telemetry.Context.Cloud.RoleInstance = m_configuration.CompanyName + m_configuration.ProgramKey;
 
          // The channel is only tagged for non-official releases.
-         if (m_configuration.ReleaseChannel != ReleaseChannel.Official)
+         if (m_configuration.ReleaseChannel != ReleaseChannel.Release)
          {
             telemetry.Context.GlobalProperties.Add("ReleaseChannel", m_configuration.ReleaseChannel.ToString());
          }
@@ -212,8 +213,10 @@ namespace Common.Telemetry
       {
          lock (m_lock)
          {
-            // Flushes before clearing the client, so pending items are sent first.
+            // Flushes before clearing the client, so pending items are sent first, then closes its
+            // channel (and with it the log file).
             Flush();
+            m_telemetry?.TelemetryConfiguration?.TelemetryChannel?.Dispose();
             m_telemetry = null;
          }
       }

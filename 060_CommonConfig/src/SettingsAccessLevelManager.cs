@@ -53,7 +53,7 @@ namespace Common.Config {
 
 		public void Save() {
 			// Writes the whole table back to the path it was loaded from.
-			JsonTools.Save(true, this, m_path);
+			JsonTools.Save(this, m_path, m_configuration.EncryptorTransform);
 		}
 	}
 }

@@ -45,6 +45,21 @@ namespace Common.Config {
 		}
 
 		/// <summary>
+		/// The modules of the module settings that an export with no filter holds.
+		/// </summary>
+		public IEnumerable<Interfaces.Enums.ModuleId> GetModules() {
+			var exportData = new SettingsExportData();
+			Populate(exportData.CommonSettings, Configuration.CommonSettingsPath);
+			var u = m_settingsManager.User;
+			if (u != null)
+				Populate(exportData.UserSettings, Path.Combine(Configuration.UserSettingsPath, u.Guid.ToString().ToUpper()), null, u.DecryptorTransform);
+			return exportData.CommonSettings.Values.Concat(exportData.UserSettings.Values).Cast<JObject>()
+				.Where(j => ((j[nameof(Interfaces.Setup.SettingFlags)]?.ToObject<Interfaces.Setup.SettingFlags>() ?? Interfaces.Setup.SettingFlags.None) & Interfaces.Setup.SettingFlags.Module) != 0)
+				.Select(j => j[nameof(RootSettings.SettingModuleId)]?.ToObject<Interfaces.Enums.ModuleId>() ?? Interfaces.Enums.ModuleId.None)
+				.Distinct().ToList();
+		}
+
+		/// <summary>
 		/// Adds each top-level *.cjson file under its name without extension.
 		/// </summary>
 		private void Populate(Dictionary<string, object>  list, string dir, Interfaces.Enums.ModuleId[] moduleIds = null, System.Security.Cryptography.ICryptoTransform cryptoTransform = null) {
@@ -54,7 +69,7 @@ namespace Common.Config {
 				using (var jr = new JsonTextReader(sr)) {
 					JObject jTemp = null;
 					try {
-						jTemp = (JObject) JsonTools.DefaultSerializer(false, m_settingsManager.Converters.ToArray()).Deserialize(jr);
+						jTemp = (JObject) JsonTools.DefaultSerializer(JsonTools.Flags.None, m_settingsManager.Converters.ToArray()).Deserialize(jr);
 					}
 					catch {
 					}
@@ -65,8 +80,8 @@ namespace Common.Config {
 					var sFlags = jTemp[nameof(Interfaces.Setup.SettingFlags)]?.ToObject<Interfaces.Setup.SettingFlags>() ??
 								 Interfaces.Setup.SettingFlags.None;
 
-					// Files without flags, or marked Infrastructure, are never exported.
-					if (sFlags == Interfaces.Setup.SettingFlags.None || (sFlags & Interfaces.Setup.SettingFlags.Infrastructure) != 0)
+					// Files without flags, or marked DoNotExport, are never exported.
+					if (sFlags == Interfaces.Setup.SettingFlags.None || (sFlags & Interfaces.Setup.SettingFlags.DoNotExport) != 0)
 						continue;
 
 					// Module settings must match by SettingModuleId, with a missing id counting as
@@ -74,7 +89,7 @@ namespace Common.Config {
 					// of {None} keeps only non-module settings.
 					if (moduleIds != null) {
 						if ((sFlags & Interfaces.Setup.SettingFlags.Module) != 0) {
-							var sModuleId = jTemp[nameof(Interfaces.ISetting.SettingModuleId)]?.ToObject<Interfaces.Enums.ModuleId>() ??
+							var sModuleId = jTemp[nameof(RootSettings.SettingModuleId)]?.ToObject<Interfaces.Enums.ModuleId>() ??
 										 Interfaces.Enums.ModuleId.None;
 							if (!moduleIds.Contains(sModuleId))
 								continue;
@@ -95,11 +110,8 @@ namespace Common.Config {
 		/// </summary>
 		public bool Import(string filePath) {
 			var exportData = new SettingsExportData();
-			if (!JsonTools.Load(exportData, filePath, Configuration.DecryptorTransform)) {
-				if (JsonTools.LastException != null)
-					throw JsonTools.LastException;
+			if (!JsonTools.Load(exportData, filePath, Configuration.DecryptorTransform, JsonTools.Flags.ThrowException))
 				return false;
-			}
 
 			if (exportData.CommonSettings.Count == 0 && exportData.UserSettings.Count == 0)
 				return false;
@@ -131,7 +143,7 @@ namespace Common.Config {
 				var fileName = Path.Combine(dir, x.Key + ".cjson");
 				// Writes to a .new file first, so the live file is replaced only after a
 				// successful write.
-				if (JsonTools.Save(x.Value, fileName + ".new", cryptoTransform ?? Configuration.EncryptorTransform)) {
+				if (JsonTools.Save(x.Value, fileName + ".new", cryptoTransform ?? Configuration.EncryptorTransform, JsonTools.Flags.ThrowException)) {
 					if (File.Exists(fileName)) {
 						// Moves the previous file into Backup, replacing any older backup there; a
 						// failure here is ignored.
@@ -148,7 +160,7 @@ namespace Common.Config {
 					File.Move(fileName + ".new", fileName);
 				}
 				else
-					throw JsonTools.LastException ?? new Exception("Cannot export settings");
+					throw new Exception("Cannot export settings");
 			}
 		}
 

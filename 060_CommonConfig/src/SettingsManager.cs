@@ -181,7 +181,7 @@ namespace Common.Config
 			{
 				string path;
 				if (isUserSpecific)
-					path = Path.Combine(m_configuration.UserSettingsPath, m_user.Guid.ToString().ToUpper() + @"\" + fileName);
+					path = Path.Combine(m_configuration.UserSettingsPath, m_user.Guid.ToString().ToUpper(), fileName);
 				else
 					path = Path.Combine(m_configuration.CommonSettingsPath, fileName);
 				if (File.Exists(path))
@@ -269,7 +269,7 @@ namespace Common.Config
 			// try/catch for exceptions when file is locked by windows (and maybe other programs)
 			try
 			{
-				var path = Path.Combine(m_configuration.CommonSettingsPath, "Default", fileName);
+				var path = Path.Combine(m_configuration.DataPath, "DefaultSettings", fileName);
 				if (!File.Exists(path))
 					path = Path.Combine(m_configuration.DefaultSettingsPath, fileName);
 				if (!File.Exists(path))
@@ -352,16 +352,10 @@ namespace Common.Config
 					serializerSettings.Converters.Add(converter);
 			}
 
-			if (converters != null)
-			{
-				foreach (var converter in converters)
-					serializerSettings.Converters.Add(converter);
-			}
-
 			JsonTools.Save(obj, path, serializerSettings, cryptoTransform);
 		}
 
-		private void SaveSetting<T>(T setting, string fileName = null) where T : class
+		public void SaveSetting<T>(T setting, string fileName = null) where T : class
 		{
 			// Export settings only exports, should not set or load...
 			if (IsReadOnly)
@@ -392,10 +386,7 @@ namespace Common.Config
 			if (IsReadOnly)
 				return;
 			foreach (var setting in m_settings)
-			{
-				if (setting.Key != "base") // no need to save root settings, they are modified in other settings
-					SaveSetting(setting.Value, setting.Key);
-			}
+				SaveSetting(setting.Value, setting.Key);
 
 			m_settingsAccessLevelManager?.Save();
 
@@ -407,7 +398,7 @@ namespace Common.Config
 			
 			if (UseDefaultDates && m_userDefaultSettingsDates != null && m_userDefaultSettingsDatesChanged)
 			{
-				SaveJson(Path.Combine(m_configuration.UserSettingsPath, m_user.Guid.ToString(), DefaultSettingsDatesFile), m_userDefaultSettingsDates, m_user.EncryptorTransform);
+				SaveJson(Path.Combine(m_configuration.UserSettingsPath, m_user.Guid.ToString().ToUpper(), DefaultSettingsDatesFile), m_userDefaultSettingsDates, m_user.EncryptorTransform);
 				m_userDefaultSettingsDatesChanged = false;
 			}
 		}
@@ -426,6 +417,11 @@ namespace Common.Config
 			}
 
 			return false;
+		}
+
+		public IEnumerable<Interfaces.Enums.ModuleId> GetExportModules()
+		{
+			return new SettingsExportImport(this).GetModules();
 		}
 
 		public bool Import(string filePath)

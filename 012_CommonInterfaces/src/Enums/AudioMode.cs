@@ -40,6 +40,11 @@ namespace Common.Interfaces.Enums
         /// </summary>
         Force = 6,
 
-        Tone = 7
+        Tone = 7,
+
+        /// <summary>
+        /// Levels per octave band
+        /// </summary>
+        OctaveBands = 8
     }
 }

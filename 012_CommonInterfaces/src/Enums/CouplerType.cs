@@ -18,6 +18,11 @@ namespace Common.Interfaces.Enums
         /// <summary>
         /// 2 cc coupler type
         /// </summary>
-        HA2 = 2
+        HA2 = 2,
+
+        /// <summary>
+        /// No coupler: the level is measured as a sound level
+        /// </summary>
+        SoundLevel = 3
     }
 }

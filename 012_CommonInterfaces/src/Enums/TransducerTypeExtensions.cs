@@ -8,5 +8,11 @@ namespace Common.Interfaces.Enums
         {
             return type == TransducerType.FF;
         }
+
+        /// <summary>Returns true for an air conductor</summary>
+        public static bool IsAC(this TransducerType type) => type == TransducerType.AC;
+
+        /// <summary>Returns true for a bone conductor</summary>
+        public static bool IsBC(this TransducerType type) => type == TransducerType.Bone;
     }
 }

@@ -38,7 +38,17 @@ namespace Common.Interfaces.Enums
         /// <summary>
         /// Placeholder
         /// </summary>
-        Placeholder
+        Placeholder,
+
+        /// <summary>
+        /// No response; the play was stopped
+        /// </summary>
+        NoResponseStopPlay,
+
+        /// <summary>
+        /// No response up to the output limit
+        /// </summary>
+        Limit
 
     }
 }

@@ -2,6 +2,8 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Threading;
+using System.Windows.Threading;
+using Seldavex.MvvmTools.Collections.Interfaces;
 
 namespace Seldavex.MvvmTools.Collections
 {
@@ -9,9 +11,10 @@ namespace Seldavex.MvvmTools.Collections
     /// An observable collection that may be changed from any thread: its events are raised on the
     /// synchronization context (the UI thread) it was created on, when there is one.
     /// </summary>
-    public class AsyncObservableCollection<T> : ObservableCollection<T>
+    public class AsyncObservableCollection<T> : ObservableCollection<T>, ISuppressableNotifications
     {
         private readonly SynchronizationContext m_context = SynchronizationContext.Current;
+        private int m_suppressed;
 
         public AsyncObservableCollection()
         {
@@ -21,8 +24,38 @@ namespace Seldavex.MvvmTools.Collections
         {
         }
 
+        /// <summary>
+        /// Raises its events on the thread of <paramref name="dispatcher"/>.
+        /// </summary>
+        public AsyncObservableCollection(Dispatcher dispatcher)
+        {
+            if (dispatcher != null)
+                m_context = new DispatcherSynchronizationContext(dispatcher);
+        }
+
+        /// <summary>
+        /// Holds back CollectionChanged while suppressed (calls nest); the last release raises one
+        /// Reset when resetOnEnable.
+        /// </summary>
+        public void SuppressNotifications(bool suppress, bool resetOnEnable = true)
+        {
+            if (suppress)
+            {
+                m_suppressed++;
+                return;
+            }
+            if (m_suppressed == 0)
+                return;
+            if (--m_suppressed == 0 && resetOnEnable)
+                OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+        }
+
+        public bool NotificationsSuppressed() => m_suppressed > 0;
+
         protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
         {
+            if (m_suppressed > 0)
+                return;
             if (m_context == null || SynchronizationContext.Current == m_context)
                 base.OnCollectionChanged(e);
             else

@@ -64,7 +64,7 @@ namespace Seldavex.MvvmTools.Controls
             // the full width.
             if (FillPanel && ItemWidth > 0 && !double.IsInfinity(constraint.Width))
             {
-                int ItemsPerRow = Math.Max(1, (int) (constraint.Width / ItemWidth));
+                int ItemsPerRow = System.Math.Max(1, (int) (constraint.Width / ItemWidth));
                 ItemWidth = constraint.Width / ItemsPerRow;
             }
                 

@@ -13,7 +13,7 @@ namespace Seldavex.MvvmTools.Converters
     /// </summary>
     public static class EnumLocalizationConverter
     {
-        public static string Convert(object value, string prefix = null)
+        public static string Convert(this object value, string prefix = null)
         {
             if (value == null)
                 return null;

@@ -48,7 +48,10 @@ namespace Seldavex.MvvmTools.Interfaces
         Start,
         Stop,
         View,
-        Yes
+        Yes,
+        YesOkAndNew,
+        OkNo,
+        CancelClose
     }
 
     public static class ButtonTypeExtensions
@@ -66,6 +69,7 @@ namespace Seldavex.MvvmTools.Interfaces
                 case ButtonType.No:
                 case ButtonType.Close:
                 case ButtonType.Exit:
+                case ButtonType.CancelClose:
                     return false;
                 default:
                     return true;

@@ -36,10 +36,10 @@ namespace Common.Config.Attributes
         {
             ModuleId = moduleId;
             Flags = flags;
-            // Any module other than None forces ModuleSpecific on, even when the flags passed
-            // leave it out.
+            // Any module other than None forces Module on, even when the flags passed leave it
+            // out.
             if (moduleId != ModuleId.None)
-                Flags |= SettingFlags.ModuleSpecific;
+                Flags |= SettingFlags.Module;
         }
     }
 }

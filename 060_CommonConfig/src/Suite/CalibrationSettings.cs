@@ -144,7 +144,7 @@ namespace Common.Config.Suite
             set => m_equipmentSettings = value;
         }
 
-        [AccessLevel(AccessLevel.Rsp, false)]
+        [AccessLevel(AccessLevel.Developer, false)]
         [Group("Validation")]
         [Label("Tolerance From Standard Calibration")]
         [View(ViewType.Slider, 5, 30, 1)]
@@ -154,7 +154,7 @@ namespace Common.Config.Suite
             set => SetProperty(value, ref m_validationToleranceFromStandard);
         }
 
-        [AccessLevel(AccessLevel.Rsp, false)]
+        [AccessLevel(AccessLevel.Developer, false)]
         [Group("Validation")]
         [Label("Tolerance From Previous Calibration")]
         [View(ViewType.Slider, 5, 30, 1)]
@@ -164,7 +164,7 @@ namespace Common.Config.Suite
             set => SetProperty(value, ref m_validationToleranceFromPrevious);
         }
 
-        [AccessLevel(AccessLevel.Rsp, false)]
+        [AccessLevel(AccessLevel.Developer, false)]
         [Group("Validation")]
         [Label("Tolerance From Opposite Side Calibration")]
         [View(ViewType.Slider, 5, 30, 1)]

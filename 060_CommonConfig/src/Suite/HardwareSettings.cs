@@ -15,7 +15,7 @@ using AccessLevel = Common.Interfaces.Enums.AccessLevel;
 
 namespace Common.Config.Suite
 {
-    [AccessLevel(AccessLevel.Guest, false)]
+    [AccessLevel(AccessLevel.Restricted, false)]
     [SettingFlags(Interfaces.Setup.SettingFlags.EncryptedFile | Interfaces.Setup.SettingFlags.LocalConfig)]
     public class HardwareSettings : RootSettings
     {
@@ -48,7 +48,7 @@ namespace Common.Config.Suite
 
         [Group("StartUp_Group")]
         [Label("AlwaysShowHardwareSelector_Desc")]
-        [AccessLevel(AccessLevel.Guest, false)]
+        [AccessLevel(AccessLevel.Restricted, false)]
         public bool AlwaysShowHardwareSelector
         {
             get => m_alwaysShowHardwareSelector;
@@ -60,7 +60,7 @@ namespace Common.Config.Suite
 
         [Group("Default")]
         [Label("AutoAssignHardware_Desc")]
-        [AccessLevel(AccessLevel.Guest, false)]
+        [AccessLevel(AccessLevel.Restricted, false)]
         public bool AutoAssignHardware
         {
             get => m_autoAssignHardware;
@@ -92,7 +92,7 @@ namespace Common.Config.Suite
         [Group("Default")]
         [View(ViewType.ComboBox)]
         [Label("DefaultAudHardware_Desc")]
-        [AccessLevel(AccessLevel.Guest, false)]
+        [AccessLevel(AccessLevel.Restricted, false)]
         public IHardware DefaultAudHardware
         {
             get => GetDefaultHardware(ModuleId.Aud);
@@ -112,7 +112,7 @@ namespace Common.Config.Suite
         [Group("Default")]
         [View(ViewType.ComboBox)]
         [Label("DefaultRemHardware_Desc")]
-        [AccessLevel(AccessLevel.Guest, false)]
+        [AccessLevel(AccessLevel.Restricted, false)]
         public IHardware DefaultRemHardware
         {
             get => GetDefaultHardware(ModuleId.Rem);
@@ -130,7 +130,7 @@ namespace Common.Config.Suite
         [Group("Default")]
         [View(ViewType.ComboBox)]
         [Label("DefaultHitHardware_Desc")]
-        [AccessLevel(AccessLevel.Guest, false)]
+        [AccessLevel(AccessLevel.Restricted, false)]
         public IHardware DefaultHitHardware
         {
             get => GetDefaultHardware(ModuleId.Hit);
@@ -148,7 +148,7 @@ namespace Common.Config.Suite
         [Group("Default")]
         [View(ViewType.ComboBox)]
         [Label("DefaultTinnitusHardware_Desc")]
-        [AccessLevel(AccessLevel.Guest, false)]
+        [AccessLevel(AccessLevel.Restricted, false)]
         public IHardware DefaultTinnitusHardware
         {
             get => GetDefaultHardware(ModuleId.Tinnitus);
@@ -168,7 +168,7 @@ namespace Common.Config.Suite
         [Group("PcHardware_Group")]
         [View(ViewType.ComboBox)]
         [Label("CdDriveLetter_Desc")]
-        [AccessLevel(AccessLevel.Guest, false)]
+        [AccessLevel(AccessLevel.Restricted, false)]
         public string CdDriveName
         {
             get => m_cdDriveName;
@@ -181,7 +181,7 @@ namespace Common.Config.Suite
         [DoNotShow]
         [Group("Hardware_Group")]
         [Label("ShowEarsideOnDeviceLed_Desc")]
-        [AccessLevel(AccessLevel.Guest, false)]
+        [AccessLevel(AccessLevel.Restricted, false)]
         public bool ShowEarsideOnLed
         {
             get => m_showEarsideOnLed;

@@ -19,9 +19,9 @@ namespace Common.Config.Suite
     {
         #region Fields
 
-        private KeyMapSetting m_generalKeyMap = new KeyMapSetting();
-        private Dictionary<ModuleId, KeyMapSetting> m_moduleKeyMaps = new Dictionary<ModuleId, KeyMapSetting>();
-        private Dictionary<TestId, KeyMapSetting> m_testKeyMaps = new Dictionary<TestId, KeyMapSetting>();
+        private KeyMap m_generalKeyMap = new KeyMap();
+        private Dictionary<ModuleId, KeyMap> m_moduleKeyMaps = new Dictionary<ModuleId, KeyMap>();
+        private Dictionary<TestId, KeyMap> m_testKeyMaps = new Dictionary<TestId, KeyMap>();
 
         #endregion Fields
         #region Constructors
@@ -37,19 +37,19 @@ namespace Common.Config.Suite
         #endregion Constructors
         #region Properties
 
-        public KeyMapSetting GeneralKeyMap
+        public KeyMap GeneralKeyMap
         {
             get => m_generalKeyMap;
             set => SetProperty(value, ref m_generalKeyMap);
         }
 
-        public Dictionary<ModuleId, KeyMapSetting> ModuleKeyMaps
+        public Dictionary<ModuleId, KeyMap> ModuleKeyMaps
         {
             get => m_moduleKeyMaps;
             set => SetProperty(value, ref m_moduleKeyMaps);
         }
 
-        public Dictionary<TestId, KeyMapSetting> TestKeyMaps
+        public Dictionary<TestId, KeyMap> TestKeyMaps
         {
             get => m_testKeyMaps;
             set => SetProperty(value, ref m_testKeyMaps);
@@ -72,15 +72,15 @@ namespace Common.Config.Suite
         {
             bool LoadFile(string path, bool encrypted)
             {
-                if (JsonTools.Load(encrypted, this, path))
+                try
                 {
-                    return true;
+                    return JsonTools.Load(this, path, (encrypted ? JsonTools.Flags.Encrypted : JsonTools.Flags.None) | JsonTools.Flags.ThrowException);
                 }
-                // A failed load with no exception message, presumably a missing file, falls
-                // through to the next candidate without a warning box.
-                if (!string.IsNullOrEmpty(JsonTools.LastException?.Message))
+                // A load that fails without an exception, a missing file, falls through to the next
+                // candidate without a warning box.
+                catch (System.Exception e)
                 {
-                    SuiteProps.WarningMessageBox(JsonTools.LastException.Message + "\n\n" + path);
+                    SuiteProps.WarningMessageBox(e.Message + "\n\n" + path);
                 }
                 return false;
             }
@@ -106,7 +106,7 @@ namespace Common.Config.Suite
         public void Save()
         {
             /*  Don't allow any changes to this file and will use encryption. */
-            JsonTools.Save(true, this, Path.Combine(SuiteProps.Configuration.CommonSettingsPath, "KeyMap.cjson"));
+            JsonTools.Save(this, Path.Combine(SuiteProps.Configuration.CommonSettingsPath, "KeyMap.cjson"), JsonTools.Flags.Encrypted);
         }
 
         #endregion Methods

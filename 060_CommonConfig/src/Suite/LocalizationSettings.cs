@@ -11,7 +11,7 @@ namespace Common.Config.Suite
     /// <summary>
     /// Language and word-list defaults. The language starts as the configured culture.
     /// </summary>
-    [AccessLevel(AccessLevel.Guest, false)]
+    [AccessLevel(AccessLevel.Restricted, false)]
     public class LocalizationSettings : Settings
     {
         #region Fields
@@ -41,7 +41,7 @@ namespace Common.Config.Suite
         [Group("Symbol_Group")]
         [View(ViewType.ComboBox)]
         [Label("Language_Desc")]
-        [AccessLevel(AccessLevel.Guest, false)]
+        [AccessLevel(AccessLevel.Restricted, false)]
         public string Language
         {
             get => m_language;
@@ -58,10 +58,10 @@ namespace Common.Config.Suite
         }
 
         /// <summary>
-        /// The word-list options are limited to the Rsp access level.
+        /// The word-list options are limited to the Developer access level.
         /// </summary>
         [Group("Wordlist Types")]
-        [AccessLevel(AccessLevel.Rsp, false)]
+        [AccessLevel(AccessLevel.Developer, false)]
         public bool IgnoreWordListFileTypes
         {
             get => m_ignoreWordlistFileTypes;
@@ -69,7 +69,7 @@ namespace Common.Config.Suite
         }
 
         [Group("Wordlist Types")]
-        [AccessLevel(AccessLevel.Rsp, false)]
+        [AccessLevel(AccessLevel.Developer, false)]
         public WordListType DefaultSrtWordListType
         {
             get => m_defaultSrtWordListType;
@@ -77,7 +77,7 @@ namespace Common.Config.Suite
         }
 
         [Group("Wordlist Types")]
-        [AccessLevel(AccessLevel.Rsp, false)]
+        [AccessLevel(AccessLevel.Developer, false)]
         public WordListType DefaultWrWordListType
         {
             get => m_defaultWrWordListType;
@@ -85,7 +85,7 @@ namespace Common.Config.Suite
         }
 
         [Group("Wordlist Types")]
-        [AccessLevel(AccessLevel.Rsp, false)]
+        [AccessLevel(AccessLevel.Developer, false)]
         public WordListType DefaultMclWordListType
         {
             get => m_defaultMclWordListType;
@@ -93,7 +93,7 @@ namespace Common.Config.Suite
         }
 
         [Group("Wordlist Types")]
-        [AccessLevel(AccessLevel.Rsp, false)]
+        [AccessLevel(AccessLevel.Developer, false)]
         public WordListType DefaultUclWordListType
         {
             get => m_defaultUclWordListType;

@@ -7,7 +7,7 @@ using SettingType = Common.Interfaces.Enums.ModuleId;
 
 namespace Common.Config.Suite
 {
-    [AccessLevel(AccessLevel.Guest, false)]
+    [AccessLevel(AccessLevel.Restricted, false)]
     [SettingFlags(AccessRight.LocalConfig)]
     public class PrintSettings : RootSettings
     {

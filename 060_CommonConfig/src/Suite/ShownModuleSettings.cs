@@ -22,7 +22,7 @@ namespace Common.Config.Suite
     /// <summary>
     /// The list of shown modules, as module IDs.
     /// </summary>
-    [AccessLevel(AccessLevel.Guest, false)]
+    [AccessLevel(AccessLevel.Restricted, false)]
     [SettingFlags(AccessRight.LocalConfig)]
     public class ShownModuleSettings : RootSettings
     {

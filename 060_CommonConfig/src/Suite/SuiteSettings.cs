@@ -11,7 +11,7 @@ namespace Common.Config.Suite
     /// <summary>
     /// Groups the database, localization and advanced settings.
     /// </summary>
-    [AccessLevel(AccessLevel.Guest, false)]
+    [AccessLevel(AccessLevel.Restricted, false)]
     [SettingFlags(AccessRight.LocalConfig)]
     public class SuiteSettings : RootSettings
     {
@@ -30,14 +30,14 @@ namespace Common.Config.Suite
             set => m_databaseSettings = value;
         }
 
-        [AccessLevel(AccessLevel.Guest, false)]
+        [AccessLevel(AccessLevel.Restricted, false)]
         public LocalizationSettings LocalizationSettings
         {
             get => m_localizationSettings ?? (m_localizationSettings = new LocalizationSettings());
             set => m_localizationSettings = value;
         }
 
-        [AccessLevel(AccessLevel.Rsp, true)]
+        [AccessLevel(AccessLevel.Developer, true)]
         public AdvancedSettings AdvancedSettings
         {
             get => m_advancedSettings ?? (m_advancedSettings = new AdvancedSettings());

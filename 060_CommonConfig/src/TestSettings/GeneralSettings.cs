@@ -1,5 +1,6 @@
 using Common.Config.Attributes;
 using Common.Interfaces.Enums;
+using Common.Interfaces.Setup;
 
 namespace Common.Config.TestSettings
 {

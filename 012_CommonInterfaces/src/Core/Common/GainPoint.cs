@@ -11,6 +11,18 @@ namespace Common.Interfaces.Core.Common
             Gain = gain;
         }
 
+        /// <summary>The gain of <paramref name="point"/> at another frequency.</summary>
+        public GainPoint(int frequency, ref GainPoint point)
+            : this(frequency, point.Gain)
+        {
+        }
+
+        /// <summary>The gain (output minus input) of a measured point.</summary>
+        public GainPoint(ref ProbePoint point)
+            : this(point.Frequency, point.Gain)
+        {
+        }
+
         /// <summary>Frequency [Hz]</summary>
         public int Frequency { get; set; }
 

@@ -25,6 +25,18 @@ namespace Common.Interfaces.Core.Common
         {
         }
 
+        /// <summary>The levels of <paramref name="point"/> at another frequency.</summary>
+        public ProbePoint(int frequency, ref ProbePoint point)
+            : this(frequency, point.Input, point.Output)
+        {
+        }
+
+        /// <summary>A gain as a point with input 0 and the gain as output.</summary>
+        public ProbePoint(ref GainPoint point)
+            : this(point.Frequency, 0, point.Gain)
+        {
+        }
+
         /// <summary>Frequency [Hz]</summary>
         public int Frequency { get; set; }
 
@@ -36,5 +48,8 @@ namespace Common.Interfaces.Core.Common
 
         /// <summary>Gain [dB]</summary>
         public double Gain => Output - Input;
+
+        /// <summary>The value selected by <paramref name="type"/>.</summary>
+        public double GetValue(Type type) => type == Type.Input ? Input : type == Type.Output ? Output : Gain;
     }
 }

@@ -30,5 +30,29 @@ namespace Seldavex.MvvmTools.Helpers.Implementations
             OnPropertyChanged(propertyName);
             return true;
         }
+
+        /// <summary>
+        /// Like SetProperty, and moves <paramref name="handler"/> from the old value's
+        /// PropertyChanged to the new one's.
+        /// </summary>
+        protected bool ReplaceProperty<T>(T value, ref T field, PropertyChangedEventHandler handler, [CallerMemberName] string propertyName = null)
+            where T : INotifyPropertyChanged
+        {
+            if (EqualityComparer<T>.Default.Equals(field, value))
+            {
+                return false;
+            }
+            if (field != null)
+            {
+                field.PropertyChanged -= handler;
+            }
+            field = value;
+            if (field != null)
+            {
+                field.PropertyChanged += handler;
+            }
+            OnPropertyChanged(propertyName);
+            return true;
+        }
     }
 }

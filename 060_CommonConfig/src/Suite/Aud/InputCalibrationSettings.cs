@@ -76,14 +76,14 @@ namespace Common.Config.Suite.Aud
         /// <summary>
         /// Returns null when no gain is stored for the key. GetInputGain turns that null into 0.
         /// </summary>
-        public double? TryGetInputGain(SignalType signalType, Earside inputEarside = Earside.Undefined, String playlist = null)
+        public double? TryGetInputGain(SignalType signalType, Earside inputEarside = Earside.None, String playlist = null)
         {
             double gain;
             if (!this.m_inputGains.TryGetValue(this.MakeKey(signalType, inputEarside, playlist), out gain))
                 return null;
             return gain;
         }
-        public double GetInputGain(SignalType signalType, Earside inputEarside = Earside.Undefined, string playlist = null)
+        public double GetInputGain(SignalType signalType, Earside inputEarside = Earside.None, string playlist = null)
         {
             return this.TryGetInputGain(signalType, inputEarside, playlist) ?? 0;
         }

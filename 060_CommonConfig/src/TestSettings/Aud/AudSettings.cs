@@ -145,7 +145,7 @@ namespace Common.Config.TestSettings.Aud
             }
 
             // Update SpeechRecognitionSettings norm curve from GeneralSpeechSettings
-            SpeechRecognitionSettings.SpeechNormSettings = m_generalSpeechSettings.NormCurveSettings;
+            SpeechRecognitionSettings.SpeechNormSettings = GeneralSpeechSettings.NormCurveSettings;
         }
 
         private JsonConverter[] m_converters;

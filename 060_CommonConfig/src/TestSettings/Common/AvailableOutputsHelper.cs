@@ -32,27 +32,27 @@ namespace Common.Config.TestSettings.Common
         {
             // A new list is built on every read, so callers may change it without touching the
             // device or the fallback.
-            get { return Hardware?.Device.Outputs.Cast<object>().ToList() ?? new List<object> { OutputType.HeadphonesHAOutput, OutputType.InsertPHAOutput, OutputType.Speaker_50cm, OutputType.FFE_ISL_Speaker }; }
+            get { return Hardware?.Device.Outputs.Cast<object>().ToList() ?? new List<object> { OutputType.AC1, OutputType.AC2, OutputType.FFAmp, OutputType.FF }; }
         }
 
         public static IList<object> TransducerOutputs
         {
-            get { return Hardware?.Device.Outputs.Where(o => o.IsTransducer()).Cast<object>().ToList() ?? new List<object> { OutputType.HeadphonesHAOutput, OutputType.InsertPHAOutput, OutputType.Speaker_50cm, OutputType.FFE_ISL_Speaker }; }
+            get { return Hardware?.Device.Outputs.Where(o => o.IsTransducer()).Cast<object>().ToList() ?? new List<object> { OutputType.AC1, OutputType.AC2, OutputType.FFAmp, OutputType.FF }; }
         }
 
         public static IList<object> AirOutputs
         {
-            get { return Hardware?.Device.Outputs.Where(o => o.IsAir()).Cast<object>().ToList() ?? new List<object> { OutputType.InsertPHAOutput, OutputType.FFE_ISL_Speaker }; }
+            get { return Hardware?.Device.Outputs.Where(o => o.IsAir()).Cast<object>().ToList() ?? new List<object> { OutputType.AC2, OutputType.FF }; }
         }
 
         public static IList<object> FfOutputs
         {
-            get { return Hardware?.Device.Outputs.Where(o => o.IsFF()).Cast<object>().ToList() ?? new List<object> { OutputType.FFE_ISL_Speaker }; }
+            get { return Hardware?.Device.Outputs.Where(o => o.IsFF()).Cast<object>().ToList() ?? new List<object> { OutputType.FF }; }
         }
 
         public static IList<object> PlaybackOutputs
         {
-            get { return Hardware?.Device.Outputs.Where(o => o.IsPlayback()).Cast<object>().ToList() ?? new List<object> { OutputType.InsertPHAOutput, OutputType.FFE_ISL_Speaker }; }
+            get { return Hardware?.Device.Outputs.Where(o => o.IsPlayback()).Cast<object>().ToList() ?? new List<object> { OutputType.AC2, OutputType.FF }; }
         }
 
         public static IList<object> OutputsWithUndefined
@@ -64,7 +64,7 @@ namespace Common.Config.TestSettings.Common
                 var list = AvailableOutputs;
                 // NONE goes first so it shows as the top entry; with real hardware and no outputs
                 // the list holds NONE alone.
-                list.Insert(0, OutputType.NONE);
+                list.Insert(0, OutputType.None);
                 return list;
             }
         }
@@ -74,7 +74,7 @@ namespace Common.Config.TestSettings.Common
             get
             {
                 var list = TransducerOutputs;
-                list.Insert(0, OutputType.NONE);
+                list.Insert(0, OutputType.None);
                 return list;
             }
         }

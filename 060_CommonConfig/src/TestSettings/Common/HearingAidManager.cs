@@ -247,7 +247,7 @@ namespace Common.Config.TestSettings.Common
                     // If the caller passed the shared instance, the opposite ear gets its own copy
                     // so the two ears do not share one object.
                     if (shared == settings) shared = shared.Clone() as HearingAidSettings;
-                    m_hearingAids.Add(earside.Opposite(), shared);
+                    m_hearingAids.Add(earside == Earside.Left ? Earside.Right : Earside.Left, shared);
                 }
 
                 OnPropertyChanged(earside == Earside.Left ? nameof(LeftHearingAid) : nameof(RightHearingAid));

@@ -77,7 +77,7 @@ namespace Common.Config.TestSettings.Common
 
         private HiVentTypes m_ventSize;
         [Target("Fitting")]
-        [AvailableValues(HiVentTypes.Open1mm, HiVentTypes.Open2mm, HiVentTypes.Open3mm, HiVentTypes.Open4mm, HiVentTypes.Open5mm, HiVentTypes.NonVented)]
+        [AvailableValues(HiVentTypes.Mm1, HiVentTypes.Mm2, HiVentTypes.Mm3, HiVentTypes.Mm4, HiVentTypes.Mm5, HiVentTypes.Occluded)]
         [Label("VentSize_Desc")]
         public HiVentTypes VentSize
         {
@@ -101,7 +101,7 @@ namespace Common.Config.TestSettings.Common
             {
                 // The custom types are excluded from the UI and are mapped to RITE, so a stored
                 // custom value loads as RITE.
-                if (value == HiType.CustomBTE || value == HiType.CustomRITE) value = HiType.RITE;
+                if (value == HiType.CustomBTE || value == HiType.CustomRITE) value = HiType.RIC;
                 if (SetProperty(value, ref m_hearingAidType))
                     OnPropertyChanged(nameof(Description));
             }
@@ -126,7 +126,7 @@ namespace Common.Config.TestSettings.Common
         private HiDepth m_fittingDepth;
 
         [Target("Fitting")]
-        [ExcludedValues(HiDepth.None)]
+        [ExcludedValues(HiDepth.Undefined)]
         [Label("FittingDepth_Desc")]
         public HiDepth FittingDepth
         {
@@ -161,7 +161,7 @@ namespace Common.Config.TestSettings.Common
 
 
         [Target("Fitting")]
-        [ExcludedValues(HiCompressionSpeed.None)]
+        [ExcludedValues(HiCompressionSpeed.Undefined)]
         [Label("CompressionSpeed_Desc")]
         public HiCompressionSpeed CompressionSpeed
         {
@@ -170,7 +170,7 @@ namespace Common.Config.TestSettings.Common
         }
 
         [Target("Fitting")]
-        [ExcludedValues(HiCircuitType.None)]
+        [ExcludedValues(HiCircuitType.Undefined)]
         [Label("CircuitType_Desc")]
         public HiCircuitType CircuitType
         {
@@ -257,7 +257,7 @@ namespace Common.Config.TestSettings.Common
 
         public void Save()
         {
-            JsonTools.Save(this, Path, false, new JsonConverter[] { new StringEnumConverter() });
+            JsonTools.Save(this, Path, new JsonConverter[] { new StringEnumConverter() });
             IsLoaded = true;
         }
 
@@ -305,7 +305,7 @@ namespace Common.Config.TestSettings.Common
         /// </summary>
         public override object Clone()
         {
-            var result = ObjectCloner.CloneObject(this) as HearingAidSettings;
+            var result = CloneHelper.CloneObject(this) as HearingAidSettings;
             result.Guid = Guid.NewGuid();
             // The lists are copied by value, so the clone and the source never share a collection.
             result.CrossoverFrequencies.Clear();

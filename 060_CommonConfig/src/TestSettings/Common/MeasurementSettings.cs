@@ -19,7 +19,7 @@ namespace Common.Config.TestSettings.Common
         [AvailableValues(3, 6, 12, 24, 48)]
         [View(ViewType.ListRadioButton)]
         [Label("OctaveBands_Desc")]
-        [AccessLevel(AccessLevel.Advanced, false)]
+        [AccessLevel(AccessLevel.Supervisor, false)]
         public int OctaveBands
         {
             get { return m_octaveBands; }
@@ -35,7 +35,7 @@ namespace Common.Config.TestSettings.Common
         [AvailableValues(8000, 12500)]
         [View(ViewType.ListRadioButton)]
         [Label("FrequencyRange_Desc")]
-        [AccessLevel(AccessLevel.Advanced, false)]
+        [AccessLevel(AccessLevel.Supervisor, false)]
         public int MaxFrequency
         {
             get { return m_maxFrequency; }
@@ -105,7 +105,7 @@ namespace Common.Config.TestSettings.Common
         [View(ViewType.Slider, 0.0, 30.0, 0.5)]
         [Format("{0:F1}")]
         [Label("NoiseMeasuringPeriod_Desc")]
-        [AccessLevel(AccessLevel.Advanced, false)]
+        [AccessLevel(AccessLevel.Supervisor, false)]
         public double NoiseMeasuringPeriod
         {
             get { return m_noiseMeasuringPeriod; }
@@ -121,7 +121,7 @@ namespace Common.Config.TestSettings.Common
         [View(ViewType.Slider, 3.0, 60.0)]
         [Format(@"{0:F0}")]
         [Label("SpeechMeasuringPeriod_Desc")]
-        [AccessLevel(AccessLevel.Advanced, false)]
+        [AccessLevel(AccessLevel.Supervisor, false)]
         public double SpeechMeasuringPeriod
         {
             get { return m_speechMeasuringPeriod; }
@@ -139,7 +139,7 @@ namespace Common.Config.TestSettings.Common
         [View(ViewType.Slider, 3.0, 120.0)]
         [Format(@"{0:F0}")]
         [Label("LtasWindow_Desc")]
-        [AccessLevel(AccessLevel.Advanced, false)]
+        [AccessLevel(AccessLevel.Supervisor, false)]
         public double LtasWindow
         {
             get { return m_ltasWindow; }

@@ -18,7 +18,7 @@ namespace Common.Config.TestSettings.Hit
         [Label(nameof(StringTable.Signals_Desc))]
         [AvailableValues(SignalType.Speech_And_ISTS_Noise, SignalType.REM_Speech,
             SignalType.REM_Speech_ICRA_Noise, SignalType.REM_Speech_Shaped_Noise_75, SignalType.REM_Speech_Shaped_Noise_65,
-            SignalType.REUR_Speech, SignalType.REM_Speech_Shaped_Noise_55, SignalType.ISTS_Noise,
+            SignalType.REUR_Speech, SignalType.REM_Speech_Shaped_Noise_55, SignalType.Ists,
             SignalType.Speech_Shaped_Noise_65, SignalType.None, SignalType.Only_Noise, SignalType.Speech_In_Quiet)]
         [View(ViewType.ListCheckbox)]
         [Group(nameof(StringTable.Signal_Group))]
@@ -34,7 +34,7 @@ namespace Common.Config.TestSettings.Hit
         [Label(nameof(StringTable.DefaultSignal_Desc))]
         [AvailableValues(SignalType.Speech_And_ISTS_Noise, SignalType.REM_Speech,
             SignalType.REM_Speech_ICRA_Noise, SignalType.REM_Speech_Shaped_Noise_75, SignalType.REM_Speech_Shaped_Noise_65,
-            SignalType.REUR_Speech, SignalType.REM_Speech_Shaped_Noise_55, SignalType.ISTS_Noise,
+            SignalType.REUR_Speech, SignalType.REM_Speech_Shaped_Noise_55, SignalType.Ists,
             SignalType.Speech_Shaped_Noise_65, SignalType.None, SignalType.Only_Noise, SignalType.Speech_In_Quiet)]
         [View(ViewType.ComboBox)]
         [Group(nameof(StringTable.Signal_Group))]

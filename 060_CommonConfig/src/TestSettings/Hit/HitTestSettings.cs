@@ -131,7 +131,7 @@ namespace Common.Config.TestSettings.Hit
         [Group("HarmonicDistortion_Group")]
         [Label("THD Number")]
         [View(ViewType.Slider, 1, 5, 1)]
-        [AccessLevel(AccessLevel.Service, false)]
+        [AccessLevel(AccessLevel.Technician, false)]
         public int HarmonicDistortionNumber
         {
             get { return m_harmonicDistortionNumber; }

@@ -62,7 +62,7 @@ namespace Common.Config.TestSettings.Impedance
         {
             return new TestId[]
             {
-                TestId.Impedance, TestId.Acousticreflex
+                TestId.Tymp, TestId.Reflex
             };
         }
         

@@ -30,7 +30,7 @@ namespace Common.Config.TestSettings.Impedance
 
         [Group(nameof(StringTable.GSI39_Group))]
         [Label(nameof(StringTable.Comport_Desc))]
-        [AvailableValuesResolver(typeof(AvailableCOMPorts))]
+        [AvailableValuesResolver("Common.Config.Helpers.AvailableCOMPorts")]
         [View(ViewType.ComboBox)]
         public string PortName
         {

@@ -21,7 +21,7 @@ using Seldavex.MvvmTools.Collections.Interfaces;
 namespace Common.Config.TestSettings.Rem
 {
     [UserSpecific]
-    [SettingFlags(ModuleId.RemOrFitting, SettingFlags.Ui | SettingFlags.Protocol)]
+    [SettingFlags(ModuleId.Rem, SettingFlags.Ui | SettingFlags.Protocol)]
     public partial class RemSettings : RootSettings
     {
         /// <summary>

@@ -8,7 +8,7 @@ using Common.Interfaces.Setup;
 namespace Common.Config.TestSettings.Simulators
 {
 	[UserSpecific]
-	[SettingFlags(ModuleId.Simulators, SettingFlags.Module)]
+	[SettingFlags(ModuleId.HlsMha, SettingFlags.Module)]
 	public class SimSettings : RootSettings
 	{
 		private SpeechMaterialSettings m_speechMaterialSettings; // not shown in settings dialog

@@ -4,7 +4,7 @@ using Common.Interfaces.Setup;
 
 namespace Common.Config.TestSettings.Vo
 {
-	[SettingFlags(ModuleId.VO, SettingFlags.Module)]
+	[SettingFlags(ModuleId.Vo, SettingFlags.Module)]
 	public class VoSettings : RootSettings
 	{
 		private int m_jpegQuality = 92;
@@ -42,7 +42,7 @@ namespace Common.Config.TestSettings.Vo
 			set => SetProperty(value, ref m_jpegQuality);
 		}
 		
-		[AccessLevel(AccessLevel.Tester, false)]
+		[AccessLevel(AccessLevel.Developer, false)]
 		[AvailableValues(-1, 0, 1, 2, 3, 75, 80, 85, 90)]
 		[View(ViewType.ComboBox)] // needed to force individual GetText
 		public int VideoQuality

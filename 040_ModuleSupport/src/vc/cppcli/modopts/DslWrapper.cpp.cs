@@ -115,13 +115,13 @@ namespace Common.Fitting
     public unsafe partial class DslWrapper
     {
         /// <summary>
-        /// Any mode other than ACPressure or Force, including unknown values, is treated as HL.
+        /// Any mode other than SPL or Force, including unknown values, is treated as HL.
         /// </summary>
         private DataContainer.Units ConvertDataUnitsToDSLUnits(AudioMode units)
         {
             switch (units)
             {
-                case AudioMode.ACPressure:
+                case AudioMode.SPL:
                     return DataContainer.Units.ACPressure;
 
                 case AudioMode.Force:
@@ -178,10 +178,10 @@ namespace Common.Fitting
         {
             switch(clientType)
             {
-                case ClientType.AdultType:
+                case ClientType.Adult:
                     return Client_Type.A_300_550;
 
-                case ClientType.ChildType:
+                case ClientType.Pediatric:
                     return Client_Type.C_lt_18;
 
                 default:
@@ -192,7 +192,7 @@ namespace Common.Fitting
         /// <summary>
         /// Checks run in this order and the first match wins. ITE maps to the ITC style and ITEFull
         /// to ITC_deep. ITC depends on depth: only Deep gives ITC_deep. Any type not listed here
-        /// other than Pocket becomes BTE, so Pocket is returned only for an exact Pocket match.
+        /// other than BODY becomes BTE, so Pocket is returned only for an exact BODY match.
         /// </summary>
         private Hearing_Aid_Style GetDSLHearingAidStyle(HiType hiType, HiDepth hiDepth)
         {
@@ -231,7 +231,7 @@ namespace Common.Fitting
                 return Hearing_Aid_Style.RITE;
             }
 
-            if (HiType.Pocket == hiType == false)
+            if (HiType.BODY == hiType == false)
             {
                 return Hearing_Aid_Style.BTE;
 
@@ -241,12 +241,12 @@ namespace Common.Fitting
         }
 
         /// <summary>
-        /// Only the outside environment selects Environment_2; every other value, including unknown
+        /// Only the noise environment selects Environment_2; every other value, including unknown
         /// ones, uses Environment_1.
         /// </summary>
         private Program_Type GetDSLEnvironmentType(FittingEnvironmentType type)
         {
-            if (type == FittingEnvironmentType.Ouside == true)
+            if (type == FittingEnvironmentType.Noise == true)
             {
                 return Program_Type.Environment_2;
             }
@@ -307,7 +307,7 @@ namespace Common.Fitting
                     return Venting_Correction.STD_Venting_Size.Large;
                 case HiVentTypes.XLarge:
                     return Venting_Correction.STD_Venting_Size.Custom;
-                case HiVentTypes.Closed:
+                case HiVentTypes.Tight:
                     return Venting_Correction.STD_Venting_Size.Closed;
                 default:
                     return Venting_Correction.STD_Venting_Size.None;
@@ -329,7 +329,7 @@ namespace Common.Fitting
         /// </summary>
         private Transducer_Type GetDSLTransducerType(FittingTransducer type)
         {
-            if (type == FittingTransducer.ER3A)
+            if (type == FittingTransducer.InsertTip)
             {
                 return Transducer_Type.ER3A;
             }
@@ -349,7 +349,7 @@ namespace Common.Fitting
                 return Transducer_Type.Habitus;
             }
 
-            if (type == FittingTransducer.Supra)
+            if (type == FittingTransducer.Tdh)
             {
                 return Transducer_Type.Supra;
             }
@@ -401,7 +401,7 @@ namespace Common.Fitting
                 GC.KeepAlive(this);
             }
 
-            m_dslmio = CreateDSLMioIntance(ClientType.AdultType);
+            m_dslmio = CreateDSLMioIntance(ClientType.Adult);
             return (m_dslmio == null) != true;
         }
 
@@ -553,12 +553,12 @@ namespace Common.Fitting
         }
 
         /// <summary>
-        /// Only drops the held instance reference so the next ensure call creates a new one;
-        /// clientSettings is not read.
+        /// Releases the held instance so the next ensure call creates a new one; clientSettings
+        /// is not read.
         /// </summary>
         public unsafe void SetClient(FittingClientSettings clientSettings)
         {
-            m_dslmio = null;
+            DisposeDSLmio();
         }
 
         /// <summary>
@@ -697,7 +697,7 @@ namespace Common.Fitting
             DSLmio* dslmio = null;
             DSLmio* ptr;
             
-            if (clientType != ClientType.AdultType)
+            if (clientType != ClientType.Adult)
             {
                 dslmio = CreateDSLMioIntance(clientType);
             }

@@ -23,7 +23,7 @@ namespace Common.Config.TestSettings.Aud.Common
 
         [Group("Speech_Group")]
         [Label("Enable Speech EQ")]
-        [AccessLevel(AccessLevel.Engineer, true)]
+        [AccessLevel(AccessLevel.Technician, true)]
         public bool SpeechEqEnabled
         {
             get => m_speechEqEnabled;
@@ -34,7 +34,7 @@ namespace Common.Config.TestSettings.Aud.Common
                     // Setting Disabled and then the old value forces two change notifications, so
                     // anything bound to SpeechEqType rereads it after the enable flag flips.
                     SpeechEqType prevValue = m_speechEqType;
-                    SpeechEqType = SpeechEqType.Disabled;
+                    SpeechEqType = SpeechEqType.None;
                     SpeechEqType = prevValue;
                 }
             }
@@ -42,22 +42,22 @@ namespace Common.Config.TestSettings.Aud.Common
 
         [Group("Speech_Group")]
         [Label("SpeechEqualization_Desc")]
-        [AvailableValues(SpeechEqType.Disabled, SpeechEqType.ICRA57, SpeechEqType.Olsen)]
+        [AvailableValues(SpeechEqType.None, SpeechEqType.ICRA57, SpeechEqType.Olsen)]
         [DoNotShow(nameof(SpeechEqEnabled), false)]
         [EnabledBinding(nameof(SpeechEqEnabled))]
-        [AccessLevel(AccessLevel.Specialist)]
+        [AccessLevel(AccessLevel.Supervisor)]
         public SpeechEqType SpeechEqType
         {
             // While EQ is disabled this reads Disabled but keeps the stored choice, so turning EQ
             // back on restores it.
-            get => SpeechEqEnabled ? m_speechEqType : SpeechEqType.Disabled;
+            get => SpeechEqEnabled ? m_speechEqType : SpeechEqType.None;
             set => SetProperty(value, ref m_speechEqType);
         }
 
         [Group("Speech_Group")]
         [Label("dBWeighting")]
         [AvailableValues(TestAudioMode.Unweighted, TestAudioMode.Amplitude, TestAudioMode.AmplitudeNoPost)]
-        [AccessLevel(AccessLevel.Specialist)]
+        [AccessLevel(AccessLevel.Supervisor)]
         public TestAudioMode TestAudioMode
         {
             get => m_testAudioMode;

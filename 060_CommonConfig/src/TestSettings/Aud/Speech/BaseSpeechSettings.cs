@@ -76,7 +76,7 @@ namespace Common.Config.TestSettings.Aud.Speech
 
         [Group("StartUp_Group")]
         [Label("DefaultInput_Desc")]
-        [AvailableValues(SignalType.Signal, SignalType.WinKsprak, SignalType.CDRom)]
+        [AvailableValues(SignalType.Signal, SignalType.WinKsprak, SignalType.Cd)]
         [ExcludedValues(nameof(ExcludedSignals))]
         public SignalType DefaultSignal
         {
@@ -101,14 +101,14 @@ namespace Common.Config.TestSettings.Aud.Speech
                 // CD-ROM input is hidden only when a hardware manager exists and reports that no
                 // CD-ROM is available; if no manager exists, no input is hidden.
                 if (SuiteProps.Resolve<Interfaces.Hardware.IHardwareManager>()?.IsCdRomAvailable == false)
-                    return new List<SignalType>() { SignalType.CDRom };
+                    return new List<SignalType>() { SignalType.Cd };
                 return null;
             }
         }
 
         [Group("Scoring_Group")]
         [Label("UseWeightedScoring_Desc")]
-        [AccessLevel(AccessLevel.Normaluser, false)]
+        [AccessLevel(AccessLevel.User, false)]
         public bool UseWeightedScoring
         {
             get { return m_useWeightedScoring; }

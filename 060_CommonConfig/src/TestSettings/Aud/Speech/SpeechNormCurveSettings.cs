@@ -47,8 +47,8 @@ namespace Common.Config.TestSettings.Aud.Speech
 
 		[JsonIgnore, DoNotShow]
 		[View(ViewType.ComboBox)]
-		[Group(nameof(Localization.Resources.Speech_Group))]
-		[Label(nameof(Localization.Resources.SpeechNormCurve_Desc))]
+		[Group(nameof(Localization.Properties.Resources.Speech_Group))]
+		[Label(nameof(Localization.Properties.Resources.SpeechNormCurve_Desc))]
 		public SpeechNormCurveSetting SelectedCurve
 		{
 			get { return m_selectedCurve; }

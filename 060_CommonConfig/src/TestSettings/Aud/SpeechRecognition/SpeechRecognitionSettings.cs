@@ -75,7 +75,7 @@ namespace Common.Config.TestSettings.Aud.SpeechRecognition
             DefaultSpeechLevelMethod.PtaPlus50,
             DefaultSpeechLevelMethod.PtaDiv2Plus50)]
         [Label("DefalutLevelMethod_Desc")]
-        [AccessLevel(AccessLevel.Normaluser, false)]
+        [AccessLevel(AccessLevel.User, false)]
         public DefaultSpeechLevelMethod DefaultLevelMethod
         {
             get { return m_defaultLevelMethod; }
@@ -93,7 +93,7 @@ namespace Common.Config.TestSettings.Aud.SpeechRecognition
         [Group("Scoring_Group")]
         [Label("SrtCalculationMethod_Desc")]
         [AvailableValuesProperty(nameof(AvailableSrtCalculationMethods))]
-        [AccessLevel(AccessLevel.Normaluser, false)]
+        [AccessLevel(AccessLevel.User, false)]
         public SrtCalcualtionMethod SrtCalcualtionMethod
         {
             get { return m_srtCalcualtionMethod; }

@@ -11,10 +11,10 @@ namespace Common.Config.TestSettings.Aud.ToneAudiometry
 		/// </summary>
 		private int m_pulsePeriod = 1000;
 
-		[Group(nameof(Localization.Resources.Signal_Group))]
+		[Group(nameof(Localization.Properties.Resources.Signal_Group))]
 		[Label("Pulse Period")]
 		[View(ViewType.Slider, 100, 4000, 50, false)]
-		[AccessLevel(AccessLevel.DIAGNOST, false)]
+		[AccessLevel(AccessLevel.Technician, false)]
 		public int PulsePeriod
 		{
 			get { return m_pulsePeriod; }

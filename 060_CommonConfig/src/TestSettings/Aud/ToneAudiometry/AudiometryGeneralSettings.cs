@@ -27,8 +27,8 @@ namespace Common.Config.TestSettings.Aud.ToneAudiometry
         private int m_levelUnitUpStep = 1;
         private int m_levelUnitDownStep = 2;
         private bool m_reverseArrows;
-        private OutputType m_defaultOutputType = OutputType.TDH39;
-        private SignalType m_defaultSignalType = SignalType.PureTone;
+        private OutputType m_defaultOutputType = OutputType.AC1;
+        private SignalType m_defaultSignalType = SignalType.Tone;
         private PulseType m_defaultPulseType = PulseType.Short;
         private bool m_autoRecord = true;
         private bool m_useSilentKeys;
@@ -77,7 +77,7 @@ namespace Common.Config.TestSettings.Aud.ToneAudiometry
 
         [Group("Signal_Group")]
         [AvailableValues(
-            SignalType.PureTone,
+            SignalType.Tone,
             SignalType.Warble)]
         [View(ViewType.ListRadioButton)]
         [Label("DefaultSignal_Desc")]
@@ -99,13 +99,13 @@ namespace Common.Config.TestSettings.Aud.ToneAudiometry
         }
 
         /// <summary>
-        /// Milliseconds of tone per pulse, 50 to 1000 on the slider; only Specialist access sees
+        /// Milliseconds of tone per pulse, 50 to 1000 on the slider; only Supervisor access sees
         /// it.
         /// </summary>
         [Group("Signal_Group")]
         [Label("PulseOnTime_Desc")]
         [View(ViewType.Slider, 50, 1000, 1, 50, false)]
-        [AccessLevel(AccessLevel.Specialist)]
+        [AccessLevel(AccessLevel.Supervisor)]
         public int PulseOnTime
         {
             get => m_pulseOnTime;
@@ -115,7 +115,7 @@ namespace Common.Config.TestSettings.Aud.ToneAudiometry
         [Group("Signal_Group")]
         [Label("PulseOffTime_Desc")]
         [View(ViewType.Slider, 50, 1000, 1, 50, false)]
-        [AccessLevel(AccessLevel.Specialist)]
+        [AccessLevel(AccessLevel.Supervisor)]
         public int PulseOffTime
         {
             get => m_pulseOffTime;
@@ -125,7 +125,7 @@ namespace Common.Config.TestSettings.Aud.ToneAudiometry
         [Group("Signal_Group")]
         [Label("Warble Modulation Frequency")]
         [View(ViewType.Slider, 1, 40, 1, 1, false)]
-        [AccessLevel(AccessLevel.Engineer)]
+        [AccessLevel(AccessLevel.Technician)]
         public int WarbleModulationFrequency
         {
             get => m_warbleFrequency;
@@ -133,13 +133,13 @@ namespace Common.Config.TestSettings.Aud.ToneAudiometry
         }
 
         /// <summary>
-        /// Percentage deviation of the warble; only Engineer access can change it, like the
+        /// Percentage deviation of the warble; only Technician access can change it, like the
         /// modulation frequency above.
         /// </summary>
         [Group("Signal_Group")]
         [Label("Warble Deviation (%)")]
         [View(ViewType.Slider, 1, 40, 1, 1, false)]
-        [AccessLevel(AccessLevel.Engineer)]
+        [AccessLevel(AccessLevel.Technician)]
         public int WarbleDeviationPercent
         {
             get => m_warbleDeviation;
@@ -153,7 +153,7 @@ namespace Common.Config.TestSettings.Aud.ToneAudiometry
         [Group("Signal_Group")]
         [Label("dBWeighting")]
         [AvailableValues(TestAudioMode.Unweighted, TestAudioMode.AmplitudeNoPost)]
-        [AccessLevel(AccessLevel.Specialist)]
+        [AccessLevel(AccessLevel.Supervisor)]
         public TestAudioMode TestAudioMode
         {
             get => m_testAudioMode;
@@ -329,7 +329,7 @@ namespace Common.Config.TestSettings.Aud.ToneAudiometry
         [AvailableValues(125, 250, 500, 750, 1000, 1500, 2000, 3000, 4000, 6000, 8000)]
         [View(ViewType.ListCheckbox)]
         [Label("PtaFrequencies_Desc")]
-        [AccessLevel(AccessLevel.Specialist)]
+        [AccessLevel(AccessLevel.Supervisor)]
         public AsyncObservableCollection<int> PTAFrequencies
         {
             get => m_ptaFrequencies;
@@ -340,7 +340,7 @@ namespace Common.Config.TestSettings.Aud.ToneAudiometry
         [AvailableValues(125, 250, 500, 750, 1000, 1500, 2000, 3000, 4000, 6000, 8000)]
         [View(ViewType.ListCheckbox)]
         [Label("HFAFrequencies_Desc")]
-        [AccessLevel(AccessLevel.Specialist)]
+        [AccessLevel(AccessLevel.Supervisor)]
         public AsyncObservableCollection<int> HFAFrequencies
         {
             get => m_hfaFrequencies;

@@ -1,6 +1,6 @@
 using Common.Config.Attributes;
 using Common.SuiteTools;
-using Common.SuiteTools.Settings;
+using Common.Localization.Properties;
 using Localization;
 using Newtonsoft.Json;
 

@@ -10,7 +10,7 @@ namespace Common.Config.TestSettings.Aud.ToneAudiometry
     /// Tester-level settings for the automated tone audiometry run; the attributes on each property
     /// drive how the settings view renders and restricts it.
     /// </summary>
-    [AccessLevel(AccessLevel.Tester)]
+    [AccessLevel(AccessLevel.Developer)]
     public class AutoAudiometrySettings : Settings
     {
         #region Fields
@@ -267,7 +267,7 @@ namespace Common.Config.TestSettings.Aud.ToneAudiometry
 
         [Group("Signal_Group")]
         [View(ViewType.ListRadioButton)]
-        [AvailableValues(SignalType.Tone, SignalType.FMTone, SignalType.ModulatedTone)]
+        [AvailableValues(SignalType.Tone, SignalType.Warble, SignalType.ModulatedTone)]
         [AvailableValueNames("Default")]
         [Label("SignalType_Desc")]
         public SignalType SignalType
@@ -284,7 +284,7 @@ namespace Common.Config.TestSettings.Aud.ToneAudiometry
 
         [Group("Signal_Group")]
         [View(ViewType.ListRadioButton)]
-        [AvailableValues(PulseType.Continuous, PulseType.Intermittent, PulseType.Pulsed)]
+        [AvailableValues(PulseType.Continuous, PulseType.Intermittent, PulseType.Gated)]
         [AvailableValueNames("Default")]
         [Label("PulseType_Desc")]
         public PulseType PulseType

@@ -23,6 +23,8 @@ namespace Common.Config.TestSettings.Aud.ToneAudiometry
         /// <summary>
         /// Butterfly
         /// </summary>
-        Butterfly
+        Butterfly,
+        FasterOnFrequencyChange,
+        SlowerOnFrequencyChange
     }
 }

@@ -65,7 +65,7 @@ namespace Common.Config.TestSettings.Aud.ToneAudiometry
         [JsonIgnore]
         public string LocalizedDescription
         {
-            get => m_description.ResourceStringOrDefault(null);
+            get => SuiteProps.ResourceStringOrDefault(m_description, null);
             set => Description = value;
         }
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Common.SuiteTools;
-using Common.SuiteTools.Interfaces;
 using Seldavex.MvvmTools.Collections;
 using Seldavex.MvvmTools.Collections.Interfaces;
 using Seldavex.MvvmTools.Extensions;
@@ -66,7 +65,7 @@ namespace Common.Config.TestSettings.Aud.ToneAudiometry
                 }
             }
 
-            m_path = Path.Combine(SuiteProps.Configuration.DataPath, HearingLossRegionSettings.DataFolder, FileName);
+            m_path = System.IO.Path.Combine(SuiteProps.Configuration.DataPath, HearingLossRegionSettings.DataFolder, FileName);
             m_loaded = true;
             // Cleared last because adding the copied regions above already marked the set as
             // changed.
@@ -127,7 +126,7 @@ namespace Common.Config.TestSettings.Aud.ToneAudiometry
                         File.Move(m_path, oldPath);
                     }
 
-                    m_path = Path.Combine(SuiteProps.Configuration.DataPath, HearingLossRegionSettings.DataFolder, FileName);
+                    m_path = System.IO.Path.Combine(SuiteProps.Configuration.DataPath, HearingLossRegionSettings.DataFolder, FileName);
                     // Forced save, because renaming alone does not mark the set as changed.
                     if (Save(true) && File.Exists(oldPath))
                     {
@@ -143,7 +142,7 @@ namespace Common.Config.TestSettings.Aud.ToneAudiometry
         [JsonIgnore]
         public string LocalizedName
         {
-            get => m_name.ResourceStringOrDefault(null);
+            get => SuiteProps.ResourceStringOrDefault(m_name, null);
             set => Name = value;
         }
 
@@ -176,7 +175,7 @@ namespace Common.Config.TestSettings.Aud.ToneAudiometry
         {
             if (force || IsChanged)
             {
-                if (JsonTools.Save(this, m_path, false, new StringEnumConverter()))
+                if (JsonTools.Save(this, m_path, new StringEnumConverter()))
                 {
                     IsChanged = false;
                     return true;

@@ -1,4 +1,3 @@
-using Common.Audiometric.Interfaces;
 using Common.Icons;
 using Newtonsoft.Json;
 using System.Windows;

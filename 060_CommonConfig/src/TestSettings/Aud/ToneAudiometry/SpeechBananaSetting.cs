@@ -1,4 +1,3 @@
-using Common.Audiometric.Interfaces;
 using Common.Icons;
 using Common.SuiteTools;
 using Seldavex.MvvmTools.Collections;
@@ -82,7 +81,7 @@ namespace Common.Config.TestSettings.Aud.ToneAudiometry
 			m_path = path;
 			// Loading fills the collections and raises change events, so IsChanged is reset
 			// afterwards.
-			this.Load(m_path);
+			JsonTools.Load(this, m_path);
 			m_loaded = true;
 			IsChanged = false;
 		}
@@ -208,7 +207,7 @@ namespace Common.Config.TestSettings.Aud.ToneAudiometry
 			}
 
 			var file = System.IO.Path.Combine(SuiteProps.Configuration.DataPath, "SpeechBanana", m_commonSounds);
-			m_commonSoundPoints.Load(file);
+			JsonTools.Load(m_commonSoundPoints, file);
 		}
 
 		[JsonProperty]
@@ -248,7 +247,7 @@ namespace Common.Config.TestSettings.Aud.ToneAudiometry
 			// Only a successful write clears the flag; after a failed write it stays set and a
 			// later trigger can retry.
 			if (force || IsChanged)
-				if (this.Save(m_path, false, new StringEnumConverter()))
+				if (JsonTools.Save(this, m_path, new StringEnumConverter()))
 				{
 					IsChanged = false;
 					return true;

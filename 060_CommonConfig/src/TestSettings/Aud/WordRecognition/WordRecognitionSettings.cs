@@ -32,7 +32,7 @@ namespace Common.Config.TestSettings.Aud.WordRecognition
         [ExcludedValues(
             DefaultSpeechLevelMethod.Undefined)]
         [Label("DefalutLevelMethod_Desc")]
-        [AccessLevel(AccessLevel.Normaluser, false)]
+        [AccessLevel(AccessLevel.User, false)]
         public DefaultSpeechLevelMethod DefaultLevelMethod
         {
             get { return m_defaultLevelMethod; }
@@ -45,7 +45,7 @@ namespace Common.Config.TestSettings.Aud.WordRecognition
             WrCalcualtionMethod.LastWord,
             WrCalcualtionMethod.BestWord,
             WrCalcualtionMethod.BestDiff)]
-        [AccessLevel(AccessLevel.Normaluser, false)]
+        [AccessLevel(AccessLevel.User, false)]
         public WrCalcualtionMethod WrCalcualtionMethod
         {
             get { return m_wrCalcualtionMethod; }
@@ -63,7 +63,7 @@ namespace Common.Config.TestSettings.Aud.WordRecognition
         [Group("AutoPlay_Group")]
         [View(Slider, 1, 50, 1)]
         [Label("AutoAdvanceLimit")]
-        [AccessLevel(AccessLevel.Normaluser, false)]
+        [AccessLevel(AccessLevel.User, false)]
         public int AutoAdvanceLimit
         {
             get { return m_autoAdvanceLimit; }

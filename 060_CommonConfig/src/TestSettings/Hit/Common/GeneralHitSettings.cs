@@ -55,7 +55,7 @@ namespace Common.Config.TestSettings.Hit.Common
 
         [Group("Advanced_Group")]
         [Label("Standard_Group")]
-        [AccessLevel(AccessLevel.Service, false)]
+        [AccessLevel(AccessLevel.Technician, false)]
         [ExcludedValues(AudStandard.Undefined)]
         public AudStandard Standard
         {
@@ -71,7 +71,7 @@ namespace Common.Config.TestSettings.Hit.Common
         [Label("ToneSweepStartFrequency_Desc")]
         [AvailableValues(125, 200, 250, 300, 500)]
         [View(ViewType.ListRadioButton)]
-        [AccessLevel(AccessLevel.Service, false)]
+        [AccessLevel(AccessLevel.Technician, false)]
         public int ToneSweepStartFrequency
         {
             get { return m_toneSweepStartFrequency; }
@@ -106,7 +106,7 @@ namespace Common.Config.TestSettings.Hit.Common
         [Group("View_Group")]
         [Label("InterpolateCurves_Desc")]
         [ExcludedValues(InterpolationMethod.Undefined)]
-        [AccessLevel(AccessLevel.Advanced, false)]
+        [AccessLevel(AccessLevel.Supervisor, false)]
         public InterpolationMethod Interpolate
         {
             get { return m_interpolate; }

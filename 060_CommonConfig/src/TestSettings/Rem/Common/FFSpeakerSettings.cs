@@ -53,7 +53,7 @@ namespace Common.Config.TestSettings.Rem.Common
             var hwManager = SuiteProps.Resolve<IHardwareManager>();
             if (hwManager == null)
                 return null;
-            var hw = hwManager.GetHardware(ModuleId.Audiometer, false);
+            var hw = hwManager.GetHardware(ModuleId.Aud, false);
             if (hw != null && hw != hwManager.GetHardware(ModuleId.Diagnostic, false) && hw.Device.GetInterface<IOutputControl>() != null)
                 return hw;
             return null;
@@ -94,7 +94,7 @@ namespace Common.Config.TestSettings.Rem.Common
         [JsonIgnore]
         [DoNotShow]
         public IList<object> AvailableFFOutputs => OutputHardware?.Device.Outputs.Where(o => o.IsFF()).Cast<object>().ToList()
-                                                      ?? (IList<Object>) new List<object> {OutputType.Ff_Raw};
+                                                      ?? (IList<Object>) new List<object> {OutputType.FF};
         #endregion
 
         #region IsAmplifiedFFAvailable
@@ -105,7 +105,7 @@ namespace Common.Config.TestSettings.Rem.Common
             get
             {
                 var availableFfOutputs = AvailableFFOutputs;
-                return availableFfOutputs.Any(o => (OutputType) o == OutputType.Ff_Ag);
+                return availableFfOutputs.Any(o => (OutputType) o == OutputType.FFAmp);
             }
         }
         #endregion
@@ -119,12 +119,12 @@ namespace Common.Config.TestSettings.Rem.Common
         {
             // A stored type that the current hardware does not offer reads back as Ff_Raw. The
             // stored value is kept, so it returns if that hardware comes back.
-            get { return AvailableFFOutputs.Any(o => (OutputType)o == m_outputType) ? m_outputType : OutputType.Ff_Raw; }
+            get { return AvailableFFOutputs.Any(o => (OutputType)o == m_outputType) ? m_outputType : OutputType.FF; }
             set
             {
                 // Open_None is not a valid free-field output and is coerced to Ff_Raw.
-                if (value == OutputType.Open_None)
-                    value = OutputType.Ff_Raw;
+                if (value == OutputType.None)
+                    value = OutputType.FF;
                 SetProperty(value, ref m_outputType, nameof(OutputType));
             }
         }
@@ -158,7 +158,7 @@ namespace Common.Config.TestSettings.Rem.Common
         {
             // Normalises via Output() before comparing, so variants of the amplified output share
             // the amplified calibration.
-            return outputType.Output() == OutputType.Ff_Ag ? m_ampSpeakerCalibrationId : m_speakerCalibrationId;
+            return outputType.Output() == OutputType.FFAmp ? m_ampSpeakerCalibrationId : m_speakerCalibrationId;
         }
 
         public void SetSpeakerCalibrationId(OutputType outputType, Guid? guid)
@@ -166,11 +166,11 @@ namespace Common.Config.TestSettings.Rem.Common
             // Only the two exact free-field types are stored. Any other type is ignored.
             switch (outputType)
             {
-                case OutputType.Ff_Ag:
+                case OutputType.FFAmp:
                     AmplifiedSpeakerCalibrationId = guid;
                     break;
 
-                case OutputType.Ff_Raw:
+                case OutputType.FF:
                     SpeakerCalibrationId = guid;
                     break;
             }
@@ -180,7 +180,7 @@ namespace Common.Config.TestSettings.Rem.Common
         #region Fields
         private Guid? m_speakerCalibrationId;
         private Guid? m_ampSpeakerCalibrationId;
-        private OutputType m_outputType = OutputType.Ff_Raw;
+        private OutputType m_outputType = OutputType.FF;
         private bool m_preferAudiometerOutput;
         #endregion
     }

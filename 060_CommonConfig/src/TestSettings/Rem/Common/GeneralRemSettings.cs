@@ -35,7 +35,7 @@ namespace Common.Config.TestSettings.Rem.Common
         #region InterpolateCurves
         [Group("View_Group")]
         [Label("InterpolateCurves_Desc")]
-        [AccessLevel(AccessLevel.Trained)]
+        [AccessLevel(AccessLevel.User)]
         public bool InterpolateCurves
         {
             get { return m_interpolateCurves; }
@@ -49,7 +49,7 @@ namespace Common.Config.TestSettings.Rem.Common
         /// </summary>
         [Group("View_Group")]
         [Label("Interpolation Methood")]
-        [AccessLevel(AccessLevel.Expert, true)]
+        [AccessLevel(AccessLevel.Supervisor, true)]
         [AvailableValues(InterpolationMethod.Linear, InterpolationMethod.CatmullRom)]
         public InterpolationMethod InterpolationMethod
         {
@@ -62,7 +62,7 @@ namespace Common.Config.TestSettings.Rem.Common
         [Group("View_Group")]
         [Label("SmoothIndex_Desc")]
         [View(ViewType.Slider, 0, 10)]
-        [AccessLevel(AccessLevel.Trained)]
+        [AccessLevel(AccessLevel.User)]
         public int SmoothIndex
         {
             get { return m_smoothIndex; }
@@ -84,7 +84,7 @@ namespace Common.Config.TestSettings.Rem.Common
         [Group("View_Group")]
         [Label("GraphRatio_Desc")]
         [AvailableValues(GraphRatio.Ansi, GraphRatio.Verifit)]
-        [AccessLevel(AccessLevel.Advanced)]
+        [AccessLevel(AccessLevel.Supervisor)]
         public GraphRatio GraphRatio
         {
             get { return m_graphRatio; }
@@ -123,7 +123,7 @@ namespace Common.Config.TestSettings.Rem.Common
         /// </summary>
         [Group("Advanced_Group")]
         [Label("LinkMeasurements_Desc")]
-        [AccessLevel(AccessLevel.Trained)]
+        [AccessLevel(AccessLevel.User)]
         public bool LinkMeasurements
         {
             get { return m_linkMeasurements; }
@@ -134,7 +134,7 @@ namespace Common.Config.TestSettings.Rem.Common
         #region RmsWeighting
         [Group("Analyzer_Group")]
         [Label("RMS Weighting")]
-        [AccessLevel(AccessLevel.Expert)]
+        [AccessLevel(AccessLevel.Supervisor)]
         [ExcludedValues(WeightingType.CeilB)]
         public WeightingType RmsWeighting
         {

@@ -18,7 +18,7 @@ namespace Common.Config.TestSettings.Rem.Common
         [AvailableValues(SignalType.REM_Speech_ICRA_Noise, SignalType.REM_Speech,
             SignalType.REM_Speech_Shaped_Noise_75, SignalType.REM_Speech_Shaped_Noise_65,
             SignalType.REM_Speech_Shaped_Noise_55, SignalType.REUR_Speech,
-            SignalType.ISTS_Noise, SignalType.Speech_Shaped_Noise_65,
+            SignalType.Ists, SignalType.Speech_Shaped_Noise_65,
             SignalType.None, SignalType.Only_Noise, SignalType.Speech_In_Quiet)]
         [View(ViewType.ListCheckbox)]
         [Group(nameof(StringTable.Signal_Group))]
@@ -37,7 +37,7 @@ namespace Common.Config.TestSettings.Rem.Common
         [AvailableValues(SignalType.REM_Speech_ICRA_Noise, SignalType.REM_Speech,
             SignalType.REM_Speech_Shaped_Noise_75, SignalType.REM_Speech_Shaped_Noise_65,
             SignalType.REM_Speech_Shaped_Noise_55, SignalType.REUR_Speech,
-            SignalType.ISTS_Noise, SignalType.Speech_Shaped_Noise_65,
+            SignalType.Ists, SignalType.Speech_Shaped_Noise_65,
             SignalType.None, SignalType.Only_Noise, SignalType.Speech_In_Quiet)]
         [View(ViewType.ComboBox)]
         [Group(nameof(StringTable.Signal_Group))]

@@ -1,8 +1,7 @@
 using System;
 using Common.Config.Attributes;
-using Common.Config.TestSettings.Rem.Fitting.Enum;
+using Common.Interfaces.Targets;
 using Common.Interfaces.Enums;
-using Common.Interfaces.Interpreters;
 using Common.Interfaces.Setup;
 using Common.SuiteTools;
 using Newtonsoft.Json;
@@ -58,7 +57,7 @@ namespace Common.Config.TestSettings.Rem.Fitting
         }
 
         [Group("Client_Group")]
-        [AvailableValues(Gender.Undefined, Gender.Male, Gender.Female)]
+        [AvailableValues(Gender.Unknown, Gender.Male, Gender.Female)]
         [Label("Gender_Desc")]
         public Gender Gender
         {

@@ -1,5 +1,5 @@
 using Common.Config.Attributes;
-using Common.Config.TestSettings.Rem.Fitting.Enum;
+using Common.Interfaces.Targets;
 using Seldavex.MvvmTools.Collections;
 using Seldavex.MvvmTools.Collections.Interfaces;
 

@@ -3,12 +3,12 @@ using System.Linq;
 using Common.Config.Attributes;
 using System;
 using Common.Config.TestSettings.Common;
-using Common.Config.TestSettings.Rem.Fitting.Enum;
+using Common.Interfaces.Targets;
 using Common.Interfaces.Enums;
 using Common.SuiteTools;
 using Seldavex.MvvmTools.Collections.Interfaces;
 using Newtonsoft.Json;
-using ClientType = Common.Config.TestSettings.Rem.Fitting.Enum.ClientType;
+using ClientType = Common.Interfaces.Targets.ClientType;
 
 namespace Common.Config.TestSettings.Rem.Fitting
 {
@@ -40,10 +40,10 @@ namespace Common.Config.TestSettings.Rem.Fitting
             if (!m_couplerFittingPrescriptionType.IsHitFittingSupported())
                 m_couplerFittingPrescriptionType = System.Enum.GetValues(typeof(FittingPrescriptionType)).Cast<FittingPrescriptionType>().FirstOrDefault(x => x.IsHitFittingSupported());
 
-            // Reuses the suite-wide manager if one is registered, otherwise registers a new one,
-            // so all fitting settings share one instance. The subscription is never removed, so
-            // the manager keeps this object alive.
-            m_hearingAidManager = SuiteProps.Resolve<HearingAidManager>() ?? SuiteProps.Register(new HearingAidManager());
+            // Reuses the suite-wide manager if one is registered, otherwise makes a new one (which
+            // registers itself), so all fitting settings share one instance. The subscription is
+            // never removed, so the manager keeps this object alive.
+            m_hearingAidManager = SuiteProps.Resolve<HearingAidManager>() ?? new HearingAidManager();
             m_hearingAidManager.PropertyChanged += OnHearingAidManagerPropertyChanged;
         }
         #endregion
@@ -147,13 +147,13 @@ namespace Common.Config.TestSettings.Rem.Fitting
             {
                 case TestId.HintAidReceiver:
                 case TestId.HintReceiver:
-                case TestId.RearFittingSoundField:
+                case TestId.REAR:
                     RearFittingPrescriptionType = type;
                     break;
-                case TestId.ReigInputLevels:
+                case TestId.REIG:
                     ReigFittingPrescriptionType = type;
                     break;
-                case TestId.CouplerGain:
+                case TestId.HitFitting:
                     CouplerFittingPrescriptionType = type;
                     break;
             }
@@ -168,14 +168,14 @@ namespace Common.Config.TestSettings.Rem.Fitting
             {
                 case TestId.HintAidReceiver:
                 case TestId.HintReceiver:
-                case TestId.RearFittingSoundField:
+                case TestId.REAR:
                     return RearFittingPrescriptionType;
-                case TestId.ReigInputLevels:
+                case TestId.REIG:
                     return ReigFittingPrescriptionType;
-                case TestId.CouplerGain:
+                case TestId.HitFitting:
                     return CouplerFittingPrescriptionType;
             }
-            return FittingPrescriptionType.Undefined;
+            return FittingPrescriptionType.None;
         }
 
         #region ReigFittingPrescriptionType
@@ -183,9 +183,9 @@ namespace Common.Config.TestSettings.Rem.Fitting
         /// The attribute lists restrict what the settings UI offers. They do not validate values
         /// assigned in code or read from JSON.
         /// </summary>
-        [ExcludedValues(FittingPrescriptionType.Undefined,
-            FittingPrescriptionType.ManualPrescription,
-            FittingPrescriptionType.Nal_r)]
+        [ExcludedValues(FittingPrescriptionType.None,
+            FittingPrescriptionType.CustomDynamic,
+            FittingPrescriptionType.NalR)]
         [Label("DefaultReigFittingRule_Desc")]
         public FittingPrescriptionType ReigFittingPrescriptionType
         {
@@ -194,7 +194,7 @@ namespace Common.Config.TestSettings.Rem.Fitting
         }
         #endregion
         #region RearFittingPrescriptionType
-        [AvailableValues(FittingPrescriptionType.ManualPrescription, FittingPrescriptionType.Nal_R, FittingPrescriptionType.QuietSmartCoerR,
+        [AvailableValues(FittingPrescriptionType.CustomDynamic, FittingPrescriptionType.NalR, FittingPrescriptionType.QuietSmartCoerR,
             FittingPrescriptionType.NoiseSmartCoerR)]
         [Label("DefaultRearFittingRule_Desc")]
         public FittingPrescriptionType RearFittingPrescriptionType
@@ -204,7 +204,7 @@ namespace Common.Config.TestSettings.Rem.Fitting
         }
         #endregion
         #region CouplerFittingPrescriptionType
-        [AvailableValues(FittingPrescriptionType.Nal_R, FittingPrescriptionType.QuietSmartCoerR,
+        [AvailableValues(FittingPrescriptionType.NalR, FittingPrescriptionType.QuietSmartCoerR,
             FittingPrescriptionType.NoiseSmartCoerR)]
         [Label("DefaultCouplerFittingRule_Desc")]
         public FittingPrescriptionType CouplerFittingPrescriptionType

@@ -16,7 +16,7 @@ namespace Common.Config.TestSettings.Rem.Lsm
     public class SignalLsmSettings : Settings, ISignalSettings
     {
         private AsyncObservableCollection<SignalType> m_signals = new AsyncObservableCollection<SignalType>
-            {SignalType.Pinknoise, SignalType.SpeechNR4, SignalType.Speech, SignalType.LiveVoice};
+            {SignalType.PinkNoise, SignalType.SpeechNR4, SignalType.Speech, SignalType.Microphone};
 
         private SignalType m_defaultSignal = SignalType.Speech;
 
@@ -24,10 +24,10 @@ namespace Common.Config.TestSettings.Rem.Lsm
         ///     List of LSM signals, that may be selected
         /// </summary>
         [Group("Signal_Group")]
-        [AvailableValues(SignalType.Pinknoise, SignalType.WordsSSpeakwRN,
+        [AvailableValues(SignalType.PinkNoise, SignalType.WordsSSpeakwRN,
             SignalType.SpeechNR4, SignalType.NR4Right, SignalType.NR4Left,
             SignalType.WordsSpeechweightedWhitenoise, SignalType.Passage, SignalType.PassageRight, SignalType.PassageLeft,
-            SignalType.Harking, SignalType.HarkingRight, SignalType.Speech, SignalType.LiveVoice, SignalType.CdSpeech)]
+            SignalType.Harking, SignalType.HarkingRight, SignalType.Speech, SignalType.Microphone, SignalType.Cd)]
         [ExcludedValues("ExcludedSignals")]
         [View(ViewType.ListCheckbox)]
         [Label("Signals_Desc")]
@@ -55,7 +55,7 @@ namespace Common.Config.TestSettings.Rem.Lsm
                 // with no manager, nothing is excluded.
                 if (hardwareManager?.IsCdRomAvailable == false)
                 {
-                    return new List<SignalType> {SignalType.CdSpeech};
+                    return new List<SignalType> {SignalType.Cd};
                 }
 
                 // Null means no signal is excluded.
@@ -68,10 +68,10 @@ namespace Common.Config.TestSettings.Rem.Lsm
         /// </summary>
         [Group("Signal_Group")]
         [Label("DefaultSignal_Desc")]
-        [AvailableValues(SignalType.Pinknoise, SignalType.WordsSSpeakwRN,
+        [AvailableValues(SignalType.PinkNoise, SignalType.WordsSSpeakwRN,
             SignalType.SpeechNR4, SignalType.NR4Right, SignalType.NR4Left,
             SignalType.WordsSpeechweightedWhitenoise, SignalType.Passage, SignalType.PassageRight, SignalType.PassageLeft,
-            SignalType.Harking, SignalType.HarkingRight, SignalType.Speech, SignalType.LiveVoice, SignalType.CdSpeech)]
+            SignalType.Harking, SignalType.HarkingRight, SignalType.Speech, SignalType.Microphone, SignalType.Cd)]
         [ExcludedValues("ExcludedSignals")]
         [View(ViewType.ComboBox)]
         public SignalType DefaultSignal

@@ -11,7 +11,7 @@ namespace Common.Config.TestSettings.Simulators.Hls
 	/// </summary>
 	public class HlsSettings : Settings
 	{
-		private OutputType m_outputType = OutputType.Custom;
+		private OutputType m_outputType = OutputType.None;
 		[Group("General_Group")]
 		[View(ViewType.ListRadioButton)]
         [AvailableValuesResolver("Common.Config.TestSettings.Common.AvailableOutputsHelper", nameof(AvailableOutputsHelper.PlaybackOutputs), null)]

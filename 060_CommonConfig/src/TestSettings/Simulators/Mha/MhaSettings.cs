@@ -2,6 +2,7 @@ using System.Linq;
 using Common.Config.Attributes;
 using Common.Config.TestSettings.Common;
 using Common.Interfaces.Enums;
+using Common.Interfaces.Targets;
 
 namespace Common.Config.TestSettings.Simulators.Mha
 {
@@ -11,7 +12,7 @@ namespace Common.Config.TestSettings.Simulators.Mha
 	/// </summary>
 	public class MhaSettings : Settings
 	{
-	    private OutputType m_outputType = OutputType.Headphones;
+	    private OutputType m_outputType = OutputType.AC1;
 		[Group("General_Group")]
 		[View(ViewType.ListRadioButton)]
 		[AvailableValuesResolver("Common.Config.TestSettings.Common.AvailableOutputsHelper", nameof(AvailableOutputsHelper.PlaybackOutputs), null)]
@@ -62,11 +63,11 @@ namespace Common.Config.TestSettings.Simulators.Mha
         /// Null is itself a selectable choice in the list below, so this default needs no special
         /// case.
         /// </summary>
-        private FittingPrescriptionType m_defaultfittingPrescriptionType = FittingPrescriptionType.Null;
+        private FittingPrescriptionType m_defaultfittingPrescriptionType = FittingPrescriptionType.None;
 
         [Group("General_Group")]
         [View(ViewType.ListRadioButton)]
-        [AvailableValues(FittingPrescriptionType.Cam2, FittingPrescriptionType.CamEq, FittingPrescriptionType.TwoCc, FittingPrescriptionType.TwoCcEq, FittingPrescriptionType.Noah3, FittingPrescriptionType.Null)]
+        [AvailableValues(FittingPrescriptionType.Cam2, FittingPrescriptionType.CamEq, FittingPrescriptionType.TwoCc, FittingPrescriptionType.TwoCcEq, FittingPrescriptionType.Noah3, FittingPrescriptionType.None)]
         [Label("DefaultFittingRule")]
         public FittingPrescriptionType DefaultfittingPrescriptionType
         {
