@@ -1,0 +1,89 @@
+using System;
+using System.IO;
+using Common.Config;
+using Common.Config.TestSettings.Impedance;
+using Common.Config.TestSettings.Vo;
+using Common.Interfaces.Access;
+using Common.Interfaces.Configuration;
+using Common.Interfaces.Enums;
+using Moq;
+using Xunit;
+
+namespace Settings.Tests
+{
+    public class SettingsManagerTests : IDisposable
+    {
+        private readonly string m_root = Path.Combine(Path.GetTempPath(), "settings-" + Guid.NewGuid().ToString("N"));
+        private readonly IUser m_user = Mock.Of<IUser>(u => u.Guid == new Guid("0b5e6c1a-52d1-4f0c-9d3e-7a1f00c2ab44"));
+
+        /// <summary>A configuration whose folders lie under <paramref name="name"/>; files are not encrypted.</summary>
+        private IConfiguration Config(string name)
+        {
+            var dir = Path.Combine(m_root, name);
+            return Mock.Of<IConfiguration>(c => c.CommonSettingsPath == Path.Combine(dir, "Common") && c.UserSettingsPath == Path.Combine(dir, "Users")
+                                                && c.DataPath == Path.Combine(dir, "Data") && c.DefaultSettingsPath == Path.Combine(dir, "Defaults"));
+        }
+
+        public void Dispose()
+        {
+            if (Directory.Exists(m_root))
+                Directory.Delete(m_root, true);
+        }
+
+        [Fact]
+        public void SavedUserSettingIsLoadedAgainForTheSameUser()
+        {
+            var manager = new SettingsManager(Config("a"));
+            manager.Load(m_user);
+            manager.GetSetting<ImpSettings>().Device = "GSI 39";
+            manager.Save();
+
+            var reloaded = new SettingsManager(Config("a"));
+            reloaded.Load(m_user);
+            Assert.Equal("GSI 39", reloaded.GetSetting<ImpSettings>().Device);
+        }
+
+        [Fact]
+        public void ExportOfAModuleHoldsItsSettingsOnly_AndImportRestoresThem()
+        {
+            var manager = new SettingsManager(Config("a"));
+            manager.GetSetting<MT10Settings>().PortName = "COM3";
+            manager.GetSetting<VoSettings>().VideoQuality = 3;
+            manager.Save();
+            Assert.Contains(ModuleId.Impedance, manager.GetExportModules());
+            var file = Path.Combine(m_root, "export.json");
+            Assert.True(manager.Export(file, new[] { ModuleId.Impedance }));
+
+            var other = new SettingsManager(Config("b"));
+            Assert.True(other.Import(file));
+            Assert.Equal("COM3", other.GetSetting<MT10Settings>().PortName);
+            Assert.Equal(-1, other.GetSetting<VoSettings>().VideoQuality);
+        }
+
+        [Fact]
+        public void AccessLevelIsKeptPerSetting()
+        {
+            var manager = new SettingsManager(Config("a"));
+            manager.GetSetting<VoSettings>().SetAccessLevel(nameof(VoSettings.VideoQuality), AccessLevel.Technician);
+            manager.Save();
+
+            var vo = new SettingsManager(Config("a")).GetSetting<VoSettings>();
+            Assert.Equal(AccessLevel.Technician, vo.GetAccessLevel(nameof(VoSettings.VideoQuality), AccessLevel.Developer));
+            Assert.Equal(AccessLevel.Developer, vo.GetAccessLevel(nameof(VoSettings.JpeqQuality), AccessLevel.Developer));
+        }
+
+        [Fact]
+        public void ChangedDefaultsAreMergedUnderTheSavedSettings()
+        {
+            var dir = Path.Combine(m_root, "a");
+            Directory.CreateDirectory(Path.Combine(dir, "Common"));
+            Directory.CreateDirectory(Path.Combine(dir, "Data", "DefaultSettings"));
+            File.WriteAllText(Path.Combine(dir, "Common", "VoSettings.cjson"), "{ \"VideoQuality\": 3 }");
+            File.WriteAllText(Path.Combine(dir, "Data", "DefaultSettings", "VoSettings.cjson"), "{ \"JpeqQuality\": 60, \"VideoQuality\": 1 }");
+
+            var vo = new SettingsManager(Config("a")).GetSetting<VoSettings>();
+            Assert.Equal(60, vo.JpeqQuality);
+            Assert.Equal(3, vo.VideoQuality);
+        }
+    }
+}
