@@ -107,6 +107,12 @@ namespace Common.Localization.Properties {
             }
         }
         
+        public static string RestartMessage {
+            get {
+                return ResourceManager.GetString("RestartMessage", resourceCulture);
+            }
+        }
+        
         public static string Show5dBLevels_Desc {
             get {
                 return ResourceManager.GetString("Show5dBLevels_Desc", resourceCulture);

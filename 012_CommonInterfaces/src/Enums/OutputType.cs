@@ -65,6 +65,16 @@ namespace Common.Interfaces.Enums
         Main = 1 << 13,
 
         /// <summary>
+        /// Outputs of a REM/HIT box with a talk mic: the mic, the REM speaker, the playback and the
+        /// mic's transmit and playback paths.
+        /// </summary>
+        Mic = 1 << 14,
+        REM = 1 << 15,
+        Playback = 1 << 16,
+        MicTransmit = 1 << 17,
+        MicPlayback = 1 << 18,
+
+        /// <summary>
         /// Side bits sit high, at bits 29 and 30, so they never collide with transducer bits.
         /// </summary>
         Left = 1 << 29,

@@ -9,6 +9,12 @@ namespace Common.Interfaces.Enums
             return type & ~OutputType.Side;
         }
 
+        /// <summary>True when the output has both side bits, i.e. stands for its left and its right side</summary>
+        public static bool IsLikeBoth(this OutputType type)
+        {
+            return (type & OutputType.Side) == OutputType.Both;
+        }
+
         /// <summary>The side bits as an <see cref="Enums.Earside"/></summary>
         public static Earside Earside(this OutputType type)
         {

@@ -127,5 +127,48 @@ namespace Common.Interfaces.Hardware
         public abstract void ClearRoutingValues(OutputType outputType);
 
         public abstract void Apply();
+
+        /// <summary>The pin of the output: by default the one on the same bits</summary>
+        protected virtual OutputPinType GetOutputPin(OutputType outputType)
+        {
+            return (OutputPinType)outputType;
+        }
+
+        /// <summary>Highest level of the output for any signal and frequency</summary>
+        public virtual double GetMaxLevel(OutputType outputType)
+        {
+            return GetMaxLevel(outputType, SignalType.None, null);
+        }
+
+        /// <summary>Mutes or unmutes the input on the output; true when anything changed</summary>
+        public virtual bool MuteInput(OutputType outputType, InputType inputType, bool mute)
+        {
+            return false;
+        }
+
+        /// <summary>Sets the highpass filter of the output; false when the device has none for it</summary>
+        public virtual bool SetHighPassFilter(OutputType outputType, int frequency)
+        {
+            return false;
+        }
+
+        /// <summary>Sets the impedance of the output; null resets it</summary>
+        public virtual void SetImpedance(OutputType outputType, int? impedance)
+        {
+        }
+
+        /// <summary>Number of the talk back microphone, the first is 0</summary>
+        public virtual int TalkMicrophoneNumber => 0;
+
+        /// <summary>Number of the REM microphone, the first is 0</summary>
+        public virtual int RemMicrophoneNumber => 0;
+
+        /// <summary>True when the LEDs of the probes show the state of the test</summary>
+        public virtual bool UseProbeLeds { get; set; }
+
+        /// <summary>Lights the LED of the probe of the side</summary>
+        public virtual void SetProbeLed(Earside side, LedColors ledColor)
+        {
+        }
     }
 }

@@ -9,6 +9,11 @@ namespace Common.Interfaces.Hardware
         IList<double> ProbeGains { get; }
     }
 
+    /// <summary>A REM device: probes with LEDs and a REM microphone.</summary>
+    public interface IRemHardwareDevice : IRemHitHardwareDevice
+    {
+    }
+
     /// <summary>Level offsets of the inputs of a REM/HIT device.</summary>
     public interface IRemHitHardwareOffsets
     {

@@ -16,6 +16,16 @@ namespace Common.Interfaces.Hardware
         TubeRight,
         Reference,
         Coupler,
+
+        /// <summary>Inputs of the mixer of a REM/HIT box with a talk mic.</summary>
+        ReferenceMic,
+        RemLeft,
+        RemRight,
+        TalkMicLink,
+        TalkMicSpeaker,
+        ExtReference,
+        ExtLeft,
+        ExtRight,
     }
 
     /// <summary>Role of an output pin of a device: a transducer and side bits, optionally a pipeline.</summary>
@@ -29,6 +39,13 @@ namespace Common.Interfaces.Hardware
         BC = 1 << 2,
         FF = 1 << 3,
         FFAmp = 1 << 4,
+
+        /// <summary>Pins of a REM/HIT box with a talk mic, on the bits of their OutputType; TalkMic is the one of Playback.</summary>
+        Mic = 1 << 14,
+        REM = 1 << 15,
+        TalkMic = 1 << 16,
+        MicTransmit = 1 << 17,
+        MicPlayback = 1 << 18,
 
         Pipeline1 = 1 << 24,
         Pipeline2 = 1 << 25,

@@ -2,8 +2,8 @@ namespace Common.Data.Common
 {
     using System;
 
-    using Common.Interfaces.Data;
-    using Common.Interfaces.Enums;
+    using global::Common.Interfaces.Data;
+    using global::Common.Interfaces.Enums;
 
     using Seldavex.MvvmTools.Helpers.Implementations;
 
@@ -42,6 +42,8 @@ namespace Common.Data.Common
         private string? m_comment;
 
         #region Implementation of IClientData
+
+        public int? ClientId { get; set; }
 
         /// <summary>
         /// Gets or sets the Client's GUID (unique identifier).
@@ -175,7 +177,7 @@ namespace Common.Data.Common
             {
                 // The fields are copied into a new, empty ClientData, which gets its own Guid
                 // before the copy runs.
-                return this.Clone(new ClientData());
+                return CloneHelper.Clone<ClientData>(this, new ClientData());
             }
         }
         #endregion

@@ -36,7 +36,7 @@ public class CollectionDataSet<T> : DataSet<AsyncObservableDataCollection<T>>, I
         m_data.PropertyChanged += OnCollectionPropertyChanged;
     }
 
-    public CollectionDataSet(ISession session, object dbKey) : this(TestId.Unknown, session, dbKey)
+    public CollectionDataSet(ISession session, object dbKey) : this(TestId.None, session, dbKey)
     {
     }
 

@@ -16,7 +16,7 @@ namespace Common.Data.Common
 
 		#region Con-/Destructors
 
-		public DataSet(TestId testId = TestId.Unknown, object dbKey = null)
+		public DataSet(TestId testId = TestId.None, object dbKey = null)
 			: base(testId, dbKey)
 		{
 		}

@@ -449,12 +449,12 @@ namespace Common.Data.Common
         #endregion
 
         #region backup
-        public bool SaveBackup(Stream stream)
+        public bool SaveBackup(Stream stream, bool leaveOpen = false)
         {
             try
             {
-                // Disposing the writer also closes the caller's stream.
-                using (var writer = new StreamWriter(stream, System.Text.Encoding.UTF8, 1024 * 4))
+                // Disposing the writer also closes the caller's stream, unless it is to stay open.
+                using (var writer = new StreamWriter(stream, System.Text.Encoding.UTF8, 1024 * 4, leaveOpen))
                 {
                     var serializer = JsonTools.DefaultSerializer();
                     serializer.Serialize(writer, this);

@@ -2,7 +2,7 @@ namespace Common.Data.Common
 {
     using System.ComponentModel;
 
-    using Common.Interfaces.Data;
+    using global::Common.Interfaces.Data;
 
     using Seldavex.MvvmTools.Helpers.Interfaces;
     using Seldavex.MvvmTools.Helpers.Implementations;

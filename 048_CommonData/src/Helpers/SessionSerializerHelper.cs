@@ -40,7 +40,7 @@ namespace Common.Data.Helpers
         if (m_serializerSettings == null)
         {
           // The lazy setup is not locked, so two threads on first access may each build settings.
-          m_serializerSettings = JsonTools.DefaultSerializerSettings(JsonTools.Flags.OmitName);
+          m_serializerSettings = JsonTools.DefaultSerializerSettings();
           m_serializerSettings.Converters = Converters;
           // The session binder wraps the shared compatibility binder, so mappings registered on
           // CompatibilityBinder also apply here.

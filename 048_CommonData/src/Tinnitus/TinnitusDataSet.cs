@@ -4,7 +4,6 @@ using Common.Data.Common;
 using Common.Data.Helpers;
 using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
-using Common.Interfaces.Utilities;
 using Seldavex.MvvmTools.Helpers.Implementations;
 using Newtonsoft.Json;
 

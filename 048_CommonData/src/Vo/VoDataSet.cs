@@ -15,7 +15,7 @@ namespace Common.Data.Vo
 
         internal VoDataSet(ISession session, object dbId) : base(session, dbId)
         {
-            TestId = TestId.Vo;
+            TestId = TestId.VideoOtoscopy;
         }
     }
 }

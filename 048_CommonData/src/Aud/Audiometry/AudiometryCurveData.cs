@@ -47,13 +47,13 @@ public class AudiometryCurveData : BaseMaskedAudiometryCurveData<AudiometryDataP
 	///  Display name pretty name
 	/// </summary>
 	[JsonIgnore]
-	public string TransducerName => TransducerData?.Transducer == null ? TransducerType.Unknown.Convert() : TransducerData.Transducer.LongLocalName;
+	public string TransducerName => TransducerData?.Transducer == null ? TransducerType.Undefined.Convert() : TransducerData.Transducer.LongLocalName;
 
 	/// <summary>
 	///  Display name Short Name
 	/// </summary>
 	[JsonIgnore]
-	public string TransducerShortName => TransducerData?.Transducer == null ? TransducerType.Unknown.Convert("short") : TransducerData.Transducer.LocalName;
+	public string TransducerShortName => TransducerData?.Transducer == null ? TransducerType.Undefined.Convert("short") : TransducerData.Transducer.LocalName;
 
 	private bool m_isMasked;
 

@@ -2,7 +2,6 @@ using System.Runtime.Serialization;
 using Seldavex.MvvmTools.Converters;
 using Common.Interfaces.Enums;
 using Common.Data.Helpers;
-using Seldavex.MvvmTools.Misc;
 using Newtonsoft.Json;
 using NumberPrecisionConverter = Common.Interfaces.JsonConverters.NumberPrecisionConverter;
 
@@ -20,7 +19,7 @@ public class AudiometryDataPoint : ObservableData
 	{
 	}
 
-	public AudiometryDataPoint(int frequency, double level, AudStatus status = AudStatus.Ok)
+	public AudiometryDataPoint(int frequency, double level, AudStatus status = AudStatus.Heard)
 	{
 		m_frequency = frequency;
 		m_level = level;

@@ -24,7 +24,7 @@ public class AudiometryDataSet : BaseAudDataSet<AudiometryCurveData>
 	/// </summary>
 	/// <param name="session"></param>
 	/// <param name="dbKey"></param>
-	internal AudiometryDataSet(ISession session, object dbKey = null) : base(TestId.Aud, session, dbKey)
+	internal AudiometryDataSet(ISession session, object dbKey = null) : base(TestId.Audiometry, session, dbKey)
 	{
 	}
 
@@ -45,10 +45,10 @@ public class AudiometryDataSet : BaseAudDataSet<AudiometryCurveData>
 	/// <param name="thresholdType"></param>
 	/// <param name="aided"></param>
 	/// <returns></returns>
-	public AudiometryCurveData GetAudiogram(Earside earside, ITransducer transducer = null, AudioMode audioMode = AudioMode.Threshold, ThresholdType thresholdType = ThresholdType.Ht, bool? aided = null)
+	public AudiometryCurveData GetAudiogram(Earside earside, ITransducer transducer = null, AudioMode audioMode = AudioMode.HL, ThresholdType thresholdType = ThresholdType.Threshold, bool? aided = null)
 	{
-		// A null transducer becomes TransducerType.None, which matches any transducer below.
-		return GetAudiogram(earside, transducer == null ? TransducerType.None : transducer.Type, audioMode, thresholdType, aided);
+		// A null transducer becomes TransducerType.Undefined, which matches any transducer below.
+		return GetAudiogram(earside, transducer == null ? TransducerType.Undefined : transducer.Type, audioMode, thresholdType, aided);
 	}
 
 	/// <summary>
@@ -60,12 +60,12 @@ public class AudiometryDataSet : BaseAudDataSet<AudiometryCurveData>
 	/// <param name="thresholdType"></param>
 	/// <param name="aided"></param>
 	/// <returns></returns>
-	public AudiometryCurveData GetAudiogram(Earside earside, TransducerType transducerType = TransducerType.None, AudioMode audioMode = AudioMode.Threshold, ThresholdType thresholdType = ThresholdType.Ht, bool? aided = null)
+	public AudiometryCurveData GetAudiogram(Earside earside, TransducerType transducerType = TransducerType.Undefined, AudioMode audioMode = AudioMode.HL, ThresholdType thresholdType = ThresholdType.Threshold, bool? aided = null)
 	{
 		// Returns the first match in set order. c.TransducerData is read without a null check when
 		// a transducer type is given.
 		return this.FirstOrDefault(c => c != null && c.Earside == earside &&
-										(transducerType == TransducerType.None || c.TransducerData.Type == transducerType) &&
+										(transducerType == TransducerType.Undefined || c.TransducerData.Type == transducerType) &&
 										c.ThresholdType == thresholdType &&
 										c.AudioMode == audioMode && 
 										(aided == null || aided == c.IsAided));
@@ -75,7 +75,7 @@ public class AudiometryDataSet : BaseAudDataSet<AudiometryCurveData>
 	/// Without a transducer, bone conduction curves are skipped and AC curves, or curves with no
 	/// transducer data, are chosen. Among matches a curve that has masked points wins.
 	/// </summary>
-	public AudiometryCurveData GetCommonAudiogram(Earside earside, ITransducer transducer = null, ThresholdType thresholdType = ThresholdType.Ht, AudioMode audioMode = AudioMode.Threshold)
+	public AudiometryCurveData GetCommonAudiogram(Earside earside, ITransducer transducer = null, ThresholdType thresholdType = ThresholdType.Threshold, AudioMode audioMode = AudioMode.HL)
 	{
 		if (Count == 0)
 			return null;

@@ -25,7 +25,7 @@ namespace Common.Data.Aud.Common
 
     }
 
-    protected Earside m_earside = Earside.Undefined;
+    protected Earside m_earside = Earside.None;
     public Earside Earside
     {
       get => m_earside;
@@ -63,7 +63,7 @@ namespace Common.Data.Aud.Common
       }
     }
 
-    protected AudioMode m_audioMode = AudioMode.Continuous;
+    protected AudioMode m_audioMode = AudioMode.HL;
     public AudioMode AudioMode
     {
       get => m_audioMode;

@@ -24,7 +24,7 @@ namespace Common.Data.Aud.Common
     public virtual bool HaveMasked
     {
       // Masking counts as used whenever a masking ear is set; the setter ignores writes.
-      get => m_maskingEarside != Earside.Undefined;
+      get => m_maskingEarside != Earside.None;
       protected set
       {
         //nothing
@@ -44,7 +44,7 @@ namespace Common.Data.Aud.Common
       }
     }
 
-    protected Earside m_maskingEarside = Earside.Undefined;
+    protected Earside m_maskingEarside = Earside.None;
 
     [JsonProperty(Order = 1)]
     public Earside MaskingEarside

@@ -129,12 +129,12 @@ namespace Common.Data.Aud.QuickSin
     {
       get
       {
-        // Bounds are exclusive: 3 is Slight, 7 Moderate, 15 Severe; 5.5 gives Slight.
+        // Bounds are exclusive: 3 is Mild, 7 Moderate, 15 Severe; 5.5 gives Mild.
         var result = SnrLoss;
         if (result < 3)
           return QuickSinSeverity.Normal;
         if (result < 7)
-          return QuickSinSeverity.Slight;
+          return QuickSinSeverity.Mild;
         if (result < 15)
           return QuickSinSeverity.Moderate;
         return QuickSinSeverity.Severe;

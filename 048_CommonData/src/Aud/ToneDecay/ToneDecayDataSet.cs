@@ -12,7 +12,7 @@ namespace Common.Data.Aud.ToneDecay
 
         internal ToneDecayDataSet(ISession session, object dbId)
 #pragma warning disable 618
-            : base(TestId.Roving, session, dbId)
+            : base(TestId.ToneDecay, session, dbId)
 #pragma warning restore 618
         {
         }

@@ -107,7 +107,7 @@ public class AICalculator : AudiogramObserver
 
 	private void CalculateAI()
 	{
-		var ai = CalculateAI(CurveData);
+		var ai = CalculateAI(CurveData as AudiometryCurveData);
 		AIValue = ai;
 	}
 

@@ -24,7 +24,7 @@ public class DBWeighting
 	private IList<GainPoint> m_gains;
 
 
-	public DBWeighting(WeightingType type = WeightingType.None)
+	public DBWeighting(WeightingType type = WeightingType.Undefined)
 	{
 		m_type = type; 
 	}
@@ -76,7 +76,7 @@ public class DBWeighting
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
 	private bool IsValid<TPoint>(TPoint[] points) where TPoint : IProbePoint
 	{
-		if (m_type == WeightingType.None)
+		if (m_type == WeightingType.Undefined)
 			return false;
 
 		if (points == null || points.Length == 0)

@@ -221,7 +221,7 @@ namespace Common.Data.Helpers.Calc
                 // Calculate the amplitude for the range, not necessarily the average
                 while (fbin < points.Length && points[fbin].Frequency <= bin.High)
                 {
-                    sum += Db2Pow(points[fbin].Level);
+                    sum += Db2Pow(points[fbin].Gain);
                     fbin++;
                     count++;
                 }
@@ -234,13 +234,13 @@ namespace Common.Data.Helpers.Calc
                     // Добавляем если есть следующая точка
                     if (fbin < points.Length)
                     {
-                        sumx = Db2Pow(points[fbin].Level);
+                        sumx = Db2Pow(points[fbin].Gain);
                         countx++;
                     }
                     // Добавляем если есть предыдущая точка
                     if (fbin != 0)
                     {
-                        sumx += Db2Pow(points[fbin - 1].Level);
+                        sumx += Db2Pow(points[fbin - 1].Gain);
                         countx++;
                     }
                     // Если есть эти точки, то добавляем их. Иначе пропускаем.
@@ -277,7 +277,7 @@ namespace Common.Data.Helpers.Calc
                             var w = w1 * count / w2 / 2;
                             if (w > 0)
                             {
-                                sum += Db2Pow(points[finput].Level) * w;
+                                sum += Db2Pow(points[finput].Gain) * w;
                             }
                         }
                     }
@@ -296,7 +296,7 @@ namespace Common.Data.Helpers.Calc
                             // The last bin uses the same ratio mirrored around High, without the
                             // halving.
                             var w = w1 * count / w2;
-                            sum += Db2Pow(points[fbin - 1].Level) * w;
+                            sum += Db2Pow(points[fbin - 1].Gain) * w;
                         }
                     }
                     // A zero power sum becomes -120 dB instead of negative infinity.

@@ -9,10 +9,10 @@ public class PointAverager<T>
 {
 	private readonly AverageAction<T> m_averageProc;
 
-	public PointAverager(AverageAction<T> averageProc, double alpha = 0.5)
+	public PointAverager(AverageAction<T> action, double alpha = 0.5)
 	{
 		Alpha = alpha;
-		m_averageProc = averageProc;
+		m_averageProc = action;
 	}
 
 	public double Alpha { get; set; }

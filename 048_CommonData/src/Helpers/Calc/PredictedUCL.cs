@@ -19,7 +19,7 @@ public class PredictedUCL
 
 		AudiometryCurveData outData = new AudiometryCurveData()
 		{
-			ThresholdType = ThresholdType.Discomfortthreshold,
+			ThresholdType = ThresholdType.UCL,
 			Earside = audData.Earside,
 			AudioMode = AudioMode.OctaveBands
 		};

@@ -1,5 +1,4 @@
 using Common.Data.Aud.Audiometry;
-using Common.Data.Core.Common;
 using Common.Interfaces.Enums;
 using System;
 using System.Collections.Generic;
@@ -127,7 +126,7 @@ namespace Common.Data.Helpers.Calc
                 var level = curveData.FindLevel(m_frequencies[index], false);
                 if (level != null)
                 {
-                    points.Add(new AudiometryDataPoint((int)m_frequencies[index], (double)level, AudStatus.Normal));
+                    points.Add(new AudiometryDataPoint((int)m_frequencies[index], (double)level, AudStatus.Heard));
                 }
             }
 
@@ -140,7 +139,7 @@ namespace Common.Data.Helpers.Calc
                     var value = curveData.FindLevel(500, false);
                     if (value != null)
                     {
-                        points.Add(new AudiometryDataPoint(250, (double)value, AudStatus.Normal));
+                        points.Add(new AudiometryDataPoint(250, (double)value, AudStatus.Heard));
                     }
                 }
             }
@@ -154,7 +153,7 @@ namespace Common.Data.Helpers.Calc
                     var value = curveData.FindLevel(6000, false) ?? curveData.FindLevel(4000, false);
                     if (value != null)
                     {
-                        points.Add(new AudiometryDataPoint(8000, (double)value, AudStatus.Normal));
+                        points.Add(new AudiometryDataPoint(8000, (double)value, AudStatus.Heard));
                     }
                 }
             }
@@ -179,7 +178,7 @@ namespace Common.Data.Helpers.Calc
         //-----------------------------------------------------------------
         private void CalculateSII()
         {
-            var sii = CalculateSII(CurveData);
+            var sii = CalculateSII(CurveData as AudiometryCurveData);
             SII = sii;
         }
 

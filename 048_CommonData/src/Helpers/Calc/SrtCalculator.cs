@@ -7,9 +7,9 @@ namespace Common.Data.Helpers.Calc
     using System.Linq;
     using System.Windows;
     
-    using Common.Data.Aud.Speech;
-    using Common.Data.Aud.Speech.SpeechRecognition;
-    using Common.Interfaces.Enums;
+    using global::Common.Data.Aud.Speech;
+    using global::Common.Data.Aud.Speech.SpeechRecognition;
+    using global::Common.Interfaces.Enums;
     using Seldavex.MvvmTools.Collections;
     using Seldavex.MvvmTools.Helpers.Interfaces;
     using Seldavex.MvvmTools.Helpers.Implementations;
@@ -18,7 +18,7 @@ namespace Common.Data.Helpers.Calc
     {
         private SpeechRecognitionCurveData m_curveData;
         private SrtScore m_srtScore;
-        private SrtCalculationMethod m_srtCalculationMethod = SrtCalculationMethod.LastScoredPoint;
+        private SrtCalculationMethod m_srtCalculationMethod = SrtCalculationMethod.LastScored;
         private readonly List<SpeechDataPoint> m_pointsUsedInCalculation = new List<SpeechDataPoint>();
         private CollectionElementPropertyObserver<SpeechDataPoint> m_pointObserver;
         private List<Point> m_normCurve; // normalized SRT curve
@@ -213,7 +213,7 @@ namespace Common.Data.Helpers.Calc
             }
         }
 
-        private void SetSrt(double level, double score, double? maskingLevel, int? wordCount = null, AudStatus status = AudStatus.Ok)
+        private void SetSrt(double level, double score, double? maskingLevel, int? wordCount = null, AudStatus status = AudStatus.Heard)
         {
             Srt = new SrtScore(level, score, maskingLevel, status)
             {
@@ -366,13 +366,13 @@ namespace Common.Data.Helpers.Calc
 
             switch (m_srtCalculationMethod)
             {
-                case SrtCalculationMethod.LastScoredPoint:
+                case SrtCalculationMethod.LastScored:
                     this.CalcLastScored();
                     break;
-                case SrtCalculationMethod.BestScore:
+                case SrtCalculationMethod.BestScored:
                     this.CalcBestScored();
                     break;
-                case SrtCalculationMethod.Approximate:
+                case SrtCalculationMethod.Aproximate:
                     this.CalcApproximate();
                     break;
                 case SrtCalculationMethod.NormCurve:

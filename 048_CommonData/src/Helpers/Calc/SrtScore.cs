@@ -1,7 +1,9 @@
+using Common.Interfaces.Enums;
+
 namespace Common.Data.Helpers.Calc
 {
   /// <summary>
-  /// Immutable speech-reception result. A null MaskingLevel means no masking was recorded.
+  /// Speech-reception result. A null MaskingLevel means no masking was recorded.
   /// </summary>
   public class SrtScore
   {
@@ -12,8 +14,25 @@ namespace Common.Data.Helpers.Calc
       MaskingLevel = maskingLevel;
     }
 
+    public SrtScore(double srtLevel, double score, double? maskingLevel, AudStatus status)
+      : this(srtLevel, score, maskingLevel)
+    {
+      Status = status;
+    }
+
     public double Level { get; }
     public double? MaskingLevel { get; }
     public double Score { get; }
+    public AudStatus Status { get; }
+
+    /// <summary>
+    /// How the score was worked out from the curve.
+    /// </summary>
+    public SrtCalculationMethod Method { get; set; }
+
+    /// <summary>
+    /// The number of words the score rests on, when known.
+    /// </summary>
+    public int? WordCount { get; set; }
   }
 }

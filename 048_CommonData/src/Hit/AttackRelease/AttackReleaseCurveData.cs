@@ -3,7 +3,6 @@ using Common.Interfaces.Core.Common;
 using Common.Interfaces.Core.Hit;
 using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
-using Common.Interfaces.Generic.Hit;
 using Seldavex.MvvmTools.Helpers.Implementations;
 using Newtonsoft.Json;
 using System.Collections.Generic;

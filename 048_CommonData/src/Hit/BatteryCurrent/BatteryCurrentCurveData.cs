@@ -1,7 +1,6 @@
 using Common.Data.Hit.Common;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Data;
-using Common.Interfaces.Generic.Hit;
 using Newtonsoft.Json;
 
 namespace Common.Data.Hit.BatteryCurrent

@@ -4,7 +4,6 @@ using Common.Data.Helpers;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Core.Hit;
 using Common.Interfaces.Data;
-using Common.Interfaces.Generic.Hit;
 using Seldavex.MvvmTools.Helpers.Implementations;
 using Newtonsoft.Json;
 using System;

@@ -11,7 +11,7 @@ namespace Common.Data.Hit.Common
     {
         #region [FIELDS]
 
-        private HitStandardType m_standard = HitStandardType.IEC711;
+        private HitStandardType m_standard = HitStandardType.IEC;
         private HitSignalType m_signalType;
         private HitOutputType m_outputType;
         private double? m_level;

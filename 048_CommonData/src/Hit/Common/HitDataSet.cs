@@ -3,11 +3,9 @@ using Common.Data.Common;
 using Common.Interfaces.Core.Aud;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Core.Hit;
-using Common.Interfaces.Core.Im;
 using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
 using Common.Interfaces.JsonConverters;
-using Common.Interfaces.Utilities;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Common.Interfaces;
 using Common.Interfaces.Core.Hit;
-using Common.Interfaces.Serialization;
 
 namespace Common.Data.Hit.Common
 {

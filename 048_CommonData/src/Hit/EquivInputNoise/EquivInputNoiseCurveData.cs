@@ -1,6 +1,5 @@
 using Common.Data.Hit.Common;
 using Common.Interfaces.Core.Common;
-using Common.Interfaces.Generic.Hit;
 using Newtonsoft.Json;
 using System.Xml.Serialization;
 

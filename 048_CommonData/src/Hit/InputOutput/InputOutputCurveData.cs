@@ -2,7 +2,6 @@ using Common.Data.Hit.Common;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
-using Common.Interfaces.Generic.Hit;
 using Newtonsoft.Json;
 using System.Xml.Serialization;
 

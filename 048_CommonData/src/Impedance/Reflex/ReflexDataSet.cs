@@ -15,7 +15,7 @@ namespace Common.Data.Impedance.Reflex
 
         internal ReflexDataSet(ISession session, object dbId) : base(session, dbId)
         {
-            TestId = TestId.ImpRfx;
+            TestId = TestId.Reflex;
         }
 
         /// <summary>

@@ -15,7 +15,7 @@ namespace Common.Data.Impedance.Tympanometry
 
         internal TympDataSet(ISession session, object dbId) : base(session, dbId)
         {
-            TestId = TestId.ImpTmp;
+            TestId = TestId.Tymp;
         }
 
         /// <summary>

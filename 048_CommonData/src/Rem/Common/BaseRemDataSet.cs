@@ -6,7 +6,6 @@ using Common.Interfaces.Core.Common;
 using Common.Interfaces.Core.Hit;
 using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
-using Common.Interfaces.Generic.Hit;
 using Common.Interfaces.Targets;
 using Seldavex.MvvmTools.Extensions;
 using Seldavex.MvvmTools.Helpers.Implementations;
@@ -26,7 +25,7 @@ namespace Common.Data.Rem.Common
     {
         #region [CON- / DESTRUCTION]
 
-        public BaseRemDataSet(TestId testId = TestId.Undefined) : base(testId)
+        public BaseRemDataSet(TestId testId = TestId.None) : base(testId)
         {
         }
 
@@ -453,7 +452,7 @@ namespace Common.Data.Rem.Common
                 return PrescriptionName;
 
             if (userFriendly)
-                return PrescriptionType.ToName();
+                return PrescriptionType.ToLocalString();
 
             return PrescriptionType.ToString();
         }

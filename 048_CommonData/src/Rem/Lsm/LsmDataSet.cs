@@ -19,7 +19,7 @@ namespace Common.Data.Rem.Lsm
     /// <summary>
     /// The session may be null; the test id defaults to Lsm.
     /// </summary>
-    internal LsmDataSet(ISession session, object dbId, TestId testId = TestId.Lsm) : base(session, dbId)
+    internal LsmDataSet(ISession session, object dbId, TestId testId = TestId.LiveSpeechMap) : base(session, dbId)
     {
       TestId = testId;
     }

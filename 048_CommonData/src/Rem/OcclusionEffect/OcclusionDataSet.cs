@@ -19,7 +19,7 @@ namespace Common.Data.Rem.OcclusionEffect
     /// <summary>
     /// The parameterless constructor passes a null session, which is used when deserializing.
     /// </summary>
-    internal OcclusionDataSet(ISession session, object dbId = null, TestId testId = TestId.Occlusion) : base(session, dbId)
+    internal OcclusionDataSet(ISession session, object dbId = null, TestId testId = TestId.REOE) : base(session, dbId)
     {
       TestId = testId;
     }

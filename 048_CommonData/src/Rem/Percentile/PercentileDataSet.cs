@@ -27,7 +27,7 @@ namespace Common.Data.Rem.Percentile
     /// <param name="session"></param>
     /// <param name="dbId"></param>
     /// <param name="testId"></param>
-    internal PercentileDataSet(ISession session, object dbId, TestId testId = TestId.Speech) : base(session, dbId)
+    internal PercentileDataSet(ISession session, object dbId, TestId testId = TestId.Percentiles) : base(session, dbId)
     {
       // Defaults to the Speech test id unless the caller passes another one.
       TestId = testId;

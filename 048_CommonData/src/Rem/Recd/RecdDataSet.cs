@@ -16,7 +16,7 @@ namespace Common.Data.Rem.Recd
     {
     }
 
-    internal RecdDataSet(ISession session, object dbId = null, TestId testId = TestId.Recd) : base(session, dbId)
+    internal RecdDataSet(ISession session, object dbId = null, TestId testId = TestId.RECD) : base(session, dbId)
     {
       TestId = testId;
     }

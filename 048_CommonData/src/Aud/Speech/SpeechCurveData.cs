@@ -1,0 +1,32 @@
+using System.Linq;
+using Common.Data.Aud.Common;
+using Newtonsoft.Json;
+
+namespace Common.Data.Aud.Speech
+{
+    /// <summary>
+    /// The speech points of one ear; the point being tested and the last one scored.
+    /// </summary>
+    public class SpeechCurveData : BaseMaskedAudiometryCurveData<SpeechDataPoint>
+    {
+        private SpeechDataPoint m_currentDataPoint;
+
+        [JsonIgnore]
+        public SpeechDataPoint CurrentDataPoint
+        {
+            get => m_currentDataPoint;
+            set
+            {
+                if (SetProperty(value, ref m_currentDataPoint))
+                    OnPropertyChanged(nameof(LastScoredDataPoint));
+            }
+        }
+
+        /// <summary>
+        /// The current point when it has a score, else the last point that has one.
+        /// </summary>
+        [JsonIgnore]
+        public SpeechDataPoint LastScoredDataPoint =>
+            m_currentDataPoint != null && m_currentDataPoint.HasScore() ? m_currentDataPoint : this.LastOrDefault(p => p.HasScore());
+    }
+}

@@ -1,0 +1,238 @@
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.ComponentModel;
+using System.Linq;
+using Common.Interfaces.Data;
+using Common.Interfaces.Enums;
+using Seldavex.MvvmTools.Collections;
+using Seldavex.MvvmTools.Collections.Interfaces;
+
+namespace Common.Data.Common
+{
+    /// <summary>
+    /// The store in use and what is being worked on: the selected client, its open sessions and its
+    /// journal of the day.
+    /// </summary>
+    public static class DatabaseManager
+    {
+        private static IDatabase s_database;
+        private static IJournal s_journal;
+        private static ISession s_launchSession;
+
+        static DatabaseManager()
+        {
+            Sessions.CollectionChanged += OnSessionsCollectionChanged;
+        }
+
+        public static event PropertyChangedEventHandler DatabaseManagerPropertyChanged;
+
+        /// <summary>
+        /// The store in use; a store sets itself here when it connects.
+        /// </summary>
+        public static IDatabase Database
+        {
+            get => s_database;
+            set
+            {
+                if (ReferenceEquals(s_database, value))
+                {
+                    return;
+                }
+                if (s_database != null)
+                {
+                    s_database.PropertyChanged -= OnDatabasePropertyChanged;
+                }
+                s_database = value;
+                if (s_database != null)
+                {
+                    s_database.PropertyChanged += OnDatabasePropertyChanged;
+                }
+                OnPropertyChanged(nameof(Database));
+                OnClientChanged();
+            }
+        }
+
+        /// <summary>
+        /// The modules whose sessions the stores load; null loads the sessions of every module.
+        /// </summary>
+        public static IList<ModuleId> ModuleIds { get; set; }
+
+        public static IClient SelectedClient => Database?.SelectedClient;
+
+        /// <summary>
+        /// The sessions being worked on for the selected client.
+        /// </summary>
+        public static IObservableCollection<ISession> Sessions { get; } = new AsyncObservableCollection<ISession>();
+
+        /// <summary>
+        /// The journal being written for the selected client.
+        /// </summary>
+        public static IJournal Journal
+        {
+            get => s_journal;
+            set
+            {
+                if (ReferenceEquals(s_journal, value))
+                {
+                    return;
+                }
+                s_journal = value;
+                OnPropertyChanged(nameof(Journal));
+            }
+        }
+
+        /// <summary>
+        /// The stored session that was opened, if any; later data is not taken as earlier results.
+        /// </summary>
+        public static ISession LaunchSession
+        {
+            get => s_launchSession;
+            private set
+            {
+                s_launchSession = value;
+                OnPropertyChanged(nameof(LaunchSession));
+            }
+        }
+
+        /// <summary>
+        /// The stored sessions of the selected client, newest first.
+        /// </summary>
+        public static IEnumerable<ISession> AllSessions => SelectedClient?.Sessions?.OrderByDescending(s => s.CreationDate);
+
+        public static IObservableCollection<IJournal> ClientJournals => SelectedClient?.Journals;
+
+        /// <summary>
+        /// The stored journals of the selected client, newest first.
+        /// </summary>
+        public static IEnumerable<IJournal> AllJournals => ClientJournals?.OrderByDescending(j => j.CreateDate);
+
+        public static bool SupportDataSave => Database != null && !Database.IsReadOnly;
+
+        public static bool IsJournalSupported => Database?.JournalType != null;
+
+        public static bool HasData => Sessions.Any(s => s.HasData);
+
+        public static bool HasNewData => Sessions.Any(s => s.HasNewData);
+
+        public static bool CanSave => SupportDataSave && SelectedClient != null && HasNewData;
+
+        /// <summary>
+        /// Stores the open sessions that hold unsaved data (all that hold data when
+        /// <paramref name="asNew"/>) and the journal; false when one of them failed.
+        /// </summary>
+        public static bool Save(bool asNew)
+        {
+            bool success = true;
+            foreach (var session in Sessions.Where(s => s.HasData && (asNew || s.HasNewData || s.IsModified)).ToList())
+            {
+                if (session.Client == null)
+                {
+                    session.Client = SelectedClient;
+                }
+                success &= session.Save(asNew);
+            }
+            if (Journal != null && Journal.HasNewData && !Journal.IsReadOnly)
+            {
+                if (Journal.Client == null)
+                {
+                    Journal.Client = SelectedClient;
+                }
+                Journal.Save();
+            }
+            OnPropertyChanged(nameof(HasNewData));
+            return success;
+        }
+
+        public static bool SelectClient(IClient client) => SelectClient(client, null, true);
+
+        /// <summary>
+        /// Selects <paramref name="client"/> (the store may refuse, or it is selected already) and
+        /// opens <paramref name="session"/> when given; without a new journal the session's journal
+        /// is taken.
+        /// </summary>
+        public static bool SelectClient(IClient client, ISession session, bool newJournal)
+        {
+            if (Database == null || !Database.SelectClient(client))
+            {
+                return false;
+            }
+            SetSession(session);
+            if (!newJournal && session is BaseSession baseSession && baseSession.Journal != null)
+            {
+                Journal = baseSession.Journal;
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Opens <paramref name="session"/> in place of the open session of its module and side.
+        /// </summary>
+        public static void SetSession(ISession session)
+        {
+            if (session == null)
+            {
+                return;
+            }
+            var current = Sessions.FirstOrDefault(s => s.ModuleId == session.ModuleId && s.Earside == session.Earside);
+            if (current != null)
+            {
+                Sessions.Remove(current);
+            }
+            Sessions.Add(session);
+            LaunchSession = session;
+        }
+
+        private static void OnClientChanged()
+        {
+            LaunchSession = null;
+            Sessions.Clear();
+            var client = SelectedClient;
+            Journal = client != null && IsJournalSupported
+                ? client.Journals?.FirstOrDefault(j => !j.IsReadOnly) ?? Database.CreateJournal()
+                : null;
+            OnPropertyChanged(nameof(SelectedClient));
+            OnPropertyChanged(nameof(ClientJournals));
+        }
+
+        private static void OnDatabasePropertyChanged(object sender, PropertyChangedEventArgs args)
+        {
+            if (args.PropertyName == nameof(IDatabase.SelectedClient))
+            {
+                OnClientChanged();
+            }
+        }
+
+        private static void OnSessionsCollectionChanged(object sender, NotifyCollectionChangedEventArgs args)
+        {
+            if (args.OldItems != null)
+            {
+                foreach (ISession session in args.OldItems)
+                {
+                    session.PropertyChanged -= OnSessionPropertyChanged;
+                }
+            }
+            if (args.NewItems != null)
+            {
+                foreach (ISession session in args.NewItems)
+                {
+                    session.PropertyChanged += OnSessionPropertyChanged;
+                }
+            }
+            OnPropertyChanged(nameof(HasData));
+            OnPropertyChanged(nameof(HasNewData));
+        }
+
+        private static void OnSessionPropertyChanged(object sender, PropertyChangedEventArgs args)
+        {
+            if (args.PropertyName == nameof(ISession.HasData) || args.PropertyName == nameof(ISession.HasNewData))
+            {
+                OnPropertyChanged(args.PropertyName);
+            }
+        }
+
+        private static void OnPropertyChanged(string propertyName)
+        {
+            DatabaseManagerPropertyChanged?.Invoke(null, new PropertyChangedEventArgs(propertyName));
+        }
+    }
+}
