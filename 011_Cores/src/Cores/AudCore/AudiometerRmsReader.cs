@@ -1,6 +1,5 @@
 #region Using directives
 
-using Common.Enums.Aud.PacketSettings;
 using Common.Interfaces.Core.Aud;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;

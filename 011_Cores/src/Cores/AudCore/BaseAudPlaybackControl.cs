@@ -17,7 +17,7 @@ namespace Cores.AudCore
     /// between SuspendUpdate and ResumeUpdate(true), so the two channels change in one batch rather
     /// than once per assignment.
     /// </summary>
-    public abstract class BaseAudPlaybackControl : BaseAudiometer, IPlaybackControl
+    public abstract partial class BaseAudPlaybackControl : BaseAudiometer, IPlaybackControl
     {
         private OutputType m_outputType;
 

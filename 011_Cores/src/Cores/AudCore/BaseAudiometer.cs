@@ -7,9 +7,7 @@ using Common.Interfaces.Core.Aud;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;
 using Common.Interfaces.Core.Common;
-using Common.Utilities.Classes;
-using Cores.CoreEx.Common;
-using Cores.CoreEx.Players;
+using Tools.Players;
 using Cores.CoreEx;
 using System.Threading;
 
@@ -20,7 +18,7 @@ namespace Cores.AudCore
     /// Standard, AudioMode and SpeechEqType record pending work in m_globalUpdateFlags and apply it
     /// through Update, while suspension defers that work.
     /// </summary>
-    public class BaseAudiometer : IAudiometer, ISuspendUpdate, IDisposable
+    public partial class BaseAudiometer : IAudiometer, ISuspendUpdate, IDisposable
     {
         protected unsafe CPixAudio* m_pixAudio;
         protected internal CPixAudio.CPixAudioAPI m_audioApi;
@@ -76,7 +74,7 @@ namespace Cores.AudCore
         #region Initialization and disposal methods.
 
         public BaseAudiometer(IHardware hardware, IntPtr hwnd)
-            : this(hardware, hwnd, CPixAudio.CPixAudioAPI.eApiNull)
+            : this(hardware, hwnd, CPixAudio.CPixAudioAPI.WASAPI_Shared)
         {
         }
 
@@ -194,9 +192,7 @@ namespace Cores.AudCore
                     m_mode = value;
                     if (m_isActive)
                     {
-                        // The result is discarded and m_availableOutputs is not assigned, so the
-                        // cached outputs are not refreshed here.
-                        UpdateAvailableOutputs();
+                        m_availableOutputs = UpdateAvailableOutputs();
                         using (new SuspendUpdate(this))
                         {
                             m_globalUpdateFlags |= SignalUpdateFlags.Level | SignalUpdateFlags.MinMaxLevels;
@@ -657,7 +653,7 @@ namespace Cores.AudCore
             {
                 // Returns null without creating a controller when the device lacks the loopback
                 // capability. Otherwise it creates the controller once and caches it.
-                if ((m_device.Capabilities & DeviceCapabilities.Loopback) == 0)
+                if ((m_device.Capabilities & HardwareCaps.Loopback) == 0)
                 {
                     GC.KeepAlive(this);
                     return null;

@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Threading;
-using vc.cppcli.core;
 
 
 namespace Cores.AudCore
@@ -48,7 +47,7 @@ namespace Cores.AudCore
             m_audiometer = audiometer;
             m_minLevel = -10.0;
             m_maxLevel = 120.0;
-            m_signalType = Common.Interfaces.Enums.SignalType.SIGNAL_TYPE__TONE_PURE;
+            m_signalType = Common.Interfaces.Enums.SignalType.Tone;
             // Must follow the m_signalType assignment, because GetInputType reads it together with
             // m_index.
             m_inputType = GetInputType();
@@ -65,7 +64,7 @@ namespace Cores.AudCore
             m_outputChannels = new ObservableCollection<Common.Interfaces.Core.Aud.IOutputChannel>();
             m_outputChannels.CollectionChanged += OnOutputChannelsCollectionChanged;
             m_frequency = 1000;
-            m_pulseType = Common.Interfaces.Enums.PulseType.PULSE_TYPE__CONTINUOUS;
+            m_pulseType = Common.Interfaces.Enums.PulseType.Continuous;
             m_isSignalPresented = false;
             m_isSoundAudible = false;
         }
@@ -198,7 +197,7 @@ namespace Cores.AudCore
             }
         }
 
-        protected double GetMaxLevel(Common.Interfaces.Core.Aud.IOutputChannel outputChannel) => GetMaxLevel(outputChannel, -1, SignalType.SIGNAL_TYPE_UNKNOWN, null);
+        protected double GetMaxLevel(Common.Interfaces.Core.Aud.IOutputChannel outputChannel) => GetMaxLevel(outputChannel, -1, SignalType.None, null);
 
         public virtual double GetMaxLevel(int frequency, SignalType signalType, Common.Interfaces.Enums.AudioMode? audioMode)
         {
@@ -206,7 +205,7 @@ namespace Cores.AudCore
             // result stays Double.MaxValue.
             double maxLevel = Double.MaxValue;
 
-            if (signalType == SignalType.SIGNAL_TYPE_UNKNOWN)
+            if (signalType == SignalType.None)
             {
                 signalType = this.SignalType;
             }
@@ -260,7 +259,7 @@ namespace Cores.AudCore
                     {
                         // Only continuous and tone-burst pulses are audible as soon as
                         // presentation starts; other pulse types start silent.
-                        IsSoundAudible = ((m_pulseType == Common.Interfaces.Enums.PulseType.PULSE_TYPE__CONTINUOUS) || (m_pulseType == Common.Interfaces.Enums.PulseType.PULSE_TYPE__TONE_BURST));
+                        IsSoundAudible = ((m_pulseType == Common.Interfaces.Enums.PulseType.Continuous) || (m_pulseType == Common.Interfaces.Enums.PulseType.ToneBurst));
                     }
                     else
                     {
@@ -423,7 +422,7 @@ namespace Cores.AudCore
 
         public virtual IList<double> InputGains => m_inputGains;
 
-        public virtual (double Lower, double Upper) InputGainRange => (-20.0, 20.0);
+        public virtual (double, double) InputGainRange => (-20.0, 20.0);
 
         public virtual int Frequency
         {
@@ -588,7 +587,7 @@ namespace Cores.AudCore
 
         protected InputType GetInputType()
         {
-            if (m_signalType == SignalType.SIGNAL_TYPE_MICROPHONE)
+            if (m_signalType == SignalType.Microphone)
             {
                 return m_signalType.ToInputType(m_microphoneIndex);
             }
@@ -629,7 +628,7 @@ namespace Cores.AudCore
                         // Switching to continuous while presenting makes the tone sound at once,
                         // so presentation is flagged again and audibility is set here. This
                         // bypasses the IsSoundAudible setter but raises its event.
-                        if (m_isSignalPresented && (m_pulseType == Common.Interfaces.Enums.PulseType.PULSE_TYPE__CONTINUOUS))
+                        if (m_isSignalPresented && (m_pulseType == Common.Interfaces.Enums.PulseType.Continuous))
                         {
                             m_updateFlags |= Cores.AudCore.SignalUpdateFlags.IsSignalPresented;
 

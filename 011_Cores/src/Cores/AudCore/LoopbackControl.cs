@@ -56,8 +56,8 @@ namespace Cores.AudCore
                 }
                 else
                 {
-                    string[] hardwareIds = this.m_audiometer.Hardware.HardwareIds;
-                    for (int j = 0; j < hardwareIds.Length; j++)
+                    IList<string> hardwareIds = this.m_audiometer.Hardware.HardwareIds;
+                    for (int j = 0; j < hardwareIds.Count; j++)
                     {
                         if (StreamingDeviceInformation.Match(hardwareIds[j], list[i].HardwareId))
                         {
@@ -73,7 +73,7 @@ namespace Cores.AudCore
             // match.
             if (addNone)
             {
-                list.Insert(0, new StreamingDeviceInformation(null));
+                list.Insert(0, new StreamingDeviceInformation((string)null));
             }
             GC.KeepAlive(this);
             return list;

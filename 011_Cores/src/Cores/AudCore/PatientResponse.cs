@@ -3,7 +3,6 @@
 using Common.Interfaces;
 using Common.Interfaces.Core.Aud;
 using Common.Interfaces.Enums;
-using Common.Interfaces.Events;
 using Common.Interfaces.Hardware;
 using System;
 using System.ComponentModel;

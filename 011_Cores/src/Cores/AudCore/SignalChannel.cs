@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.ExceptionServices;
-using vc.cppcli.core;
 
 
 namespace Cores.AudCore
@@ -27,7 +26,7 @@ namespace Cores.AudCore
             }
         }
 
-        public override (Double Lower, Double Upper) InputGainRange
+        public override (Double, Double) InputGainRange
         {
             get
             {

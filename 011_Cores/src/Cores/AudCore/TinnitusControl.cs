@@ -258,6 +258,7 @@ namespace Cores.AudCore
             if (this.m_muxProducer != null)
             {
                 NativeInterop.SafeRelease(this.m_muxProducer);
+                this.m_muxProducer = null;
             }
             GC.KeepAlive(this);
         }

@@ -3,10 +3,6 @@ using Common;
 using Common.Interfaces.Core.Aud;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Enums;
-using Cores.Aud;
-using Cores.Aud.Filters;
-using Cores.Aud.Generators;
-using Cores.Aud.Utility;
 
 namespace Cores.AudCore
 {
@@ -40,9 +36,9 @@ namespace Cores.AudCore
 			this.m_iirFilter = null;
 			this.m_responseFrequencies = null;
 			this.m_filterResponse = null;
-			this.m_signalShape = ITinnitusSignal.SignalShapeType.NarrowBand;
-			this.m_noiseSignalType = SignalType.MixedNoise;
-			this.m_maskingSignalType = SignalType.QuietWideBandNoise;
+			this.m_signalShape = ITinnitusSignal.SignalShapeType.ToneWithNoise;
+			this.m_noiseSignalType = SignalType.WhiteNoise;
+			this.m_maskingSignalType = SignalType.WhiteNoise;
 			this.m_showMode = 0;
 			// Index 0 is the left ear and 1 the right, as Earside casts to these indices; the same
 			// holds for the offset and max level arrays.
@@ -150,7 +146,7 @@ namespace Cores.AudCore
                 int result;
                 // Flat noise has no centre frequency, so it reports 0. Otherwise the value is
                 // rounded half away from zero, so 1000.5 gives 1001.
-                if (this.m_signalShape == ITinnitusSignal.SignalShapeType.FlatNoise)
+                if (this.m_signalShape == ITinnitusSignal.SignalShapeType.Broadband)
                    result = 0;
                 else
                     result = (int)Math.Round(this.Frequency, MidpointRounding.AwayFromZero);
@@ -304,7 +300,7 @@ namespace Cores.AudCore
 						this.UpdateMaxLevels();
 						// FFT compression is tried for tone and narrow band, but not for flat
 						// noise.
-						CPixSoundProducer.getCompressor((CPixSoundProducer*)this.m_noiseProducer)->setTryFFTCompress(this.m_signalShape != ITinnitusSignal.SignalShapeType.FlatNoise);
+						CPixSoundProducer.getCompressor((CPixSoundProducer*)this.m_noiseProducer)->setTryFFTCompress(this.m_signalShape != ITinnitusSignal.SignalShapeType.Broadband);
 						this.UpdateFilterResponseRMS();
 						this.SetFilters();
 						this.UpdateLevels(Earside.Both);
@@ -337,7 +333,7 @@ namespace Cores.AudCore
 					this.m_maskingSignalType = value;
 					// The masking type reaches the producer at once only in flat noise mode. Other
 					// shapes pick it up when the shape changes.
-					if (this.m_noiseProducer != null && this.m_signalShape == ITinnitusSignal.SignalShapeType.FlatNoise)
+					if (this.m_noiseProducer != null && this.m_signalShape == ITinnitusSignal.SignalShapeType.Broadband)
 						CPixSoundProducer.setSoundType((CPixSoundProducer*)this.m_noiseProducer, (int)this.PlaybackNoiseSignalType);
                     GC.KeepAlive(this);
                 }
@@ -389,7 +385,7 @@ namespace Cores.AudCore
 		{
 			for (int i = 0; i < 2; i++) {
 				this.m_maxLevels[i] = (this.GetMaxChannelLevel((Earside)i, this.m_frequency));
-                this.m_maxLevels[i] -= (this.m_signalShape == ITinnitusSignal.SignalShapeType.FlatNoise) ? 0 : 14;
+                this.m_maxLevels[i] -= (this.m_signalShape == ITinnitusSignal.SignalShapeType.Broadband) ? 0 : 14;
 				if (this.m_levels[i] > this.m_maxLevels[i])
 					this.m_levels[i] = this.m_maxLevels[i];
 			}
@@ -461,7 +457,7 @@ namespace Cores.AudCore
 			double result;
 			double num2 = this.GetOffset(earside, this.m_frequency) + this.m_levels[num] + this.m_externalLevelOffsets[num];
 			double compensatedLevel = this.GetCompensatedLevel(earside);
-            result = ((this.m_signalShape == ITinnitusSignal.SignalShapeType.FlatNoise) ? 0 : 14) + num2 - compensatedLevel;
+            result = ((this.m_signalShape == ITinnitusSignal.SignalShapeType.Broadband) ? 0 : 14) + num2 - compensatedLevel;
             return result;
 		}
 
@@ -500,8 +496,8 @@ namespace Cores.AudCore
 		/// </summary>
 		private unsafe void SetToneToNoiseRatio(double ratio)
 		{
-			double num = (this.m_signalShape == ITinnitusSignal.SignalShapeType.NarrowBand) ? ratio : 0.0;
-			double num2 = this.m_muteNoise ? 0.0 : ((this.m_signalShape == ITinnitusSignal.SignalShapeType.FlatNoise) ? 1.0 : (1.0 - ratio));
+			double num = (this.m_signalShape == ITinnitusSignal.SignalShapeType.ToneWithNoise) ? ratio : 0.0;
+			double num2 = this.m_muteNoise ? 0.0 : ((this.m_signalShape == ITinnitusSignal.SignalShapeType.Broadband) ? 1.0 : (1.0 - ratio));
             CPixGainFilter.setGain((CPixGainFilter*)this.m_noiseGainFilter, num2, 0);
             CPixGainFilter.setGain((CPixGainFilter*)this.m_toneGainFilter, num, 0);
             GC.KeepAlive(this);
