@@ -64,9 +64,9 @@ namespace Common.SettingsUi.ViewModels
 #region Available values
 
 			AvailableValuesPropertyAttribute valuesProperty = this.GetAttribute<AvailableValuesPropertyAttribute>();
-			// Priority of sources: named property or method, then resolver, then list, then range,
-			// then the enum's members. A named source that yields null falls through to the later
-			// ones.
+			// Priority of sources: named property or method, then resolver, then the list or range
+			// of AvailableValues, then the enum's members. A named source that yields null falls
+			// through to the later ones.
 			if (valuesProperty == null || UpdateAvailableValuesFromProperty(valuesProperty.PropertyName) == false)
 			{
 				AvailableValuesResolverAttribute valuesResolver = this.GetAttribute<AvailableValuesResolverAttribute>();
@@ -76,14 +76,15 @@ namespace Common.SettingsUi.ViewModels
 				}
 				else
 				{
-					AvailableValuesListAttribute valuesList = this.GetAttribute<AvailableValuesListAttribute>();
+					AvailableValuesAttribute valuesList = this.GetAttribute<AvailableValuesAttribute>();
 					if (valuesList != null)
 					{
 						m = valuesList.GetValues(m_settings);
 					}
 					else
 					{
-						AvailableValuesRangeAttribute valuesRange = this.GetAttribute<AvailableValuesRangeAttribute>();
+						// The range form is an AvailableValuesAttribute too, so it is taken above.
+						AvailableValuesAttribute valuesRange = this.GetAttribute<AvailableValuesAttribute>();
 						if (valuesRange != null)
 						{
 							m = valuesRange.GetValues(m_settings);

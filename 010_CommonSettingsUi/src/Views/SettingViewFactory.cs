@@ -54,16 +54,16 @@ namespace Common.SettingsUi.Views
         {
             switch (viewType)
             {
-                case ViewType.Checkbox:
+                case ViewType.Bool:
                     return new BoolSettingView(dataContext);
-                case ViewType.TextBox:
+                case ViewType.String:
                     return new StringSettingView(dataContext);
-                // Both text box kinds open the same DoubleSettingView.
-                case ViewType.ResizeableTextBox:
+                // Both number text kinds open the same DoubleSettingView.
+                case ViewType.IntText:
                     return new DoubleSettingView(dataContext);
-                case ViewType.NonResizeableTextBox:
+                case ViewType.DoubleText:
                     return new DoubleSettingView(dataContext);
-                case ViewType.NonUniformListRadioButton:
+                case ViewType.ListRadioButtonNonUniform:
                     return new ListNonUniformRadioButtonSettingView(dataContext);
                 case ViewType.ListRadioButton:
                     return new ListRadioButtonSettingView(dataContext);
@@ -71,12 +71,14 @@ namespace Common.SettingsUi.Views
                     return new ComboBoxSettingView(dataContext);
                 case ViewType.ListCheckbox:
                     return new ListCheckboxSettingView(dataContext);
-                case ViewType.ListNonUniformCheckbox:
+                case ViewType.ListCheckboxNonUniform:
                     return new ListNonUniformCheckboxSettingView(dataContext);
                 case ViewType.Slider:
                     return new SliderSettingView(dataContext);
-                case ViewType.IntegerList:
+                case ViewType.IntList:
                     return new IntListSettingView(dataContext);
+                case ViewType.ResetButton:
+                    return new GroupResetView(dataContext);
                 case ViewType.DateTime:
                     return new DateTimeSettingView(dataContext);
                 case ViewType.FilePath:

@@ -45,6 +45,12 @@ namespace Common.Interfaces.Enums
             return Ears(earside) == 3;
         }
 
+        /// <summary>The side of an ear index (0 = Left, 1 = Right) or of a stored Earside number</summary>
+        public static Earside ToEarside(this int value)
+        {
+            return (Earside)value;
+        }
+
         /// <summary>Index of the ear: 1 for Right, else 0</summary>
         public static int Index(this Earside earside)
         {

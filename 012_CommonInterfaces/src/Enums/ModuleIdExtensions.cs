@@ -1,3 +1,5 @@
+using System;
+
 namespace Common.Interfaces.Enums
 {
     public static class ModuleIdExtensions
@@ -9,5 +11,20 @@ namespace Common.Interfaces.Enums
         /// </summary>
         public static bool IsSingleSessionPerEarside(this ModuleId moduleId) =>
             moduleId != ModuleId.Rem && moduleId != ModuleId.Lsm && moduleId != ModuleId.Impedance && moduleId != ModuleId.Hit;
+
+        /// <summary>
+        /// The identifier a database keeps for the module: the module's number in the first field of
+        /// an otherwise empty Guid.
+        /// </summary>
+        public static Guid GetGuidFromEnum(this ModuleId moduleId) => new Guid((int)moduleId, 0, 0, new byte[8]);
+
+        /// <summary>
+        /// The module of an identifier made by <see cref="GetGuidFromEnum"/>; None for any other Guid.
+        /// </summary>
+        public static ModuleId GetEnumFromGUID(this Guid guid)
+        {
+            var moduleId = (ModuleId)BitConverter.ToInt32(guid.ToByteArray(), 0);
+            return Enum.IsDefined(typeof(ModuleId), moduleId) && moduleId.GetGuidFromEnum() == guid ? moduleId : ModuleId.None;
+        }
     }
 }

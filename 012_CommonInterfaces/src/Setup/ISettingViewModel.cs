@@ -5,15 +5,13 @@ using Common.Interfaces.Enums;
 namespace Common.Interfaces.Setup
 {
     /// <summary>
-    /// One editable setting on a setup tab: its label, group, place, editor and access level.
+    /// One editable setting on a setup tab: its label, group, editor and access level.
     /// </summary>
     public interface ISettingViewModel : INotifyPropertyChanged
     {
         string Name { get; }
 
         string Group { get; }
-
-        int Index { get; }
 
         /// <summary>
         /// The editor, whose DataContext is this view model.

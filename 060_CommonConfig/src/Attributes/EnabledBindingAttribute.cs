@@ -20,5 +20,18 @@ namespace Common.Config.Attributes
         /// Path
         /// </summary>
         public string Path { get; }
+
+        /// <summary>
+        /// Paths joined by <see cref="Expression"/> such as "x and y" (x the first path); when set,
+        /// they replace Path.
+        /// </summary>
+        public string[] Paths { get; set; }
+
+        public string Expression { get; set; }
+
+        /// <summary>
+        /// Enabled when the single path is false.
+        /// </summary>
+        public bool Inversed { get; set; }
     }
 }

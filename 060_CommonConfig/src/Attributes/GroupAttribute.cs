@@ -21,5 +21,11 @@ namespace Common.Config.Attributes
         /// Name
         /// </summary>
         public String Name { get; }
+
+        /// <summary>
+        /// A property of the settings whose value names the group; when it is not set or gives null,
+        /// Name does.
+        /// </summary>
+        public string PropertyName { get; set; }
     }
 }

@@ -61,7 +61,11 @@ namespace Common.Config.Attributes
         /// members that follow.
         /// </summary>
         ResetButton,
-        DateTime
+        DateTime,
+        /// <summary>
+        /// A path with a browse button; parameters: a string file filter, a bool for a folder.
+        /// </summary>
+        FilePath
     }
 
     /// <summary>

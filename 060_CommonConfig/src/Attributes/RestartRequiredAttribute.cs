@@ -1,0 +1,11 @@
+using System;
+
+namespace Common.Config.Attributes
+{
+    /// <summary>
+    /// Marks a setting that takes effect only after the program is restarted; its editor tells so.
+    /// </summary>
+    public class RestartRequiredAttribute : Attribute
+    {
+    }
+}
