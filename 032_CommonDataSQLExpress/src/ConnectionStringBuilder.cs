@@ -33,7 +33,7 @@ namespace Common.Data.SQLExpress
             // attached twice.
             if (m_settings == null)
             {
-                m_settings   = SuiteProps.GetSetting<DatabaseSettings>();
+                m_settings   = SuiteProps.GetSetting<SuiteSettings>().DatabaseSettings;
                 m_settings.PropertyChanged += OnDatabaseSettingsPropertyChanged;
             }
 

@@ -8,9 +8,9 @@ using System.Data.SqlClient;
 using System.Threading.Tasks;
 using System.Windows;
 using Common.Config.Suite;
+using Common.Interfaces.Access;
 using Common.Interfaces.Data;
 using Common.Data.Common;
-using Common.Data.FileStorage;
 using Common.Data.SQLExpress.EF;
 using Common.SuiteTools;
 using Common.Interfaces.Enums;
@@ -57,7 +57,7 @@ namespace Common.Data.SQLExpress
             set => SetProperty(value, ref m_isConnected);
         }
 
-        public DatabaseType DatabaseType => DatabaseType.MSSQL;
+        public DatabaseType DatabaseType => DatabaseType.SQLExpress;
 
         public Type SessionType => typeof(SQLExpressSession);
 
@@ -165,7 +165,7 @@ namespace Common.Data.SQLExpress
                 // again.
                 if (IsConnected)
                 {
-                    return ConnectionResult.ConnectionSuccessfull;
+                    return ConnectionResult.Success;
                 }
                 EfConfiguration.EnsureRegistered(false);
 
@@ -203,13 +203,13 @@ namespace Common.Data.SQLExpress
                 IsConnected = false;
                 ErrorLogger.Log("SqlDatabase",ex);
                 SuiteProps.WarningMessageBox(ex.Message);
-                return ConnectionResult.ExceptionDuringConnect;
+                return ConnectionResult.Failed;
             }
 
             // Registered globally only after a successful load.
             DatabaseManager.Database = this;
             IsConnected              = true;
-            return ConnectionResult.ConnectionSuccessfull;
+            return ConnectionResult.Success;
         }
 
 
@@ -237,6 +237,13 @@ namespace Common.Data.SQLExpress
         {
             throw new NotSupportedException();
         }
+
+        /// <summary>
+        /// This store keeps no users.
+        /// </summary>
+        public bool SaveUser(IUser user) => false;
+
+        public bool DeleteUser(IUser user) => false;
 
         public IJournal GetLaunchJournal(string[] args)
         {
@@ -333,7 +340,7 @@ namespace Common.Data.SQLExpress
             }
             catch (Exception ex)
             {
-                ErrorLogger.Log("PostgreSQL",ex);
+                ErrorLogger.Log("SqlDatabase",ex);
                 throw;
             }
         }

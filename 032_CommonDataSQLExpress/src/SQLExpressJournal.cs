@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Common.Interfaces.Data;
 using Common.Data.Common;
-using Common.Data.FileStorage;
 using Common.SuiteTools;
 using Common.Data.SQLExpress.EF;
 using Seldavex.MvvmTools.Helpers.Implementations;

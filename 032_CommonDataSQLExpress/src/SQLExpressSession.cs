@@ -29,7 +29,7 @@ namespace Common.Data.SQLExpress
         private const int DataVersion = 1;
 
         //-------------------------------------------------------------------------------
-        public SQLExpressSession(ModuleId moduleId, Earside earside = Earside.Bin, IClient client = null, int? sessionID = null) : base(moduleId, earside, client)
+        public SQLExpressSession(ModuleId moduleId, Earside earside = Earside.Both, IClient client = null, int? sessionID = null) : base(moduleId, earside, client)
         {
             // Each instance gets a fresh Guid, so a session reloaded from the database has a
             // different Guid on every load.
@@ -161,6 +161,7 @@ namespace Common.Data.SQLExpress
                     newSession.PatientId = (int)Client.DatabaseKey;
                     newSession.ModuleId = ModuleId.GetGuidFromEnum();
                     newSession.EarSideId = (int)Earside;
+                    newSession.MajorVersion = DataVersion;
 
                     newSession.CreateDate = DatabaseDate.ToString(TimeFormat, CultureInfo.InvariantCulture);
                     newSession.SessionDescription = Description;
@@ -181,6 +182,7 @@ namespace Common.Data.SQLExpress
                     {
                         sqlNode.UpdateDate = DatabaseDate.ToString(TimeFormat, CultureInfo.InvariantCulture);
                         sqlNode.SessionDescription = Description;
+                        sqlNode.MajorVersion = DataVersion;
 
                         // The list is copied before removal, because removing items while
                         // enumerating the navigation collection would modify it during the loop.
@@ -267,7 +269,7 @@ namespace Common.Data.SQLExpress
                         }
                         else
                         {
-                            earside = Earside.Bin;
+                            earside = Earside.Both;
                         }
 
                         var session =
@@ -310,7 +312,7 @@ namespace Common.Data.SQLExpress
                 {
                     var dbKey = test.Id;
 
-                    var dataSet = DatasetFactory.CreateNewDataSet(this, (TestId)Enum.Parse(typeof(TestId), test.TestName), dbKey);
+                    var dataSet = DatasetFactory.CreateDataSet((TestId)Enum.Parse(typeof(TestId), test.TestName), this, dbKey);
 
                     if (LoadDataSet(dataSet, test))
                         Add(dataSet, true);
@@ -337,9 +339,9 @@ namespace Common.Data.SQLExpress
             if (test == null || dataSet == null) return false;
             ((BaseDataSet)dataSet).DatabaseKey = Convert.ToInt64(test.Id);
 
-            // The stored data version is compared with DataVersion; data from a newer version is
-            // rejected.
-            var dataVersion = Convert.ToInt32(DataVersion);
+            // The data version stored with the session is compared with DataVersion; data from a
+            // newer version is rejected, and a session stored without one counts as current.
+            var dataVersion = test.Session?.MajorVersion ?? DataVersion;
             if (dataVersion > DataVersion) return false;
 
             try

@@ -4,7 +4,7 @@ namespace Common.Interfaces.Enums
     {
         Ready,
         Sending,
-        Sent,
-        Pending
+        Completed,
+        Processing
     }
 }

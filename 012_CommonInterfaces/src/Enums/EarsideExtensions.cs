@@ -57,6 +57,18 @@ namespace Common.Interfaces.Enums
             return earside == Earside.Right ? 1 : 0;
         }
 
+        /// <summary>The other ear: Left for Right and Right for Left; other sides stay as they are</summary>
+        public static Earside Opposite(this Earside earside)
+        {
+            return earside == Earside.Left ? Earside.Right : earside == Earside.Right ? Earside.Left : earside;
+        }
+
+        /// <summary>True for Left</summary>
+        public static bool IsLeft(this Earside earside)
+        {
+            return earside == Earside.Left;
+        }
+
         public static Earside Intersect(this Earside earside, Earside side)
         {
             switch (Ears(earside) | Ears(side))

@@ -121,6 +121,11 @@ namespace Common.Interfaces.Targets
         /// <summary>
         /// Indicates that the prediction will be calculated from the post-full-gain measurements for adults only
         /// </summary>
-        Adult
+        Adult,
+
+        /// <summary>
+        /// Indicates that the prediction will be calculated for a young child of a fixed age, not the client's age
+        /// </summary>
+        Child
     }
 }

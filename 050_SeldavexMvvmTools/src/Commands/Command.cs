@@ -9,6 +9,7 @@ namespace Seldavex.MvvmTools.Commands
     public class Command : ICommand
     {
         private readonly Action<object> m_execute;
+        private readonly Func<bool> m_canExecute;
 
         public Command(Action<object> execute)
         {
@@ -26,9 +27,24 @@ namespace Seldavex.MvvmTools.Commands
             remove { CommandManager.RequerySuggested -= value; }
         }
 
+        /// <summary>
+        /// A command that can run while <paramref name="canExecute"/> returns true.
+        /// </summary>
+        public Command(Action execute, Func<bool> canExecute)
+            : this(execute)
+        {
+            m_canExecute = canExecute;
+        }
+
         public bool CanExecute(object parameter)
         {
-            return true;
+            return m_canExecute?.Invoke() ?? true;
+        }
+
+        /// <summary>Has the command's users ask CanExecute again.</summary>
+        public void Update()
+        {
+            CommandManager.InvalidateRequerySuggested();
         }
 
         public void Execute(object parameter)

@@ -14,10 +14,10 @@ namespace Seldavex.MvvmTools.Interfaces
     /// </summary>
     public abstract class BaseDialogViewModel : PropertyChangeHelper, IDialogViewModel
     {
-        private string m_title;
-        private UIElement m_icon;
+        protected string m_title;
+        protected UIElement m_icon;
         private ICommand m_helpCommand;
-        private IList<DialogButton> m_buttons;
+        protected IList<DialogButton> m_buttons = new List<DialogButton>();
         private bool m_isShown;
         private bool m_disableSystemClose;
         private FrameworkElement m_view;
@@ -91,12 +91,25 @@ namespace Seldavex.MvvmTools.Interfaces
         }
 
         /// <summary>
-        /// An enabled button closes the dialog with its type.
+        /// An enabled button runs its command, or else closes the dialog with its type.
         /// </summary>
         public virtual void Pressed(DialogButton button)
         {
-            if (button.IsEnabled)
+            if (!button.IsEnabled)
+                return;
+            if (button.Command != null)
+                ExecuteCommand(button.Command, button.CommandParameter);
+            else
                 Close(button.ButtonType);
+        }
+
+        /// <summary>
+        /// Runs the command of a button that has one, instead of closing the dialog.
+        /// </summary>
+        protected virtual void ExecuteCommand(ICommand command, object parameter)
+        {
+            if (command.CanExecute(parameter))
+                command.Execute(parameter);
         }
 
         /// <summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Windows;
+using System.Windows.Input;
 using Seldavex.MvvmTools.Helpers.Implementations;
 
 namespace Seldavex.MvvmTools.Interfaces
@@ -10,6 +11,7 @@ namespace Seldavex.MvvmTools.Interfaces
     public class DialogButton : PropertyChangeHelper
     {
         private readonly Func<bool> m_isEnabled;
+        private bool m_enabled = true;
 
         public DialogButton(ButtonType buttonType)
         {
@@ -26,14 +28,46 @@ namespace Seldavex.MvvmTools.Interfaces
             m_isEnabled = isEnabled;
         }
 
+        /// <summary>
+        /// A button that runs <paramref name="command"/> instead of closing the dialog; it is
+        /// enabled while the command can run with the parameter given to Update.
+        /// </summary>
+        public DialogButton(ButtonType buttonType, ICommand command)
+            : this(buttonType)
+        {
+            Command = command;
+        }
+
         public ButtonType ButtonType { get; }
+
+        public ICommand Command { get; }
+
+        public object CommandParameter { get; private set; }
 
         /// <summary>Where the button stands in the button row.</summary>
         public HorizontalAlignment HorizontalAlignment { get; set; } = HorizontalAlignment.Right;
 
-        public bool IsEnabled => m_isEnabled?.Invoke() ?? true;
+        /// <summary>
+        /// Set directly only for a button without a condition or command.
+        /// </summary>
+        public bool IsEnabled
+        {
+            get => m_isEnabled?.Invoke() ?? Command?.CanExecute(CommandParameter) ?? m_enabled;
+            set
+            {
+                m_enabled = value;
+                OnPropertyChanged();
+            }
+        }
 
         /// <summary>Raises IsEnabled anew.</summary>
         public void Update() => OnPropertyChanged(nameof(IsEnabled));
+
+        /// <summary>Keeps the parameter for the button's command and raises IsEnabled anew.</summary>
+        public void Update(object commandParameter)
+        {
+            CommandParameter = commandParameter;
+            Update();
+        }
     }
 }

@@ -10,6 +10,10 @@ namespace Common.Interfaces.Core.Hit
         Measuring,
         ResultReady, // Done
         CannotReachLevel,
-        TooMuchNoise
+        TooMuchNoise,
+        Stopping,
+        Stopped,
+        OutputError,
+        Error
     }
 }

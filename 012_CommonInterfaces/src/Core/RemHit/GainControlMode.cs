@@ -35,6 +35,7 @@ namespace Common.Interfaces.Core.RemHit
         /// Lets the automatic decrease also step down to a lower positive gain.
         /// </summary>
         AllowAutoDecreaseHighGain = 0x2000,
+        RmsStreaming = 0x4000,
     }
 
     /// <summary>

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
@@ -27,6 +28,21 @@ namespace Seldavex.MvvmTools.Helpers.Implementations
                 return false;
             }
             field = value;
+            OnPropertyChanged(propertyName);
+            return true;
+        }
+
+        /// <summary>
+        /// For a value kept elsewhere: runs <paramref name="setter"/> and raises PropertyChanged
+        /// when <paramref name="value"/> differs from <paramref name="current"/>.
+        /// </summary>
+        protected bool SetProperty<T>(T value, T current, Action setter, [CallerMemberName] string propertyName = null)
+        {
+            if (EqualityComparer<T>.Default.Equals(current, value))
+            {
+                return false;
+            }
+            setter();
             OnPropertyChanged(propertyName);
             return true;
         }
