@@ -190,5 +190,89 @@ namespace Common.Localization.Properties {
                 return ResourceManager.GetString("Warning", resourceCulture);
             }
         }
+        
+        public static string Clear_data_for_current_test {
+            get {
+                return ResourceManager.GetString("Clear_data_for_current_test", resourceCulture);
+            }
+        }
+        
+        public static string General {
+            get {
+                return ResourceManager.GetString("General", resourceCulture);
+            }
+        }
+        
+        public static string Load {
+            get {
+                return ResourceManager.GetString("Load", resourceCulture);
+            }
+        }
+        
+        public static string New {
+            get {
+                return ResourceManager.GetString("New", resourceCulture);
+            }
+        }
+        
+        public static string Open_Session_From_File {
+            get {
+                return ResourceManager.GetString("Open_Session_From_File", resourceCulture);
+            }
+        }
+        
+        public static string Print {
+            get {
+                return ResourceManager.GetString("Print", resourceCulture);
+            }
+        }
+        
+        public static string Save {
+            get {
+                return ResourceManager.GetString("Save", resourceCulture);
+            }
+        }
+        
+        public static string Save_Current_Session_To_File {
+            get {
+                return ResourceManager.GetString("Save_Current_Session_To_File", resourceCulture);
+            }
+        }
+        
+        public static string Save_Session {
+            get {
+                return ResourceManager.GetString("Save_Session", resourceCulture);
+            }
+        }
+        
+        public static string Save_Session_And_Exit {
+            get {
+                return ResourceManager.GetString("Save_Session_And_Exit", resourceCulture);
+            }
+        }
+        
+        public static string Show_help {
+            get {
+                return ResourceManager.GetString("Show_help", resourceCulture);
+            }
+        }
+        
+        public static string Show_journal {
+            get {
+                return ResourceManager.GetString("Show_journal", resourceCulture);
+            }
+        }
+        
+        public static string Show_settings {
+            get {
+                return ResourceManager.GetString("Show_settings", resourceCulture);
+            }
+        }
+        
+        public static string None {
+            get {
+                return ResourceManager.GetString("None", resourceCulture);
+            }
+        }
     }
 }

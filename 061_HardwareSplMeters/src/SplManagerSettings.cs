@@ -9,7 +9,7 @@ namespace Hardware.SplMeters
         private string m_selectedSplMeterName;
 
 
-        [View(ViewType.CustomListBoxLookUp)]
+        [View(ViewType.ComboBox)]
         [Label("SplMeter_Desc")]
         [AvailableValuesResolver("Hardware.SplMeters.SplMeterManager", null, "SplMeterManager.dll")]
         public string SelectedSplMeterName

@@ -38,6 +38,11 @@ namespace Common.Interfaces.Enums
         /// <summary>
         /// The hearing is better than indicated level
         /// </summary>
-        BetterThan = 6
+        BetterThan = 6,
+
+        /// <summary>
+        /// The level is not measured but estimated from the neighbouring points
+        /// </summary>
+        Estimated = 7
     }
 }

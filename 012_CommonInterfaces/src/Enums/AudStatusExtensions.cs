@@ -12,5 +12,10 @@ namespace Common.Interfaces.Enums
         /// </summary>
         public static bool IsInvalid(this AudStatus status) =>
             status == AudStatus.NotHeard || status == AudStatus.NoResponse || status == AudStatus.DidNotTest || status == AudStatus.CouldNotTest;
+
+        /// <summary>
+        /// A level a fitting prescription can use: a measured level or one estimated from its neighbours.
+        /// </summary>
+        public static bool CanUseForFitting(this AudStatus status) => status.IsLikeValid() || status == AudStatus.Estimated;
     }
 }

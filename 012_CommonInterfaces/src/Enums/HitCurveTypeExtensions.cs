@@ -36,7 +36,7 @@ namespace Common.Interfaces.Enums
 
         public static FittingCurveType FittingCurveType(this HitCurveType type)
         {
-            // Only Spl and the two gain types have a coupler curve; all others give Undefined.
+            // Only Spl and the two gain types have a coupler curve; all others give None.
             switch (type)
             {
                 case HitCurveType.Spl:
@@ -45,7 +45,7 @@ namespace Common.Interfaces.Enums
                 case HitCurveType.EqSpl:
                     return Targets.FittingCurveType.CouplerGain;
             }
-            return Targets.FittingCurveType.Undefined;
+            return Targets.FittingCurveType.None;
         }
     }
 }

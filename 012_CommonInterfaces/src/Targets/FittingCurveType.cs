@@ -8,7 +8,7 @@ namespace Common.Interfaces.Targets
         /// <summary>
         /// This combination of prescription and curve is not meaningful.
         /// </summary>
-        Undefined,
+        None,
 
         /// <summary>
         /// Response to REIG (at the eardrum) as measured using the test file frequencies.
@@ -72,9 +72,9 @@ namespace Common.Interfaces.Targets
         CouplerGain,
 
         /// <summary>
-        /// Defines the coupler target curve level in dB SPL at 90 dB input level
+        /// Defines the coupler target curve level in dB SPL at 90 dB input level (maximum power output)
         /// </summary>
-        CouplerOSPL90,
+        MPO,
 
         /// <summary>
         /// Curve showing the Real Ear Difference Data 
@@ -98,5 +98,33 @@ namespace Common.Interfaces.Targets
         Composite,
         WhistleManual,
         WhistleAutomatic,
+
+        /// <summary>
+        /// Speech-o-gram curve with its range (minimum and maximum), as the prescription gives it.
+        /// </summary>
+        SpeechOgramMinMax,
+
+        /// <summary>
+        /// Targets of the DSL m[i/o] engine: NAL-NL1/NL2 and DSL v4/v5 targets computed by it, its
+        /// output-limiting (high MPO metric) and POGO MPO at 90 dB input.
+        /// </summary>
+        NALNL1,
+        NALNL2,
+        DSLv4,
+        DSLv4OUT,
+        DSLv5,
+        DSLv5OUT,
+        DSLHighMpoMetric,
+        Pogo90MPO,
+
+        /// <summary>
+        /// Further curves a custom (delegate-supplied) calculator can serve.
+        /// </summary>
+        RECT,
+        REST,
+        RESD,
+        REIX,
+        REIR,
+        REFF,
     }
 }

@@ -282,7 +282,7 @@ namespace Common.Interfaces.Targets
             return GetPrescriptionTypes(t => t.IsHitFittingSupported(includeCustom));
         }
 
-        public static IList<FittingPrescriptionType> GetPrescriptionTypes(TestId testId, bool includeCustom = false)
+        public static IList<FittingPrescriptionType> GetPrescriptionTypes(this TestId testId, bool includeCustom = false)
         {
             // REAR, REAG and RECD share one prescription list; any test not listed returns null,
             // not an empty list.

@@ -70,7 +70,7 @@ namespace Hardware.SplMeters
         /// The UI offers only the values the resolver returns for COM ports, so the default "COM1"
         /// may not be in that list.
         /// </summary>
-        [Index(0), View(ViewType.ResolvingValuesCombo), AvailableValuesResolver(null, "Common.Config.Helpers.AvailableCOMPorts", "Settings.dll", false), Group("Device_Group"), Label("Comport_Desc")]
+        [Index(0), View(ViewType.ComboBox), AvailableValuesResolver("Common.Config.Helpers.AvailableCOMPorts"), Group("Device_Group"), Label("Comport_Desc")]
         public string ComportName
         {
             get
@@ -83,10 +83,10 @@ namespace Hardware.SplMeters
             }
         }
         /// <summary>
-        /// This range limits only the NumericUpDown control. Values set in code are not checked
+        /// This range limits only the settings editor. Values set in code are not checked
         /// against it.
         /// </summary>
-        [Index(2), View(ViewType.NumericUpDown), AvailableValuesRange(0, 5000, 1), Group("Device_Group"), Label("Timeout_Desc")]
+        [Index(2), View(ViewType.IntText), AvailableValues(0, 5000, 1), Group("Device_Group"), Label("Timeout_Desc")]
         public int TimeOut
         {
             get
@@ -111,10 +111,10 @@ namespace Hardware.SplMeters
             }
         }
         /// <summary>
-        /// Has no AvailableValuesRange, so the UI falls back to whatever limits its NumericUpDown
+        /// Has no range of AvailableValues, so the UI falls back to whatever limits its editor
         /// uses by default.
         /// </summary>
-        [Index(4), View(ViewType.NumericUpDown), Group("Device_Group"), Label("AverageTime_Desc")]
+        [Index(4), View(ViewType.IntText), Group("Device_Group"), Label("AverageTime_Desc")]
         public int AverageTime
         {
             get
@@ -129,7 +129,7 @@ namespace Hardware.SplMeters
         /// <summary>
         /// The list holds every enum member, so the UI offers all of them.
         /// </summary>
-        [Index(5), Group("Filters"), AvailableValuesList(PeakFilterType.OneOctave, PeakFilterType.OneThirdOctave),
+        [Index(5), Group("Filters"), AvailableValues(PeakFilterType.OneOctave, PeakFilterType.OneThirdOctave),
             Label("Peak Filter")]
         public PeakFilterType PeakFilter
         {
@@ -142,7 +142,7 @@ namespace Hardware.SplMeters
                 SetProperty(value, ref m_peakFilter, "PeakFilter"); ;
             }
         }
-        [Index(6), Group("Filters"), AvailableValuesList(BroadbandWeightingType.AWeighting, BroadbandWeightingType.CWeighting, BroadbandWeightingType.Flat),
+        [Index(6), Group("Filters"), AvailableValues(BroadbandWeightingType.AWeighting, BroadbandWeightingType.CWeighting, BroadbandWeightingType.Flat),
             Label("Broadband Weighting")]
         public BroadbandWeightingType BroadbandWeighting
         {

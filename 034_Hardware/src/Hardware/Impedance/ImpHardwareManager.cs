@@ -1,6 +1,7 @@
 using Common.Config.TestSettings.Impedance;
 using Common.Interfaces.Configuration;
 using Common.Interfaces.Core.Impedance;
+using Common.Interfaces.Setup;
 using Common.SuiteTools;
 using Seldavex.MvvmTools.Helpers.Implementations;
 using System;
@@ -9,7 +10,7 @@ using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using ToolsClr;
+using Tools;
 
 namespace Hardware.Impedance
 {
@@ -34,11 +35,16 @@ namespace Hardware.Impedance
 
         public static ImpHardwareManager Current { get; private set; }
         public ImpHardwareManager(IConfiguration configuration)
+            : this(configuration, configuration.SettingsManager, configuration.InstallPath)
+        {
+        }
+
+        internal ImpHardwareManager(IConfiguration configuration, ISettingsManager settingsManager, string installPath)
         {
             Current = this;
 
             Configuration = configuration;
-            ImpSettings = configuration.SettingsManager.GetSetting<ImpSettings>();
+            ImpSettings = settingsManager.GetSetting<ImpSettings>();
             
             ImpSettings.PropertyChanged += OnImpSettingsPropertyChanged;
 
@@ -46,7 +52,7 @@ namespace Hardware.Impedance
 
             // A plug-in that fails to load or construct is logged by file name and skipped, so one
             // bad file does not stop the others.
-            foreach (var file in Directory.EnumerateFiles(configuration.InstallPath, "*.imp.dll"))
+            foreach (var file in Directory.EnumerateFiles(installPath, "*.imp.dll"))
             {
                 try
                 {

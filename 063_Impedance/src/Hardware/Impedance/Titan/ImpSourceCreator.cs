@@ -1,6 +1,7 @@
 using Common.Interfaces.Core.Impedance;
+using Hardware.Impedance.Titan;
 
-namespace Hardware.Impedance.Titan
+namespace Hardware.Impedance
 {
     /// <summary>
     /// Factory the suite uses to list this source by name and create instances of it.
