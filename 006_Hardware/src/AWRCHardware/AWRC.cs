@@ -6,10 +6,9 @@ using System.Windows.Threading;
 
 using Common.Interfaces;
 using Common.Interfaces.Core;
-using Common.Interfaces.Core.REM;
+using Common.Interfaces.Core.Rem;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Core.Common;
-using Common.Interfaces.Core.Data;
 using Common.Interfaces.Core.Aud;
 using Common.Interfaces.Core.RemHit;
 using Common.Interfaces.Hardware;
@@ -241,7 +240,7 @@ namespace Hardware.AWRCHardware
             return base.GetOutputPin(outputType);
         }
 
-        public AWRC(IHardware hardware) : base(hardware, ProductType.All)
+        public AWRC(IHardware hardware) : base(hardware, ProductType.AUD, ProductType.REM, ProductType.HIT)
 		{
 			this.m_probeStatus = new short[2];
 			this.m_useProbeLeds = true;
@@ -681,7 +680,7 @@ namespace Hardware.AWRCHardware
 			}
 		}
 
-		public override ProductInfo CreateProductInfo()
+		protected override ProductInfo CreateProductInfo()
 		{
 			return new AWRCProductInfo( this, this.m_hardware.Id, this.m_productTypes, this.m_presetFeatures );
 		}

@@ -138,6 +138,15 @@ namespace Hardware.AWRCHardware
 
         #region Members
 
+        private AWRCFftReader m_master;
+
+        private AWRCFftReader m_slave;
+
+        /// <summary>
+        /// Native array of the split channel filters; 0 when there is none.
+        /// </summary>
+        private nint m_splitChannelFilter;
+
         /// <summary>
         /// IsMaster
         /// </summary>

@@ -4,8 +4,7 @@ using System.Runtime.InteropServices;
 using Common.Interfaces;
 using Common.Interfaces.Core;
 using Common.Interfaces.Core.Aud;
-using Common.Interfaces.Core.Data;
-using Common.Interfaces.Core.REM;
+using Common.Interfaces.Core.Rem;
 using Common.Interfaces.Core.RemHit;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;
@@ -17,6 +16,15 @@ namespace Hardware.AWRCHardware
 {
 	public partial class AWRCProductInfo : ProductInfo, IProductInfo
 	{
+		/// <summary>
+		/// Reads the signature through the session of the device.
+		/// </summary>
+		unsafe public AWRCProductInfo(AWRC device, string deviceId, ProductType[] productTypes, int presetFeatures)
+			: base(deviceId, device.ModeSwitch, productTypes, presetFeatures)
+		{
+			m_device = device;
+		}
+
 		/// <summary>
 		/// The signature is written only when the mode switch exists and supervisor access is held;
 		/// otherwise the method reports false without writing.

@@ -1,0 +1,44 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using Common.Interfaces.Enums;
+using Common.Interfaces.Hardware;
+using Hardware.AWRCHardware;
+using Xunit;
+
+public class AWRCTests
+{
+    [Fact]
+    public void OpenedDeviceGivesItsSerialAndWritesARoutedOutputToItsMixer()
+    {
+        var device = new CModeSwitch.Device(1024);
+        Encoding.ASCII.GetBytes("AW1234").CopyTo(device.Signature, 26);
+        CModeSwitch.Plug("awrc", device);
+        using (var awrc = new AWRC(new TestHardware("awrc")))
+        {
+            Assert.True(awrc.Open(false));
+            Assert.Equal("AW1234", awrc.GetInterface<IProductInfo>().Serial);
+
+            awrc.SetRoutingValue(OutputType.Mic | OutputType.Left, InputType.RefMic, 0.0);
+            awrc.SetLevel(OutputType.Mic | OutputType.Left, 131.0); // the output's maximum: no damping
+            awrc.MuteOutputs(null, false, false);
+            awrc.Apply();
+
+            Assert.Equal(short.MaxValue, BitConverter.ToInt16(device.Registers[0x34], 6 * 2)); // line 0, reference mic
+            Assert.Equal(0, BitConverter.ToInt16(device.Registers[0x34], 7 * 2)); // REM left not routed
+            Assert.Equal(1, BitConverter.ToInt16(device.Registers[0x31], 0)); // routing bit of line 0
+            Assert.Equal(1, BitConverter.ToInt16(device.Registers[0x30], 0)); // only the envelope with a signal opens
+        }
+    }
+
+    private class TestHardware : IHardware
+    {
+        public TestHardware(string id) { Id = id; }
+        public string Id { get; }
+        public string HardwareId => Id;
+        public IList<string> HardwareIds => null;
+        public IDictionary<string, string> Options { get; } = new Dictionary<string, string>();
+        public IHardwareDevice Device => null;
+        public string Name => Id;
+    }
+}
