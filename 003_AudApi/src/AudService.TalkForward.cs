@@ -1,10 +1,7 @@
 namespace AudApi
 {
     using System;
-    using Common.Interfaces.Comm;
     using Common.Interfaces.Core.Aud;
-    using Common.Interfaces.Helpers;
-    using Common.Interfaces.Morpheus;
     using Common.Interfaces.Enums;
     using Common.Interfaces.Core.Aud;
     using Common.Interfaces.Hardware;
@@ -17,9 +14,7 @@ namespace AudApi
     using System.Threading;
     using Seldavex.MvvmTools.Services;
     using Common.Data.Aud.Audiometry;
-    using Common.Interfaces.Settings;
     using System.Security.Policy;
-    using Common.Data.Aud.APHTone;
 
     internal partial class AudService : MarshalByRefObject, IAudService
     {

@@ -1,10 +1,9 @@
 namespace AudApi
 {
     using System;
-    using Common.Interfaces.Comm;
+    using System.Collections.Generic;
+    using System.Linq;
     using Common.Interfaces.Core.Aud;
-    using Common.Interfaces.Helpers;
-    using Common.Interfaces.Morpheus;
     using Common.Interfaces.Enums;
     using Common.Interfaces.Core.Aud;
     using Common.Interfaces.Hardware;
@@ -16,12 +15,18 @@ namespace AudApi
     using Common.Config.TestSettings.Aud.Common;
     using Seldavex.MvvmTools.Services;
     using Common.Data.Aud.Audiometry;
-    using Common.Interfaces.Settings;
     using System.Security.Policy;
-    using Common.Data.Aud.APHTone;
 
     internal partial class AudService : MarshalByRefObject, IAudService
     {
-        public bool HasDatabase => this.Database.DatabaseType != DatabaseType.EmbeddedDatabase;
+        public bool HasDatabase => this.Database.DatabaseType != DatabaseType.SQLite;
+
+        public IList<AudDataPoint> GetAudiogram(Earside earside)
+        {
+            ISession session = this.m_moduleController.Sessions.FirstOrDefault(n => n.ModuleId == ModuleId.Aud);
+            AudiometryCurveData audiogram = session?.OfType<AudiometryDataSet>().FirstOrDefault()?.GetCommonAudiogram(earside);
+            this.m_audData[earside] = audiogram?.Select(p => new AudDataPoint(p.Frequency, p.Level)).ToList() ?? new List<AudDataPoint>();
+            return this.m_audData[earside];
+        }
     }
 }

@@ -6,7 +6,6 @@ namespace AudApi
     using System.Linq;
     using System.Threading.Tasks;
     using Common.Interfaces.Core.Aud;
-    using Common.Interfaces.Core.Aud.Monitor;
     using Common.Interfaces.Core.Common;
     using Common.Interfaces.Enums;
     using Common.Interfaces.Hardware;
@@ -119,7 +118,7 @@ namespace AudApi
                 this.m_transducerManager = (ITransducerManager)SeldavexServiceProvider.Resolve<Common.Interfaces.Core.Aud.IAudCore>().TransducerManager;
                 this.m_transducerManager.Hardware = this.m_hardware;
                 this.m_transducers = this.m_transducerManager.Transducers
-                    .Where(n => n.Calibration.IsCalibrated(Common.Interfaces.Enums.Earside.Test, Common.Interfaces.Enums.SignalType.SineWave))
+                    .Where(n => n.Calibration.IsCalibrated(Common.Interfaces.Enums.Earside.Test, Common.Interfaces.Enums.SignalType.Tone))
                     .Select(n => new Transducer(n)).ToList();
 
                 this.m_outputMap.Clear();
@@ -354,7 +353,7 @@ namespace AudApi
                 }
             }
 
-            return (Common.Interfaces.Enums.OutputType)Common.Interfaces.Enums.OutputType.NoOutput;
+            return (Common.Interfaces.Enums.OutputType)Common.Interfaces.Enums.OutputType.None;
         }
 
         public bool SetSignal(Common.Interfaces.Enums.Earside earside, Common.Interfaces.Enums.SignalType signal)

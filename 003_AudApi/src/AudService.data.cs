@@ -3,10 +3,7 @@ namespace AudApi
     using System;
     using System.IO;
     using System.Linq;
-    using Common.Interfaces.Comm;
     using Common.Interfaces.Core.Aud;
-    using Common.Interfaces.Helpers;
-    using Common.Interfaces.Morpheus;
     using Common.Interfaces.Enums;
     using Common.Interfaces.Core.Aud;
     using Common.Interfaces.Hardware;
@@ -18,9 +15,7 @@ namespace AudApi
     using Common.Config.TestSettings.Aud.Common;
     using Seldavex.MvvmTools.Services;
     using Common.Data.Aud.Audiometry;
-    using Common.Interfaces.Settings;
     using System.Security.Policy;
-    using Common.Data.Aud.APHTone;
     using Common.Data.Tinnitus;
 
     internal partial class AudService : MarshalByRefObject, IAudService
@@ -40,7 +35,7 @@ namespace AudApi
                 session?.Add(dataSet);
             }
 
-            dataSet.Data = (byte[])data.Clone();
+            dataSet.LegacyData = (byte[])data.Clone();
             if (this.m_debugData)
             {
                 File.WriteAllBytes(Path.Combine(this.m_moduleController.Configuration.CompanyDataPath, "TinnitusWriteData.txt"), data);
@@ -55,13 +50,13 @@ namespace AudApi
             TinnitusDataSet dataSet = session?.FirstOrDefault() as TinnitusDataSet;
             if (this.m_debugData)
             {
-                if (dataSet?.Data != null)
+                if (dataSet?.LegacyData != null)
                 {
-                    File.WriteAllBytes(Path.Combine(this.m_moduleController.Configuration.CompanyDataPath, "TinnitusReadData.txt"), dataSet.Data);
+                    File.WriteAllBytes(Path.Combine(this.m_moduleController.Configuration.CompanyDataPath, "TinnitusReadData.txt"), dataSet.LegacyData);
                 }
             }
 
-            return dataSet?.Data;
+            return dataSet?.LegacyData;
         }
 
         public bool SendFile(string path)

@@ -24,8 +24,8 @@ namespace AudApi
             Type = transducer.Type;
             SubType = transducer.SubType;
             // The short local name becomes Name and the full local name becomes LongName.
-            Name = transducer.ShortLocalName;
-            LongName = transducer.LocalName;
+            Name = transducer.LocalName;
+            LongName = transducer.LongLocalName;
             Id = transducer.Id;
         }
 

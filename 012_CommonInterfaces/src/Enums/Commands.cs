@@ -1,12 +1,12 @@
 namespace Common.Interfaces.Enums
 {
     /// <summary>
-    /// Commands are numbered implicitly from Undefined; inserting a member shifts every later
+    /// Commands are numbered implicitly from None; inserting a member shifts every later
     /// value, which breaks anything storing them as numbers.
     /// </summary>
     public enum Commands
     {
-        Undefined = 0,
+        None = 0,
         Noop,
 
         PresentSignal,
@@ -19,11 +19,11 @@ namespace Common.Interfaces.Enums
         StopMasking,
 
         /// <summary>
-        /// Indexed groups such as Test0 to Test9 are contiguous, so an index can be added to the
+        /// Indexed groups such as Nr0 to Nr9 are contiguous, so an index can be added to the
         /// first member.
         /// </summary>
-        Test0, Test1, Test2, Test3, Test4, Test5,
-        Test6, Test7, Test8, Test9,
+        Nr0, Nr1, Nr2, Nr3, Nr4, Nr5,
+        Nr6, Nr7, Nr8, Nr9,
         ToggleSession0, ToggleSession1, ToggleSession2, ToggleSession3, ToggleSession4,
         UseSinglePlot,
         UseDualPlot,
@@ -45,8 +45,8 @@ namespace Common.Interfaces.Enums
         DeleteCurve,
         ToggleShowPhonemes,
         ToggleShowBananaCurve,
-        EarsideLeft,
-        EarsideRight,
+        MenuLeft,
+        MenuRight,
         ToggleEarside,
         ToggleShowHearingLossLevel,
         InputChannelLeft,
@@ -76,9 +76,9 @@ namespace Common.Interfaces.Enums
         PatientResponsePressed,
         PatientResponseReleased,
 
-        ClearData,
+        Clear,
 
-        ShowHelp,
+        Help,
         ShowMonitor,
         ShowTalkForward,
         ShowDataEditor,
@@ -168,6 +168,9 @@ namespace Common.Interfaces.Enums
         Oem2,
         Oem3,
         Oem4,
-        Oem5
+        Oem5,
+
+        Escape,
+        SetupBackButton
     }
 }

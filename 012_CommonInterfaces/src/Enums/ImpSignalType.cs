@@ -21,6 +21,7 @@ namespace Common.Interfaces.Enums
         NarrowBandNoise = 3,
 
         LowPassNoise = 4,
-        HighPassNoise = 5
+        HighPassNoise = 5,
+        Broadband = 6
     }
 }

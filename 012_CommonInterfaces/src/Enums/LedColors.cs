@@ -12,5 +12,6 @@ namespace Common.Interfaces.Enums
         Red = 1 << 0, // ~ 0001
         Green = 1 << 1, // ~ 0010
         Blue = 1 << 2, // ~ 0100
+        White = Red | Green | Blue, // ~ 0111
     }
 }

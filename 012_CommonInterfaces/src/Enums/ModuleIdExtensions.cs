@@ -13,6 +13,29 @@ namespace Common.Interfaces.Enums
             moduleId != ModuleId.Rem && moduleId != ModuleId.Lsm && moduleId != ModuleId.Impedance && moduleId != ModuleId.Hit;
 
         /// <summary>
+        /// The module whose sessions hold this module's data: the live speech map saves in REM.
+        /// </summary>
+        public static ModuleId DataSaveIn(this ModuleId moduleId) => moduleId == ModuleId.Lsm ? ModuleId.Rem : moduleId;
+
+        /// <summary>
+        /// The module whose hardware this module runs on: the live speech map uses the REM device,
+        /// VRA and the hearing loss / hearing aid simulators the audiometer.
+        /// </summary>
+        public static ModuleId HardwareNeeded(this ModuleId moduleId)
+        {
+            switch (moduleId)
+            {
+                case ModuleId.Lsm:
+                    return ModuleId.Rem;
+                case ModuleId.VROA:
+                case ModuleId.HlsMha:
+                    return ModuleId.Aud;
+                default:
+                    return moduleId;
+            }
+        }
+
+        /// <summary>
         /// The identifier a database keeps for the module: the module's number in the first field of
         /// an otherwise empty Guid.
         /// </summary>

@@ -59,5 +59,7 @@ namespace Common.Interfaces.Enums
         REM_Speech_Shaped_Noise_75, REUR_Speech, Speech_Shaped_Noise_65, Speech_In_Quiet, Only_Noise,
         Speech_And_ISTS_Noise, SpeechNR4, NR4Left, NR4Right, WordsSSpeakwRN, WordsSpeechweightedWhitenoise,
         Passage, PassageLeft, PassageRight, Harking, HarkingRight, ModSpectrum,
+
+        BroadbandNoise, StaticBbn, Aba, ContinuousAba, Pop, ToneSweep,
     }
 }

@@ -79,6 +79,11 @@ namespace Common.Interfaces.Hardware
             return false;
         }
 
+        /// <summary>A device without an LED ignores it.</summary>
+        public virtual void SetLed(LedColors color)
+        {
+        }
+
         public void InvokeDeviceError(uint code, string message)
         {
             raise_DeviceError(code, message);

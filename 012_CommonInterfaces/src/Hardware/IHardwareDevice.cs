@@ -31,6 +31,9 @@ namespace Common.Interfaces.Hardware
 
         /// <summary>Opens the device; a quick open skips what a first use does not need. False on failure</summary>
         bool Open(bool quickOpen);
+
+        /// <summary>Lights the device's LED in <paramref name="color"/>, e.g. the colour of the ear in test</summary>
+        void SetLed(LedColors color);
     }
 
     /// <summary>A device whose inputs are routed to its outputs with a level per output.</summary>

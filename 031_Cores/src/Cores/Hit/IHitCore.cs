@@ -1,6 +1,7 @@
 #region Using Directives
 
 using System.Collections.Generic;
+using Common.Config.TestSettings.Common;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Core.RemHit;
 using Common.Interfaces.Enums;
@@ -33,6 +34,16 @@ namespace Cores.Hit
         /// Nullable, so "not set" is kept apart from any real frequency.
         /// </summary>
         int? StartSweepFrequency { get; set; }
+
+        /// <summary>
+        /// Measurement settings the next start uses
+        /// </summary>
+        MeasurementSettings MeasurementSettings { get; set; }
+
+        /// <summary>
+        /// RMS stream of the reference and probe microphones
+        /// </summary>
+        event RmsStreamDataDelegate OnRmsStreamData;
 
         #endregion
 

@@ -25,7 +25,7 @@ namespace Seldavex.MvvmTools.Helpers.Implementations
             if (m_propertyDispatcher.CheckAccess() || m_propertyDispatcher.HasShutdownStarted)
                 base.OnPropertyChanged(propertyName);
             else
-                m_propertyDispatcher.Invoke(() => base.OnPropertyChanged(propertyName));
+                m_propertyDispatcher.Invoke(DispatcherPriority.Send, (System.Action)(() => base.OnPropertyChanged(propertyName)));
         }
     }
 }

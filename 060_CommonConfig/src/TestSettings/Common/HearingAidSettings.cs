@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Specialized;
 using System.IO;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Runtime.Serialization;
 using Common.Config.Attributes;
@@ -213,6 +214,16 @@ namespace Common.Config.TestSettings.Common
         [JsonIgnore]
         [CloneIgnore]
         public int NumberOfChannels => CircuitType != HiCircuitType.Linear ? CrossoverFrequencies.Count + 1 : 1;
+
+        /// <summary>
+        /// True when a change of the property leaves the fitting targets as they are: it carries no
+        /// Target("Fitting") attribute.
+        /// </summary>
+        public bool IgnoreTargets(string propertyName)
+        {
+            var property = propertyName == null ? null : GetType().GetProperty(propertyName);
+            return property?.GetCustomAttributes(typeof(TargetAttribute), true).OfType<TargetAttribute>().Any(a => a.Name == "Fitting") != true;
+        }
 
         [DoNotShow]
         [JsonIgnore]

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 
 using Common.Interfaces.Enums;
@@ -44,6 +45,54 @@ namespace Common.Config.TestSettings.Common
         public ShownTestSettings()
         {
 
+        }
+
+        private TestId? m_defaultTest;
+        /// <summary>
+        /// The test a module selects first when its start parameters name none; null for the
+        /// first shown test.
+        /// </summary>
+        public TestId? DefaultTest
+        {
+            get { return m_defaultTest; }
+            set { SetProperty(value, ref m_defaultTest); }
+        }
+
+        private Dictionary<ModuleId, List<TestId>> m_knownTests;
+        /// <summary>
+        /// Per module, the tests it offered when last activated.
+        /// </summary>
+        public Dictionary<ModuleId, List<TestId>> KnownTests
+        {
+            get { return m_knownTests; }
+            set { m_knownTests = value; }
+        }
+
+        public bool IsShown(TestId testId)
+        {
+            return m_testsToShow != null && m_testsToShow.Contains(testId);
+        }
+
+        /// <summary>
+        /// Remembers the tests <paramref name="moduleId"/> offers now; a test it did not offer
+        /// before (e.g. one a new licence allows) is added to the shown tests. The first call for
+        /// a module only remembers them.
+        /// </summary>
+        public void UpdateKnownTests(ModuleId moduleId, IEnumerable<TestId> tests)
+        {
+            var offered = tests.ToList();
+            if (m_knownTests == null)
+                m_knownTests = new Dictionary<ModuleId, List<TestId>>();
+
+            if (m_knownTests.TryGetValue(moduleId, out var known))
+            {
+                if (m_testsToShow == null)
+                    m_testsToShow = new ObservableCollection<TestId>();
+                foreach (var testId in offered.Where(t => !known.Contains(t) && !m_testsToShow.Contains(t)))
+                    m_testsToShow.Add(testId);
+            }
+
+            m_knownTests[moduleId] = offered;
         }
 
         private ObservableCollection<TestId> m_testsToShow;

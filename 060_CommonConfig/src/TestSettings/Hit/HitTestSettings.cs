@@ -33,6 +33,8 @@ namespace Common.Config.TestSettings.Hit
 
         private FrequencyToUse m_inputOutputFrequencyToUse = FrequencyToUse.Agc;
         private IObservableCollection<int> m_inputOutputCustomFrequencies = new ObservableCollection<int>();
+        private int m_inputOutputStartLevel = 50;
+        private bool m_inputOutputUseTrueRms;
 
         private FrequencyToUse m_attackReleaseFrequencyToUse = FrequencyToUse.Agc;
         private IObservableCollection<int> m_attackReleaseCustomFrequencies = new ObservableCollection<int>();
@@ -207,6 +209,20 @@ namespace Common.Config.TestSettings.Hit
             // Same pattern as the reference test gain list: private setter, kept through
             // JsonProperty, shown only when Custom is selected.
             private set { m_inputOutputCustomFrequencies = value; }
+        }
+
+        [DoNotShow]
+        public int InputOutputStartLevel
+        {
+            get { return m_inputOutputStartLevel; }
+            set { SetProperty(value, ref m_inputOutputStartLevel); }
+        }
+
+        [DoNotShow]
+        public bool InputOutputUseTrueRMS
+        {
+            get { return m_inputOutputUseTrueRms; }
+            set { SetProperty(value, ref m_inputOutputUseTrueRms); }
         }
 
         #endregion //Input Output

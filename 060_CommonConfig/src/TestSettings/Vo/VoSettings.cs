@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Common.Config.Attributes;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Setup;
@@ -13,6 +14,8 @@ namespace Common.Config.TestSettings.Vo
 
 		private VoDeviceSetting m_mainSetting;
 		private VoDeviceSetting m_secondarySetting;
+		private DrumBeatSettings m_drumBeatSettings;
+		private List<string> m_licensedDevices;
 
 		public VoDeviceSetting MainSetting
 		{
@@ -24,6 +27,23 @@ namespace Common.Config.TestSettings.Vo
 		{
 			get => m_secondarySetting ?? (m_secondarySetting = new VoDeviceSetting());
 			set => SetProperty(value, ref m_secondarySetting);
+		}
+
+		[DoNotShow]
+		public DrumBeatSettings DrumBeatSettings
+		{
+			get => m_drumBeatSettings ?? (m_drumBeatSettings = new DrumBeatSettings());
+			set => SetProperty(value, ref m_drumBeatSettings);
+		}
+
+		/// <summary>
+		/// Names or id parts of the cameras this installation is licensed for; none by default.
+		/// </summary>
+		[DoNotShow]
+		public List<string> LicensedDevices
+		{
+			get => m_licensedDevices ?? (m_licensedDevices = new List<string>());
+			set => SetProperty(value, ref m_licensedDevices);
 		}
 
 		[AccessLevel(AccessLevel.Developer, false)]

@@ -69,17 +69,17 @@ namespace Cores.Hit.Tests
                 ? (Frequencies?.ToArray() ?? HitControl.HearingAid.AgcFrequencies.ToArray())
                 : new[] {base.Frequency};
 
-            // With no frequencies to use, one entry equal to c_RmsCalTime is used instead so that
+            // With no frequencies to use, the test's own frequency is used instead so that
             // m_freqs[0] is valid.
             if ( m_freqs?.Length == 0 )
             {
-                m_freqs = new [] { c_RmsCalTime };
+                m_freqs = new [] { base.Frequency };
             }
             m_freqIndex = 0;
 
             Level = c_AttackLevel;
 
-            HitCore.TestSignal.SignalType = Common.Interfaces.Enums.SignalType.Phase;
+            HitCore.TestSignal.SignalType = Common.Interfaces.Enums.SignalType.Tone;
 
             // The low-pass cutoff comes from the first frequency only and is not changed in
             // StartFrequency.
@@ -122,7 +122,7 @@ namespace Cores.Hit.Tests
         private void StartFrequency(int frequency)
         {
             HitCore.IsLevelRegulatorDisabled = false;
-            HitCore.LevelRegulator.Mode = LevelRegulatorMode.RefMicAuto;
+            HitCore.LevelRegulator.Mode = LevelRegulatorMode.Regulate;
             HitCore.TestSignal.Frequency = frequency;
 
             HitCore.Level = Level;
@@ -182,7 +182,7 @@ namespace Cores.Hit.Tests
             if (HitCore.LevelRegulator.IsLevelReached)
             {
                 HitCore.OnRms -= OnRms;
-                HitCore.LevelRegulator.Mode = LevelRegulatorMode.None;
+                HitCore.LevelRegulator.Mode = LevelRegulatorMode.Inactive;
                 HitCore.IsLevelRegulatorDisabled = true;
 
                 m_phase = Phase.Calibrate;
@@ -444,7 +444,7 @@ namespace Cores.Hit.Tests
                 {
                     points[n] = new AttackReleasePoint(list[i].Time, v);
                 }
-            }, filterWindow2 + 1);
+            });
             return points;
         }
 
@@ -478,13 +478,14 @@ namespace Cores.Hit.Tests
                         return null;
                     }
 
-                    level /= stableCount;
                     break;
                 }
 
                 level += points[index].Output;
                 ++stableCount;
             }
+
+            level /= Math.Max(stableCount, 1);
 
             for (; index < points.Length; index++)
             {
@@ -509,13 +510,14 @@ namespace Cores.Hit.Tests
                         return null;
                     }
 
-                    level /= stableCount;
                     break;
                 }
 
                 level += points[index].Output;
                 ++stableCount;
             }
+
+            level /= Math.Max(stableCount, 1);
 
             for (; index > 0; index--)
             {

@@ -32,7 +32,7 @@ namespace Cores.Hit.Tests
         /// Returns null when the aid has no HFA frequencies or there are no points, rather than
         /// calling the calculation.
         /// </summary>
-        protected double? CalcHfa(ProbePoint[] points, ProbePoint.Type type = ProbePoint.Type.Response)
+        protected double? CalcHfa(ProbePoint[] points, ProbePoint.Type type = ProbePoint.Type.Output)
         {
             if (m_hitControl.HearingAid?.HfaFrequencies == null)
             {

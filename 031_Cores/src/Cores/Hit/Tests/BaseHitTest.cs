@@ -18,14 +18,14 @@ namespace Cores.Hit.Tests
     {
         private const int c_defaultFrequency = 1000;
         private const double c_defaultLevel = 60;
-        private const HitSignalType c_DefaultSignalType = HitSignalType.Phase;
+        private const HitSignalType c_DefaultSignalType = HitSignalType.Tone;
 
         protected HitControl m_hitControl;
-        protected HitCore m_hitCore;
+        protected IHitCore m_hitCore;
         protected bool m_isRunning;
         protected bool m_autoStop;
         protected bool m_isMsc;
-        protected HitOutputType m_outputType = HitOutputType.PhoneLoudspeaker;
+        protected HitOutputType m_outputType = HitOutputType.FF;
         protected int? m_frequency;
         protected double? m_level;
         protected HitSignalType? m_signalType;
@@ -41,7 +41,7 @@ namespace Cores.Hit.Tests
             m_hitCore = m_hitControl.HitCoreInt;
         }
 
-        internal HitCore HitCore
+        internal IHitCore HitCore
         {
             get => m_hitCore;
             set
@@ -132,9 +132,9 @@ namespace Cores.Hit.Tests
             {
                 HitCore.MeasurementSettings = MeasurementSettings;
                 SubscribeEvents(true);
-                HitCore.LevelRegulator.Mode = LevelRegulatorMode.RefMicAuto;
-                HitCore.TestSignal.OutputType = OutputType;
-                HitCore.TestSignal.SignalType = SignalType;
+                HitCore.LevelRegulator.Mode = LevelRegulatorMode.Regulate;
+                HitCore.TestSignal.OutputType = (OutputType)OutputType;
+                HitCore.TestSignal.SignalType = (SignalType)SignalType;
                 HitCore.TestSignal.Frequency = Frequency;
                 HitCore.Level = Level;
                 HitCore.UseInlineSpeakerCalibration =
@@ -167,14 +167,15 @@ namespace Cores.Hit.Tests
             SubscribeEvents(false);
             HitCore.Stop(Earside.Both);
 
-            // Ready is set only when the result is saved, and Stopped then overwrites it straight
-            // away, so Stopped is always the final state.
+            // ResultReady is set only when the result is saved; otherwise the test ends Stopped.
             if (saveResult && ProcessResult())
             {
-                TestState = HitTestState.Ready;
+                TestState = HitTestState.ResultReady;
             }
-
-            TestState = HitTestState.Stopped;
+            else
+            {
+                TestState = HitTestState.Stopped;
+            }
 
             OnStop();
             IsRunning = false;
@@ -233,7 +234,7 @@ namespace Cores.Hit.Tests
             set
             {
                 SetProperty(value, ref m_signalType);
-                HitCore.TestSignal.SignalType = m_signalType.Value;
+                HitCore.TestSignal.SignalType = (SignalType)m_signalType.Value;
             }
         }
 
@@ -246,10 +247,10 @@ namespace Cores.Hit.Tests
                 // setting stays.
                 switch (value)
                 {
-                    case HitOutputType.PhoneLoudspeaker:
-                    case HitOutputType.PhoneReceiver:
+                    case HitOutputType.FF:
+                    case HitOutputType.TeleLoop:
                         SetProperty(value, ref m_outputType);
-                        HitCore.TestSignal.OutputType = m_outputType;
+                        HitCore.TestSignal.OutputType = (OutputType)m_outputType;
                         break;
                     default:
                         throw new ArgumentException($"Invalid HitOutputType {value}");
@@ -298,11 +299,11 @@ namespace Cores.Hit.Tests
                 case nameof(m_hitCore.LevelRegulator.State):
                     switch (m_hitCore.LevelRegulator.State)
                     {
-                        case RegulationState.RegulationActive:
+                        case RegulationState.Regulating:
                             TestState = HitTestState.Measuring;
                             break;
 
-                        case RegulationState.RegulationDone:
+                        case RegulationState.LevelReached:
                             // Level reached is shown as Stopping; subclasses react through
                             // OnLevelReached.
                             TestState = HitTestState.Stopping;
@@ -315,12 +316,12 @@ namespace Cores.Hit.Tests
                 case nameof(m_hitCore.LevelRegulator.ErrorState):
                     switch (m_hitCore.LevelRegulator.ErrorState)
                     {
-                        case RegulationErrorState.ReferenceMicTooHigh:
-                        case RegulationErrorState.ReferenceMicTooLow:
-                            TestState = HitTestState.LevelError;
+                        case RegulationErrorState.TooMuchNoise:
+                        case RegulationErrorState.CannotReachLevel:
+                            TestState = HitTestState.CannotReachLevel;
                             break;
 
-                        case RegulationErrorState.TestOutputTooHigh:
+                        case RegulationErrorState.ProbeLimitOverload:
                             TestState = HitTestState.OutputError;
                             break;
 

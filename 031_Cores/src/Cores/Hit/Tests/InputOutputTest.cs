@@ -1,13 +1,9 @@
 using Common.Data.Helpers.Calc;
-using Common.Data.Helpers.Calc.AGC;
-using Common.Dialogs.Enumerations;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Core.Hit;
 using Common.Interfaces.Core.RemHit;
-using Common.Interfaces.Data.Access;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;
-using Cores.Hit.Live;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -78,7 +74,7 @@ namespace Cores.Hit.Tests
                 m_freqs = new []{1000};
             m_fIndex = 0;
 
-            HitCore.TestSignal.SignalType = SignalType.PureTone;
+            HitCore.TestSignal.SignalType = Common.Interfaces.Enums.SignalType.Tone;
 
             HitCore.Tolerance = 0.75;
 

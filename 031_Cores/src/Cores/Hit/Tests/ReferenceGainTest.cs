@@ -1,4 +1,3 @@
-using Common.Dialogs.Enumerations;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Core.Hit;
 using Common.Interfaces.Core.RemHit;
@@ -49,7 +48,7 @@ namespace Cores.Hit.Tests
             HitCore.OnRms -= OnRms;
             HitCore.OnRms += OnRms;
 
-            HitCore.TestSignal.SignalType = SignalType.PureTone;
+            HitCore.TestSignal.SignalType = Common.Interfaces.Enums.SignalType.Tone;
             HitCore.TestSignal.Frequency = m_freqs[0];
             HitCore.Level = c_RefLevel;
 

@@ -33,6 +33,7 @@ namespace Common.Config.TestSettings.Hit.Common
         /// Not shown in the settings view; it changes only through code or saved settings.
         /// </summary>
         private double m_calibrationSignalLevel = 94.0;
+        private bool m_useInlineSpeakerCalibration;
 
         #endregion //Advanced Settings
 
@@ -149,6 +150,13 @@ namespace Common.Config.TestSettings.Hit.Common
         {
             get { return m_calibrationSignalLevel; }
             set { SetProperty(value, ref m_calibrationSignalLevel); }
+        }
+
+        [DoNotShow]
+        public bool UseInlineSpeakerCalibration
+        {
+            get { return m_useInlineSpeakerCalibration; }
+            set { SetProperty(value, ref m_useInlineSpeakerCalibration); }
         }
 
         #endregion //Calibration Settings

@@ -30,6 +30,15 @@ namespace Common.Config.TestSettings.Rem.Fitting
             set { SetProperty(value, ref m_referencePosition, nameof(ReferencePosition)); }
         }
         #endregion
+        #region ReferenceOrientation
+        [Group("Advanced_Group")]
+        [Label("ReferenceOrientation_Desc")]
+        public NalReferenceOrientation ReferenceOrientation
+        {
+            get { return m_referenceOrientation; }
+            set { SetProperty(value, ref m_referenceOrientation, nameof(ReferenceOrientation)); }
+        }
+        #endregion
         #region WidebandSignalCompressionThreshold
         /// <summary>
         /// Slider range is 0–100 in steps of 1. The default is 52.
@@ -59,6 +68,7 @@ namespace Common.Config.TestSettings.Rem.Fitting
         /// </summary>
         NalLimiting m_limiting = NalLimiting.WideBand;
         NalReferencePosition m_referencePosition = NalReferencePosition.UnditurbedField;
+        NalReferenceOrientation m_referenceOrientation = NalReferenceOrientation.Degree0;
         int m_widebandSignalCompressionThreshold = 52;
         NalCouplerTargetType m_couplerTargetType = NalCouplerTargetType.REIR;
         #endregion

@@ -14,6 +14,8 @@ namespace Common.Config.TestSettings.Rem.Fitting
         /// </summary>
         private FittingTransducer m_fittingTransducer = FittingTransducer.Tdh;
 
+        private FittingTransducer m_autoFittingTransducer;
+
         private bool m_useBone = true;
 
         /// <summary>
@@ -36,6 +38,17 @@ namespace Common.Config.TestSettings.Rem.Fitting
         /// <summary>
         ///     Specifies, whether a bone signal should be measured for each fitting output
         /// </summary>
+        /// <summary>
+        /// The transducer a prescription takes when neither FittingTransducer nor the audiogram names one.
+        /// </summary>
+        [Group("Setup_Group")]
+        [Label("AutoTransducer_Desc")]
+        public FittingTransducer AutoFittingTransducer
+        {
+            get { return m_autoFittingTransducer; }
+            set => SetProperty(value, ref m_autoFittingTransducer);
+        }
+
         [Group("Setup_Group")]
         [Label("UseBone_Desc")]
         public bool UseBone

@@ -35,6 +35,11 @@ namespace Common.Config.TestSettings.Rem.Fitting
             if (!m_rearFittingPrescriptionType.IsRearFittingSupported())
                 m_rearFittingPrescriptionType = System.Enum.GetValues(typeof(FittingPrescriptionType)).Cast<FittingPrescriptionType>().FirstOrDefault(x => x.IsRearFittingSupported());
 
+            // Same fallback as above, checked against Live Speech Map fitting support.
+            m_lsmFittingPrescriptionType = CultureProps.FittingPrescriptionType;
+            if (!m_lsmFittingPrescriptionType.IsLsmFittingSupported())
+                m_lsmFittingPrescriptionType = System.Enum.GetValues(typeof(FittingPrescriptionType)).Cast<FittingPrescriptionType>().FirstOrDefault(x => x.IsLsmFittingSupported());
+
             // Coupler gain uses the HIT support check, not a coupler-specific one.
             m_couplerFittingPrescriptionType = CultureProps.FittingPrescriptionType;
             if (!m_couplerFittingPrescriptionType.IsHitFittingSupported())
@@ -153,6 +158,9 @@ namespace Common.Config.TestSettings.Rem.Fitting
                 case TestId.REIG:
                     ReigFittingPrescriptionType = type;
                     break;
+                case TestId.LiveSpeechMap:
+                    LsmFittingPrescriptionType = type;
+                    break;
                 case TestId.HitFitting:
                     CouplerFittingPrescriptionType = type;
                     break;
@@ -172,6 +180,8 @@ namespace Common.Config.TestSettings.Rem.Fitting
                     return RearFittingPrescriptionType;
                 case TestId.REIG:
                     return ReigFittingPrescriptionType;
+                case TestId.LiveSpeechMap:
+                    return LsmFittingPrescriptionType;
                 case TestId.HitFitting:
                     return CouplerFittingPrescriptionType;
             }
@@ -203,6 +213,27 @@ namespace Common.Config.TestSettings.Rem.Fitting
             set { SetProperty(value, ref m_rearFittingPrescriptionType, nameof(RearFittingPrescriptionType)); }
         }
         #endregion
+        #region LsmFittingPrescriptionType
+        [AvailableValues(FittingPrescriptionType.CustomDynamic, FittingPrescriptionType.NalR, FittingPrescriptionType.QuietSmartCoerR,
+            FittingPrescriptionType.NoiseSmartCoerR)]
+        [Label("DefaultLsmFittingRule_Desc")]
+        public FittingPrescriptionType LsmFittingPrescriptionType
+        {
+            get { return m_lsmFittingPrescriptionType; }
+            set { SetProperty(value, ref m_lsmFittingPrescriptionType, nameof(LsmFittingPrescriptionType)); }
+        }
+        #endregion
+        #region ModuleType
+        /// <summary>
+        /// The module of the prescription (see FittingPrescriptionTypeExtensions.AvailableModuleTypes).
+        /// </summary>
+        [Label("ModuleType_Desc")]
+        public FittingModuleType ModuleType
+        {
+            get { return m_moduleType; }
+            set { SetProperty(value, ref m_moduleType, nameof(ModuleType)); }
+        }
+        #endregion
         #region CouplerFittingPrescriptionType
         [AvailableValues(FittingPrescriptionType.NalR, FittingPrescriptionType.QuietSmartCoerR,
             FittingPrescriptionType.NoiseSmartCoerR)]
@@ -220,6 +251,8 @@ namespace Common.Config.TestSettings.Rem.Fitting
         private FittingPrescriptionType m_reigFittingPrescriptionType;
         private FittingPrescriptionType m_rearFittingPrescriptionType;
         private FittingPrescriptionType m_couplerFittingPrescriptionType;
+        private FittingPrescriptionType m_lsmFittingPrescriptionType;
+        private FittingModuleType m_moduleType;
         private FittingClientSettings m_fittingClientSettings;
         private FittingOutputSettings m_fittingOutputSettings;
         private FittingNalSettings m_fittingNalSettings;

@@ -1,0 +1,47 @@
+namespace Common.Interfaces.Enums
+{
+    public static class TestIdExtensions
+    {
+        /// <summary>
+        /// The module a test belongs to, from the ranges of <see cref="TestId"/>; None for an
+        /// unassigned id.
+        /// </summary>
+        public static ModuleId ToModuleId(this TestId testId)
+        {
+            switch (testId)
+            {
+                case TestId.LiveSpeechMap:
+                case TestId.HlLiveSpeechMap:
+                case TestId.Percentiles:
+                    return ModuleId.Lsm;
+                case TestId.VideoOtoscopy:
+                    return ModuleId.Vo;
+                case TestId.Hls:
+                case TestId.Mha:
+                    return ModuleId.HlsMha;
+                case TestId.Tinnitus:
+                    return ModuleId.Tinnitus;
+                case TestId.Sampling:
+                case TestId.HintAidReceiver:
+                case TestId.HintReceiver:
+                    return ModuleId.Rem;
+                case TestId.AcousticRiseTime:
+                    return ModuleId.Hit;
+            }
+
+            if (testId >= TestId.Audiometry && testId <= TestId.AudReserveLast)
+                return ModuleId.Aud;
+            if (testId >= TestId.Target && testId <= TestId.RemReserveLast)
+                return ModuleId.Rem;
+            if (testId >= TestId.Tymp && testId <= TestId.TympReserveLast)
+                return ModuleId.Impedance;
+            if (testId >= TestId.Hit && testId <= TestId.HitReserveLast)
+                return ModuleId.Hit;
+            if (testId >= TestId.VROA && testId <= TestId.ScreeningVRA)
+                return ModuleId.VROA;
+            if (testId >= TestId.VngGaze && testId <= TestId.VngSaccade)
+                return ModuleId.VNG;
+            return ModuleId.None;
+        }
+    }
+}

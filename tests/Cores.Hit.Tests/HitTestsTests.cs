@@ -1,0 +1,111 @@
+using System.ComponentModel;
+using System.Linq;
+using System.Threading;
+using Common.Config.TestSettings.Hit;
+using Common.Interfaces.Core.Common;
+using Common.Interfaces.Core.Hit;
+using Common.Interfaces.Core.RemHit;
+using Common.Interfaces.Enums;
+using Cores.Hit;
+using Moq;
+using Xunit;
+
+public class HitTestsTests
+{
+    private readonly Mock<IHitCore> m_core = new Mock<IHitCore> { DefaultValue = DefaultValue.Mock };
+    private readonly Mock<ILevelRegulator> m_regulator = new Mock<ILevelRegulator>();
+    private readonly Mock<ITestSignal> m_signal = new Mock<ITestSignal>();
+    private readonly HitControl m_control = new HitControl(new HitSettings());
+
+    public HitTestsTests()
+    {
+        m_core.Setup(c => c.LevelRegulator).Returns(m_regulator.Object);
+        m_core.Setup(c => c.TestSignal).Returns(m_signal.Object);
+        m_regulator.Setup(r => r.IsLevelReached).Returns(true);
+        m_control.HitCoreInt = m_core.Object;
+    }
+
+    [Fact]
+    public void AttackReleaseMeasuresTheHoldTimesOfTheAidAfterEachStep()
+    {
+        // The aid keeps its old gain for 200 ms after the step down (release) and 50 ms after the
+        // step up (attack); steady gain is 0 dB at 90 and 15 dB at 55.
+        int now = 0, changedAt = 0;
+        double input = 90, oldGain = 0;
+        m_signal.Setup(s => s.SetOutputGain(It.IsAny<double>(), It.IsAny<Earside>()))
+                .Callback<double, Earside>((gain, _) => { oldGain = input == 90 ? 0 : 15; input = 90 + gain; changedAt = now; });
+        double Output(int t) => input + (t < changedAt + (input == 55 ? 200 : 50) ? oldGain : input == 90 ? 0 : 15);
+
+        m_control.HearingAid.AgcFrequencies = new[] { 2000 };
+        var test = m_control.GetTest<IAttackReleaseTest>();
+        test.Start();
+        m_core.Raise(c => c.OnRms += null, Earside.Both, 90.0, 90.0);
+        for (var packet = 0; packet < 200 && test.IsRunning; packet++)
+        {
+            var points = Enumerable.Range(0, 5).Select(i => new StreamRmsPoint { Time = now + i * 10, ReferenceRms = 90, ProbeRms = Output(now + i * 10) }).ToArray();
+            now += 50;
+            m_core.Raise(c => c.OnRmsStreamData += null, Earside.Both, points);
+        }
+
+        Assert.False(test.IsRunning);
+        Assert.Equal(HitTestState.ResultReady, test.TestState);
+        var result = Assert.Single(test.ResultAttackRelease);
+        Assert.Equal(2000, result.Frequency);
+        Assert.InRange(result.Release.Time.Value, 190, 200);
+        Assert.InRange(result.Attack.Time.Value, 40, 50);
+    }
+
+    [Fact]
+    public void InputOutputStepsTheLevelAndStoresOnlyRisingInputs()
+    {
+        double level = 0;
+        m_core.SetupSet(c => c.Level = It.IsAny<double>()).Callback<double>(l => level = l);
+        var test = m_control.GetTest<IInputOutputTest>();
+        test.Frequencies = new[] { 2000 };
+        test.Start();
+        m_regulator.Setup(r => r.State).Returns(RegulationState.LevelReached);
+        m_regulator.Raise(r => r.PropertyChanged += null, new PropertyChangedEventArgs(nameof(ILevelRegulator.State)));
+
+        // The aid gives 20 dB up to 65 dB and compresses 3:1 above; one reading repeats the last input.
+        var errors = 0;
+        for (var reading = 0; reading < 30 && test.IsRunning; reading++)
+        {
+            Thread.Sleep(140);
+            var stale = level == 70 && errors == 0;
+            var input = stale ? 65 : level;
+            m_core.Raise(c => c.OnPeakData += null, Earside.Both, new[] { new ProbePoint(2000, input, input <= 65 ? input + 20 : 85 + (input - 65) / 3) });
+            if (test.TestState == HitTestState.Error)
+            {
+                Assert.True(stale);
+                errors++;
+            }
+        }
+
+        Assert.Equal(1, errors);
+
+        var points = Assert.Single(test.ResultData);
+        Assert.Equal(new double[] { 50, 55, 60, 65, 70, 75, 80, 85, 90 }, points.Select(p => p.Input));
+        Assert.Equal(70, points[0].Output, 3);
+        Assert.Equal(93.333, points[8].Output, 3);
+    }
+
+    [Fact]
+    public void ReferenceGainCyclesTheHfaFrequenciesUntilTheGainReachesTheTarget()
+    {
+        m_control.HearingAid.HfaFrequencies = new[] { 1000, 1600, 2500 };
+        m_control.Ospl90Hfa = 110;
+        var test = m_control.GetTest<IReferenceGainTest>();
+        test.AutoStop = true;
+        test.Start();
+        Assert.Equal(33, test.TargetGain);
+
+        foreach (var probe in new[] { 80.0, 80, 83, 90, 95, 94 })
+        {
+            m_core.Raise(c => c.OnRms += null, Earside.Both, 60.0, probe);
+        }
+
+        Assert.False(test.IsRunning);
+        Assert.Equal(33, test.Gain);
+        m_signal.VerifySet(s => s.Frequency = 2500, Times.Exactly(2));
+    }
+}
