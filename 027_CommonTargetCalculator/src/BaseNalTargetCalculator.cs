@@ -7,8 +7,6 @@ using Common.Interfaces.Core.Common;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Targets;
 using Common.Interfaces.Setup;
-using Common.Data.Nal;
-using Seldavex.MvvmTools.Helpers.Attributes;
 using Seldavex.MvvmTools.Helpers.Implementations;
 
 namespace Common.TargetCalculator
@@ -72,12 +70,12 @@ namespace Common.TargetCalculator
             }
         }
 
-        public override bool SetReug(Earside earside, IList<GainPoint> reug, PredictionType predictionType = PredictionType.UserCreated)
+        public override bool SetReug(Earside earside, IList<GainPoint> reug, PredictionType predictionType = PredictionType.Undefined)
         {
             // A ref local, so assigning it below writes the stored per-ear slot directly.
             ref var currentReug = ref m_reug[earside.Index()];
             // For any prediction type the passed curve is ignored and replaced by a predicted one.
-            if (predictionType != PredictionType.UserCreated)
+            if (predictionType != PredictionType.Undefined)
                 reug = CalcPredictedReur(predictionType);
             if (ReferenceEquals(currentReug, reug))
                 return false;
@@ -95,14 +93,13 @@ namespace Common.TargetCalculator
         }
 
         public override bool SetRecd(Earside earside, IList<GainPoint> recd,
-            IRecdParams recdParams, PredictionType predictionType = PredictionType.UserCreated)
+            IRecdParams recdParams, PredictionType predictionType = PredictionType.Undefined)
         {
             ref var currentRecdData = ref m_recd[earside.Index()];
-            if (predictionType != PredictionType.UserCreated)
+            if (predictionType != PredictionType.Undefined)
                 recd = CalcPredictedRecd(earside, predictionType);
-            // This compares the wrapper object with the list, so only the sequence check below can
-            // detect an unchanged curve.
-            if (ReferenceEquals(currentRecdData, recd))
+            // The same list instance, or an equal sequence below, counts as no change.
+            if (ReferenceEquals(currentRecdData?.Recd, recd))
                 return false;
             if (currentRecdData?.Recd != null && recd != null && currentRecdData.Recd.SequenceEqual(recd))
                 return false;
@@ -118,10 +115,10 @@ namespace Common.TargetCalculator
             return true;
         }
 
-        protected virtual void CalcReur(Earside earside = Earside.Hb)
+        protected virtual void CalcReur(Earside earside = Earside.Both)
         {
             // If binaural both left and right side need to be updated
-            if (earside.IsBinaural())
+            if (earside.IsLikeDualSide())
             {
                 CalcReur(Earside.Left);
                 CalcReur(Earside.Right);
@@ -143,10 +140,10 @@ namespace Common.TargetCalculator
             m_internalReur[idx] = m_internalReur[idx] ?? CalcPredictedReur()?.Select(p => p.Gain)?.ToArray();
         }
 
-        protected virtual void CalcRecd(Earside earside = Earside.Hb)
+        protected virtual void CalcRecd(Earside earside = Earside.Both)
         {
             // If binaural both left and right side need to be updated
-            if (earside.IsBinaural())
+            if (earside.IsLikeDualSide())
             {
                 CalcRecd(Earside.Left);
                 CalcRecd(Earside.Right);
@@ -220,8 +217,8 @@ namespace Common.TargetCalculator
             return -1;
         }
 
-        protected abstract IList<GainPoint> CalcPredictedReur(PredictionType predictionType = PredictionType.REAR);
-        protected abstract IList<GainPoint> CalcPredictedRecd(Earside earside, PredictionType predictionType = PredictionType.REAR);
+        protected abstract IList<GainPoint> CalcPredictedReur(PredictionType predictionType = PredictionType.Client);
+        protected abstract IList<GainPoint> CalcPredictedRecd(Earside earside, PredictionType predictionType = PredictionType.Client);
 
         /// <summary>
         /// Detaches the settings handler so the settings object no longer holds this calculator.

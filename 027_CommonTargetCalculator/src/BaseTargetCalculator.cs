@@ -113,8 +113,8 @@ namespace Common.TargetCalculator
         private FittingTransducer GetFittingTransducer()
         {
             FittingOutputSettings foSettings = FittingSettings?.FittingOutputSettings;
-            if ((foSettings?.FittingTransducer ?? FittingTransducer.NotSpecified) != FittingTransducer.NotSpecified)
-                return foSettings?.FittingTransducer ?? FittingTransducer.NotSpecified;
+            if ((foSettings?.FittingTransducer ?? FittingTransducer.Undefined) != FittingTransducer.Undefined)
+                return foSettings?.FittingTransducer ?? FittingTransducer.Undefined;
 
             if (m_dataSet != null)
             {
@@ -125,20 +125,20 @@ namespace Common.TargetCalculator
                 if (transducer != null)
                 {
                     FittingTransducer ut = transducer.ToFittingTransducer();
-                    if (ut != FittingTransducer.NotSpecified)
+                    if (ut != FittingTransducer.Undefined)
                         return ut;
                 }
             }
 
-            if (foSettings != null && foSettings.AutoFittingTransducer != FittingTransducer.NotSpecified)
+            if (foSettings != null && foSettings.AutoFittingTransducer != FittingTransducer.Undefined)
                 return foSettings.AutoFittingTransducer;
 
-            return FittingTransducer.All;
+            return FittingTransducer.Undefined;
         }
 
-        public virtual bool SetReug(Interfaces.Enums.Earside earside, IList<GainPoint> reug, PredictionType predictionType = PredictionType.Measured) => false;
+        public virtual bool SetReug(Interfaces.Enums.Earside earside, IList<GainPoint> reug, PredictionType predictionType = PredictionType.Undefined) => false;
 
-        public virtual bool SetRecd(Interfaces.Enums.Earside earside, IList<GainPoint> recd, IRecdParams recdParams, PredictionType predictionType = PredictionType.Measured) => false;
+        public virtual bool SetRecd(Interfaces.Enums.Earside earside, IList<GainPoint> recd, IRecdParams recdParams, PredictionType predictionType = PredictionType.Undefined) => false;
 
         protected virtual AudiometryCurveData GetCommonAudiogram(Interfaces.Enums.Earside earside, ITransducer transducer = null) => m_dataSet?.GetCommonAudiogram(earside, transducer);
 

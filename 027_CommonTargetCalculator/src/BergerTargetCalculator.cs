@@ -9,7 +9,7 @@ namespace Common.TargetCalculator
 {
     internal class BergerTargetCalculator : BaseReigTargetCalculator
     {
-        public override FittingPrescriptionType FittingType => FittingPrescriptionType.Hypodol;
+        public override FittingPrescriptionType FittingType => FittingPrescriptionType.Berger;
 
         /// <summary>
         /// Builds the insertion-gain target for one ear from its usable audiogram points, returning
@@ -22,8 +22,8 @@ namespace Common.TargetCalculator
             // The insert-phone curve for this ear is optional; without it the extra term below is
             // skipped.
             var aidedCurve = m_dataSet.FirstOrDefault(cr =>
-                cr.TransducerData?.Transducer?.Type == TransducerType.InsertPhone &&
-                cr.Earside == earside && cr.ThresholdType == ThresholdType.Normal);
+                cr.TransducerData?.Transducer?.Type == TransducerType.AC &&
+                cr.Earside == earside && cr.ThresholdType == ThresholdType.Threshold);
             var unaidedCurve = GetCommonAudiogram(earside);
             if (unaidedCurve == null)
                 return null;
@@ -71,10 +71,9 @@ namespace Common.TargetCalculator
                 }
                 var aidedPoint = aidedCurve?.FirstOrDefault(n => n.Frequency == dataPoint.Frequency);
                 if (aidedPoint != null && aidedPoint.Status.CanUseForFitting()) {
-                    // Division binds first, so this is the unaided level minus a fifth of the
-                    // aided level, e.g. 50 - 40 / 5 = 42; only a result above 3 is added to the
-                    // target.
-                    var dip = dataPoint.Level - aidedPoint.Level / 5;
+                    // A fifth of the difference between unaided and aided level, e.g.
+                    // (70 - 40) / 5 = 6; only a result above 3 is added to the target.
+                    var dip = (dataPoint.Level - aidedPoint.Level) / 5;
                     if (dip > 3)
                         targetValue += dip;
                 }

@@ -30,19 +30,19 @@ namespace Common.TargetCalculator
 
         private static readonly FittingCurveType[] c_allTargets =
         {
-            FittingCurveType.TargetWithoutNoiseCompensation,
-            FittingCurveType.TargetWithNoiseCompensation,
-            FittingCurveType.SpeechOgramRms,
+            FittingCurveType.REIG,
+            FittingCurveType.REAG,
+            FittingCurveType.LtasSpl,
             FittingCurveType.SpeechOgramMinMax,
-            FittingCurveType.PredictedSpeechInNoise,
-            FittingCurveType.Rag,
+            FittingCurveType.REARSpl,
+            FittingCurveType.PeakSpl,
             FittingCurveType.PredictedRecd,
             FittingCurveType.PredictedReug,
-            FittingCurveType.ACAudiogramInSpl,
-            FittingCurveType.UCLWithSpl,
-            FittingCurveType.Target2cc,
-            FittingCurveType.TargetSSPL,
-            FittingCurveType.PredictedReTsplRedd
+            FittingCurveType.AcInSpl,
+            FittingCurveType.UclInSpl,
+            FittingCurveType.CouplerGain,
+            FittingCurveType.MPO,
+            FittingCurveType.Redd
         };
 
         private (NL3Module? Module, ApiErrorCode Code)? m_lastErrorCode = null;
@@ -50,19 +50,19 @@ namespace Common.TargetCalculator
         public NalNl3TargetCalculator()
             : base(new List<FittingCurveType>(13)
             {
-                FittingCurveType.TargetWithoutNoiseCompensation,
-                FittingCurveType.TargetWithNoiseCompensation,
-                FittingCurveType.SpeechOgramRms,
+                FittingCurveType.REIG,
+                FittingCurveType.REAG,
+                FittingCurveType.LtasSpl,
                 FittingCurveType.SpeechOgramMinMax,
-                FittingCurveType.PredictedSpeechInNoise,
-                FittingCurveType.Rag,
+                FittingCurveType.REARSpl,
+                FittingCurveType.PeakSpl,
                 FittingCurveType.PredictedRecd,
                 FittingCurveType.PredictedReug,
-                FittingCurveType.ACAudiogramInSpl,
-                FittingCurveType.UCLWithSpl,
-                FittingCurveType.Target2cc,
-                FittingCurveType.TargetSSPL,
-                FittingCurveType.PredictedReTsplRedd
+                FittingCurveType.AcInSpl,
+                FittingCurveType.UclInSpl,
+                FittingCurveType.CouplerGain,
+                FittingCurveType.MPO,
+                FittingCurveType.Redd
             })
         { }
 
@@ -77,9 +77,9 @@ namespace Common.TargetCalculator
             {
                 return new List<FittingModuleType>(3)
                 {
-                    FittingModuleType.Linear,
-                    FittingModuleType.WideDynamicRangeCompression,
-                    FittingModuleType.Peds
+                    FittingModuleType.NalNl3,
+                    FittingModuleType.ComfortInNoise,
+                    FittingModuleType.MinimalHearingLoss
                 };
             }
         }
@@ -158,10 +158,10 @@ namespace Common.TargetCalculator
             }
         }
 
-        protected override void CalcReur(Earside earside = Earside.Binaural)
+        protected override void CalcReur(Earside earside = Earside.Both)
         {
             // A binaural request is handled by recursing once per ear.
-            if (!earside.IsBinaural())
+            if (!earside.IsLikeDualSide())
             {
                 var ear = earside.Index();
 
@@ -205,7 +205,7 @@ namespace Common.TargetCalculator
         {
             // Only the infant piping coupler uses its own REUR; for other coupler types null makes
             // the real-ear REUR be used instead.
-            if (FittingSettings.FittingNalSettings.CouplerTargetType == NalCouplerTargetType.InfantPipingCoupler)
+            if (FittingSettings.FittingNalSettings.CouplerTargetType == NalCouplerTargetType.REAR)
             {
                 NALNL3.User coupler_user;
                 // Adults are modelled as a six-month-old so the coupler REUR reflects an infant
@@ -217,7 +217,7 @@ namespace Common.TargetCalculator
                 else
                 {
                     coupler_user = CreateUser();
-                    coupler_user.AgeDOB = FittingAge.AgeTo6MonthsOld.ToDateOfBirth();
+                    coupler_user.AgeDOB = FittingAge.Months6.ToDateOfBirth();
                 }
                 var coupler_reur = CreatePredictedREUR(coupler_user);
                 m_nalCouplerReur = coupler_reur;
@@ -228,9 +228,9 @@ namespace Common.TargetCalculator
             }
         }
 
-        protected override void CalcRecd(Earside earside = Earside.Binaural)
+        protected override void CalcRecd(Earside earside = Earside.Both)
         {
-            if (!earside.IsBinaural())
+            if (!earside.IsLikeDualSide())
             {
                 var ear = earside.Index();
 
@@ -252,7 +252,7 @@ namespace Common.TargetCalculator
                         var depthType = ConvertDepthEnum(hearingAidSettings.FittingDepth);
                         // Aid types without a tube are always treated as having no tubing,
                         // whatever tubing is configured.
-                        var tube = ConvertTubingEnum(hearingAidSettings.HearingAidType.HaveTube() ? hearingAidSettings.Tubing : HiTubing.NoTube);
+                        var tube = ConvertTubingEnum(hearingAidSettings.HearingAidType.HaveTube() ? hearingAidSettings.Tubing : HiTubing.None);
                         var vent = ConvertVentoutEnum(hearingAidSettings.VentSize);
                         var earpieceType = m_recd[ear].Params != null ? ConvertEarpieceType(m_recd[ear].Params) : ConvertEarpieceType(FittingSettings.FittingOutputSettings.RecdType);
 
@@ -280,28 +280,27 @@ namespace Common.TargetCalculator
             switch (fittingCurveType)
             {
                 case FittingCurveType.None:
-                case FittingCurveType.PresentationLevelRange:
                     return null;
-                case FittingCurveType.TargetWithoutNoiseCompensation:
-                case FittingCurveType.TargetWithNoiseCompensation:
-                case FittingCurveType.Rag:
+                case FittingCurveType.REIG:
+                case FittingCurveType.REAG:
+                case FittingCurveType.PeakSpl:
                 case FittingCurveType.SpeechOgramMinMax:
-                case FittingCurveType.SpeechOgramRms:
-                case FittingCurveType.PredictedSpeechInNoise:
+                case FittingCurveType.LtasSpl:
+                case FittingCurveType.REARSpl:
                     return new TargetData { Target = GetTarget(earside, fittingCurveType, inputLevel) };
                 case FittingCurveType.PredictedReug:
                     return GetPredictedReug();
                 case FittingCurveType.PredictedRecd:
                     return GetPredictedRecd(earside);
-                case FittingCurveType.ACAudiogramInSpl:
+                case FittingCurveType.AcInSpl:
                     return new TargetData { Target = GetACAudiogramInSpl(earside) };
-                case FittingCurveType.UCLWithSpl:
+                case FittingCurveType.UclInSpl:
                     return new TargetData { Target = GetUclAudiogramInSpl(earside) };
-                case FittingCurveType.Target2cc:
+                case FittingCurveType.CouplerGain:
                     return new TargetData { Target = GetTarget(earside, fittingCurveType, inputLevel) };
-                case FittingCurveType.TargetSSPL:
+                case FittingCurveType.MPO:
                     return new TargetData { Target = GetTarget(earside, fittingCurveType, inputLevel) };
-                case FittingCurveType.PredictedReTsplRedd:
+                case FittingCurveType.Redd:
                     // The REDD curve is a fixed table, independent of ear and input level.
                     return new TargetData { Target = m_redd.Select(p => new FittingPoint(p.Item1, p.Item2)).ToList() };
                 default:
@@ -328,7 +327,7 @@ namespace Common.TargetCalculator
 
         private IList<FittingPoint> GetUclAudiogramInSpl(Earside earside)
         {
-            var audiogram = m_dataSet?.FirstOrDefault(n => n.Earside == earside && n.ThresholdType == ThresholdType.ULL);
+            var audiogram = m_dataSet?.FirstOrDefault(n => n.Earside == earside && n.ThresholdType == ThresholdType.UCL);
             return MakeSplAudiogram(audiogram);
         }
 
@@ -343,7 +342,7 @@ namespace Common.TargetCalculator
                     Params = new RecdParams
                     {
                         IsCalculated = true,
-                        CouplerType = CouplerType.IEEE711IEC60318,
+                        CouplerType = CouplerType.HA1,
                         EarpieceType = FittingSettings.FittingOutputSettings.RecdType.ToEarpieceType()
                     }
                 };
@@ -370,17 +369,13 @@ namespace Common.TargetCalculator
         {
             switch (type)
             {
-                case HiType.BTESlim:
-                case HiType.BTEMini:
                 case HiType.BTE:
                     return AidType.BTE;
                 case HiType.ITC:
                     return AidType.ITC;
                 case HiType.ITE:
                     return AidType.ITE;
-                case HiType.InsertPhone:
                 case HiType.None:
-                case HiType.Other:
                 default:
                     return AidType.InsertPhone;
             }
@@ -394,11 +389,11 @@ namespace Common.TargetCalculator
                     return CompressionSpeed.Slow;
                 // The app's Medium and Fast map one step faster in the library scale, to Fast and
                 // VeryFast.
-                case HiCompressionSpeed.Medium:
+                case HiCompressionSpeed.Dual:
                     return CompressionSpeed.Fast;
                 case HiCompressionSpeed.Fast:
                     return CompressionSpeed.VeryFast;
-                case HiCompressionSpeed.NA:
+                case HiCompressionSpeed.Undefined:
                 default:
                     return CompressionSpeed.Fast;
             }
@@ -415,9 +410,9 @@ namespace Common.TargetCalculator
 
             switch ( recdParams.CouplerType )
             {
-                case CouplerType.IEEE711IEC60318:
+                case CouplerType.HA1:
                     return Coupler.AdultHA1;
-                case CouplerType.IEC60126_1vIEC58:
+                case CouplerType.HA2:
                     return Coupler.AdultHA2;
                 default:
                     return Coupler.AdultHA2;
@@ -434,9 +429,9 @@ namespace Common.TargetCalculator
 
             switch ( recdParams.EarpieceType )
             {
-                case EarpieceType.CShell:
+                case EarpieceType.FoamTip:
                     return Earpiece.CShell;
-                case EarpieceType.EarMold:
+                case EarpieceType.OwnMold:
                     return Earpiece.EarMold;
                 default:
                     return Earpiece.CShell;
@@ -447,13 +442,13 @@ namespace Common.TargetCalculator
         {
             switch (type)
             {
-                case RecdType.IEEE_711_IEC_60318_1V:
-                case RecdType.IEEE_711_IEC_60318_1V_EarMold:
+                case RecdType.HA1_Tip:
+                case RecdType.HA1_Mold:
                     return Coupler.AdultHA1;
-                case RecdType.IEC_60126_1V_IEC_58:
-                case RecdType.IEC_60126_1V_IEC_58_EarMold:
+                case RecdType.HA2_Tip:
+                case RecdType.HA2_Mold:
                     return Coupler.AdultHA2;
-                case RecdType.Unknown:
+                case RecdType.Undefined:
                 default:
                     return Coupler.AdultHA1;
             }
@@ -463,13 +458,13 @@ namespace Common.TargetCalculator
         {
             switch (type)
             {
-                case RecdType.IEEE_711_IEC_60318_1V:
-                case RecdType.IEC_60126_1V_IEC_58:
+                case RecdType.HA1_Tip:
+                case RecdType.HA2_Tip:
                     return Earpiece.CShell;
-                case RecdType.IEEE_711_IEC_60318_1V_EarMold:
-                case RecdType.IEC_60126_1V_IEC_58_EarMold:
+                case RecdType.HA1_Mold:
+                case RecdType.HA2_Mold:
                     return Earpiece.EarMold;
-                case RecdType.Unknown:
+                case RecdType.Undefined:
                 default:
                     return Earpiece.EarMold;
             }
@@ -479,14 +474,13 @@ namespace Common.TargetCalculator
         {
             switch (depth)
             {
-                case HiDepth.FirstBend:
+                case HiDepth.Standard:
                     return FittingDepth.FirstBend;
-                case HiDepth.MiddleConcha:
+                case HiDepth.Shallow:
                     return FittingDepth.MiddleConcha;
-                case HiDepth.RingingTheBell:
+                case HiDepth.Deep:
                     return FittingDepth.RingingTheBell;
-                case HiDepth.Cmfl6:
-                case HiDepth.Unknown:
+                case HiDepth.Undefined:
                 default:
                     return FittingDepth.FirstBend;
             }
@@ -496,11 +490,11 @@ namespace Common.TargetCalculator
         {
             switch (hearingAidExperience)
             {
-                case HearingAidExperience.FirstTime:
+                case HearingAidExperience.NewUser:
                     return Experience.FirstTime;
                 case HearingAidExperience.Experienced:
                     return Experience.Experienced;
-                case HearingAidExperience.Unknown:
+                case HearingAidExperience.Undefined:
                 default:
                     return Experience.FirstTime;
             }
@@ -527,14 +521,13 @@ namespace Common.TargetCalculator
             {
                 // Only Noise selects a noise input; every other signal, including pure tone and
                 // band-limited, is treated as overall linear speech.
-                case FittingVerificationSignal.OverallLinearSpeech:
+                case FittingVerificationSignal.Speech:
                     return NALNL3.InputSignalType.OverallLinearSpeech;
-                case FittingVerificationSignal.BandLimited:
-                case FittingVerificationSignal.Unknown:
-                case FittingVerificationSignal.PureTone:
+                case FittingVerificationSignal.Undefined:
+                case FittingVerificationSignal.Puretone:
                 default:
                     return NALNL3.InputSignalType.OverallLinearSpeech;
-                case FittingVerificationSignal.Noise:
+                case FittingVerificationSignal.SpeechNoise:
                     return NALNL3.InputSignalType.Noise;
             }
         }
@@ -543,11 +536,11 @@ namespace Common.TargetCalculator
         {
             switch (languageType)
             {
-                case FittingLanguage.English:
+                case FittingLanguage.NonTonal:
                     return Language.English;
-                case FittingLanguage.French:
+                case FittingLanguage.Tonal:
                     return Language.French;
-                case FittingLanguage.Unknown:
+                case FittingLanguage.Undefined:
                 default:
                     return Language.English;
             }
@@ -557,13 +550,13 @@ namespace Common.TargetCalculator
         {
             switch (limiting)
             {
-                case NalLimiting.Comfort:
+                case NalLimiting.WideBand:
                     return Limiting.Comfort;
-                case NalLimiting.UCLs:
+                case NalLimiting.MultiChannel:
                     return Limiting.UCLs;
                 case NalLimiting.Off:
                     return Limiting.Off;
-                case NalLimiting.Unknown:
+                case NalLimiting.Undefined:
                 default:
                     return Limiting.UCLs;
             }
@@ -573,13 +566,13 @@ namespace Common.TargetCalculator
         {
             switch (nlModule)
             {
-                case FittingModuleType.Linear:
+                case FittingModuleType.NalNl3:
                     return NL3Module.Linear;
-                case FittingModuleType.WideDynamicRangeCompression:
+                case FittingModuleType.ComfortInNoise:
                     return NL3Module.WDRC;
-                case FittingModuleType.Peds:
+                case FittingModuleType.MinimalHearingLoss:
                     return NL3Module.PEDS;
-                case FittingModuleType.Unknown:
+                case FittingModuleType.Undefined:
                 default:
                     return NL3Module.Linear;
             }
@@ -589,9 +582,9 @@ namespace Common.TargetCalculator
         {
             switch (referenceOrientation)
             {
-                case NalReferenceOrientation.Horizontal:
+                case NalReferenceOrientation.Degree0:
                     return MicDirection.Horizontal;
-                case NalReferenceOrientation.Disregard:
+                case NalReferenceOrientation.Degree45:
                     return MicDirection.Disregard;
                 // Only these two orientations are supported; other values throw, and via
                 // prediction that throw propagates to callers.
@@ -604,9 +597,9 @@ namespace Common.TargetCalculator
         {
             switch (referencePosition)
             {
-                case NalReferencePosition.DriumMic:
+                case NalReferencePosition.HeadSurface:
                     return MicPosition.DrumMic;
-                case NalReferencePosition.BTYEarMold:
+                case NalReferencePosition.UnditurbedField:
                     return MicPosition.BTAEarMold;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(referencePosition));
@@ -617,21 +610,8 @@ namespace Common.TargetCalculator
         {
             switch (tubing)
             {
-                case HiTubing.KDS:
-                    return Tubing.KDS;
-                case HiTubing.Tube1:
-                    return Tubing.Tube2;
-                case HiTubing.Tube3:
-                    return Tubing.Tube3;
-                case HiTubing.NoTube:
+                case HiTubing.None:
                     return Tubing.NoTube;
-                case HiTubing.Tube1_5:
-                    return Tubing.Tube1_5;
-                case HiTubing.Tube2_5:
-                    return Tubing.Tube2_5;
-                case HiTubing.Tube3_5:
-                case HiTubing.Package_D:
-                case HiTubing.Package_J:
                 default:
                     return Tubing.Tube3_5;
             }
@@ -641,23 +621,15 @@ namespace Common.TargetCalculator
         {
             switch (ventout)
             {
-                case HiVentTypes.V1_5:
-                    return Vent.V1_5;
-                case HiVentTypes.V3:
+                case HiVentTypes.Mm3:
                     return Vent.V3;
-                case HiVentTypes.V6:
-                    return Vent.V6;
-                case HiVentTypes.V2:
+                case HiVentTypes.Mm2:
                     return Vent.V2;
-                case HiVentTypes.V2_5:
-                    return Vent.V2_5;
                 case HiVentTypes.Open:
                     return Vent.Open;
-                case HiVentTypes.V1:
+                case HiVentTypes.Mm1:
                     return Vent.V1;
-                case HiVentTypes.NotApplicable:
-                case HiVentTypes.Other:
-                case HiVentTypes.Unknown:
+                case HiVentTypes.Undefined:
                 default:
                     return Vent.V1;
             }
@@ -744,7 +716,7 @@ namespace Common.TargetCalculator
 
             // Bone thresholds are only used when enabled, and are not converted like air
             // conduction.
-            var bc = FittingSettings.FittingOutputSettings.UseBone ? CreateAudiometricThresholds(m_dataSet?.GetAudiogram(earside, TransducerType.BoneConduction)) : null;
+            var bc = FittingSettings.FittingOutputSettings.UseBone ? CreateAudiometricThresholds(m_dataSet?.GetAudiogram(earside, TransducerType.Bone)) : null;
 
             ac = ConvertAudiometricThresholds(curveData, ac);
 
@@ -817,11 +789,17 @@ namespace Common.TargetCalculator
             if (predictionType == PredictionType.Child)
             {
                 user = CreateUser();
-                user.AgeDOB = FittingAge.AgeTo6MonthsOld.ToDateOfBirth();
+                user.AgeDOB = FittingAge.Months6.ToDateOfBirth();
             }
             NALNL3.PredictedREUR results = CreatePredictedREUR(user);
             // This assumes prediction succeeded; a null result from missing settings throws here.
             return results.REURFrequencies.Zip(results.REURValues, (f, g) => new GainPoint((int)Math.Round(f), g)).ToList();
+        }
+
+        protected override IList<GainPoint> CalcPredictedRecd(Earside earside, PredictionType predictionType)
+        {
+            NALNL3.PredictedRECD results = CreatePredictedRECD(earside);
+            return results?.RECDFrequencies.Zip(results.RECDValues, (f, g) => new GainPoint((int)Math.Round(f), g)).ToList();
         }
 
         private NALNL3.PredictedRECD CreatePredictedRECD(Earside earside)
@@ -834,7 +812,7 @@ namespace Common.TargetCalculator
             var hearingAidSettings = GetHearingAidSettings(earside);
             var hearingAidType = ConvertAidTypeEnum(hearingAidSettings.HearingAidType);
             var hearingAidFittingDepth = ConvertDepthEnum(hearingAidSettings.FittingDepth);
-            var tube = ConvertTubingEnum(hearingAidSettings.HearingAidType.HaveTube() ? hearingAidSettings.Tubing : HiTubing.NoTube);
+            var tube = ConvertTubingEnum(hearingAidSettings.HearingAidType.HaveTube() ? hearingAidSettings.Tubing : HiTubing.None);
             var ventsoutType = ConvertVentoutEnum(hearingAidSettings.VentSize);
             var earpieceType = ConvertEarpieceType(FittingSettings.FittingOutputSettings.RecdType);
 
@@ -881,7 +859,7 @@ namespace Common.TargetCalculator
                     return false;
 
                 var audMeasures = new AudiometricMeasures(left, right);
-                var devices = CreateDevices(Earside.Binaural);
+                var devices = CreateDevices(Earside.Both);
 
                 return ValidateModule(nlModule, audMeasures, devices).HasValue;
             }
@@ -915,10 +893,10 @@ namespace Common.TargetCalculator
 
                 // Make sure REUG and RECD has been calculated.
                 if (m_nalReur[0] == null || m_nalReur[1] == null)
-                    CalcReur(Earside.Binaural);
+                    CalcReur(Earside.Both);
 
                 if (m_nalRecd[0] == null || m_nalRecd[1] == null)
-                    CalcRecd(Earside.Binaural);
+                    CalcRecd(Earside.Both);
 
                 var audMeasures = CreateAudiometricMeasures(earside);
                 if (audMeasures == null)
@@ -940,26 +918,26 @@ namespace Common.TargetCalculator
                         lastNalResults = nalResults;
                         switch ( fittingCurveType )
                         {
-                            case FittingCurveType.TargetWithoutNoiseCompensation:
+                            case FittingCurveType.REIG:
                                 return ConvertNalTarget(GetRealEarNalTargets(nalResults as RealEarResults?)?.REIGValues);
-                            case FittingCurveType.TargetWithNoiseCompensation:
+                            case FittingCurveType.REAG:
                                 return ConvertNalTarget(GetRealEarNalTargets(nalResults as RealEarResults?)?.REAGValues);
-                            case FittingCurveType.PredictedSpeechInNoise:
+                            case FittingCurveType.REARSpl:
                                 return ConvertNalTarget(GetRealEarNalTargets(nalResults as RealEarResults?)?.REAGValues, inputLevel);
-                            case FittingCurveType.SpeechOgramRms:
+                            case FittingCurveType.LtasSpl:
                             case FittingCurveType.SpeechOgramMinMax:
-                            case FittingCurveType.Rag:
-                                // Rag curves are shifted up by 10 dB relative to the RMS speech
+                            case FittingCurveType.PeakSpl:
+                                // PeakSpl curves are shifted up by 10 dB relative to the RMS speech
                                 // values; the speech-o-gram curve types use the values unchanged.
-                                double offset = fittingCurveType == FittingCurveType.Rag ? 10 : 0 /* no change for CAM Speech-o-gram curve type*/;
+                                double offset = fittingCurveType == FittingCurveType.PeakSpl ? 10 : 0 /* no change for CAM Speech-o-gram curve type*/;
                                 var targets = GetSpeechOGramNalTargets(nalResults as SpeechOGramResults?);
                                 // Unlike the other cases there is no null-conditional here, so
                                 // missing speech-o-gram results for this ear raise an exception,
                                 // which the outer catch turns into a null result.
                                 return ConvertNalTarget(targets.SpeechRMSValues, offset, targets.SpeechMinValues, targets.SpeechMaxValues);
-                            case FittingCurveType.Target2cc:
+                            case FittingCurveType.CouplerGain:
                                 return ConvertNalTarget(GetCouplerNalTargets(nalResults as CouplerResults?)?.TwoCCValues);
-                            case FittingCurveType.TargetSSPL:
+                            case FittingCurveType.MPO:
                                 return ConvertNalTarget(GetCouplerNalTargets(nalResults as CouplerResults?)?.SSPLValues);
                             default:
                                 return null;
@@ -1013,7 +991,7 @@ namespace Common.TargetCalculator
                         lastNalResults = null;
 
                         // PEDS 2cc targets are slow enough to warrant a wait cursor.
-                        if (module == NL3Module.PEDS && fittingCurveType == FittingCurveType.Target2cc)
+                        if (module == NL3Module.PEDS && fittingCurveType == FittingCurveType.CouplerGain)
                         {
                             SuiteProps.StartWaitCursor();
                         }
@@ -1024,29 +1002,28 @@ namespace Common.TargetCalculator
                         {
                             switch (fittingCurveType)
                             {
-                                case FittingCurveType.TargetWithoutNoiseCompensation:
-                                case FittingCurveType.TargetWithNoiseCompensation:
-                                case FittingCurveType.PredictedSpeechInNoise:
+                                case FittingCurveType.REIG:
+                                case FittingCurveType.REAG:
+                                case FittingCurveType.REARSpl:
                                     result = ParseNalResults(NL3.GenerateRealEarTargets(User, targetParameters, audMeasures.Value, devices, rea));
                                     break;
-                                case FittingCurveType.SpeechOgramRms:
+                                case FittingCurveType.LtasSpl:
                                 case FittingCurveType.SpeechOgramMinMax:
-                                case FittingCurveType.Rag:
+                                case FittingCurveType.PeakSpl:
                                     result = ParseNalResults(NL3.GenerateSpeechOGramTargets(User, targetParameters, audMeasures.Value, devices, rea));
                                     break;
-                                case FittingCurveType.Target2cc:
+                                case FittingCurveType.CouplerGain:
                                     CreateCouplerAcoustics();
                                     result = ParseNalResults(NL3.GenerateCouplerTargets(User, targetParameters, audMeasures.Value, devices, CreateCouplerAcoustics(), couplerOutputCharacteristics));
                                     break;
-                                case FittingCurveType.TargetSSPL:
+                                case FittingCurveType.MPO:
                                     result = ParseNalResults(NL3.GenerateCouplerTargets(User, targetParameters, audMeasures.Value, devices, CreateCouplerAcoustics(), couplerOutputCharacteristics));
                                     break;
                                 case FittingCurveType.None:
                                 case FittingCurveType.PredictedRecd:
                                 case FittingCurveType.PredictedReug:
-                                case FittingCurveType.ACAudiogramInSpl:
-                                case FittingCurveType.UCLWithSpl:
-                                case FittingCurveType.PresentationLevelRange:
+                                case FittingCurveType.AcInSpl:
+                                case FittingCurveType.UclInSpl:
                                     break;
                                 default:
                                     throw new ArgumentOutOfRangeException(nameof(fittingCurveType));

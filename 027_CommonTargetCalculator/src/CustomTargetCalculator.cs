@@ -15,7 +15,7 @@ namespace Common.TargetCalculator
         {
         }
 
-        public override FittingPrescriptionType FittingType => FittingPrescriptionType.Custom;
+        public override FittingPrescriptionType FittingType => FittingPrescriptionType.CustomStatic;
 
         public string Name { get; set; }
 
@@ -31,14 +31,14 @@ namespace Common.TargetCalculator
             {
                 case FittingCurveType.RECT:
                 case FittingCurveType.REST:
-                case FittingCurveType.RECD:
+                case FittingCurveType.PredictedRecd:
                 case FittingCurveType.RESD:
                 case FittingCurveType.REIG:
                 case FittingCurveType.REIX:
                 case FittingCurveType.REIR:
                 case FittingCurveType.REFF:
                     return new TargetData { Target = Calculate?.Invoke(this, earside, fittingCurveType, inputLevel) };
-                case FittingCurveType.NONE:
+                case FittingCurveType.None:
                 default:
                     return null;
             }

@@ -7,7 +7,6 @@ namespace Common.TargetCalculator
 	using System.Linq;
 	using System.Reflection;
 
-	using Common.Config.TestSettings.Aud.Fitting;
 	using Common.Config.TestSettings.Rem.Fitting;
 	using Common.Data.Aud.Audiometry;
 	using Common.Data.Helpers;
@@ -127,9 +126,9 @@ namespace Common.TargetCalculator
 			{
 				AudiometryCurveData boneGram = m_dataSet?.FirstOrDefault(n => (
 					                                                              n.TransducerData?.Transducer?.Type ==
-					                                                              TransducerType.BoneTransducer) &&
+					                                                              TransducerType.Bone) &&
 				                                                              n.Earside == earside &&
-				                                                              n.ThresholdType == ThresholdType.Val);
+				                                                              n.ThresholdType == ThresholdType.Threshold);
 				if (boneGram != null)
 				{
 					foreach (AudiometryDataPoint point in boneGram)
@@ -159,9 +158,8 @@ namespace Common.TargetCalculator
 			m_dslWrapper.ACAudiogram = ac;
 			m_dslWrapper.BCAudiogram = bc;
 			m_dslWrapper.UCLAudiogram = ucl;
-			// If SetRecd was never called for this ear, the entry is null and this dereference
-			// throws.
-			m_dslWrapper.SetRECD(m_recd[earside.Index()].Recd, m_recd[earside.Index()].Params);
+			// If SetRecd was never called for this ear, no RECD is handed over.
+			m_dslWrapper.SetRECD(m_recd[earside.Index()]?.Recd, m_recd[earside.Index()]?.Params);
 			m_dslWrapper.REUGValues = m_reug[earside.Index()];
 		}
 
@@ -199,10 +197,10 @@ namespace Common.TargetCalculator
 						// argument.
 						return m_dslWrapper.GetTargetCurve(earside, FittingCurveType.Pogo90MPO, 90);
 					case FittingCurveType.None:
-					case FittingCurveType.CalREFurPredictions:
-					case FittingCurveType.REUG:
-					case FittingCurveType.AC:
-					case FittingCurveType.UCL:
+					case FittingCurveType.PredictedRecd:
+					case FittingCurveType.PredictedReug:
+					case FittingCurveType.AcInSpl:
+					case FittingCurveType.UclInSpl:
 						// These curves are not prescription targets here, so the method returns
 						// null.
 						break;
@@ -215,7 +213,7 @@ namespace Common.TargetCalculator
 
 		private TargetData PredictedRecdValues(Earside earside)
 		{
-			IList<FittingPoint> points = m_dslWrapper.GetPredictedRECDValues(ClientType.User)?.Select(p => (FittingPoint)p)
+			IList<FittingPoint> points = m_dslWrapper.GetPredictedRECDValues(ClientType.Pediatric)?.Select(p => (FittingPoint)p)
 				.ToList();
 
 			// An empty prediction is treated as no prediction.
@@ -238,7 +236,7 @@ namespace Common.TargetCalculator
 
 		private TargetData PredictedReugValues()
 		{
-			List<FittingPoint> points = m_dslWrapper.GetPredictedREUGValues(ClientType.User)?.Select(p => (FittingPoint)p).ToList();
+			List<FittingPoint> points = m_dslWrapper.GetPredictedREUGValues(ClientType.Pediatric)?.Select(p => (FittingPoint)p).ToList();
 
 			if (points == null || !points.Any())
 			{
@@ -283,17 +281,17 @@ namespace Common.TargetCalculator
 		}
 
 		/// <summary>
-		/// Only UcComponent maps to the component client. Every other prediction type uses the user
-		/// client.
+		/// Only the Adult prediction maps to the adult client. Every other prediction type uses the
+		/// pediatric client.
 		/// </summary>
 		private static ClientType _ToClientType(PredictionType predictionType) =>
-			predictionType == PredictionType.UcComponent ? ClientType.Component : ClientType.User;
+			predictionType == PredictionType.Adult ? ClientType.Adult : ClientType.Pediatric;
 
-		public override bool SetReug(Earside earside, IList<GainPoint> reug, PredictionType predictionType = PredictionType.Normal)
+		public override bool SetReug(Earside earside, IList<GainPoint> reug, PredictionType predictionType = PredictionType.Undefined)
 		{
-			// A null curve, or any non-Normal prediction type, is replaced by the library's
+			// A null curve, or any prediction type but Undefined, is replaced by the library's
 			// prediction.
-			if (reug == null || predictionType != PredictionType.Normal)
+			if (reug == null || predictionType != PredictionType.Undefined)
 			{
 				reug = m_dslWrapper.GetPredictedREUGValues(_ToClientType(predictionType));
 			}
@@ -309,9 +307,9 @@ namespace Common.TargetCalculator
 			return true;
 		}
 
-		public override bool SetRecd(Earside earside, IList<GainPoint> recd, IRecdParams recdParams, PredictionType predictionType = PredictionType.Normal)
+		public override bool SetRecd(Earside earside, IList<GainPoint> recd, IRecdParams recdParams, PredictionType predictionType = PredictionType.Undefined)
 		{
-			if (recd == null || predictionType != PredictionType.Normal)
+			if (recd == null || predictionType != PredictionType.Undefined)
 			{
 				recd = m_dslWrapper.GetPredictedRECDValues(_ToClientType(predictionType));
 			}
@@ -395,21 +393,19 @@ namespace Common.TargetCalculator
 				case FittingCurveType.DSLv5OUT:
 				case FittingCurveType.MPO:
 					return new TargetData { Target = GetTarget(earside, inputLevel, fittingCurveType) };
-				case FittingCurveType.CalREFurPredictions:
+				case FittingCurveType.PredictedRecd:
 					return PredictedRecdValues(earside);
-				case FittingCurveType.REUG:
+				case FittingCurveType.PredictedReug:
 					return PredictedReugValues();
-				case FittingCurveType.AC:
+				case FittingCurveType.AcInSpl:
 					return new TargetData { Target = ACAudiogramInSpl(earside) };
-				case FittingCurveType.UCL:
+				case FittingCurveType.UclInSpl:
 					return new TargetData { Target = UclAudiogramInSpl(earside) };
 				case FittingCurveType.DSLHighMpoMetric:
 					return new TargetData { Target = GetTarget(earside, inputLevel, fittingCurveType) };
 				case FittingCurveType.Pogo90MPO:
 					// As in GetTarget, this curve is fixed at 90 dB input.
 					return new TargetData { Target = GetTarget(earside, 90, fittingCurveType) };
-				case FittingCurveType.Threshold:
-					return null;
 				case FittingCurveType.None:
 					// None yields an empty target rather than null. Threshold yields null.
 					return new TargetData { Target = new List<FittingPoint>() };

@@ -7,7 +7,6 @@ using Common.Config.TestSettings.Common;
 using Common.Data.Aud.Audiometry;
 using Common.Data.Aud.Common;
 using Common.Data.Helpers;
-using Common.Interfaces.Audiometry;
 using Common.Interfaces.Configuration;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Enums;
@@ -35,19 +34,19 @@ namespace Common.TargetCalculator
 
     private static readonly FittingCurveType[] c_allTargets =
     {
-      FittingCurveType.TargetGain,
-      FittingCurveType.InsertionGain,
-      FittingCurveType.AidedThresholds,
-      FittingCurveType.MinThresholds,
-      FittingCurveType.MaxThresholds,
-      FittingCurveType.CompressionThresholds,
-      FittingCurveType.Predicted_RECD,
-      FittingCurveType.Predicted_REUG,
-      FittingCurveType.AC_in_SPL,
-      FittingCurveType.UncomfLevels,
-      FittingCurveType.TCEarTargets,
-      FittingCurveType.TCEarInputBasedTargets,
-      FittingCurveType.REDD
+      FittingCurveType.REIG,
+      FittingCurveType.REAG,
+      FittingCurveType.LtasSpl,
+      FittingCurveType.PeakSpl,
+      FittingCurveType.SpeechOgramMinMax,
+      FittingCurveType.REARSpl,
+      FittingCurveType.PredictedRecd,
+      FittingCurveType.PredictedReug,
+      FittingCurveType.AcInSpl,
+      FittingCurveType.UclInSpl,
+      FittingCurveType.CouplerGain,
+      FittingCurveType.MPO,
+      FittingCurveType.Redd
     };
 
     #endregion
@@ -58,19 +57,19 @@ namespace Common.TargetCalculator
       : base(
         new List<FittingCurveType>
         {
-          FittingCurveType.TargetGain,
-          FittingCurveType.InsertionGain,
-          FittingCurveType.AidedThresholds,
-          FittingCurveType.CompressionThresholds,
-          FittingCurveType.MinThresholds,
-          FittingCurveType.MaxThresholds,
-          FittingCurveType.Predicted_RECD,
-          FittingCurveType.Predicted_REUG,
-          FittingCurveType.AC_in_SPL,
-          FittingCurveType.UncomfLevels,
-          FittingCurveType.TCEarTargets,
-          FittingCurveType.TCEarInputBasedTargets,
-          FittingCurveType.REDD
+          FittingCurveType.REIG,
+          FittingCurveType.REAG,
+          FittingCurveType.LtasSpl,
+          FittingCurveType.REARSpl,
+          FittingCurveType.PeakSpl,
+          FittingCurveType.SpeechOgramMinMax,
+          FittingCurveType.PredictedRecd,
+          FittingCurveType.PredictedReug,
+          FittingCurveType.AcInSpl,
+          FittingCurveType.UclInSpl,
+          FittingCurveType.CouplerGain,
+          FittingCurveType.MPO,
+          FittingCurveType.Redd
         })
     {
     }
@@ -111,16 +110,16 @@ namespace Common.TargetCalculator
 
     #region Methods
 
-    protected override IList<GainPoint> CalcPredictedReur(PredictionType predictionType = PredictionType.ClientData)
+    protected override IList<GainPoint> CalcPredictedReur(PredictionType predictionType = PredictionType.Client)
     {
       if (FittingSettings == null)
       {
         return null;
       }
-      // For the three-month prediction the age is fixed at six weeks instead of the client's real
+      // For the child prediction the age is fixed at one month instead of the client's real
       // date of birth.
       int dateOfBirth = ConvertDateOfBirth(
-        predictionType == PredictionType.ThreeMonths ? FittingAge.Age6Weeks.ToDateOfBirth() : FittingSettings.FittingClientSettings.DateOfBirth);
+        predictionType == PredictionType.Child ? FittingAge.Month1.ToDateOfBirth() : FittingSettings.FittingClientSettings.DateOfBirth);
       int orientation = ConvertReferenceOrientation(FittingSettings.FittingNalSettings.ReferenceOrientation);
       int position = ConvertReferencePosition(FittingSettings.FittingNalSettings.ReferencePosition);
 
@@ -130,7 +129,7 @@ namespace Common.TargetCalculator
       return c_frequencies19.Zip(gains, (f, g) => new GainPoint(f, g)).ToList();
     }
 
-    protected override IList<GainPoint> CalcPredictedRecd(Earside earside, PredictionType predictionType = PredictionType.ClientData)
+    protected override IList<GainPoint> CalcPredictedRecd(Earside earside, PredictionType predictionType = PredictionType.Client)
     {
       if (FittingSettings == null)
       {
@@ -139,10 +138,10 @@ namespace Common.TargetCalculator
       HearingAidSettings settings = GetHearingAidSettings(earside);
 
       int dateOfBirth = ConvertDateOfBirth(
-        predictionType == PredictionType.ThreeMonths ? FittingAge.Age6Weeks.ToDateOfBirth() : FittingSettings.FittingClientSettings.DateOfBirth);
+        predictionType == PredictionType.Child ? FittingAge.Month1.ToDateOfBirth() : FittingSettings.FittingClientSettings.DateOfBirth);
       int aidtype = ConvertAidTypeEnum(settings.HearingAidType);
       // Aid types without a tube are given the no-tube code whatever tubing is stored.
-      int tubing = ConvertTubingEnum(settings.HearingAidType.HaveTube() ? settings.Tubing : HiTubing.NoTube);
+      int tubing = ConvertTubingEnum(settings.HearingAidType.HaveTube() ? settings.Tubing : HiTubing.None);
       int ventOut = ConvertVentoutEnum(settings.VentSize);
       var gains = new double[19];
       NalNl1Imports.GetRECDindiv(gains, 0, dateOfBirth, aidtype, tubing, ventOut);
@@ -194,7 +193,7 @@ namespace Common.TargetCalculator
       }
       // The predicted REUG is tagged as calculated with a 7 cc coupler, whatever the configured
       // RECD type.
-      return new TargetData { Target = target, Params = new RecdParams { IsCalculated = true, CouplerType = CouplerType.ManyPointed7cc, EarpieceType = FittingSettings.FittingOutputSettings.RecdType.ToEarpieceType() } };
+      return new TargetData { Target = target, Params = new RecdParams { IsCalculated = true, CouplerType = CouplerType.HA2, EarpieceType = FittingSettings.FittingOutputSettings.RecdType.ToEarpieceType() } };
     }
 
     private IList<FittingPoint> GetTarget(Earside earside, int inputLevel, FittingCurveType fittingCurveType)
@@ -239,7 +238,7 @@ namespace Common.TargetCalculator
       {
         // At least 18 crossover frequencies are always passed, even when the aid reports fewer
         // channels.
-        double[] xOver = CalcXOverFrequencies(earside, Math.Max(18, hearingAidSettings.ActualNumberOfChannels)).ToArray();
+        double[] xOver = CalcXOverFrequencies(earside, Math.Max(18, hearingAidSettings.NumberOfChannels)).ToArray();
         int xoversize = xOver.Length;
         NalNl1Imports.setBWC(xoversize, xOver);
 
@@ -271,18 +270,18 @@ namespace Common.TargetCalculator
 
         switch (fittingCurveType)
         {
-          case FittingCurveType.TargetGain:
+          case FittingCurveType.REIG:
             {
               NalNl1Imports.RealEarInsertionGain(gain, ac, bc, inputLevel, limit, xoversize, orientation, position, aCother, hearingAidNumber);
               break;
             }
-          case FittingCurveType.InsertionGain:
+          case FittingCurveType.REAG:
             {
               NalNl1Imports.RealEarAidedGain(gain, ac, bc, inputLevel, orientation, position, limit,
                 xoversize, aCother, hearingAidNumber, false, 1);
               break;
             }
-          case FittingCurveType.CompressionThresholds:
+          case FittingCurveType.REARSpl:
             {
               NalNl1Imports.RealEarAidedGain(gain, ac, bc, inputLevel, orientation, position, limit, xoversize,
                 aCother, hearingAidNumber, false, 1);
@@ -291,22 +290,22 @@ namespace Common.TargetCalculator
               outputLevelOffset = inputLevel;
               break;
             }
-          case FittingCurveType.MaxThresholds:
-          case FittingCurveType.MinThresholds:
-          case FittingCurveType.AidedThresholds:
+          case FittingCurveType.SpeechOgramMinMax:
+          case FittingCurveType.PeakSpl:
+          case FittingCurveType.LtasSpl:
             {
               predictedLoudSpeech = new double[c_frequencies19.Length];
               predictedSoftSpeech = new double[c_frequencies19.Length];
               NalNl1Imports.Speech_o_Gram(gain, predictedLoudSpeech, predictedSoftSpeech, new double[19], ac, bc, inputLevel,
                 orientation, position, aCother, hearingAidNumber);
-              if (fittingCurveType == FittingCurveType.MinThresholds)
+              if (fittingCurveType == FittingCurveType.PeakSpl)
               {
                 // The minimum curve is raised 10 dB above the library's value.
                 outputLevelOffset = 10;
               }
             }
             break;
-          case FittingCurveType.AC_in_SPL:
+          case FittingCurveType.AcInSpl:
             {
               // Here the fourth output array of Speech_o_Gram is the one kept; the gain and speech
               // arrays are discarded.
@@ -314,7 +313,7 @@ namespace Common.TargetCalculator
                 gain, ac, bc, inputLevel, orientation, position, aCother, hearingAidNumber);
               break;
             }
-          case FittingCurveType.TCEarTargets:
+          case FittingCurveType.CouplerGain:
             {
               int tubing = ConvertTubingEnum(hearingAidSettings.Tubing);
               int ventOut = ConvertVentoutEnum(hearingAidSettings.VentSize); ;
@@ -325,16 +324,15 @@ namespace Common.TargetCalculator
                 channelFreqSpaced);
               break;
             }
-          case FittingCurveType.TCEarInputBasedTargets:
+          case FittingCurveType.MPO:
             {
               NalNl1Imports.getMPO(gain, 1, ac, bc, xoversize, limit);
               break;
             }
-          case FittingCurveType.Undefined:
-          case FittingCurveType.Predicted_RECD:
-          case FittingCurveType.Predicted_REUG:
-          case FittingCurveType.UncomfLevels:
-          case FittingCurveType.Standard_Hearingloss:
+          case FittingCurveType.None:
+          case FittingCurveType.PredictedRecd:
+          case FittingCurveType.PredictedReug:
+          case FittingCurveType.UclInSpl:
             break;
           default:
             throw new ArgumentOutOfRangeException("fittingCurveType");
@@ -398,7 +396,7 @@ namespace Common.TargetCalculator
 
     private IList<FittingPoint> UclAudiogramInSpl(Earside earside)
     {
-      AudiometryCurveData curveData = m_dataSet?.FirstOrDefault(n => n.Earside == earside && n.ThresholdType == ThresholdType.Uncomfortable);
+      AudiometryCurveData curveData = m_dataSet?.FirstOrDefault(n => n.Earside == earside && n.ThresholdType == ThresholdType.UCL);
       return MakeSplAudiogram(curveData);
     }
 
@@ -472,8 +470,8 @@ namespace Common.TargetCalculator
       if (FittingSettings.FittingOutputSettings.UseBone)
       {
         AudiometryCurveData boneCurveData =
-          m_dataSet.FirstOrDefault(n => n.TransducerData?.Transducer?.Type == TransducerType.BoneVibrator && n.Earside == earside &&
-                                        n.ThresholdType == ThresholdType.ReferenceEquivalent);
+          m_dataSet.FirstOrDefault(n => n.TransducerData?.Transducer?.Type == TransducerType.Bone && n.Earside == earside &&
+                                        n.ThresholdType == ThresholdType.Threshold);
         if (boneCurveData != null)
         {
           foreach (AudiometryDataPoint dataPoint in boneCurveData)
@@ -504,9 +502,9 @@ namespace Common.TargetCalculator
       switch (referencePosition)
       {
         // The first reference position maps to the REAR code and the second to REIR.
-        case NalReferencePosition.First:
+        case NalReferencePosition.HeadSurface:
           return NAL1_TARGET_TYPE_REAR;
-        case NalReferencePosition.Second:
+        case NalReferencePosition.UnditurbedField:
           return NAL1_TARGET_TYPE_REIR;
         default:
           throw new ArgumentOutOfRangeException("referencePosition");
@@ -517,9 +515,9 @@ namespace Common.TargetCalculator
     {
       switch (referenceOrientation)
       {
-        case NalReferenceOrientation.Normal_90:
+        case NalReferenceOrientation.Degree0:
           return 0;
-        case NalReferenceOrientation.Over_The_Ear_0:
+        case NalReferenceOrientation.Degree45:
           return 1;
         default:
           throw new ArgumentOutOfRangeException("referenceOrientation");
@@ -531,17 +529,17 @@ namespace Common.TargetCalculator
     {
       switch (fittingCurveType)
       {
-        case FittingCurveType.TargetGain:
+        case FittingCurveType.REIG:
           return NalNl1Imports.TARGET_TYPE.REIG;
-        case FittingCurveType.AidedThresholds:
-        case FittingCurveType.CompressionThresholds:
-        case FittingCurveType.MinThresholds:
-        case FittingCurveType.MaxThresholds:
-        case FittingCurveType.InsertionGain:
-        case FittingCurveType.AC_in_SPL:
+        case FittingCurveType.LtasSpl:
+        case FittingCurveType.REARSpl:
+        case FittingCurveType.PeakSpl:
+        case FittingCurveType.SpeechOgramMinMax:
+        case FittingCurveType.REAG:
+        case FittingCurveType.AcInSpl:
           return NalNl1Imports.TARGET_TYPE.REAG;
-        case FittingCurveType.TCEarTargets:
-        case FittingCurveType.TCEarInputBasedTargets:
+        case FittingCurveType.CouplerGain:
+        case FittingCurveType.MPO:
           return NalNl1Imports.TARGET_TYPE.TWOCCGAIN;
         default:
           throw new ArgumentOutOfRangeException("fittingCurveType");
@@ -564,11 +562,11 @@ namespace Common.TargetCalculator
     {
       switch (type)
       {
-        case RecdType.Cc2cc_14mm:
-        case RecdType.Cc2cc_Df:
+        case RecdType.HA1_Tip:
+        case RecdType.HA1_Mold:
           return NAL1_COUPLER_HA1;
-        case RecdType.Cc7cc_9mm:
-        case RecdType.Cc7cc_Df:
+        case RecdType.HA2_Tip:
+        case RecdType.HA2_Mold:
         default:
           return NAL1_COUPLER_HA2;
       }
@@ -589,9 +587,7 @@ namespace Common.TargetCalculator
           return 1;
         case HiType.BTE:
           return 2;
-        case HiType.BTE_Tube:
-          return 3;
-        case HiType.Earmold:
+        case HiType.OPEN:
           return 3;
         default:
           return 0;
@@ -602,21 +598,9 @@ namespace Common.TargetCalculator
     {
       switch (tubing)
       {
-        case HiTubing.OneMMO:
-          return 0;
-        case HiTubing.OneMMO_Earmold:
-          return 1;
-        case HiTubing.TwoMMO:
-          return 2;
-        case HiTubing.TwoMMO_Earmold:
-          return 3;
-        case HiTubing.ThreeMMO:
-          return 4;
-        case HiTubing.ThreeMMO_Earmold:
-          return 5;
-        case HiTubing.Slim:
+        case HiTubing.ThinTube:
           return 6;
-        case HiTubing.NoTube:
+        case HiTubing.None:
           return 7;
         default:
           return 0;
@@ -627,18 +611,8 @@ namespace Common.TargetCalculator
     {
       switch (ventout)
       {
-        case HiVentTypes.MM040:
-          return 0;
-        case HiVentTypes.MM050:
-          return 1;
-        case HiVentTypes.MM10:
+        case HiVentTypes.Mm1:
           return 2;
-        case HiVentTypes.MM125:
-          return 3;
-        case HiVentTypes.MM15:
-          return 4;
-        case HiVentTypes.MM175:
-          return 5;
         default:
           return 0;
       }
@@ -646,18 +620,18 @@ namespace Common.TargetCalculator
 
     private int ConvertNALTargetType()
     {
-      return FittingSettings.FittingNalSettings.CouplerTargetType == NalCouplerTargetType.Flat ? 1 : 0;
+      return FittingSettings.FittingNalSettings.CouplerTargetType == NalCouplerTargetType.REAR ? 1 : 0;
     }
 
     private int ConvertLimit(NalLimiting limit)
     {
       switch (limit)
       {
-        case NalLimiting.Normal:
+        case NalLimiting.Off:
           return 0;
-        case NalLimiting.Strong:
+        case NalLimiting.WideBand:
           return 1;
-        case NalLimiting.Fine:
+        case NalLimiting.MultiChannel:
           return 2;
         default:
           return 0;
@@ -679,40 +653,39 @@ namespace Common.TargetCalculator
     {
       switch (fittingCurveType)
       {
-        case FittingCurveType.TargetGain:
-        case FittingCurveType.InsertionGain:
-        case FittingCurveType.AidedThresholds:
-        case FittingCurveType.MinThresholds:
-        case FittingCurveType.MaxThresholds:
-        case FittingCurveType.CompressionThresholds:
+        case FittingCurveType.REIG:
+        case FittingCurveType.REAG:
+        case FittingCurveType.LtasSpl:
+        case FittingCurveType.PeakSpl:
+        case FittingCurveType.SpeechOgramMinMax:
+        case FittingCurveType.REARSpl:
           return new TargetData
           {
             Target = GetTarget(earside, inputLevel, fittingCurveType)
           };
-        case FittingCurveType.Predicted_RECD:
+        case FittingCurveType.PredictedRecd:
           return GetPredictedRecd(earside);
-        case FittingCurveType.Predicted_REUG:
+        case FittingCurveType.PredictedReug:
           return GetPredictedReug();
-        case FittingCurveType.AC_in_SPL:
+        case FittingCurveType.AcInSpl:
           return new TargetData
           {
             Target = ACAudiogramInSpl(earside)
           };
-        case FittingCurveType.UncomfLevels:
+        case FittingCurveType.UclInSpl:
           return new TargetData
           {
             Target = UclAudiogramInSpl(earside)
           };
-        case FittingCurveType.TCEarTargets:
-          return new TargetData() { Target = GetTarget(earside, inputLevel, FittingCurveType.TCEarTargets) };
-        case FittingCurveType.TCEarInputBasedTargets:
-          return new TargetData() { Target = GetTarget(earside, inputLevel, FittingCurveType.TCEarInputBasedTargets) };
-        case FittingCurveType.REDD:
+        case FittingCurveType.CouplerGain:
+          return new TargetData() { Target = GetTarget(earside, inputLevel, FittingCurveType.CouplerGain) };
+        case FittingCurveType.MPO:
+          return new TargetData() { Target = GetTarget(earside, inputLevel, FittingCurveType.MPO) };
+        case FittingCurveType.Redd:
           // REDD is read straight from the library and does not depend on the ear or input level.
           return new TargetData { Target = GetRedd19()?.Select(p => (FittingPoint)p).ToList() };
 
-        case FittingCurveType.Standard_Hearingloss:
-        case FittingCurveType.Undefined:
+        case FittingCurveType.None:
           return null;
         default:
           throw new ArgumentOutOfRangeException("fittingCurveType");

@@ -24,52 +24,51 @@ namespace Common.TargetCalculator
     internal class NalNl2TargetCalculator : BaseNalTargetCalculator
     {
         /// <summary>
-        /// Curves reported as changed when UpdateTargets gets no list. It holds ReIn and lacks Sig,
-        /// so it differs from the list given to the base constructor.
+        /// Curves reported as changed when UpdateTargets gets no list. It lacks PeakSpl, so it
+        /// differs from the list given to the base constructor.
         /// </summary>
         private static readonly FittingCurveType[] c_allTargets =
         {
-            FittingCurveType.Rear,
-            FittingCurveType.ReAg,
-            FittingCurveType.ReIn,
-            FittingCurveType.ReFg,
-            FittingCurveType.Peak,
-            FittingCurveType.Avg,
-            FittingCurveType.Predicted,
-            FittingCurveType.Reur,
-            FittingCurveType.Sia,
-            FittingCurveType.Ucl,
-            FittingCurveType.Mpo,
-            FittingCurveType.Tcc,
-            FittingCurveType.Mcl,
+            FittingCurveType.REIG,
+            FittingCurveType.REAG,
+            FittingCurveType.REARSpl,
+            FittingCurveType.SpeechOgramMinMax,
+            FittingCurveType.LtasSpl,
+            FittingCurveType.PredictedRecd,
+            FittingCurveType.PredictedReug,
+            FittingCurveType.AcInSpl,
+            FittingCurveType.UclInSpl,
+            FittingCurveType.MPO,
+            FittingCurveType.CouplerGain,
+            FittingCurveType.Redd,
         };
 
         /// <summary>
-        /// Passes the curve types this calculator supports to the base class. Sig is listed here
-        /// even though c_allTargets leaves it out.
+        /// Passes the curve types this calculator supports to the base class. PeakSpl is listed
+        /// here even though c_allTargets leaves it out.
         /// </summary>
         public NalNl2TargetCalculator()
             : base(
                    new List<FittingCurveType>
                    {
-                       FittingCurveType.Rear,
-                       FittingCurveType.ReAg,
-                       FittingCurveType.Peak,
-                       FittingCurveType.Avg,
-                       FittingCurveType.ReFg,
-                       FittingCurveType.Sig,
-                       FittingCurveType.Predicted,
-                       FittingCurveType.Reur,
-                       FittingCurveType.Sia,
-                       FittingCurveType.Ucl,
-                       FittingCurveType.Tcc,
-                       FittingCurveType.Mpo,
-                       FittingCurveType.Mcl
+                       FittingCurveType.REIG,
+                       FittingCurveType.REAG,
+                       FittingCurveType.SpeechOgramMinMax,
+                       FittingCurveType.LtasSpl,
+                       FittingCurveType.REARSpl,
+                       FittingCurveType.PeakSpl,
+                       FittingCurveType.PredictedRecd,
+                       FittingCurveType.PredictedReug,
+                       FittingCurveType.AcInSpl,
+                       FittingCurveType.UclInSpl,
+                       FittingCurveType.CouplerGain,
+                       FittingCurveType.MPO,
+                       FittingCurveType.Redd
                    })
         {
         }
 
-        public override FittingPrescriptionType FittingType { get { return FittingPrescriptionType.NAL; } }
+        public override FittingPrescriptionType FittingType { get { return FittingPrescriptionType.NalNl2; } }
         /// <summary>
         /// Reads the product version from NAL-NL2.dll in the install folder. Any failure, a missing
         /// configuration included, yields null rather than an exception, so callers must allow for
@@ -128,7 +127,7 @@ namespace Common.TargetCalculator
 
             // The library takes birth dates as a yyyymmdd integer; see ConvertDateOfBirth.
             Int32 dateOfBirth = ConvertDateOfBirth(predictionType == PredictionType.Adult
-                                                       ? FittingAge.AgeAdult720.ToDateOfBirth()
+                                                       ? FittingAge.Adult.ToDateOfBirth()
                                                        : FittingSettings.FittingClientSettings.DateOfBirth);
 
             Int32 hetypenum = ConvertAidTypeEnum(hearingAidSettings.HearingAidType);
@@ -181,7 +180,7 @@ namespace Common.TargetCalculator
                     Params = new RecdParams
                     {
                         IsCalculated = true,
-                        CouplerType = CouplerType.Hac2,
+                        CouplerType = CouplerType.HA2,
                         EarpieceType = FittingSettings.FittingOutputSettings.RecdType.ToEarpieceType()
                     }
                 };
@@ -197,7 +196,7 @@ namespace Common.TargetCalculator
             // Same age substitution as CalcPredictedRecd. The default here is Child, so the
             // client's real birth date is used.
             Int32 dateOfBirth = ConvertDateOfBirth(predictionType == PredictionType.Adult
-                                                       ? FittingAge.AgeAdult720.ToDateOfBirth()
+                                                       ? FittingAge.Adult.ToDateOfBirth()
                                                        : FittingSettings.FittingClientSettings.DateOfBirth);
             Int32 referenceOrientation = ConvertReferenceOrientation(FittingSettings.FittingNalSettings.ReferenceOrientation);
             Int32 referencePosition = ConvertReferencePosition(FittingSettings.FittingNalSettings.ReferencePosition);
@@ -308,7 +307,7 @@ namespace Common.TargetCalculator
 
                 // Crossover frequencies are requested for at least 18 channels, however few
                 // channels the aid has.
-                var bwc = CalcXOverFrequencies(earside, Math.Max(18, hearingAidSettings.ActualNumberOfChannels), true).ToArray();
+                var bwc = CalcXOverFrequencies(earside, Math.Max(18, hearingAidSettings.NumberOfChannels), true).ToArray();
                 var bwcLength = bwc.Length;
                 NalNl2Imports.setBWC(bwcLength, bwc);
 
@@ -320,7 +319,7 @@ namespace Common.TargetCalculator
                 }
 
                 // ConvertToTargetType throws for curve types it does not map, so this line is
-                // reached only for Rear, ReAg, ReFg, Peak, Avg, Sig, Tcc and Mpo.
+                // reached only for REIG, REAG, REARSpl, the speech curves, CouplerGain and MPO.
                 NalNl2Imports.CompressionThreshold_NL2(aBwc, 0, (Int32)ConvertToTargetType(fittingCurveType),
                                                        FittingSettings.FittingNalSettings.WidebandSignalCompressionThreshold,
                                                        hearingAidType, referenceOrientation, referencePosition, transducerNumber);
@@ -356,21 +355,21 @@ namespace Common.TargetCalculator
 
                 switch (fittingCurveType)
                 {
-                    case FittingCurveType.Rear: // REIR with mod in params
+                    case FittingCurveType.REIG: // REIR with mod in params
                         // Argument order differs between calls. Speech_o_Gram_NL2 takes position
                         // before orientation, while this call takes orientation first.
                         NalNl2Imports.RealEarInsertionGain_NL2(a19GaindB, audiogramLeft, audiogramRight, inputLevel, limitingType, bwcLength, referenceOrientation, referencePosition, audiogramOtherEar, hearingAidCount);
                         break;
-                    case FittingCurveType.ReAg: // REAG
+                    case FittingCurveType.REAG: // REAG
                         NalNl2Imports.RealEarAidedGain_NL2(a19GaindB, audiogramLeft, audiogramRight, inputLevel, limitingType, bwcLength, referenceOrientation, referencePosition, audiogramOtherEar, hearingAidCount);
                         break;
-                    case FittingCurveType.ReFg:  // REAG + inputLevel
+                    case FittingCurveType.REARSpl:  // REAG + inputLevel
                         NalNl2Imports.RealEarAidedGain_NL2(a19GaindB, audiogramLeft, audiogramRight, inputLevel, limitingType, bwcLength, referenceOrientation, referencePosition, audiogramOtherEar, hearingAidCount);
                         outputAdjustment = inputLevel;
                         break;
-                    case FittingCurveType.Peak: // Speech Peaks
-                    case FittingCurveType.Avg: // Speech
-                    case FittingCurveType.Sig: // Speech Signal
+                    case FittingCurveType.SpeechOgramMinMax: // Speech-o-gram
+                    case FittingCurveType.LtasSpl: // Speech
+                    case FittingCurveType.PeakSpl: // Speech peaks
                         upperGainLimit = new Double[19];
                         lowerGainLimit = new Double[19];
                         // The speech-o-gram fills the target, upper and lower ranges. Its fourth
@@ -379,34 +378,33 @@ namespace Common.TargetCalculator
                                                         audiogramLeft, audiogramRight, inputLevel, limitingType, 
                                                         bwcLength, referencePosition, referenceOrientation, 
                                                         audiogramOtherEar, hearingAidCount);
-                        if (fittingCurveType == FittingCurveType.Sig)
+                        if (fittingCurveType == FittingCurveType.PeakSpl)
                         {
                             outputAdjustment = 10;
                         }
                         break;
-                    case FittingCurveType.Sia: // Speech in Ampliphied speech
-                        // Only the fourth output is kept for Sia. CalculateTarget never routes Sia
+                    case FittingCurveType.AcInSpl: // Speech in Ampliphied speech
+                        // Only the fourth output is kept for AcInSpl. CalculateTarget never routes it
                         // here, though.
                         NalNl2Imports.Speech_o_Gram_NL2(new Double[19], new Double[19], new Double[19], a19GaindB, audiogramLeft,
                                                         audiogramRight, inputLevel, limitingType, bwcLength, referencePosition,
                                                         referenceOrientation, audiogramOtherEar, hearingAidCount);
                         break;
-                    case FittingCurveType.Tcc:
+                    case FittingCurveType.CouplerGain:
                         NalNl2Imports.TccCouplerGain_NL2(a19GaindB, audiogramLeft, audiogramRight, inputLevel, limitingType, bwcLength,
                                                          referenceOrientation, referencePosition, ConvertNALTargetType(), hearingAidType,
                                                          audiogramOtherEar, hearingAidCount, tubingSize, ventoutSize, 0, new int[19]);
                         break;
-                    case FittingCurveType.Mpo:
+                    case FittingCurveType.MPO:
                         // MPO uses no input level. The 1 is a fixed flag passed to the library.
                         NalNl2Imports.getMPO_NL2(a19GaindB, 1, audiogramLeft, audiogramRight, bwcLength, limitingType);
                         break;
                     // These types produce no library call, so the array stays at 0.0 and yields a
                     // flat zero curve, not an empty one.
-                    case FittingCurveType.Undefined:
-                    case FittingCurveType.Predicted:
-                    case FittingCurveType.Reur:
-                    case FittingCurveType.Ucl:
-                    case FittingCurveType.ReIn:
+                    case FittingCurveType.None:
+                    case FittingCurveType.PredictedRecd:
+                    case FittingCurveType.PredictedReug:
+                    case FittingCurveType.UclInSpl:
                         break;
                     default:
                         throw new ArgumentOutOfRangeException("fittingCurveType");
@@ -440,9 +438,9 @@ namespace Common.TargetCalculator
         {
             switch (languageType)
             {
-                case FittingLanguage.English:
+                case FittingLanguage.NonTonal:
                     return 0;
-                case FittingLanguage.OtherThanEnglish:
+                case FittingLanguage.Tonal:
                     return 1;
                 default:
                     throw new ArgumentException("Cannot be undefined: " + languageType.ToString());
@@ -492,8 +490,8 @@ namespace Common.TargetCalculator
             var dateOfBirth = ConvertDateOfBirth(FittingSettings.FittingClientSettings.DateOfBirth);
             switch (FittingTransducer)
             {
-                case FittingTransducer.Free:
-                case FittingTransducer.Occluded:
+                case FittingTransducer.InsertTip:
+                case FittingTransducer.InsertEarMold:
                 {
                     var recdOfUser = new Double[9];
                     var recdOfAdult = new Double[9];
@@ -534,9 +532,9 @@ namespace Common.TargetCalculator
 
                     break;
                 }
-                case FittingTransducer.Earmold:
-                case FittingTransducer.Bone:
-                case FittingTransducer.EarmoldBone:
+                case FittingTransducer.Loudspeaker0:
+                case FittingTransducer.Loudspeaker45:
+                case FittingTransducer.Loudspeaker90:
                 {
                     var redd1 = new Double[9];
                     var redd0 = new Double[9];
@@ -563,7 +561,10 @@ namespace Common.TargetCalculator
                     break;
                 }
                 case FittingTransducer.Undefined:
-                case FittingTransducer.Foam:
+                case FittingTransducer.Tdh:
+                case FittingTransducer.AD629:
+                case FittingTransducer.Sennheiser_HDA200:
+                case FittingTransducer.Circumaural:
                     break;
                 default:
                     // Throws for any transducer value this switch does not name.
@@ -575,16 +576,16 @@ namespace Common.TargetCalculator
         {
             switch (fittingCurveType)
             {
-                case FittingCurveType.Rear:
+                case FittingCurveType.REIG:
                     return NalNl2Imports.TARGET_TYPE.REIG;
-                case FittingCurveType.ReAg:
-                case FittingCurveType.ReFg:
-                case FittingCurveType.Peak:
-                case FittingCurveType.Avg:
-                case FittingCurveType.Sig:
+                case FittingCurveType.REAG:
+                case FittingCurveType.REARSpl:
+                case FittingCurveType.SpeechOgramMinMax:
+                case FittingCurveType.LtasSpl:
+                case FittingCurveType.PeakSpl:
                     return NalNl2Imports.TARGET_TYPE.REAG;
-                case FittingCurveType.Tcc:
-                case FittingCurveType.Mpo:
+                case FittingCurveType.CouplerGain:
+                case FittingCurveType.MPO:
                     return NalNl2Imports.TARGET_TYPE.TWOCCGAIN;
                 default:
                     throw new ArgumentOutOfRangeException("fittingCurveType");
@@ -595,9 +596,9 @@ namespace Common.TargetCalculator
         {
             switch (referencePosition)
             {
-                case NalReferencePosition.Ear:
+                case NalReferencePosition.HeadSurface:
                     return 1;
-                case NalReferencePosition.Pinna:
+                case NalReferencePosition.UnditurbedField:
                     return 0;
                 default:
                     throw new ArgumentOutOfRangeException("referencePosition");
@@ -608,9 +609,9 @@ namespace Common.TargetCalculator
         {
             switch (referenceOrientation)
             {
-                case NalReferenceOrientation.Frontal:
+                case NalReferenceOrientation.Degree0:
                     return 0;
-                case NalReferenceOrientation.Lateral:
+                case NalReferenceOrientation.Degree45:
                     return 1;
                 default:
                     throw new ArgumentOutOfRangeException("referenceOrientation");
@@ -633,11 +634,11 @@ namespace Common.TargetCalculator
         {
             switch (type)
             {
-                case RecdType.Open:
-                case RecdType.Occluded:
+                case RecdType.HA1_Tip:
+                case RecdType.HA1_Mold:
                     return NAL2_COUPLER_HA1;
-                case RecdType.Mould:
-                case RecdType.Bone:
+                case RecdType.HA2_Mold:
+                case RecdType.HA2_Tip:
                 default:
                     return NAL2_COUPLER_HA2;
             }
@@ -647,11 +648,11 @@ namespace Common.TargetCalculator
         {
             switch (type)
             {
-                case RecdType.Open:
-                case RecdType.Bone:
+                case RecdType.HA1_Tip:
+                case RecdType.HA2_Tip:
                     return NAL2_EARPIECE_TIP;
-                case RecdType.Occluded:
-                case RecdType.Mould:
+                case RecdType.HA1_Mold:
+                case RecdType.HA2_Mold:
                     return NAL2_EARPIECE_MOLD;
                 default:
                     return NAL2_EARPIECE_TIP;
@@ -668,7 +669,6 @@ namespace Common.TargetCalculator
                 case HiType.ITE:
                     return 0;
                 case HiType.CIC:
-                case HiType.MTE:
                     return 0;
                 case HiType.ITC:
                     return 1;
@@ -676,8 +676,6 @@ namespace Common.TargetCalculator
                     return 2;
                 case HiType.BTE:
                     return 3;
-                case HiType.Transposer:
-                    return 0;
                 default:
                     return 0;
             }
@@ -687,9 +685,9 @@ namespace Common.TargetCalculator
         {
             switch (depth)
             {
-                case HiDepth.Superficial:
+                case HiDepth.Shallow:
                     return 0;
-                case HiDepth.Medium:
+                case HiDepth.Standard:
                     return 1;
                 case HiDepth.Deep:
                     return 2;
@@ -706,24 +704,6 @@ namespace Common.TargetCalculator
         {
             switch (tubing)
             {
-                case HiTubing.Coupled2x16_3mm:
-                    return 0;
-                case HiTubing.Silicon1x20_0mm:
-                    return 1;
-                case HiTubing.Custom2x16_3mm:
-                    return 6;
-                case HiTubing.Custom4x16_3mm:
-                    return 7;
-                case HiTubing.Single1x20_0mm:
-                    return 2;
-                case HiTubing.Custom4x20_0mm:
-                    return 8;
-                case HiTubing.Custom5x16_3mm:
-                    return 9;
-                case HiTubing.Silicon4x20_0mm:
-                    return 3;
-                case HiTubing.Normal2x16_3mm:
-                    return 4;
                 case HiTubing.Undefined:
                     return 5;
                 default:
@@ -735,21 +715,17 @@ namespace Common.TargetCalculator
         {
             switch (ventout)
             {
-                case HiVentTypes.Vent1:
+                case HiVentTypes.Mm1:
                     return 0;
-                case HiVentTypes.Vent2:
+                case HiVentTypes.Mm2:
                     return 1;
-                case HiVentTypes.Vent3:
+                case HiVentTypes.Mm3:
                     return 2;
-                case HiVentTypes.Vent4:
+                case HiVentTypes.Mm4:
                     return 3;
-                case HiVentTypes.Vent5:
+                case HiVentTypes.Mm5:
                     return 4;
-                case HiVentTypes.Vent6:
-                    return 5;
-                case HiVentTypes.Vent8:
-                    return 6;
-                case HiVentTypes.Closed:
+                case HiVentTypes.Occluded:
                 default:
                     return 0;
             }
@@ -763,7 +739,7 @@ namespace Common.TargetCalculator
             Int32 iResult;
             switch (FittingSettings.FittingNalSettings.CouplerTargetType)
             {
-                case NalCouplerTargetType.NAL:
+                case NalCouplerTargetType.REIR:
                     iResult = NAL2_TARGET_TYPE_REIR;
                     break;
                 default:
@@ -777,11 +753,11 @@ namespace Common.TargetCalculator
         {
             switch (limit)
             {
-                case NalLimiting.SP90:
+                case NalLimiting.Off:
                     return 0;
-                case NalLimiting.UCL:
+                case NalLimiting.WideBand:
                     return 1;
-                case NalLimiting.SSPL90:
+                case NalLimiting.MultiChannel:
                     return 2;
                 default:
                     return 0;
@@ -810,8 +786,6 @@ namespace Common.TargetCalculator
                     return 0;
                 case Gender.Female:
                     return 1;
-                case Gender.Other:
-                    return 2;
                 default:
                     return 0;
             }
@@ -824,11 +798,11 @@ namespace Common.TargetCalculator
         {
             switch (age)
             {
-                case FittingAge.AgeChild216:
-                case FittingAge.AgeChild204:
-                case FittingAge.AgeChild192:
-                case FittingAge.AgeChild180:
-                case FittingAge.AgeAdult720:
+                case FittingAge.Years18:
+                case FittingAge.Years17:
+                case FittingAge.Years16:
+                case FittingAge.Years15:
+                case FittingAge.Adult:
                     return 0;
                 default:
                     return 1;
@@ -841,7 +815,7 @@ namespace Common.TargetCalculator
             {
                 case HearingAidExperience.Experienced:
                     return 0;
-                case HearingAidExperience.Inexperienced:
+                case HearingAidExperience.NewUser:
                     return 1;
                 default:
                     return 0;
@@ -856,7 +830,7 @@ namespace Common.TargetCalculator
                     return 0;
                 case HiCompressionSpeed.Slow:
                     return 1;
-                case HiCompressionSpeed.Medium:
+                case HiCompressionSpeed.Dual:
                     return 2;
                 default:
                     return 0;
@@ -929,7 +903,7 @@ namespace Common.TargetCalculator
             if (FittingSettings.FittingOutputSettings.UseBone)
             {
                 Func<AudiometryCurveData, Boolean> searchPredicate = n =>
-                    n.TransducerData?.Transducer?.Type == TransducerType.Bone && n.Earside == earside && n.ThresholdType.IsThreshold();
+                    n.TransducerData?.Transducer?.Type == TransducerType.Bone && n.Earside == earside && n.ThresholdType == ThresholdType.Threshold;
 
                 AudiometryCurveData aBt = m_dataSet.FirstOrDefault(searchPredicate);
                 IEnumerable<AudiometryDataPoint> p500 = aBt?.Where(p => p.Status.CanUseForFitting());
@@ -965,49 +939,48 @@ namespace Common.TargetCalculator
 
         private IList<FittingPoint> UclAudiogramInSpl(Earside earside)
         {
-            AudiometryCurveData curveData = m_dataSet?.FirstOrDefault(n => n.Earside == earside && n.ThresholdType == ThresholdType.UclThreshold);
+            AudiometryCurveData curveData = m_dataSet?.FirstOrDefault(n => n.Earside == earside && n.ThresholdType == ThresholdType.UCL);
             return MakeSplAudiogram(curveData);
         }
 
         /// <summary>
         /// Routes each curve type either to the library sequence or to SPL conversions of measured
-        /// data. Undefined and ReIn return null, and unknown types throw.
+        /// data. None returns null, and unknown types throw.
         /// </summary>
         public override TargetData CalculateTarget(Earside earside, FittingCurveType fittingCurveType, Int32 inputLevel)
         {
             switch (fittingCurveType)
             {
-                case FittingCurveType.Rear:
-                case FittingCurveType.ReAg:
-                case FittingCurveType.Peak:
-                case FittingCurveType.ReFg:
-                case FittingCurveType.Avg:
-                case FittingCurveType.Sig:
+                case FittingCurveType.REIG:
+                case FittingCurveType.REAG:
+                case FittingCurveType.SpeechOgramMinMax:
+                case FittingCurveType.REARSpl:
+                case FittingCurveType.LtasSpl:
+                case FittingCurveType.PeakSpl:
                     var targetData = new TargetData()
                     {
                         Target = GetTarget(earside, inputLevel, fittingCurveType)
                     };
                     return targetData;
-                case FittingCurveType.Predicted:
+                case FittingCurveType.PredictedRecd:
                     return GetPredictedRecd(earside);
-                case FittingCurveType.Reur:
+                case FittingCurveType.PredictedReug:
                     return GetPredictedReur();
-                case FittingCurveType.Sia:
-                    // Sia comes from the measured audiogram converted to SPL, not from the
+                case FittingCurveType.AcInSpl:
+                    // AcInSpl comes from the measured audiogram converted to SPL, not from the
                     // speech-o-gram branch in GetTarget.
                     return new TargetData() { Target = ACAudiogramInSpl(earside) };
-                case FittingCurveType.Ucl:
+                case FittingCurveType.UclInSpl:
                     return new TargetData() { Target = UclAudiogramInSpl(earside) };
-                case FittingCurveType.Tcc:
+                case FittingCurveType.CouplerGain:
                     return new TargetData() { Target = GetTarget(earside, inputLevel, fittingCurveType) };
-                case FittingCurveType.Mpo:
+                case FittingCurveType.MPO:
                     // MPO - no inputlevel
                     return new TargetData() { Target = GetTarget(earside, inputLevel, fittingCurveType) };
-                case FittingCurveType.Mcl:
-                    // MCL - no inputlevel
+                case FittingCurveType.Redd:
+                    // REDD - no inputlevel
                     return new TargetData() { Target = GetRedd19()?.Select(p => (FittingPoint)p).ToList() };
-                case FittingCurveType.Undefined:
-                case FittingCurveType.ReIn:
+                case FittingCurveType.None:
                     return null;
                 default:
                     throw new ArgumentOutOfRangeException("fittingCurveType");

@@ -9,7 +9,7 @@ namespace Common.TargetCalculator
 {
     internal class NalRTargetCalculator : BaseReigTargetCalculator
     {
-        public override FittingPrescriptionType FittingType => FittingPrescriptionType.NalNonLinearR;
+        public override FittingPrescriptionType FittingType => FittingPrescriptionType.NalR;
 
         /// <summary>
         /// Returns null when the audiogram is missing or 500, 1000 or 2000 Hz cannot be supplied.

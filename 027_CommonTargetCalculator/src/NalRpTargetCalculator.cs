@@ -21,7 +21,7 @@ namespace Common.TargetCalculator
             {15, 9, 4, 0, -5, -9, -9, -9, -9}
         };
 
-        public override FittingPrescriptionType FittingType => FittingPrescriptionType.NalNonLinearREIG;
+        public override FittingPrescriptionType FittingType => FittingPrescriptionType.NalRp;
 
         /// <summary>
         /// Returns null when the audiogram is missing or 500, 1000 or 2000 Hz cannot be supplied.

@@ -32,16 +32,16 @@ namespace Common.TargetCalculator
         }
 
         /// <summary>
-        /// Curve types in one group share a cache slot, so NLIAC, NLIGC and NLIBC all read and
+        /// Curve types in one group share a cache slot, so REIG, REAG and REARSpl all read and
         /// write the same entry.
         /// </summary>
         private FittingCurveType GroupCurveType(FittingCurveType curveType)
         {
             return curveType switch
             {
-                FittingCurveType.NLIAC or FittingCurveType.NLIGC or FittingCurveType.NLIBC => FittingCurveType.NLIGC,
-                FittingCurveType.EquivalentTargetGain or FittingCurveType.NLIGH or FittingCurveType.NLIGL => FittingCurveType.EquivalentTargetGain,
-                FittingCurveType.HearingAidOutput or FittingCurveType.AverageREOG => FittingCurveType.HearingAidOutput,
+                FittingCurveType.REIG or FittingCurveType.REAG or FittingCurveType.REARSpl => FittingCurveType.REAG,
+                FittingCurveType.LtasSpl or FittingCurveType.SpeechOgramMinMax or FittingCurveType.PeakSpl => FittingCurveType.LtasSpl,
+                FittingCurveType.CouplerGain or FittingCurveType.MPO => FittingCurveType.CouplerGain,
                 _ => curveType,
             };
         }

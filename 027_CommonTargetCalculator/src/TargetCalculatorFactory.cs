@@ -19,19 +19,19 @@ namespace Common.TargetCalculator
                 case FittingPrescriptionType.Berger:
                     return new BergerTargetCalculator();
 
-                case FittingPrescriptionType.DSL:
+                case FittingPrescriptionType.Dsl:
                     return new DslTargetCalculator();
 
                 case FittingPrescriptionType.HalfGain:
                     return new HalfGainTargetCalculator();
 
-                case FittingPrescriptionType.NalNL1:
+                case FittingPrescriptionType.NalNl1:
                     return new NalNl1TargetCalculator();
 
                 case FittingPrescriptionType.NalR:
                     return new NalRTargetCalculator();
 
-                case FittingPrescriptionType.NalRP:
+                case FittingPrescriptionType.NalRp:
                     return new NalRpTargetCalculator();
 
                 case FittingPrescriptionType.Pogo1:
@@ -43,14 +43,12 @@ namespace Common.TargetCalculator
                 case FittingPrescriptionType.ThirdGain:
                     return new ThirdGainTargetCalculator();
 
-                case FittingPrescriptionType.NalNL2:
+                case FittingPrescriptionType.NalNl2:
                     return new NalNl2TargetCalculator();
 
                 // These rules have no calculator, so callers must handle a null result rather than
                 // expect an exception.
                 case FittingPrescriptionType.None:
-                case FittingPrescriptionType.NalNL0:
-                case FittingPrescriptionType.SPLNF1:
                     return null;
 
                 default:

@@ -48,6 +48,7 @@ namespace Common.TargetCalculator
             m_rearPrescription = FittingSettings.RearFittingPrescriptionType.ToLocalString();
             m_lsmPrescription = FittingSettings.LsmFittingPrescriptionType.ToLocalString();
             m_couplerPrescription = FittingSettings.CouplerFittingPrescriptionType.ToLocalString();
+            FittingSettings.PropertyChanged += OnFittingSettingsPropertyChanged;
 
             TelemetryControl?.Event("Target", "Set", new List<(string Key, object Value)>{
                 ("REIG", m_reigPrescription), ("REAR",m_rearPrescription), ("LSM", m_lsmPrescription), ("HIT", m_couplerPrescription)
@@ -76,7 +77,7 @@ namespace Common.TargetCalculator
         public ITargetCalculator CreateCalculator(string name)
         {
             var prescriptionType = GetFittingPrescriptionType(name);
-            if (prescriptionType == FittingPrescriptionType.Unknown)
+            if (prescriptionType == FittingPrescriptionType.None)
                 return null;
 
             // An external entry is used only when the name resolves to a custom type; otherwise
@@ -95,7 +96,7 @@ namespace Common.TargetCalculator
         public FittingPrescriptionType GetFittingPrescriptionType(string name)
         {
             if (string.IsNullOrEmpty(name))
-                return FittingPrescriptionType.Unknown;
+                return FittingPrescriptionType.None;
             // External names win over built-in names that are spelled the same.
             if (m_externalCalculators.TryGetValue(name, out var c))
                 return c.FittingType;
@@ -111,7 +112,7 @@ namespace Common.TargetCalculator
             // Names that do not resolve are still sent to telemetry but are not written to
             // settings.
             var type = GetFittingPrescriptionType(name);
-            if (type != FittingPrescriptionType.Unknown)
+            if (type != FittingPrescriptionType.None)
             {
                 FittingSettings.SetPrescriptionType(testId, type);
             }
@@ -126,7 +127,7 @@ namespace Common.TargetCalculator
                 // Settings are saved and telemetry sent only when the value actually changes.
                 if (SetProperty(value, ref m_reigPrescription))
                 {
-                    SaveSetting(TestId.FittingREIG, m_reigPrescription);
+                    SaveSetting(TestId.REIG, m_reigPrescription);
                 }
             }
         }
@@ -138,7 +139,7 @@ namespace Common.TargetCalculator
             {
                 if (SetProperty(value, ref m_rearPrescription))
                 {
-                    SaveSetting(TestId.FittingREAR, m_rearPrescription);
+                    SaveSetting(TestId.REAR, m_rearPrescription);
                 }
             }
         }
@@ -150,7 +151,7 @@ namespace Common.TargetCalculator
             {
                 if (SetProperty(value, ref m_lsmPrescription))
                 {
-                    SaveSetting(TestId.FittingLSM, m_lsmPrescription);
+                    SaveSetting(TestId.LiveSpeechMap, m_lsmPrescription);
                 }
             }
         }
@@ -161,7 +162,7 @@ namespace Common.TargetCalculator
             {
                 if (SetProperty(value, ref m_couplerPrescription))
                 {
-                    SaveSetting(TestId.FittingCoupler, m_couplerPrescription);
+                    SaveSetting(TestId.HitFitting, m_couplerPrescription);
                 }
             }
         }
@@ -265,6 +266,9 @@ namespace Common.TargetCalculator
                 case nameof(Common.Config.TestSettings.Rem.Fitting.FittingSettings.RearFittingPrescriptionType):
                     RearPrescription = FittingSettings.RearFittingPrescriptionType.ToLocalString();
                     break;
+                case nameof(Common.Config.TestSettings.Rem.Fitting.FittingSettings.LsmFittingPrescriptionType):
+                    LsmPrescription = FittingSettings.LsmFittingPrescriptionType.ToLocalString();
+                    break;
                 case nameof(Common.Config.TestSettings.Rem.Fitting.FittingSettings.CouplerFittingPrescriptionType):
                     CouplerPrescription = FittingSettings.CouplerFittingPrescriptionType.ToLocalString();
                     break;
@@ -278,18 +282,18 @@ namespace Common.TargetCalculator
         {
             return prescriptionType switch
             {
-                FittingPrescriptionType.DSLio_v5_Adult => new DslTargetCalculator(),
-                FittingPrescriptionType.NalNonLinearBenefit => new NalNl1TargetCalculator(),
-                FittingPrescriptionType.NalNonLinear => new NalNl2TargetCalculator(),
-                FittingPrescriptionType.NalNonLinearV2 => new NalNl3TargetCalculator(),
-                FittingPrescriptionType.NalNonLinearREIG => new NalRpTargetCalculator(),
-                FittingPrescriptionType.NalNonLinearR => new NalRTargetCalculator(),
-                FittingPrescriptionType.POGO1 => new Pogo1TargetCalculator(),
-                FittingPrescriptionType.POGO2 => new Pogo2TargetCalculator(),
-                FittingPrescriptionType.KneesReduced => new BergerTargetCalculator(),
+                FittingPrescriptionType.Dsl => new DslTargetCalculator(),
+                FittingPrescriptionType.NalNl1 => new NalNl1TargetCalculator(),
+                FittingPrescriptionType.NalNl2 => new NalNl2TargetCalculator(),
+                FittingPrescriptionType.NalNl3 => new NalNl3TargetCalculator(),
+                FittingPrescriptionType.NalRp => new NalRpTargetCalculator(),
+                FittingPrescriptionType.NalR => new NalRTargetCalculator(),
+                FittingPrescriptionType.Pogo1 => new Pogo1TargetCalculator(),
+                FittingPrescriptionType.Pogo2 => new Pogo2TargetCalculator(),
+                FittingPrescriptionType.Berger => new BergerTargetCalculator(),
                 FittingPrescriptionType.HalfGain => new HalfGainTargetCalculator(),
                 FittingPrescriptionType.ThirdGain => new ThirdGainTargetCalculator(),
-                FittingPrescriptionType.Unknown or FittingPrescriptionType.None or FittingPrescriptionType.Custom or FittingPrescriptionType.External => null,
+                FittingPrescriptionType.None or FittingPrescriptionType.CustomStatic or FittingPrescriptionType.CustomDynamic => null,
                 _ => throw new ArgumentOutOfRangeException($"Invalid FittingPrescriptionType: {prescriptionType}"),
             };
         }

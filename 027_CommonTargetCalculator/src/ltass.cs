@@ -92,7 +92,7 @@ namespace Common.TargetCalculator
             {
                 if (frequency == values[index].Frequency)
                 {
-                    return values[index].Level;
+                    return values[index].Gain;
                 }
             }
             throw new NotSupportedException("The frequency is not suported");

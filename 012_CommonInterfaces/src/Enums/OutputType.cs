@@ -75,6 +75,12 @@ namespace Common.Interfaces.Enums
         MicPlayback = 1 << 18,
 
         /// <summary>
+        /// Outputs of an audiometer beside its transducers: the AC recorder outputs and the volume output.
+        /// </summary>
+        RecordersAc = 1 << 19,
+        Volume = 1 << 20,
+
+        /// <summary>
         /// Side bits sit high, at bits 29 and 30, so they never collide with transducer bits.
         /// </summary>
         Left = 1 << 29,

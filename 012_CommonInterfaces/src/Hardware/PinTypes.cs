@@ -26,6 +26,12 @@ namespace Common.Interfaces.Hardware
         ExtReference,
         ExtLeft,
         ExtRight,
+
+        /// <summary>Inputs of the mixer of an audiometer with a master volume and a sound field amplifier.</summary>
+        MasterVolume,
+        MasterVolumeTalkback,
+        SoundField,
+        SoundFieldAux,
     }
 
     /// <summary>Role of an output pin of a device: a transducer and side bits, optionally a pipeline.</summary>
@@ -46,6 +52,11 @@ namespace Common.Interfaces.Hardware
         TalkMic = 1 << 16,
         MicTransmit = 1 << 17,
         MicPlayback = 1 << 18,
+
+        /// <summary>Pins of an audiometer beside its transducers, on the bits of their OutputType; Talkback has none.</summary>
+        Recorders = 1 << 19,
+        Volume = 1 << 20,
+        Talkback = 1 << 21,
 
         Pipeline1 = 1 << 24,
         Pipeline2 = 1 << 25,

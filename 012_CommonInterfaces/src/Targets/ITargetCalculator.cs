@@ -109,7 +109,7 @@ namespace Common.Interfaces.Targets
     public enum PredictionType
     {
         /// <summary>
-        /// An invalid value defaults to client
+        /// No prediction: the curve handed over is used as measured
         /// </summary>
         Undefined,
 

@@ -467,13 +467,13 @@ namespace Common.Data.Helpers
 			}
 			else
 			{
-				Dispatcher?.Invoke(() =>
+				Dispatcher?.Invoke(DispatcherPriority.Send, (Action)(() =>
 				{
 					lock (m_lock)
 					{
 						action?.Invoke();
 					}
-				});
+				}));
 			}
 		}
 
