@@ -202,16 +202,16 @@ namespace Hardware.ONEHardware
                         // so routing either side of either family sets that bit.
                         switch (pin & ~(OutputPinType.Left | OutputPinType.Right))
                         {
-                            case OutputPinType.Earphones:
+                            case OutputPinType.AC1:
                             case OutputPinType.Recorders:
                                 routeFlag = 0x20;
                                 break;
 
-                            case OutputPinType.SoundField:
+                            case OutputPinType.FF:
                                 routeFlag = 0x01;
                                 break;
 
-                            case OutputPinType.Bone:
+                            case OutputPinType.BC:
                                 routeFlag = 0x10;
                                 break;
 
@@ -231,16 +231,16 @@ namespace Hardware.ONEHardware
                         int routeFlag = 0;
                         switch (pin & ~(OutputPinType.Left | OutputPinType.Right))
                         {
-                            case OutputPinType.Earphones:
+                            case OutputPinType.AC1:
                             case OutputPinType.Recorders:
                                 routeFlag = 0x20;
                                 break;
 
-                            case OutputPinType.SoundField:
+                            case OutputPinType.FF:
                                 routeFlag = 0x01;
                                 break;
 
-                            case OutputPinType.Bone:
+                            case OutputPinType.BC:
                                 routeFlag = 0x10;
                                 break;
 
@@ -261,11 +261,11 @@ namespace Hardware.ONEHardware
                         // Only earphone pins affect m_acOutSwitches: left earphones map to bit
                         // 0x01 and right earphones to 0x02. For any other pin the mask stays 0 and
                         // the switches are unchanged.
-                        if ((pin & (OutputPinType.Left | OutputPinType.Earphones)) == (OutputPinType.Left | OutputPinType.Earphones))
+                        if ((pin & (OutputPinType.Left | OutputPinType.AC1)) == (OutputPinType.Left | OutputPinType.AC1))
                         {
                             mask |= 0x01;
                         }
-                        if ((pin & (OutputPinType.Right | OutputPinType.Earphones)) == (OutputPinType.Right | OutputPinType.Earphones))
+                        if ((pin & (OutputPinType.Right | OutputPinType.AC1)) == (OutputPinType.Right | OutputPinType.AC1))
                         {
                             mask |= 0x02;
                         }
@@ -274,11 +274,11 @@ namespace Hardware.ONEHardware
                     else
                     {
                         int mask = 0;
-                        if ((pin & (OutputPinType.Left | OutputPinType.Earphones)) == (OutputPinType.Left | OutputPinType.Earphones))
+                        if ((pin & (OutputPinType.Left | OutputPinType.AC1)) == (OutputPinType.Left | OutputPinType.AC1))
                         {
                             mask |= 0x01;
                         }
-                        if ((pin & (OutputPinType.Right | OutputPinType.Earphones)) == (OutputPinType.Right | OutputPinType.Earphones))
+                        if ((pin & (OutputPinType.Right | OutputPinType.AC1)) == (OutputPinType.Right | OutputPinType.AC1))
                         {
                             mask |= 0x02;
                         }
@@ -347,16 +347,16 @@ namespace Hardware.ONEHardware
                     int routeFlag = 0;
                     switch (pin & ~(OutputPinType.Left | OutputPinType.Right))
                     {
-                        case OutputPinType.Earphones:
+                        case OutputPinType.AC1:
                         case OutputPinType.Recorders:
                             routeFlag = 0x20;
                             break;
 
-                        case OutputPinType.SoundField:
+                        case OutputPinType.FF:
                             routeFlag = 0x01;
                             break;
 
-                        case OutputPinType.Bone:
+                        case OutputPinType.BC:
                             routeFlag = 0x10;
                             break;
 
@@ -370,11 +370,11 @@ namespace Hardware.ONEHardware
                     }
                     m_routings &= ~routeFlag;
                     int mask = 0;
-                    if ((pin & (OutputPinType.Left | OutputPinType.Earphones)) == (OutputPinType.Left | OutputPinType.Earphones))
+                    if ((pin & (OutputPinType.Left | OutputPinType.AC1)) == (OutputPinType.Left | OutputPinType.AC1))
                     {
                         mask |= 0x01;
                     }
-                    if ((pin & (OutputPinType.Right | OutputPinType.Earphones)) == (OutputPinType.Right | OutputPinType.Earphones))
+                    if ((pin & (OutputPinType.Right | OutputPinType.AC1)) == (OutputPinType.Right | OutputPinType.AC1))
                     {
                         mask |= 0x02;
                     }
@@ -496,8 +496,8 @@ namespace Hardware.ONEHardware
             {
                 // Only the two gain inputs report a range, which is 0 to 30. Other inputs return
                 // false and leave min and max unchanged.
-                case InputType.GainA:
-                case InputType.GainB:
+                case InputType.Mic1:
+                case InputType.Mic2:
                     min = 0;
                     max = 30;
                     return true;
@@ -509,7 +509,7 @@ namespace Hardware.ONEHardware
         {
             switch (outputType & ~(OutputType.Left | OutputType.Right))
             {
-                case OutputType.Earphones:
+                case OutputType.AC1:
                     // With no frequency, or a frequency of 0 or less, the earphone maximum is
                     // 134.3. Above 19000 Hz it drops to 131.3. For FM signals it is further capped
                     // at 106 from 6000 Hz and at 107 from 8000 Hz; for example, FM at 8000 Hz
@@ -521,7 +521,7 @@ namespace Hardware.ONEHardware
                         {
                             max = 131.3;
                         }
-                        if (signbalType == Common.Interfaces.Enums.SignalType.FM)
+                        if (signbalType == Common.Interfaces.Enums.SignalType.Warble)
                         {
                             if (frequency.Value >= 8000)
                             {
@@ -541,9 +541,9 @@ namespace Hardware.ONEHardware
                 case OutputType.RecordersAc:
                     return 133.4;
                 
-                case OutputType.SoundFieldFreeField:
+                case OutputType.FF:
                     return 131;
-                case OutputType.BoneConductionRaw:
+                case OutputType.BC:
                     return 130;
                 case OutputType.Volume:
                     return 100;

@@ -66,29 +66,6 @@ namespace Hardware.AWRCHardware
             return NativeMethods.GetOutputIndex(this.m_outputType);
         }
 
-        /// <summary>
-        /// Writes the row of the line: per input the full mixer value damped by the line's and the
-        /// input's damping (dB), 0 for an input that is muted or not routed; one short per input, at
-        /// the input's index.
-        /// </summary>
-        unsafe internal void Update()
-        {
-            short* row = stackalloc short[this.Count];
-            foreach (InputPinType inputType in this.m_inputTypes)
-            {
-                int level = 0;
-                if (!this.IsInputMuted(inputType))
-                {
-                    double damping = this.m_internalDamping + this.m_externalDampings[inputType];
-                    level = (int) Math.Min(this.MaxMixerValue, Math.Round(this.MaxMixerValue * Math.Pow(10.0, -damping / 20.0)));
-                }
-                this.m_mixerLevels[inputType] = level;
-                row[this.InputIndex(inputType)] = (short) level;
-            }
-            this.Write((byte*) row, (uint) (this.Count * sizeof(short)));
-            this.m_needUpdate = false;
-        }
-
         unsafe public MixerLine(CModeSwitch *modeSwitch, OutputPinType outputType, List<InputPinType> inputTypes) : base(outputType, inputTypes)
         {
             this.m_modeSwitch = modeSwitch;

@@ -1,0 +1,72 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using Common.Interfaces.Enums;
+using Common.Interfaces.Hardware;
+using Hardware.ONEHardware;
+using Xunit;
+
+public class ONETests
+{
+    private static readonly OutputType EarphoneLeft = OutputType.AC1 | OutputType.Left;
+
+    private static ONE OpenRouted(string id, CModeSwitch.Device device)
+    {
+        CModeSwitch.Plug(id, device);
+        var one = new ONE(new TestHardware(id));
+        Assert.True(one.Open(false));
+        one.SetRoutingValue(EarphoneLeft, InputType.Usb1, 0.0);
+        one.SetLevel(EarphoneLeft, 134.3); // the earphone's maximum: no damping
+        one.MuteOutputs(null, false, false);
+        one.Apply();
+        return one;
+    }
+
+    [Fact]
+    public void RoutedEarphoneIsWrittenToTheMixerAndSwitchesOnTheBtHeadphones()
+    {
+        var device = new CModeSwitch.Device(1024);
+        using (ONE one = OpenRouted("one", device))
+        {
+            Assert.Equal(short.MaxValue, BitConverter.ToInt16(device.Registers[0x34], 0)); // line 0, input Usb1
+            Assert.Equal(0, BitConverter.ToInt16(device.Registers[0x34], 2)); // Usb2 not routed
+            Assert.Equal(0x20, BitConverter.ToInt16(device.Registers[0x31], 0)); // earphone routing bit
+            Assert.Equal(0x01, BitConverter.ToInt16(device.Registers[0x33], 0)); // left earphone switch
+            Assert.Equal(1, BitConverter.ToInt16(device.Registers[0x30], 0)); // only the envelope with a signal opens
+            Assert.Equal(0x50, device.Registers[0x48][0]); // BT headphone playback
+        }
+    }
+
+    [Fact]
+    public void ConnectingBtHeadsetGetsTheRoutingAndEnvelopesAgain()
+    {
+        var device = new CModeSwitch.Device(1024);
+        var headset = new CModeSwitch.BtModule();
+        headset.Pages[(0, 0)] = Encoding.ASCII.GetBytes("HS1\0");
+        device.BtModules[2] = headset;
+        using (ONE one = OpenRouted("one-bt", device))
+        {
+            Assert.False(one.IsBtHeadsetConnected);
+            device.Registers.Clear();
+            headset.Status = 0x0008;
+            one.m_audHeadsetStateMonitor.IsActive = false;
+            one.m_audHeadsetStateMonitor.IsActive = true; // polls at once
+
+            Assert.True(one.IsBtHeadsetConnected);
+            Assert.Equal(0x20, BitConverter.ToInt16(device.Registers[0x31], 0));
+            Assert.Equal(0x01, BitConverter.ToInt16(device.Registers[0x33], 0));
+            Assert.Equal(1, BitConverter.ToInt16(device.Registers[0x30], 0));
+        }
+    }
+
+    private class TestHardware : IHardware
+    {
+        public TestHardware(string id) { Id = id; }
+        public string Id { get; }
+        public string HardwareId => Id;
+        public IList<string> HardwareIds => null;
+        public IDictionary<string, string> Options { get; } = new Dictionary<string, string>();
+        public IHardwareDevice Device => null;
+        public string Name => Id;
+    }
+}
