@@ -1,22 +1,22 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
 using System.Text;
 using Common.Config.TestSettings.Impedance;
+using Common.Interfaces.Configuration;
 using Common.Interfaces.Core.Impedance;
 using Common.Interfaces.Setup;
+using Common.SuiteTools;
+using Hardware.Impedance.MT10v2;
 using Xunit;
 
 namespace Hardware.Impedance
 {
-    // This test assembly is itself the plug-in: the test copies it into the install folder as an
-    // *.imp.dll, and the host finds these two types in it by name.
-    public class ImpSourceCreator : IImpSourceCreator
-    {
-        public string Name => "TestImp";
-        public IImpSource CreateImpSource() => new TestImpSource(Name);
-    }
-
+    // Beside a real plug-in (MT10v2), this test assembly is copied into the install folder as an
+    // *.imp.dll: the host finds this enumerator in it by name.
     public class ImpSourceEnumerator : IImpSourceEnumerator
     {
         private class Creator : IImpSourceCreator
@@ -45,6 +45,23 @@ namespace Hardware.Impedance
 
 namespace Hardware.Impedance.Tests
 {
+    /// <summary>An interface answered from a table of property values.</summary>
+    internal class Fake<T> : RealProxy
+    {
+        private readonly Dictionary<string, object> m_values;
+
+        private Fake(Dictionary<string, object> values) : base(typeof(T)) { m_values = values; }
+
+        public static T Create(Dictionary<string, object> values) => (T)new Fake<T>(values).GetTransparentProxy();
+
+        public override IMessage Invoke(IMessage msg)
+        {
+            var call = (IMethodCallMessage)msg;
+            m_values.TryGetValue(call.MethodName.Replace("get_", ""), out object value);
+            return new ReturnMessage(value, null, 0, call.LogicalCallContext, call);
+        }
+    }
+
     internal class SettingsManager : ISettingsManager
     {
         public readonly ImpSettings ImpSettings = new ImpSettings();
@@ -58,6 +75,8 @@ namespace Hardware.Impedance.Tests
         public IEnumerable<Common.Interfaces.Enums.ModuleId> GetExportModules() => new Common.Interfaces.Enums.ModuleId[0];
     }
 
+    // The plug-ins read their data folder from the one SuiteProps.Configuration.
+    [Collection("SuiteProps")]
     public class ImpHardwareManagerTests : IDisposable
     {
         private readonly string m_dir = Path.Combine(Path.GetTempPath(), "imp-" + Guid.NewGuid().ToString("N"));
@@ -74,22 +93,24 @@ namespace Hardware.Impedance.Tests
         public void ManagerLoadsThePlugInsOfTheInstallFolderAndFollowsTheDeviceSetting()
         {
             Directory.CreateDirectory(m_dir);
-            File.Copy(typeof(ImpSourceCreator).Assembly.Location, Path.Combine(m_dir, "Test.imp.dll"));
+            SuiteProps.Configuration = Fake<IConfiguration>.Create(new Dictionary<string, object> { ["DataPath"] = m_dir });
+            File.Copy(typeof(MT10v2ImpSource).Assembly.Location, Path.Combine(m_dir, "MT10v2.imp.dll"));
+            File.Copy(typeof(ImpSourceEnumerator).Assembly.Location, Path.Combine(m_dir, "Test.imp.dll"));
             File.WriteAllText(Path.Combine(m_dir, "Broken.imp.dll"), "not an assembly");
-            m_settings.ImpSettings.Device = "TestImp";
+            m_settings.ImpSettings.Device = "MT10v2";
 
             using (var manager = new ImpHardwareManager(null, m_settings, m_dir))
             {
-                Assert.Equal(new[] { "TestImp", "OtherImp" }, manager.AvailableImps);
+                Assert.Equal(new[] { "MT10v2", "OtherImp" }, manager.AvailableImps.OrderBy(n => n));
                 var first = manager.SelectedImp;
-                Assert.Equal("TestImp", first.Name);
+                Assert.Equal("MT10v2", first.Name);
                 first.Start();
 
                 m_settings.ImpSettings.Device = "OtherImp";
 
                 Assert.Equal("OtherImp", manager.SelectedImp.Name);
                 Assert.False(first.IsStarted);
-                Assert.Same(first, manager.GetImp("TestImp"));
+                Assert.Same(first, manager.GetImp("MT10v2"));
                 Assert.Null(manager.GetImp("Missing"));
             }
         }

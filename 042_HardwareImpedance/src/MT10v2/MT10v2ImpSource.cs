@@ -41,13 +41,13 @@ namespace Hardware.Impedance.MT10v2
                 parser.Read(bytes, 0, (int) parser.Length);
                 Record record = BytesToStructure<Record>(bytes);
 
+                Serial = ToString(record.PatientHeader.TympanometerSerialNumber);
                 if (!CheckLicense(Serial))
                 {
                     SendError("License failed");
                     return;
                 }
 
-                Serial = ToString(record.PatientHeader.TympanometerSerialNumber);
                 DateTime? testDate = ToDateTime(record.PatientHeader.DateOfTest);
 
                 foreach (var result in record.Results)
@@ -98,8 +98,8 @@ namespace Hardware.Impedance.MT10v2
                             line = new ReflexDataLine
                             {
                                 Frequency = frequency,
-                                OutputType = ImpOutputType.Contralateral,
-                                SignalType = ImpSignalType.Continuous,
+                                OutputType = ImpOutputType.Contra,
+                                SignalType = ImpSignalType.PureTone,
                                 ProbeFrequency = result.TympToneFrequencyUsed,
                                 Volume = result.EarCanalVolume / 1000.0
                             };
@@ -118,7 +118,7 @@ namespace Hardware.Impedance.MT10v2
                             {
                                 Level = result.StapToneDbLevelUsed[j],
                                 MaxImpedanceLevel = perLevel.MaxReflexCompliance / 1000.0,
-                                Status = perLevel.ReflexDetected == 0 ? ReflexStatus.Normal : ReflexStatus.Decay
+                                Status = perLevel.ReflexDetected == 0 ? ReflexStatus.Found : ReflexStatus.NotFound
                             };
 
                             //check reflex tone type

@@ -114,14 +114,14 @@ namespace Hardware.Impedance.EasyTymp
                             Frequency = frequency,
                             OutputType = ((reflex.Element("Mode")?.Value ?? "IPSI") == "CONTRA") ? ImpOutputType.Contra : ImpOutputType.Ipsi,
                             ProbeFrequency = frequency,
-                            SignalType = ImpSignalType.Tonal
+                            SignalType = ImpSignalType.PureTone
                         };
                         dataLines.Add(dataLine);
                     }
                     var reflexData = new ReflexCurveData
                     {
                         Level = XmlConvert.ToInt32(reflex.Element("Level").Value),
-                        Status = (reflex.Element("Status")?.Value == "Pass") ? ReflexStatus.Accepted : ReflexStatus.NotAccepted,
+                        Status = (reflex.Element("Status")?.Value == "Pass") ? ReflexStatus.Found : ReflexStatus.NotFound,
                     };
                     var x = 0;
                     // Y values are divided by 100, e.g. 250 becomes 2.5.

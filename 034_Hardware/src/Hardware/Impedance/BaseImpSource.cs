@@ -3,6 +3,7 @@ using Common.Interfaces.Core.Impedance;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Setup;
 using Common.SuiteTools;
+using Hardware.Impedance.ImpCommon;
 using System;
 using System.IO;
 using System.Text;
@@ -19,6 +20,7 @@ namespace Hardware.Impedance
     public abstract class BaseImpSource : IImpSource
     {
         private const string c_keyExtension = ".key";
+        private const string c_transferExtension = ".transfer";
 
         private readonly Dispatcher m_dispatcher = Dispatcher.CurrentDispatcher;
 
@@ -83,6 +85,43 @@ namespace Hardware.Impedance
             else
                 m_dispatcher.Invoke(DispatcherPriority.Normal, action);
         }
+
+        #region Transfer time
+
+        private TransferTimes m_transferTimes;
+
+        private TransferTimes TransferTimes => m_transferTimes
+            ?? (m_transferTimes = new TransferTimes(Path.Combine(Configuration.DataPath, "Impedance", Id + c_transferExtension)));
+
+        /// <summary>
+        /// Newest record time that the last transfer took (previous: the one before it, so that the
+        /// last transfer can be taken again); default when there was none.
+        /// </summary>
+        protected DateTime GetLastTransferTime(bool previous)
+        {
+            return previous ? TransferTimes.Previous : TransferTimes.Last;
+        }
+
+        /// <summary>
+        /// Keeps the newest record time of this transfer; lastTime, the time it started after,
+        /// becomes the previous one. A transfer that took nothing newer changes nothing.
+        /// </summary>
+        protected void SetLastTransferTime(DateTime time, DateTime lastTime)
+        {
+            if (time == default(DateTime) || time == lastTime)
+                return;
+
+            TransferTimes.Previous = lastTime;
+            TransferTimes.Last = time;
+        }
+
+        /// <summary>Ends a transfer: the times set are stored for the next one.</summary>
+        protected void TransferEnded()
+        {
+            TransferTimes.Save();
+        }
+
+        #endregion
 
         #region License
 

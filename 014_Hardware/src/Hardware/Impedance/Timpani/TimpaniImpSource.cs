@@ -175,7 +175,7 @@ namespace Hardware.Impedance.Timpani {
         private void ParseTymp(TympanometryTrace tymp, DateTime? testTime) {
             try {
                 TympanometryParameters t = tymp.Parameters;
-                Earside side = (t.Side == Side.Right) ? Earside.RE : Earside.LE;
+                Earside side = (t.Side == Side.Right) ? Earside.Right : Earside.Left;
                 // Volume stays null when ECV is missing or invalid, which also makes Compliance
                 // null.
                 double? volume = (t.ECV != null && t.ECV.IsValid) ? (t.ECV.Value / 1000.0) : (double?)null;
@@ -210,7 +210,7 @@ namespace Hardware.Impedance.Timpani {
                 List<ReflexDataLine>[] allLines = new List<ReflexDataLine>[2];
                 foreach (var r in reflexes.Traces) {
                     ReflexParameters t = r.Parameters;
-                    Earside side = (t.Side == Side.Right) ? Earside.RE : Earside.LE;
+                    Earside side = (t.Side == Side.Right) ? Earside.Right : Earside.Left;
                     int frequency = t.StimulusFrequency;
 
                     var dataLine = allLines[side.Index()]?.FirstOrDefault(n => n.Frequency == frequency);
@@ -218,7 +218,7 @@ namespace Hardware.Impedance.Timpani {
                         // Reflex line (frequency) does not exist, create it
                         dataLine = new ReflexDataLine {
                             Frequency = frequency,
-                            OutputType = ImpOutputType.AC_Impedance,
+                            OutputType = ImpOutputType.Ipsi,
                             ProbeFrequency = t.ProbeFrequency,
                             SignalType = ImpSignalType.Broadband
                         };
@@ -231,7 +231,7 @@ namespace Hardware.Impedance.Timpani {
                     // Create the reflex curve
                     var rcdata = new ReflexCurveData {
                         Level = t.StimulusIntensity,
-                        Status = t.ReflexFound ? ReflexStatus.Detected : ReflexStatus.NotDetected
+                        Status = t.ReflexFound ? ReflexStatus.Found : ReflexStatus.NotFound
                     };
 
                     if (r.Points != null && r.Points.Any()) {

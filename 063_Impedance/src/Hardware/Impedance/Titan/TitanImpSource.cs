@@ -231,12 +231,12 @@ namespace Hardware.Impedance.Titan
 
         /// <summary>
         /// With a last transfer time, keeps only strictly newer sessions, which may be empty.
-        /// Without one, keeps just the newest session; Aggregate throws on an empty list.
+        /// Without one, keeps just the newest session; an empty list stays empty.
         /// </summary>
         private IEnumerable<Session> GetLastSessions(IEnumerable<Session> sessions, DateTime lastTransferTime)
         {
             //Load only sessions after last transfer, if there any. Reject the rest.
-            if (lastTransferTime != default(DateTime))
+            if (lastTransferTime != default(DateTime) || !sessions.Any())
             {
                 sessions = sessions.Where(s => s.CreateDate > lastTransferTime);
             }
@@ -405,7 +405,7 @@ namespace Hardware.Impedance.Titan
                 if (m.IsValidVolume)
                 {
                     var earSide = m.EarSide.ToEarside();
-                    if (earSide == Earside.Invalid)
+                    if (earSide == Earside.None)
                         continue;
 
                     TympCurveData item = new TympCurveData()
@@ -439,7 +439,7 @@ namespace Hardware.Impedance.Titan
             foreach (var m in measured)
             {
                 var earSide = m.EarSide.ToEarside();
-                if (earSide == Earside.Invalid)
+                if (earSide == Earside.None)
                     continue;
 
                 var frequency = m.Stimulus.FixFrequency();
@@ -454,7 +454,7 @@ namespace Hardware.Impedance.Titan
                         Frequency = frequency,
                         OutputType = outputType,
                         ProbeFrequency = m.ProbeToneFrequency.FixFrequency(),
-                        SignalType = ImpSignalType.Pure
+                        SignalType = ImpSignalType.PureTone
                     };
                     lines[earSide.Index()].Add(line);
                 }
@@ -463,7 +463,7 @@ namespace Hardware.Impedance.Titan
                 var curve = new ReflexCurveData()
                 {
                     Level = (int)m.Level,
-                    Status = m.ReflexDetected ? ReflexStatus.Ipsi : ReflexStatus.None,
+                    Status = m.ReflexDetected ? ReflexStatus.Found : ReflexStatus.NotFound,
                 };
 
                 if (m.Measurement != null)

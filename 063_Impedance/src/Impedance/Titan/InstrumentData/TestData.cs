@@ -144,7 +144,7 @@ namespace Impedance.Titan.InstrumentData
                 case Ear.Both: return Earside.Both;
             }
 
-            return Earside.Unknown;
+            return Earside.None;
         }
 
         public static ImpOutputType ToOutputType(this ReflexOutputType type)
@@ -155,7 +155,7 @@ namespace Impedance.Titan.InstrumentData
                 case ReflexOutputType.Contra: return ImpOutputType.Contra;
             }
 
-            return ImpOutputType.Unspecified;
+            return ImpOutputType.Undefined;
         }
 
         /// <summary>

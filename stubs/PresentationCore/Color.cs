@@ -1,0 +1,35 @@
+// Stand-in for WPF's Color and Colors under Mono, for the unit tests only (see UIElement.cs): view
+// models that keep colours load only when these exist. Only the members reached are declared: a
+// colour is its four channels, and the named colours are those the tests meet.
+namespace System.Windows.Media
+{
+    public struct Color : IEquatable<Color>
+    {
+        public byte A { get; set; }
+        public byte R { get; set; }
+        public byte G { get; set; }
+        public byte B { get; set; }
+
+        public static Color FromArgb(byte a, byte r, byte g, byte b) => new Color { A = a, R = r, G = g, B = b };
+
+        public bool Equals(Color other) => A == other.A && R == other.R && G == other.G && B == other.B;
+
+        public override bool Equals(object obj) => obj is Color other && Equals(other);
+
+        public override int GetHashCode() => (A << 24) | (R << 16) | (G << 8) | B;
+
+        public static bool operator ==(Color left, Color right) => left.Equals(right);
+
+        public static bool operator !=(Color left, Color right) => !left.Equals(right);
+    }
+
+    public sealed class Colors
+    {
+        public static Color LightSeaGreen => Color.FromArgb(0xFF, 0x20, 0xB2, 0xAA);
+        public static Color DarkSalmon => Color.FromArgb(0xFF, 0xE9, 0x96, 0x7A);
+        public static Color LightCoral => Color.FromArgb(0xFF, 0xF0, 0x80, 0x80);
+        public static Color CornflowerBlue => Color.FromArgb(0xFF, 0x64, 0x95, 0xED);
+        public static Color MediumTurquoise => Color.FromArgb(0xFF, 0x48, 0xD1, 0xCC);
+        public static Color Peru => Color.FromArgb(0xFF, 0xCD, 0x85, 0x3F);
+    }
+}
