@@ -3,14 +3,8 @@ using System.Collections.Generic;
 using System.Windows;
 using Seldavex.MvvmTools.Converters;
 using Common.Interfaces.Enums;
-using Common.Interfaces.Fitting;
-using Common.Interfaces.Graphing;
-using Common.Interfaces.Helpers;
 using Common.Interfaces.Hardware;
 using Common.Interfaces.ModuleInterface;
-using Common.Interfaces.Stimuli;
-using Common.Interfaces.Testing;
-using Common.Interfaces.Titration;
 using Modules.BaseModule.ViewModels;
 using static Seldavex.MvvmTools.Converters.EnumLocalizationConverter;
 
@@ -35,8 +29,8 @@ namespace Modules.BaseModule
         {
             m_moduleController = moduleController;
             m_moduleId = moduleId;
-            m_name = name ?? Convert(moduleId);
-            m_shortName = Convert(moduleId, "short");
+            m_name = name ?? EnumLocalizationConverter.Convert(moduleId);
+            m_shortName = EnumLocalizationConverter.Convert(moduleId, "short");
             m_guid = guid ?? Guid.NewGuid();
         }
 

@@ -4,4 +4,22 @@ using System.Windows.Controls;
 namespace Common.Icons
 {
     public class SaveIcon : UserControl { }
+
+    public class SaveExitIcon : UserControl { }
+
+    public class SaveToFileIcon : UserControl { }
+
+    public class FolderOpenIcon : UserControl { }
+
+    public class LoadFromFileIcon : UserControl { }
+
+    public class NewIcon : UserControl { }
+
+    public class PrintIcon : UserControl { }
+
+    public class JournalIcon : UserControl { }
+
+    public class GarbageCanIcon : UserControl { }
+
+    public class ModuleIcon : UserControl { }
 }

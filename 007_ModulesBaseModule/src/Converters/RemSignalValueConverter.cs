@@ -35,15 +35,15 @@ namespace Modules.BaseModule.Converters
                 case Common.Interfaces.Enums.SignalType.Microphone:
                     return new SignalMicIcon();
                     
-                case Common.Interfaces.Enums.SignalType.WaveFiles:
+                case Common.Interfaces.Enums.SignalType.Wave:
                     return new SignalWaveIcon();
 
-                case Common.Interfaces.Enums.SignalType.CD:
+                case Common.Interfaces.Enums.SignalType.Cd:
                     return new CdIcon();
 
                 case Common.Interfaces.Enums.SignalType.WhiteNoise:
                 // Narrow-band noise shares the white-noise icon.
-                case Common.Interfaces.Enums.SignalType.NarrowBandNoise:
+                case Common.Interfaces.Enums.SignalType.NarrowBand:
                     return new SignalWhiteIcon();
 
                 case Common.Interfaces.Enums.SignalType.PinkNoise:

@@ -1,8 +1,6 @@
-using Common.Config.Interface;
 using Common.Config.Suite;
 using Common.Config.TestSettings.Common;
 using Common.Data.Common;
-using Common.Data.Journal;
 using Common.Icons;
 using Common.Interfaces.Access;
 using Common.Interfaces.Core.Common;
@@ -24,8 +22,6 @@ using Help;
 using Modules.BaseModule.ViewModels.Common;
 using Modules.BaseModule.ViewModels.Setup;
 using Modules.BaseModule.Views;
-using Settings;
-using SettingsUi.Ui_Customization;
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -130,10 +126,10 @@ namespace Modules.BaseModule.ViewModels
             m_sessions = ModuleController.Sessions.Where(n => n.ModuleId == m_module.ModuleId.DataSaveIn()).ToList();
             foreach (var session in m_sessions)
             {
-                // m_session has three slots indexed by Earside.Index(), one each for left, right
+                // m_session has three slots indexed by the Earside value, one each for left, right
                 // and both; a second session for the same ear overwrites the earlier one in the
                 // array but both stay in m_sessions.
-                m_session[session.Earside.Index()] = session;
+                SetSession(session.Earside, session);
                 session.PropertyChanged += OnCurrentSessionPropertyChanged;
             }
 
@@ -322,9 +318,8 @@ namespace Modules.BaseModule.ViewModels
         }
 
         /// <summary>
-        /// With a shown-test list, sessions of every module that a listed test belongs to are
-        /// returned, each module once; without one, only sessions whose ModuleId equals this
-        /// module's exactly.
+        /// With a shown-test list, sessions of every module that a listed test saves in are
+        /// returned, each module once; without one, only the sessions this module saves in.
         /// </summary>
         protected List<ISession> GetSessionBasedOnTestsShown()
         {
@@ -333,7 +328,7 @@ namespace Modules.BaseModule.ViewModels
                 List<ModuleId> modules = new List<ModuleId>();
                 foreach (var test in ShownTestSettings.TestsToShow)
                 {
-                    modules.Add(test.ToModuleId());
+                    modules.Add(test.ToModuleId().DataSaveIn());
                 }
 
                 var distinctModuleId = modules.Distinct();
@@ -342,7 +337,7 @@ namespace Modules.BaseModule.ViewModels
 
                 return sessions;
             }
-            return ModuleController.Sessions.Where(x => x.ModuleId == m_module.ModuleId).ToList();
+            return ModuleController.Sessions.Where(x => x.ModuleId == m_module.ModuleId.DataSaveIn()).ToList();
         }
 
         #endregion
@@ -401,9 +396,8 @@ namespace Modules.BaseModule.ViewModels
                         index = m_visibleSetups.Count - 1;
                     }
 
-                    // Index 0 is also skipped, so when the hidden setup was first or the list is
-                    // empty the selection is left as it was rather than moved to the first entry.
-                    if (index > 0)
+                    // With no visible setups the index is -1 and the selection is left as it was.
+                    if (index >= 0)
                     {
                         SelectedSetup = m_visibleSetups[index];
                     }
@@ -875,7 +869,7 @@ namespace Modules.BaseModule.ViewModels
             return false;
         }
 
-        public bool IsShowingSetup
+        public virtual bool IsShowingSetup
         {
             get => m_isShowingSetup;
             set
@@ -1020,7 +1014,7 @@ namespace Modules.BaseModule.ViewModels
                   
                     if (ModuleController.SelectedModule.Parameters != null)
                     {
-                        // Every TestId parameter other than Unassigned is applied in turn, so the
+                        // Every TestId parameter other than None is applied in turn, so the
                         // last one that names a test here wins; one that matches no test sets the
                         // selection back to null.
                         foreach (var param in ModuleController.SelectedModule.Parameters)
@@ -1028,7 +1022,7 @@ namespace Modules.BaseModule.ViewModels
                             if (param is TestId)
                             {
                                 var defaultTestId = (TestId)param;
-                                if (defaultTestId != TestId.Unassigned)
+                                if (defaultTestId != TestId.None)
                                 {
                                     SelectedTest = m_tests.FirstOrDefault(t => t.TestId == defaultTestId);
                                 }

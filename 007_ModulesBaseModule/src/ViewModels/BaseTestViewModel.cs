@@ -1,5 +1,4 @@
 using Common.Config.Suite;
-using Common.Enums;
 using Common.Icons;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Data;

@@ -33,6 +33,11 @@ namespace Common.Interfaces.Enums
         /// <summary>
         /// Noah4 is used
         /// </summary>
-        Noah = 5
+        Noah = 5,
+
+        /// <summary>
+        /// PostgreSQL is used
+        /// </summary>
+        PostgreSQL = 6
     }
 }

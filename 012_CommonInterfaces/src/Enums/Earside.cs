@@ -18,6 +18,10 @@ namespace Common.Interfaces.Enums
         Both = 2,
         BothReversed = 3,
         Opposite = 4,
-        Same = 5
+        Same = 5,
+        /// <summary>
+        /// The side under test, whichever ear that is.
+        /// </summary>
+        Test = 6
     }
 }

@@ -1,8 +1,23 @@
 namespace Common.Interfaces.Hardware
 {
-    /// <summary>The listening monitor of a device.</summary>
-    public interface IHardwareMonitor
+    /// <summary>The listening monitor of a device: what the operator hears (signal, masking, talk back) and how loud.</summary>
+    public interface IHardwareMonitor : System.ComponentModel.INotifyPropertyChanged, Core.Common.ISuspendUpdate
     {
+        MonitorCapabilities Capabilities { get; }
+
+        bool IsSignalEnabled { get; set; }
+        bool IsMaskingEnabled { get; set; }
+        bool IsTalkBackEnabled { get; set; }
+
+        double SignalLevel { get; set; }
+        double SignalLevelMin { get; }
+        double SignalLevelMax { get; }
+
+        double MaskingLevel { get; set; }
+
+        double TalkBackLevel { get; set; }
+        double TalkBackLevelMin { get; }
+        double TalkBackLevelMax { get; }
     }
 
     /// <summary>The talk forward path of a device.</summary>
@@ -48,8 +63,12 @@ namespace Common.Interfaces.Hardware
     }
 
     /// <summary>What a monitor can do.</summary>
-    public enum MonitorCaps
+    [System.Flags]
+    public enum MonitorCapabilities
     {
+        ExternalMonitoring = 0x01,
+        LinkedLevel = 0x02,
+        Masking = 0x04,
         mcAll = ~0,
     }
 

@@ -11,7 +11,7 @@ namespace Common.Interfaces.Hardware
     public interface IMonitor
         : INotifyPropertyChanged, ISuspendUpdate
     {
-        MonitorCaps Capabilities { get; }
+        MonitorCapabilities Capabilities { get; }
 
         bool IsActive { get; set; }
 

@@ -4,15 +4,13 @@ using Common.Config.TestSettings.Vo;
 using Common.Icons;
 using Common.Interfaces.Enums;
 using Common.Localization.Properties;
-using Common.Settings.Adapters;
 using Common.SettingsUi;
 using Common.SettingsUi.ViewModels;
 using Seldavex.MvvmTools.Collections;
 using Seldavex.MvvmTools.Collections.Interfaces;
 using Seldavex.MvvmTools.Commands;
 using Modules.VoModule.Views.Setup;
-using Seldavex.MvvmTools.ViewModels;
-using ToolsClr;
+using Tools;
 using WDM;
 
 namespace Modules.VoModule.ViewModels.Setup
@@ -42,7 +40,7 @@ namespace Modules.VoModule.ViewModels.Setup
             var cameras = EnumerateCameras();
             // The "None" entry is always index 0; Refresh relies on this and skips it when
             // pruning, and Refresh's fallback selection picks it.
-            m_cameras.Add(new WdmDevice.WdmDeviceEnum { Name = NoneCamera.Name, Id = string.Empty });
+            m_cameras.Add(NoneCamera);
             foreach (var cam in cameras)
             {
                 m_cameras.Add(cam);

@@ -15,6 +15,7 @@ namespace Common.Config.Suite
         private string m_sqlUserName;
         private string m_sqlPassword;
         private bool m_trustServerCertificate;
+        private PostgreSQLSettings m_postgreSQLSettings;
 
         public string SqlCatalog
         {
@@ -45,6 +46,12 @@ namespace Common.Config.Suite
         {
             get => m_trustServerCertificate;
             set => SetProperty(value, ref m_trustServerCertificate);
+        }
+
+        public PostgreSQLSettings PostgreSQLSettings
+        {
+            get => m_postgreSQLSettings ?? (m_postgreSQLSettings = new PostgreSQLSettings());
+            set => m_postgreSQLSettings = value;
         }
     }
 }

@@ -1,4 +1,3 @@
-using Common.Config.Settings;
 using Common.Config.TestSettings.Aud;
 using Common.Config.TestSettings.Aud.ToneAudiometry;
 using Common.Interfaces.Data;
@@ -147,8 +146,8 @@ namespace Modules.BaseModule.ViewModels.Common
 			}
 
 			var overlayColorIndex = 0;
-			// First throws if no current session with this module exists.
-			var currentSession = m_moduleController.Sessions.First(s => s.ModuleId == m_moduleId);
+			// Without a current session of this module every earlier session is listed.
+			var currentSession = m_moduleController.Sessions.FirstOrDefault(s => s.ModuleId == m_moduleId);
 
 			try
 			{

@@ -115,9 +115,8 @@ namespace Modules.BaseModule.ViewModels.Common
 
 		public override int GetHashCode()
 		{
-			// Hashes with case-sensitive values, so two playlists that differ only in case are
-			// equal but may hash differently.
-			return (Name, Id).GetHashCode();
+			// Hashes the upper-cased values, so playlists equal apart from case hash alike.
+			return (Name?.ToUpperInvariant(), Id?.ToUpperInvariant()).GetHashCode();
 		}
 	}
 }

@@ -1,4 +1,3 @@
-using Common.Enums;
 using Common.Config.TestSettings.Common;
 using Common.Interfaces.ModuleInterface;
 using Common.Interfaces.Setup;

@@ -7,7 +7,6 @@ using Common.Icons;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Setup;
 using Common.Localization.Properties;
-using Common.Settings;
 using Common.SettingsUi;
 using Seldavex.MvvmTools.Collections;
 using Seldavex.MvvmTools.Converters;

@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Controls;
-using Common.Aud.Overlays;
 using Modules.BaseModule.ViewModels.Aud;
 
 namespace Modules.BaseModule.Views.Aud

@@ -1,5 +1,4 @@
 using System.Windows.Controls;
-using Common.Interfaces.Sessions;
 using Common.SuiteTools;
 using Modules.BaseModule.ViewModels.Common;
 

@@ -1,5 +1,4 @@
 using Common.Interfaces.ModuleInterface;
-using Common.Interfaces.Test;
 using Modules.BaseModule.ViewModels.Common;
 using System.Windows;
 using System.Windows.Controls;

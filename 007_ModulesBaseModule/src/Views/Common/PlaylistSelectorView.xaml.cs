@@ -5,7 +5,6 @@ using System.Windows.Input;
 using Seldavex.MvvmTools.Interfaces;
 using Seldavex.MvvmTools.Helpers.Implementations;
 using Modules.BaseModule.ViewModels.Common;
-using SelviTixUiElements.Filters;
 using Common.SuiteTools;
 
 namespace Modules.BaseModule.Views.Common

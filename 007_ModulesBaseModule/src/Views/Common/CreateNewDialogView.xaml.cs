@@ -1,0 +1,18 @@
+using System.Windows.Controls;
+
+namespace Modules.BaseModule.Views.Common
+{
+    public partial class CreateNewDialogView : UserControl
+    {
+        public CreateNewDialogView()
+        {
+            InitializeComponent();
+        }
+
+        public CreateNewDialogView(object context)
+        {
+            DataContext = context;
+            InitializeComponent();
+        }
+    }
+}
