@@ -74,9 +74,9 @@ namespace Hardware.CommonHardware
         }
 
 
-        public virtual MonitorCaps Capabilities
+        public virtual MonitorCapabilities Capabilities
         {
-            get { return MonitorCaps.mcAll; }
+            get { return MonitorCapabilities.mcAll; }
         }
 
         /// <summary>
@@ -176,6 +176,10 @@ namespace Hardware.CommonHardware
             }
         }
 
+        public double SignalLevelMin => SignalLevelRange.Item1;
+
+        public double SignalLevelMax => SignalLevelRange.Item2;
+
 
         public virtual Tuple<double, double> MaskingLevelRange
         {
@@ -237,6 +241,10 @@ namespace Hardware.CommonHardware
                 return m_talkBackLevelRange;
             }
         }
+
+        public double TalkBackLevelMin => TalkBackLevelRange.Item1;
+
+        public double TalkBackLevelMax => TalkBackLevelRange.Item2;
 
 
         /// <summary>
