@@ -7,6 +7,7 @@ using Common.Interfaces.ModuleInterface;
 using Seldavex.MvvmTools.Controls;
 using Hardware.Impedance;
 using Modules.BaseModule;
+using Modules.BaseModule.ViewModels;
 using Modules.ImpModule.ViewModels;
 using Modules.ImpModule.ViewModels.Reflex;
 using Modules.ImpModule.ViewModels.Tymp;
@@ -21,7 +22,7 @@ namespace Modules.ImpModule
         private ImpViewModel m_viewModel;
         private FrameworkElement m_icon;
 
-        public ImpModule(IModuleController moduleController) : base(moduleController, ModuleId.Imp, null, null)
+        public ImpModule(IModuleController moduleController) : base(moduleController, ModuleId.Impedance, null, null)
         {
         }
 

@@ -17,6 +17,6 @@ namespace Common.Interfaces.Data
         string GetExaminerName();
         Guid GetExaminerGuid();
         IDatabase CreateDatabase();
-        Func<IList<ISession>, ModuleId, string> CreateReport { get; set; }
+        Func<ModuleId, IList<ISession>, string> CreateReport { get; set; }
     }
 }

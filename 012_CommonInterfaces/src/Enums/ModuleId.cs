@@ -21,6 +21,10 @@ namespace Common.Interfaces.Enums
         // VEMP (Vestibular Evoked Myogenic Potentials)
         VNG = 10,
 
-        Diagnostic = 11
+        Diagnostic = 11,
+
+        // Screening devices, named by the OtoAccess store only
+        Otoread = 12,
+        ScreenO = 13
     }
 }

@@ -36,6 +36,36 @@ namespace Common.Interfaces.Enums
         }
 
         /// <summary>
+        /// The module whose calibration this module's measurements rest on: the live speech map
+        /// uses the REM calibration, VRA, the simulators and tinnitus the audiometer's; None for a
+        /// module with no calibration of its own.
+        /// </summary>
+        public static ModuleId CalibrationNeeded(this ModuleId moduleId)
+        {
+            switch (moduleId)
+            {
+                case ModuleId.Aud:
+                case ModuleId.VROA:
+                case ModuleId.HlsMha:
+                case ModuleId.Tinnitus:
+                    return ModuleId.Aud;
+                case ModuleId.Rem:
+                case ModuleId.Lsm:
+                    return ModuleId.Rem;
+                case ModuleId.Hit:
+                    return ModuleId.Hit;
+                default:
+                    return ModuleId.None;
+            }
+        }
+
+        /// <summary>
+        /// True for a module with print elements of its own (audiometry, REM, immittance, HIT, VRA).
+        /// </summary>
+        public static bool CanPrint(this ModuleId moduleId) =>
+            moduleId == ModuleId.Aud || moduleId == ModuleId.Rem || moduleId == ModuleId.Impedance || moduleId == ModuleId.Hit || moduleId == ModuleId.VROA;
+
+        /// <summary>
         /// The identifier a database keeps for the module: the module's number in the first field of
         /// an otherwise empty Guid.
         /// </summary>

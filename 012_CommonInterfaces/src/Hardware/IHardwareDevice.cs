@@ -15,6 +15,9 @@ namespace Common.Interfaces.Hardware
         /// <summary>Serial of the device; null when unknown</summary>
         string Serial { get; }
 
+        /// <summary>Serial with the product text; null when unknown</summary>
+        string LongSerial { get; }
+
         /// <summary>Outputs the device offers</summary>
         IList<OutputType> Outputs { get; }
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Windows.UIElements.Data.Enum;
 using Common.Config.TestSettings.Common;
 using Common.Icons;
 using Common.Interfaces.Setup;

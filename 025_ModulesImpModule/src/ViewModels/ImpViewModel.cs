@@ -24,6 +24,7 @@ using Common.Data.Impedance.Reflex;
 using Common.Interfaces.ModuleInterface;
 using Modules.ImpModule.ViewModels.Reflex;
 using Modules.ImpModule.ViewModels.Tymp;
+using Modules.ImpModule.Views;
 
 namespace Modules.ImpModule.ViewModels
 {
@@ -70,6 +71,7 @@ namespace Modules.ImpModule.ViewModels
 
             OpenFileCommand = new ManualCommand(OpenFile);
             TransferCommand = new ManualCommand(Transfer);
+            m_toolControls = new ControlsView(this);
 
             m_hardwareManager.PropertyChanged += OnImpHardwareManagerPropertyChanged;
         }
@@ -210,7 +212,7 @@ namespace Modules.ImpModule.ViewModels
                 {
                     INotifyHardwareChanged notifyHardwareChanged = SuiteProps.Resolve<INotifyHardwareChanged>();
 
-                    notifyHardwareChanged?.OnHardwareChanged(this, new HardwareChangedEventArgs(ModuleId.Imp,
+                    notifyHardwareChanged?.OnHardwareChanged(this, new HardwareChangedEventArgs(ModuleId.Impedance,
                         ImpSource.Name.Replace(" ", String.Empty),
                         ImpSource.Name, ImpSource.Serial));
                 }

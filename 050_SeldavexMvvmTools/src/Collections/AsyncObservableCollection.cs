@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.ComponentModel;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Windows.Threading;
 using Seldavex.MvvmTools.Collections.Interfaces;
@@ -68,6 +69,21 @@ namespace Seldavex.MvvmTools.Collections
                 base.OnPropertyChanged(e);
             else
                 m_context.Send(_ => base.OnPropertyChanged(e), null);
+        }
+
+        /// <summary>
+        /// For a derived collection's own properties, as in PropertyChangeHelper.
+        /// </summary>
+        protected void OnPropertyChanged([CallerMemberName] string propertyName = null)
+            => OnPropertyChanged(new PropertyChangedEventArgs(propertyName));
+
+        protected bool SetProperty<TValue>(TValue value, ref TValue field, [CallerMemberName] string propertyName = null)
+        {
+            if (EqualityComparer<TValue>.Default.Equals(field, value))
+                return false;
+            field = value;
+            OnPropertyChanged(propertyName);
+            return true;
         }
     }
 

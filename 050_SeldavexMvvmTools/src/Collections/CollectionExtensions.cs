@@ -18,5 +18,10 @@ namespace Seldavex.MvvmTools.Collections
             }
             return removed;
         }
+
+        public static ObservableCollection<T> ToObservableCollection<T>(this IEnumerable<T> items)
+        {
+            return new ObservableCollection<T>(items);
+        }
     }
 }

@@ -15,5 +15,15 @@ namespace Seldavex.MvvmTools.Collections
                 typeof(EventHandler<NotifyCollectionChangedEventArgs>), handler.Target, handler.Method);
             CollectionChangedEventManager.AddHandler(collection, weakHandler);
         }
+
+        /// <summary>
+        /// Stops a handler added by <see cref="AddWeakCollectionChangeHandler"/>.
+        /// </summary>
+        public static void RemoveWeakCollectionChangeHandler(this INotifyCollectionChanged collection, NotifyCollectionChangedEventHandler handler)
+        {
+            var weakHandler = (EventHandler<NotifyCollectionChangedEventArgs>)Delegate.CreateDelegate(
+                typeof(EventHandler<NotifyCollectionChangedEventArgs>), handler.Target, handler.Method);
+            CollectionChangedEventManager.RemoveHandler(collection, weakHandler);
+        }
     }
 }

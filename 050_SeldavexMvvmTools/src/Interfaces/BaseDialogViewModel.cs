@@ -18,6 +18,7 @@ namespace Seldavex.MvvmTools.Interfaces
         protected UIElement m_icon;
         private ICommand m_helpCommand;
         protected IList<DialogButton> m_buttons = new List<DialogButton>();
+        protected HorizontalAlignment m_buttonAlignment = HorizontalAlignment.Right;
         private bool m_isShown;
         private bool m_disableSystemClose;
         private FrameworkElement m_view;
@@ -39,6 +40,12 @@ namespace Seldavex.MvvmTools.Interfaces
         /// </summary>
         public IList<DialogButton> Buttons { get => m_buttons; set => SetProperty(value, ref m_buttons); }
         public ICommand ButtonCommand { get; }
+
+        /// <summary>Where the button row stands in the dialog.</summary>
+        public HorizontalAlignment ButtonAlignment => m_buttonAlignment;
+
+        /// <summary>Tells the view that the button list was changed in place.</summary>
+        protected void ButtonsUpdated() => OnPropertyChanged(nameof(Buttons));
 
         /// <summary>
         /// Asked with the button type before the dialog closes (None for the window's close
@@ -64,12 +71,18 @@ namespace Seldavex.MvvmTools.Interfaces
                 if (SetProperty(value, ref m_isShown))
                 {
                     if (value)
+                    {
+                        OnInitDialog();
                         Activate();
+                    }
                     else
                         Deactivate();
                 }
             }
         }
+
+        /// <summary>Prepares the dialog each time it is shown; false when it could not.</summary>
+        protected virtual bool OnInitDialog() => true;
 
         protected virtual void Activate()
         {

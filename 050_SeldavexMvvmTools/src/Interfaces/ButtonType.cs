@@ -51,7 +51,14 @@ namespace Seldavex.MvvmTools.Interfaces
         Yes,
         YesOkAndNew,
         OkNo,
-        CancelClose
+        CancelClose,
+        OK_Go,
+        Cancel_Exit,
+        SelectAll,
+        SelectNone,
+        ExportSettings,
+        ImportSettings,
+        ImportFinish
     }
 
     public static class ButtonTypeExtensions
@@ -70,6 +77,7 @@ namespace Seldavex.MvvmTools.Interfaces
                 case ButtonType.Close:
                 case ButtonType.Exit:
                 case ButtonType.CancelClose:
+                case ButtonType.Cancel_Exit:
                     return false;
                 default:
                     return true;

@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Input;
+using Seldavex.MvvmTools.Converters;
 using Seldavex.MvvmTools.Helpers.Implementations;
 
 namespace Seldavex.MvvmTools.Interfaces
@@ -11,6 +12,7 @@ namespace Seldavex.MvvmTools.Interfaces
     public class DialogButton : PropertyChangeHelper
     {
         private readonly Func<bool> m_isEnabled;
+        private readonly string m_text;
         private bool m_enabled = true;
 
         public DialogButton(ButtonType buttonType)
@@ -29,6 +31,15 @@ namespace Seldavex.MvvmTools.Interfaces
         }
 
         /// <summary>
+        /// A button with its own <paramref name="text"/> in place of the button type's text.
+        /// </summary>
+        public DialogButton(ButtonType buttonType, string text)
+            : this(buttonType)
+        {
+            m_text = text;
+        }
+
+        /// <summary>
         /// A button that runs <paramref name="command"/> instead of closing the dialog; it is
         /// enabled while the command can run with the parameter given to Update.
         /// </summary>
@@ -39,6 +50,12 @@ namespace Seldavex.MvvmTools.Interfaces
         }
 
         public ButtonType ButtonType { get; }
+
+        /// <summary>The shown text: the given one, else the localized button type.</summary>
+        public string Text => m_text ?? ButtonType.Convert();
+
+        /// <summary>A small button (e.g. the list helpers beside the main buttons).</summary>
+        public bool Small { get; set; }
 
         public ICommand Command { get; }
 

@@ -1,3 +1,5 @@
+using System;
+
 namespace Seldavex.MvvmTools.Interfaces
 {
     /// <summary>
@@ -5,5 +7,9 @@ namespace Seldavex.MvvmTools.Interfaces
     /// </summary>
     public interface IBindableRichTextBoxViewModel
     {
+        /// <summary>
+        /// Run by the view after each edit of the bound document.
+        /// </summary>
+        Action TextChanged { get; }
     }
 }
