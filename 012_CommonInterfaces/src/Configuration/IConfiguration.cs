@@ -64,6 +64,11 @@ public interface IConfiguration
 	ReleaseChannel ReleaseChannel { get; }
 
 	/// <summary>
+	/// True for a build that is not a release (a pre-release, beta, alpha or internal build)
+	/// </summary>
+	bool IsPreRelease { get; }
+
+	/// <summary>
 	/// Formatted version string.
 	/// </summary>
 	string VersionText { get; }
