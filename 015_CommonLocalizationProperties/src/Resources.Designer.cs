@@ -274,5 +274,29 @@ namespace Common.Localization.Properties {
                 return ResourceManager.GetString("None", resourceCulture);
             }
         }
+        
+        public static string NoHardwareFound {
+            get {
+                return ResourceManager.GetString("NoHardwareFound", resourceCulture);
+            }
+        }
+        
+        public static string Journal {
+            get {
+                return ResourceManager.GetString("Journal", resourceCulture);
+            }
+        }
+        
+        public static string dB {
+            get {
+                return ResourceManager.GetString("dB", resourceCulture);
+            }
+        }
+        
+        public static string MilliLitre_Symbol {
+            get {
+                return ResourceManager.GetString("MilliLitre_Symbol", resourceCulture);
+            }
+        }
     }
 }

@@ -69,6 +69,18 @@ namespace Common.Interfaces.Enums
             return earside == Earside.Left;
         }
 
+        /// <summary>True for Right</summary>
+        public static bool IsRight(this Earside earside)
+        {
+            return earside == Earside.Right;
+        }
+
+        /// <summary>True for one ear: Left or Right</summary>
+        public static bool IsSingleSide(this Earside earside)
+        {
+            return earside == Earside.Left || earside == Earside.Right;
+        }
+
         public static Earside Intersect(this Earside earside, Earside side)
         {
             switch (Ears(earside) | Ears(side))

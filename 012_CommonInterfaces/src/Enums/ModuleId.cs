@@ -25,6 +25,9 @@ namespace Common.Interfaces.Enums
 
         // Screening devices, named by the OtoAccess store only
         Otoread = 12,
-        ScreenO = 13
+        ScreenO = 13,
+
+        // REM measurements made for an IMC2 fitting program (Common.Imc)
+        Imc = 14
     }
 }

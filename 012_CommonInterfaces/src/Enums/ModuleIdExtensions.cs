@@ -7,10 +7,10 @@ namespace Common.Interfaces.Enums
         /// <summary>
         /// True for a module that keeps the data of both ears in one session (stored as
         /// <see cref="Earside.Both"/>); false for the modules with a session per ear (REM, live
-        /// speech map, immittance, hearing instrument test).
+        /// speech map, immittance, hearing instrument test, IMC).
         /// </summary>
         public static bool IsSingleSessionPerEarside(this ModuleId moduleId) =>
-            moduleId != ModuleId.Rem && moduleId != ModuleId.Lsm && moduleId != ModuleId.Impedance && moduleId != ModuleId.Hit;
+            moduleId != ModuleId.Rem && moduleId != ModuleId.Lsm && moduleId != ModuleId.Impedance && moduleId != ModuleId.Hit && moduleId != ModuleId.Imc;
 
         /// <summary>
         /// The module whose sessions hold this module's data: the live speech map saves in REM.

@@ -141,14 +141,15 @@ namespace Common.Interfaces.Enums
         MPO = 29,
 
         /// <summary>
-        /// Reserved values keep later tests at fixed numbers.
+        /// Reserved values keep later tests at fixed numbers; the measurements that an IMC2 fitting
+        /// program asks for (Common.Imc) took the first six.
         /// </summary>
-        RemReserve1 = 30,
-        RemReserve2 = 31,
-        RemReserve3 = 32,
-        RemReserve4 = 33,
-        RemReserve5 = 34,
-        RemReserve6 = 35,
+        EarPlug = 30,
+        HearingAid = 31,
+        EarMold = 32,
+        OpenFit = 33,
+        OpenFitUnaided = 34,
+        OmniShield = 35,
         RemReserveLast = 36,
 
 

@@ -3,6 +3,26 @@ namespace Common.Interfaces.Enums
     public static class TestIdExtensions
     {
         /// <summary>
+        /// The test whose data set holds this test's curves, so that variants of a test share one:
+        /// a gain is kept with the response it is measured as (REUG with REUR, REAG and REIG with REAR,
+        /// REOG with REOR); every other test keeps its own.
+        /// </summary>
+        public static TestId ToDataSetId(this TestId testId)
+        {
+            switch (testId)
+            {
+                case TestId.REUG:
+                    return TestId.REUR;
+                case TestId.REAG:
+                case TestId.REIG:
+                    return TestId.REAR;
+                case TestId.REOG:
+                    return TestId.REOR;
+            }
+            return testId;
+        }
+
+        /// <summary>
         /// The module a test belongs to, from the ranges of <see cref="TestId"/>; None for an
         /// unassigned id.
         /// </summary>

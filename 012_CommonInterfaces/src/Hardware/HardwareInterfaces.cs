@@ -31,6 +31,8 @@ namespace Common.Interfaces.Hardware
         /// <summary>What changed about a probe.</summary>
         public enum StateChange
         {
+            /// <summary>The state as it stands when a listener starts watching.</summary>
+            Initial,
         }
 
         bool IsConnected(Enums.Earside earside);

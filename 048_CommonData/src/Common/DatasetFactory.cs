@@ -3,8 +3,10 @@ using Common.Data.Aud.ACT;
 using Common.Data.Aud.Audiometry;
 using Common.Data.Aud.QuickSin;
 using Common.Data.Aud.Sisi;
+using Common.Data.Aud.SpeechRecognition;
 using Common.Data.Aud.Stenger;
 using Common.Data.Aud.ToneDecay;
+using Common.Data.Aud.WordRecognition;
 using Common.Data.Hit.Common;
 using Common.Data.Impedance.Reflex;
 using Common.Data.Impedance.Tympanometry;
@@ -37,6 +39,8 @@ namespace Common.Data.Common
             switch (testId)
             {
                 case TestId.Audiometry: dataSet = new AudiometryDataSet(session, dbKey); break;
+                case TestId.SpeechRecognition: dataSet = new SpeechRecognitionDataSet(session, dbKey); break;
+                case TestId.WordRecognition: dataSet = new WordRecognitionDataSet(session, dbKey); break;
                 case TestId.QuickSin: dataSet = new QuickSinDataSet(session, dbKey); break;
                 case TestId.ToneDecay: dataSet = new ToneDecayDataSet(session, dbKey); break;
                 case TestId.Stenger: dataSet = new StengerDataSet(session, dbKey); break;

@@ -19,6 +19,13 @@ namespace Seldavex.MvvmTools.Collections
             return removed;
         }
 
+        /// <summary>Adds the items at the end, one by one</summary>
+        public static void AddRange<T>(this IList<T> list, IEnumerable<T> items)
+        {
+            foreach (var item in items)
+                list.Add(item);
+        }
+
         public static ObservableCollection<T> ToObservableCollection<T>(this IEnumerable<T> items)
         {
             return new ObservableCollection<T>(items);

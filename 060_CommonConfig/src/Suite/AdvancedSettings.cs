@@ -11,6 +11,7 @@ namespace Common.Config.Suite
         private bool m_checkForUpdates;
         private string m_commandLine;
         private bool m_consumePlotSelectionMouseClick;
+        private double m_journalZoom = 1;
 
         public bool CheckForUpdates
         {
@@ -28,6 +29,14 @@ namespace Common.Config.Suite
         {
             get => m_consumePlotSelectionMouseClick;
             set => SetProperty(value, ref m_consumePlotSelectionMouseClick);
+        }
+
+        /// <summary>The zoom of the journal editor's text, 1 for normal size.</summary>
+        [DoNotShow]
+        public double JournalZoom
+        {
+            get => m_journalZoom;
+            set => SetProperty(value, ref m_journalZoom);
         }
     }
 }

@@ -16,6 +16,7 @@ namespace Common.Config.Suite
         private string m_sqlPassword;
         private bool m_trustServerCertificate;
         private PostgreSQLSettings m_postgreSQLSettings;
+        private HearingBISettings m_hearingBISettings;
 
         public string SqlCatalog
         {
@@ -52,6 +53,12 @@ namespace Common.Config.Suite
         {
             get => m_postgreSQLSettings ?? (m_postgreSQLSettings = new PostgreSQLSettings());
             set => m_postgreSQLSettings = value;
+        }
+
+        public HearingBISettings HearingBISettings
+        {
+            get => m_hearingBISettings ?? (m_hearingBISettings = new HearingBISettings());
+            set => m_hearingBISettings = value;
         }
     }
 }

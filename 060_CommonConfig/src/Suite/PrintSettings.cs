@@ -29,6 +29,10 @@ namespace Common.Config.Suite
         public int EditorGrid { get; set; } = 5;
         [DoNotShow]
         public string DefaultPaperType { get; set; }
+        /// <summary>
+        /// Text runs with filled-in placeholders are printed semi-bold.
+        /// </summary>
+        public bool BoldMacros { get; set; }
 
         #endregion Properties
     }

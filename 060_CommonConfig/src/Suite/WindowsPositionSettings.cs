@@ -25,6 +25,7 @@ namespace Common.Config.Suite
         /// yet.
         /// </summary>
         public WindowsPosition JournalWindowPosition { get; set; } = new WindowsPosition { Position = new System.Windows.Rect() };
+        public WindowsPosition JournalSnippetsWindowPosition { get; set; } = new WindowsPosition { Position = new System.Windows.Rect() };
         public WindowsPosition MonitorVideoWindowPosition { get; set; } = new WindowsPosition { Position = new System.Windows.Rect() };
         public WindowsPosition PatientViewPosition { get; set; } = new WindowsPosition { Position = new System.Windows.Rect() };
         public WindowsPosition VRAClientPosition { get; set; } = new WindowsPosition { Position = new System.Windows.Rect() };

@@ -41,13 +41,13 @@ namespace Common.Print.Model.Imp
                 // A found reflex takes priority over any no-reflex entries at the same frequency.
                 var found = currentFrequencyReflexData.Where(x=>x.Status==ReflexStatus.Found).FirstOrDefault();
                 if(found != null)
-                    Data.Add($"{found.Level} {Resources.dB} ({found.MaxImpedanceLevel.ToString("N2")} {Resources.MilliLitre_Symbol})");
+                    Data.Add($"{found.Level} {Localization.Properties.Resources.dB} ({found.MaxImpedanceLevel.ToString("N2")} {Localization.Properties.Resources.MilliLitre_Symbol})");
                 else
                 {
                     // When no reflex was found, the entry with the highest tested level is the one
                     // reported.
-                    var nr = currentFrequencyReflexData.Where(x => x.Status == ReflexStatus.NoReflex).OrderByDescending(y => y.Level).FirstOrDefault();
-                    Data.Add($"NR ({nr.Level} {Resources.dB}/{nr.MaxImpedanceLevel.ToString("N2")} {Resources.MilliLitre_Symbol})");
+                    var nr = currentFrequencyReflexData.Where(x => x.Status == ReflexStatus.NotFound).OrderByDescending(y => y.Level).FirstOrDefault();
+                    Data.Add($"NR ({nr.Level} {Localization.Properties.Resources.dB}/{nr.MaxImpedanceLevel.ToString("N2")} {Localization.Properties.Resources.MilliLitre_Symbol})");
                 }
             }
         }

@@ -44,7 +44,7 @@ namespace Common.Print.ViewModels.Standard
 
         public PrintJournalElementViewModel()
         {
-            Name = Resources.Journal;
+            Name = Localization.Properties.Resources.Journal;
             GroupId = "General";
             HasFontSize = true;
         }
@@ -324,7 +324,7 @@ namespace Common.Print.ViewModels.Standard
             {
                 m_editor = editor;
                 ModuleId = moduleId;
-                ShortName = moduleId != ModuleId.None ? EnumLocalizationConverter.Convert(moduleId, "short") : Resources.General;
+                ShortName = moduleId != ModuleId.None ? EnumLocalizationConverter.Convert(moduleId, "short") : Localization.Properties.Resources.General;
                 m_isSelected = isSelected;
             }
 

@@ -19,7 +19,6 @@ using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
 using Common.Localization.Properties;
 using Common.Print.Resources;
-using Common.Print.ViewModels.Suite;
 using Common.SuiteTools;
 using Seldavex.MvvmTools.Converters;
 using Seldavex.MvvmTools.Extensions;
@@ -117,7 +116,7 @@ namespace Common.Print.ViewModels.Standard
                             {
                                 // Date, time and device are taken from the first audiometry
                                 // session, while calibration uses the last one.
-                                var audSessions = Sessions.Where(x => x.ModuleId == ModuleId.Audiometry);
+                                var audSessions = Sessions.Where(x => x.ModuleId == ModuleId.Aud);
                                 replace = Replace(replace, "audSessionTime",
                                     audSessions.Select(x => FormatTime(x.CreationDate.TimeOfDay)).FirstOrDefault()
                                         ?.ToString() ?? string.Empty);
@@ -245,9 +244,9 @@ namespace Common.Print.ViewModels.Standard
                             // VO
                             if (IsMacroPresent("vo"))
                             {
-                                var voSessions = Sessions.Where(x => x.ModuleId == ModuleId.VoiceOverNoise);
+                                var voSessions = Sessions.Where(x => x.ModuleId == ModuleId.Vo);
                                 replace = Replace(replace, "voSessionTime", voSessions.Select(x => FormatTime(x.CreationDate.TimeOfDay)).FirstOrDefault()?.ToString() ?? string.Empty);
-                                replace = Replace(replace, "voSessionDate", Sessions.Where(x => x.ModuleId == ModuleId.VoiceOverNoise).Select(x => FormatDate(x.CreationDate.Date)).FirstOrDefault()?.ToString() ?? string.Empty);
+                                replace = Replace(replace, "voSessionDate", Sessions.Where(x => x.ModuleId == ModuleId.Vo).Select(x => FormatDate(x.CreationDate.Date)).FirstOrDefault()?.ToString() ?? string.Empty);
                             }
 
                             // Client
@@ -257,7 +256,7 @@ namespace Common.Print.ViewModels.Standard
                                 replace = Replace(replace, "cfull",
                                     CombineStrings("\n", Client?.GetFullName(),
                                         CombineStrings(", ", GetBirthdateString(Client?.DateOfBirth),
-                                            Client != null && Client.Gender != Gender.NotDefined
+                                            Client != null && Client.Gender != Gender.Unknown
                                                 ? EnumLocalizationConverter.Convert(Client?.Gender, null)
                                                 : string.Empty)));
                                 // Must come before "$cname" and the other "$c" keys. All of them
@@ -379,7 +378,7 @@ namespace Common.Print.ViewModels.Standard
                             {
                                 macro = new StringBuilder();
                                 // Audiometry
-                                FormatAudCalibrationData(Sessions.Where(x => x.ModuleId.CalibrationNeeded() == ModuleId.Audiometry).LastOrDefault(), macro);
+                                FormatAudCalibrationData(Sessions.Where(x => x.ModuleId.CalibrationNeeded() == ModuleId.Aud).LastOrDefault(), macro);
                                 // Rem
                                 FormatRemCalibrationData(Sessions.Where(x => x.ModuleId.CalibrationNeeded() == ModuleId.Rem), macro);
                                 // Hit
@@ -590,13 +589,13 @@ namespace Common.Print.ViewModels.Standard
         }
         private bool FormatTinnitusCalibrationData(ISession session, StringBuilder sb)
         {
-            var tinDataSet = session?.FirstOrDefault(d => d.TestId == TestId.Tinnitus) as Data.Tinnitus.TinnitusDataSet;
+            var tinDataSet = session?.FirstOrDefault(d => d.TestId == TestId.Tinnitus) as Common.Data.Tinnitus.TinnitusDataSet;
             if (tinDataSet == null) { return false; }
 
-            // Orders ascending, so the point with the earliest calibration date is used. Points
-            // without a date are ignored.
+            // The point with the latest calibration date is used. Points without a date are
+            // ignored.
             var lastValidPoint = tinDataSet?.Where(p => p?.TransducerData?.CalibrationDate != null)
-                .OrderBy(n => n.TransducerData?.CalibrationDate)
+                .OrderByDescending(n => n.TransducerData?.CalibrationDate)
                 .FirstOrDefault();
             var trData = lastValidPoint?.TransducerData;
             if (trData == null) { return false; }

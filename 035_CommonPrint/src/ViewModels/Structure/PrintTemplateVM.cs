@@ -10,14 +10,11 @@ using System.Windows;
 using System.Windows.Controls;
 using Common.Config.Suite;
 using Common.Interfaces.Enums;
-using Common.Interfaces.PrintElements;
 using Common.Localization.Properties;
 using Common.Print.Data;
 using Common.Print.Data.Enums;
 using Common.Print.Model;
 using Common.Print.ViewModels.Standard;
-using Common.Structs.Log;
-using Common.Structs.Object;
 using Seldavex.MvvmTools.Helpers.Implementations;
 using Newtonsoft.Json;
 
@@ -136,7 +133,7 @@ namespace Common.Print.ViewModels.Structure
         public PageData PageData
         {
             get => m_pageData;
-            private set => SetProperty(value, ref m_pageData, OnPageDataPropertyChanged, nameof(PageData));
+            private set => ReplaceProperty(value, ref m_pageData, OnPageDataPropertyChanged, nameof(PageData));
         }
 
         #endregion

@@ -5,6 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using Common.Print.Data;
+using Common.Print.Documents;
 using Seldavex.MvvmTools.Commands;
 
 namespace Common.Print.Views.Standard

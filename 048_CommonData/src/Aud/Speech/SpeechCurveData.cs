@@ -1,5 +1,6 @@
 using System.Linq;
 using Common.Data.Aud.Common;
+using Common.Interfaces.Enums;
 using Newtonsoft.Json;
 
 namespace Common.Data.Aud.Speech
@@ -10,6 +11,17 @@ namespace Common.Data.Aud.Speech
     public class SpeechCurveData : BaseMaskedAudiometryCurveData<SpeechDataPoint>
     {
         private SpeechDataPoint m_currentDataPoint;
+        private ThresholdType m_thresholdType = ThresholdType.Threshold;
+
+        public ThresholdType ThresholdType
+        {
+            get => m_thresholdType;
+            set
+            {
+                if (!IsReadOnly)
+                    SetProperty(value, ref m_thresholdType);
+            }
+        }
 
         [JsonIgnore]
         public SpeechDataPoint CurrentDataPoint

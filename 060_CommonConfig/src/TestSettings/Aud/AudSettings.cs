@@ -119,6 +119,14 @@ namespace Common.Config.TestSettings.Aud
             set { m_speechRecognitionSettings = value; }
         }
 
+        private AudComplianceSettings m_audComplianceSettings;
+        [DoNotShow]
+        public AudComplianceSettings AudComplianceSettings
+        {
+            get { return m_audComplianceSettings ?? (m_audComplianceSettings = new AudComplianceSettings()); }
+            set { m_audComplianceSettings = value; }
+        }
+
         private ShownTestSettings m_shownTestSettings;
         public ShownTestSettings ShownTestSettings
         {
