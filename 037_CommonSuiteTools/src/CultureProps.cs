@@ -23,6 +23,9 @@ namespace Common.SuiteTools
         /// <summary>The culture name, e.g. "en-US"</summary>
         public static string CultureCode => Culture.Name;
 
+        /// <summary>True when the culture's text runs from right to left (e.g. Arabic, Hebrew)</summary>
+        public static bool IsRightToLeft => Culture.TextInfo.IsRightToLeft;
+
         /// <summary>The two-letter region, e.g. "US"; empty for a culture without a region</summary>
         public static string RegionCode => Culture.IsNeutralCulture || Culture.Name.Length == 0 ? string.Empty : new RegionInfo(Culture.Name).TwoLetterISORegionName;
 

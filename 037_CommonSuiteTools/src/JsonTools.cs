@@ -36,6 +36,10 @@ namespace Common.SuiteTools
             Indent = 0x1000,
             /// <summary>Reference loops and members that fail are left out instead of failing the whole text</summary>
             Lazy = 0x2000,
+            /// <summary>Data is read as JSON text, never as BSON (the only way these loaders read it)</summary>
+            DisableBsonReader = 0x4000,
+            /// <summary>A byte order mark before the text is skipped (the loaders' readers detect and skip it)</summary>
+            SkipBom = 0x8000,
             Compact = NoFormatting | IgnoreNull,
             Minimal = NoTypenames | Compact | NoUTF8BOM,
             /// <summary>Plain JSON for reading: no type names, enums by name</summary>

@@ -94,7 +94,7 @@ namespace NoahData
                                     continue;
                                 }
 
-                                _AddData(TestId.HitAds, hitDataCurve);
+                                _AddData(TestId.Ospl90, hitDataCurve);
                             }
                             break;
 
@@ -107,7 +107,7 @@ namespace NoahData
                                     continue;
                                 }
 
-                                _AddData(TestId.HitFullOnGain, hitDataCurve);
+                                _AddData(TestId.FullOnGain, hitDataCurve);
                             }
                             break;
                         case "FrequencyResponse":
@@ -119,7 +119,7 @@ namespace NoahData
                                     continue;
                                 }
 
-                                _AddData(TestId.HitFrequencyResponse, frequencyResponseCurveData);
+                                _AddData(TestId.FrequencyResponse, frequencyResponseCurveData);
                             }
                             break;
 
@@ -132,7 +132,7 @@ namespace NoahData
                                     continue;
                                 }
 
-                                _AddData(TestId.HitBatteryCurrent, batteryCurveData);
+                                _AddData(TestId.BatteryCurrent, batteryCurveData);
                             }
                             break;
 
@@ -152,7 +152,7 @@ namespace NoahData
                                     if (harmonicDistortionCurveData != null &&
                                         harmonicDistortionCurveData.Points?.Length > 0)
                                     {
-                                        _AddData(TestId.HitHarmonicDistortion, harmonicDistortionCurveData);
+                                        _AddData(TestId.HarmonicDistortion, harmonicDistortionCurveData);
                                     }
                                 }
                             }
@@ -169,7 +169,7 @@ namespace NoahData
                                     continue;
                                 }
 
-                                _AddData(TestId.HitEquivalentInputNoise, equivInputNoiseCurveData);
+                                _AddData(TestId.EquivalentInputNoise, equivInputNoiseCurveData);
                             }
                             break;
 
@@ -182,7 +182,7 @@ namespace NoahData
                                     continue;
                                 }
 
-                                _AddData(TestId.HitInputOutput, inputOutputCurveData);
+                                _AddData(TestId.InputOutput, inputOutputCurveData);
                             }
                             break;
 
@@ -197,7 +197,7 @@ namespace NoahData
                                     continue;
                                 }
 
-                                _AddData(TestId.HitAttackRecoveryTime, attackReleaseCurveData);
+                                _AddData(TestId.AttackRelease, attackReleaseCurveData);
                             }
                             break;
 
@@ -207,7 +207,7 @@ namespace NoahData
                                 if (hitDataCurve != null &&
                                     hitDataCurve.Points?.Length > 0)
                                 {
-                                    _AddData(TestId.HitInducationCoil, hitDataCurve);
+                                    _AddData(TestId.InductionCoil, hitDataCurve);
                                 }
                             }
                             break;
@@ -588,7 +588,7 @@ namespace NoahData
         public static NoahHitXElement GenerateXml(ISession session)
         {
             var standardXml = new NoahHitXElement("HIMSAHitStandard");
-            standardXml.SetAttributeValue("Version", ModuleId.HearingInstrumentTest.ToNoahFormat(false));
+            standardXml.SetAttributeValue("Version", ModuleId.Hit.ToNoahFormat(false));
             var hitXml = new NoahHitXElement("HearingInstrumentTest");
             standardXml.Add(hitXml);
 
@@ -642,31 +642,31 @@ namespace NoahData
             }
 
             //AdsCurve
-            _AddCurve<HitProbeCurveData>(TestId.HitAds, GenerateXml);
+            _AddCurve<HitProbeCurveData>(TestId.Ospl90, GenerateXml);
 
             //FullOnGain
-            _AddCurve<HitProbeCurveData>(TestId.HitFullOnGain, GenerateXml);
+            _AddCurve<HitProbeCurveData>(TestId.FullOnGain, GenerateXml);
 
             //FrequencyResponse
-            _AddCurve<Common.Data.Hit.FrequencyResponse.FrequencyResponseCurveData>(TestId.HitFrequencyResponse, (d, t) => GenerateXml((HitProbeCurveData)d, t));
+            _AddCurve<Common.Data.Hit.FrequencyResponse.FrequencyResponseCurveData>(TestId.FrequencyResponse, (d, t) => GenerateXml((HitProbeCurveData)d, t));
 
             //BatteryCurrent
-            _AddCurve<BatteryCurrentCurveData>(TestId.HitBatteryCurrent, (d, t) => GenerateXml(d, t));
+            _AddCurve<BatteryCurrentCurveData>(TestId.BatteryCurrent, (d, t) => GenerateXml(d, t));
 
             //DistortionCurve
-            _AddFrCurve<Common.Data.Hit.HarmonicDistortion.HarmonicDistortionCurveData>(TestId.HitHarmonicDistortion, (l, t) => GenerateXml(l, t));
+            _AddFrCurve<Common.Data.Hit.HarmonicDistortion.HarmonicDistortionCurveData>(TestId.HarmonicDistortion, (l, t) => GenerateXml(l, t));
 
             //EquivalentInputNoise
-            _AddCurve<EquivInputNoiseCurveData>(TestId.HitEquivalentInputNoise, (d, t) => GenerateXml(d, t));
+            _AddCurve<EquivInputNoiseCurveData>(TestId.EquivalentInputNoise, (d, t) => GenerateXml(d, t));
 
             //InputOutput
-            _AddCurve<InputOutputCurveData>(TestId.HitInputOutput, (d, t) => GenerateXml(d, t));
+            _AddCurve<InputOutputCurveData>(TestId.InputOutput, (d, t) => GenerateXml(d, t));
 
             //AttackReleaseCurve
-            _AddCurve<AttackReleaseCurveData>(TestId.HitAttackRecoveryTime, (d, t) => GenerateXml(d, t));
+            _AddCurve<AttackReleaseCurveData>(TestId.AttackRelease, (d, t) => GenerateXml(d, t));
 
             //InductionCoil
-            _AddCurve<HitProbeCurveData>(TestId.HitInducationCoil, (d, t) => GenerateXml(d, t));
+            _AddCurve<HitProbeCurveData>(TestId.InductionCoil, (d, t) => GenerateXml(d, t));
 
             return standardXml;
         }

@@ -8,13 +8,13 @@ namespace NoahData {
     public class OctaveRecalculations {
         /// <summary>
         /// Estimates bands per octave from point density. Example: 97 points from 125 to 8000 Hz
-        /// span 6 octaves, giving 97/6/3 ≈ 5.39. Its log2 rounds up to 3, so the result is 3*3^2 =
-        /// 27.
+        /// span 6 octaves, giving 97/6/3 ≈ 5.39. Its log2 rounds up to 3, so the result is 3*2^3 =
+        /// 24.
         /// </summary>
         public static int BandsPerOctave(ProbePoint[] points) {
             double end = Math.Ceiling(Math.Log(points.Length/Math.Log(points.Last().Frequency/
                                                               (double)points.First().Frequency, 2)/3.0, 2.0));
-            return (int)(3.0*Math.Pow(end, 2.0));
+            return (int)(3.0*Math.Pow(2.0, end));
         }
 
         public static int BandsPerOctave(RemCurveData curve) {

@@ -2,9 +2,7 @@ using Common.Data.Tinnitus;
 using Common.Interfaces.Core;
 using Common.Interfaces.Core.Aud;
 using Common.Interfaces.Core.Hit;
-using Common.Interfaces.Core.Imp;
 using Common.Interfaces.Core.Rem;
-using Common.Interfaces.Core.Suite;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Targets;
 using Common.SuiteTools;
@@ -50,24 +48,24 @@ namespace NoahData
 
 
         /// <summary>
-        /// NotMeasurable is exported as "NoResponse". On read, "NotMeasurable" becomes
-        /// CouldNotTest, so this status does not survive a round trip.
+        /// NotHeard is exported as "NoResponse". On read, "NoResponse" becomes NoResponse, so
+        /// this status does not survive a round trip.
         /// </summary>
         public static string ToXml(this AudStatus status)
         {
             switch (status)
             {
-                case AudStatus.Normal:
+                case AudStatus.Heard:
                     return "Normal";
                 case AudStatus.NoResponse:
                     return "NoResponse";
-                case AudStatus.NotMeasurable:
+                case AudStatus.NotHeard:
                     return "NoResponse";
                 case AudStatus.DidNotTest:
                     return "DidNotTest";
                 case AudStatus.CouldNotTest:
                     return "CouldNotTest";
-                case AudStatus.AlwaysResponse:
+                case AudStatus.BetterThan:
                     return "AlwaysResponse";
                 default:
                     return s_Unknown;
@@ -85,8 +83,8 @@ namespace NoahData
 
             switch (transducer.Type)
             {
-                case TransducerType.Air:
-                    if (!ignoreSubType && transducer.SubType == TransducerSubType.Insert)
+                case TransducerType.AC:
+                    if (!ignoreSubType && transducer.SubType == TransducerSubType.Inserts)
                     {
                         switch (earside)
                         {
@@ -94,7 +92,7 @@ namespace NoahData
                                 return "InsertPhoneLeft";
                             case Earside.Right:
                                 return "InsertPhoneRight";
-                            case Earside.Binaural:
+                            case Earside.Both:
                                 return "InsertPhoneBinaural";
                         }
 
@@ -107,7 +105,7 @@ namespace NoahData
                                 return "AirConductorLeft";
                             case Earside.Right:
                                 return "AirConductorRight";
-                            case Earside.Binaural:
+                            case Earside.Both:
                                 return "AirConductorBinaural";
                         }
                     }
@@ -119,18 +117,18 @@ namespace NoahData
                             return "BoneConductorLeft";
                         case Earside.Right:
                             return "BoneConductorRight";
-                        case Earside.Binaural:
+                        case Earside.Both:
                             return "BoneConductorBinaural";
                     }
                     break;
-                case TransducerType.FreeField:
+                case TransducerType.FF:
                     switch (earside)
                     {
                         case Earside.Left:
                             return "FreeFieldLeft";
                         case Earside.Right:
                             return "FreeFieldRight";
-                        case Earside.Binaural:
+                        case Earside.Both:
                             return "FreeFieldBinaural";
                     }
                     break;
@@ -143,50 +141,41 @@ namespace NoahData
         {
             switch (signal)
             {
-                case HitSignalType.None:
+                case HitSignalType.Undefined:
                     return s_Undefined;
 
-                case HitSignalType.PureTone:
-                case HitSignalType.Warble:
-                case HitSignalType.GreenwoodBand:
+                case HitSignalType.Tone:
                     return "Tone";
 
-                case HitSignalType.Circuit350:
-                case HitSignalType.Circuit280:
+                case HitSignalType.BbnWhite:
+                case HitSignalType.PrnWhite:
                     return "WhiteNoise";
 
-                case HitSignalType.Circuit370:
-                case HitSignalType.Circuit285:
+                case HitSignalType.BbnPink:
+                case HitSignalType.PrnPink:
                     return "PinkNoise";
 
-                case HitSignalType.Circuit290:
-                case HitSignalType.OchsenknechtFilteredWhiteNoise:
-                case HitSignalType.Circuit375:
-                case HitSignalType.Circuit300:
+                case HitSignalType.BbnAnsi:
+                case HitSignalType.BbnByrne:
+                case HitSignalType.PrnAnsi:
+                case HitSignalType.PrnByrne:
                     return "SpeechNoise";
 
-                case HitSignalType.Circuit500:
-                case HitSignalType.Circuit510:
+                case HitSignalType.Ists:
+                case HitSignalType.Icra:
                     return "User2";
 
-                // This checks values not listed above. Any value at or above User1 is "User3".
-                // Below that, the value is reinterpreted as a SignalType, so the two enums must
+                // Values not listed above are reinterpreted as a SignalType, so the two enums must
                 // share numeric values for these cases. Anything unmatched falls to "Undefined".
                 default:
-                    if (signal >= HitSignalType.User1)
-                        return "User3";
                     switch ((SignalType)signal)
                     {
                         case SignalType.Warble:
                             return "Warble";
                         case SignalType.SpeechNoise:
                             return "SpeechNoise";
-                        case SignalType.ISTS:
-                            return "User2";
-                        case SignalType.ExternalInputTwo:
-                        case SignalType.ExternalInputThree:
-                        case SignalType.ExternalInputFour:
-                        case SignalType.ExternalInputFive:
+                        case SignalType.Aux:
+                        case SignalType.External:
                             return "SpeechNoise";
                     }
 
@@ -203,20 +192,21 @@ namespace NoahData
                 case SignalType.None:
                     return s_Unknown;
 
-                case SignalType.Unusable:
+                case SignalType.Silent:
                     return "NoSignalApplied";
 
-                case SignalType.PureTone:
+                case SignalType.Tone:
                     return "PureTone";
 
                 case SignalType.Warble:
                     return "Warble";
 
-                case SignalType.NarrowTrack:
+                case SignalType.ToneGenerator1:
+                case SignalType.ToneGenerator2:
                     return "PureTone";
 
-                case SignalType.TransmitBand:
-                case SignalType.MaskingBand:
+                case SignalType.NarrowBand:
+                case SignalType.NarrowbandMasking:
                     return "NarrowBandNoise";
 
                 case SignalType.WhiteNoise:
@@ -228,40 +218,35 @@ namespace NoahData
                 case SignalType.Microphone:
                     return "Microphone";
 
-                case SignalType.ExternalInputTwo:
-                case SignalType.ExternalInputThree:
-                case SignalType.ExternalInputFour:
+                case SignalType.Aux:
+                case SignalType.External:
                     return "AuxiliarySignal";
 
-                case SignalType.CircuitWhiteNoise:
-                case SignalType.NarrowWhiteNoise:
+                case SignalType.BbnWhite:
+                case SignalType.PrnWhite:
                     return "WhiteNoise";
 
                 case SignalType.PinkNoise:
-                case SignalType.NarrowPinkNoise:
+                case SignalType.BbnPink:
+                case SignalType.PrnPink:
                     return "PinkNoise";
 
-                case SignalType.BroadSpeechNoise:
-                case SignalType.ISTS_SpeechSignal:
-                case SignalType.NarrowSpeechNoise:
-                case SignalType.ISTS_SpeechNoise:
+                case SignalType.BbnAnsi:
+                case SignalType.BbnByrne:
+                case SignalType.PrnAnsi:
+                case SignalType.PrnByrne:
                     return "SpeechNoise";
 
-                case SignalType.ISTS:
+                case SignalType.Ists:
                     return "User1";
 
-                case SignalType.OchsenknechtFilteredWhiteNoise:
-                case SignalType.SpeechSignalSingleChannel:
+                case SignalType.Icra:
                     return "User2";
 
-                case SignalType.AudReserved30:
-                case SignalType.AudReserved31:
-                    return "PureTone";
-
                 default:
-                    // Only the range SilencePlaceHolder..Reserved51 is written as "User3". Values
-                    // outside it are written as "Unknown".
-                    if (signal >= SignalType.SilencePlaceHolder && signal <= SignalType.Reserved51)
+                    // Only the custom signals CustomNoise1..CustomSpeechLast are written as
+                    // "User3". Values outside them are written as "Unknown".
+                    if (signal >= SignalType.CustomNoise1 && signal <= SignalType.CustomSpeechLast)
                         return "User3";
                     break;
             }
@@ -350,44 +335,41 @@ namespace NoahData
         }
 
         /// <summary>
-        /// User1 stays "User1" as the measurement id, while ToElementName places it under the
-        /// aided-response element.
+        /// Unlisted tests give "Undefined".
         /// </summary>
         public static string ToMeasurementId(this TestId testId)
         {
             switch (testId)
             {
-                case TestId.Undefined:
+                case TestId.None:
                     return s_Undefined;
                 case TestId.Audiometry:
                     return "Audiometry";
-                case TestId.RealEarUnaided:
+                case TestId.REUR:
                     return "UnaidedResponse";
-                case TestId.RealEarOccluded:
+                case TestId.REOR:
                     return "OccludedResponse";
-                case TestId.RealEarInsertionCompensated:
+                case TestId.REIG:
                     return "InsertionResponseCompensated";
-                case TestId.RealEarAided:
+                case TestId.REAR:
                     return "AidedResponse";
-                case TestId.OcclusionMeasurement:
+                case TestId.REOE:
                     return "OcclusionEffect";
-                case TestId.RealEarCouplerDifference:
+                case TestId.RECD:
                     return "RealEarToCouplerDifference";
-                case TestId.User1:
-                    return "User1";
-                case TestId.Saturation:
+                case TestId.Ospl90:
                     return "XSPL90";
                 case TestId.FullOnGain:
                     return "FullOnGain";
-                case TestId.ssDistortion:
+                case TestId.FrequencyResponse:
                     return "FrequencyResponse";
                 case TestId.BatteryCurrent:
                     return "BatteryCurrent";
-                case TestId.ImDistortion:
+                case TestId.HarmonicDistortion:
                     return "IntermodulationDistortion";
-                case TestId.EquivalentInputNoiseMeasurement:
+                case TestId.EquivalentInputNoise:
                     return "EquivalentInputNoise";
-                case TestId.AttackRecoveryCurve:
+                case TestId.AttackRelease:
                     return "AttackRecovery";
                 case TestId.InductionCoil:
                     return "InductionCoil";
@@ -404,34 +386,33 @@ namespace NoahData
         {
             switch (testId)
             {
-                case TestId.RealEarUnaided:
+                case TestId.REUR:
                     return "RealEarUnaidedResponse";
-                case TestId.RealEarOccluded:
+                case TestId.REOR:
                     return "RealEarOccludedResponse";
-                case TestId.RealEarAided:
-                case TestId.User1:
+                case TestId.REAR:
                     return "RealEarAidedResponse";
-                case TestId.RealEarInsertionCompensated:
+                case TestId.REIG:
                     return "RealEarInsertionResponse";
-                case TestId.OcclusionMeasurement:
+                case TestId.REOE:
                     return "OcclusionMeasurement";
-                case TestId.RealEarCouplerDifference:
+                case TestId.RECD:
                     return "RealEarCoupler";
-                case TestId.Saturation:
+                case TestId.Ospl90:
                     return "SaturationResponse";
                 case TestId.FullOnGain:
                     return "FullOnGain";
-                case TestId.ssDistortion:
+                case TestId.FrequencyResponse:
                     return "FrequencyResponse";
                 case TestId.BatteryCurrent:
                     return "BatteryMeasurement";
-                case TestId.ImDistortion:
+                case TestId.HarmonicDistortion:
                     return "SecondThirdHarmonicDistortion";
-                case TestId.EquivalentInputNoiseMeasurement:
+                case TestId.EquivalentInputNoise:
                     return "EquivalentInputNoiseMeasurement";
-                case TestId.AttackRecoveryCurve:
+                case TestId.AttackRelease:
                     return "AttackRecoverCurve";
-                case TestId.InputOutputMeasurement:
+                case TestId.InputOutput:
                     return "InputOutput";
                 case TestId.InductionCoil:
                     return "InductionCoil";
@@ -450,42 +431,40 @@ namespace NoahData
             {
                 case SignalType.None:
                     return s_Undefined;
-                case SignalType.PureTone:
+                case SignalType.Tone:
                 case SignalType.Warble:
-                case SignalType.TransmitTrack:
                     return "Tone";
 
-                case SignalType.NarrowWhiteNoise:
-                case SignalType.CircuitWhiteNoise:
+                case SignalType.PrnWhite:
+                case SignalType.BbnWhite:
                     return "WhiteNoise";
 
-                case SignalType.NarrowPinkNoise:
+                case SignalType.PrnPink:
                 case SignalType.PinkNoise:
                     return "PinkNoise";
 
-                case SignalType.NarrowSpeechNoise:
-                case SignalType.BroadSpeechNoise:
+                case SignalType.PrnAnsi:
+                case SignalType.PrnByrne:
+                case SignalType.BbnAnsi:
+                case SignalType.BbnByrne:
                     return "SpeechNoise";
-                case SignalType.ISTS_SpeechNoise:
-                case SignalType.ISTS_SpeechSignal:
+                case SignalType.REM_Speech_Shaped_Noise_55:
+                case SignalType.REM_Speech_Shaped_Noise_65:
+                case SignalType.REM_Speech_Shaped_Noise_75:
                     return "SpeechNoise";
-                case SignalType.User1:
+                case SignalType.Ists:
                     return "User1";
-                case SignalType.SpeechSignalDualChannel:
+                case SignalType.IstsMpo:
                     return "User1";
-                case SignalType.SpeechSignalSingleChannel:
+                case SignalType.Icra:
                     return "User2";
-                case SignalType.Unusable:
+                case SignalType.Silent:
                 case SignalType.Microphone:
                     return s_Undefined;
-                case SignalType.TwoTone6:
-                case SignalType.TwoTone20E:
-                    return "User3";
                 default:
-                    // Placeholder and reserved ranges are exported as "User3". Anything else that
-                    // is unlisted becomes "Unknown", not "Undefined".
-                    if ((signal >= SignalType.SilencePlaceHolder && signal <= SignalType.SplPlaceHolder)
-                        || (signal >= SignalType.Reserved31 && signal <= SignalType.Reserved51))
+                    // Custom signals are exported as "User3". Anything else that is unlisted
+                    // becomes "Unknown", not "Undefined".
+                    if (signal >= SignalType.CustomNoise1 && signal <= SignalType.CustomSpeechLast)
                     {
                         return "User3";
                     }
@@ -503,11 +482,11 @@ namespace NoahData
             {
                 default:
                     return s_Undefined;
-                case RemOutputType.FreeField:
+                case RemOutputType.Speakers:
                     return "FreeField";
-                case RemOutputType.InternalBox:
+                case RemOutputType.Box:
                     return "InternalBox";
-                case RemOutputType.InternalBoxCoil:
+                case RemOutputType.InductionCoil:
                     return "InternalBoxCoil";
                 case RemOutputType.AirConduction:
                     return "AirConduction";
@@ -518,9 +497,9 @@ namespace NoahData
         {
             switch (output)
             {
-                case HitOutputType.Ear:
+                case HitOutputType.FF:
                     return "InternalBox";
-                case HitOutputType.InductionCoil:
+                case HitOutputType.TeleLoop:
                     return "InternalBoxCoil";
                 default:
                     return s_Undefined;
@@ -612,7 +591,7 @@ namespace NoahData
         /// <summary>
         /// This does not invert ToXml(SignalType) exactly. "NarrowBandNoise" needs isMasking to
         /// choose between the masking band and the transmit band. The three user codes collapse to
-        /// SilencePlaceHolder, which ToXml writes back as "User3". Unknown or unlisted text gives
+        /// CustomNoise1, which ToXml writes back as "User3". Unknown or unlisted text gives
         /// None.
         /// </summary>
         public static SignalType ToSignalAud(this XElement element, bool isMasking = false)
@@ -623,11 +602,11 @@ namespace NoahData
             switch (element.Value)
             {
                 case "PureTone":
-                    return SignalType.PureTone;
+                    return SignalType.Tone;
                 case "Warble":
                     return SignalType.Warble;
                 case "NarrowBandNoise":
-                    return isMasking ? SignalType.MaskingBand : SignalType.TransmitBand;
+                    return isMasking ? SignalType.NarrowbandMasking : SignalType.NarrowBand;
                 case "SpeechNoise":
                     return SignalType.SpeechNoise;
                 case "WhiteNoise":
@@ -635,13 +614,13 @@ namespace NoahData
                 case "Microphone":
                     return SignalType.Microphone;
                 case "AuxiliarySignal":
-                    return SignalType.ExternalInputFour;
+                    return SignalType.Aux;
                 case "PinkNoise":
-                    return SignalType.CircuitPinkNoise;
+                    return SignalType.BbnPink;
                 case "User1":
                 case "User2":
                 case "User3":
-                    return SignalType.SilencePlaceHolder;
+                    return SignalType.CustomNoise1;
 
                 case s_Unknown:
                 case "NoSignalApplied":
@@ -658,7 +637,7 @@ namespace NoahData
         public static AudioMode ToAudioMode(this XElement element)
         {
             if (element == null)
-                return AudioMode.Undefined;
+                return AudioMode.None;
 
             switch (element.Value)
             {
@@ -667,7 +646,7 @@ namespace NoahData
                 case "SPL":
                     return AudioMode.SPL;
                 default:
-                    return AudioMode.Undefined;
+                    return AudioMode.None;
             }
         }
 
@@ -684,15 +663,15 @@ namespace NoahData
             switch (element.Value)
             {
                 case s_Undefined: return SignalType.Microphone;
-                case "Tone": return SignalType.PureTone;
+                case "Tone": return SignalType.Tone;
                 case "Warble": return SignalType.Warble;
                 case "NarrNoise": return SignalType.NarrowBand;
-                case "WhiteNoise": return SignalType.CircuitWhiteNoise;
+                case "WhiteNoise": return SignalType.BbnWhite;
                 case "PinkNoise": return SignalType.PinkNoise;
-                case "SpeechNoise": return SignalType.BroadSpeechNoise;
-                case "SpeechNoiseILTASS": return SignalType.ISTS_SpeechSignal;
-                case "ISTS": return SignalType.User1;
-                case "ISTS-MPO": return SignalType.SpeechSignalDualChannel;
+                case "SpeechNoise": return SignalType.BbnAnsi;
+                case "SpeechNoiseILTASS": return SignalType.BbnByrne;
+                case "ISTS": return SignalType.Ists;
+                case "ISTS-MPO": return SignalType.IstsMpo;
                 case "OwnVoice":
                 case "Patient":
                     return SignalType.Microphone;
@@ -705,7 +684,7 @@ namespace NoahData
                 case "Icra6pbn":
                 case "Icra6pbr":
                 case "Icra2pb1f1mn":
-                    return SignalType.SpeechSignalSingleChannel;
+                    return SignalType.Icra;
                 default: return SignalType.None;
             }
         }
@@ -717,22 +696,22 @@ namespace NoahData
         public static HitSignalType ToSignalHit(this XElement element)
         {
             if (element == null)
-                return HitSignalType.None;
+                return HitSignalType.Undefined;
 
             switch (element.Value)
             {
-                case s_Undefined: return HitSignalType.None;
+                case s_Undefined: return HitSignalType.Undefined;
                 case "Tone":
                 case "Warble":
-                    return HitSignalType.PureTone;
-                case "WhiteNoise": return HitSignalType.Circuit280;
-                case "PinkNoise": return HitSignalType.Circuit285;
-                case "SpeechNoise": return HitSignalType.Circuit300;
-                case "User2": return HitSignalType.Circuit500;
+                    return HitSignalType.Tone;
+                case "WhiteNoise": return HitSignalType.BbnWhite;
+                case "PinkNoise": return HitSignalType.BbnPink;
+                case "SpeechNoise": return HitSignalType.BbnAnsi;
+                case "User2": return HitSignalType.Ists;
                 case "NarrNoise":
                 case "TwoTone":
-                    return HitSignalType.PureTone;
-                default: return HitSignalType.None;
+                    return HitSignalType.Tone;
+                default: return HitSignalType.Undefined;
             }
         }
 
@@ -750,16 +729,16 @@ namespace NoahData
             {
                 case "InternalBox":
                 case "ExternalBox":
-                    return RemOutputType.InternalBox;
+                    return RemOutputType.Box;
                 case "FreeField":
                 case "FF":
                 case "Speaker":
-                    return RemOutputType.FreeField;
+                    return RemOutputType.Speakers;
                 case "InternalBoxCoil":
                 case "ExternalBoxCoil":
                 case "InductionCoil":
                 case "FreeFieldInductionCoil":
-                    return RemOutputType.InternalBoxCoil;
+                    return RemOutputType.InductionCoil;
                 case "AC":
                 case "AirConduction":
                     return RemOutputType.AirConduction;
@@ -771,26 +750,26 @@ namespace NoahData
         public static HitOutputType ToOutputHit(this XElement element)
         {
             if (element == null)
-                return HitOutputType.None;
+                return HitOutputType.Undefined;
 
             switch (element.Value)
             {
                 case "InternalBox":
-                    return HitOutputType.Ear;
+                    return HitOutputType.FF;
                 case "InternalBoxCoil":
                 case "ExternalBoxCoil":
                 case "InductionCoil":
                 case "FreeFieldInductionCoil":
-                    return HitOutputType.InductionCoil;
+                    return HitOutputType.TeleLoop;
                 default:
-                    return HitOutputType.None;
+                    return HitOutputType.Undefined;
             }
         }
 
         public static OutputType ToOutputAud(this XElement element)
         {
             if (element == null)
-                return OutputType.Undefined;
+                return OutputType.None;
 
             switch (element.Value)
             {
@@ -800,7 +779,7 @@ namespace NoahData
                 case "ACLeft":
                 case "ACRight":
                 case "ACBinaural":
-                    return OutputType.Air;
+                    return OutputType.AC1;
 
                 case "BoneConductorLeft":
                 case "BCLeft":
@@ -808,7 +787,7 @@ namespace NoahData
                 case "BCBinaural":
                 case "BoneConductorRight":
                 case "BoneConductorBinaural":
-                    return OutputType.BoneConductor;
+                    return OutputType.BC;
 
                 case "FreeFieldBinaural":
                 case "FFLeft":
@@ -816,18 +795,18 @@ namespace NoahData
                 case "FFBinaural":
                 case "FreeFieldLeft":
                 case "FreeFieldRight":
-                    return OutputType.FreeField;
+                    return OutputType.FF;
 
                 case "InsertPhoneRight":
                 case "InsertPhoneLeft":
                 case "InsertPhoneBinaural":
-                    return OutputType.Air;
+                    return OutputType.AC1;
 
                 case "User1":
                 case "User2":
                 case "User3":
                 default:
-                    return OutputType.Undefined;
+                    return OutputType.None;
             }
         }
 
@@ -853,7 +832,7 @@ namespace NoahData
                 case "AirConductorBinaural":
                 case "BoneConductorBinaural":
                 case "InsertPhoneBinaural":
-                    return Earside.Binaural;
+                    return Earside.Both;
 
                 case s_Unknown:
                 case "User1":
@@ -879,10 +858,10 @@ namespace NoahData
                     return ThresholdType.Threshold;
                 case "SpeechUncomfortableLevel":
                 case "UncomfortableLevel":
-                    return ThresholdType.UncomfortableThreshold;
+                    return ThresholdType.UCL;
                 case "SpeechMostComfortableLevel":
                 case "MostComfortableLevel":
-                    return ThresholdType.MostComfortableThreshold;
+                    return ThresholdType.MCL;
                 default:
                     return ThresholdType.Undefined;
             }
@@ -891,16 +870,16 @@ namespace NoahData
         public static AudStatus ToStatusAud(this XElement element)
         {
             if (element == null)
-                return AudStatus.None;
+                return AudStatus.Undefined;
 
             switch (element.Value)
             {
                 case s_Unknown:
-                    return AudStatus.None;
+                    return AudStatus.Undefined;
                 case "Normal":
-                    return AudStatus.Normal;
+                    return AudStatus.Heard;
                 case "AlwaysResponse":
-                    return AudStatus.AlwaysResponse;
+                    return AudStatus.BetterThan;
                 case "NoResponse":
                     return AudStatus.NoResponse;
                 case "NotMeasurable":
@@ -913,7 +892,7 @@ namespace NoahData
                 case "User2":
                 case "User3":
                 default:
-                    return AudStatus.None;
+                    return AudStatus.Undefined;
             }
         }
 
@@ -958,17 +937,17 @@ namespace NoahData
 
             // Inserts are named after their subtype. Every other transducer is named after its
             // main type.
-            var sub = subType == TransducerSubType.Insert ? subType : (object)type;
+            var sub = subType == TransducerSubType.Inserts ? subType : (object)type;
             var resourceId = SuiteProps.ResourceEnumString(sub, true);
 
-            return transducerManager.CreateTransducer(resourceId, type != TransducerType.Undefined ? type : TransducerType.Air, subType, TransducerFlags.None);
+            return transducerManager.CreateTransducer(resourceId, type != TransducerType.Undefined ? type : TransducerType.AC, subType, TransducerFlags.None);
         }
 
 
         /// <summary>
         /// The transducer name and the signal output come from sibling elements chosen by
         /// isMasking. The output code supplies the type and subtype used for any fallback. A null
-        /// element yields an empty name, so the first Undefined/None transducer is used or one is
+        /// element yields an empty name, so the first Undefined transducer is used or one is
         /// created.
         /// </summary>
         public static ITransducer ToTransducer(this XElement element, bool isMasking)
@@ -989,20 +968,20 @@ namespace NoahData
 
             switch (element.Value)
             {
-                case "AirConductorLeft": return TransducerType.Air;
-                case "InsertPhoneRight": return TransducerType.Air;
-                case "AirConductorRight": return TransducerType.Air;
-                case "AirConductorBinaural": return TransducerType.Air;
-                case "InsertPhoneLeft": return TransducerType.Air;
-                case "InsertPhoneBinaural": return TransducerType.Air;
+                case "AirConductorLeft": return TransducerType.AC;
+                case "InsertPhoneRight": return TransducerType.AC;
+                case "AirConductorRight": return TransducerType.AC;
+                case "AirConductorBinaural": return TransducerType.AC;
+                case "InsertPhoneLeft": return TransducerType.AC;
+                case "InsertPhoneBinaural": return TransducerType.AC;
 
                 case "BoneConductorLeft": return TransducerType.Bone;
                 case "BoneConductorRight": return TransducerType.Bone;
                 case "BoneConductorBinaural": return TransducerType.Bone;
 
-                case "FreeFieldBinaural": return TransducerType.FreeField;
-                case "FreeFieldLeft": return TransducerType.FreeField;
-                case "FreeFieldRight": return TransducerType.FreeField;
+                case "FreeFieldBinaural": return TransducerType.FF;
+                case "FreeFieldLeft": return TransducerType.FF;
+                case "FreeFieldRight": return TransducerType.FF;
 
                 default:
                     return TransducerType.Undefined;
@@ -1012,21 +991,21 @@ namespace NoahData
         public static TransducerSubType ToTransducerSubType(this XElement element)
         {
             if (element == null)
-                return TransducerSubType.None;
+                return TransducerSubType.Undefined;
 
             switch (element.Value)
             {
                 case "AirConductorLeft":
                 case "AirConductorRight":
                 case "AirConductorBinaural":
-                    return TransducerSubType.Conductor;
+                    return TransducerSubType.SupraAural;
 
                 case "InsertPhoneLeft":
                 case "InsertPhoneRight":
                 case "InsertPhoneBinaural":
-                    return TransducerSubType.Insert;
+                    return TransducerSubType.Inserts;
             }
-            return TransducerSubType.None;
+            return TransducerSubType.Undefined;
         }
 
         public static bool ToAided(this XElement element)
@@ -1071,7 +1050,7 @@ namespace NoahData
                     return "PureTone";
                 case ImpSignalType.MultiTone:
                     return "MultiTone";
-                case ImpSignalType.NarrowBand:
+                case ImpSignalType.NarrowBandNoise:
                     return "NarrowBandNoise";
                 case ImpSignalType.LowPassNoise:
                     return "LowPassNoise";
@@ -1090,9 +1069,9 @@ namespace NoahData
             switch (type)
             {
 
-                case ImpOutputType.Ipsilateral:
+                case ImpOutputType.Ipsi:
                     return "Ipsilateral";
-                case ImpOutputType.Contralateral:
+                case ImpOutputType.Contra:
                     return "Contralateral";
                 default:
                     return "Ipsilateral";
@@ -1109,13 +1088,13 @@ namespace NoahData
             {
                 case TympResultType.A:
                     return "A";
-                case TympResultType.AD:
+                case TympResultType.Ad:
                     return "AD";
-                case TympResultType.AS:
+                case TympResultType.As:
                     return "AS";
                 case TympResultType.B:
-                case TympResultType.B_1cc_Absence:
-                case TympResultType.B_800_Presence:
+                case TympResultType.Bhigh:
+                case TympResultType.Blow:
                     return "B";
                 case TympResultType.C:
                     return "C";
@@ -1131,43 +1110,43 @@ namespace NoahData
         public static ImpSignalType ToImpSignalType(this XElement value)
         {
             if (value == null)
-                return ImpSignalType.None;
+                return ImpSignalType.Undefined;
 
             ImpSignalType type;
             if (Enum.TryParse(value.Value, out type))
                 return type;
             else
-                return ImpSignalType.None;
+                return ImpSignalType.Undefined;
         }
         public static ImpOutputType ToImpOutputType(this XElement value)
         {
             if (value == null)
-                return ImpOutputType.None;
+                return ImpOutputType.Undefined;
 
             switch (value.Value)
             {
                 case "Ipsilateral":
-                    return ImpOutputType.Ipsilateral;
+                    return ImpOutputType.Ipsi;
                 case "Contralateral":
-                    return ImpOutputType.Contralateral;
+                    return ImpOutputType.Contra;
                 default:
-                    return ImpOutputType.None;
+                    return ImpOutputType.Undefined;
             }
         }
 
         public static TympResultType ToImpTympResultType(this XElement value)
         {
             if (value == null)
-                return TympResultType.None;
+                return TympResultType.Undefined;
 
             switch (value.Value)
             {
                 case "A":
                     return TympResultType.A;
                 case "AD":
-                    return TympResultType.AD;
+                    return TympResultType.Ad;
                 case "AS":
-                    return TympResultType.AS;
+                    return TympResultType.As;
                 case "B":
                     return TympResultType.B;
                 case "C":
@@ -1177,7 +1156,7 @@ namespace NoahData
                 case "E":
                     return TympResultType.E;
                 default:
-                    return TympResultType.None;
+                    return TympResultType.Undefined;
             }
         }
 
@@ -1188,7 +1167,7 @@ namespace NoahData
         /// uses format "0", so 2.5 gives "3"; a negative value is passed on to Math.Round, which
         /// throws for values below 0.
         /// </summary>
-        public static string DoubleToString(double v, int fractionDigits = 1)
+        public static string DoubleToString(this double v, int fractionDigits = 1)
         {
             var fmt = fractionDigits > 0 ? "0." + new string('0', fractionDigits) : "0";
             v = Math.Round(v, fractionDigits, MidpointRounding.AwayFromZero);
@@ -1230,11 +1209,11 @@ namespace NoahData
         /// </summary>
         private static readonly Dictionary<FittingPrescriptionType, string> FittingRules = new Dictionary<FittingPrescriptionType, string>()
         {
-            { FittingPrescriptionType.POGO,"POGO" },
-            { FittingPrescriptionType.POGOII,"POGOII" },
-            { FittingPrescriptionType.NAL, "NAL" },
-            { FittingPrescriptionType.NALProf, "NALProf" },
-            { FittingPrescriptionType.DSL, "DSL" },
+            { FittingPrescriptionType.Pogo1,"POGO" },
+            { FittingPrescriptionType.Pogo2,"POGOII" },
+            { FittingPrescriptionType.NalR, "NAL" },
+            { FittingPrescriptionType.NalRp, "NALProf" },
+            { FittingPrescriptionType.Dsl, "DSL" },
             { FittingPrescriptionType.Berger,"Berger" },
             { FittingPrescriptionType.HalfGain, "HalfGain" },
             { FittingPrescriptionType.ThirdGain, "ThirdGain" },

@@ -32,5 +32,8 @@ namespace Common.Interfaces.Data
         /// </summary>
         void Unlink();
         bool IsReadOnly { get; }
+
+        /// <summary>A copy of the session with copies of its data sets.</summary>
+        object Clone();
     }
 }

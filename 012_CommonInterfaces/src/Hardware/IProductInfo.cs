@@ -11,6 +11,12 @@ namespace Common.Interfaces.Hardware
 
         /// <summary>Product text, on several lines in the long format</summary>
         string GetText(bool longFormat);
+
+        /// <summary>
+        /// Writes a new signature to the device (supervisor access); a null serial keeps the
+        /// present one. False when it could not be written.
+        /// </summary>
+        bool Write(byte productId, uint options, uint features, string serial, uint license, uint oem, string flags);
     }
 
     /// <summary>The licence held by a device.</summary>

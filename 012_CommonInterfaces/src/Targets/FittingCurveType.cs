@@ -126,5 +126,12 @@ namespace Common.Interfaces.Targets
         REIX,
         REIR,
         REFF,
+
+        /// <summary>
+        /// Estimates of the NAL-NL3 and DSL targets that an external (IMC) calculator derives from
+        /// its REAR target.
+        /// </summary>
+        NL3wEstimate,
+        DSL3wEstimate,
     }
 }

@@ -2,6 +2,7 @@ using Common.Data.Common;
 using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
 using Common.SuiteTools;
+using Seldavex.MvvmTools.Collections;
 using Seldavex.MvvmTools.Collections.Interfaces;
 using Seldavex.MvvmTools.Helpers.Implementations;
 using Himsa.Noah.Modules;
@@ -281,7 +282,7 @@ namespace Noah.Common
             catch (Exception e)
             {
                 ErrorLogger.Log(ErrorLogger.TimedName("NoahSession_Save"), e);
-                _ = SuiteProps.ErrorMessageBox(ExceptionHelper.GetFullMessage(e, "\n\n"));
+                SuiteProps.ErrorMessageBox(ExceptionHelper.GetFullMessage(e, "\n\n"));
                 return false;
             }
 
@@ -393,7 +394,7 @@ namespace Noah.Common
             }
             catch (Exception e)
             {
-                _ = SuiteProps.WarningMessageBox("Session cannot be loaded:\n" + ExceptionHelper.GetFullMessage(e, "\n"));
+                SuiteProps.WarningMessageBox("Session cannot be loaded:\n" + ExceptionHelper.GetFullMessage(e, "\n"));
                 ErrorLogger.Log(ErrorLogger.TimedName("NoahSession_LoadPublicData"), e);
             }
 

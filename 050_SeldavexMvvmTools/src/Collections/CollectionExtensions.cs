@@ -26,6 +26,13 @@ namespace Seldavex.MvvmTools.Collections
                 list.Add(item);
         }
 
+        /// <summary>Runs the action for each item</summary>
+        public static void ForEach<T>(this IEnumerable<T> items, Action<T> action)
+        {
+            foreach (var item in items)
+                action(item);
+        }
+
         public static ObservableCollection<T> ToObservableCollection<T>(this IEnumerable<T> items)
         {
             return new ObservableCollection<T>(items);
