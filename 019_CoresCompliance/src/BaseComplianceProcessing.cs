@@ -1,7 +1,6 @@
 using Common.Config.TestSettings.Aud;
 using Common.Interfaces.Setup;
 using Seldavex.MvvmTools.Services;
-using Seldavex.Settings;
 
 namespace Cores.Compliance
 {

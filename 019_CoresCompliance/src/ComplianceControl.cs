@@ -11,11 +11,8 @@ using Seldavex.MvvmTools.Services;
 using Common.SuiteTools;
 using System.Windows;
 using Common.Data.Aud.Common;
-using Common.Interfaces.Diagnostics;
 using Common.Interfaces.Enums;
-using Common.Data.Common.Session;
 using Common.Interfaces.Setup;
-using Seldavex.Settings;
 using Common;
 
 namespace Cores.Compliance

@@ -9,7 +9,6 @@ using Common.Data.Helpers;
 using Common.Data.Tinnitus;
 using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
-using Common.Interfaces.Logging;
 using Common.SuiteTools;
 using SELDAVEX.Common.DatabaseInterface;
 using Seldavex.MvvmTools.Collections;

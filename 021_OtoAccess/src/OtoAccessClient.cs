@@ -5,7 +5,6 @@ using Common.Data.Common;
 using Common.Data.Helpers;
 using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
-using Common.Interfaces.Logging;
 using Common.SuiteTools;
 using SELDAVEX.Common.DatabaseInterface;
 using Seldavex.MvvmTools.Collections;
@@ -89,6 +88,8 @@ namespace OtoAccess
             get => AtlasPatient.SocialSecurityNumber;
             set => throw new NotImplementedException();
         }
+
+        public int? ClientId { get; set; }
 
         public string CreatedBy { get; set; }
         public DateTime CreatedDate
@@ -288,12 +289,14 @@ namespace OtoAccess
             throw new NotImplementedException();
         }
 
+        public void RemoveFromDatabase() => Unlink();
+
         public IClientData Clone()
         {
             // The lock keeps the copy from overlapping other code that locks on this client.
             lock (this)
             {
-                return this.Clone(new ClientData());
+                return CloneHelper.Clone<IClientData>(this, new ClientData());
             }
         }
     }

@@ -1,14 +1,13 @@
 using System;
 using System.Linq;
 using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
 using Common.Data.Common;
 using Common.Interfaces.Access;
 using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
 using Common.SuiteTools;
 using Seldavex.MvvmTools.Collections;
-using Interfaces;
-using Common.Interfaces.Env;
 
 namespace OtoAccess
 {
@@ -33,7 +32,7 @@ namespace OtoAccess
         }
 
         public DatabaseType DatabaseType
-            => AtlasDatabase.DatabaseType == SELDAVEX.Common.DatabaseInterface.DatabaseType.NOAH ? DatabaseType.Noah : DatabaseType.Atlas;
+            => AtlasDatabase.DatabaseType == SELDAVEX.Common.DatabaseInterface.DatabaseType.NOAH ? DatabaseType.Noah : DatabaseType.OtoAccess;
 
         public Type SessionType => typeof(OtoAccessSession);
         public Type ClientType => typeof(OtoAccessClient);
@@ -116,8 +115,8 @@ namespace OtoAccess
             catch (Exception e)
             {
                 ErrorLogger.Log(nameof(OtoAccessDatabase), e.ToString());
-                // Any exception during connect is reported as the service not being installed.
-                return ConnectionResult.NotInstalled;
+                // Any exception during connect is reported as a failed connection.
+                return ConnectionResult.Failed;
             }
         }
 
@@ -159,6 +158,42 @@ namespace OtoAccess
         public bool SaveUser(IUser user)
         {
             return true;
+        }
+
+        public bool DeleteUser(IUser user)
+        {
+            return true;
+        }
+
+        /// <summary>
+        /// Patients are created, deleted and chosen in the practice software (see SelectClient()).
+        /// </summary>
+        public IClient CreateClient()
+        {
+            throw new NotSupportedException();
+        }
+
+        void IDatabase.Remove(IClient client)
+        {
+            throw new NotSupportedException();
+        }
+
+        public bool SelectClient(IClient client)
+        {
+            return false;
+        }
+
+        public bool ExecutePrint(string[] args)
+        {
+            throw new NotSupportedException();
+        }
+
+        /// <summary>
+        /// The practice software keeps the connection: there are no settings to validate.
+        /// </summary>
+        public Task<Exception> ValidateConnection()
+        {
+            return Task.FromResult<Exception>(null);
         }
 
         public bool SelectClient()

@@ -1,5 +1,4 @@
 using Common.Interfaces.Data;
-using Common.Interfaces.Env;
 using Common.SuiteTools;
 using IA.Database.AtlasDatabase;
 using System;
@@ -68,7 +67,7 @@ namespace OtoAccess
             // A connection with no logged-in user is treated as unauthorised.
             if (!AtlasDatabase.Instance.IsConnected || AtlasDatabase.Adapter.Service.CurrentUserId == 0)
             {
-                return ConnectionResult.ApplicationUnAuthorized;
+                return ConnectionResult.NotRegistered;
             }
             OtoAccessDb = AtlasDatabase.Instance;
             // Connect is a no-op once this flag is set, until Disconnect clears it.

@@ -66,6 +66,7 @@ namespace OtoAccess
             PopulateJournal();
 
             m_journalSession.Save(true);
+            HasNewData = IsModified = false;
         }
 
         private void PopulateJournal()

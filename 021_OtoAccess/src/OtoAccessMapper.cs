@@ -13,13 +13,13 @@ namespace OtoAccess
         // legacy GUIDS are not recyclable!
         public static readonly Dictionary<ModuleId, Guid> ModuleMap = new Dictionary<ModuleId, Guid>
         {
-            {ModuleId.Audiometry, KnownModuleGUIDs.Aud},
+            {ModuleId.Aud, KnownModuleGUIDs.Aud},
             {ModuleId.Hit, KnownModuleGUIDs.Hit},
-            {ModuleId.Immittance, KnownModuleGUIDs.Imp},
-            {ModuleId.Remittance, KnownModuleGUIDs.Rem},
-            {ModuleId.VideoOtoscopy, KnownModuleGUIDs.Vo},
-            {ModuleId.Vra, KnownModuleGUIDs.VRA},
-            {ModuleId.Vestibulometry, KnownModuleGUIDs.Vng},
+            {ModuleId.Impedance, KnownModuleGUIDs.Imp},
+            {ModuleId.Rem, KnownModuleGUIDs.Rem},
+            {ModuleId.Vo, KnownModuleGUIDs.Vo},
+            {ModuleId.VROA, KnownModuleGUIDs.VRA},
+            {ModuleId.VNG, KnownModuleGUIDs.Vng},
             {ModuleId.Tinnitus, KnownModuleGUIDs.Tinnitus}
         };
 
@@ -63,9 +63,9 @@ namespace OtoAccess
                 case 3: return Earside.Right;
                 case 4: return Earside.Both;
                 case 1: // fall through
-                // Any code outside 2 to 4 reads as Unknown, so round trips only preserve Left,
+                // Any code outside 2 to 4 reads as None, so round trips only preserve Left,
                 // Right and Both.
-                default:  return Earside.Unknown;
+                default:  return Earside.None;
             }
         }
     }

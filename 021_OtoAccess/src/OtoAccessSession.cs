@@ -3,14 +3,13 @@ using Newtonsoft.Json;
 using Common.Interfaces.Data;
 using Common.Data.Common;
 using Common.Interfaces.Enums;
-using Common.Data.Data.DefinitionData;
 using SELDAVEX.Common.DatabaseInterface;
 using Seldavex.MvvmTools.Helpers.Implementations;
 using System.Collections.Generic;
 using Common.SuiteTools;
 using System.Linq;
 using Seldavex.MvvmTools.Collections;
-using Interfaces.Data;
+using Seldavex.MvvmTools.Converters;
 using ISession = SELDAVEX.Common.DatabaseInterface.ISession;
 using IDatabase = SELDAVEX.Common.DatabaseInterface.IDatabase;
 

@@ -10,5 +10,8 @@ namespace Common.Interfaces.Enums
         Box = 2,
         InductionCoil = 3,
         AirConduction = 4,
+        /// <summary>How a curve's signal was processed: linear (a live voice) or multichannel.</summary>
+        Linear = 5,
+        MultiChannel = 6,
     }
 }

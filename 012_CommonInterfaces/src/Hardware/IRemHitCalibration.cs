@@ -10,6 +10,11 @@ namespace Common.Interfaces.Hardware
     /// <summary>The calibration of a REM/HIT device.</summary>
     public interface IRemHitCalibration
     {
+        /// <summary>True when the calibration of the side (or of both ears) is present and usable.</summary>
+        bool IsValid(Earside earside);
+        string GetDeviceSerial(Earside earside);
+        string GetSerial(Earside earside, RemHitCalibrationType calType);
+        System.DateTime? GetCalibrationTime(Earside earside, RemHitCalibrationType calType);
     }
 
     /// <summary>

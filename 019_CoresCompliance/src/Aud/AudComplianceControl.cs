@@ -4,9 +4,7 @@ using Common.Data.Aud.Common;
 using Common.Data.Aud.SpeechRecognition;
 using Common.Data.Aud.WordRecognition;
 using Common.Data.Common;
-using Common.Data.Common.Session;
 using Common.Interfaces.Data;
-using Common.Interfaces.Diagnostics;
 using Common.Interfaces.Enums;
 using Common.Interfaces.ModuleInterface;
 using Common.Interfaces.Setup;
@@ -14,7 +12,6 @@ using Common.SuiteTools;
 using Common;
 using Seldavex.MvvmTools.Interfaces;
 using Seldavex.MvvmTools.Services;
-using Seldavex.Settings;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -63,12 +60,27 @@ namespace Cores.Compliance.Aud
         #endregion
 
         #region Methods
+        /// <summary>
+        /// Starts watching the AUD session of the module controller, and the session list for a
+        /// new AUD session.
+        /// </summary>
         public void Activate()
         {
+            if (m_isActive)
+                return;
+            m_isActive = true;
+            var sessions = SeldavexServiceProvider.Resolve<IModuleController>().Sessions;
+            sessions.CollectionChanged += OnSessionsCollectionChanged;
+            SetAudSession(sessions.FirstOrDefault(s => s.ModuleId == ModuleId.Aud));
         }
 
         public void Deactivate()
         {
+            if (!m_isActive)
+                return;
+            m_isActive = false;
+            SeldavexServiceProvider.Resolve<IModuleController>().Sessions.CollectionChanged -= OnSessionsCollectionChanged;
+            SetAudSession(null);
         }
 
         /// <summary>
@@ -213,7 +225,33 @@ namespace Cores.Compliance.Aud
 
         private void OnSessionsCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
+            SetAudSession(((IEnumerable<ISession>)sender).FirstOrDefault(s => s.ModuleId == ModuleId.Aud));
+        }
 
+        /// <summary>
+        /// Moves the handlers from the watched session to <paramref name="audSession"/>; the curves
+        /// of the old session are no longer observed.
+        /// </summary>
+        private void SetAudSession(ISession audSession)
+        {
+            if (m_audSession == audSession)
+                return;
+            if (m_audSession != null)
+                m_audSession.CollectionChanged -= OnAudSessionCollectionChanged;
+            foreach (var dataSet in new INotifyCollectionChanged[] { m_toneDataSet, m_srtDataSet, m_wrDataSet })
+                if (dataSet != null)
+                    dataSet.CollectionChanged -= OnAudDataSetCollectionChanged;
+            foreach (var observer in m_audObservers)
+            {
+                observer.AudiogramChangedEvent -= OnCurveChanged;
+                observer.CurveData = null;
+            }
+            m_audObservers.Clear();
+            m_audSession = audSession;
+            if (m_audSession == null)
+                return;
+            m_audSession.CollectionChanged += OnAudSessionCollectionChanged;
+            RecalculateAllDataSets("SetAudSession");
         }
 
         /// <summary>
@@ -223,7 +261,7 @@ namespace Cores.Compliance.Aud
         /// </summary>
         private void RecalculateAllDataSets(string v)
         {
-            m_toneDataSet = m_audSession.Where(d => d.TestId == TestId.Tone).FirstOrDefault() as AudiometryDataSet;
+            m_toneDataSet = m_audSession.Where(d => d.TestId == TestId.Audiometry).FirstOrDefault() as AudiometryDataSet;
             UpdateDataSet(m_toneDataSet);
 
             m_srtDataSet = m_audSession.Where(d => d.TestId == TestId.SpeechRecognition).FirstOrDefault() as SpeechRecognitionDataSet;

@@ -5,7 +5,6 @@ using Common.Data.Aud.WordRecognition;
 using Common.Interfaces.Data;
 using Common.Interfaces.Setup;
 using Seldavex.MvvmTools.Services;
-using Seldavex.Settings;
 
 namespace Cores.Compliance.Aud
 {

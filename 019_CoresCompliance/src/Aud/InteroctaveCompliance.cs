@@ -1,6 +1,5 @@
 using Common.Data.Aud.Audiometry;
 using Common.Data.Common;
-using Common.Data.Enums;
 using Common.Interfaces.Enums;
 using Common.Localization.Properties;
 using System;

@@ -109,15 +109,15 @@ namespace Cores.Compliance.Aud
                 // reported for that curve.
                 switch (curveData.TransducerData.Type)
                 {
-                    case Common.Interfaces.Enums.TransducerType.AIR:
+                    case Common.Interfaces.Enums.TransducerType.AC:
                         requiredFrequencies = AudComplianceProcessing.ComplianceSettings.RequiredFrequenciesAC.OrderBy(x => x).ToList();
                         break;
 
-                    case Common.Interfaces.Enums.TransducerType.BONE:
+                    case Common.Interfaces.Enums.TransducerType.Bone:
                         requiredFrequencies = AudComplianceProcessing.ComplianceSettings.RequiredFrequenciesBC.OrderBy(x => x).ToList();
                         break;
 
-                    case Common.Interfaces.Enums.TransducerType.FREE_FIELD:
+                    case Common.Interfaces.Enums.TransducerType.FF:
                         requiredFrequencies = AudComplianceProcessing.ComplianceSettings.RequiredFrequenciesFF.OrderBy(x => x).ToList();
                         break;
                 }

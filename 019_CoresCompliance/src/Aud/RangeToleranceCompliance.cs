@@ -10,7 +10,7 @@ using Common.Data.Aud.WordRecognition;
 using Common.Interfaces.Enums;
 using Common.Localization.Properties;
 using Seldavex.MvvmTools.Collections;
-using static Cores.Compliance.AudComplianceProcessing;
+using static Cores.Compliance.Aud.AudComplianceProcessing;
 using System.Reflection;
 
 namespace Cores.Compliance.Aud
@@ -20,7 +20,7 @@ namespace Cores.Compliance.Aud
         internal bool BeyondPTASRTThreshold(AudiometryDataSet toneDataSet, SpeechRecognitionDataSet srtDataSet)
         {
             ComplianceEvent.Info = MethodBase.GetCurrentMethod().Name;
-            ComplianceEvent.Category = ComplianceEvent.Categories.PTASRTThreshold;
+            ComplianceEvent.Category = Cores.Compliance.ComplianceEvent.Categories.PTASRTThreshold;
 
             // If validation fails, the event is still sent with only its name and category, then
             // reset, and the check reports no problem.
@@ -81,7 +81,7 @@ namespace Cores.Compliance.Aud
         internal bool BoneNeededOnSecondEar(AudiometryDataSet toneDataSet)
         {
             ComplianceEvent.Info = MethodBase.GetCurrentMethod().Name;
-            ComplianceEvent.Category = ComplianceEvent.Categories.BcAllowedDifference;
+            ComplianceEvent.Category = Cores.Compliance.ComplianceEvent.Categories.BcAllowedDifference;
 
             if (!Validate(toneDataSet))
             {
@@ -110,10 +110,10 @@ namespace Cores.Compliance.Aud
                 }
 
             }
-            if (curves.ContainsKey(TransducerType.AC) && curves.ContainsKey(TransducerType.BC))
+            if (curves.ContainsKey(TransducerType.AC) && curves.ContainsKey(TransducerType.Bone))
             {
                 var acResults = curves[TransducerType.AC].ToList();
-                var bcResults = curves[TransducerType.BC].ToList();
+                var bcResults = curves[TransducerType.Bone].ToList();
                 foreach (var (frequency, ear, level, masked) in acResults)
                 {
                     // Only frequencies tested with both AC and BC on the same ear are compared.
@@ -165,7 +165,7 @@ namespace Cores.Compliance.Aud
         internal bool EffectiveMaskingRules(AudiometryDataSet toneDataSet)
         {
             ComplianceEvent.Info = MethodBase.GetCurrentMethod().Name;
-            ComplianceEvent.Category = ComplianceEvent.Categories.EffectiveMaskingRules;
+            ComplianceEvent.Category = Cores.Compliance.ComplianceEvent.Categories.EffectiveMaskingRules;
 
             if (!Validate(toneDataSet))
             {
@@ -203,7 +203,7 @@ namespace Cores.Compliance.Aud
         internal bool EffectiveMaskingRules(AudiometryDataSet toneDataSet, SpeechRecognitionDataSet srtDataSet)
         {
             ComplianceEvent.Info = MethodBase.GetCurrentMethod().Name;
-            ComplianceEvent.Category = ComplianceEvent.Categories.EffectiveMaskingRulesSRT;
+            ComplianceEvent.Category = Cores.Compliance.ComplianceEvent.Categories.EffectiveMaskingRulesSRT;
 
             if (!Validate(toneDataSet) || !Validate(srtDataSet))
             {
@@ -302,10 +302,10 @@ namespace Cores.Compliance.Aud
         {
             switch (key)
             {
-                case TransducerSubType.Circumaural:
-                case TransducerSubType.Supraaural:
+                case TransducerSubType.CircumAural:
+                case TransducerSubType.SupraAural:
                     return diff >= ComplianceSettings.MaskingDifferencePhones;
-                case TransducerSubType.Insert:
+                case TransducerSubType.Inserts:
                     return diff >= ComplianceSettings.MaskingDifferenceInserts;
                 // Sub types other than phones and inserts never count as beyond range.
                 default:
@@ -363,7 +363,7 @@ namespace Cores.Compliance.Aud
 
             // Every BC curve is paired with every AC curve, across both ears, so one frequency can
             // give both a test-ear and a non-test-ear result.
-            foreach (var boneCondAC in ranges.Where(b => b.TransducerType == TransducerType.BC))
+            foreach (var boneCondAC in ranges.Where(b => b.TransducerType == TransducerType.Bone))
             {
                 foreach (var boneCondBC in ranges.Where(b => b.TransducerType == TransducerType.AC))
                 {
@@ -428,11 +428,11 @@ namespace Cores.Compliance.Aud
             // Speech states come from both speech recognition and word recognition. Bone values
             // are taken only from pure tone BC curves.
             var speechResult = states.Where(t => t.Id == TestId.WordRecognition || t.Id == TestId.SpeechRecognition);
-            var bcReseult = states.Where(t => t.TransducerType == TransducerType.BC && t.Id == TestId.PureTone);
+            var bcReseult = states.Where(t => t.TransducerType == TransducerType.Bone && t.Id == TestId.Audiometry);
             // Null speech points are dropped. A speech recognition range holds its last scored
             // point, and that point can be null.
             speechValues.AddRange(speechResult.SelectMany(collection => collection.SpeechPoints.Where(n => n != null)
-                    .Select(details => (collection.Side, details.MaskingLevel ?? details.Level, details.IsMasked, collection.Id, collection.TransducerType))));
+                    .Select(details => (collection.Side, (double)(details.MaskingLevel ?? details.Level), details.IsMasked, collection.Id, collection.TransducerType))));
             bcValues.AddRange(bcReseult.SelectMany(collection => collection.Points.Where(n => n != null)
                     .Select(details => (collection.Side, details.MaskingLevel ?? details.Level))));
         }
@@ -586,7 +586,7 @@ namespace Cores.Compliance.Aud
         internal bool EffectiveMaskingRules(AudiometryDataSet toneDataSet, WordRecognitionDataSet wrDataSet)
         {
             ComplianceEvent.Info = MethodBase.GetCurrentMethod().Name;
-            ComplianceEvent.Category = ComplianceEvent.Categories.EffectiveMaskingRulesWR;
+            ComplianceEvent.Category = Cores.Compliance.ComplianceEvent.Categories.EffectiveMaskingRulesWR;
 
             if (!Validate(toneDataSet) || !Validate(wrDataSet))
             {
@@ -625,7 +625,7 @@ namespace Cores.Compliance.Aud
         internal bool ExcessiveUseOfSkip(AudiometryDataSet toneDataSet)
         {
             ComplianceEvent.Info = MethodBase.GetCurrentMethod().Name;
-            ComplianceEvent.Category = ComplianceEvent.Categories.ExcessiveUseOfSkipTone;
+            ComplianceEvent.Category = Cores.Compliance.ComplianceEvent.Categories.ExcessiveUseOfSkipTone;
 
             if (!Validate(toneDataSet))
             {
@@ -665,7 +665,7 @@ namespace Cores.Compliance.Aud
         internal bool ExcessiveUseOfSkip(SpeechRecognitionDataSet srtDataSet)
         {
             ComplianceEvent.Info = MethodBase.GetCurrentMethod().Name;
-            ComplianceEvent.Category = ComplianceEvent.Categories.ExcessiveUseOfSkipSRT;
+            ComplianceEvent.Category = Cores.Compliance.ComplianceEvent.Categories.ExcessiveUseOfSkipSRT;
 
             if (!Validate(srtDataSet))
             {
@@ -701,7 +701,7 @@ namespace Cores.Compliance.Aud
         internal bool ExcessiveUseOfSkip(WordRecognitionDataSet wrDataSet)
         {
             ComplianceEvent.Info = MethodBase.GetCurrentMethod().Name;
-            ComplianceEvent.Category = ComplianceEvent.Categories.ExcessiveUseOfSkipWR;
+            ComplianceEvent.Category = Cores.Compliance.ComplianceEvent.Categories.ExcessiveUseOfSkipWR;
 
             if (!Validate(wrDataSet))
             {
@@ -723,15 +723,13 @@ namespace Cores.Compliance.Aud
                             Label = $"9 {ComplianceResources.Compliance_ExcessiveUseOfSkip_Label}",
                             Value = string.Format(ComplianceResources.Compliance_ExcessiveUseOfSkip_Details, result.ToString("F2"), collection.Earside, collection.TransducerData.Transducer.Type)
                         });
-                        // This returns on the first curve over the limit, before the event is sent
-                        // or reset.
-                        return ComplianceEvent.Infractions.Any();
                     }
                 }
             }
             AudComplianceControl.Current?.SendEvent(ComplianceEvent);
+            bool hasInfractions = ComplianceEvent.Infractions.Any();
             ComplianceEvent = new AudComplianceEvent();
-            return false;
+            return hasInfractions;
         }
 
         internal bool MinimumPlayingTime(SpeechRecognitionDataSet srtDataSet)
@@ -754,7 +752,7 @@ namespace Cores.Compliance.Aud
             {
                 return new BinauralRange
                 {
-                    Id = TestId.PureTone,
+                    Id = TestId.Audiometry,
                     TransducerType = curveData.TransducerData.Type,
                     Side = curveData.Earside,
                     Points = curveData.Collection,
@@ -819,7 +817,7 @@ namespace Cores.Compliance.Aud
                     toneACMasking = EffectiveMaskingACCheck(states.Where(t => t.TransducerType == TransducerType.AC).ToList());
                 }
 
-                if (states.Any(i => i.TransducerType == TransducerType.BC))
+                if (states.Any(i => i.TransducerType == TransducerType.Bone))
                 {
                     calculationResults = EffectiveMaskingBCCheck(states);
                 }

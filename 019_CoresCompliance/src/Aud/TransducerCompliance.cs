@@ -1,8 +1,4 @@
 using Common.Data.Aud.Audiometry;
-using Common.Data.Aud.Setting;
-using Interfaces.Data.Aud.Setting;
-using Interfaces.Resolver;
-using Interfaces.Threading;
 
 
 namespace Cores.Compliance.Aud

@@ -1,13 +1,8 @@
 using Cores.Compliance.Aud;
 using Common.Interfaces.Configuration;
 using Common.SybeVel.Controls;
-using Common.SybeVel.Controls.DataGridClasses;
 
-using Common.Data.Common.Session;
-using Common.Resources;
 using Common.SuiteTools;
-using Seldavex.MvvmTools.Mediation;
-using Seldavex.MvvmTools.ProviderContracts.Main;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -2,24 +2,19 @@ using System.Windows.Interop;
 using System.Windows.Markup;
 using Common.Config.TestSettings.Aud;
 using Common.Config.TestSettings.Aud.ToneAudiometry;
-using Common.Data.Aud.Audiometry.UI.Main_Settings;
 using Common.Icons;
 using Common.Interfaces.Data;
 using Common.Interfaces.Setup;
 using Common.SybeVel.Controls;
 using Common.SuiteTools;
-using Seldavex.Core;
-using Seldavex.Core.Interfaces;
 using Seldavex.MvvmTools.Controls;
 using Seldavex.MvvmTools.Services;
 using Seldavex.MvvmTools.Interfaces;
-using Seldavex.Settings;
 using System.Windows;
 using System.Windows.Controls;
 using Common.Interfaces.Configuration;
 using Common.Interfaces.Enums;
 using System.Windows.Input;
-using Common.SuiteTools.Tools;
 
 namespace Cores.Compliance.Views
 {

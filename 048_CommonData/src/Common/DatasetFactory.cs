@@ -60,7 +60,13 @@ namespace Common.Data.Common
                 case TestId.REAG:
                 case TestId.REOR:
                 case TestId.REOG:
-                case TestId.MPO: dataSet = new ReXrDataSet(session, dbKey, testId); break;
+                case TestId.MPO:
+                case TestId.EarPlug:
+                case TestId.HearingAid:
+                case TestId.EarMold:
+                case TestId.OpenFit:
+                case TestId.OpenFitUnaided:
+                case TestId.OmniShield: dataSet = new ReXrDataSet(session, dbKey, testId); break;
                 case TestId.Tymp: dataSet = new TympDataSet(session, dbKey); break;
                 case TestId.Reflex: dataSet = new ReflexDataSet(session, dbKey); break;
                 case TestId.VideoOtoscopy: dataSet = new VoDataSet(session, dbKey); break;

@@ -5,5 +5,7 @@ namespace Seldavex.MvvmTools.Interfaces
     /// </summary>
     public interface ISuppressable
     {
+        /// <summary>Holds notifications back (true) or releases one hold (false); holds nest.</summary>
+        void Suppress(bool suppress, bool updateOnRelease = true);
     }
 }

@@ -24,6 +24,32 @@ namespace Hardware.CommonHardware
         }
 
         /// <summary>
+        /// Fills the held signature and writes it to the device (see WriteProductInfo); the
+        /// serial is cut to the signature's length. The flags are the caller's.
+        /// </summary>
+        public virtual unsafe bool Write(byte productId, uint options, uint features, string serial, uint license, uint oem, string flags)
+        {
+            if (!CanWrite)
+                return false;
+            m_productSignature->ProductCode = productId;
+            m_productSignature->Options = options;
+            m_productSignature->Features = features;
+            m_productSignature->Licensing = license;
+            m_productSignature->OEM = oem;
+            if (serial != null)
+            {
+                sbyte* target = (sbyte*)m_productSignature + 26;
+                int length = Math.Min(serial.Length, CProductSignature.SerialLength - 1);
+                for (int i = 0; i < length; i++)
+                    target[i] = (sbyte)serial[i];
+                target[length] = 0;
+            }
+            bool written = WriteProductInfo();
+            GC.KeepAlive(this);
+            return written;
+        }
+
+        /// <summary>
         /// Short format: product types and serial, e.g. "AUD/REM 1234". Long format: one line per
         /// signature field. Null when no signature is held.
         /// </summary>

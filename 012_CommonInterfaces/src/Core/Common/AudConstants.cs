@@ -9,5 +9,11 @@ namespace Common.Interfaces.Core.Common
         /// The standard audiometric frequencies [Hz], ascending.
         /// </summary>
         public static readonly int[] Frequencies = { 125, 250, 500, 750, 1000, 1500, 2000, 3000, 4000, 6000, 8000 };
+
+        /// <summary>
+        /// All audiometric frequencies [Hz], ascending: the standard ones and the extended high
+        /// frequencies (as in <see cref="Enums.AudioFrequencies"/>).
+        /// </summary>
+        public static readonly int[] AllFrequencies = { 125, 250, 500, 750, 1000, 1500, 2000, 3000, 4000, 6000, 8000, 9000, 10000, 11200, 12500, 14000, 16000, 18000, 20000 };
     }
 }

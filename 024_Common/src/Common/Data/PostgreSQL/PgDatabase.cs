@@ -10,6 +10,7 @@ using Seldavex.MvvmTools.Helpers.Implementations;
 using Common.Data.Common;
 using Common.Data.PostgreSQL.Entities;
 using Common.Data.PostgreSQL.Internal;
+using Common.Interfaces.Access;
 using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
 using Common.SuiteTools;
@@ -135,7 +136,7 @@ namespace Common.Data.PostgreSQL
         {
             if (IsConnected)
             {
-                return ConnectionResult.OK;
+                return ConnectionResult.Success;
             }
 
             PgDbContext context = null;
@@ -144,7 +145,7 @@ namespace Common.Data.PostgreSQL
                 // open a new connection
                 context = OpenConnection();
 
-                // OpenConnection either returns a context or throws, so the Fail result below is
+                // OpenConnection either returns a context or throws, so the Failed result below is
                 // never reached by the shown code.
                 if (context != null)
                 {
@@ -183,16 +184,17 @@ namespace Common.Data.PostgreSQL
                     // load all the data
                     ConnectionResult result = LoadPatients();
 
-                    // we are referenced and connected
-                    DatabaseManager.Database = this;
-                    // LoadPatients may already have set IsConnected to false after a load error;
-                    // this line sets it true whatever result came back.
-                    IsConnected = true;
+                    // we are referenced and connected, only after the patients loaded
+                    if (result == ConnectionResult.Success)
+                    {
+                        DatabaseManager.Database = this;
+                        IsConnected = true;
+                    }
 
                     return result;
                 }
 
-                return ConnectionResult.Fail;
+                return ConnectionResult.Failed;
             }
             catch
             {
@@ -281,6 +283,18 @@ namespace Common.Data.PostgreSQL
         {
             return GetEnumerator();
         }
+
+        public bool ExecutePrint(string[] args)
+        {
+            throw new NotSupportedException();
+        }
+
+        /// <summary>
+        /// This store keeps no users.
+        /// </summary>
+        public bool SaveUser(IUser user) => false;
+
+        public bool DeleteUser(IUser user) => false;
 
         public IJournal GetLaunchJournal(string[] args)
         {
@@ -411,11 +425,11 @@ namespace Common.Data.PostgreSQL
 
         /// <summary>
         /// Adds to the current list without clearing it first. On failure it shows a warning and
-        /// returns Fail instead of throwing.
+        /// returns Failed instead of throwing.
         /// </summary>
         private ConnectionResult LoadPatients()
         {
-            var result = ConnectionResult.Fail;
+            var result = ConnectionResult.Failed;
             try
             {
                 using PgDbContext context = new PgDbContext();
@@ -431,7 +445,7 @@ namespace Common.Data.PostgreSQL
                         m_patients.Add(patient);
                     }
                 }
-                result = ConnectionResult.OK;
+                result = ConnectionResult.Success;
             }
             catch (Exception ex)
             {

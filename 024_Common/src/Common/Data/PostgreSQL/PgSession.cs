@@ -9,7 +9,6 @@ using Common.Data.Common;
 using Common.Data.PostgreSQL.Entities;
 using Common.Interfaces.Data;
 using Common.Data.PostgreSQL.Internal;
-using Common.Factories;
 using Common.Interfaces.Enums;
 using Common.SuiteTools;
 using Seldavex.MvvmTools.Collections;
@@ -31,7 +30,7 @@ namespace Common.Data.PostgreSQL
 
         #region Constructors
 
-        public PgSession(ModuleId moduleId, Earside earside = Earside.LeftAndRight, IClient client = null,
+        public PgSession(ModuleId moduleId, Earside earside = Earside.Both, IClient client = null,
                          int? sessionID = null) : base(moduleId, earside, client)
         {
             Guid = System.Guid.NewGuid();
@@ -345,7 +344,7 @@ namespace Common.Data.PostgreSQL
                         var testId = test.Id;
                         // Enum.Parse throws on an unknown test name; the outer catch then ends the
                         // loading of all remaining tests.
-                        IDataSet dataSet = DatasetFactory.CreateNewDataSet(this, (TestId)Enum.Parse(typeof(TestId), test.TestId), testId);
+                        IDataSet dataSet = DatasetFactory.CreateDataSet((TestId)Enum.Parse(typeof(TestId), test.TestId), this, testId);
 
                         if (LoadDataSet(context, dataSet, test, ref largeData))
                         {

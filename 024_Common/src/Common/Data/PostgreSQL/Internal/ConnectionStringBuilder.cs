@@ -37,7 +37,7 @@ namespace Common.Data.PostgreSQL.Internal
             // attached once.
             if (m_settings == null)
             {
-                m_settings = SuiteProps.GetSetting<DatabaseSettings>().PostgreSQLSettings;
+                m_settings = SuiteProps.GetSetting<SuiteSettings>().DatabaseSettings.PostgreSQLSettings;
                 m_settings.PropertyChanged += OnDatabaseSettingsPropertyChanged;
             }
 

@@ -85,6 +85,8 @@ namespace Common.Data.PostgreSQL.Internal
             patient.SSN = source.SSN;
             patient.State = source.State;
             patient.ZipCode = source.ZipCode;
+            patient.Municipal = source.Municipal;
+            patient.Country = source.Country;
 
             // Id 0 marks an entity not yet saved, so only new rows get a created date and existing
             // ones an updated date.
@@ -170,6 +172,8 @@ namespace Common.Data.PostgreSQL.Internal
                 target.SSN = source.SSN;
                 target.State = source.State;
                 target.ZipCode = source.ZipCode;
+                target.Municipal = source.Municipal;
+                target.Country = source.Country;
             }
             catch (Exception e)
             {
