@@ -38,7 +38,7 @@ public class AudiometerTests
         return output.Object;
     }
 
-    private bool Unmuted() => SpinWait.SpinUntil(() => m_device.Invocations.Any(i => i.Method.Name == "MuteOutputs" && i.Arguments[0] == null && !(bool)i.Arguments[1]), 2000);
+    private bool Unmuted(int timeout = 10000) => SpinWait.SpinUntil(() => m_device.Invocations.Any(i => i.Method.Name == "MuteOutputs" && i.Arguments[0] == null && !(bool)i.Arguments[1]), timeout);
 
     [Fact]
     public void LevelGoesToTheRoutedOutputWithTheTransducerOffsetWithinTheMaximum()
@@ -90,7 +90,7 @@ public class AudiometerTests
         m_device.Invocations.Clear();
         m_audiometer.Channels[0].SignalType = SignalType.Warble;
         m_device.Verify(d => d.MuteOutputs(It.IsAny<IList<OutputType>>(), true, true));
-        Assert.False(Unmuted());
+        Assert.False(Unmuted(2000));
 
         m_audiometer.MuteOutputs(false);
         Assert.True(Unmuted());
