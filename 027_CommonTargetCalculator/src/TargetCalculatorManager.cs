@@ -254,23 +254,28 @@ namespace Common.TargetCalculator
         }
 
         /// <summary>
-        /// Writing the localized name back triggers SaveSetting, which stores the same type again.
+        /// The name is taken from the settings only when it names another type, so that an external
+        /// prescription, stored under its type, keeps its own name selected.
         /// </summary>
         private void OnFittingSettingsPropertyChanged(object sender, PropertyChangedEventArgs args)
         {
             switch (args.PropertyName)
             {
                 case nameof(Common.Config.TestSettings.Rem.Fitting.FittingSettings.ReigFittingPrescriptionType):
-                    ReigPrescription = FittingSettings.ReigFittingPrescriptionType.ToLocalString();
+                    if (GetFittingPrescriptionType(ReigPrescription) != FittingSettings.ReigFittingPrescriptionType)
+                        ReigPrescription = FittingSettings.ReigFittingPrescriptionType.ToLocalString();
                     break;
                 case nameof(Common.Config.TestSettings.Rem.Fitting.FittingSettings.RearFittingPrescriptionType):
-                    RearPrescription = FittingSettings.RearFittingPrescriptionType.ToLocalString();
+                    if (GetFittingPrescriptionType(RearPrescription) != FittingSettings.RearFittingPrescriptionType)
+                        RearPrescription = FittingSettings.RearFittingPrescriptionType.ToLocalString();
                     break;
                 case nameof(Common.Config.TestSettings.Rem.Fitting.FittingSettings.LsmFittingPrescriptionType):
-                    LsmPrescription = FittingSettings.LsmFittingPrescriptionType.ToLocalString();
+                    if (GetFittingPrescriptionType(LsmPrescription) != FittingSettings.LsmFittingPrescriptionType)
+                        LsmPrescription = FittingSettings.LsmFittingPrescriptionType.ToLocalString();
                     break;
                 case nameof(Common.Config.TestSettings.Rem.Fitting.FittingSettings.CouplerFittingPrescriptionType):
-                    CouplerPrescription = FittingSettings.CouplerFittingPrescriptionType.ToLocalString();
+                    if (GetFittingPrescriptionType(CouplerPrescription) != FittingSettings.CouplerFittingPrescriptionType)
+                        CouplerPrescription = FittingSettings.CouplerFittingPrescriptionType.ToLocalString();
                     break;
             }
         }

@@ -1,18 +1,6 @@
-using Common.Config.ConfigManager;
 using Common.Config.TestSettings.Rem;
-using Common.Data.Rem.Hit;
 using Common.Data.Rem.Percentile;
-using Common.Data.Rem.Ocer;
-using Common.Data.Settings;
-using Common.Data.Settings.TS40;
-using Common.Data.Settings.ProbeTips;
-using Common.Helpers;
-using Common.Helpers.Media;
-using Common.Imc.TestData.Rem.Journal;
-using Common.Imc.TestData.Rem.MaxOutputPressure;
 using Common.Imc.TestData.Rem.Percentile;
-using Common.Imc.TestData.Rem.RealEarTest;
-using Common.Imc.UI.Core.Rem;
 using Common.Interfaces;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Core.Rem;
@@ -22,13 +10,8 @@ using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;
 using Common.Interfaces.ModuleInterface;
 using Common.SuiteTools;
-using Common.Unsorted;
-using Cores.Core.Rem;
 using Cores.RemProbeGuide;
 using Seldavex.Imc.ServerWrapper;
-using Seldavex.Imc.ServerWrapper.Connection;
-using Seldavex.Imc.ServerWrapper.DataSendRequest;
-using Seldavex.Imc.ServerWrapper.WrapperRequest;
 using Seldavex.MvvmTools.Controls;
 using Seldavex.MvvmTools.Helpers.Implementations;
 using Seldavex.MvvmTools.Interfaces;
@@ -108,6 +91,11 @@ namespace Common.Imc
         /// Interface for communicating with the connected REM device hardware.
         /// </summary>
         private readonly IHardwareDevice m_hardwareDevice;
+
+        /// <summary>
+        /// The REM hardware that the device belongs to.
+        /// </summary>
+        private readonly IHardware m_hardware;
 
         /// <summary>
         /// Defines supported test signal types and their parameters.
@@ -218,7 +206,8 @@ namespace Common.Imc
                 }
             }
 
-            m_hardwareDevice = moduleController.GetHardware(ModuleId.Rem)?.Device;
+            m_hardware = moduleController.GetHardware(ModuleId.Rem);
+            m_hardwareDevice = m_hardware?.Device;
             // The last created instance becomes Current, and Shutdown clears it.
             Current = this;
 
@@ -348,13 +337,13 @@ namespace Common.Imc
         /// </summary>
         private bool IsAutoStop
         {
-            get { return m_testId != TestId.MaxOutputPressure; }
+            get { return m_testId != TestId.MPO; }
         }
 
         private bool IsPercentileEnabled
         {
             // Percentiles are skipped in UI mode, for MPO tests and during tube calibration.
-            get { return !IsUiMode && m_testId != TestId.MaxOutputPressure && !TubeCalibrator.IsActive; }
+            get { return !IsUiMode && m_testId != TestId.MPO && !TubeCalibrator.IsActive; }
         }
 
         private void OnPeakData(Earside earside, ProbePoint[] points)
@@ -374,7 +363,7 @@ namespace Common.Imc
         {
             // Stable curves are withheld while the probe guide is active, so guide runs do not
             // reach the host as measurements.
-            get { return !IsUiMode && m_testId != TestId.MaxOutputPressure && m_probeGuide?.IsActive != true; }
+            get { return !IsUiMode && m_testId != TestId.MPO && m_probeGuide?.IsActive != true; }
         }
 
         /// <summary>
@@ -424,7 +413,7 @@ namespace Common.Imc
 
             var conditions = new MeasurementConditions
             {
-                Side = earside,
+                Side = earside.ToTSide(),
                 Date = DateTime.Now,
                 MeasurementIdentification = m_measurementIdentification,
                 MeasurementMode = TMeasurementMode.PostframeMPO,
@@ -532,7 +521,7 @@ namespace Common.Imc
                         Log("Maximum output level exceeded!");
                         SendErrorOccurred(IMCErrorType.MaxOutputExceeded);
                     }
-                    _ = m_remCore.Stop();
+                    m_remCore.Stop();
                     break;
             }
         }
@@ -591,17 +580,17 @@ namespace Common.Imc
                     {
                         // Regulation failures stop the core first and then pass the regulator's
                         // text to the host.
-                        case RegulationErrorState.InternalError:
-                        case RegulationErrorState.JammedError:
-                        case RegulationErrorState.TargetNotReachedError:
-                            _ = m_remCore.Stop();
+                        case RegulationErrorState.TooMuchNoise:
+                        case RegulationErrorState.NotIncreasing:
+                        case RegulationErrorState.CannotReachLevel:
+                            m_remCore.Stop();
                             SendErrorOccurred(IMCErrorType.Regulation, LevelRegulator.ErrorText);
                             break;
-                        // An unknown regulation error is reported as exceeded output, before
+                        // An overload of the probe is reported as exceeded output, before
                         // stopping.
-                        case RegulationErrorState.UnknownError:
+                        case RegulationErrorState.ProbeLimitOverload:
                             SendErrorOccurred(IMCErrorType.MaxOutputExceeded);
-                            _ = m_remCore.Stop();
+                            m_remCore.Stop();
                             break;
                     }
                     break;
@@ -627,10 +616,10 @@ namespace Common.Imc
                         {
                             case TubeCalibratorState.Calibrating:
                                 break;
-                            case TubeCalibratorState.Finalized:
+                            case TubeCalibratorState.Success:
                                 lock (this)
                                 {
-                                    TubeCalibrationEnded?.Invoke(TubeCalibrator.Earside, string.Empty);
+                                    TubeCalibrationEnded?.Invoke(TubeCalibrator.Earside.ToTSide(), string.Empty);
                                 }
                                 Log("Tube calibration stopped: Success");
                                 TubeCalibrator.Deactivate();
@@ -646,7 +635,7 @@ namespace Common.Imc
                                     {
                                         result += $", Probe: {TubeCalibrator.InvalidCalibration}";
                                     }
-                                    TubeCalibrationEnded?.Invoke(TubeCalibrator.Earside, result);
+                                    TubeCalibrationEnded?.Invoke(TubeCalibrator.Earside.ToTSide(), result);
                                     SendErrorOccurred(IMCErrorType.Calibration, result);
                                 }
                                 Log($"Tube calibration stopped: Fail ({TubeCalibrator.InvalidCalibration})");
@@ -659,7 +648,7 @@ namespace Common.Imc
                                     // calibrator is still active. It is not deactivated here.
                                     if (TubeCalibrator.IsActive)
                                     {
-                                        TubeCalibrationEnded?.Invoke(TubeCalibrator.Earside, "Cancelled");
+                                        TubeCalibrationEnded?.Invoke(TubeCalibrator.Earside.ToTSide(), "Cancelled");
                                     }
                                     Log("Tube calibration stopped: Cancelled");
                                 }
@@ -703,7 +692,7 @@ namespace Common.Imc
         private bool SetShowModuleEx(ShowModuleEX data)
         {
             // Any running measurement is stopped before the display mode changes.
-            _ = m_remCore.Stop();
+            m_remCore.Stop();
             switch (data.ShowMode)
             {
                 case ShowMode.Normal:
@@ -717,7 +706,7 @@ namespace Common.Imc
                     if (m_moduleController.GetModuleIfAvailable(ModuleId.Rem) != null)
                     {
                         StartHeartbeats();
-                        _ = m_remCore.Stop();
+                        m_remCore.Stop();
                         if (m_moduleController.ShowUI())
                         {
                             // Once the UI is shown, IMC gives up the core but keeps the hardware
@@ -810,7 +799,7 @@ namespace Common.Imc
         {
             Log();
             ProbePoint[] points = null;
-            Earside earside = data.Side;
+            Earside earside = data.Side.ToEarside();
             if (data.MeasurePoints != null)
             {
                 points = data.MeasurePoints.Select(p => new ProbePoint(p.Frequency, (double)p.Input, (double)p.Output)).OrderBy(p => p.Frequency).ToArray();
@@ -862,9 +851,9 @@ namespace Common.Imc
             // run on SelviTix thread
             if (!m_moduleController.CheckAccess())
             {
-                Invoke(new Action<ImcControl, MeasurementConditions>(
-                    (control, condition) => result = control.SetMeasurementConditions(ref condition)),
-                    this, mc);
+                var condition = mc;
+                Invoke(() => result = SetMeasurementConditions(ref condition));
+                mc = condition;
                 return result;
             }
 
@@ -929,7 +918,7 @@ namespace Common.Imc
             // An unknown measurement identification falls back to EarPlug so the later settings
             // still have a test id to work with, but it counts as a soft error.
             m_testId = mc.MeasurementIdentification.ToTestId();
-            if (m_testId == TestId.Undefined)
+            if (m_testId == TestId.None)
             {
                 mc.MeasurementIdentification = TMeasurementIdentification.Unknown;
                 m_testId = TestId.EarPlug;
@@ -1028,12 +1017,12 @@ namespace Common.Imc
             LogResult(mc.TransducerType);
 
             Log("SignalType", mc.SignalType);
-            var signalType = SignalType.Undefined;
+            var signalType = SignalType.None;
 
             TSignalType imcSignalType = mc.SignalType;
 
             // MPO tests always use the output-pressure signal, whatever signal the host requested.
-            if (m_testId == TestId.MaxOutputPressure)
+            if (m_testId == TestId.MPO)
             {
                 // fixed value as per specification
                 imcSignalType = TSignalType.OutputPressure;
@@ -1095,22 +1084,22 @@ namespace Common.Imc
                 m_remCore.TestSignal.SignalType = signalType;
                 // A file-based signal needs at least one media track. Without tracks the core
                 // signal is reset to Undefined and the host gets a Media error.
-                if (signalType.IsFile())
+                if (signalType.IsMedia())
                 {
                     var mediaPlayer = m_remCore.TestSignal.WavePlayer;
                     if (mediaPlayer?.Tracks?.Any() != true)
                     {
                         Log($"Error: No media files for signal {signalType}");
                         mc.SignalType = TSignalType.MaleVoice;
-                        m_remCore.TestSignal.SignalType = SignalType.Undefined;
+                        m_remCore.TestSignal.SignalType = SignalType.None;
                         result = IMC2RetParam.InputError;
-                        SendErrorOccurred(IMCErrorType.Media, "No media files for signal {signal}");
+                        SendErrorOccurred(IMCErrorType.Media, $"No media files for signal {signalType}");
                     }
                 }
 
                 Log("Level", mc.SignalLevel);
                 LevelRegulator.TargetLevel = mc.SignalLevel;
-                if (m_testId == TestId.MaxOutputPressure)
+                if (m_testId == TestId.MPO)
                 {
                     MpoControl.TargetLevel = mc.SignalLevel;
                 }
@@ -1189,8 +1178,8 @@ namespace Common.Imc
                 case TCurveTypeCode.EarMoldLike: return TestId.EarMold.ToDataSetId();
                 case TCurveTypeCode.OpenFit: return TestId.OpenFit.ToDataSetId();
                 case TCurveTypeCode.OmniShield: return TestId.OmniShield.ToDataSetId();
-                case TCurveTypeCode.PostframeMPO: return TestId.MaxOutputPressure.ToDataSetId();
-                default: return TestId.Undefined;
+                case TCurveTypeCode.PostframeMPO: return TestId.MPO.ToDataSetId();
+                default: return TestId.None;
             }
         }
 
@@ -1213,7 +1202,7 @@ namespace Common.Imc
                 // A null argument clears all curves on both sides and both SII stores.
                 if (clearCurves == null)
                 {
-                    m_data.Clear(TestId.Undefined, Earside.Both);
+                    m_data.Clear(TestId.None, Earside.Both);
                     m_rearSII = m_reurSII = null;
                 }
                 else
@@ -1222,7 +1211,7 @@ namespace Common.Imc
                     {
                         var id = CurveTypeCodeToTestId(p.Item2);
                         // Curve types without a data set mapping are skipped.
-                        if (id == TestId.Undefined)
+                        if (id == TestId.None)
                         {
                             continue;
                         }
@@ -1276,7 +1265,7 @@ namespace Common.Imc
             }
             // A device that is not ready still returns OK. The failure reaches the host
             // asynchronously through TubeCalibrationEnded and ErrorOccurred.
-            if (!IsReady(earside, text => TubeCalibrationEnded?.Invoke(earside, text)))
+            if (!IsReady(earside, text => TubeCalibrationEnded?.Invoke(earside.ToTSide(), text)))
             {
                 return IMC2RetParam.OK;
             }
@@ -1421,7 +1410,7 @@ namespace Common.Imc
                 return false;
             }
 
-            Log("Device: " + m_hardwareDevice.Hardware.Name);
+            Log("Device: " + m_hardware.Name);
 
             // Resetting the last reported type lets errors from an earlier session reach telemetry
             // again, except a first Internal error.
@@ -1434,7 +1423,7 @@ namespace Common.Imc
 
                 // When the device is not connected, no handlers are subscribed and no percentile
                 // processor is created.
-                if (!m_hardwareDevice.IsConnected)
+                if (!m_hardwareDevice.IsOpen)
                     return false;
 
                 // A new percentile processor is created on each activation, and it is null until
@@ -1461,14 +1450,14 @@ namespace Common.Imc
                     // host knows it before the first change arrives.
                     for (int side = 0; side < (int)Earside.Both; side++)
                     {
-                        OnProbeMonitorStateChanged(IBtStateMonitor.StateChange.Initial, side, m_remCore.ProbeStateMonitor.GetEarside(side), m_remCore.ProbeStateMonitor);
+                        OnProbeMonitorStateChanged(IRemProbeStateMonitor.StateChange.Initial, side.ToEarside(), m_remCore.ProbeStateMonitor);
                     }
                     m_remCore.ProbeStateMonitor.StateChanged += OnProbeMonitorStateChanged;
                 }
 
-                m_telemetryControl?.EventStart("IMCRun", properties: new List<(string, object)>
+                m_telemetryControl?.EventStart("IMCRun", null, new List<(string, object)>
                 {
-                    ("Hardware", m_hardwareDevice.Hardware.Id)
+                    ("Hardware", m_hardware.Id)
                 });
 
                 return true;
@@ -1499,7 +1488,7 @@ namespace Common.Imc
             Log();
             try
             {
-                _ = m_remCore.Stop();
+                m_remCore.Stop();
                 var monitor = m_remCore.ProbeStateMonitor;
                 if (monitor != null)
                 {
@@ -1520,8 +1509,8 @@ namespace Common.Imc
                 // hands over.
                 if (!keepHardware)
                 {
-                    m_hardwareDevice.Close();
-                    m_hardwareDevice.Dispose();
+                    (m_hardwareDevice as BaseHardwareDevice)?.Close();
+                    (m_hardwareDevice as IDisposable)?.Dispose();
                 }
             }
             catch (Exception ex)
@@ -1634,6 +1623,43 @@ namespace Common.Imc
             return true;
         }
 
+        /// <summary>
+        /// Starts the measurement of the curve at index on the side and with the test from the last
+        /// measurement conditions; MPO tests run until StopMeasurement, all others stop by themselves.
+        /// </summary>
+        public IMC2RetParam StartMeasurement(int index)
+        {
+            Log(LogFmt(index));
+            if (IsUiMode)
+            {
+                Log("Cannot perform, UI is active!");
+                return IMC2RetParam.SystemError;
+            }
+            if (!Activate())
+            {
+                return IMC2RetParam.SystemBusy;
+            }
+            if (IsRunning)
+            {
+                return IMC2RetParam.Busy;
+            }
+            if (m_status != IMC2RetParam.OK)
+            {
+                Log($"Cannot perform, status is {m_status}");
+                return IMC2RetParam.InputError;
+            }
+
+            m_measurementIndex = index;
+            m_earside = m_measurementConditions.Side.ToEarside();
+            if (!IsReady(m_earside, OnMeasurementEnded))
+            {
+                return IMC2RetParam.OK;
+            }
+
+            MpoControl.IsActive = m_testId == TestId.MPO;
+            return StartRemCore(IsAutoStop, m_earside) ? IMC2RetParam.OK : IMC2RetParam.SystemError;
+        }
+
         public IMC2RetParam StopMeasurement(int index)
         {
             Log(LogFmt(index));
@@ -1651,7 +1677,7 @@ namespace Common.Imc
 
             // The index is not used. Stopping also turns off percentiles and MPO so the next run
             // starts without them.
-            _ = m_remCore.Stop();
+            m_remCore.Stop();
             if (m_percentileProcessor != null)
             {
                 m_percentileProcessor.IsActive = false;
@@ -1839,7 +1865,7 @@ namespace Common.Imc
             }
         }
 
-        private void OnProbeMonitorStateChanged(IBtStateMonitor.StateChange stateChange, int index, Earside? earside, IBtStateMonitor monitor)
+        private void OnProbeMonitorStateChanged(IRemProbeStateMonitor.StateChange stateChange, Earside earside, IRemProbeStateMonitor monitor)
         {
             ImcNonCompliantRpcRequest<ImcRpcProbeState> message = new ImcNonCompliantRpcRequest<ImcRpcProbeState>
             {
@@ -1853,16 +1879,15 @@ namespace Common.Imc
             };
             var p = message.@params.data;
 
-            var mon = monitor as IRemProbeStateMonitor;
+            var mon = monitor;
             p.side = earside.ToString();
-            // earside must not be null and the monitor must be an IRemProbeStateMonitor. Ready
-            // maps to Connected, connected but not ready to Discovered, and anything else to
+            // Ready maps to Connected, connected but not ready to Discovered, and anything else to
             // Disconnected.
-            if (mon.IsReady(earside.Value))
+            if (mon.IsReady(earside))
             {
                 p.state = "Connected";
             }
-            else if (mon.IsConnected(earside.Value))
+            else if (mon.IsConnected(earside))
             {
                 p.state = "Discovered";
             }
@@ -1870,7 +1895,7 @@ namespace Common.Imc
             {
                 p.state = "Disconnected";
             }
-            p.battery = mon.GetBatteryCharge(earside.Value);
+            p.battery = mon.GetBatteryCharge(earside);
 
             var json = JsonTools.SaveText(message);
             SendExternalData(json);
@@ -1901,7 +1926,7 @@ namespace Common.Imc
             if (errorType != m_previousErrorType)
             {
                 m_previousErrorType = errorType;
-                m_telemetryControl?.Exception(new Exception(message), properties: new List<(string, object)>
+                m_telemetryControl?.Exception(new Exception(message), args: new List<(string, object)>
                 {
                     ("Source", "IMCError"),
                     ("ErrorType", errorType )
@@ -1917,7 +1942,7 @@ namespace Common.Imc
         internal void PrepareProbeGuide()
         {
             Log();
-            _ = m_remCore.Stop();
+            m_remCore.Stop();
 
             if (m_probeGuide == null)
             {
@@ -1930,7 +1955,7 @@ namespace Common.Imc
         internal void CloseProbeGuide()
         {
             Log();
-            _ = m_remCore.Stop();
+            m_remCore.Stop();
 
             if (m_probeGuide != null)
             {

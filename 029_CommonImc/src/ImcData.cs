@@ -44,7 +44,7 @@ namespace Common.Imc
 
     private IClient Client => this.Database?.SelectedClient;
 
-    private IObservableEnumerable<ISession> Sessions => this.Client?.Sessions;
+    private IObservableCollection<ISession> Sessions => this.Client?.Sessions;
 
     /// <summary>
     /// Returns the session for the ear and module, creating and attaching one to the client when
@@ -227,8 +227,8 @@ namespace Common.Imc
         curve.CalConditions = curve.CalConditions ?? new RemCalibrationConditions();
         curve.CalConditions.DeviceName = this.RemCore.Hardware.Name;
         curve.CalConditions.DeviceSerial = calibration.GetDeviceSerial(earside);
-        curve.CalConditions.MicrophoneSerial = calibration.GetSerial(earside, RemHitCalibrationType.Microphone);
-        curve.CalConditions.CalibrationTime = calibration.GetCalibrationTime(earside, RemHitCalibrationType.Microphone);
+        curve.CalConditions.MicrophoneSerial = calibration.GetSerial(earside, RemHitCalibrationType.Probe);
+        curve.CalConditions.CalibrationTime = calibration.GetCalibrationTime(earside, RemHitCalibrationType.Probe);
       }
       else
         curve.CalConditions = (RemCalibrationConditions) null;
@@ -270,20 +270,20 @@ namespace Common.Imc
     {
       // Audiometry is read from the Aim module session; returns null when no such session or data
       // set exists.
-      ISession source = DatabaseManager.Sessions?.FirstOrDefault<ISession>((Func<ISession, bool>) (n => n.ModuleId == ModuleId.Aim));
+      ISession source = DatabaseManager.Sessions?.FirstOrDefault<ISession>((Func<ISession, bool>) (n => n.ModuleId == ModuleId.Aud));
       return (AudiometryDataSet) source?.FirstOrDefault<IDataSet>((Func<IDataSet, bool>) (d => d.TestId == TestId.Audiometry));
     }
 
     /// <summary>
     /// Returns the audiogram curve for the ear and threshold type, creating and adding it when
-    /// absent. TransducerType.None or Magnetic matches any transducer.
+    /// absent. TransducerType.Undefined matches any transducer.
     /// </summary>
     internal AudiometryCurveData GetCurrentAudiometryCurve(
       Earside earside,
       ThresholdType thresholdType,
       TransducerType transducerType)
     {
-      ISession session = DatabaseManager.Sessions?.FirstOrDefault<ISession>((Func<ISession, bool>) (n => n.ModuleId == ModuleId.Aim));
+      ISession session = DatabaseManager.Sessions?.FirstOrDefault<ISession>((Func<ISession, bool>) (n => n.ModuleId == ModuleId.Aud));
       AudiometryDataSet data = (AudiometryDataSet) session?.FirstOrDefault<IDataSet>((Func<IDataSet, bool>) (d => d.TestId == TestId.Audiometry));
       if (data == null)
       {
@@ -294,7 +294,7 @@ namespace Common.Imc
       {
         if (c.Earside != earside || c.ThresholdType != thresholdType)
           return false;
-        return transducerType == TransducerType.None || (c.TransducerData?.Transducer.Type == transducerType || transducerType == TransducerType.Magnetic);
+        return transducerType == TransducerType.Undefined || c.TransducerData?.Transducer.Type == transducerType;
       })) : (AudiometryCurveData) null;
       if (curve == null)
       {

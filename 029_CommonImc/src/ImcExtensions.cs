@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Common.Config;
 using Common.Config.TestSettings.Rem.Fitting;
-using Common.Config.TestSettings.Rem.Fitting.Enum;
 using Common.Data.Common;
 using Common.Data.Helpers.Calc;
 using Common.Data.Rem.Common;
@@ -158,18 +157,18 @@ namespace Common.Imc
         {
             List<string> targetInfoRationales = new List<string>(5)
             {
-                nameof(FittingPrescriptionType.DSLv5),
-                nameof(FittingPrescriptionType.NAL_NL1),
-                nameof(FittingPrescriptionType.NAL_NL2),
-                nameof(FittingPrescriptionType.NAL_NL3),
+                "DSLv5",
+                "NAL_NL1",
+                "NAL_NL2",
+                "NAL_NL3",
                 "NAL_NL3_CIN"
             };
 
             // Only here to validate if MHL is supported;
-            ITargetCalculator targetCalc = CreateTargetCalculator(FittingPrescriptionType.NAL_NL3, true);
+            ITargetCalculator targetCalc = CreateTargetCalculator(FittingPrescriptionType.NalNl3, true);
             // The calculator is created in suppressed mode only to ask about module support. It is
             // disposed after the response has been built.
-            if (targetCalc.ValidateModule(FittingModuleType.NAL_NL3_MHL))
+            if (targetCalc.ValidateModule(FittingModuleType.MinimalHearingLoss))
                 targetInfoRationales.Add("NAL_NL3_MHL");
 
             var responseHeader = new ImcRpcResult<ImcRpcTargetInfoResult>
@@ -249,15 +248,15 @@ namespace Common.Imc
                 return null;
 
             if(suppressed)
-                targetCalc.Suppress();
+                targetCalc.Suppress(true);
 
-            targetCalc.DataSet = DatabaseManager.Sessions?.FirstOrDefault(s => s.ModuleId == ModuleId.Audiometry)?.FirstOrDefault(d => d.TestId == TestId.Audiometry);
+            targetCalc.DataSet = DatabaseManager.Sessions?.FirstOrDefault(s => s.ModuleId == ModuleId.Aud)?.FirstOrDefault(d => d.TestId == TestId.Audiometry);
 
             for (int i = 0; i < 2; i++)
             {
                 Earside earside = i.ToEarside();
-                var reugSession = ImcData.GetSession(earside, ModuleId.ReXr);
-                var reugDataset = reugSession?.FirstOrDefault(d => d?.TestId.ToDataSetId() == DataSetId.RealEarUnaidedGain) as ReXrDataSet;
+                var reugSession = ImcData.GetSession(earside, ModuleId.Rem);
+                var reugDataset = reugSession?.FirstOrDefault(d => d?.TestId.ToDataSetId() == TestId.REUG.ToDataSetId()) as ReXrDataSet;
                 var reug = reugDataset?.LastOrDefault(c => c.Points?.Any() == true);
 
                 targetCalc.SetReug(earside, reug?.CalcGain());
@@ -273,13 +272,13 @@ namespace Common.Imc
             }
             else
             {
-                fittingSettings.FittingClientSettings.FittingAge = FittingAge.YearsOld60;
+                fittingSettings.FittingClientSettings.FittingAge = FittingAge.Adult;
             }
 
             fittingSettings.FittingClientSettings.ClientType = fittingSettings.FittingClientSettings.FittingAge.ToClientType();
             fittingSettings.FittingClientSettings.Gender = client.SelectedClient.Gender;
-            fittingSettings.FittingClientSettings.LanguageType = FittingLanguage.English;
-            fittingSettings.FittingClientSettings.HearingAidExperience = HearingAidExperience.OutExperiencedUser;
+            fittingSettings.FittingClientSettings.LanguageType = FittingLanguage.NonTonal;
+            fittingSettings.FittingClientSettings.HearingAidExperience = HearingAidExperience.Experienced;
 
             targetCalc.Settings = fittingSettings;
             return targetCalc;
@@ -309,24 +308,24 @@ namespace Common.Imc
             switch(dataParams.rationale)
             {
                 case "DSLv5":
-                    targetCalc = CreateTargetCalculator(FittingPrescriptionType.DSLv5);
+                    targetCalc = CreateTargetCalculator(FittingPrescriptionType.Dsl);
                     break;
                 case "NAL_NL1":
-                    targetCalc = CreateTargetCalculator(FittingPrescriptionType.NAL_NL1);
+                    targetCalc = CreateTargetCalculator(FittingPrescriptionType.NalNl1);
                     break;
                 case "NAL_NL2":
-                    targetCalc = CreateTargetCalculator(FittingPrescriptionType.NAL_NL2);
+                    targetCalc = CreateTargetCalculator(FittingPrescriptionType.NalNl2);
                     break;
                 case "NAL_NL3":
-                    targetCalc = CreateTargetCalculator(FittingPrescriptionType.NAL_NL3);
+                    targetCalc = CreateTargetCalculator(FittingPrescriptionType.NalNl3);
                     break;
                 case "NAL_NL3_CIN":
                     // Both CIN and MHL use the NAL-NL3 calculator. They differ only in the module
                     // type set on its settings below.
-                    targetCalc = CreateTargetCalculator(FittingPrescriptionType.NAL_NL3);
+                    targetCalc = CreateTargetCalculator(FittingPrescriptionType.NalNl3);
                     break;
                 case "NAL_NL3_MHL":
-                    targetCalc = CreateTargetCalculator(FittingPrescriptionType.NAL_NL3);
+                    targetCalc = CreateTargetCalculator(FittingPrescriptionType.NalNl3);
                     break;
             }
 
@@ -338,10 +337,10 @@ namespace Common.Imc
             switch (dataParams.rationale)
             {
                 case "NAL_NL3_CIN":
-                    fittingSettings.ModuleType = FittingModuleType.NAL_NL3_CIN;
+                    fittingSettings.ModuleType = FittingModuleType.ComfortInNoise;
                     break;
                 case "NAL_NL3_MHL":
-                    fittingSettings.ModuleType = FittingModuleType.NAL_NL3_MHL;
+                    fittingSettings.ModuleType = FittingModuleType.MinimalHearingLoss;
                     break;
             }
 
@@ -360,19 +359,19 @@ namespace Common.Imc
             }
 
             fittingSettings.FittingClientSettings.ClientType = dataParams.clientType.EqualsNoCase("Pediatric") ? ClientType.Pediatric : ClientType.Adult;
-            // A "Tonal" language tonality maps to the Thai language setting, and anything else
-            // maps to English.
-            fittingSettings.FittingClientSettings.LanguageType = dataParams.languageTonality.EqualsNoCase("Tonal") ? FittingLanguage.Thai : FittingLanguage.English;
-            fittingSettings.FittingClientSettings.HearingAidExperience = dataParams.hearingAidExperience.EqualsNoCase("NewUser") ? HearingAidExperience.NewUser : HearingAidExperience.OutExperiencedUser;
+            // A "Tonal" language tonality maps to the tonal language setting, and anything else
+            // maps to non-tonal.
+            fittingSettings.FittingClientSettings.LanguageType = dataParams.languageTonality.EqualsNoCase("Tonal") ? FittingLanguage.Tonal : FittingLanguage.NonTonal;
+            fittingSettings.FittingClientSettings.HearingAidExperience = dataParams.hearingAidExperience.EqualsNoCase("NewUser") ? HearingAidExperience.NewUser : HearingAidExperience.Experienced;
             
             fittingSettings.FittingOutputSettings.UseBone = dataParams.useBC;
             // An orientation of exactly 45 selects the 45-degree transducer; every other value
             // selects the plain one.
-            fittingSettings.FittingOutputSettings.FittingTransducer = dataParams.referenceOrientation == 45 ? FittingTransducer.Infra45 : FittingTransducer.Infra;
+            fittingSettings.FittingOutputSettings.FittingTransducer = dataParams.referenceOrientation == 45 ? FittingTransducer.Loudspeaker45 : FittingTransducer.Loudspeaker0;
 
             var hearingAidSettings = fittingSettings.GetHearingAidSettings(earside);
             hearingAidSettings.IsBinaural = dataParams.binauralFitting;
-            hearingAidSettings.CircuitType = dataParams.circuitType.EqualsNoCase("NonLinear") ? HiCircuitType.NonLinear : HiCircuitType.Linear;
+            hearingAidSettings.CircuitType = dataParams.circuitType.EqualsNoCase("NonLinear") ? HiCircuitType.WDRC : HiCircuitType.Linear;
             switch(dataParams.wideBandCompressionSpeed.ToLowerInvariant())
             {
                 default:
@@ -383,7 +382,7 @@ namespace Common.Imc
                     hearingAidSettings.CompressionSpeed = HiCompressionSpeed.Slow;
                     break;
                 case "intermediate":
-                    hearingAidSettings.CompressionSpeed = HiCompressionSpeed.Intermediate;
+                    hearingAidSettings.CompressionSpeed = HiCompressionSpeed.Dual;
                     break;
             }
             fittingSettings.FittingNalSettings.WidebandSignalCompressionThreshold = dataParams.widebandCompressionThreshold;
@@ -394,35 +393,35 @@ namespace Common.Imc
                     fittingSettings.FittingNalSettings.Limiting = NalLimiting.Off;
                     break;
                 case "wideband":
-                    fittingSettings.FittingNalSettings.Limiting = NalLimiting.Wideband;
+                    fittingSettings.FittingNalSettings.Limiting = NalLimiting.WideBand;
                     break;
                 case "multichannel":
-                    fittingSettings.FittingNalSettings.Limiting = NalLimiting.Multichannel;
+                    fittingSettings.FittingNalSettings.Limiting = NalLimiting.MultiChannel;
                     break;
             }
 
             switch(dataParams.referencePosition.ToLowerInvariant())
             {
                 case "freefield":
-                    fittingSettings.FittingNalSettings.ReferencePosition = NalReferencePosition.FreeField;
+                    fittingSettings.FittingNalSettings.ReferencePosition = NalReferencePosition.UnditurbedField;
                     break;
                 default:
                 case "head":
-                    fittingSettings.FittingNalSettings.ReferencePosition = NalReferencePosition.Head;
+                    fittingSettings.FittingNalSettings.ReferencePosition = NalReferencePosition.HeadSurface;
                     break;
             }
 
-            // A "Quiet" program maps to the Parent environment, and anything else maps to Clinic.
-            fittingSettings.FittingDslSettings.EnvironmentType = dataParams.programType.EqualsNoCase("Quiet") ? FittingEnvironmentType.Parent : FittingEnvironmentType.Clinic;
+            // A "Quiet" program maps to the quiet environment, and anything else maps to noise.
+            fittingSettings.FittingDslSettings.EnvironmentType = dataParams.programType.EqualsNoCase("Quiet") ? FittingEnvironmentType.Quiet : FittingEnvironmentType.Noise;
 
-            // Tone-type signals map to warble noise and speech-type signals map to the patient
-            // signal. Any other name is treated as measured.
+            // Tone-type signals map to the pure tone and speech-type signals map to the speech
+            // signal. Any other name is treated as speech noise.
             switch (dataParams.verificationSignal.ToLowerInvariant())
             {
                 case "twotone":
                 case "tone":
                 case "warble":
-                    fittingSettings.FittingDslSettings.VerificationSignal = FittingVerificationSignal.CalibratedWarbleNoise;
+                    fittingSettings.FittingDslSettings.VerificationSignal = FittingVerificationSignal.Puretone;
                     break;
                 case "patient":
                 case "ownvoice":
@@ -430,14 +429,14 @@ namespace Common.Imc
                 case "loudspeech":
                 case "ists":
                 case "rainbowpassage":
-                    fittingSettings.FittingDslSettings.VerificationSignal = FittingVerificationSignal.Patient;
+                    fittingSettings.FittingDslSettings.VerificationSignal = FittingVerificationSignal.Speech;
                     break;
                 default:
-                    fittingSettings.FittingDslSettings.VerificationSignal = FittingVerificationSignal.Measured;
+                    fittingSettings.FittingDslSettings.VerificationSignal = FittingVerificationSignal.SpeechNoise;
                     break;
             }
 
-            var calc = targetCalc.CalculateTarget(earside, FittingCurveType.Target, dataParams.level);
+            var calc = targetCalc.CalculateTarget(earside, FittingCurveType.REIG, dataParams.level);
 
             var responseResult = new ImcRpcResult<ImcRpcTargetResult>()
             {
@@ -616,7 +615,7 @@ namespace Common.Imc
         /// Pushes a live placement reading to the fitting interface. The distance is rounded to one
         /// decimal.
         /// </summary>
-        public static void SendProbeGuideValue(double distance, bool isCorrect)
+        public static void SendProbeGuideValue(this double distance, bool isCorrect)
         {
             var body = new ImcNonCompliantRpcRequest<ImcRpcProbeGuideValue>
             {

@@ -18,7 +18,7 @@ namespace Common.Imc
         private ImcTargetCalculator m_calculator;
         private static IList<TestId> m_supportedTests;
 
-        public static TargetCalculatorManager TargetManager { get; } = SuiteProps.Resolve<TargetCalculatorManager>() ?? SuiteProps.Register(new TargetCalculatorManager());
+        public static TargetCalculatorManager TargetManager { get; } = SuiteProps.Resolve<TargetCalculatorManager>() ?? SuiteProps.Register<TargetCalculatorManager>(new TargetCalculatorManager());
         internal static ImcControl ImcControl => ImcControl.Current;
 
         // ReSharper disable once InconsistentNaming
@@ -85,8 +85,8 @@ namespace Common.Imc
             }
             // Threshold and UCL curves are always supported, because they come from the audiograms
             // sent along with the targets.
-            supportedCurves.Add(FittingCurveType.HearingThreshold);
-            supportedCurves.Add(FittingCurveType.UncomfortableLevel);
+            supportedCurves.Add(FittingCurveType.AcInSpl);
+            supportedCurves.Add(FittingCurveType.UclInSpl);
             int[] supportedLevels = request.supportedLevels;
             
             foreach (var rationale in request.supportedRationales)
@@ -105,7 +105,7 @@ namespace Common.Imc
         }
 
         public string Name { get; set; }
-        public FittingPrescriptionType FittingType => FittingPrescriptionType.External;
+        public FittingPrescriptionType FittingType => FittingPrescriptionType.CustomDynamic;
         public IList<TestId> SupportedTests { get; set; }
         public IList<FittingCurveType> SupportedCurveTypes { get; set; }
         public IList<int> SupportedLevels { get; set; }
@@ -119,22 +119,22 @@ namespace Common.Imc
         {
             switch (fittingCurveType)
             {
-                case FittingCurveType.InsertionGain: return "InsertionGain";
-                case FittingCurveType.SPLInsertionGain:
-                case FittingCurveType.ReferenceEarCanalSPL:
+                case FittingCurveType.REIG: return "InsertionGain";
+                case FittingCurveType.PeakSpl:
+                case FittingCurveType.REARSpl:
                 // All SPL-based curve types are requested from the service as REAR. Any other
                 // curve type has no service equivalent and returns null.
-                case FittingCurveType.RECDCorrectedSPLInsertionGain: return "REAR";
+                case FittingCurveType.LtasSpl: return "REAR";
                 default: return null;
             }
         }
 
         internal static FittingCurveType CurveTypeFromImc(string type)
         {
-            if (String.IsNullOrEmpty(type)) return FittingCurveType.NONE;
-            if (type.Equals("InsertionGain", StringComparison.InvariantCultureIgnoreCase)) return FittingCurveType.InsertionGain;
-            if (type.Equals("REAR", StringComparison.InvariantCultureIgnoreCase)) return FittingCurveType.ReferenceEarCanalSPL;
-            return FittingCurveType.NONE;
+            if (String.IsNullOrEmpty(type)) return FittingCurveType.None;
+            if (type.Equals("InsertionGain", StringComparison.InvariantCultureIgnoreCase)) return FittingCurveType.REIG;
+            if (type.Equals("REAR", StringComparison.InvariantCultureIgnoreCase)) return FittingCurveType.REARSpl;
+            return FittingCurveType.None;
         }
 
         internal static Earside EarsideFromImc(string side)
@@ -148,7 +148,7 @@ namespace Common.Imc
         internal static TestId TestIdFromImc(string type)
         {
             if (String.IsNullOrEmpty(type)) return TestId.None;
-            if (type.Equals("InsertionGain", StringComparison.InvariantCultureIgnoreCase)) return TestId.InsertionGain;
+            if (type.Equals("InsertionGain", StringComparison.InvariantCultureIgnoreCase)) return TestId.REIG;
             if (type.Equals("REAR", StringComparison.InvariantCultureIgnoreCase)) return TestId.REAR;
             return TestId.None;
         }
@@ -166,7 +166,7 @@ namespace Common.Imc
                 {
                     // Checked inside the loop, so an empty target list raises no error. Any
                     // earlier targets in the message are already cached before this throws.
-                    if (CurveTypeFromImc(targets.targetType) == FittingCurveType.NONE) throw new ImcRpcException(ImcRpcErrorCode.InvalidParams, "Invalid targetType: " + targets.targetType);
+                    if (CurveTypeFromImc(targets.targetType) == FittingCurveType.None) throw new ImcRpcException(ImcRpcErrorCode.InvalidParams, "Invalid targetType: " + targets.targetType);
                     var fittingPoints = ToFittingPoints(ipcTarget.curve);
                     if (fittingPoints != null && fittingPoints.Any())
                     {
@@ -224,24 +224,24 @@ namespace Common.Imc
                 var ac = ToFittingPoints(audiogram.ac);
                 // The threshold is taken in only once per rationale and ear. When a threshold is
                 // already cached, the audiogram entry is skipped, and its UCL is skipped with it.
-                if (ac == null || ac.Count == 0 || FindCachedTarget(calc.Name, earside, FittingCurveType.HearingThreshold, 0) != null) continue;
+                if (ac == null || ac.Count == 0 || FindCachedTarget(calc.Name, earside, FittingCurveType.AcInSpl, 0) != null) continue;
 
                 // The suite audiogram gets the HL values before MakeSpl changes the points in
                 // place. This order keeps the audiogram in HL while the cache holds SPL.
-                AddHLAudiogram(earside, ThresholdType.Air, TransducerType.TDH, ac);
+                AddHLAudiogram(earside, ThresholdType.Threshold, TransducerType.AC, ac);
                 if (audiogram.HLSPLConversion?.points != null && audiogram.HLSPLConversion.points.Any()) MakeSpl(ac, audiogram.HLSPLConversion.points);
-                lock (TargetCache) EnsureCache(ToFriendlyName(targets.rationale), EarsideFromImc(audiogram.side), FittingCurveType.HearingThreshold)[0] = ac;
-                changedCurves.Add(FittingCurveType.HearingThreshold);
+                lock (TargetCache) EnsureCache(ToFriendlyName(targets.rationale), EarsideFromImc(audiogram.side), FittingCurveType.AcInSpl)[0] = ac;
+                changedCurves.Add(FittingCurveType.AcInSpl);
                 
                 var ucl = ToFittingPoints(audiogram.ucl);
                 // The same once-only rule as for thresholds. A missing UCL only skips the UCL,
                 // because the threshold has already been handled above.
-                if (ucl == null || ucl.Count == 0 || FindCachedTarget(calc.Name, earside, FittingCurveType.UncomfortableLevel, 0) != null) continue;
+                if (ucl == null || ucl.Count == 0 || FindCachedTarget(calc.Name, earside, FittingCurveType.UclInSpl, 0) != null) continue;
 
-                AddHLAudiogram(earside, ThresholdType.UCL, TransducerType.TDH, ucl);
+                AddHLAudiogram(earside, ThresholdType.UCL, TransducerType.AC, ucl);
                 if (audiogram.HLSPLConversion?.points != null && audiogram.HLSPLConversion.points.Any()) MakeSpl(ucl, audiogram.HLSPLConversion.points);
-                lock (TargetCache) EnsureCache(ToFriendlyName(targets.rationale), EarsideFromImc(audiogram.side), FittingCurveType.UncomfortableLevel)[0] = ucl;
-                changedCurves.Add(FittingCurveType.UncomfortableLevel);
+                lock (TargetCache) EnsureCache(ToFriendlyName(targets.rationale), EarsideFromImc(audiogram.side), FittingCurveType.UclInSpl)[0] = ucl;
+                changedCurves.Add(FittingCurveType.UclInSpl);
             }
         }
 
@@ -310,7 +310,7 @@ namespace Common.Imc
                 {
                     // Drops every insertion-gain level for this ear. The next CalculateTarget
                     // misses the cache and asks the service again, this time sending the new REUG.
-                    curveTypes.Remove(FittingCurveType.InsertionGain);
+                    curveTypes.Remove(FittingCurveType.REIG);
                     return true;
                 }
             }
@@ -346,24 +346,24 @@ namespace Common.Imc
                 }
                 switch (fittingCurveType)
                 {
-                    case FittingCurveType.InsertionGain:
+                    case FittingCurveType.REIG:
                         target = FindCachedTarget(earside, fittingCurveType, inputLevel);
                             break;
-                    case FittingCurveType.SPLInsertionGain:
-                    case FittingCurveType.ReferenceEarCanalSPL:
-                    case FittingCurveType.RECDCorrectedSPLInsertionGain:
-                        target = FindCachedTarget(earside, FittingCurveType.ReferenceEarCanalSPL, inputLevel);
+                    case FittingCurveType.PeakSpl:
+                    case FittingCurveType.REARSpl:
+                    case FittingCurveType.LtasSpl:
+                        target = FindCachedTarget(earside, FittingCurveType.REARSpl, inputLevel);
                         break;
                     // Estimate curves are never returned from here. They only start a REAR fetch
                     // when the cache is empty, and the caller hears about it later through the
                     // targets-updated event.
                     case FittingCurveType.NL3wEstimate:
                     case FittingCurveType.DSL3wEstimate:
-                        target = FindCachedTarget(earside, FittingCurveType.ReferenceEarCanalSPL, inputLevel);
-                        if (target == null) RequestTargetFromImc(earside, CurveTypeToImc(FittingCurveType.ReferenceEarCanalSPL), inputLevel);
+                        target = FindCachedTarget(earside, FittingCurveType.REARSpl, inputLevel);
+                        if (target == null) RequestTargetFromImc(earside, CurveTypeToImc(FittingCurveType.REARSpl), inputLevel);
                         return null;
-                    case FittingCurveType.HearingThreshold:
-                    case FittingCurveType.UncomfortableLevel:
+                    case FittingCurveType.AcInSpl:
+                    case FittingCurveType.UclInSpl:
                         target = FindCachedTarget(earside, fittingCurveType, 0);
                         break;
                 }
@@ -371,7 +371,7 @@ namespace Common.Imc
                 {
                     // SPLInsertionGain is served from the REAR cache with 10 dB added to every
                     // point. The copy leaves the cached list unchanged.
-                    if (fittingCurveType == FittingCurveType.SPLInsertionGain) target = target.Select(p => new FittingPoint(p.Frequency, p.Gain + 10)).ToList();
+                    if (fittingCurveType == FittingCurveType.PeakSpl) target = target.Select(p => new FittingPoint(p.Frequency, p.Gain + 10)).ToList();
                     return new TargetData
                     {
                         Target = target,
@@ -406,7 +406,7 @@ namespace Common.Imc
                 if (ReferenceEquals(m_reug, reug) || reug != null && m_reug != null && reug.SequenceEqual(m_reug)) return false; // No need to refetch from Imc if the same REUG
                 m_reug = reug;
                 // ReSharper disable once InconsistentlySynchronizedField
-                if (RecalculateReig(Name, earside)) NotifyTargetChange(new List<FittingCurveType> { FittingCurveType.InsertionGain });
+                if (RecalculateReig(Name, earside)) NotifyTargetChange(new List<FittingCurveType> { FittingCurveType.REIG });
                 return true;
             }
 

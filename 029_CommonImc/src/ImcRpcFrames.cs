@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Common.Interfaces;
 using Common.Interfaces.Enums;
-using Common.Interfaces.Structs.Remote;
 using Newtonsoft.Json;
 
 namespace Common.Imc

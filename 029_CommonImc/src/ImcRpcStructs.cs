@@ -22,7 +22,7 @@ namespace Common.Imc
         public const string RpcVersion = "2.0";
 
         [JsonProperty(Order = 1)]
-        public string jsonrpc { get; } = RpcVersion;
+        public string jsonrpc { get; private set; } = RpcVersion;
 
         /// <summary>
         /// The id is left out of the JSON when it is null.

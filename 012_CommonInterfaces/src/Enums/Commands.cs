@@ -171,6 +171,11 @@ namespace Common.Interfaces.Enums
         Oem5,
 
         Escape,
-        SetupBackButton
+        SetupBackButton,
+
+        ContrastUp,
+        ContrastDown,
+        SpeechPileup,
+        SingleScreen
     }
 }

@@ -24,7 +24,9 @@ namespace Seldavex.MvvmTools.Collections
             m_convert = convert;
             m_items.CollectionChanged += (s, e) => CollectionChanged?.Invoke(this, e);
             ((INotifyPropertyChanged)m_items).PropertyChanged += (s, e) => PropertyChanged?.Invoke(this, e);
-            m_source.CollectionChanged += (s, e) => Update();
+            // A null source (nothing to show yet) gives an empty collection.
+            if (m_source != null)
+                m_source.CollectionChanged += (s, e) => Update();
             Update();
         }
 
@@ -35,6 +37,8 @@ namespace Seldavex.MvvmTools.Collections
         public void Update()
         {
             m_items.Clear();
+            if (m_source == null)
+                return;
             foreach (var item in m_source.ToList())
                 m_items.Add(m_convert(item));
         }

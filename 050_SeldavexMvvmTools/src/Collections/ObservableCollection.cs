@@ -23,5 +23,20 @@ namespace Seldavex.MvvmTools.Collections
             foreach (var item in items)
                 Add(item);
         }
+
+        /// <summary>
+        /// Makes the collection hold the given items: items no longer there are removed, new ones
+        /// added, the rest stay.
+        /// </summary>
+        public void Update(IEnumerable<T> items)
+        {
+            var list = new List<T>(items ?? new T[0]);
+            for (var i = Count - 1; i >= 0; i--)
+                if (!list.Contains(this[i]))
+                    RemoveAt(i);
+            foreach (var item in list)
+                if (!Contains(item))
+                    Add(item);
+        }
     }
 }

@@ -21,6 +21,15 @@ namespace Seldavex.MvvmTools.Commands
         {
         }
 
+        /// <summary>
+        /// A command with a parameter that can run while <paramref name="canExecute"/> returns true.
+        /// </summary>
+        public Command(Action<object> execute, Func<bool> canExecute)
+            : this(execute)
+        {
+            m_canExecute = canExecute;
+        }
+
         public event EventHandler CanExecuteChanged
         {
             add { CommandManager.RequerySuggested += value; }

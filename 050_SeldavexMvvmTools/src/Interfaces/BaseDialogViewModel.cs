@@ -132,9 +132,14 @@ namespace Seldavex.MvvmTools.Interfaces
         {
             if (CanClose != null && !CanClose(buttonType))
                 return;
-            Result = buttonType;
+            Result = TranslateButtonType(buttonType);
             IsShown = false;
         }
+
+        /// <summary>
+        /// The result a dialog reports for the button it was closed with; the button itself by default.
+        /// </summary>
+        protected virtual ButtonType TranslateButtonType(ButtonType buttonType) => buttonType;
 
         /// <summary>
         /// Escape cancels the dialog unless DisableSystemClose is set.

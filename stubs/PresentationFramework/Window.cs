@@ -1,0 +1,15 @@
+// Stand-in for WPF's Window and TextBox under Mono, for the unit tests only (see Application.cs): a class
+// that builds a log window (LogWindow) loads only when these names exist. Empty; no window is ever shown.
+namespace System.Windows
+{
+    public class Window : FrameworkElement
+    {
+    }
+}
+
+namespace System.Windows.Controls
+{
+    public class TextBox : FrameworkElement
+    {
+    }
+}
