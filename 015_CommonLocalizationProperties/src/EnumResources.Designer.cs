@@ -2693,6 +2693,12 @@ namespace Common.Localization.Properties {
             }
         }
         
+        public static string Seldavex_MvvmTools_Interfaces_ButtonType_OK_Go {
+            get {
+                return ResourceManager.GetString("Seldavex_MvvmTools_Interfaces_ButtonType_OK_Go", resourceCulture);
+            }
+        }
+        
         public static string Seldavex_MvvmTools_Interfaces_ButtonType_Open {
             get {
                 return ResourceManager.GetString("Seldavex_MvvmTools_Interfaces_ButtonType_Open", resourceCulture);

@@ -298,5 +298,179 @@ namespace Common.Localization.Properties {
                 return ResourceManager.GetString("MilliLitre_Symbol", resourceCulture);
             }
         }
+        
+        public static string SoftwareAlreadyRunning {
+            get {
+                return ResourceManager.GetString("SoftwareAlreadyRunning", resourceCulture);
+            }
+        }
+        
+        public static string Client {
+            get {
+                return ResourceManager.GetString("Client", resourceCulture);
+            }
+        }
+        
+        public static string Session_String {
+            get {
+                return ResourceManager.GetString("Session_String", resourceCulture);
+            }
+        }
+        
+        public static string NoClientSelected {
+            get {
+                return ResourceManager.GetString("NoClientSelected", resourceCulture);
+            }
+        }
+        
+        public static string SelectClient_DialogText {
+            get {
+                return ResourceManager.GetString("SelectClient_DialogText", resourceCulture);
+            }
+        }
+        
+        public static string All {
+            get {
+                return ResourceManager.GetString("All", resourceCulture);
+            }
+        }
+        
+        public static string ExportSettings {
+            get {
+                return ResourceManager.GetString("ExportSettings", resourceCulture);
+            }
+        }
+        
+        public static string ImportSettings {
+            get {
+                return ResourceManager.GetString("ImportSettings", resourceCulture);
+            }
+        }
+        
+        public static string Delete {
+            get {
+                return ResourceManager.GetString("Delete", resourceCulture);
+            }
+        }
+        
+        public static string User_DeleteUserPrompt {
+            get {
+                return ResourceManager.GetString("User_DeleteUserPrompt", resourceCulture);
+            }
+        }
+        
+        public static string Users {
+            get {
+                return ResourceManager.GetString("Users", resourceCulture);
+            }
+        }
+        
+        public static string User_DefaultNoahUser {
+            get {
+                return ResourceManager.GetString("User_DefaultNoahUser", resourceCulture);
+            }
+        }
+        
+        public static string SwitchTo {
+            get {
+                return ResourceManager.GetString("SwitchTo", resourceCulture);
+            }
+        }
+        
+        public static string User_Elevate {
+            get {
+                return ResourceManager.GetString("User_Elevate", resourceCulture);
+            }
+        }
+        
+        public static string WrongPassword_String {
+            get {
+                return ResourceManager.GetString("WrongPassword_String", resourceCulture);
+            }
+        }
+        
+        public static string User_CannotLowerAccessLevel {
+            get {
+                return ResourceManager.GetString("User_CannotLowerAccessLevel", resourceCulture);
+            }
+        }
+        
+        public static string User_DowngradingAccessLevel {
+            get {
+                return ResourceManager.GetString("User_DowngradingAccessLevel", resourceCulture);
+            }
+        }
+        
+        public static string User_PasswordDontMatch {
+            get {
+                return ResourceManager.GetString("User_PasswordDontMatch", resourceCulture);
+            }
+        }
+        
+        public static string User_AlreadyExists {
+            get {
+                return ResourceManager.GetString("User_AlreadyExists", resourceCulture);
+            }
+        }
+        
+        public static string PsychometricFunction {
+            get {
+                return ResourceManager.GetString("PsychometricFunction", resourceCulture);
+            }
+        }
+        
+        public static string Serial {
+            get {
+                return ResourceManager.GetString("Serial", resourceCulture);
+            }
+        }
+        
+        public static string CalibrationDate {
+            get {
+                return ResourceManager.GetString("CalibrationDate", resourceCulture);
+            }
+        }
+        
+        public static string Expires {
+            get {
+                return ResourceManager.GetString("Expires", resourceCulture);
+            }
+        }
+        
+        public static string SPLMeter {
+            get {
+                return ResourceManager.GetString("SPLMeter", resourceCulture);
+            }
+        }
+        
+        public static string Operator {
+            get {
+                return ResourceManager.GetString("Operator", resourceCulture);
+            }
+        }
+        
+        public static string Expired {
+            get {
+                return ResourceManager.GetString("Expired", resourceCulture);
+            }
+        }
+        
+        public static string Continue_Question {
+            get {
+                return ResourceManager.GetString("Continue_Question", resourceCulture);
+            }
+        }
+        
+        public static string Clear_Calibration {
+            get {
+                return ResourceManager.GetString("Clear_Calibration", resourceCulture);
+            }
+        }
+        
+        public static string CalibrationInfo {
+            get {
+                return ResourceManager.GetString("CalibrationInfo", resourceCulture);
+            }
+        }
     }
 }

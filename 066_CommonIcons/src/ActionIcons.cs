@@ -22,4 +22,6 @@ namespace Common.Icons
     public class GarbageCanIcon : UserControl { }
 
     public class ModuleIcon : UserControl { }
+
+    public class CalibrationIcon : UserControl { }
 }

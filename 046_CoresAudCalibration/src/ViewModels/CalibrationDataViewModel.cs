@@ -1,5 +1,4 @@
 using Common.Config.Suite;
-using Common.Interfaces.Calibration;
 using Common.Interfaces.Core.Aud;
 using Common.Interfaces.Enums;
 using Common.Localization.Properties;

@@ -8,7 +8,6 @@ using Common.Icons;
 using Common.Interfaces.Access;
 using Common.Interfaces.Core.Aud;
 using Common.Interfaces.Enums;
-using Common.Interfaces.Sound;
 using Common.Localization.Properties;
 using Common.SuiteTools;
 using Seldavex.MvvmTools.Collections;
@@ -202,7 +201,7 @@ namespace Cores.AudCalibration.ViewModels
         {
             // After a successful load the dialog reports Ok instead of Close, whatever button was
             // pressed.
-            return m_isLoaded ? ButtonType.Ok : ButtonType.Close;
+            return m_isLoaded ? ButtonType.OK : ButtonType.Close;
         }
 
         /// <inheritdoc />
