@@ -21,35 +21,24 @@ using Common.Config.Suite;
 using Common.Interfaces.Configuration;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Enums;
-using Common.Interfaces.Main;
 using Common.Interfaces.ModuleInterface;
-using Common.Interfaces.Service;
-using Common.Localization.Files;
 using Common.Localization.Properties;
 using Common.SelviTixUiElements.Module.Helpers;
-using Common.NoahData.Converters;
-using Common.Setting;
 using Common.SettingsUi;
-using Common.Settings;
-using Common.Studio.ViewModels;
-using Common.Studio.Views;
 using Common.SuiteTools;
 using Common.Telemetry;
 using Seldavex.MvvmTools.Controls;
 using Seldavex.MvvmTools.Helpers.Implementations;
 using Seldavex.MvvmTools.Interfaces;
 using Seldavex.MvvmTools.Services;
+using Seldavex.MvvmTools.Services.Interfaces;
 using Hardware.CommonHardware;
 using Hardware.HardwareManager;
-using Hardware.CommonHardware.Configuration;
 using HearingBI;
 using SelviTix.Studio.Plugins;
 using SelviTix.Studio.Services;
-using SelviTix.Studio.Services.Consent;
 using SelviTix.Studio.ViewModels;
 using SelviTix.Studio.Views;
-using NoahData;
-using SuiteTools;
 
 namespace SelviTix.Studio
 {
@@ -78,8 +67,10 @@ namespace SelviTix.Studio
 
          SuiteProps.Configuration = m_configuration;
          SuiteProps.Register<IConfiguration>(m_configuration);
+         SuiteProps.Register<IOnApplicationExitExecutor>(new OnApplicationExitExecutor());
+         SuiteProps.Register<IBusyCursorService>(new BusyCursorService());
 
-         m_configuration.ReleaseChannel = ReleaseChannel.Public;
+         m_configuration.ReleaseChannel = ReleaseChannel.Release;
 
          try
          {
@@ -296,7 +287,7 @@ namespace SelviTix.Studio
          m_configuration.Culture = generalSettings.LocalizationSettings.Language;
 
          // OtoAccess is checked last, so it wins over Noah when both launch flags are set.
-         var databaseType = DatabaseType.N2k;
+         var databaseType = DatabaseType.SQLite;
          if (m_configuration.IsLaunchedByNoah)
             databaseType = DatabaseType.Noah;
          if (m_configuration.IsLaunchedByOtoAccess)
@@ -305,9 +296,12 @@ namespace SelviTix.Studio
          m_mainViewModel = new MainViewModel(m_configuration, databaseType);
          Current.MainWindow = (MainWindow)m_mainViewModel.View;
 
-         // Without a database the main window is left hidden and no module is activated.
+         // Without a database the program ends: no window is shown and no module is activated.
          if (m_mainViewModel.Database == null)
+         {
+            Current.Shutdown(-1);
             return;
+         }
 
          if (!m_configuration.IsUiHidden)
          {
@@ -327,12 +321,12 @@ namespace SelviTix.Studio
 
          // A module named on the command line is opened only when activation did not already pick
          // one; the parameters are used once and then cleared.
-         if (m_defaultModuleId != ModuleId.None && m_mainViewModel.SelectedModule == null)
+         if (m_startModule.ModuleId != ModuleId.None && m_mainViewModel.SelectedModule == null)
          {
-            m_mainViewModel.SelectModule(m_mainViewModel.Modules.FirstOrDefault(n => n.ModuleId == m_defaultModuleId), m_moduleParameters);
+            m_mainViewModel.SelectModule(m_mainViewModel.Modules.FirstOrDefault(n => n.ModuleId == m_startModule.ModuleId), m_startModule.Parameters);
          }
 
-         m_moduleParameters = null;
+         m_startModule.Parameters = null;
       }
 
       private static void OnSplashWindowContentRendered(object sender, EventArgs agrs)
@@ -437,28 +431,11 @@ namespace SelviTix.Studio
                      return EncryptFile(param ?? cmdHelper["in"], cmdHelper["out"], cmdHelper["password"]) ? 0 : 1;
                   case "moduleid":
                   case "module":
-                     // An unknown module name makes TryParse set the default ModuleId value.
-                     Enum.TryParse(param, true, out m_defaultModuleId);
-                     break;
                   case "testid":
                   case "test":
-                     Enum.TryParse(param, true, out TestId testId);
-                     if (testId != TestId.None)
-                     {
-                        m_defaultModuleId = testId.ToModuleId();
-                        (m_moduleParameters ?? (m_moduleParameters = new List<object>())).Add(testId);
-                     }
-                     break;
                   case "activeaud":
-                     if (cmdHelper["client"]?.IndexOf("activeaudtest", StringComparison.OrdinalIgnoreCase) >= 0)
-                        m_defaultModuleId = ModuleId.ActiveAud;
-                     break;
                   case "calibrate":
-                     // A calibrate argument that is not a module name falls back to the Audiometer
-                     // module; the whole command is passed on as a module parameter.
-                     if (param != null && !Enum.TryParse(param, true, out m_defaultModuleId))
-                        m_defaultModuleId = ModuleId.Audiometer;
-                     (m_moduleParameters ?? (m_moduleParameters = new List<object>())).Add(cmd + (param != null ? " " + param : string.Empty));
+                     m_startModule.Pick(cmd, param, cmdHelper);
                      break;
                   case "machineinfo":
                      var keys = LicenseKey.CreateKeys();
@@ -526,8 +503,8 @@ namespace SelviTix.Studio
       }
 
       /// <summary>
-      /// Writes an encrypted copy; with no output name, "x.ext" becomes "x.cext" in the same
-      /// folder. Errors are written to an attached console and return false.
+      /// Writes an encrypted copy (FileCrypter). Errors are written to an attached console and
+      /// return false.
       /// </summary>
       static bool EncryptFile(string inFile, string outFile, string password)
       {
@@ -536,34 +513,7 @@ namespace SelviTix.Studio
             if (!IsSupervisor)
                throw new NotSupportedException();
 
-            if (String.IsNullOrEmpty(inFile))
-               throw new FileNotFoundException();
-
-            if (String.IsNullOrEmpty(outFile))
-            {
-               string ext = Path.GetExtension(inFile).Replace(".", "");
-               outFile = Path.GetDirectoryName(inFile) + "\\" + Path.GetFileNameWithoutExtension(inFile) + ".c" + ext;
-            }
-
-            // An empty or missing password uses the configuration's built-in encryptor.
-            var cryptoTransform = String.IsNullOrEmpty(password) ?
-               m_configuration.EncryptorTransform : SuiteProps.CreateCryptoTransform(password, true);
-
-            using (Stream rfs = new FileStream(inFile, FileMode.Open, FileAccess.Read))
-            using (Stream cfs = new CryptoStream(new FileStream(outFile, FileMode.Create, FileAccess.Write), cryptoTransform, CryptoStreamMode.Write))
-            {
-               // The buffer holds 64 cipher input blocks per read.
-               var blocks = new byte[cryptoTransform.InputBlockSize * 64];
-               int size;
-               while ((size = rfs.Read(blocks, 0, blocks.Length)) > 0)
-                  cfs.Write(blocks, 0, size);
-
-               rfs.Close();
-
-               cfs.Flush();
-               cfs.Close();
-            }
-
+            FileCrypter.EncryptFile(inFile, outFile, password, m_configuration);
             return true;
          }
          catch (Exception e)
@@ -575,8 +525,7 @@ namespace SelviTix.Studio
       }
 
       /// <summary>
-      /// Reverses EncryptFile; with no output name, "x.cext" becomes "x.ext". Only a null password
-      /// uses the built-in decryptor, so an empty one goes to CreateCryptoTransform.
+      /// Reverses EncryptFile (FileCrypter).
       /// </summary>
       static bool DecryptFile(string inFile, string outFile, string password)
       {
@@ -585,32 +534,7 @@ namespace SelviTix.Studio
             if (!IsSupervisor)
                throw new NotSupportedException();
 
-            if (String.IsNullOrEmpty(inFile))
-               throw new FileNotFoundException();
-
-            if (String.IsNullOrEmpty(outFile))
-            {
-               string ext = Path.GetExtension(inFile).Replace(".c", "");
-               outFile = Path.Combine(Path.GetDirectoryName(inFile), Path.GetFileNameWithoutExtension(inFile) + "." + ext);
-            }
-
-            var cryptoTransform = password == null ? 
-               m_configuration.DecryptorTransform : SuiteProps.CreateCryptoTransform(password, false);
-
-            using (Stream wfs = new FileStream(outFile, FileMode.Create, FileAccess.Write))
-            using (Stream cfs = new CryptoStream(new FileStream(inFile, FileMode.Open, FileAccess.Read), cryptoTransform, CryptoStreamMode.Read))
-            {
-               var blocks = new byte[cryptoTransform.InputBlockSize * 64];
-               int size;
-               while ((size = cfs.Read(blocks, 0, blocks.Length)) > 0)
-                  wfs.Write(blocks, 0, size);
-
-               cfs.Close();
-
-               wfs.Flush();
-               wfs.Close();
-            }
-
+            FileCrypter.DecryptFile(inFile, outFile, password, m_configuration);
             return true;
          }
          catch (Exception e)
@@ -726,8 +650,7 @@ namespace SelviTix.Studio
       static ConfigurationNS.Configuration m_configuration;
 
       static int? m_exitCode;
-      static ModuleId m_defaultModuleId;
-      static List<object> m_moduleParameters;
+      static StartModule m_startModule = new StartModule();
 
       static ITelemetryControl m_telemetryControl;
       static MainViewModel m_mainViewModel;

@@ -34,8 +34,8 @@ namespace SelviTix.Studio
                 config = OemConfiguration.CreateConfiguration(c_moduleName, c_className, c_programKey, null);
             }
 
-            // The release channel is always forced to Standard, whatever the module set.
-            config.ReleaseChannel = Common.Interfaces.Enums.ReleaseChannel.Standard;
+            // The release channel is always forced to Release, whatever the module set.
+            config.ReleaseChannel = Common.Interfaces.Enums.ReleaseChannel.Release;
             return config;
         }
 

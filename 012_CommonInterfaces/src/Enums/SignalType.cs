@@ -61,5 +61,8 @@ namespace Common.Interfaces.Enums
         Passage, PassageLeft, PassageRight, Harking, HarkingRight, ModSpectrum,
 
         BroadbandNoise, StaticBbn, Aba, ContinuousAba, Pop, ToneSweep,
+
+        /// <summary>Binaural pitch in noise that the hearing loss simulator offers.</summary>
+        HugginsPitch,
     }
 }

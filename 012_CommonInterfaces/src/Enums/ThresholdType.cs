@@ -9,6 +9,8 @@ namespace Common.Interfaces.Enums
         Threshold,
         UCL,
         MCL,
-        SDT
+        SDT,
+        /// <summary>A threshold with a hearing aid, e.g. one a simulator sets.</summary>
+        Aided
     }
 }

@@ -6,7 +6,6 @@ namespace SelviTix.Studio.Services
     using Common.Interfaces.Configuration;
     using Common.Interfaces.Enums;
     using Common.Interfaces.Hardware;
-    using Common.Interfaces.Service;
     using Common.SuiteTools;
     using Seldavex.MvvmTools.Helpers.Implementations;
 

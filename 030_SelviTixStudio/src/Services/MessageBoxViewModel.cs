@@ -29,7 +29,7 @@ namespace SelviTix.Studio.ViewModels
     /// <summary>
     /// Provides a implementation for a message box viewmodel.
     /// </summary>
-    public class MessageBoxViewModel : BaseMessageBoxViewModel
+    public partial class MessageBoxViewModel : BaseMessageBoxViewModel
     {
         /// <summary>
         /// Initializes a new instance of the <see cref="MessageBoxViewModel"/> class.

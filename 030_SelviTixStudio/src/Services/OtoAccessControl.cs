@@ -35,8 +35,8 @@ namespace SelviTix.Studio.Services
         }
 
         /// <summary>
-        /// Returns null when the helper is missing or the connection is NotInstalled, UnknownError
-        /// or Connecting. Every other result returns the database and marks the service available.
+        /// Returns null when the helper is missing or the connection is NotRegistered, Failed or
+        /// Undefined (no result yet). Every other result returns the database and marks the service available.
         /// </summary>
         public static IDatabase ConnectToOtoAccess(DatabaseSettings dbSettings = null)
         {
@@ -50,9 +50,9 @@ namespace SelviTix.Studio.Services
 
             switch (result)
             {
-                case ConnectionResult.NotInstalled:
-                case ConnectionResult.UnknownError:
-                case ConnectionResult.Connecting:
+                case ConnectionResult.NotRegistered:
+                case ConnectionResult.Failed:
+                case ConnectionResult.Undefined:
                     return null;
             }
 

@@ -21,15 +21,14 @@ namespace SelviTix.Studio.Services
         private const string ClassName = "Common.Data.PostgreSQL.PgDatabase";
 
         /// <summary>
-        /// Never throws: any failure while probing, including a null database manager entry, is
-        /// reported as not available.
+        /// Never throws: any failure while probing is reported as not available.
         /// </summary>
         public static bool IsServiceAvailable(IConfiguration configuration)
         {
             try
             {
                 // If already connected to PostgreSQL, then service is available
-                if (Common.Data.Common.DatabaseManager.Database.DatabaseType == Common.Interfaces.Enums.DatabaseType.PostreSQL &&
+                if (Common.Data.Common.DatabaseManager.Database?.DatabaseType == Common.Interfaces.Enums.DatabaseType.PostgreSQL &&
                     Common.Data.Common.DatabaseManager.Database.IsConnected)
                 {
                     return true;
@@ -76,7 +75,7 @@ namespace SelviTix.Studio.Services
                     throw new Exception("Activator failed for type " + classType.FullName);
 
                 // Connect to the database.
-                if (database.Connect() == Common.Interfaces.Data.ConnectionResult.Connected)
+                if (database.Connect() == Common.Interfaces.Data.ConnectionResult.Success)
                 {
                     // Any result other than Connected falls through to null, and the instance that
                     // was created is then dropped.

@@ -38,7 +38,7 @@ namespace SelviTix.Studio.Services
             try
             {
                 // If already connected to SQLExpress, then service is available
-                if (Common.Data.Common.DatabaseManager.Database.DatabaseType == Common.Interfaces.Enums.DatabaseType.SQLExpress &&
+                if (Common.Data.Common.DatabaseManager.Database?.DatabaseType == Common.Interfaces.Enums.DatabaseType.SQLExpress &&
                     Common.Data.Common.DatabaseManager.Database.IsConnected)
                 {
                     return true;
@@ -79,7 +79,7 @@ namespace SelviTix.Studio.Services
                     throw new Exception("Activator failed for type " + classType.FullName);
 
                 // Connect to the database.
-                if (database.Connect() == Common.Interfaces.Data.ConnectionResult.Connected)
+                if (database.Connect() == Common.Interfaces.Data.ConnectionResult.Success)
                 {
                     return database;
                 }

@@ -1,5 +1,4 @@
 using Common.Config.TestSettings.Aud;
-using Common.Config.Tinnitus;
 using Common.Interfaces.Configuration;
 using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
@@ -14,7 +13,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Security.Cryptography;
 using Common.Data.Helpers;
-using Settings;
 
 namespace SelviTix.Studio.Services
 {
@@ -224,9 +222,8 @@ namespace SelviTix.Studio.Services
 
                 //Save the changes only if the tests have new data
                 if (moduleId == ModuleId.Aud || moduleId == ModuleId.Rem
-                    || moduleId == ModuleId.Renfit
-                    || moduleId == ModuleId.Vng || moduleId == ModuleId.Vestibular
-                    || moduleId == ModuleId.Oae || moduleId == ModuleId.Tym)
+                    || moduleId == ModuleId.VNG
+                    || moduleId == ModuleId.Otoread || moduleId == ModuleId.Impedance)
                 {
                     //Only upload the datasets which are added or modified
 
@@ -291,14 +288,13 @@ namespace SelviTix.Studio.Services
                 return;
             }
 
-            // Only modules whose hardware maps to Aud, Rem or Renfit cache anything here.
+            // Only modules whose hardware maps to Aud or Rem cache anything here.
             switch (moduleId.HardwareNeeded())
             {
                 case ModuleId.Aud:
-                    CacheHardware(moduleId, hardware, Cores.Core.Aud.AudCore.Current.TransducerManager.Transducers, false);
+                    CacheHardware(moduleId, hardware, SuiteProps.Resolve<Common.Interfaces.Core.Aud.IAudCore>()?.TransducerManager?.Transducers, false);
                     break;
                 case ModuleId.Rem:
-                case ModuleId.Renfit:
                     CacheHardware(moduleId, hardware, hardware.Device?.GetInterface<IRemHitCalibration>(), false);
                     break;
             }
@@ -320,7 +316,7 @@ namespace SelviTix.Studio.Services
 
                 // A single transducer calibration still caches data for every current transducer.
                 case Common.Interfaces.Core.Aud.ITransducerCalibration _:
-                    hardwareDto = HBIHardwareData.MakeHardwareDTO(moduleId, hardware, Cores.Core.Aud.AudCore.Current.TransducerManager.Transducers);
+                    hardwareDto = HBIHardwareData.MakeHardwareDTO(moduleId, hardware, SuiteProps.Resolve<Common.Interfaces.Core.Aud.IAudCore>()?.TransducerManager?.Transducers);
                     break;
 
                 case IRemHitCalibration remHitCalibration:

@@ -12,7 +12,6 @@ using System.Windows.Threading;
 using Common.Interfaces.Configuration;
 using Seldavex.MvvmTools.Helpers.Implementations;
 using Newtonsoft.Json;
-using Settings;
 
 namespace SelviTix.Studio.Services
 {

@@ -138,7 +138,7 @@ namespace SelviTix.Studio.ViewModels
                 // The filter is cleared so the created client is not hidden by the current filter
                 // once the list is refreshed.
                 FilterText = string.Empty;
-                var newClient = new EditClientViewModel(this) { OwnerViewModel = this };
+                var newClient = new EditClientViewModel(this, null) { OwnerViewModel = this };
                 if (SuiteProps.Dialog.ShowDialog(newClient).IsOK())
                 {
                     OnPropertyChanged("Clients");

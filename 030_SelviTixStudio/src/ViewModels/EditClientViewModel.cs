@@ -24,7 +24,7 @@ namespace SelviTix.Studio.ViewModels
         
         readonly List<Gender> m_genders = new List<Gender>()
         {
-            Gender.None,
+            Gender.Unknown,
             Gender.Female,
             Gender.Male
         };
@@ -87,7 +87,7 @@ namespace SelviTix.Studio.ViewModels
             {
                 // Subscribes OnClientPropertyChanged to the copy, so any change marks the data
                 // dirty and refreshes the buttons.
-                if (SetProperty(value, ref m_client, OnClientPropertyChanged, nameof(Client)))
+                if (ReplaceProperty(value, ref m_client, OnClientPropertyChanged, nameof(Client)))
                     Update();
             }
         }

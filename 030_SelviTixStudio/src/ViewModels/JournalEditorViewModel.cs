@@ -1,8 +1,8 @@
 using Common.Config.Suite;
 using Common.Data.Common;
 using Common.Data.Helpers;
-using Common.Interfaces.Controls;
 using Common.Interfaces.Data;
+using SelviTix.Studio.ViewModels.Journal;
 using Common.Interfaces.Enums;
 using Common.Interfaces.ModuleInterface;
 using Common.Localization.Properties;
@@ -14,7 +14,6 @@ using Seldavex.MvvmTools.Controls;
 using Seldavex.MvvmTools.Helpers.Implementations;
 using Seldavex.MvvmTools.Interfaces;
 using Seldavex.MvvmTools.Services;
-using Seldavex.MvvmTools.Settings;
 using SelviTix.Studio.Views;
 using System;
 using System.Collections.Generic;
@@ -172,7 +171,8 @@ namespace SelviTix.Studio.ViewModels
         {
           var shownModulesSettings = SuiteProps.GetSetting<ShownModuleSettings>();
           m_shownModules = shownModulesSettings?.ModuleIds;
-          m_shownModules.CollectionChanged += OnShownModulesCollectionChanged;
+          if (m_shownModules != null)
+            m_shownModules.CollectionChanged += OnShownModulesCollectionChanged;
         }
 
         if (m_availableModules != null)
@@ -396,5 +396,7 @@ namespace SelviTix.Studio.ViewModels
     public SpeechMaterialConverterViewModel()
     {
     }
+
+    protected override FrameworkElement GenerateView() => null;
   }
 }

@@ -3,7 +3,7 @@ using SelviTix.Studio.Views;
 
 namespace SelviTix.Studio.ViewModels
 {
-    public class MessageBoxViewModel : BaseMessageBoxViewModel
+    public partial class MessageBoxViewModel : BaseMessageBoxViewModel
     {
         /// <summary>
         /// Supplies the concrete view for the base message box view model, binding it to this

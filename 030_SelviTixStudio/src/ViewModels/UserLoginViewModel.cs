@@ -11,7 +11,6 @@ using Seldavex.MvvmTools.Collections;
 using Seldavex.MvvmTools.Collections.Interfaces;
 using Seldavex.MvvmTools.Interfaces;
 using Common.Interfaces.Enums;
-using Common.Interfaces.Extensions;
 
 namespace SelviTix.Studio.ViewModels
 {
@@ -57,7 +56,7 @@ namespace SelviTix.Studio.ViewModels
                 m_userName = users.FirstOrDefault(u => u.Guid == m_accessManager.LastUser.Guid)?.Name;
             if (m_userName == null)
                 m_userName = m_userStrings.FirstOrDefault();
-            m_canClose = CanCloseHandler;
+            CanClose = CanCloseHandler;
             // Must run after m_user and m_userName are set, because InitMode reads User and may
             // overwrite UserName.
             InitMode();
@@ -439,9 +438,9 @@ namespace SelviTix.Studio.ViewModels
         public bool ShowPasswordRepeat => m_mode == LoginViewMode.NewUser || m_mode == LoginViewMode.EditUser;
         public bool ShowAccessLevels => m_mode == LoginViewMode.NewUser || m_mode == LoginViewMode.EditUser || m_mode == LoginViewMode.NoahUser;
         /// <summary>
-        /// Only users whose highest access level is Manufacturer or above may hide accounts.
+        /// Only users whose highest access level is Developer (the manufacturer's level) may hide accounts.
         /// </summary>
-        public bool ShowHidden => (m_mode == LoginViewMode.NewUser || m_mode == LoginViewMode.EditUser) && (AccessManager.HighestAccessLevel >= AccessLevel.Manufacturer);
+        public bool ShowHidden => (m_mode == LoginViewMode.NewUser || m_mode == LoginViewMode.EditUser) && (AccessManager.HighestAccessLevel >= AccessLevel.Developer);
         public bool FocusEditBox => ShowEditBox && CanEditName;
         public bool FocusPassword => !ShowEditBox && ShowPassword;
         public override bool IsShown

@@ -2,7 +2,7 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Common.Help;
+using Help;
 using Seldavex.MvvmTools.Controls;
 
 

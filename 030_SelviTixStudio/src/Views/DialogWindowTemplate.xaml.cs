@@ -1,12 +1,11 @@
 using System;
 using System.ComponentModel;
-using Common.Help;
+using Help;
 using Common.SybeVel;
 using Common.SybeVel.Controls;
 using Seldavex.MvvmTools.Controls;
 using System.Windows;
 using System.Windows.Input;
-using Keys = Common.HardwareManager.Telex.Events.Keys;
 
 namespace SelviTix.Studio.Views
 {

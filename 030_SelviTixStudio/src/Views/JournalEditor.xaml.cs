@@ -25,6 +25,16 @@ namespace SelviTix.Studio.Views
                         vm.RichTextBox = RichTextBox;
             };
             
+            // The editor shows the document of the journal being edited.
+            DataContextChanged += (s, e) =>
+            {
+                if (e.OldValue is JournalEditorViewModel oldViewModel)
+                    oldViewModel.PropertyChanged -= OnViewModelPropertyChanged;
+                if (e.NewValue is JournalEditorViewModel newViewModel)
+                    newViewModel.PropertyChanged += OnViewModelPropertyChanged;
+                ShowDocument();
+            };
+
             // The commands exist before InitializeComponent so XAML bindings to them resolve.
             ZoomInCommand = new Command(() => ChangeZoom(1));
             ZoomOutCommand = new Command(() => ChangeZoom(-1));
@@ -60,6 +70,28 @@ namespace SelviTix.Studio.Views
         }
 
         private JournalEditorViewModel JournalEditorViewModel => DataContext as JournalEditorViewModel;
+
+        private void OnViewModelPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == nameof(JournalEditorViewModel.CurrentJournal))
+                ShowDocument();
+        }
+
+        private bool m_isShowingDocument;
+
+        private void ShowDocument()
+        {
+            m_isShowingDocument = true;
+            RichTextBox.Document = (JournalEditorViewModel?.CurrentJournal as Common.Data.Common.JournalData)?.Document ?? new System.Windows.Documents.FlowDocument();
+            m_isShowingDocument = false;
+        }
+
+        /// <summary>Each edit is reported to the journal, which then keeps the new text.</summary>
+        private void OnTextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
+        {
+            if (!m_isShowingDocument)
+                JournalEditorViewModel?.CurrentJournal?.TextChanged?.Invoke();
+        }
 
         private void OnSnippetsClick(object sender, RoutedEventArgs e)
         {

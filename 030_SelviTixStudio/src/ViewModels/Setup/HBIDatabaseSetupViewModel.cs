@@ -48,7 +48,7 @@ namespace SelviTix.Studio.ViewModels.Setup
 
     public IAccessManager AccessManager { get; }
 
-    public bool IsHBISettingsShown => AccessManager.CurrentAccessLevel >= AccessLevel.SupportAccess;
+    public bool IsHBISettingsShown => AccessManager.CurrentAccessLevel >= AccessLevel.Technician;
 
     #region -- Commands --
 

@@ -67,8 +67,8 @@ namespace SelviTix.Studio.ViewModels.Setup
         private void UpdateProperties()
         {
             // The shared-database user can never change auto-login or switch user. Auto-login also
-            // needs a level above Operator.
-            CanChangeAutoLogin = !CurrentUser.IsNoahUser && AccessManager.HighestAccessLevel > AccessLevel.Operator;
+            // needs a level above User.
+            CanChangeAutoLogin = !CurrentUser.IsNoahUser && AccessManager.HighestAccessLevel > AccessLevel.User;
             CanChangeUser = !CurrentUser.IsNoahUser;
 
             CreateUserCommand.Update();

@@ -14,12 +14,21 @@ namespace Common.Config.TestSettings.Simulators
 		private SpeechMaterialSettings m_speechMaterialSettings; // not shown in settings dialog
 		private HlsSettings m_hlsSettings;
 		private MhaSettings m_mhaSettings;
+		private ModuleId m_preferredHardware = ModuleId.Aud;
 
 		[DoNotShow]
 		public SpeechMaterialSettings SpeechMaterialSettings
 		{
 			get => m_speechMaterialSettings ?? (m_speechMaterialSettings = new SpeechMaterialSettings());
 			set => m_speechMaterialSettings = value;
+		}
+
+		/// <summary>The module whose hardware the simulators play on; the other one is tried next.</summary>
+		[DoNotShow]
+		public ModuleId PreferredHardware
+		{
+			get => m_preferredHardware;
+			set => SetProperty(value, ref m_preferredHardware);
 		}
 
 		public HlsSettings HlsSettings

@@ -1,0 +1,225 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using Common.Config.Suite;
+using Common.Interfaces.Configuration;
+using Common.Interfaces.Enums;
+using Common.Interfaces.ModuleInterface;
+using Common.Interfaces.Setup;
+using Moq;
+using Newtonsoft.Json;
+using Seldavex.MvvmTools.Helpers.Implementations;
+using SelviTix.Studio.Plugins;
+using SelviTix.Studio.Services;
+using Xunit;
+
+namespace SelviTix.Studio.Tests
+{
+    public class CommandLineTests : IDisposable
+    {
+        private readonly string m_dir = Path.Combine(Path.GetTempPath(), "StudioTests_" + Guid.NewGuid().ToString("N"));
+
+        public CommandLineTests() => Directory.CreateDirectory(m_dir);
+
+        public void Dispose() => Directory.Delete(m_dir, true);
+
+        private static Dictionary<string, string> Options(CommandLineHelper helper, string commandLine = null)
+        {
+            var options = new Dictionary<string, string>();
+            Func<string, string, int?> take = (cmd, param) => { options[cmd] = param; return null; };
+            if (commandLine == null)
+                helper.Parse(take);
+            else
+                helper.Parse(commandLine, take);
+            return options;
+        }
+
+        [Fact]
+        public void EncryptAndDecryptRoundTripAFile()
+        {
+            var configuration = new ConfigurationNS.Configuration("Studio", typeof(CommandLineTests).Assembly);
+            var plain = Path.Combine(m_dir, "data.txt");
+            var text = "Audiogram export of client 0042";
+            File.WriteAllText(plain, text);
+
+            // As App does: the file is the option's value or -in, with -out and -password.
+            var helper = new CommandLineHelper($"-encrypt:\"{plain}\" -out:\"{Path.Combine(m_dir, "data.ctxt")}\" -password:secret", false);
+            var options = Options(helper);
+            var encrypted = FileCrypter.EncryptFile(options["encrypt"] ?? helper["in"], helper["out"], helper["password"], configuration);
+            Assert.NotEqual(text, File.ReadAllText(encrypted));
+
+            File.Delete(plain);
+            var decrypted = FileCrypter.DecryptFile(encrypted, null, "secret", configuration);
+            Assert.Equal(plain, decrypted);
+            Assert.Equal(text, File.ReadAllText(decrypted).TrimEnd('\0'));
+
+            // An empty password means the built-in key both ways.
+            FileCrypter.EncryptFile(plain, encrypted, "", configuration);
+            File.Delete(plain);
+            FileCrypter.DecryptFile(encrypted, null, "", configuration);
+            Assert.Equal(text, File.ReadAllText(plain).TrimEnd('\0'));
+        }
+
+        [Fact]
+        public void EpromArgumentIsSplitIntoItsFields()
+        {
+            var options = Options(new CommandLineHelper { Separators = new[] { ',', ';' } },
+                "Device=AUD1, ProductId=300, Serial=\"AB 12\"; Features=7, License=0, Options=1, OEM=2, Flags=qps");
+            Assert.Equal("AUD1", options["Device"]);
+            Assert.Equal("AB 12", options["Serial"]);
+            Assert.Equal("qps", options["Flags"]);
+            Assert.Equal(new[] { "Device", "ProductId", "Serial", "Features", "License", "Options", "OEM", "Flags" }, options.Keys);
+
+            // Without a connected device nothing is written; flag s keeps the error silent.
+            Assert.Equal(-1, EpromWriter.WriteEPROM("Device=AUD1, Flags=s", Mock.Of<IConfiguration>()));
+        }
+
+        [Fact]
+        public void ModuleAndTestOptionsPickTheStartModule()
+        {
+            var start = new StartModule();
+            var helper = new CommandLineHelper("-module:rem -test:VideoOtoscopy -calibrate:nomodule -client:\"ActiveAudTest 1\" -exit", false);
+            var handled = new List<string>();
+            helper.Parse((cmd, param) => { if (start.Pick(cmd, param, helper)) handled.Add(cmd); return null; });
+
+            Assert.Equal(new[] { "module", "test", "calibrate" }, handled);
+            // The last option wins: an unknown module to calibrate falls back to the audiometer.
+            Assert.Equal(ModuleId.Aud, start.ModuleId);
+            Assert.Equal(new object[] { TestId.VideoOtoscopy, "calibrate nomodule" }, start.Parameters);
+
+            start = new StartModule();
+            start.Pick("module", "Rem", helper);
+            Assert.Equal(ModuleId.Rem, start.ModuleId);
+            start.Pick("module", "unknown", helper);
+            Assert.Equal(ModuleId.None, start.ModuleId);
+            start.Pick("activeaud", null, helper);
+            Assert.Equal(ModuleId.Aud, start.ModuleId);
+        }
+    }
+
+    public class AccessManagerTests : IDisposable
+    {
+        private readonly string m_dir = Path.Combine(Path.GetTempPath(), "StudioUsers_" + Guid.NewGuid().ToString("N"));
+
+        public void Dispose() => Directory.Delete(m_dir, true);
+
+        private AccessManager Open()
+        {
+            var configuration = new Mock<IConfiguration>();
+            configuration.SetupGet(c => c.CommonSettingsPath).Returns(m_dir);
+            configuration.SetupGet(c => c.EncryptorTransform).Returns(() => Common.SuiteTools.SuiteProps.CreateCryptoTransform("pw", true));
+            configuration.SetupGet(c => c.DecryptorTransform).Returns(() => Common.SuiteTools.SuiteProps.CreateCryptoTransform("pw", false));
+            return new AccessManager(configuration.Object);
+        }
+
+        [Fact]
+        public void UsersLogInWithTheirPasswordAndAreKept()
+        {
+            var manager = Open();
+            // The first start makes an administrator without a password, whom auto login takes.
+            Assert.True(manager.LoginLastUser());
+            Assert.Equal(AccessLevel.Administrator, manager.CurrentAccessLevel);
+            manager.CreateUser("Nurse", null, "s3cret", AccessLevel.User, AccessLevel.User);
+
+            manager = Open();
+            Assert.Equal(new[] { "Administrator", "Nurse" }, manager.Users.Select(u => u.Name));
+            Assert.False(manager.ChangeUser("Nurse", "wrong"));
+            Assert.True(manager.ChangeUser("Nurse", "s3cret"));
+            Assert.Equal(AccessLevel.User, manager.HighestAccessLevel);
+            Assert.False(manager.TryToSetAccessLevel(AccessLevel.Administrator));
+
+            // Elevating takes the other user's rights; the nurse stays logged in.
+            Assert.True(manager.Elevate("Administrator", ""));
+            Assert.Equal("Nurse", manager.CurrentUser.Name);
+            Assert.Equal(AccessLevel.Administrator, manager.CurrentAccessLevel);
+
+            // Too many wrong passwords lock the name, even for the right one.
+            for (int i = 0; i < manager.AccessSettings.LockoutAttempts; i++)
+                manager.ChangeUser("Nurse", "wrong");
+            Assert.False(manager.ChangeUser("Nurse", "s3cret"));
+        }
+    }
+
+    public class UpdateManagerTests
+    {
+        private static UpdateInformation Update(string version, bool beta = false, bool closedBeta = false) =>
+            JsonConvert.DeserializeObject<UpdateInformation>($"{{ \"Version\": \"{version}\", \"IsBeta\": {beta.ToString().ToLower()}, \"IsClosedBeta\": {closedBeta.ToString().ToLower()} }}");
+
+        private static UpdateManager Manager(string version, bool preRelease)
+        {
+            var settings = Mock.Of<ISettingsManager>(s => s.GetSetting<SuiteSettings>() == new SuiteSettings());
+            var configuration = Mock.Of<IConfiguration>(c => c.SettingsManager == settings && c.Version == new Version(version) && c.IsPreRelease == preRelease);
+            return new UpdateManager(configuration);
+        }
+
+        private static readonly List<UpdateInformation> s_feed = new List<UpdateInformation>
+        {
+            Update("2.0.0"), Update("2.1.0"), Update("2.2.0", beta: true), Update("2.3.0", beta: true, closedBeta: true), Update("1.9.0")
+        };
+
+        [Fact]
+        public void OffersTheNewestAllowedUpdate()
+        {
+            var manager = Manager("2.0.0", false);
+            manager.SetUpdateInformation(s_feed);
+            Assert.Equal(new Version("2.1.0"), manager.UpdateInformation.Version);
+            Assert.True(manager.IsUpdateAvailable);
+
+            manager.UpdateToBeta = true;
+            manager.SetUpdateInformation(s_feed);
+            Assert.Equal(new Version("2.2.0"), manager.UpdateInformation.Version);
+            Assert.Equal("2.2.0 BETA", manager.VersionText);
+
+            manager.UpdateToClosedBeta = true;
+            manager.SetUpdateInformation(s_feed);
+            Assert.Equal(new Version("2.3.0"), manager.UpdateInformation.Version);
+
+            // A pre-release build is offered the final build of its own version.
+            manager = Manager("2.1.0", true);
+            manager.SetUpdateInformation(new List<UpdateInformation> { Update("2.1.0"), Update("2.0.0") });
+            Assert.Equal(new Version("2.1.0"), manager.UpdateInformation.Version);
+
+            manager = Manager("2.3.0", false);
+            manager.SetUpdateInformation(s_feed);
+            Assert.Null(manager.UpdateInformation);
+            Assert.False(manager.IsUpdateAvailable);
+        }
+    }
+
+    public class KeyboardOverriderTests
+    {
+        [Fact]
+        public void RestoreStateBringsBackTheSavedHandlers()
+        {
+            Func<KeyEvent, bool, bool?> saved = (k, r) => true;
+            var overrider = new KeyboardOverrider { OverrideKeyDown = saved, PreviewMode = false };
+            var state = overrider.SaveState();
+
+            overrider.OverrideKeyDown = null;
+            overrider.PreviewMode = true;
+            overrider.Disable = true;
+            overrider.RestoreState(state);
+            Assert.True(overrider.OverrideKeyDown(default, false));
+            Assert.False(overrider.PreviewMode);
+            Assert.False(overrider.Disable);
+
+            // Another object is no saved state.
+            overrider.RestoreState("state");
+            Assert.NotNull(overrider.OverrideKeyDown);
+        }
+    }
+
+    public class PluginLoaderTests
+    {
+        [Fact]
+        public void FindsTheModuleCreatorOfABuiltModule()
+        {
+            var creators = PluginLoader.FindModuleCreators(AppDomain.CurrentDomain.BaseDirectory);
+            Assert.Contains(creators, c => c.GetType().FullName == "Modules.VoModule.ModuleCreator");
+            Assert.All(creators, c => Assert.IsAssignableFrom<IModuleCreator>(c));
+            Assert.Empty(PluginLoader.FindModuleCreators(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "none")));
+        }
+    }
+}
