@@ -347,7 +347,21 @@ namespace Cores.CoreEx
           return m_cdPlayer.Producer;
       }
 
-      CPixAudioProducer.SoundType soundType;
+      if (!TryGetSoundType(signal, out var soundType))
+        return null;
+
+      var producer = CPixSoundProducer.Create(GetContext(), soundType);
+      producer->SetFrequency(frequency < 0 ? m_frequency : frequency);
+      m_ownsSignalProducer = true;
+
+      return (CPixAudioProducer*)producer;
+    }
+
+    /// <summary>
+    /// The engine's sound type for a tone or noise signal; false for a signal that has none.
+    /// </summary>
+    public static bool TryGetSoundType(SignalType signal, out CPixAudioProducer.SoundType soundType)
+    {
       switch (signal)
       {
         case SignalType.Tone:
@@ -374,14 +388,11 @@ namespace Cores.CoreEx
           soundType = CPixAudioProducer.SoundType.eSoundSpeechNoise;
           break;
         default:
-          return null;
+          soundType = default;
+          return false;
       }
 
-      var producer = CPixSoundProducer.Create(GetContext(), soundType);
-      producer->SetFrequency(frequency < 0 ? m_frequency : frequency);
-      m_ownsSignalProducer = true;
-
-      return (CPixAudioProducer*)producer;
+      return true;
     }
 
     private unsafe void ReleaseSignalProducer()

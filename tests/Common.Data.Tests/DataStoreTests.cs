@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.Remoting.Messaging;
-using System.Runtime.Remoting.Proxies;
 using System.Threading;
 using Common.Data.Common;
 using Common.Data.Helpers;
@@ -15,6 +13,7 @@ using Common.Interfaces.Enums;
 using Common.SuiteTools;
 using Seldavex.MvvmTools.Collections;
 using VNGCore.Models;
+using Tests.Shared;
 using Xunit;
 
 // DatabaseManager is static: the tests that use it run one at a time.
@@ -22,23 +21,6 @@ using Xunit;
 
 namespace Common.Data.Tests
 {
-    /// <summary>An interface answered from a table of property values.</summary>
-    internal class Fake<T> : RealProxy
-    {
-        private readonly Dictionary<string, object> m_values;
-
-        private Fake(Dictionary<string, object> values) : base(typeof(T)) { m_values = values; }
-
-        public static T Create(Dictionary<string, object> values) => (T)new Fake<T>(values).GetTransparentProxy();
-
-        public override IMessage Invoke(IMessage msg)
-        {
-            var call = (IMethodCallMessage)msg;
-            m_values.TryGetValue(call.MethodName.Replace("get_", ""), out object value);
-            return new ReturnMessage(value, null, 0, call.LogicalCallContext, call);
-        }
-    }
-
     public class DataStoreTests : IDisposable
     {
         private readonly string m_dir = Path.Combine(Path.GetTempPath(), "data-" + Guid.NewGuid().ToString("N"));

@@ -1,34 +1,16 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Runtime.Remoting.Messaging;
-using System.Runtime.Remoting.Proxies;
 using System.Threading.Tasks;
 using Common.Config.Suite;
 using Common.Interfaces.Configuration;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Enums;
+using Tests.Shared;
 using Xunit;
 
 namespace Common.Telemetry.Tests
 {
-    /// <summary>An interface answered from a table of property values.</summary>
-    internal class Fake<T> : RealProxy
-    {
-        private readonly Dictionary<string, object> m_values;
-
-        private Fake(Dictionary<string, object> values) : base(typeof(T)) { m_values = values; }
-
-        public static T Create(Dictionary<string, object> values) => (T)new Fake<T>(values).GetTransparentProxy();
-
-        public override IMessage Invoke(IMessage msg)
-        {
-            var call = (IMethodCallMessage)msg;
-            m_values.TryGetValue(call.MethodName.Replace("get_", ""), out object value);
-            return new ReturnMessage(value, null, 0, call.LogicalCallContext, call);
-        }
-    }
-
     public class TelemetryTests : IDisposable
     {
         private readonly string m_dir = Path.Combine(Path.GetTempPath(), "telemetry-" + Guid.NewGuid().ToString("N"));

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.Remoting.Messaging;
-using System.Runtime.Remoting.Proxies;
 using System.Text;
 using Common.Config.TestSettings.Impedance;
 using Common.Interfaces.Configuration;
@@ -11,6 +9,7 @@ using Common.Interfaces.Core.Impedance;
 using Common.Interfaces.Setup;
 using Common.SuiteTools;
 using Hardware.Impedance.MT10v2;
+using Tests.Shared;
 using Xunit;
 
 namespace Hardware.Impedance
@@ -45,23 +44,6 @@ namespace Hardware.Impedance
 
 namespace Hardware.Impedance.Tests
 {
-    /// <summary>An interface answered from a table of property values.</summary>
-    internal class Fake<T> : RealProxy
-    {
-        private readonly Dictionary<string, object> m_values;
-
-        private Fake(Dictionary<string, object> values) : base(typeof(T)) { m_values = values; }
-
-        public static T Create(Dictionary<string, object> values) => (T)new Fake<T>(values).GetTransparentProxy();
-
-        public override IMessage Invoke(IMessage msg)
-        {
-            var call = (IMethodCallMessage)msg;
-            m_values.TryGetValue(call.MethodName.Replace("get_", ""), out object value);
-            return new ReturnMessage(value, null, 0, call.LogicalCallContext, call);
-        }
-    }
-
     internal class SettingsManager : ISettingsManager
     {
         public readonly ImpSettings ImpSettings = new ImpSettings();

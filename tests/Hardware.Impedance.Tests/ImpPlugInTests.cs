@@ -15,6 +15,7 @@ using Hardware.Impedance.MT10v2;
 using Impedance.Titan;
 using Impedance.Titan.InstrumentData;
 using Newtonsoft.Json;
+using Tests.Shared;
 using Xunit;
 
 namespace Hardware.Impedance.Tests

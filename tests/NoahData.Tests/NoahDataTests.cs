@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.Remoting.Messaging;
-using System.Runtime.Remoting.Proxies;
 using System.Xml.Linq;
 using Common.Data.Common;
 using Common.Data.Hit.Common;
@@ -12,27 +10,11 @@ using Common.Interfaces.Core.Common;
 using Common.Interfaces.Core.Hit;
 using Common.Interfaces.Enums;
 using Common.SuiteTools;
+using Tests.Shared;
 using Xunit;
 
 namespace NoahData.Tests
 {
-    /// <summary>An interface answered from a table of property values.</summary>
-    internal class Fake<T> : RealProxy
-    {
-        private readonly Dictionary<string, object> m_values;
-
-        private Fake(Dictionary<string, object> values) : base(typeof(T)) { m_values = values; }
-
-        public static T Create(Dictionary<string, object> values) => (T)new Fake<T>(values).GetTransparentProxy();
-
-        public override IMessage Invoke(IMessage msg)
-        {
-            var call = (IMethodCallMessage)msg;
-            m_values.TryGetValue(call.MethodName.Replace("get_", ""), out object value);
-            return new ReturnMessage(value, null, 0, call.LogicalCallContext, call);
-        }
-    }
-
     public class NoahDataTests
     {
         [Fact]

@@ -1,10 +1,5 @@
 using Peldador.Gen2.Core;
-using Peldador.Gen2.Detector.DeviceDescriptors;
 using Peldador.Gen2.PortableMEA.Devices;
-using Peldador.Gen2.PortableMEA.Interfaces;
-using System;
-using System.Linq;
-using WelvoVex;
 
 namespace Peldador.Gen2.PortableMEA.Timpani.Devices
 {
@@ -12,7 +7,7 @@ namespace Peldador.Gen2.PortableMEA.Timpani.Devices
     /// Creates Timpani devices (IM1PA) and docking stations (IM1PB), each with its own USB
     /// device manager.
     /// </summary>
-    public class TimpaniFactory : PortableMEAFactory
+    public class TimpaniFactory : USBPortableMEAFactory
     {
         /// <summary>
         /// The API version of the protocol revision this code reads ("2.7" gives 7).
@@ -22,28 +17,8 @@ namespace Peldador.Gen2.PortableMEA.Timpani.Devices
         public static TimpaniFactory Instance { get; } = new TimpaniFactory();
 
         private TimpaniFactory()
-            : base(DeviceModelCode.IM1PA, DeviceModelCode.IM1PB, s_apiVersions, s_apiVersions)
+            : base(DeviceModelCode.IM1PA, DeviceModelCode.IM1PB, s_apiVersions)
         {
-        }
-
-        protected override IPortableMEADevice CreateDevice(UniqueDeviceInstanceWithAPIDescriptor deviceDescriptor)
-        {
-            CheckAPIVersion(deviceDescriptor);
-            return new PortableMEADevice(new PortableMEADeviceManager(new DeviceManager()), deviceDescriptor.ModelCode, deviceDescriptor.SerialNumber);
-        }
-
-        protected override IPortableMEADockingDevice CreateDockingDevice(UniqueDeviceInstanceWithAPIDescriptor deviceDescriptor)
-        {
-            CheckAPIVersion(deviceDescriptor);
-            return new PortableMEADockingDevice(new PortableMEADeviceManager(new DeviceManager()), deviceDescriptor.ModelCode, deviceDescriptor.SerialNumber, deviceDescriptor.APIVersion);
-        }
-
-        private static void CheckAPIVersion(UniqueDeviceInstanceWithAPIDescriptor deviceDescriptor)
-        {
-            if (!s_apiVersions.Contains(deviceDescriptor.APIVersion))
-            {
-                throw new ArgumentException($"API version {deviceDescriptor.APIVersion} is not supported", nameof(deviceDescriptor));
-            }
         }
     }
 }

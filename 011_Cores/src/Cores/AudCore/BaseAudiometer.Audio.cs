@@ -438,35 +438,10 @@ namespace Cores.AudCore
             }
 
             CPixAudioProducer.SoundType soundType;
-            switch (channel.SignalType)
-            {
-                case SignalType.Tone:
-                    soundType = CPixAudioProducer.SoundType.eSoundTone;
-                    break;
-                case SignalType.Warble:
-                    soundType = CPixAudioProducer.SoundType.eSoundWarble;
-                    break;
-                case SignalType.NarrowBand:
-                case SignalType.NarrowbandMasking:
-                case SignalType.PedN:
-                    soundType = CPixAudioProducer.SoundType.eSoundNarrowBand;
-                    break;
-                case SignalType.WhiteNoise:
-                case SignalType.BbnWhite:
-                case SignalType.PrnWhite:
-                    soundType = CPixAudioProducer.SoundType.eSoundWhiteNoise;
-                    break;
-                case SignalType.PinkNoise:
-                case SignalType.BbnPink:
-                case SignalType.PrnPink:
-                    soundType = CPixAudioProducer.SoundType.eSoundPinkNoise;
-                    break;
-                case SignalType.SpeechNoise:
-                    soundType = CPixAudioProducer.SoundType.eSoundSpeechNoise;
-                    break;
-                default:
-                    return null;
-            }
+            if (channel.SignalType == SignalType.PedN)
+                soundType = CPixAudioProducer.SoundType.eSoundNarrowBand;
+            else if (!PlaybackControl.TryGetSoundType(channel.SignalType, out soundType))
+                return null;
             var producer = CPixSoundProducer.Create(GetContext(), soundType);
             producer->SetFrequency(channel.Frequency);
             if (soundType == CPixAudioProducer.SoundType.eSoundWarble)
