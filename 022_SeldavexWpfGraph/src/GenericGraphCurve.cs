@@ -61,10 +61,10 @@ namespace Seldavex.WpfGraph
                 {
                     using (StreamGeometryContext context = geometry.Open())
                     {
-                        context.BeginFigure(m_graphPoints[0].Point, true, false);
+                        context.BeginFigure(ToPixel(m_graphPoints[0].Point), true, false);
                         for (int i = 1; i < m_graphPoints.Count; i++)
                         {
-                            context.LineTo(m_graphPoints[i].Point, true, true);
+                            context.LineTo(ToPixel(m_graphPoints[i].Point), true, true);
                         }
                     }
                 }
@@ -72,6 +72,11 @@ namespace Seldavex.WpfGraph
                 return geometry;
             }
         }
+
+        /// <summary>
+        /// Inside a GraphCanvas the points are in the data coordinates of its Graph.
+        /// </summary>
+        private Point ToPixel(Point point) => VisualParent is GraphCanvas canvas ? canvas.ToPixel(point) : point;
 
         private void OnGraphPointsCollectionChanged(object sender, NotifyCollectionChangedEventArgs args)
         {

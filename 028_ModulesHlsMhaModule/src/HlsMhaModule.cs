@@ -25,7 +25,7 @@ namespace Modules.HlsMhaModule
         private IHardware m_hardware;
 
 
-        public HlsMhaModule(IModuleController moduleController) : base(moduleController, ModuleId.HlsMhaModule)
+        public HlsMhaModule(IModuleController moduleController) : base(moduleController, ModuleId.HlsMha)
         {
         }
 
@@ -85,7 +85,7 @@ namespace Modules.HlsMhaModule
             {
                 // Falls back to the other of the two supported modules; any preferred value other
                 // than AudModule falls back to AudModule.
-                m_hardware = TryGetHardware(simSettings.PreferredHardware == ModuleId.AudModule ? ModuleId.TgaModule : ModuleId.AudModule);
+                m_hardware = TryGetHardware(simSettings.PreferredHardware == ModuleId.Aud ? ModuleId.Tinnitus : ModuleId.Aud);
             }
 
             return m_hardware;

@@ -176,6 +176,25 @@ namespace Common.Interfaces.Enums
         ContrastUp,
         ContrastDown,
         SpeechPileup,
-        SingleScreen
+        SingleScreen,
+
+        TestPause,
+        TestCancel,
+        TestProceedNo,
+        TestProceedYes,
+        TestProceedNoData,
+        TransducerOn,
+        TransducerOff,
+        TransducerOnDelayed,
+        TransducerOffDelayed,
+
+        AblbFrequencyUp,
+        AblbFrequencyDown,
+        AblbStart,
+        AblbStop,
+        AblbStopSamePass,
+        AblbDone,
+        AblbFavorLeftStore,
+        AblbFavorRightStore
     }
 }

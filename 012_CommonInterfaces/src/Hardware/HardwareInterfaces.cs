@@ -33,6 +33,14 @@ namespace Common.Interfaces.Hardware
         {
             /// <summary>The state as it stands when a listener starts watching.</summary>
             Initial,
+            /// <summary>A probe was connected.</summary>
+            Connected,
+            /// <summary>A probe's calibration was checked.</summary>
+            Validated,
+            /// <summary>A probe became unusable.</summary>
+            Invalid,
+            /// <summary>A probe's status (serial, calibration, battery) changed.</summary>
+            StatusChanged,
         }
 
         bool IsConnected(Enums.Earside earside);

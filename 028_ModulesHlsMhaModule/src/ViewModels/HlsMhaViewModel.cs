@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using Seldavex.MvvmTools.Command;
 
 using Common.Config.Suite;
 using Common.Config.TestSettings;
@@ -116,12 +115,12 @@ namespace Modules.HlsMhaModule.ViewModels
         public MediaPlayerViewModel FilePlayerViewModel => m_filePlayerViewModel ??= new MediaPlayerViewModel(m_moduleController.DialogHelper,
                                                                                                               PlaylistManager,
                                                                                                               m_simSettings.SpeechMaterialSettings,
-                                                                                                      PlaylistType.Speech);
+                                                                                                      PlaylistType.SpeechFile);
 
         /// <summary>
         /// Null when no CD-ROM is available; otherwise created once and reused.
         /// </summary>
-        public MediaPlayerViewModel CdPlayerViewModel => IsCdRomAvailable ? m_cdPlayerViewModel ??= new MediaPlayerViewModel(PlaylistType.Speech) : null;
+        public MediaPlayerViewModel CdPlayerViewModel => IsCdRomAvailable ? m_cdPlayerViewModel ??= new MediaPlayerViewModel(PlaylistType.SpeechFile) : null;
 
         public override void Activate()
         {
@@ -163,13 +162,13 @@ namespace Modules.HlsMhaModule.ViewModels
             {
                 switch (commands)
                 {
-                    case Commands.ShowSingle:
+                    case Commands.UseSinglePlot:
                         AudSettings.AudiometryViewSettings.UseDualPlot = false;
                         return true;
-                    case Commands.ShowDual:
+                    case Commands.UseDualPlot:
                         AudSettings.AudiometryViewSettings.UseDualPlot = true;
                         return true;
-                    case Commands.ToggleDual:
+                    case Commands.ToggleSingleDualPlot:
                         AudSettings.AudiometryViewSettings.UseDualPlot = !AudSettings.AudiometryViewSettings.UseDualPlot;
                         return true;
                 }

@@ -33,6 +33,9 @@ namespace Seldavex.MvvmTools.Collections
         public event NotifyCollectionChangedEventHandler CollectionChanged;
         public event PropertyChangedEventHandler PropertyChanged;
 
+        /// <summary>The source collection whose items are converted.</summary>
+        public IObservableCollection<TSource> BaseCollection => m_source;
+
         /// <summary>Converts the source's items anew.</summary>
         public void Update()
         {

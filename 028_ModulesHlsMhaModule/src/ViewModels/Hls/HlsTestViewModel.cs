@@ -11,7 +11,6 @@ namespace Modules.HlsMhaModule.ViewModels.Hls
     using Common.Config.TestSettings.Simulators;
     using Common.Config.TestSettings.Simulators.Hls;
     using Common.Data.Aud.Audiometry;
-    using Common.Data.Enums;
     using Common.Data.Helpers;
     using Common.Data.Tinnitus;
     using Common.Interfaces.Core.Common;
@@ -144,7 +143,7 @@ namespace Modules.HlsMhaModule.ViewModels.Hls
 
         public AudiogramGraphViewModel BothAudiogram
         {
-            get {return m_audiogramViewModel[Earside.Both.Index()] ?? (m_audiogramViewModel[Earside.Both.Index()] = new AudiogramGraphViewModel(Earside.Both, this, null, this, false));}
+            get {return m_audiogramViewModel[(int)Earside.Both] ?? (m_audiogramViewModel[(int)Earside.Both] = new AudiogramGraphViewModel(Earside.Both, this, null, this, false));}
         }
 
         private void OnPlayerPropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -212,9 +211,9 @@ namespace Modules.HlsMhaModule.ViewModels.Hls
         /// </summary>
         public void Reset()
         {
-            // First throws if there is no Aud session. A missing Aud test leaves dataSet null, and
-            // then both curves are just cleared.
-            var dataSet = (AudiometryDataSet)m_moduleController.Sessions.First(m => m.ModuleId == ModuleId.Aud).FirstOrDefault(n => n.TestId == TestId.Aud);
+            // A missing Aud session or Aud test leaves dataSet null, and then both curves are just
+            // cleared.
+            var dataSet = (AudiometryDataSet)m_moduleController.Sessions.FirstOrDefault(m => m.ModuleId == ModuleId.Aud)?.FirstOrDefault(n => n.TestId == TestId.Audiometry);
             for (int i = 0; i < 2; i++)
             {
                 // The curves are cleared in place rather than replaced, so the instances held in
@@ -246,13 +245,13 @@ namespace Modules.HlsMhaModule.ViewModels.Hls
             var dataPoint = audiometryCurve.FirstOrDefault(n => n.Frequency == frequency);
             if (dataPoint == null)
             {
-                dataPoint = new AudiometryDataPoint { Frequency = frequency, Level = level, Status = AudStatus.Normal };
+                dataPoint = new AudiometryDataPoint { Frequency = frequency, Level = level, Status = AudStatus.Heard };
                 audiometryCurve.Add(dataPoint);
             }
             else
             {
                 dataPoint.Level = level;
-                dataPoint.Status = AudStatus.Normal;
+                dataPoint.Status = AudStatus.Heard;
             }
         }
 
@@ -509,7 +508,7 @@ namespace Modules.HlsMhaModule.ViewModels.Hls
             EarsideController.MakeSingleEarside();
             if (m_playbackControl is null)
             {
-                m_playbackControl = HlsMhaViewModel.Hardware.Device.GetInterface<IPlaybackControl>();
+                m_playbackControl = HlsMhaViewModel.Hardware?.Device.GetInterface<IPlaybackControl>();
             }
 
             if (m_eqCalculator is null)
@@ -562,7 +561,7 @@ namespace Modules.HlsMhaModule.ViewModels.Hls
                 }
             }
 
-            var dataSet = (AudiometryDataSet) m_moduleController.Sessions.First(m => m.ModuleId == ModuleId.Aud).FirstOrDefault(n => n.TestId == TestId.Aud);
+            var dataSet = (AudiometryDataSet) m_moduleController.Sessions.FirstOrDefault(m => m.ModuleId == ModuleId.Aud)?.FirstOrDefault(n => n.TestId == TestId.Audiometry);
 
             for (int i = 0; i < 2; ++i)
             {

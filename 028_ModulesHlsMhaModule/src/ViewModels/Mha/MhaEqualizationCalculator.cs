@@ -8,7 +8,6 @@ using Common.Interfaces.Enums;
 
 using Seldavex.MvvmTools.Collections;
 
-using Modules.HlsMhaModule.Common;
 
 namespace Modules.HlsMhaModule.ViewModels.Mha
 {

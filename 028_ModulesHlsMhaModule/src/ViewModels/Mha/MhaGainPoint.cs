@@ -8,7 +8,7 @@ using Common.Interfaces.Core.Common;
 namespace Modules.HlsMhaModule.ViewModels.Mha
 {
     /// <summary>
-    /// Editable gain point: a frequency plus a gain in the same units as GainPoint.Level. Changes
+    /// Editable gain point: a frequency plus a gain in the same units as GainPoint.Gain. Changes
     /// raise PropertyChanged, which the curve view and the calculator listen to.
     /// </summary>
     public class MhaGainPoint : PropertyChangeHelper
@@ -25,7 +25,7 @@ namespace Modules.HlsMhaModule.ViewModels.Mha
         public MhaGainPoint(GainPoint point)
         {
             m_frequency = point.Frequency;
-            m_gain      = point.Level;
+            m_gain      = point.Gain;
         }
 
         public int Frequency

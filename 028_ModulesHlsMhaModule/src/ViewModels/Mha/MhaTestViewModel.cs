@@ -7,6 +7,7 @@ using System.Windows;
 using System.Windows.Input;
 using Common.Config.TestSettings;
 using Common.Config.TestSettings.Aud;
+using Common.Config.TestSettings.Rem.Fitting;
 using Common.Config.TestSettings.Simulators;
 using Common.Config.TestSettings.Simulators.Mha;
 using Common.Data.Aud.Audiometry;
@@ -39,7 +40,7 @@ namespace Modules.HlsMhaModule.ViewModels.Mha
     internal class MhaTestViewModel : BaseTestViewModel
     {
         /// <summary> The default fitting prescription type </summary>
-        private const FittingPrescriptionType DefaultFittingPrescriptionType = FittingPrescriptionType.DSL_5_0_Kids;
+        private const FittingPrescriptionType DefaultFittingPrescriptionType = FittingPrescriptionType.Dsl;
 
         /// <summary> Name of the default playlist </summary>
         private const string DefaultPlaylistName = "Sound Sensations";
@@ -47,12 +48,9 @@ namespace Modules.HlsMhaModule.ViewModels.Mha
         /// <summary> The selectable fitting prescription types </summary>
         private readonly List<FittingPrescriptionType> m_fittingPrescripTypes = new List<FittingPrescriptionType>(7)
         {
-            FittingPrescriptionType.UserDefined,
-            FittingPrescriptionType.DSL_5_0_Adults,
-            FittingPrescriptionType.DSL_5_0_Combi,
-            FittingPrescriptionType.NAL_NL1,
-            FittingPrescriptionType.NAL_NL2,
-            FittingPrescriptionType.IHA_Child_VoiceAverage,
+            FittingPrescriptionType.CustomStatic,
+            FittingPrescriptionType.NalNl1,
+            FittingPrescriptionType.NalNl2,
             DefaultFittingPrescriptionType
         };
 
@@ -102,7 +100,7 @@ namespace Modules.HlsMhaModule.ViewModels.Mha
         private FittingPrescriptionType m_selecteFittingPrescriptionType = DefaultFittingPrescriptionType;
 
         /// <summary> The signal type </summary>
-        private SignalType m_signalType = SignalType.FileSignal;
+        private SignalType m_signalType = SignalType.Wave;
 
         /// <summary> The target calculator </summary>
         private ITargetCalculator m_targetCalculator;
@@ -110,7 +108,7 @@ namespace Modules.HlsMhaModule.ViewModels.Mha
         /// <inheritdoc />
         /// <summary> Initializes a new instance of the <see cref="T:System.Object" /> class. </summary>
         public MhaTestViewModel( Common.Interfaces.ModuleInterface.IModuleController moduleController, HlsMhaViewModel hlsMhaViewModel )
-            : base( moduleController, Common.Interfaces.Enums.TestId.Modules_Mha_Simulator_HearingLoss_Stimuli, null, null )
+            : base( moduleController, Common.Interfaces.Enums.TestId.Mha, null, null )
         {
             m_hlsMhaViewModel = hlsMhaViewModel;
             m_generalSettings = moduleController.SettingsManager.GetSetting<GeneralSettings>();
@@ -233,7 +231,7 @@ namespace Modules.HlsMhaModule.ViewModels.Mha
 
             // If the session has no air-conduction test, this yields null, and the calculator then
             // receives a null data set.
-            var dataSet = (AudiometryDataSet)session.FirstOrDefault( n => n.TestId == Common.Interfaces.Enums.TestId.Modules_Aud_AudiometricalTesting_AirConduction );
+            var dataSet = (AudiometryDataSet)session.FirstOrDefault( n => n.TestId == Common.Interfaces.Enums.TestId.Audiometry );
             AudiometryDataSet = dataSet;
         }
 
@@ -251,7 +249,7 @@ namespace Modules.HlsMhaModule.ViewModels.Mha
             // Rounds to the nearest whole number, then to the nearest multiple of 5. Example: 12.4
             // gives 12 and then 10; 13 gives 15. For negative values the C# remainder is negative,
             // so -3 % 5 is -3, which is below 2.5, and -3 becomes 0.
-            var iLevel = (int)dValue.Round( 0 );
+            var iLevel = (int)Calc.Round( dValue );
             if( iLevel % 5 < 2.5 )
             {
                 iLevel = iLevel - ( iLevel % 5 );
@@ -340,11 +338,11 @@ namespace Modules.HlsMhaModule.ViewModels.Mha
             // the user-defined ones, so the new point is added to the prescription shape instead
             // of to an empty curve. Switching to UserDefined then clears the target calculator and
             // shows these curves.
-            if( m_selecteFittingPrescriptionType != FittingPrescriptionType.UserDefined )
+            if( m_selecteFittingPrescriptionType != FittingPrescriptionType.CustomStatic )
             {
                 m_mhaCurveVms[ 0 ] = m_mhaGraphViewModel.LeftGainCurveViewModel;
                 m_mhaCurveVms[ 1 ] = m_mhaGraphViewModel.RightGainCurveViewModel;
-                SelecteFittingPrescriptionType = FittingPrescriptionType.UserDefined;
+                SelecteFittingPrescriptionType = FittingPrescriptionType.CustomStatic;
             }
 
             // Earside is never Both at this point because of the check at the top, so the index
@@ -529,7 +527,7 @@ namespace Modules.HlsMhaModule.ViewModels.Mha
                 m_targetCalculator.TargetsUpdated -= OnTargetCalculatorTargetsUpdated;
             }
 
-            if( m_selecteFittingPrescriptionType == FittingPrescriptionType.UserDefined )
+            if( m_selecteFittingPrescriptionType == FittingPrescriptionType.CustomStatic )
             {
                 m_targetCalculator = null;
             }
@@ -538,6 +536,7 @@ namespace Modules.HlsMhaModule.ViewModels.Mha
                 m_targetCalculator = TargetCalculatorManager.CreateTargetCalculator( m_selecteFittingPrescriptionType );
                 // The data set is also pushed whenever AudiometryDataSet changes, so the targets
                 // stay tied to the current air-conduction audiogram.
+                m_targetCalculator.Settings = m_moduleController.SettingsManager.GetSetting<FittingSettings>();
                 m_targetCalculator.DataSet = AudiometryDataSet;
             }
 
@@ -589,12 +588,19 @@ namespace Modules.HlsMhaModule.ViewModels.Mha
             }
             else
             {
-                m_mhaGraphViewModel.LeftGainCurveViewModel = new MhaGainCurveViewModel( Earside.Left, m_targetCalculator.CalculateTarget( Earside.Left )?.Target );
-                m_mhaGraphViewModel.RightGainCurveViewModel = new MhaGainCurveViewModel( Earside.Right, m_targetCalculator.CalculateTarget( Earside.Right )?.Target );
+                // The insertion gain; DSL, which has none, gives its DSL v5 target.
+                var curveType = m_targetCalculator.SupportedCurveTypes.Contains( FittingCurveType.REIG ) ? FittingCurveType.REIG : FittingCurveType.DSLv5;
+                m_mhaGraphViewModel.LeftGainCurveViewModel = new MhaGainCurveViewModel( Earside.Left, m_targetCalculator.CalculateTarget( Earside.Left, curveType )?.Target );
+                m_mhaGraphViewModel.RightGainCurveViewModel = new MhaGainCurveViewModel( Earside.Right, m_targetCalculator.CalculateTarget( Earside.Right, curveType )?.Target );
             }
 
             // Equalizers must exist before this point, so UpdateGainCurves requires Activate to
-            // have created them.
+            // have created them; without a playback device there are none.
+            if( m_playbackControl == null )
+            {
+                return;
+            }
+
             m_eqCalculator[ 0 ].GainCurveViewModel = m_mhaGraphViewModel.LeftGainCurveViewModel;
             m_eqCalculator[ 1 ].GainCurveViewModel = m_mhaGraphViewModel.RightGainCurveViewModel;
         }
@@ -626,7 +632,7 @@ namespace Modules.HlsMhaModule.ViewModels.Mha
             // retrieve playback device
             if( m_playbackControl == null )
             {
-                m_playbackControl = HlsMhaViewModel.Hardware.Device.GetInterface<IPlaybackControl>();
+                m_playbackControl = HlsMhaViewModel.Hardware?.Device.GetInterface<IPlaybackControl>();
             }
 
             // create equalizers
@@ -822,7 +828,7 @@ namespace Modules.HlsMhaModule.ViewModels.Mha
         /// <returns> A Setup. </returns>
         protected override ISetup GenerateSetup()
         {
-            return new BaseSetupViewModel( m_mhaSettings, Common.Interfaces.Enums.TestId.Modules_Mha_Simulator_HearingLoss_Stimuli );
+            return new BaseSetupViewModel( m_mhaSettings, Common.Interfaces.Enums.TestId.Mha );
         }
 
         #endregion

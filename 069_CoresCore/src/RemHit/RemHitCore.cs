@@ -1,0 +1,377 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Threading;
+using Common.Config.TestSettings.Common;
+using Common.Config.TestSettings.Rem.Common;
+using Common.Interfaces.Core.Common;
+using Common.Interfaces.Core.RemHit;
+using Common.Interfaces.Enums;
+using Common.Interfaces.Hardware;
+using Common.Interfaces.Playlists;
+using Seldavex.MvvmTools.Helpers.Implementations;
+
+namespace Cores.Core.RemHit
+{
+    /// <summary>
+    /// The REM/HIT measurement core over the probe hardware. It keeps the measurement settings,
+    /// starts and stops the FFT pipeline of the hardware (<see cref="FftControl"/>), hands its data on
+    /// per ear (immediate, stable, peak) and keeps the last result per ear. The probe calibration
+    /// comes from the hardware device. Without an FFT pipeline (no probe hardware connected) the
+    /// core cannot start.
+    /// </summary>
+    public class RemHitCore : PropertyChangeHelper, IRemHitCore
+    {
+        private readonly int m_coreNumber;
+        private readonly MeasurementSettings m_measurementSettings;
+        private readonly GeneralRemSettings m_generalRemSettings;
+        private readonly IPlaylistManager m_playlistManager;
+        private readonly RemMeasurement[] m_measurements = { new RemMeasurement(), new RemMeasurement() };
+        private readonly RemRmsMeasurement[] m_rmsMeasurements = { new RemRmsMeasurement(), new RemRmsMeasurement() };
+        private readonly Result[] m_results = new Result[2];
+        private readonly ProbePoint[][] m_probeLevelLimits = new ProbePoint[2][];
+        private readonly double[] m_probeCalOffsets = new double[2];
+        private readonly double[] m_referenceCalOffsets = new double[2];
+        private readonly IProbeResponseCalibration[] m_probeResponseCalibrations = new IProbeResponseCalibration[2];
+        private readonly GainPoint[][] m_recd = new GainPoint[2][];
+        private readonly int[] m_sampleCounts = new int[2];
+        private IHardware m_hardware;
+        private IFftControl m_fftControl;
+        private Earside m_activeEarside = Earside.Both;
+        private Earside m_activeRunningEarside = Earside.None;
+        private bool m_isActive;
+        private bool m_isRunning;
+        private DateTime m_startTime;
+
+        public RemHitCore(int coreNumber, MeasurementSettings measurementSettings, GeneralRemSettings generalRemSettings, IPlaylistManager playlistManager)
+        {
+            m_coreNumber = coreNumber;
+            m_measurementSettings = measurementSettings;
+            m_generalRemSettings = generalRemSettings;
+            m_playlistManager = playlistManager;
+            TestSignal = new TestSignal(playlistManager);
+        }
+
+        #region Hardware
+        public IHardware Hardware
+        {
+            get => m_hardware;
+            set
+            {
+                if (m_hardware == value) return;
+                if (m_isRunning) Stop();
+                m_hardware = value;
+                TestSignal.Hardware = value;
+                if (m_isActive) AttachFftControl();
+                OnPropertyChanged();
+                OnPropertyChanged(nameof(ProbeCalibration));
+                OnPropertyChanged(nameof(CanStart));
+            }
+        }
+
+        public int CoreNumber => m_coreNumber;
+        public int ProbeNumber => 1;
+        public IRemHitCalibration ProbeCalibration => m_hardware?.Device?.GetInterface<IRemHitCalibration>();
+        public IFftControl FftControl => m_fftControl;
+        public IProbeResponseCalibrator ProbeResponseCalibrator => m_hardware?.Device?.GetInterface<IProbeResponseCalibrator>();
+        public IOpenFitControl OpenFitControl => null;
+        public ILevelRegulator LevelRegulator => null;
+        public ITestSignal TestSignal { get; }
+        public IPlaylistManager PlaylistManager => m_playlistManager;
+        public Dispatcher Dispatcher { get; set; }
+
+        public void Activate()
+        {
+            if (m_isActive) return;
+            m_isActive = true;
+            AttachFftControl();
+            OnPropertyChanged(nameof(IsActive));
+            OnPropertyChanged(nameof(CanStart));
+        }
+
+        public void Deactivate()
+        {
+            if (!m_isActive) return;
+            if (m_isRunning) Stop();
+            DetachFftControl();
+            m_isActive = false;
+            OnPropertyChanged(nameof(IsActive));
+            OnPropertyChanged(nameof(CanStart));
+        }
+
+        public bool IsActive => m_isActive;
+
+        private void AttachFftControl()
+        {
+            DetachFftControl();
+            m_fftControl = m_hardware?.Device?.GetInterface<IFftControl>();
+            if (m_fftControl == null) return;
+            m_fftControl.Activate();
+            foreach (var measurement in m_fftControl.Measurement ?? new IMeasurement[0])
+                measurement.NewDataAvailable += OnNewFftData;
+        }
+
+        private void DetachFftControl()
+        {
+            if (m_fftControl == null) return;
+            foreach (var measurement in m_fftControl.Measurement ?? new IMeasurement[0])
+                measurement.NewDataAvailable -= OnNewFftData;
+            m_fftControl.Deactivate();
+            m_fftControl = null;
+        }
+        #endregion
+
+        #region Settings
+        public Earside? UseMicrophone { get; set; }
+
+        public Earside ActiveEarside
+        {
+            get => m_activeEarside;
+            set
+            {
+                if (m_isRunning) throw new InvalidOperationException("The earside cannot be changed while running.");
+                SetProperty(value, ref m_activeEarside);
+            }
+        }
+
+        public Earside ActiveRunningEarside => m_activeRunningEarside;
+
+        public Earside ValidateEarside(Earside earside)
+        {
+            if (UseMicrophone == Earside.Left || UseMicrophone == Earside.Right) return UseMicrophone.Value;
+            return earside == Earside.Left || earside == Earside.Right ? earside : Earside.Both;
+        }
+
+        public Earside ReferenceEarside => UseMicrophone ?? Earside.Both;
+        public int? OctaveBands { get; set; }
+        public int? MaxFrequency { get; set; }
+        public AveragingMode? AveragingMode { get; set; }
+        public double? AveragingTimeFactor { get; set; }
+        public double? AveragingTime { get; set; }
+        public double? ImmediateAveragingTime { get; set; }
+        public double? RmsAveragingTime { get; set; }
+        public WeightingType? RmsWeightingType { get; set; }
+        public int SamplesPerSecond { get; set; } = 10;
+        public double? MeasurementTime { get; set; }
+        public double Level
+        {
+            get => TestSignal.Level;
+            set
+            {
+                TestSignal.Level = value;
+                OnPropertyChanged();
+            }
+        }
+        public VocalEffortType? VocalEffort { get; set; }
+        public bool? BypassSignalCalibration { get; set; }
+        public double? Tolerance { get; set; }
+        public bool? IsLevelRegulatorDisabled { get; set; }
+        public bool? ProcessRms { get; set; }
+        public bool? ProcessImmediateData { get; set; }
+        public bool? ProcessStableData { get; set; }
+        public GainControlMode? ProbeGainControlMode { get; set; }
+        public GainHintType? ProbeGainHint { get; set; }
+        public GainControlMode? ReferenceGainControlMode { get; set; }
+        public bool? UseInlineSpeakerCalibration { get; set; }
+        public bool UseProbeLEDs { get; set; }
+        public double InputLatency => m_fftControl?.Latency ?? 0.0;
+        public double TotalLatency => InputLatency + TestSignal.Latency;
+        #endregion
+
+        #region Read
+        public IMeasurement[] Measurement => m_measurements;
+        public IRmsMeasurement[] RmsMeasurement => m_rmsMeasurements;
+
+        public bool IsReady(Earside earside, bool strict = false, bool isCalibrated = false)
+        {
+            if (m_fftControl == null) return false;
+            var monitor = m_hardware?.Device?.GetInterface<IRemProbeStateMonitor>();
+            if (monitor == null || !strict && !isCalibrated) return true;
+            return Sides(ValidateEarside(earside)).All(ear =>
+                (!strict || monitor.IsReady(ear)) && (!isCalibrated || monitor.IsCalibrated(ear) != false));
+        }
+
+        public bool CanStart => m_isActive && !m_isRunning && m_fftControl != null;
+        #endregion
+
+        #region Control
+        public void Start(bool autoStop = true, Earside earside = Earside.Both)
+        {
+            if (!Start(out var exception, autoStop, earside)) throw exception;
+        }
+
+        public bool Start(out Exception exception, bool autoStop, Earside earside = Earside.Both)
+        {
+            exception = null;
+            if (!CanStart)
+            {
+                exception = new InvalidOperationException(m_fftControl == null ? "No REM hardware is connected." : "The REM core cannot start.");
+                return false;
+            }
+            m_activeRunningEarside = ValidateEarside(earside);
+            foreach (var ear in Sides(m_activeRunningEarside))
+            {
+                m_results[ear.Index()] = null;
+                m_sampleCounts[ear.Index()] = 0;
+            }
+            IsAutoStop = autoStop;
+            m_startTime = DateTime.Now;
+            m_isRunning = true;
+            try
+            {
+                foreach (var rms in m_rmsMeasurements)
+                {
+                    rms.WeightingType = RmsWeightingType ?? m_generalRemSettings?.RmsWeighting ?? rms.WeightingType;
+                    rms.AverageTime = RmsAveragingTime ?? m_measurementSettings?.RmsAveragingPeriod ?? rms.AverageTime;
+                }
+                m_fftControl.MaxFrequency = MaxFrequency ?? m_measurementSettings?.MaxFrequency ?? m_fftControl.MaxFrequency;
+                m_fftControl.OctaveDivider = OctaveBands ?? m_measurementSettings?.OctaveBands ?? m_fftControl.OctaveDivider;
+                m_fftControl.Start(m_activeRunningEarside);
+                TestSignal.IsPlaying = true;
+            }
+            catch (Exception e)
+            {
+                m_isRunning = false;
+                exception = e;
+                return false;
+            }
+            OnRunningChanged();
+            return true;
+        }
+
+        public void Stop(Earside earside = Earside.Both)
+        {
+            if (!m_isRunning) return;
+            TestSignal.IsPlaying = false;
+            m_fftControl?.Stop();
+            m_isRunning = false;
+            LastStopTime = DateTime.Now;
+            foreach (var ear in Sides(m_activeRunningEarside))
+            {
+                var result = m_results[ear.Index()];
+                if (result?.Points != null) OnResultData?.Invoke(ear, result.Points);
+            }
+            OnRunningChanged();
+            OnPropertyChanged(nameof(IsResultReady));
+        }
+
+        private void OnRunningChanged()
+        {
+            OnPropertyChanged(nameof(IsRunning));
+            OnPropertyChanged(nameof(CanStart));
+        }
+
+        public bool IsRunning => m_isRunning;
+        public bool IsAutoStop { get; private set; }
+        public DateTime LastStopTime { get; private set; }
+        public bool IsResultReady => !m_isRunning && m_results.Any(r => r != null);
+        public IRemHitCore.IResult GetResult(Earside earside) => earside.Index() is int i && i >= 0 && i < 2 ? m_results[i] : null;
+        public int GetTotalSampleCount(Earside earside) => Sides(earside).Sum(ear => m_sampleCounts[ear.Index()]);
+
+        public double TestProgress =>
+            m_isRunning && MeasurementTime > 0 ? Math.Min(1.0, (DateTime.Now - m_startTime).TotalSeconds / MeasurementTime.Value) : 0.0;
+
+        public void Reset(bool fullReset = false)
+        {
+            Stop();
+            Array.Clear(m_results, 0, m_results.Length);
+            Array.Clear(m_sampleCounts, 0, m_sampleCounts.Length);
+            if (fullReset)
+            {
+                AveragingMode = null;
+                AveragingTime = null;
+                MeasurementTime = null;
+                ProcessRms = ProcessImmediateData = ProcessStableData = null;
+            }
+            OnPropertyChanged(nameof(IsResultReady));
+        }
+
+        public void ResetState() => Reset(false);
+
+        public double GetProbeCalOffset(Earside earside) => m_probeCalOffsets[earside.Index()];
+        public void SetProbeCalOffset(Earside earside, double offset) => m_probeCalOffsets[earside.Index()] = offset;
+        public double GetReferenceCalOffset(Earside earside) => m_referenceCalOffsets[earside.Index()];
+        public void SetReferenceCalOffset(Earside earside, double offset) => m_referenceCalOffsets[earside.Index()] = offset;
+        public IProbeResponseCalibration GetProbeResponseCalibration(Earside earside) => m_probeResponseCalibrations[earside.Index()];
+        public void SetProbeResponseCalibration(Earside earside, IProbeResponseCalibration calibration) => m_probeResponseCalibrations[earside.Index()] = calibration;
+        public GainPoint[] GetRecd(Earside earside) => m_recd[earside.Index()];
+        public void SetRecd(Earside earside, GainPoint[] recdPoins) => m_recd[earside.Index()] = recdPoins;
+
+        public double[] ReferenceRms => m_rmsMeasurements.Select(m => m.RefRms).ToArray();
+        public double ReferenceLevel => Level;
+
+        public void SetProbeLevelLimits(Earside earside, ProbePoint[] points)
+        {
+            if (points == null) throw new ArgumentNullException(nameof(points));
+            foreach (var ear in Sides(earside)) m_probeLevelLimits[ear.Index()] = points;
+        }
+
+        public bool IsProbeLevelLimitExceeded { get; private set; }
+        #endregion
+
+        #region Data
+        public event NewDataPointsDelegate OnProcessData;
+        public event NewDataPointsDelegate OnPeakData;
+        public event NewDataPointsDelegate OnImmediateData;
+        public event NewDataPointsDelegate OnStableData;
+        public event NewDataPointsDelegate OnResultData;
+        public event NewReferenceRmsDelegate OnReferenceRms;
+        public event NewRmsDelegate OnRms;
+        public event SampleStreamDataDelegate OnSampleStreamData;
+
+        /// <summary>
+        /// New FFT points of one ear: applies the probe calibration offset, checks the probe level
+        /// limits, hands the points on and keeps them as the ear's result. A measurement with an
+        /// auto stop ends when its measurement time has passed.
+        /// </summary>
+        private void OnNewFftData(Earside earside, ProbePoint[] points)
+        {
+            if (!m_isRunning || points == null || !m_activeRunningEarside.Includes(earside)) return;
+            int index = earside.Index();
+            double offset = m_probeCalOffsets[index];
+            var calibrated = points.Select(p => { var q = p; q.Output += offset; return q; }).ToArray();
+            var limits = m_probeLevelLimits[index];
+            if (limits != null)
+            {
+                bool exceeded = calibrated.Any(p => limits.Any(l => l.Frequency == p.Frequency && p.Output > l.Output));
+                if (exceeded != IsProbeLevelLimitExceeded)
+                {
+                    IsProbeLevelLimitExceeded = exceeded;
+                    OnPropertyChanged(nameof(IsProbeLevelLimitExceeded));
+                }
+            }
+            m_sampleCounts[index]++;
+            m_results[index] = new Result(calibrated, ReferenceLevel, null, Level);
+            OnProcessData?.Invoke(earside, calibrated);
+            m_measurements[index].Raise(earside, calibrated);
+            if (ProcessImmediateData != false) OnImmediateData?.Invoke(earside, calibrated);
+            OnPeakData?.Invoke(earside, calibrated);
+            if (ProcessStableData != false) OnStableData?.Invoke(earside, calibrated);
+            OnPropertyChanged(nameof(TestProgress));
+            if (IsAutoStop && MeasurementTime > 0 && (DateTime.Now - m_startTime).TotalSeconds >= MeasurementTime.Value) Stop();
+        }
+
+        private static IEnumerable<Earside> Sides(Earside earside)
+        {
+            if (earside.Includes(Earside.Left)) yield return Earside.Left;
+            if (earside.Includes(Earside.Right)) yield return Earside.Right;
+        }
+        #endregion
+
+        private class Result : IRemHitCore.IResult
+        {
+            public Result(ProbePoint[] points, double referenceLevel, double? targetLevel, double signalLevel)
+            {
+                Points = points;
+                ReferenceLevel = referenceLevel;
+                TargetLevel = targetLevel;
+                SignalLevel = signalLevel;
+            }
+
+            public ProbePoint[] Points { get; }
+            public double ReferenceLevel { get; }
+            public double? TargetLevel { get; }
+            public double SignalLevel { get; }
+        }
+    }
+}

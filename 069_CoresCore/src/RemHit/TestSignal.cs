@@ -1,0 +1,142 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Common.Interfaces.Core.Common;
+using Common.Interfaces.Core.RemHit;
+using Common.Interfaces.Enums;
+using Common.Interfaces.Hardware;
+using Common.Interfaces.Playlists;
+using Seldavex.MvvmTools.Collections;
+using Seldavex.MvvmTools.Collections.Interfaces;
+using Seldavex.MvvmTools.Helpers.Implementations;
+
+namespace Cores.Core.RemHit
+{
+    /// <summary>
+    /// Test signal of the REM/HIT core: signal type, frequency and level of the output, set on the routed
+    /// output of the hardware device when the signal is playing. Playlist signals list the playlist's
+    /// tracks as sub-signals.
+    /// </summary>
+    public class TestSignal : PropertyChangeHelper, ITestSignal
+    {
+        private readonly IPlaylistManager m_playlistManager;
+        private readonly ObservableCollection<string> m_subSignals = new ObservableCollection<string>();
+        private IHardware m_hardware;
+        private OutputType m_outputType;
+        private SignalType m_signalType;
+        private double m_level;
+        private int m_frequency = 1000;
+        private int m_subSignalIndex;
+        private IPlaylist m_playlist;
+        private bool m_isPlaying;
+        private bool m_isCalibrating;
+        private bool m_isActive;
+        private int m_suspendCount;
+        private readonly double[] m_outputGain = new double[2];
+
+        public TestSignal(IPlaylistManager playlistManager)
+        {
+            m_playlistManager = playlistManager;
+        }
+
+        private IRoutedHardwareDevice Device => m_hardware?.Device as IRoutedHardwareDevice;
+
+        public IHardware Hardware { get => m_hardware; set { if (SetProperty(value, ref m_hardware)) Update(); } }
+        public OutputType OutputType { get => m_outputType; set { if (SetProperty(value, ref m_outputType)) Update(); } }
+        public SignalType SignalType { get => m_signalType; set { if (SetProperty(value, ref m_signalType)) Update(); } }
+        public double Level { get => m_level; set { if (SetProperty(Math.Max(MinLevel, Math.Min(MaxLevel, value)), ref m_level)) Update(); } }
+        public double MaxLevel => Device?.GetMaxLevel(m_outputType, m_signalType, m_frequency) ?? 120.0;
+        public double MinLevel => 0.0;
+        public int Frequency { get => m_frequency; set { if (SetProperty(value, ref m_frequency)) Update(); } }
+        public IObservableCollection<string> SubSignals => m_subSignals;
+        public int SubSignalIndex { get => m_subSignalIndex; set => SetProperty(value, ref m_subSignalIndex); }
+
+        public IPlaylist Playlist
+        {
+            get => m_playlist;
+            set
+            {
+                if (!SetProperty(value, ref m_playlist)) return;
+                m_subSignals.Clear();
+                foreach (var track in m_playlist?.AudioTracks ?? Enumerable.Empty<IAudioTrack>()) m_subSignals.Add(track.ToString());
+                SubSignalIndex = 0;
+            }
+        }
+
+        public IMediaPlayer CdPlayer => null;
+        public IMediaPlayer WavePlayer => null;
+        public IDictionary<SignalType, IPlaylist> Playlists { get; } = new Dictionary<SignalType, IPlaylist>();
+        public event Action FileHasEndedEvent;
+        public bool IsPlaying { get => m_isPlaying; set { if (SetProperty(value, ref m_isPlaying)) Update(); } }
+
+        public void Reset()
+        {
+            IsPlaying = false;
+            SubSignalIndex = 0;
+        }
+
+        public bool CanCalibrate => Device != null;
+        public bool IsCalibrating { get => m_isCalibrating; set => SetProperty(value, ref m_isCalibrating); }
+
+        public void Activate()
+        {
+            m_isActive = true;
+            OnPropertyChanged(nameof(IsActive));
+            Update();
+        }
+
+        public void Deactivate()
+        {
+            IsPlaying = false;
+            m_isActive = false;
+            OnPropertyChanged(nameof(IsActive));
+        }
+
+        public bool IsActive => m_isActive;
+        public double InputGain { get; set; }
+
+        public void SetOutputGain(double negativeGain, Earside earside = Earside.Both)
+        {
+            if (earside.Includes(Earside.Left)) m_outputGain[0] = negativeGain;
+            if (earside.Includes(Earside.Right)) m_outputGain[1] = negativeGain;
+            Update();
+        }
+
+        public double Latency => Device?.LevelLatency ?? 0.0;
+        public IEqualization Equalization { get; private set; }
+        public void SetEqualizer(IEqualization eq) => Equalization = eq;
+        public ISpeakerCalibration SpeakerCalibration { get; private set; }
+
+        public bool SetSpeakerCalibration(ISpeakerCalibration calibration)
+        {
+            SpeakerCalibration = calibration;
+            return true;
+        }
+
+        public void Beep(int frequency, int number = 2, int period = 125, double gain = -12.0) { }
+        public IInlineSpeakerCalibrator InlineSpeakerCalibrator => null;
+
+        public bool IsUpdateSuspended => m_suspendCount > 0;
+
+        public void SuspendUpdate() => m_suspendCount++;
+
+        public void ResumeUpdate(bool doUpdate = true)
+        {
+            if (m_suspendCount > 0) m_suspendCount--;
+            if (doUpdate) Update();
+        }
+
+        /// <summary>Sets the output level on the routed device (muted while not playing).</summary>
+        private void Update()
+        {
+            var device = Device;
+            if (device == null || !m_isActive || m_suspendCount > 0) return;
+            var outputs = new List<OutputType> { m_outputType };
+            device.MuteOutputs(outputs, !m_isPlaying, false);
+            if (m_isPlaying) device.SetLevel(m_outputType, m_level + Math.Max(m_outputGain[0], m_outputGain[1]));
+            device.Apply();
+        }
+
+        internal void OnFileHasEnded() => FileHasEndedEvent?.Invoke();
+    }
+}
