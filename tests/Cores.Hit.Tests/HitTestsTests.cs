@@ -108,4 +108,32 @@ public class HitTestsTests
         Assert.Equal(33, test.Gain);
         m_signal.VerifySet(s => s.Frequency = 2500, Times.Exactly(2));
     }
+
+    [Fact]
+    public void ToneSweepCalibrationGathersTheToneGainAndStopsAtTheMaxFrequency()
+    {
+        var core = (IHitCore)new HitControl(new HitSettings()).HitCore;
+        var measurement = new Mock<IMeasurement>();
+        var fft = new Mock<IFftControl> { DefaultValue = DefaultValue.Mock };
+        fft.Setup(f => f.Measurement).Returns(new[] { measurement.Object });
+        var device = new Mock<Common.Interfaces.Hardware.IHardwareDevice>();
+        device.Setup(d => d.GetInterface<IFftControl>()).Returns(fft.Object);
+        core.Hardware = Mock.Of<Common.Interfaces.Hardware.IHardware>(h => h.Device == device.Object);
+        Assert.NotNull(core.LevelRegulator);
+        Assert.Throws<System.InvalidOperationException>(() => core.StartSweepCalibration(4000));
+
+        core.Activate();
+        core.StartSweepCalibration(4000);
+        Assert.True(core.IsRunning);
+        Assert.Equal(SignalType.ToneSweep, core.TestSignal.SignalType);
+        foreach (var tone in new[] { 1000, 2000, 4000 })
+        {
+            var points = new[] { new ProbePoint(tone / 2, 40, 45), new ProbePoint(tone, 70, tone / 1000.0 + 70) };
+            measurement.Raise(m => m.NewDataAvailable += null, Earside.Left, points);
+        }
+
+        Assert.False(core.IsRunning);
+        Assert.Equal(new[] { 1000, 2000, 4000 }, core.SweepCalibration.Select(p => p.Frequency));
+        Assert.Equal(4, core.SweepCalibration.Last().Gain, 6);
+    }
 }

@@ -7,7 +7,6 @@ using Common.Interfaces.Enums;
 using Common.Interfaces.ModuleInterface;
 using Common.Interfaces.Setup;
 using Common.SelviTixUiElements.Module.ViewModels.Hit;
-using Seldavex.MvvmTools.Identity;
 using Modules.BaseModule.ViewModels.Common;
 using Modules.HitModule.ViewModels.Common;
 using Modules.HitModule.ViewModels.Fitting;
@@ -17,19 +16,19 @@ using Modules.RemModule.ViewModels.RemCommon;
 namespace Modules.HitModule.ViewModels
 {
     /// <summary>
-    /// Wraps a single fitting test under the corrected level test id, and the wrapper itself serves
-    /// as that test's parent and view context.
+    /// Wraps a single fitting test (HitFitting or HitMPO) under its own test id, and the wrapper
+    /// itself serves as that test's parent and view context.
     /// </summary>
     internal class HitFittingTestWrapperViewModel : BaseHitTestWrapperViewModel, IHitTestViewModel
     {
         readonly HitFittingTestViewModel m_fittingTestViewModel;
 
-        public HitFittingTestWrapperViewModel(HitModuleViewModel hitModuleViewModel)
-                : base(TestId.HitCorrectedLevelTest, hitModuleViewModel)
+        public HitFittingTestWrapperViewModel(TestId testId, HitModuleViewModel hitModuleViewModel, IHitTestViewModel hitTestViewModel = null)
+                : base(testId, hitModuleViewModel)
         {
             //build fitting view models
-            m_fittingTestViewModel = new HitFittingTestViewModel(hitModuleViewModel,
-                                                                 this);
+            m_fittingTestViewModel = new HitFittingTestViewModel(testId, hitModuleViewModel,
+                                                                 hitTestViewModel ?? this);
             m_tests.Add(m_fittingTestViewModel);
         }
 
@@ -109,7 +108,7 @@ namespace Modules.HitModule.ViewModels
 
         public FittingSidePanelViewModel FittingSidePanelViewModel
         {
-            get { return m_fittingTestViewModel.FittingSidePanel; }
+            get { return m_fittingTestViewModel.FittingSidePanelViewModel; }
         }
 
         /// <summary>
@@ -117,12 +116,12 @@ namespace Modules.HitModule.ViewModels
         /// </summary>
         protected override HitSignalsViewModel CreateSignalsViewModel()
         {
-            return new HitSignalsViewModel(TestId.HitCorrectedLevelTest, m_moduleController.SettingsManager.GetSetting<RemSettings>().SignalRemSettings);
+            return new HitSignalsViewModel(TestId, m_moduleController.SettingsManager.GetSetting<RemSettings>().SignalRemSettings);
         }
 
         protected override ISetup GenerateSetup()
         {
-            return new HitTestSetupViewModel(m_hitModuleViewModel, m_hitSettings.HitTestSettings, TestId.HitCorrectedLevelTest);
+            return new HitTestSetupViewModel(m_hitModuleViewModel, m_hitSettings.HitTestSettings, TestId);
         }
 
         protected override FrameworkElement GenerateView()

@@ -201,10 +201,10 @@ namespace Modules.HitModule.ViewModels
             // fitting tests.
             if (m_hitSettings.ShownTestSettings.TestsToShow.Count == 0)
             {
-                m_hitSettings.ShownTestSettings.TestsToShow.Add(TestId.Aud);
+                m_hitSettings.ShownTestSettings.TestsToShow.Add(TestId.Audiometry);
                 m_hitSettings.ShownTestSettings.TestsToShow.Add(TestId.Hit);
-                m_hitSettings.ShownTestSettings.TestsToShow.Add(TestId.HfaInsertionGain);
-                m_hitSettings.ShownTestSettings.TestsToShow.Add(TestId.HfaInsertionLoss);
+                m_hitSettings.ShownTestSettings.TestsToShow.Add(TestId.HitFitting);
+                m_hitSettings.ShownTestSettings.TestsToShow.Add(TestId.HitMPO);
             }
             ShownTestSettings = m_hitSettings.ShownTestSettings;
         }
@@ -266,10 +266,10 @@ namespace Modules.HitModule.ViewModels
             // is not API-only. The loss test receives the gain test's view model.
             if (m_hitTestViewModel.ApiOnly == false)
             {
-                var fittingTestVM = new HitFittingTestWrapperViewModel(TestId.HfaInsertionGain, this);
+                var fittingTestVM = new HitFittingTestWrapperViewModel(TestId.HitFitting, this);
 
                 Tests.Add(fittingTestVM);
-                Tests.Add(new HitFittingTestWrapperViewModel(TestId.HfaInsertionLoss, this, fittingTestVM));
+                Tests.Add(new HitFittingTestWrapperViewModel(TestId.HitMPO, this, fittingTestVM));
             }
             // The Hit test is selected first after the tests are (re)built.
             SelectedTest = HitTestViewModel;
@@ -355,7 +355,7 @@ namespace Modules.HitModule.ViewModels
 
                 // The table action shows only for the two HFA fitting tests. It returns false when
                 // no test is selected.
-                return id == TestId.HfaInsertionGain || id == TestId.HfaInsertionLoss;
+                return id == TestId.HitFitting || id == TestId.HitMPO;
             }
         }
 
@@ -398,7 +398,7 @@ namespace Modules.HitModule.ViewModels
         {
             var id = SelectedTest?.TestId;
 
-            if (id == TestId.HfaInsertionGain || id == TestId.HfaInsertionLoss)
+            if (id == TestId.HitFitting || id == TestId.HitMPO)
             {
                 RemDataTableViewModel.ShowDialog(CreateDataTableViewModel());
             }
@@ -778,7 +778,7 @@ namespace Modules.HitModule.ViewModels
             return base.CommandExecuter(command);
         }
 
-        protected override string HelpKey
+        protected override string HelpFile
         {
             get
             {
@@ -787,15 +787,15 @@ namespace Modules.HitModule.ViewModels
                     return SelectedSetup.HelpFile;
                 }
 
-                // For the Hit wrapper, the help key comes from its inner selected test. It is null
+                // For the Hit wrapper, the help file comes from its inner selected test. It is null
                 // when none is selected.
                 var ss = SelectedTest as HitTestWrapperViewModel;
                 if (ss != null)
                 {
-                    return ss.SelectedTest?.HelpKey;
+                    return ss.SelectedTest?.HelpFile;
                 }
 
-                return SelectedTest?.HelpKey;
+                return SelectedTest?.HelpFile;
             }
         }
 

@@ -74,8 +74,8 @@ namespace Cores.Core.RemHit
         public IRemHitCalibration ProbeCalibration => m_hardware?.Device?.GetInterface<IRemHitCalibration>();
         public IFftControl FftControl => m_fftControl;
         public IProbeResponseCalibrator ProbeResponseCalibrator => m_hardware?.Device?.GetInterface<IProbeResponseCalibrator>();
-        public IOpenFitControl OpenFitControl => null;
-        public ILevelRegulator LevelRegulator => null;
+        public virtual IOpenFitControl OpenFitControl => null;
+        public virtual ILevelRegulator LevelRegulator => null;
         public ITestSignal TestSignal { get; }
         public IPlaylistManager PlaylistManager => m_playlistManager;
         public Dispatcher Dispatcher { get; set; }

@@ -2,8 +2,6 @@ using System.Windows;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;
-using Common.Interfaces.Logging;
-using Cores.Core.Common;
 using Cores.Core.RemHit;
 using Cores.Hit;
 using Seldavex.MvvmTools.Helpers.Implementations;
@@ -75,7 +73,7 @@ namespace Modules.HitModule.ViewModels.Common
                 // both sides.
                 m_hitCore.HitCalibration.SpeakerEqualization = new Equalization(CurrentSpeakerCalibration.LeftCalibration.CalibrationPoints);
 
-                if (((IRemHitCalibration)m_hitCore.HitCalibration).Save(Earside.Stereo) == false)
+                if (((IRemHitCalibration)m_hitCore.HitCalibration).Save(Earside.Both) == false)
                 {
                     SuiteProps.ErrorMessageBox("Error saving to EPROM");
                 }

@@ -1,5 +1,4 @@
 using System.Linq;
-using Common.Interfaces.Common;
 using Common.Interfaces.Setup;
 using Common.Config.TestSettings.Rem;
 using Modules.RemModule.ViewModels.RemCommon;
@@ -19,12 +18,12 @@ namespace Modules.HitModule.ViewModels.Common
         /// <summary>
         /// testId defaults to the HIT test and selects which tab set is built.
         /// </summary>
-        public HitTestSetupViewModel(HitModuleViewModel hitModuleViewModel, ISettings settings, TestId testId = TestId.HitTest)
+        public HitTestSetupViewModel(HitModuleViewModel hitModuleViewModel, ISettings settings, TestId testId = TestId.Hit)
             : base(testId)
         {
             switch (testId)
             {
-                case TestId.HitFittingMeasurement:
+                case TestId.HitFitting:
                     m_setupTabs.Add(new FittingSetupViewModel(hitModuleViewModel.FittingSettings, hitModuleViewModel.ModuleController));
                     // The fitting measurement tabs come after the fitting setup tab, so that tab
                     // is the first and selected one.
@@ -33,7 +32,7 @@ namespace Modules.HitModule.ViewModels.Common
                     m_setupTabs.Add(new GenericSetupTabViewModel(SettingsResources.Signal_Group, "Signals", new SignalIcon(), hitModuleViewModel.HitSettings.HitFittingSettings.HitSignalSettings));
                     break;
 
-                case TestId.HitMpoFittingMeasurement:
+                case TestId.HitMPO:
                     m_setupTabs.Add(new FittingSetupViewModel(hitModuleViewModel.FittingSettings, hitModuleViewModel.ModuleController));
                     m_setupTabs.Add(new GenericSetupTabViewModel(SettingsResources.Signal_Group, "Signals", new SignalIcon(), hitModuleViewModel.HitSettings.HitFittingSettings.MpoSignalSettings));
 

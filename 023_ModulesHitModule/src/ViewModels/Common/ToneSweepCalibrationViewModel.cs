@@ -10,14 +10,12 @@ using Seldavex.MvvmTools.Commands;
 using Seldavex.MvvmTools.Controls;
 using Seldavex.MvvmTools.Helpers.Implementations;
 using Seldavex.MvvmTools.Interfaces;
-using Modules.BaseModule.Logging;
 using Modules.HitModule.Views.Common;
 using Common.Data.Hit.Common;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Core.RemHit;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;
-using Common.Interfaces.Logging;
 using Common.Icons;
 using Common.Localization.Properties;
 using Common.SelviTixUiElements.Module.ViewModels.Hit;
@@ -120,7 +118,7 @@ namespace Modules.HitModule.ViewModels.Common
 
         private void Stop()
         {
-            ((IRemHitCore)HitCore).Stop(Earside.Stereo);
+            ((IRemHitCore)HitCore).Stop(Earside.Both);
             ((IRemHitCore)HitCore).OnStableData -= OnStablePoints;
 
             // After stopping, the display goes back to the calibration stored on the device and
@@ -143,7 +141,7 @@ namespace Modules.HitModule.ViewModels.Common
                 // Copies the sweep result so the stored calibration does not share the live
                 // collection.
                 HitCore.HitCalibration.ToneSweepCalibration = HitCore.SweepCalibration.ToArray();
-                if (((IRemHitCalibration)HitCore.HitCalibration).Save(Earside.Stereo) == false)
+                if (((IRemHitCalibration)HitCore.HitCalibration).Save(Earside.Both) == false)
                 {
                     SuiteProps.ErrorMessageBox("Error while saving calibration to device.");
                 }

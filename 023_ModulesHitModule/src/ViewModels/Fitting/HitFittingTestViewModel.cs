@@ -65,7 +65,7 @@ namespace Modules.HitModule.ViewModels.Fitting
         public HitFittingTestViewModel(TestId testId, HitModuleViewModel hitModuleViewModel, IHitTestViewModel hitTestViewModel) : base (hitModuleViewModel, hitTestViewModel, testId)
         {
             m_hitModuleViewModel.PropertyChanged += OnHitModuleViewModelPropertyChanged;
-            m_fittingSidePanelViewModel = new FittingSidePanelViewModel(m_hitModuleViewModel, m_hitModuleViewModel.TargetCalculatorManager, this, TestId.FittingReal);
+            m_fittingSidePanelViewModel = new FittingSidePanelViewModel(m_hitModuleViewModel, m_hitModuleViewModel.TargetCalculatorManager, this, TestId.HitFitting);
             m_fittingSidePanelViewModel.PropertyChanged += OnFittingSidePanelViewModelPropertyChanged;
             HitFittingSettings.PropertyChanged += OnHitFittingSettingsPropertyChanged;
             // Assigns the selected database client to the fitting settings only when they do not
@@ -80,7 +80,7 @@ namespace Modules.HitModule.ViewModels.Fitting
                 UpdateTargets(Earside.Both);
             });
 
-            if (testId == TestId.FittingMpo)
+            if (testId == TestId.HitMPO)
                 m_targetLevels.Add(new TargetLevel(90));
             else
             {
@@ -124,7 +124,7 @@ namespace Modules.HitModule.ViewModels.Fitting
         {
             get
             {
-                if(TestId == TestId.FittingMpo)
+                if(TestId == TestId.HitMPO)
                     return 90;
                 // Prefers the calculated target whose input level is closest to 65, but only when
                 // one lies within 10 dB of it. For example, with targets at 50, 60 and 80 the
@@ -141,7 +141,7 @@ namespace Modules.HitModule.ViewModels.Fitting
         protected override void PresetTestDefaults()
         {
             base.PresetTestDefaults();
-            if (TestId == TestId.FittingMpo)
+            if (TestId == TestId.HitMPO)
             {
                 m_level = 90;
                 if (HitTest is IHitTestLevel test)
@@ -153,9 +153,9 @@ namespace Modules.HitModule.ViewModels.Fitting
         {
             get
             {
-                if (m_testId == TestId.FittingReal)
+                if (m_testId == TestId.HitFitting)
                     return HitFittingSettings.DefaultCurveType;
-                if (m_testId == TestId.FittingMpo)
+                if (m_testId == TestId.HitMPO)
                     return HitFittingSettings.DefaultMpoCurveType;
                 return base.DefaultCurveType;
             }
@@ -165,12 +165,12 @@ namespace Modules.HitModule.ViewModels.Fitting
         {
             switch (TestId)
             {
-                case TestId.FittingReal:
+                case TestId.HitFitting:
                     // Creating the curve types also resets the working level: 65 for the real-ear
                     // test and 90 for the MPO test. Any other test id throws.
                     m_level = 65;
                     return new List<HitCurveType> { HitCurveType.Normal, HitCurveType.Mpo };
-                case TestId.FittingMpo:
+                case TestId.HitMPO:
                     m_level = 90;
                     return new List<HitCurveType> { HitCurveType.MpoNormal, HitCurveType.Mpo };
             }
@@ -191,7 +191,7 @@ namespace Modules.HitModule.ViewModels.Fitting
             return new HitGraphViewModel(earside.Value, this, m_hitTestViewModel, this) { MaxFrequency = MeasurementSettings.MaxFrequency };
         }
 
-        public override bool IsLevelFixed => base.IsLevelFixed || TestId == TestId.FittingMpo;
+        public override bool IsLevelFixed => base.IsLevelFixed || TestId == TestId.HitMPO;
 
         protected override void OnLevelChanged(int level)
         {
@@ -329,7 +329,7 @@ namespace Modules.HitModule.ViewModels.Fitting
             {
                 // The last flag is set for the Mpo curve type only in the real-ear test, never in
                 // the MPO test.
-                collection.Add(new DelayedTargetCurveViewModel(FittingCurveType, m_targetCalculator, targetLevel.Level, earside, false, CurveType == HitCurveType.Mpo && m_testId != TestId.FittingMpo)
+                collection.Add(new DelayedTargetCurveViewModel(FittingCurveType, m_targetCalculator, targetLevel.Level, earside, false, CurveType == HitCurveType.Mpo && m_testId != TestId.HitMPO)
                 {
                     IsShown = targetLevel.IsShown
                 });
@@ -345,9 +345,9 @@ namespace Modules.HitModule.ViewModels.Fitting
             {
                 switch (m_testId)
                 {
-                    case TestId.FittingReal:
+                    case TestId.HitFitting:
                         return m_curveType.FittingCurveType();
-                    case TestId.FittingMpo:
+                    case TestId.HitMPO:
                         return FittingCurveType.FittingMpo;
                     default:
                         // Only the real-ear and MPO tests have a fitting curve type. Any other
@@ -388,7 +388,7 @@ namespace Modules.HitModule.ViewModels.Fitting
 
                     }
 
-                    if (m_testId == TestId.FittingMpo)
+                    if (m_testId == TestId.HitMPO)
                         continue;
 
                     if (!HitFittingSettings.ShowTargetForCurrentLevel)
@@ -404,14 +404,14 @@ namespace Modules.HitModule.ViewModels.Fitting
 
         protected override Color GetLiveCurveColor()
         {
-            if (TestId ==TestId.FittingReal && HitFittingSettings.UseTargetColors && FittingCurveType != FittingCurveType.FittingRealPureTone)
+            if (TestId ==TestId.HitFitting && HitFittingSettings.UseTargetColors && FittingCurveType != FittingCurveType.FittingRealPureTone)
                 return TargetCurveViewModel.GetColor(Level);
             return base.GetLiveCurveColor();
         }
 
         private void UpdateLiveCurvesColor()
         {
-            if (IsRunning && TestId == TestId.FittingReal)
+            if (IsRunning && TestId == TestId.HitFitting)
                 if (HitFittingSettings.UseTargetColors && FittingCurveType != FittingCurveType.FittingRealPureTone)
                     foreach (var curveViewModel in LiveHitCurves)
                     {
@@ -644,7 +644,7 @@ namespace Modules.HitModule.ViewModels.Fitting
 
         protected override ISetup GenerateSetup()
         {
-            return new HitTestSetupViewModel(m_hitModuleViewModel, HitFittingSettings, TestId.FittingReal);
+            return new HitTestSetupViewModel(m_hitModuleViewModel, HitFittingSettings, TestId.HitFitting);
         }
 
         protected override System.Windows.FrameworkElement GenerateView()

@@ -26,6 +26,7 @@ namespace Cores.Hit
                           new InputOutputTest(this),
                           new ReferenceGainTest(this)
                       };
+            HitCoreInt = new HitCore(hitSettings.MeasurementSettings);
         }
 
         public HitSettings HitSettings { get; }

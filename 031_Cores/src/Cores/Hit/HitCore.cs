@@ -1,0 +1,207 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using Common.Config.TestSettings.Common;
+using Common.Interfaces.Core.Common;
+using Common.Interfaces.Core.RemHit;
+using Common.Interfaces.Enums;
+using Common.Interfaces.Hardware;
+using Cores.Core.RemHit;
+using Seldavex.MvvmTools.Helpers.Implementations;
+
+namespace Cores.Hit
+{
+    /// <summary>
+    /// The HIT core: the REM/HIT measurement core with the HIT box's calibration and battery
+    /// simulator (from the hardware device), the RMS stream of its FFT pipeline, a level regulator
+    /// and the tone-sweep calibration. Without an FFT pipeline (no HIT box connected) it cannot start.
+    /// </summary>
+    public class HitCore : RemHitCore, IHitCore
+    {
+        private readonly List<GainPoint> m_sweepCalibration = new List<GainPoint>();
+        private IRmsStreamMeasurement[] m_rmsStreams = new IRmsStreamMeasurement[0];
+        private bool m_isSweeping;
+
+        public HitCore(MeasurementSettings measurementSettings)
+            : base(0, measurementSettings, null, null)
+        {
+            MeasurementSettings = measurementSettings;
+            CalibratorMeasurement = new[] { new CalibratorMeasurement(), new CalibratorMeasurement() };
+            PropertyChanged += OnCorePropertyChanged;
+            OnStableData += OnSweepData;
+        }
+
+        public IRemHitCore.IResult ResultData => GetResult(Earside.Left) ?? GetResult(Earside.Right);
+
+        public IHitCalibration HitCalibration => Hardware?.Device?.GetInterface<IHitCalibration>();
+
+        public IBatterySimulator BatterySimulator => Hardware?.Device?.GetInterface<IBatterySimulator>();
+
+        public int? StartSweepFrequency { get; set; }
+
+        public MeasurementSettings MeasurementSettings { get; set; }
+
+        public event RmsStreamDataDelegate OnRmsStreamData;
+
+        /// <summary>
+        /// Calibrator inputs of the left and right side.
+        /// </summary>
+        public CalibratorMeasurement[] CalibratorMeasurement { get; }
+
+        public new ILevelRegulator LevelRegulator { get; } = new HitLevelRegulator();
+
+        public new IOpenFitControl OpenFitControl { get; } = new ClosedCouplerFitControl();
+
+        public IList<GainPoint> SweepCalibration => m_sweepCalibration;
+
+        /// <summary>
+        /// Plays a tone sweep from StartSweepFrequency up to maxFrequency; each stable measurement
+        /// adds the gain at the tone's frequency, and the sweep stops once it reaches maxFrequency.
+        /// </summary>
+        public void StartSweepCalibration(int maxFrequency = 12500)
+        {
+            m_sweepCalibration.Clear();
+            MaxFrequency = maxFrequency;
+            TestSignal.SignalType = SignalType.ToneSweep;
+            TestSignal.Frequency = StartSweepFrequency ?? TestSignal.Frequency;
+            Start(true, Earside.Both);
+            m_isSweeping = true;
+        }
+
+        private void OnSweepData(Earside earside, ProbePoint[] points)
+        {
+            if (!m_isSweeping || points.Length == 0)
+            {
+                return;
+            }
+            // The tone is where the reference microphone hears the most.
+            ProbePoint tone = points.OrderByDescending(p => p.Input).First();
+            m_sweepCalibration.RemoveAll(p => p.Frequency == tone.Frequency);
+            m_sweepCalibration.Add(new GainPoint(ref tone));
+            if (tone.Frequency >= MaxFrequency)
+            {
+                Stop(Earside.Both);
+            }
+        }
+
+        private void OnCorePropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            switch (e.PropertyName)
+            {
+                case nameof(IsRunning):
+                    m_isSweeping &= IsRunning;
+                    break;
+                case nameof(IsActive):
+                case nameof(Hardware):
+                    // The FFT pipeline is taken from the device on activation and hardware change.
+                    foreach (var stream in m_rmsStreams)
+                    {
+                        stream.NewRmsDataAvailable -= RaiseRmsStreamData;
+                    }
+                    m_rmsStreams = FftControl?.RmsStreamMeasurement ?? new IRmsStreamMeasurement[0];
+                    foreach (var stream in m_rmsStreams)
+                    {
+                        stream.NewRmsDataAvailable += RaiseRmsStreamData;
+                    }
+                    break;
+            }
+        }
+
+        private void RaiseRmsStreamData(Earside earside, StreamRmsPoint[] points) => OnRmsStreamData?.Invoke(earside, points);
+
+        /// <summary>
+        /// Regulation state of the HIT tests: the mode they set and the state the regulation reached.
+        /// </summary>
+        private class HitLevelRegulator : PropertyChangeHelper, ILevelRegulator
+        {
+            private LevelRegulatorMode m_mode;
+            private RegulationState m_state;
+
+            public LevelRegulatorMode Mode
+            {
+                get => m_mode;
+                set
+                {
+                    if (SetProperty(value, ref m_mode))
+                    {
+                        State = value == LevelRegulatorMode.Inactive ? RegulationState.Stop : RegulationState.Undefined;
+                    }
+                }
+            }
+
+            public double TargetLevel { get; set; }
+            public double Tolerance { get; set; }
+            public bool AutoStop { get; set; }
+            public double SignalLevel { get; set; }
+
+            public RegulationState State
+            {
+                get => m_state;
+                private set => SetProperty(value, ref m_state);
+            }
+
+            public string StateText => State.ToString();
+            public RegulationProcessState ProcessState { get; set; }
+            public RegulationErrorState ErrorState { get; set; }
+            public string ErrorText => ErrorState.ToString();
+
+            public void SkipCycle(int cycles = 1)
+            {
+            }
+
+            public void Reset()
+            {
+                ProcessState = RegulationProcessState.Undefined;
+                ErrorState = RegulationErrorState.Undefined;
+                State = RegulationState.Undefined;
+            }
+
+            public bool IsLevelReached => State == RegulationState.LevelReached;
+            public bool IsWithinTolerance => IsLevelReached;
+            public double? NoiseFloor => null;
+            public double? ProbeLimit { get; set; }
+            public bool UseProbeReference { get; set; }
+            public double? AveragingTime { get; set; }
+            public bool DetectReferenceMicrophone { get; set; }
+            public event Action<double> NewRms;
+
+            public void Dispose()
+            {
+            }
+        }
+
+        /// <summary>
+        /// Open-fit precalibration; the HIT box measures in a closed coupler, so it stays inactive.
+        /// </summary>
+        private class ClosedCouplerFitControl : PropertyChangeHelper, IOpenFitControl
+        {
+            public ILevelRegulator LevelRegulator { private get; set; }
+            public ITestSignal TestSignal { private get; set; }
+
+            public void Calibrate(Earside earside, ProbePoint[] points)
+            {
+            }
+
+            public void Process(Earside earside, ProbePoint[] points)
+            {
+            }
+
+            public bool SetSignalLevel() => false;
+            public bool IsActive { get; set; }
+            public bool IsCalibrated => false;
+            public bool IsEarsideCalibrated(Earside? earside) => false;
+
+            public void ClearCalibration()
+            {
+            }
+
+            public bool IsCalibrating => false;
+            public bool Recalibrate { get; set; }
+
+            public void ClearAll()
+            {
+            }
+        }
+    }
+}
