@@ -472,5 +472,83 @@ namespace Common.Localization.Properties {
                 return ResourceManager.GetString("CalibrationInfo", resourceCulture);
             }
         }
+        
+        public static string DeleteCurve {
+            get {
+                return ResourceManager.GetString("DeleteCurve", resourceCulture);
+            }
+        }
+        
+        public static string Calibration {
+            get {
+                return ResourceManager.GetString("Calibration", resourceCulture);
+            }
+        }
+        
+        public static string Transducer_Never_Calibrated {
+            get {
+                return ResourceManager.GetString("Transducer_Never_Calibrated", resourceCulture);
+            }
+        }
+        
+        public static string Calibration_NeedToBeCalibratedBeforeDate {
+            get {
+                return ResourceManager.GetString("Calibration_NeedToBeCalibratedBeforeDate", resourceCulture);
+            }
+        }
+        
+        public static string Calibration_DisabledAfterExpiration {
+            get {
+                return ResourceManager.GetString("Calibration_DisabledAfterExpiration", resourceCulture);
+            }
+        }
+        
+        public static string Calibration_ShouldHaveBeenCalibratedBeforeDate {
+            get {
+                return ResourceManager.GetString("Calibration_ShouldHaveBeenCalibratedBeforeDate", resourceCulture);
+            }
+        }
+        
+        public static string Montors_String {
+            get {
+                return ResourceManager.GetString("Montors_String", resourceCulture);
+            }
+        }
+        
+        public static string SpeechMaterials_Title {
+            get {
+                return ResourceManager.GetString("SpeechMaterials_Title", resourceCulture);
+            }
+        }
+        
+        public static string UpdateRequired {
+            get {
+                return ResourceManager.GetString("UpdateRequired", resourceCulture);
+            }
+        }
+        
+        public static string TalkForward_String {
+            get {
+                return ResourceManager.GetString("TalkForward_String", resourceCulture);
+            }
+        }
+        
+        public static string ShowMonitorSettings {
+            get {
+                return ResourceManager.GetString("ShowMonitorSettings", resourceCulture);
+            }
+        }
+        
+        public static string OpenCalibration {
+            get {
+                return ResourceManager.GetString("OpenCalibration", resourceCulture);
+            }
+        }
+        
+        public static string StartTalkForward {
+            get {
+                return ResourceManager.GetString("StartTalkForward", resourceCulture);
+            }
+        }
     }
 }

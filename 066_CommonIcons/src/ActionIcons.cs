@@ -5,6 +5,8 @@ namespace Common.Icons
 {
     public class SaveIcon : UserControl { }
 
+    public class TalkForwardIcon : UserControl { }
+
     public class SaveExitIcon : UserControl { }
 
     public class SaveToFileIcon : UserControl { }

@@ -14,4 +14,6 @@ namespace Common.Icons
     public class SpeakerIcon : UserControl { }
 
     public class TransducerIcon : UserControl { }
+
+    public class OverlaysIcon : UserControl { }
 }

@@ -15,6 +15,7 @@ using System.Windows.Media;
 using Common.Config.Suite;
 using Common.Config.Suite.Aud;
 using Common.Config.TestSettings.Aud;
+using Common.Config.TestSettings.Aud.Common;
 using Common.Config.TestSettings;
 using Common.Icons;
 using Common.Interfaces.Core.Aud;
@@ -175,7 +176,7 @@ namespace Modules.AudModule.ViewModels
 
         private void OnSelectedTestPropertyChanged(object sender, PropertyChangedEventArgs args)
         {
-            if (args.PropertyName == nameof(ITest.AudioMode))
+            if (args.PropertyName == nameof(BaseAudiometryTestViewModel.AudioMode))
                 OnPropertyChanged(nameof(CurrentAudioMode));
         }
 
@@ -251,9 +252,9 @@ namespace Modules.AudModule.ViewModels
                 var audiometer = Audiometer;
                 // Equalization is cleared on both channels before activation, so the device starts
                 // without any.
-                audiometer.Channels[0].SetEqualization(null, false);
-                audiometer.Channels[1].SetEqualization(null, false);
-                audiometer.Activate(true);
+                audiometer.Channels[0].SetEqualization(null);
+                audiometer.Channels[1].SetEqualization(null);
+                audiometer.Activate();
             }
             if (m_outputsViewModel == null)
             {
@@ -346,6 +347,25 @@ namespace Modules.AudModule.ViewModels
                 _ShowWarning();
             }
         }
+        /// <summary>
+        /// A transducer counts as calibrated when it has a calibration; with DenyExpired set, only
+        /// until it is due (the last calibration plus CalibrationPeriod months).
+        /// </summary>
+        public bool IsCalibrated(ITransducer transducer)
+        {
+            var calibration = transducer?.Calibration;
+            if (calibration == null || !calibration.IsCalibrated())
+                return false;
+            return !m_calibrationSettings.DenyExpired
+                   || DateTime.Now.Date < calibration.GetTime().AddMonths(m_calibrationSettings.CalibrationPeriod);
+        }
+
+        /// <summary>
+        /// Masking needs a second channel on the audiometer, and a device that does not deny it.
+        /// </summary>
+        public bool IsMaskingSupported => Audiometer?.Channels.Count > 1
+                                          && m_hardware.Device.GetInterface<IFeatureControl>()?.IsDenied(AudFeature.Masking) != true;
+
         public OutputsViewModel OutputsViewModel => m_outputsViewModel;
 
         public bool HaveMonitors => m_monitorsViewModel?.Monitor != null;
@@ -392,17 +412,17 @@ namespace Modules.AudModule.ViewModels
                     {
                         return false;
                     };
-                    keyboardOverrider.OverrideKeyDown = key =>
+                    keyboardOverrider.OverrideKeyDown = (key, repeat) =>
                     {
-                        if (key == "esc") m_monitorsViewModel.IsShown = false;
+                        if (key.Key == System.Windows.Input.Key.Escape) m_monitorsViewModel.IsShown = false;
                         return false;
                     };
-                    keyboardOverrider.Stop = true;
+                    keyboardOverrider.Disable = true;
                     keyboardOverrider.PreviewMode = false;
                 }
                 else
                 {
-                    keyboardOverrider.Stop = false;
+                    keyboardOverrider.Disable = false;
                     keyboardOverrider.PreviewMode = true;
                     keyboardOverrider.OverrideKeyDown = null;
                     keyboardOverrider.OverrideKeyUp = null;
@@ -424,27 +444,27 @@ namespace Modules.AudModule.ViewModels
                     case Commands.ShowMonitor:
                         ShowMonitors();
                         return true;
-                    case Commands.TalkForward:
+                    case Commands.ShowTalkForward:
                         ShowTalkForward();
                         return true;
-                    case Commands.ChangeToSingleAudiometryView:
+                    case Commands.UseSinglePlot:
                         AudSettings.AudiometryViewSettings.UseDualPlot = false;
                         return true;
-                    case Commands.ChangeToDoubleAudiometryView:
+                    case Commands.UseDualPlot:
                         AudSettings.AudiometryViewSettings.UseDualPlot = true;
                         return true;
-                    case Commands.ChangeDoubleAudiometryView:
+                    case Commands.ToggleSingleDualPlot:
                         // Flips the plot between single and dual, whatever its current state.
                         AudSettings.AudiometryViewSettings.UseDualPlot = !AudSettings.AudiometryViewSettings.UseDualPlot;
                         return true;
-                    case Commands.ChangeSpeechBanana:
-                        AudSettings.AudiometryViewSettings.SpeechBananaSettings.IsShown = !AudSettings.AudiometryViewSettings.SpeechBananaSettings.IsShown;
+                    case Commands.ToggleShowBananaCurve:
+                        AudSettings.AudiometryViewSettings.ShowSpeechBanana = !AudSettings.AudiometryViewSettings.ShowSpeechBanana;
                         return true;
-                    case Commands.ChangeSpeechBananaPhoenemeLevels:
-                        AudSettings.AudiometryViewSettings.SpeechBananaSettings.IsPhonemeShown = !AudSettings.AudiometryViewSettings.SpeechBananaSettings.IsPhonemeShown;
+                    case Commands.ToggleShowPhonemes:
+                        AudSettings.AudiometryViewSettings.ShowSpeechPhonemes = !AudSettings.AudiometryViewSettings.ShowSpeechPhonemes;
                         return true;
-                    case Commands.ChangeHearingLossRegion:
-                        AudSettings.AudiometryViewSettings.HearingLossRegionSettings.IsShown = !AudSettings.AudiometryViewSettings.HearingLossRegionSettings.IsShown;
+                    case Commands.ToggleShowHearingLossLevel:
+                        AudSettings.AudiometryViewSettings.ShowHearingLoss = !AudSettings.AudiometryViewSettings.ShowHearingLoss;
                         return true;
                 }
             }

@@ -43,6 +43,16 @@ namespace Common.Interfaces.Enums
         /// <summary>
         /// The level is not measured but estimated from the neighbouring points
         /// </summary>
-        Estimated = 7
+        Estimated = 7,
+
+        /// <summary>
+        /// Loudness balance: left ear failed
+        /// </summary>
+        LeftEarFailed = 8,
+
+        /// <summary>
+        /// Loudness balance: right ear failed
+        /// </summary>
+        RightEarFailed = 9
     }
 }

@@ -33,6 +33,12 @@ namespace Common.Interfaces.Enums
         }
 
         /// <summary>Joins the ears of both sides: Left with Right gives Both, None with Left gives Left</summary>
+        /// <summary>The earside itself when it is a single side, else <paramref name="defaultEarside"/></summary>
+        public static Earside SingleOrDefault(this Earside earside, Earside defaultEarside)
+        {
+            return earside.IsSingleSide() ? earside : defaultEarside;
+        }
+
         /// <summary>True for Both</summary>
         public static bool IsDualSide(this Earside earside)
         {

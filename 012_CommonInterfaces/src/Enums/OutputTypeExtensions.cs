@@ -70,6 +70,19 @@ namespace Common.Interfaces.Enums
             return type.TransducerType() == Enums.TransducerType.FF;
         }
 
+        /// <summary>True for the amplified (powered) speaker outputs</summary>
+        public static bool IsPoweredFF(this OutputType type)
+        {
+            return (type & OutputType.FFAmp) != 0;
+        }
+
+        /// <summary>True for the outputs with one sound source for both ears (speakers): they cannot
+        /// present to one ear apart from the other</summary>
+        public static bool IsMonophonic(this OutputType type)
+        {
+            return type.IsFF();
+        }
+
         /// <summary>True for the outputs that sound through the air: AC transducers and speakers</summary>
         public static bool IsAir(this OutputType type)
         {

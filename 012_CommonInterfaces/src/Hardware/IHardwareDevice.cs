@@ -71,5 +71,15 @@ namespace Common.Interfaces.Hardware
     /// <summary>Watches which outputs of a device are powered.</summary>
     public interface IHardwarePowerMonitor
     {
+        /// <summary>Whether the device can tell which outputs are powered</summary>
+        bool IsSupported { get; }
+
+        /// <summary>Watching switched on or off</summary>
+        bool IsActive { get; set; }
+
+        bool IsOutputPowered(OutputType outputType);
+
+        /// <summary>Raised with the outputs whose power changed</summary>
+        event Action<IList<OutputType>> PowerChanged;
     }
 }

@@ -15,7 +15,7 @@ namespace Seldavex.MvvmTools.Collections
     public class ConverterObservableCollection<TSource, TTarget> : IObservableCollection<TTarget>
     {
         private readonly ObservableCollection<TTarget> m_items = new ObservableCollection<TTarget>();
-        private readonly IObservableCollection<TSource> m_source;
+        private IObservableCollection<TSource> m_source;
         private readonly Func<TSource, TTarget> m_convert;
 
         public ConverterObservableCollection(IObservableCollection<TSource> source, Func<TSource, TTarget> convert)
@@ -26,15 +26,29 @@ namespace Seldavex.MvvmTools.Collections
             ((INotifyPropertyChanged)m_items).PropertyChanged += (s, e) => PropertyChanged?.Invoke(this, e);
             // A null source (nothing to show yet) gives an empty collection.
             if (m_source != null)
-                m_source.CollectionChanged += (s, e) => Update();
+                m_source.CollectionChanged += OnSourceCollectionChanged;
             Update();
         }
 
         public event NotifyCollectionChangedEventHandler CollectionChanged;
         public event PropertyChangedEventHandler PropertyChanged;
 
-        /// <summary>The source collection whose items are converted.</summary>
-        public IObservableCollection<TSource> BaseCollection => m_source;
+        /// <summary>The source collection whose items are converted; a new one is followed instead.</summary>
+        public IObservableCollection<TSource> BaseCollection
+        {
+            get => m_source;
+            set
+            {
+                if (m_source != null)
+                    m_source.CollectionChanged -= OnSourceCollectionChanged;
+                m_source = value;
+                if (m_source != null)
+                    m_source.CollectionChanged += OnSourceCollectionChanged;
+                Update();
+            }
+        }
+
+        private void OnSourceCollectionChanged(object sender, NotifyCollectionChangedEventArgs e) => Update();
 
         /// <summary>Converts the source's items anew.</summary>
         public void Update()

@@ -132,9 +132,16 @@ namespace Seldavex.MvvmTools.Interfaces
         {
             if (CanClose != null && !CanClose(buttonType))
                 return;
+            if (buttonType == ButtonType.OK && !OnOK())
+                return;
             Result = TranslateButtonType(buttonType);
             IsShown = false;
         }
+
+        /// <summary>
+        /// Runs when the dialog is closed with OK; false keeps it open.
+        /// </summary>
+        protected virtual bool OnOK() => true;
 
         /// <summary>
         /// The result a dialog reports for the button it was closed with; the button itself by default.

@@ -50,6 +50,17 @@ namespace Common.Config.Suite
         [DoNotShow]
         public IDictionary<string, string> TransducerCoupler { get; set; } = new Dictionary<string, string>();
 
+        /// <summary>
+        /// Tests are disabled on a transducer whose calibration has expired.
+        /// </summary>
+        [DoNotShow]
+        public bool DenyExpired
+        {
+            get => m_denyExpired;
+            set => SetProperty(value, ref m_denyExpired);
+        }
+        private bool m_denyExpired;
+
         [Group("Calibrator_Group")]
         [Label("OperatorName_Desc")]
         [MinWidth(160)]

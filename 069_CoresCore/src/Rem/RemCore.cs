@@ -24,6 +24,9 @@ namespace Cores.Core.Rem
             };
         }
 
+        /// <summary>The REM hardware has two probes, left and right.</summary>
+        public override int ProbeNumber => 2;
+
         public IHardware OutputHardware { get; set; }
         public IMpoControl MpoControl { get; }
         public IRemProbeStateMonitor ProbeStateMonitor => Hardware?.Device?.GetInterface<IRemProbeStateMonitor>();

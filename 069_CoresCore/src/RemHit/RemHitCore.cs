@@ -70,7 +70,7 @@ namespace Cores.Core.RemHit
         }
 
         public int CoreNumber => m_coreNumber;
-        public int ProbeNumber => 1;
+        public virtual int ProbeNumber => 1;
         public IRemHitCalibration ProbeCalibration => m_hardware?.Device?.GetInterface<IRemHitCalibration>();
         public IFftControl FftControl => m_fftControl;
         public IProbeResponseCalibrator ProbeResponseCalibrator => m_hardware?.Device?.GetInterface<IProbeResponseCalibrator>();
@@ -109,6 +109,8 @@ namespace Cores.Core.RemHit
             m_fftControl.Activate();
             foreach (var measurement in m_fftControl.Measurement ?? new IMeasurement[0])
                 measurement.NewDataAvailable += OnNewFftData;
+            foreach (var measurement in m_fftControl.RmsStreamMeasurement ?? new IRmsStreamMeasurement[0])
+                measurement.NewRmsDataAvailable += OnNewRmsData;
         }
 
         private void DetachFftControl()
@@ -116,6 +118,8 @@ namespace Cores.Core.RemHit
             if (m_fftControl == null) return;
             foreach (var measurement in m_fftControl.Measurement ?? new IMeasurement[0])
                 measurement.NewDataAvailable -= OnNewFftData;
+            foreach (var measurement in m_fftControl.RmsStreamMeasurement ?? new IRmsStreamMeasurement[0])
+                measurement.NewRmsDataAvailable -= OnNewRmsData;
             m_fftControl.Deactivate();
             m_fftControl = null;
         }
@@ -349,6 +353,22 @@ namespace Cores.Core.RemHit
             if (ProcessStableData != false) OnStableData?.Invoke(earside, calibrated);
             OnPropertyChanged(nameof(TestProgress));
             if (IsAutoStop && MeasurementTime > 0 && (DateTime.Now - m_startTime).TotalSeconds >= MeasurementTime.Value) Stop();
+        }
+
+        /// <summary>
+        /// New RMS values of one ear (reference and probe microphone, calibration offsets applied),
+        /// handed on while the RMS is processed.
+        /// </summary>
+        private void OnNewRmsData(Earside earside, StreamRmsPoint[] points)
+        {
+            if (ProcessRms == false || points == null || points.Length == 0) return;
+            int index = earside.Index();
+            var last = points[points.Length - 1];
+            double referenceRms = last.ReferenceRms + m_referenceCalOffsets[index];
+            double probeRms = last.ProbeRms + m_probeCalOffsets[index];
+            m_rmsMeasurements[index].Raise(earside, referenceRms, probeRms);
+            OnReferenceRms?.Invoke(earside, referenceRms);
+            OnRms?.Invoke(earside, referenceRms, probeRms);
         }
 
         private static IEnumerable<Earside> Sides(Earside earside)

@@ -136,7 +136,5 @@ namespace Cores.Core.RemHit
             if (m_isPlaying) device.SetLevel(m_outputType, m_level + Math.Max(m_outputGain[0], m_outputGain[1]));
             device.Apply();
         }
-
-        internal void OnFileHasEnded() => FileHasEndedEvent?.Invoke();
     }
 }

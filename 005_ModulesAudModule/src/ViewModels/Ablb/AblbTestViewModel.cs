@@ -21,13 +21,10 @@ using Common.SelviTixUiElements.Module.ViewModels.Aud.Ablb;
 using Seldavex.MvvmTools.Collections;
 using Seldavex.MvvmTools.Collections.Interfaces;
 using Seldavex.MvvmTools.Commands;
-using Seldavex.MvvmTools.Commands.Interfaces;
 
 using Seldavex.MvvmTools.Helpers.Implementations;
 using Modules.AudBaseModule.ViewModels;
-using Modules.BaseModule.Tools.PropertyNotifications;
-using Modules.BaseModule.Views.Tools;
-using Modules.AudModule.Tools;
+using Modules.AudModule.ViewModels.Common;
 
 using Modules.AudModule.Views.Ablb;
 
@@ -51,7 +48,7 @@ namespace Modules.AudModule.ViewModels.Ablb
 		{
 			// m_dataSet is still null here; the collection gets its real source when DataSet is
 			// set from UpdateDataSet.
-			m_audiogramCurveViewModels = new ConverterObservableCollection<AudiometryCurveData, AudiogramCurveViewModel>(m_dataSet,
+			m_audiogramCurveViewModels = new ConverterObservableCollection<AudiometryCurveData, AudiogramCurveViewModel>(m_dataSet?.Data,
 				curve =>
 					new AudiogramCurveViewModel(curve, base.AudSettings));
 			StoreCommand = new ManualCommand(Store);
@@ -88,7 +85,7 @@ namespace Modules.AudModule.ViewModels.Ablb
 			dataPoint.LevelRight = m_levels[1];
 		}
 
-		protected override int RoundLevel(double value, double min, double max, int? units = null)
+		protected override int RoundLevel(double value, double? min, double? max, int? units = null)
 		{
 			// Any requested step is replaced by 5, so levels always land on 5 dB multiples.
 			return base.RoundLevel(value, min, max, 5);
@@ -186,7 +183,7 @@ namespace Modules.AudModule.ViewModels.Ablb
 			{
 				if (m_outputsViewModel != null)
 				{
-					var frequencies = m_outputsViewModel.SelectedOutputViewModel.Transducer.Calibration.GetCalibratedFrequencies(Earside.Left, SignalType.Pure);
+					var frequencies = m_outputsViewModel.SelectedOutputViewModel.Transducer.Calibration.GetCalibratedFrequencies(Earside.Left, SignalType.Tone);
 					if (!frequencies.Contains(m_frequency))
 					{
 						int newFrequency = frequencies.FirstOrDefault(n => n > m_frequency);
@@ -347,7 +344,7 @@ namespace Modules.AudModule.ViewModels.Ablb
 				if (m_dataSet != null)
 				{
 
-					m_audiogramCurveViewModels.BaseCollection = m_dataSet;
+					m_audiogramCurveViewModels.BaseCollection = m_dataSet.Data;
 				}
 				OnPropertyChanged("DataSet");
 			}
@@ -396,18 +393,19 @@ namespace Modules.AudModule.ViewModels.Ablb
 					SignalChannel.IsSignalPresented = false;
 					SignalChannel.PulseType = PulseType.Continuous;
 					SignalChannel.OutputChannel = m_outputsViewModel.CreateOutputChannel(Earside.Left);
-					SignalChannel.SignalType = SignalType.Pure;
+					SignalChannel.SignalType = SignalType.Tone;
 					SignalChannel.Frequency = m_frequency;
 					MaskingChannel.Level = m_levels[1];
 					MaskingChannel.IsSignalPresented = false;
 					MaskingChannel.PulseType = PulseType.Continuous;
 					MaskingChannel.OutputChannel = m_outputsViewModel.CreateOutputChannel(Earside.Right);
-					MaskingChannel.SignalType = SignalType.Pure;
+					MaskingChannel.SignalType = SignalType.Tone;
 					MaskingChannel.Frequency = m_frequency;
 					// Handlers are attached on every activation and removed in Deactivate, keeping
 					// them paired.
 					SignalChannel.PropertyChanged += OnSignalChannelPropertyChanged;
 					MaskingChannel.PropertyChanged += OnSignalChannelPropertyChanged;
+					m_outputsViewModel.PropertyChanged += OutputsViewModelOnPropertyChanged;
 				}
 			}
 
@@ -443,6 +441,7 @@ namespace Modules.AudModule.ViewModels.Ablb
 			{
 				SignalChannel.PropertyChanged -= OnSignalChannelPropertyChanged;
 				MaskingChannel.PropertyChanged -= OnSignalChannelPropertyChanged;
+				m_outputsViewModel.PropertyChanged -= OutputsViewModelOnPropertyChanged;
 			}
 		}
 

@@ -22,7 +22,6 @@ using Common.Interfaces.ModuleInterface;
 using Common.Interfaces.Setup;
 using Common.Localization.Properties;
 using Common.SuiteTools;
-using Common.SuiteTools.Controls;
 using Seldavex.MvvmTools.Commands;
 using Seldavex.MvvmTools.Helpers.Implementations;
 using Seldavex.MvvmTools.Helpers.Interfaces;
@@ -66,19 +65,19 @@ namespace Modules.AudModule.ViewModels.AudCommon {
       protected int m_levelDifference;
       protected Earside m_signalChannelSide;
 
-      protected Earside m_maskingEarside = Earside.Masking;
+      protected Earside m_maskingEarside = Earside.Opposite;
 
       protected Earside m_lastMaskingEarsideBoth = Earside.Both;
 
-      protected Earside m_lastMaskingEarsideSingle = Earside.Masking;
+      protected Earside m_lastMaskingEarsideSingle = Earside.Opposite;
 
       protected readonly List<SignalType> m_availableSignalTypes = new List<SignalType>() {
-                                                                                            SignalType.SineWave ,
+                                                                                            SignalType.Tone ,
                                                                                             SignalType.NarrowBand ,
-                                                                                            SignalType.SwOnPulsing
+                                                                                            SignalType.Warble
                                                                                           } ;
 
-      protected SignalType m_signalType = SignalType.SineWave;
+      protected SignalType m_signalType = SignalType.Tone;
 
       protected SignalType m_maskingSignalType = SignalType.H2017Noise;
 
@@ -222,7 +221,7 @@ namespace Modules.AudModule.ViewModels.AudCommon {
       /// Bone conduction cannot carry masking, so the last air-conduction output stands in for it.
       /// </summary>
       protected OutputType GetMaskingOutputType(OutputType signalOutputType) {
-        return signalOutputType == OutputType.Bc ? OutputsViewModel.LastAcOutputType : signalOutputType;
+        return signalOutputType == OutputType.BC ? OutputsViewModel.LastAcOutputType : signalOutputType;
       }
       protected virtual void SetMaskingOutputsViewModel() {
         if ( IsMaskingSupported ) {
@@ -256,7 +255,7 @@ namespace Modules.AudModule.ViewModels.AudCommon {
             m_audViewModel.Earside = Earside.Right;
             break;
           case Earside.Right:
-            m_audViewModel.Earside = m_outputsViewModel.SelectedOutputViewModel.OutputType.IsFreeField()
+            m_audViewModel.Earside = m_outputsViewModel.SelectedOutputViewModel.OutputType.IsFF()
                                        ? Earside.Both
                                        : Earside.Left;
             break;
@@ -440,7 +439,7 @@ namespace Modules.AudModule.ViewModels.AudCommon {
         // Manual mode and the audio mode go to the device before signals are negotiated. Raising
         // AvailableSignalTypes only when NegotiateSignals returns true suggests the list may be
         // changed by that call.
-        m_audiometer.Mode = AudiometerMode.Manual;
+        m_audiometer.Mode = AudiometerMode.Normal;
         m_audiometer.AudioMode = AudioMode;
         if ( m_audiometer.NegotiateSignals( AvailableSignalTypes ) ) {
           OnPropertyChanged( "AvailableSignalTypes" );
@@ -477,7 +476,7 @@ namespace Modules.AudModule.ViewModels.AudCommon {
 
         // A start parameter containing "calibrate" (case-insensitive) skips the calibration check.
         // Otherwise the check is queued on the dispatcher so it runs after activation completes.
-        var directStart = m_moduleController.SelectedModule.Parameters as string;
+        var directStart = m_moduleController.SelectedModule.Parameters is { } parameters ? string.Join( " " , parameters ) : null;
         if ( directStart is null || string.IsNullOrEmpty( directStart ) ||
              directStart.IndexOf( "calibrate" , StringComparison.OrdinalIgnoreCase) < 0 ) {
           Dispatcher.CurrentDispatcher.BeginInvoke(
@@ -664,7 +663,7 @@ namespace Modules.AudModule.ViewModels.AudCommon {
             MaskingChannel.SignalType = m_isLevelBinaural ? m_signalType : m_maskingSignalType;
             MaskingChannel.IsSignalPresented = m_isLevelBinaural && m_isSignalPresented || m_isMaskingPresented;
             if ( m_isLevelBinaural == false ) {
-              if ( m_signalChannelSide == Earside.Both || m_signalChannelSide == Earside.Disabled ) {
+              if ( m_signalChannelSide == Earside.Both || m_signalChannelSide == Earside.None ) {
                 SignalChannelSide = Earside.Left;
               }
             }
@@ -698,7 +697,7 @@ namespace Modules.AudModule.ViewModels.AudCommon {
           m_maskingEarside = value;
           // The value is stored under the current ear mode, so switching ear mode later restores
           // the side last chosen in that mode.
-          if ( Earside.IsBinaural() ) {
+          if ( Earside.IsLikeDualSide() ) {
             m_lastMaskingEarsideBoth = m_maskingEarside;
           } else {
             m_lastMaskingEarsideSingle = m_maskingEarside;
@@ -769,11 +768,11 @@ namespace Modules.AudModule.ViewModels.AudCommon {
             case Earside.Left:
             case Earside.Right:
             case Earside.Both:
-            case Earside.Disabled:
+            case Earside.None:
               return MaskingEarside;
-            case Earside.Masking:
+            case Earside.Opposite:
               return Earside.Opposite();
-            case Earside.MaskingOnly:
+            case Earside.Same:
               return Earside;
             default:
               return MaskingEarside;
@@ -1225,11 +1224,11 @@ namespace Modules.AudModule.ViewModels.AudCommon {
       protected virtual SpeechEqType BroadbandEqType {
         get {
           if ( m_audSettings.GeneralAudSettings.BroadbandEqEnabled &&
-               m_audSettings.GeneralSpeechSettings.SpeechEqType.IsEnabled() ) {
+               m_audSettings.GeneralSpeechSettings.SpeechEqType != SpeechEqType.None ) {
             return SpeechEqType.Eq3;
           }
 
-          return SpeechEqType.Off;
+          return SpeechEqType.None;
         }
       }
 
@@ -1348,7 +1347,7 @@ namespace Modules.AudModule.ViewModels.AudCommon {
         switch ( agrs.Action ) {
           case NotifyCollectionChangedAction.Add:
           case NotifyCollectionChangedAction.Replace:
-            if ( agrs.NewItems[ 0 ] is ISession session && session.ModuleId == ModuleId.AudModule ) {
+            if ( agrs.NewItems[ 0 ] is ISession session && session.ModuleId == ModuleId.Aud ) {
               UpdateDataSet( session );
             }
             break;
@@ -1379,12 +1378,12 @@ namespace Modules.AudModule.ViewModels.AudCommon {
           SignalChannel.OutputChannel = m_outputsViewModel.CreateOutputChannel( EffectiveSignalEarside);
           // The last masking side is kept separately for binaural and single-ear selection, and
           // the one for the new mode is restored.
-          m_maskingEarside = Earside.IsBinaural() ? m_lastMaskingEarsideBoth : m_lastMaskingEarsideSingle;
+          m_maskingEarside = Earside.IsLikeDualSide() ? m_lastMaskingEarsideBoth : m_lastMaskingEarsideSingle;
           OnPropertyChanged( "MaskingEarside" ) ;
           UpdateMaskingChannel();
           // For binaural ears, masking follows the signal's output type. The result is null if the
           // masking list has no output of that type.
-          if ( MaskingOutputsViewModel is not null && Earside.IsBinaural() ) {
+          if ( MaskingOutputsViewModel is not null && Earside.IsLikeDualSide() ) {
             MaskingOutputsViewModel.SelectedOutputViewModel =
               MaskingOutputsViewModel.AvailableOutputs
                 .FirstOrDefault( n => n.OutputType == m_outputsViewModel.OutputType ) ;
@@ -1421,14 +1420,14 @@ namespace Modules.AudModule.ViewModels.AudCommon {
 
           if ( MaskingOutputsViewModel is not null ) {
             switch ( outputType ) {
-              case OutputType.Ac:
+              case OutputType.AC1:
               case OutputType.EarPhoneControlledSpeaker:
-              case OutputType.SoundFieldSpeaker:
+              case OutputType.FF:
                 MaskingOutputsViewModel.SelectedOutputViewModel =
                   MaskingOutputsViewModel.AvailableOutputs.FirstOrDefault( n => n.OutputType == outputType ) ;
                 break;
               // Bone conduction masking is routed through the last used air-conduction output.
-              case OutputType.Bc:
+              case OutputType.BC:
                 MaskingOutputsViewModel.SelectedOutputViewModel =
                   MaskingOutputsViewModel.AvailableOutputs.FirstOrDefault( n => n.OutputType == OutputsViewModel.LastAcOutputType ) ;
                 break;
@@ -1611,11 +1610,11 @@ namespace Modules.AudModule.ViewModels.AudCommon {
             m_audViewModel.BackCommand.Execute( null );
             return true;
 
-          case Commands.Test:
+          case Commands.PresentSignal:
             Test( true );
             return true;
 
-          case Commands.StopTest:
+          case Commands.StopSignal:
             Test( false );
             return true;
 
@@ -1651,19 +1650,19 @@ namespace Modules.AudModule.ViewModels.AudCommon {
             ToggleSessionCommand.Execute( 4 );
             return true;
 
-          case Commands.IncreaseLevel:
+          case Commands.LevelUp:
             CancelDelayedSignal();
             // Speech tests have their own ReverseArrows setting. All other tests use the general
             // one.
             switch ( TestId ) {
-              case TestId.Asr:
+              case TestId.WordRecognition:
                 if ( AudSettings.WordRecognitionSettings.ReverseArrows) {
                   LevelDown();
                 } else {
                   LevelUp();
                 }
                 break;
-              case TestId.Srt:
+              case TestId.SpeechRecognition:
                 if ( AudSettings.SpeechRecognitionSettings.ReverseArrows) {
                   LevelDown();
                 } else {
@@ -1680,17 +1679,17 @@ namespace Modules.AudModule.ViewModels.AudCommon {
             }
             return true;
 
-          case Commands.DecreaseLevel:
+          case Commands.LevelDown:
             CancelDelayedSignal();
             switch ( TestId ) {
-              case TestId.Asr:
+              case TestId.WordRecognition:
                 if ( AudSettings.WordRecognitionSettings.ReverseArrows) {
                   LevelUp();
                 } else {
                   LevelDown();
                 }
                 break;
-              case TestId.Srt:
+              case TestId.SpeechRecognition:
                 if ( AudSettings.SpeechRecognitionSettings.ReverseArrows) {
                   LevelUp();
                 } else {
@@ -1715,16 +1714,16 @@ namespace Modules.AudModule.ViewModels.AudCommon {
             SetDelayedTest( -1 );
             return true;
 
-          case Commands.IncreaseLevel2:
+          case Commands.MaskingLevelUp:
             switch ( TestId ) {
-              case TestId.Asr:
+              case TestId.WordRecognition:
                 if ( AudSettings.WordRecognitionSettings.ReverseArrows) {
                   Level2Down();
                 } else {
                   Level2Up();
                 }
                 break;
-              case TestId.Srt:
+              case TestId.SpeechRecognition:
                 if ( AudSettings.SpeechRecognitionSettings.ReverseArrows) {
                   Level2Down();
                 } else {
@@ -1741,16 +1740,16 @@ namespace Modules.AudModule.ViewModels.AudCommon {
             }
             return true;
 
-          case Commands.DecreaseLevel2:
+          case Commands.MaskingLevelDown:
             switch ( TestId ) {
-              case TestId.Asr:
+              case TestId.WordRecognition:
                 if ( AudSettings.WordRecognitionSettings.ReverseArrows) {
                   Level2Up();
                 } else {
                   Level2Down();
                 }
                 break;
-              case TestId.Srt:
+              case TestId.SpeechRecognition:
                 if ( AudSettings.SpeechRecognitionSettings.ReverseArrows) {
                   Level2Up();
                 } else {
@@ -1767,27 +1766,27 @@ namespace Modules.AudModule.ViewModels.AudCommon {
             }
             return true;
 
-          case Commands.LevelLock:
+          case Commands.ToggleLockLevels:
             IsLevelLocked = !IsLevelLocked;
             return true;
 
-          case Commands.SignalTypeTone:
-            SignalType = SignalType.SineWave;
+          case Commands.ToneSignal:
+            SignalType = SignalType.Tone;
             return true;
 
-          case Commands.SignalTypeNarrowbandNoise:
+          case Commands.NbnSignal:
             SignalType = SignalType.NarrowBand;
             return true;
 
-          case Commands.SignalTypeModulatedTone:
-            SignalType = SignalType.SwOnPulsing;
+          case Commands.WarbleSignal:
+            SignalType = SignalType.Warble;
             return true;
 
           case Commands.ToggleEarside:
             SwitchEarsideCommand.Execute( null );
             return true;
 
-          case Commands.MaskingToggle:
+          case Commands.ToggleIsMasking:
             ToggleIsMaskingCommand.Execute( null );
             return true;
         }

@@ -498,7 +498,7 @@ namespace Modules.AudModule.ViewModels.AudCommon
         {
             // A binaural side has no single gain and shows 0. Setting it is ignored because its
             // index lies outside the side range.
-            get => EffectiveSignalChannelSide.IsBinaural() ? 0 : m_inputGain[EffectiveSignalChannelSide.Index()];
+            get => EffectiveSignalChannelSide.IsLikeDualSide() ? 0 : m_inputGain[EffectiveSignalChannelSide.Index()];
             set
             {
                 var index = EffectiveSignalChannelSide.Index();
@@ -519,10 +519,10 @@ namespace Modules.AudModule.ViewModels.AudCommon
 
         public double InputGainLeft
         {
-            get => m_inputGain[SignalChannelSide.IsBinaural() ? AudConstants.LEFT : SignalChannelSide.Index()];
+            get => m_inputGain[SignalChannelSide.IsLikeDualSide() ? AudConstants.LEFT : SignalChannelSide.Index()];
             set
             {
-                var earside = SignalChannelSide.IsBinaural() ? Earside.Left : SignalChannelSide;
+                var earside = SignalChannelSide.IsLikeDualSide() ? Earside.Left : SignalChannelSide;
                 var index = earside.Index();
                 if (value == m_inputGain[index])
                     return;
@@ -543,10 +543,10 @@ namespace Modules.AudModule.ViewModels.AudCommon
 
         public double InputGainRight
         {
-            get => m_inputGain[SignalChannelSide.IsBinaural() ? AudConstants.RIGHT : SignalChannelSide.Opposite().Index()];
+            get => m_inputGain[SignalChannelSide.IsLikeDualSide() ? AudConstants.RIGHT : SignalChannelSide.Opposite().Index()];
             set
             {
-                var earside = SignalChannelSide.IsBinaural() ? Earside.Right : SignalChannelSide.Opposite();
+                var earside = SignalChannelSide.IsLikeDualSide() ? Earside.Right : SignalChannelSide.Opposite();
                 var index = earside.Index();
                 if (value == m_inputGain[index])
                     return;
@@ -1324,7 +1324,7 @@ namespace Modules.AudModule.ViewModels.AudCommon
         {
             // A binaural point matches on both levels, since the masking channel holds the second
             // ear's speech level; a single-ear point matches on the speech level only.
-            if (Earside.IsBinaural())
+            if (Earside.IsLikeDualSide())
                 CurrentSpeechPointViewModel = CurrentCurveData?.FirstOrDefault(n => n.Level == m_level && n.MaskingLevel == m_level2) is { } speechPoint ? new SpeechPointViewModel(speechPoint) : null;
             else
                 CurrentSpeechPointViewModel = CurrentCurveData?.FirstOrDefault(n => n.Level == m_level) is { } speechPoint ? new SpeechPointViewModel(speechPoint) : null;
@@ -1341,7 +1341,7 @@ namespace Modules.AudModule.ViewModels.AudCommon
             ? m_signalChannelSide
             : SpeechMaterialViewModel.SelectedWordList is { } wordList
                 ? wordList.IsBinaural
-                    ? IsBinauralTestSupported && Earside.IsBinaural() ? Earside.Both : Earside
+                    ? IsBinauralTestSupported && Earside.IsLikeDualSide() ? Earside.Both : Earside
                     : SpeechMaterialViewModel.SelectedWordList.Earside
                 : m_signalChannelSide;
 
@@ -1433,7 +1433,7 @@ namespace Modules.AudModule.ViewModels.AudCommon
                                 MaskingChannel.OutputChannel = MaskingOutputsViewModel.CreateOutputChannel(Earside.Opposite());
                             break;
 
-                        case Earside.Masking:
+                        case Earside.Opposite:
                             MaskingChannel.OutputChannel = MaskingOutputsViewModel.CreateOutputChannel(Earside);
                             break;
 
@@ -1459,7 +1459,7 @@ namespace Modules.AudModule.ViewModels.AudCommon
 
                 if (WordPlayerViewModel.IsBinaural && IsBinauralTestSupported)
                 {
-                    if (!Earside.IsBinaural())
+                    if (!Earside.IsLikeDualSide())
                     {
                         if (m_wordlistSaveState.Earside == null)
                             m_wordlistSaveState.Earside = Earside;

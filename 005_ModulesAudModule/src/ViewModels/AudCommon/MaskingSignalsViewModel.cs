@@ -69,7 +69,7 @@ namespace Modules.AudModule.ViewModels.AudCommon
 		/// </summary>
 		public SignalType SignalType
 		{
-			get { return m_selectedMaskingSignalViewModel?.SignalType ?? SignalType.Unknown; }
+			get { return m_selectedMaskingSignalViewModel?.SignalType ?? SignalType.None; }
 			set
 			{
 				// A signal type not among the current options leaves the selection unchanged.

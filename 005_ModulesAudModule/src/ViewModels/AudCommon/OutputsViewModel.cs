@@ -15,6 +15,7 @@ using Cores.Core.Aud;
 using Seldavex.MvvmTools.Collections;
 using Seldavex.MvvmTools.Collections.Interfaces;
 using Seldavex.MvvmTools.Commands;
+using Seldavex.MvvmTools.Converters;
 using Seldavex.MvvmTools.Helpers.Implementations;
 
 namespace Modules.AudModule.ViewModels.AudCommon
@@ -51,8 +52,8 @@ namespace Modules.AudModule.ViewModels.AudCommon
             m_availableOutputTypes = outputTypes;
 
             // Remove headset if soft calibration is denied
-            if (m_hardware.Device.GetInterface<Common.Interfaces.Core.Common.IFeatureControl>()
-                    ?.IsDenied(Common.Interfaces.Core.Common.AudFeature.SoftCalibration) == true)
+            if (m_hardware.Device.GetInterface<global::Common.Interfaces.Core.Common.IFeatureControl>()
+                    ?.IsDenied(global::Common.Interfaces.Core.Common.AudFeature.SoftCalibration) == true)
             {
                 m_availableOutputTypes.Remove(OutputType.ADLHeadset);
             }
@@ -93,7 +94,7 @@ namespace Modules.AudModule.ViewModels.AudCommon
             m_outputsCollectionElementPropertyObserver = new CollectionElementPropertyObserver<OutputViewModel>(m_availableOutputs, OnOutputViewModelChanged);
             // OutputType here is the selection just made. If it is not AC, the first non-BC entry
             // is used instead, and None when no such entry exists.
-            m_lastOutputType = m_lastAcOutputType = (OutputType.IsAC() ? OutputType : m_availableOutputs.FirstOrDefault(n => !n.OutputType.IsBC())?.OutputType) ?? OutputType.None;
+            m_lastOutputType = m_lastAcOutputType = (OutputType.TransducerType().IsAC() ? OutputType : m_availableOutputs.FirstOrDefault(n => !n.OutputType.IsBC())?.OutputType) ?? OutputType.None;
 
             OutputSetupCommand = new ManualCommand(() =>
             {
@@ -138,7 +139,7 @@ namespace Modules.AudModule.ViewModels.AudCommon
                 if (m_selectedOutputViewModel != null)
                 {
                     m_lastOutputType = OutputType;
-                    if (m_lastOutputType.IsAC()) m_lastAcOutputType = m_lastOutputType;
+                    if (m_lastOutputType.TransducerType().IsAC()) m_lastAcOutputType = m_lastOutputType;
                     m_selectedOutputViewModel.PropertyChanged -= OnSelectedOutputViewModelPropertyChanged;
                 }
                 m_selectedOutputViewModel = value;
@@ -274,15 +275,15 @@ namespace Modules.AudModule.ViewModels.AudCommon
                 IconName = "HelpIcon";
                 return;
             }
-            if (m_outputType.IsFreeField())
+            if (m_outputType.IsFF())
             {
                 IconName = m_outputType.IsPoweredFF() ? "SpeakerAmpIcon" : "SpeakerIcon";
                 return;
             }
             switch (MappedTransducer.Type)
             {
-                case TransducerType.Air:
-                    IconName = MappedTransducer.SubType == TransducerSubType.EarModel ? "InsertIcon" : "TransducerIcon";
+                case TransducerType.AC:
+                    IconName = MappedTransducer.SubType == TransducerSubType.Inserts ? "InsertIcon" : "TransducerIcon";
                     break;
                 case TransducerType.Bone:
                     IconName = "BoneIcon";
@@ -299,9 +300,9 @@ namespace Modules.AudModule.ViewModels.AudCommon
         /// </summary>
         public ITransducer Transducer => MappedTransducer ?? GetTransducer();
         private ITransducer MappedTransducer => m_outputMap != null && m_outputMap.OutputMap.TryGetValue(m_outputType, out var t) ? t : null;
-        public string Name => MappedTransducer?.ShortLocalName ?? m_outputType.ShortLocalizedString();
-        public string LongName => MappedTransducer?.LocalName ?? m_outputType.LocalizedString();
-        public string ToolTip => m_outputType.LocalizedString();
+        public string Name => MappedTransducer?.ShortLocalName ?? m_outputType.Convert("short");
+        public string LongName => MappedTransducer?.LocalName ?? m_outputType.Convert();
+        public string ToolTip => m_outputType.Convert();
 
         #region Icon
 
@@ -311,7 +312,7 @@ namespace Modules.AudModule.ViewModels.AudCommon
             private set { if (SetProperty(value, ref m_iconName)) { OnPropertyChanged(nameof(Icon)); } }
         }
 
-        public UIElement Icon => Common.Icons.IconFromNameConverter.GetIcon(m_iconName);
+        public UIElement Icon => global::Common.Icons.IconFromNameConverter.GetIcon(m_iconName);
 
         #endregion
 

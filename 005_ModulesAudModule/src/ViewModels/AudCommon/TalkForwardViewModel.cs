@@ -10,6 +10,7 @@ using Common.Localization.Properties;
 using Cores.Core.Aud;
 using Seldavex.MvvmTools.Helpers.Implementations;
 using Modules.AudModule.Views.AudCommon;
+using ITalkForward = Common.Interfaces.Core.Aud.ITalkForward;
 
 namespace Modules.AudModule.ViewModels.AudCommon
 {
@@ -38,7 +39,7 @@ namespace Modules.AudModule.ViewModels.AudCommon
             m_talkForward = new TalkForward(m_monitorSettings);
 
             m_title = Resources.TalkForward_String;
-            m_icon = new Common.Icons.TalkForwardIcon();
+            m_icon = new global::Common.Icons.TalkForwardIcon();
         }
 
         public ITalkForward TalkForward => m_talkForward;

@@ -1,5 +1,3 @@
-namespace Modules.AudModule.ViewModels.Common
-{
     using System;
     using System.Diagnostics.CodeAnalysis;
     using System.Linq;
@@ -7,25 +5,16 @@ namespace Modules.AudModule.ViewModels.Common
 
     using Seldavex.MvvmTools.Collections;
     using Common.Config.TestSettings;
-    using Common.Config.TestSettings.ManualPureTonAudiometry;
     using Common.Interfaces.Core.Aud;
     using Common.Interfaces.Core.Common;
     using Common.Interfaces.Enums;
     using Common.Interfaces.ModuleInterface;
-    using Modules.AudModule.Strategies.TonAudiometryStrategies;
-    using Common.Localization.LocalizedValues;
 
     using Seldavex.MvvmTools.Commands;
 
-    using Modules.AudModule.Strategies.BaseAudStrategies;
-    using Modules.AudModule.UserControls.ToneAudiometry;
-    using Modules.AudModule.UserControls.ToneAudiometry.FindingReferenceLevel;
-    using Modules.AudModule.UserControls.ToneAudiometry.FindingReferenceLevel.UserControls.CWITest;
-    using Modules.AudModule.UserControls.ToneAudiometry.TonteSchwelllen;
-    using Modules.AudModule.ViewModels.BekkesyTest;
-    using Modules.AudModule.ViewModels.FindingReferenceLevel;
-    using Modules.AudModule.ViewModels.SiAAudConfigPicker;
 
+namespace Modules.AudModule.ViewModels.Common
+{
     /// <summary>
     /// Base class for pure tone tests with two tones.
     /// </summary>
@@ -52,8 +41,8 @@ namespace Modules.AudModule.ViewModels.Common
                 // Both headphone and bone conduction are offered, because a two-tone test drives
                 // both transducer outputs.
                 var availableOutputs = new ObservableCollection<OutputType>();
-                availableOutputs.Add(OutputType.Phone);
-                availableOutputs.Add(OutputType.Boneconduction);
+                availableOutputs.Add(OutputType.AC1);
+                availableOutputs.Add(OutputType.BC);
 
                 // Falls back to the first available output when the configured default type is not
                 // in the list.

@@ -1,11 +1,8 @@
-namespace Modules.AudModule.ViewModels.Common
-{
     using System;
     using System.Collections.Generic;
     using System.ComponentModel;
     using System.Linq;
 
-    using Seldavex.MvvmTools.Boolean;
     using Seldavex.MvvmTools.Commands;
 
     using Common.Config.TestSettings.Aud.ToneAudiometry;
@@ -15,6 +12,8 @@ namespace Modules.AudModule.ViewModels.Common
     using Common.Interfaces.ModuleInterface;
 
 
+namespace Modules.AudModule.ViewModels.Common
+{
     /// <summary>
     /// Base class for tonal audiometry test with configurable signal channel.
     /// </summary>
@@ -96,14 +95,14 @@ namespace Modules.AudModule.ViewModels.Common
             {
                 switch (FrequencyJumpStrategy)
                 {
-                    case FrequencyJumpStrategy.AlwaysUp:
+                    case FrequencyJumpStrategy.BottomUp:
                         m_frequencyChangedWithJumpStrategy = true;
                         FrequencyUp();
                         break;
 
                     // UpUpAndDown walks upward until the list wraps, then downward until it wraps,
                     // with 1000 Hz as the restart point at either end.
-                    case FrequencyJumpStrategy.UpAndDown:
+                    case FrequencyJumpStrategy.Butterfly:
                         m_frequencyChangedWithJumpStrategy = true;
 
                         if (m_jumpStrategyDirectionIsDown)
@@ -374,11 +373,11 @@ namespace Modules.AudModule.ViewModels.Common
         {
             switch (agrs.PropertyName)
             {
-                case nameof(IO2120OutputChannel.Level):
-                case nameof(IO2120OutputChannel.SignalType):
+                case nameof(ISignalChannel.Level):
+                case nameof(ISignalChannel.SignalType):
                     this.UpdateSupportsHighFrequency();
                     break;
-                case nameof(IO2120OutputChannel.Frequency):
+                case nameof(ISignalChannel.Frequency):
                     // Reads back the device's first channel so the view model follows frequency
                     // changes made at the hardware as well.
                     Frequency = m_audiometer.Channels[0].Frequency;
@@ -448,7 +447,7 @@ namespace Modules.AudModule.ViewModels.Common
                 case Earside.Opposite:
                     this.MaskingChannel.OutputChannel = this.MaskingOutputsViewModel.CreateOutputChannel(this.Earside.Opposite());
                     break;
-                case Earside.Ipsilateral:
+                case Earside.Same:
                     this.MaskingChannel.OutputChannel = this.MaskingOutputsViewModel.CreateOutputChannel(this.Earside);
                     break;
                 default:

@@ -92,14 +92,14 @@ namespace Modules.AudModule.ViewModels.Common
             }
 
             // Free-field outputs pick a speaker icon by power need, regardless of transducer type.
-            if (m_outputType.IsFreeField())
+            if (m_outputType.IsFF())
             {
                 if (m_outputType.NeedsPower()) IconName="SpeakerAmpIcon";
                 else IconName = "SpeakerIcon";
             }
             else switch (MappedTransducer.Type)
             {
-                case TransducerType.Air:
+                case TransducerType.AC:
                     // Air transducers with a tip show the insert icon.
                     if (MappedTransducer.SubType == TransducerSubType.WithTip) IconName = "InsertIcon";
                     else IconName = "TransducerIcon";

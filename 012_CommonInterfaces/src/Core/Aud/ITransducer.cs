@@ -37,6 +37,9 @@ namespace Common.Interfaces.Core.Aud
         /// </summary>
         string LocalName { get; }
 
+        /// <summary>The short form of LocalName, for narrow places such as output buttons.</summary>
+        string ShortLocalName { get; }
+
         /// <summary>
         /// The local (translated) name of the transducer (version invariant), e.g. "IP30, øvre ører" in Danish.
         /// </summary>

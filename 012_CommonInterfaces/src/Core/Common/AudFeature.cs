@@ -22,6 +22,7 @@ namespace Common.Interfaces.Core.Common
         Speech,
         Kiosk,
         [Description("BC")]
-        BoneConduction
+        BoneConduction,
+        SoftCalibration
     }
 }

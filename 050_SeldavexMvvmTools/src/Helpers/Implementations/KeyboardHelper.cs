@@ -12,6 +12,8 @@ namespace Seldavex.MvvmTools.Helpers.Implementations
             get { return (Keyboard.Modifiers & (ModifierKeys.Control | ModifierKeys.Shift)) == (ModifierKeys.Control | ModifierKeys.Shift); }
         }
 
+        public static bool IsCtrlAltDown => (Keyboard.Modifiers & (ModifierKeys.Control | ModifierKeys.Alt)) == (ModifierKeys.Control | ModifierKeys.Alt);
+
         public static bool IsCtrlDown => (Keyboard.Modifiers & ModifierKeys.Control) != 0;
 
         public static bool IsShiftDown => (Keyboard.Modifiers & ModifierKeys.Shift) != 0;

@@ -1,0 +1,16 @@
+using Modules.AudModule.ViewModels.AudCommon;
+
+namespace Modules.AudModule.Views.AudCommon
+{
+    /// <summary>
+    /// View of the CalibrationMessageDialogViewModel dialog.
+    /// </summary>
+    public partial class CalibrationMessageDialogView
+    {
+        public CalibrationMessageDialogView(CalibrationMessageDialogViewModel viewModel)
+        {
+            InitializeComponent();
+            DataContext = viewModel;
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using Modules.AudModule.ViewModels.AudCommon;
+
+namespace Modules.AudModule.Views.AudCommon
+{
+    /// <summary>
+    /// View of the MonitorsViewModel dialog.
+    /// </summary>
+    public partial class MonitorView
+    {
+        public MonitorView(MonitorsViewModel viewModel)
+        {
+            InitializeComponent();
+            DataContext = viewModel;
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using Modules.AudModule.ViewModels.AudCommon;
+
+namespace Modules.AudModule.Views.AudCommon
+{
+    /// <summary>
+    /// View of the TalkForwardViewModel dialog.
+    /// </summary>
+    public partial class TalkForwardView
+    {
+        public TalkForwardView(TalkForwardViewModel viewModel)
+        {
+            InitializeComponent();
+            DataContext = viewModel;
+        }
+    }
+}
