@@ -15,7 +15,6 @@ using Seldavex.MvvmTools.Interfaces;
 using Microsoft.Win32;
 using Modules.BaseModule.ViewModels;
 using Modules.BaseModule.ViewModels.Aud;
-using Modules.BaseModule.ViewModels.Aud.Pta;
 using Modules.BaseModule.ViewModels.Common;
 using Modules.BaseModule.ViewModels.RemHit;
 using Modules.RemModule.Views.RemCommon;
@@ -37,10 +36,6 @@ using Common.Data.Rem.Common;
 using Common.Data.Rem.ReXr;
 using Common.Data.Rem.Recd;
 using Common.Icons;
-using Common.Interfaces.Core.Aud.Controls;
-using Common.Interfaces.Core.Aud.FreeField;
-using Common.Interfaces.Core.Aud.SingleTest;
-using Common.Interfaces.Core.Aud.SingleTest.Audiometry;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Core.Rem;
 using Common.Interfaces.Core.RemHit;
@@ -51,7 +46,6 @@ using Common.Interfaces.ModuleInterface;
 using Common.Interfaces.Playlists;
 using Common.Interfaces.Setup;
 using Common.Interfaces.Targets;
-using Common.Interfaces.Tests.Rem;
 using Common.Localization.Properties;
 using Common.SelviTixUiElements.Module.ViewModels.Rem;
 using Common.Playlists;
@@ -684,12 +678,12 @@ namespace Modules.RemModule.ViewModels
         {
             // The current session for the ear is searched first. Only if it holds no REUR does the
             // search fall back to the first stored REM session for that ear that contains one.
-            var curveData = (Session[earside.Index()]?.FirstOrDefault(d => d.TestId == TestId.Reur.ToDataSetId()) as ReXrDataSet)?.FirstOrDefault();
+            var curveData = (Session[earside.Index()]?.FirstOrDefault(d => d.TestId == TestId.REUR.ToDataSetId()) as ReXrDataSet)?.FirstOrDefault();
             if (curveData != null) return curveData;
             return (ModuleController.Sessions?
                     .FirstOrDefault(s => s.ModuleId == ModuleId.Rem && s.Earside == earside &&
-                                         s.Any(d => d.TestId == TestId.Reur.ToDataSetId()))?
-                    .FirstOrDefault(d => d.TestId == TestId.Reur.ToDataSetId()) as ReXrDataSet)?.FirstOrDefault();
+                                         s.Any(d => d.TestId == TestId.REUR.ToDataSetId()))?
+                    .FirstOrDefault(d => d.TestId == TestId.REUR.ToDataSetId()) as ReXrDataSet)?.FirstOrDefault();
         }
 
         /// <summary>
@@ -701,12 +695,12 @@ namespace Modules.RemModule.ViewModels
         {
             // RECD is looked up the same way: the current session for the ear first, then the
             // first stored REM session for that ear.
-            var curveData = (Session[earside.Index()]?.FirstOrDefault(d => d.TestId == TestId.Recd) as RecdDataSet)?.FirstOrDefault();
+            var curveData = (Session[earside.Index()]?.FirstOrDefault(d => d.TestId == TestId.RECD) as RecdDataSet)?.FirstOrDefault();
             if (curveData != null) return curveData;
             return (ModuleController.Sessions?
                     .FirstOrDefault(s => s.ModuleId == ModuleId.Rem && s.Earside == earside &&
-                                         s.Any(d => d.TestId == TestId.Recd))?
-                    .FirstOrDefault(d => d.TestId == TestId.Recd) as RecdDataSet)?.FirstOrDefault();
+                                         s.Any(d => d.TestId == TestId.RECD))?
+                    .FirstOrDefault(d => d.TestId == TestId.RECD) as RecdDataSet)?.FirstOrDefault();
         }
 
         public bool HaveReur(Earside earside)
@@ -793,7 +787,7 @@ namespace Modules.RemModule.ViewModels
         {
             // The special save applies only on the RECD test with RECD for at least one ear. Other
             // cases go to the base save.
-            if (SelectedTest?.TestId == TestId.Recd && HaveRecd(Earside.Combined))
+            if (SelectedTest?.TestId == TestId.RECD && HaveRecd(Earside.Combined))
             {
                 // save RECD into additional text file.
                 var exportImport = SuiteProps.Resolve<IFileExportImport>();

@@ -30,7 +30,7 @@ namespace Modules.RemModule.ViewModels.Mpo
 
         #region *** Constructors ***
 
-        public MpoTestViewModel(BaseRemViewModel remViewModel) : base(remViewModel, TestId.Mpo)
+        public MpoTestViewModel(BaseRemViewModel remViewModel) : base(remViewModel, TestId.MPO)
         {
             m_mpoSettings = m_remViewModel.RemSettings.MpoSettings;
 
@@ -122,7 +122,7 @@ namespace Modules.RemModule.ViewModels.Mpo
         }
         internal static ReXrCurveViewModel CreateMpoCurveViewModel(RemCurveData curveData, Earside earside)
         {
-            return new ReXrCurveViewModel(curveData, RemCurveType.HL, earside, TestId.Mpo)
+            return new ReXrCurveViewModel(curveData, RemCurveType.HL, earside, TestId.MPO)
             {
                 ShowDots = true
             };
@@ -277,7 +277,7 @@ namespace Modules.RemModule.ViewModels.Mpo
         #region *** Setup ***
         protected override ISetup GenerateSetup()
         {
-            return new BaseSetupViewModel(SettingsResources.General_Group, m_mpoSettings, TestId.Mpo);
+            return new BaseSetupViewModel(SettingsResources.General_Group, m_mpoSettings, TestId.MPO);
         }
         #endregion
 

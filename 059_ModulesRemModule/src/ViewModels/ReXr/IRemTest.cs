@@ -2,7 +2,6 @@ using System.ComponentModel;
 using Common.Data.Rem.Common;
 using Common.Interfaces.Core.RemHit;
 using Common.Interfaces.Enums;
-using Common.Interfaces.Enums.Rem;
 using Modules.RemModule.ViewModels.RemCommon;
 
 namespace Modules.RemModule.ViewModels.ReXr

@@ -48,7 +48,7 @@ namespace Modules.RemModule.ViewModels.ReXr
                 // Mapped to the data set id so that variants of a test are checked against the
                 // same unaided and occluded ids.
                 var id = TestId.ToDataSetId();
-                return !(id == TestId.ReUR || id == TestId.ReOR || id == TestId.ReDD || id == TestId.ReCD);
+                return !(id == TestId.REUR || id == TestId.REOR || id == TestId.ReDD || id == TestId.RECD);
             }
         }
 
@@ -59,7 +59,7 @@ namespace Modules.RemModule.ViewModels.ReXr
                 TestId id = TestId;
                 // Only the unaided tests use their own signal settings; every other test keeps the
                 // shared signals view model.
-                if (id != TestId.ReUR && id != TestId.ReUG)
+                if (id != TestId.REUR && id != TestId.REUG)
                     return base.RemSignalsViewModel;
 
                 // Created once on first use and then reused for later reads.
@@ -246,10 +246,10 @@ namespace Modules.RemModule.ViewModels.ReXr
             var calculator = RemViewModel.TargetCalculator;
             // Unaided points are passed to the calculator as frequency and gain pairs; a null
             // points array is passed on as a null list.
-            calculator?.SetReug(earside, points?.Select(n => new GainPoint(n.Frequency, n.Gain)).ToList(), PredictionType.Standard);
+            calculator?.SetReug(earside, points?.Select(n => new GainPoint(n.Frequency, n.Gain)).ToList(), PredictionType.Undefined);
         }
 
-        private void AddTargetData(Earside earside, RemCurveData curveData, FittingCurveType curveType = FittingCurveType.Prediction)
+        private void AddTargetData(Earside earside, RemCurveData curveData, FittingCurveType curveType = FittingCurveType.REIG)
         {
             var calculator = RemViewModel.TargetCalculator;
             if (calculator == null)
@@ -276,8 +276,8 @@ namespace Modules.RemModule.ViewModels.ReXr
 
             switch (TestId)
             {
-                case TestId.ReUR:
-                case TestId.ReUG:
+                case TestId.REUR:
+                case TestId.REUG:
                     // Add to calculator before SII calc.
                     dataSet.Clear();
                     CopyReugToTargetCalculator(earside, curveData.Points);
@@ -287,10 +287,10 @@ namespace Modules.RemModule.ViewModels.ReXr
             // been given the new unaided gain.
             switch (TestId)
             {
-                case TestId.ReUR:
-                case TestId.ReUG:
-                case TestId.ReAR:
-                case TestId.ReAG:
+                case TestId.REUR:
+                case TestId.REUG:
+                case TestId.REAR:
+                case TestId.REAG:
                     curveData.SII = CalculateSII(curveData.Points, earside);
                     break;
             }
@@ -313,7 +313,7 @@ namespace Modules.RemModule.ViewModels.ReXr
 
             switch (TestId)
             {
-                case TestId.ReIG:
+                case TestId.REIG:
                     AddTargetData(earside, curveData);
                     break;
             }
@@ -331,9 +331,9 @@ namespace Modules.RemModule.ViewModels.ReXr
             {
                 switch (TestId)
                 {
-                    case TestId.ReIG: return RemSettings.ReigSettings.ShowReur;
-                    case TestId.ReOR:
-                    case TestId.ReOG: return RemSettings.ReorSettings.ShowReur;
+                    case TestId.REIG: return RemSettings.ReigSettings.ShowReur;
+                    case TestId.REOR:
+                    case TestId.REOG: return RemSettings.ReorSettings.ShowReur;
                 }
                 return false;
             }
@@ -347,7 +347,7 @@ namespace Modules.RemModule.ViewModels.ReXr
             // otherwise the stored reference is cleared.
             if (ShowReur || m_requireReur)
             {
-                var reur = GetSession(earside)?.FirstOrDefault(n => n.TestId == TestId.ReUR) as ReXrDataSet;
+                var reur = GetSession(earside)?.FirstOrDefault(n => n.TestId == TestId.REUR) as ReXrDataSet;
                 if (reur != null)
                 {
                     // The first unaided curve becomes the reference that is passed to curve view
@@ -356,7 +356,7 @@ namespace Modules.RemModule.ViewModels.ReXr
                     if (ShowReur)
                     {
                         newCollection.AddCollection(new ConverterObservableCollection<RemCurveData, IRemCurveViewModel>(reur, curveData => 
-                            CreateRemCurveViewModel(curveData, earside, TestSettings.CurveType.ToREUG(), (TestSettings.CurveType.ToREUG().IsGain() ? TestId.ReUG : TestId.ReUR).ToShortString()), true));
+                            CreateRemCurveViewModel(curveData, earside, TestSettings.CurveType.ToREUG(), (TestSettings.CurveType.ToREUG().IsGain() ? TestId.REUG : TestId.REUR).ToShortString()), true));
                     }
                 }
             }

@@ -8,16 +8,12 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
 using Modules.BaseModule.ViewModels.Common;
-using Modules.RemModule.Model.Rem.Common;
 using Modules.RemModule.ViewModels.RemCommon;
 using Modules.RemModule.Views.Recd;
 using Modules.RemModule.Views.Recd.Sidepanels;
 using Common.Config.TestSettings.Rem;
 using Common.Config.TestSettings.Rem.Common;
-using Common.Config.TestSettings.Rem.Fitting.Enum;
-using Common.Config.TestSettings.Rem.Galileo;
 using Common.Config.TestSettings.Rem.Recd;
-using Common.Config.TestSettings.Rem.RexdB;
 using Common.Data.Common;
 using Common.Data.Helpers;
 using Common.Data.Rem.Common;
@@ -31,19 +27,14 @@ using Common.Interfaces.Hardware;
 using Common.Interfaces.ModuleInterface;
 using Common.Interfaces.Setup;
 using Common.Interfaces.Targets;
-using Common.Localization.Definitions;
 using Common.Localization.Properties;
 using Common.SelviTixUiElements.Module.ViewModels.Rem;
-using Common.Settings.Common;
 using Common.SettingsUi;
 using Common.SuiteTools;
-using Seldavex.MvvmTools.Collections.ReadOnly;
 using Seldavex.MvvmTools.Commands;
 using Seldavex.MvvmTools.Converters;
 using Seldavex.MvvmTools.Helpers.Implementations;
 using Seldavex.MvvmTools.Interfaces;
-using SelviTixUiElements.ModuleWide;
-using MvvmPropGeneratorContext;
 using Newtonsoft.Json;
 using SelviTixInterfaces = Common.Interfaces;
 
@@ -68,7 +59,7 @@ namespace Modules.RemModule.ViewModels.Recd
         /// Constructor.
         /// </summary>
         public RecdTestViewModel(BaseRemViewModel remViewModel)
-            : base(remViewModel, TestId.Recd)
+            : base(remViewModel, TestId.RECD)
         {
             m_testSettings.CurveType = RemCurveType.RECD;
             m_recdSettings = RemSettings.RecdSettings;
@@ -91,7 +82,7 @@ namespace Modules.RemModule.ViewModels.Recd
                 case ButtonType.Right:
                     return Earside.Right;
                 case ButtonType.Both:
-                    return Earside.Bilateral;
+                    return Earside.Both;
             }
             // Earside.Min serves as the "cancelled" result. The caller checks for it and returns.
             return Earside.Min;
@@ -115,13 +106,13 @@ namespace Modules.RemModule.ViewModels.Recd
                 }
 
                 // attempt to calculate target based on selected prescription
-                TargetData targetData = m_remViewModel.TargetCalculator?.CalculateTarget(e.ToEarside(), FittingCurveType.RECD);
+                TargetData targetData = m_remViewModel.TargetCalculator?.CalculateTarget(e.ToEarside(), FittingCurveType.PredictedRecd);
                 // If the selected prescription gives no RECD target, a bilateral calculator is
                 // tried as the fallback.
                 if (targetData == null && m_remViewModel.CreateTargetCalculator(FittingPrescriptionType.Bilateral) is {} calc)
                 {
                     // attempt to calculate bilateral target
-                    targetData = calc.CalculateTarget(e.ToEarside(), FittingCurveType.RECD);
+                    targetData = calc.CalculateTarget(e.ToEarside(), FittingCurveType.PredictedRecd);
                 }
 
                 RecdCurveData curveData = GetStoredRecdCurveData(e.ToEarside());
@@ -388,7 +379,7 @@ namespace Modules.RemModule.ViewModels.Recd
             SaveCalibrationFile();
         }
 
-        private bool UpdateCouplerCurves(Earside earside = Earside.Bilateral)
+        private bool UpdateCouplerCurves(Earside earside = Earside.Both)
         {
             bool updated = false;
 
@@ -540,8 +531,8 @@ namespace Modules.RemModule.ViewModels.Recd
             if (!ignoreCurrent)
             {
                 storedRecd = DatabaseManager.Sessions
-                    ?.Where(s => s.ModuleId == ModuleId.RemModule && s.Earside == earside)
-                    .Select(s => s?.FirstOrDefault(d => d != null && d.TestId == TestId.Recd) as RecdDataSet)
+                    ?.Where(s => s.ModuleId == ModuleId.Rem && s.Earside == earside)
+                    .Select(s => s?.FirstOrDefault(d => d != null && d.TestId == TestId.RECD) as RecdDataSet)
                     .FirstOrDefault(d => d?.HaveRecd() ?? false);
                 if (storedRecd != null)
                 {
@@ -550,8 +541,8 @@ namespace Modules.RemModule.ViewModels.Recd
             }
 
             return DatabaseManager.AllSessions
-                ?.Where(s => s.ModuleId == ModuleId.RemModule && s.Earside == earside && (DatabaseManager.LaunchSession == null || s.CreationDate <= DatabaseManager.LaunchSession.CreationDate))
-                .Select(s => s?.FirstOrDefault(d => d != null && d.TestId == TestId.Recd) as RecdDataSet)
+                ?.Where(s => s.ModuleId == ModuleId.Rem && s.Earside == earside && (DatabaseManager.LaunchSession == null || s.CreationDate <= DatabaseManager.LaunchSession.CreationDate))
+                .Select(s => s?.FirstOrDefault(d => d != null && d.TestId == TestId.RECD) as RecdDataSet)
                 .FirstOrDefault(d => d?.HaveRecd() ?? false);
         }
 
@@ -898,7 +889,7 @@ namespace Modules.RemModule.ViewModels.Recd
         protected override ISetup GenerateSetup()
         {
             var settings = m_moduleController.SettingsManager.GetSetting<RemSettings>();
-            return new BaseSetupViewModel(SettingsResources.General_Group, (ISettings)settings.RecdSettings, TestId.Recd)
+            return new BaseSetupViewModel(SettingsResources.General_Group, (ISettings)settings.RecdSettings, TestId.RECD)
             {
                 SetupTabs =
                 {
@@ -1014,7 +1005,7 @@ namespace Modules.RemModule.ViewModels.Recd
         {
             (m_remViewModel.LeftSession?.FirstOrDefault(n => n.TestId == TestId) as RecdDataSet)?.Clear();
             (m_remViewModel.RightSession?.FirstOrDefault(n => n.TestId == TestId) as RecdDataSet)?.Clear();
-            ClearOldData(Earside.Bilateral);
+            ClearOldData(Earside.Both);
             UpdateVisibleCurves();
 
             UpdateCommands();
@@ -1058,7 +1049,7 @@ namespace Modules.RemModule.ViewModels.Recd
             ClearOldData(earside);
             // A coupler save touches both sides, so both are redrawn. An ear save redraws only its
             // own side.
-            UpdateVisibleCurves(type == RecdCurveType.Coupler ? Earside.Bilateral : earside);
+            UpdateVisibleCurves(type == RecdCurveType.Coupler ? Earside.Both : earside);
         }
 
         private void SaveCurve(Earside earside, RecdCurveType type, ProbePoint[] points)
@@ -1140,7 +1131,7 @@ namespace Modules.RemModule.ViewModels.Recd
                     bool updatedRight = Delete(recdCurveViewModel.Earside.Opposite(), recdCurveViewModel.RecdCurveType);
                     if (updatedLeft || updatedRight)
                     {
-                        UpdateVisibleCurves(Earside.Bilateral);
+                        UpdateVisibleCurves(Earside.Both);
                     }
                     SaveCalibrationFile();
                 }

@@ -15,8 +15,7 @@ using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;
 using Common.Localization.Properties;
 using Common.SuiteTools;
-using Modules.RemModule.ViewModels.RemCalibration;
-using Cores.Core.RemHit.CalibratorMeasurement;
+using Cores.Core.RemHit;
 
 namespace Modules.RemModule.ViewModels.RemCommon
 {
@@ -597,7 +596,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
         return false;
 
       SuiteProps.StartWaitCursor();
-      Earside changed = Earside.Undefined;
+      Earside changed = Earside.None;
       for (int i = 0; i < ProbeNumber; ++i)
       {
         var currEarside = i.ToEarside();
@@ -627,7 +626,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
           }
         }
       }
-      if (changed != Earside.Undefined)
+      if (changed != Earside.None)
       {
         bool? saved = Save(changed);
         // A null result from Save means it was not attempted, so neither a warning nor the PC copy

@@ -65,7 +65,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
       m_title = Resources.Speaker_Calibration;
       m_icon = (FrameworkElement) new CalibrationIcon();
       // Only the Ok button is realigned; dialogs without one keep their default layout.
-      DialogButton dialogButton = Buttons.FirstOrDefault<DialogButton>((Func<DialogButton, bool>) (b => b.ButtonType == ButtonType.Ok));
+      DialogButton dialogButton = Buttons.FirstOrDefault<DialogButton>((Func<DialogButton, bool>) (b => b.ButtonType == ButtonType.OK));
       if (dialogButton == null)
         return;
       dialogButton.HorizontalAlignment = HorizontalAlignment.Right;
@@ -77,7 +77,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
 
     private ILevelRegulator LevelRegulator => RemHitCore.LevelRegulator;
 
-    public override void Close(ButtonType buttonType = ButtonType.Ok)
+    public override void Close(ButtonType buttonType = ButtonType.OK)
     {
       // Cancelling stops a running measurement without accepting it, so nothing partial is saved.
       if (buttonType.IsCancel())

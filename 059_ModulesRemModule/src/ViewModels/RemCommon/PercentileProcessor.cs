@@ -170,9 +170,8 @@ namespace Modules.RemModule.ViewModels.RemCommon {
 				}
 
 				m_averages = new ProbePoint[points.Length];
-				// The first frame of a new layout seeds the averages with its own dB values, and
-				// the loop below then adds power on top of them.
-				points.CopyTo(m_averages, 0);
+				// The averages of a new layout start from zero power at the frame's frequencies.
+				for (var i = 0; i < points.Length; i++) m_averages[i] = new ProbePoint(points[i].Frequency, 0.0, 0.0);
 				m_count = 0;
 			}
 
@@ -180,11 +179,11 @@ namespace Modules.RemModule.ViewModels.RemCommon {
 			for (var i = 0; i < points.Length; i++) {
 				// Averages accumulate in linear power, not dB, so the reported long-term average
 				// is a power mean converted back by Pow2Db.
-				m_averages[i].Reference += Calc.Db2Pow(points[i].Reference);
-				m_averages[i].Probe += Calc.Db2Pow(points[i].Probe);
+				m_averages[i].Input += Calc.Db2Pow(points[i].Input);
+				m_averages[i].Output += Calc.Db2Pow(points[i].Output);
 
-				Insert(m_inputs[i], points[i].Reference);
-				Insert(m_outputs[i], points[i].Probe);
+				Insert(m_inputs[i], points[i].Input);
+				Insert(m_outputs[i], points[i].Output);
 			}
 
 			// Count up

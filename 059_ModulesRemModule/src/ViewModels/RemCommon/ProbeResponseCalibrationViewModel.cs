@@ -6,7 +6,6 @@ using Common.Interfaces.Setup;
 using Common.SelviTixUiElements.Module.ViewModels.Rem;
 using Common.SettingsUi;
 using Common.SuiteTools;
-using Modules.BaseModule.Attributes;
 using Modules.RemModule.Views.RemCommon;
 
 

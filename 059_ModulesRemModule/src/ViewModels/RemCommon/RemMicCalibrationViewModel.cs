@@ -131,15 +131,14 @@ namespace Modules.RemModule.ViewModels.RemCommon
             }
         }
 
-        private void OnProbeMonitorStateChanged(IBtStateMonitor.StateChange state, int index,
-            Earside? earside,
-            IBtStateMonitor btMonitor)
+        private void OnProbeMonitorStateChanged(IRemProbeStateMonitor.StateChange state, Earside earside,
+            IRemProbeStateMonitor remProbeStateMonitor)
         {
             // Monitor events can arrive on other threads; the handler re-posts itself to the UI
             // dispatcher before touching view-model state.
             if (!Application.Current.Dispatcher.CheckAccess())
             {
-                Application.Current.Dispatcher.BeginInvoke(new Action(() => OnProbeMonitorStateChanged(state, index, earside, btMonitor)));
+                Application.Current.Dispatcher.BeginInvoke(new Action(() => OnProbeMonitorStateChanged(state, earside, remProbeStateMonitor)));
                 return;
             }
 
@@ -149,10 +148,9 @@ namespace Modules.RemModule.ViewModels.RemCommon
                 return;
             }
 
-            var remProbeStateMonitor = btMonitor as IRemProbeStateMonitor;
             // On an invalid state everything is stopped and processing ends, so the dialog can
             // close again.
-            if (state == IBtStateMonitor.StateChange.Invalid)
+            if (state == IRemProbeStateMonitor.StateChange.Invalid)
             {
                 m_remCore.Stop(Earside.Both);
 
@@ -162,20 +160,18 @@ namespace Modules.RemModule.ViewModels.RemCommon
                 return;
             }
 
-            if (state == IBtStateMonitor.StateChange.Connected)
+            if (state == IRemProbeStateMonitor.StateChange.Connected)
             {
-                // earside.Value is read here and for Validated, so these events must carry an ear
-                // side.
-                if (remProbeStateMonitor.IsConnected(earside.Value))
+                if (remProbeStateMonitor.IsConnected(earside))
                 {
                     m_remCore.Start(false, Earside.Both);
                 }
             }
-            else if (state == IBtStateMonitor.StateChange.Validated)
+            else if (state == IRemProbeStateMonitor.StateChange.Validated)
             {
                 UpdateStatusText(earside);
 
-                if (remProbeStateMonitor.IsReady(earside.Value))
+                if (remProbeStateMonitor.IsReady(earside))
                 {
                     IsProcessing = false;
                 }

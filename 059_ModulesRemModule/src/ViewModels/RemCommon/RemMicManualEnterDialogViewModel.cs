@@ -1,7 +1,6 @@
 using Common.Interfaces.Core.Rem;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;
-using Common.Interfaces.Localization;
 using Common.Localization.Properties;
 using Common.SuiteTools;
 using Seldavex.MvvmTools.Interfaces;
@@ -13,7 +12,7 @@ using Common.Icons;
 
 namespace Modules.RemModule.ViewModels.RemCommon
 {
-    public class RemMicManualEnterDialogViewModel : Seldavex.MvvmTools.Controls.BaseDialogViewModel
+    public class RemMicManualEnterDialogViewModel : Seldavex.MvvmTools.Interfaces.BaseDialogViewModel
     {
         private readonly IRemHitCalibration m_remCalibration;
         private string m_leftRefText;
@@ -324,19 +323,19 @@ namespace Modules.RemModule.ViewModels.RemCommon
             OnPropertyChanged(nameof(CalibrationTime));
         }
 
-        private void OnProbeMonitorStateChanged(IBtStateMonitor.StateChange state, int index, Earside? earside,
-            IBtStateMonitor btMonitor)
+        private void OnProbeMonitorStateChanged(IRemProbeStateMonitor.StateChange state, Earside earside,
+            IRemProbeStateMonitor monitor)
         {
             // Monitor events may be raised on another thread. The handler re-posts itself to the
             // UI dispatcher before it touches bound properties.
             if (!Application.Current.Dispatcher.CheckAccess())
             {
                 Application.Current.Dispatcher.BeginInvoke(
-                    (Action)(() => OnProbeMonitorStateChanged(state, index, earside, btMonitor)));
+                    (Action)(() => OnProbeMonitorStateChanged(state, earside, monitor)));
                 return;
             }
 
-            if (state == IBtStateMonitor.StateChange.StatusChanged)
+            if (state == IRemProbeStateMonitor.StateChange.StatusChanged)
             {
                 UpdateStatusText();
             }

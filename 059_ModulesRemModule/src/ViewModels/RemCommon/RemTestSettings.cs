@@ -4,9 +4,7 @@ using Common.Config.TestSettings;
 using Common.Config.TestSettings.Rem;
 using Common.Interfaces;
 using Common.Interfaces.Enums;
-using Common.Interfaces.Rems;
 using Seldavex.MvvmTools.Helpers.Implementations;
-using Modules.RemModule.Models.Sessions.Interface;
 
 namespace Modules.RemModule.ViewModels.RemCommon
 {

@@ -27,7 +27,7 @@ namespace Modules.RemModule.ViewModels.RemCompact
         /// <summary>
         /// Starts as ReAR until another supported test is chosen.
         /// </summary>
-        private TestId m_testId = TestId.ReAR;
+        private TestId m_testId = TestId.REAR;
 
         public RemCompactViewModel(ReXrTestViewModel remTestViewModel, RemViewModel remViewModel)
         {
@@ -67,9 +67,9 @@ namespace Modules.RemModule.ViewModels.RemCompact
                 switch (value)
                 {
                     case TestId.SpeechMapping:
-                    case TestId.ReIG:
-                    case TestId.ReAR:
-                    case TestId.ReAG:
+                    case TestId.REIG:
+                    case TestId.REAR:
+                    case TestId.REAG:
                         m_testId = value;
                         break;
                 }
