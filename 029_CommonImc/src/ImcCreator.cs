@@ -1,8 +1,10 @@
 using Common.Config.TestSettings.Rem;
 using Common.Interfaces.Core.Rem;
 using Common.Interfaces.Data;
+using Common.Interfaces.Enums;
 using Common.Interfaces.ModuleInterface;
-using Common.SuiteTools;
+using Common.Playlists;
+using Cores.Core.Rem;
 using Seldavex.Imc.ServerWrapper;
 
 namespace Common.Imc
@@ -24,12 +26,15 @@ namespace Common.Imc
         }
 
         /// <summary>
-        /// The REM core that the IMC server measures with. The REM engine (Cores.Core.Rem) is not in
-        /// this tree; until it is, this is the core registered with the suite, if any.
+        /// The REM core that the IMC server measures with, set up as the REM module sets up its own.
         /// </summary>
         internal static IRemCore CreateRemCore(IModuleController moduleController, RemSettings remSettings)
         {
-            return SuiteProps.Resolve<IRemCore>();
+            return new RemCore(2, remSettings.MeasurementSettings, remSettings.GeneralRemSettings, new PlaylistManager("REM"))
+            {
+                Hardware = moduleController.GetHardware(ModuleId.Rem),
+                Dispatcher = moduleController.Dispatcher
+            };
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Threading;
 
+using Common.Interfaces.Core.Aud;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;
 
@@ -152,13 +153,17 @@ namespace Hardware.AWRCHardware
 		}
 
 		/// <summary>
-		/// The monitor of the device is its sound monitor.
+		/// The monitor of the device is its sound monitor; its audiometer is created on first use.
 		/// </summary>
 		public override T GetInterface<T>()
 		{
 			if (typeof(T) == typeof(IHardwareMonitor))
 			{
 				return this.m_monitor as T;
+			}
+			if (typeof(T) == typeof(IAudiometer))
+			{
+				return (T)(this.m_audiomter ?? (this.m_audiomter = new Cores.Core.Aud.Audiometer(this.m_hardware, IntPtr.Zero)));
 			}
 			return base.GetInterface<T>();
 		}
