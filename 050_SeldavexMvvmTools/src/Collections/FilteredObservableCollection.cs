@@ -1,8 +1,5 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
-using System.Collections.Specialized;
-using System.ComponentModel;
 using System.Linq;
 using Seldavex.MvvmTools.Collections.Interfaces;
 
@@ -13,39 +10,26 @@ namespace Seldavex.MvvmTools.Collections
     /// the base collection's changes by itself; a change of what the filter reads needs
     /// <see cref="Update"/>. Add and the removals act on the base collection.
     /// </summary>
-    public class FilteredObservableCollection<T> : IObservableCollection<T>
+    public class FilteredObservableCollection<T> : DerivedObservableCollection<T>
     {
-        private readonly ObservableCollection<T> m_items = new ObservableCollection<T>();
         private readonly Func<T, bool> m_filter;
         private IObservableCollection<T> m_baseCollection;
 
         public FilteredObservableCollection(IObservableCollection<T> baseCollection, Func<T, bool> filter)
+            : base(new ObservableCollection<T>())
         {
             m_filter = filter;
-            m_items.CollectionChanged += (s, e) => CollectionChanged?.Invoke(this, e);
-            ((INotifyPropertyChanged)m_items).PropertyChanged += (s, e) => PropertyChanged?.Invoke(this, e);
             BaseObservableCollection = baseCollection;
         }
-
-        public event NotifyCollectionChangedEventHandler CollectionChanged;
-        public event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>The collection that is filtered; null gives an empty collection</summary>
         public IObservableCollection<T> BaseObservableCollection
         {
             get => m_baseCollection;
-            set
-            {
-                if (m_baseCollection != null)
-                    m_baseCollection.CollectionChanged -= OnBaseCollectionChanged;
-                m_baseCollection = value;
-                if (m_baseCollection != null)
-                    m_baseCollection.CollectionChanged += OnBaseCollectionChanged;
-                Update();
-            }
+            set => Follow(ref m_baseCollection, value);
         }
 
-        private void OnBaseCollectionChanged(object sender, NotifyCollectionChangedEventArgs args) => Update();
+        protected override void OnSourceChanged() => Update();
 
         /// <summary>
         /// Applies the filter again: items that no longer pass are removed, the others are inserted or
@@ -70,37 +54,23 @@ namespace Seldavex.MvvmTools.Collections
                         old = j;
                 }
                 if (old >= 0)
-                    m_items.Move(old, i);
+                    ((ObservableCollection<T>)m_items).Move(old, i);
                 else
                     m_items.Insert(i, wanted[i]);
             }
         }
 
-        public int Count => m_items.Count;
-        public bool IsReadOnly => false;
+        public override bool IsReadOnly => false;
 
-        public T this[int index]
-        {
-            get => m_items[index];
-            set => throw new NotSupportedException();
-        }
+        public override void Add(T item) => m_baseCollection.Add(item);
+        public override bool Remove(T item) => m_baseCollection.Remove(item);
 
-        public int IndexOf(T item) => m_items.IndexOf(item);
-        public bool Contains(T item) => m_items.Contains(item);
-        public void CopyTo(T[] array, int arrayIndex) => m_items.CopyTo(array, arrayIndex);
-        public IEnumerator<T> GetEnumerator() => m_items.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
-
-        public void Add(T item) => m_baseCollection.Add(item);
-        public bool Remove(T item) => m_baseCollection.Remove(item);
-
-        public void Clear()
+        public override void Clear()
         {
             foreach (T item in m_items.ToList())
                 m_baseCollection.Remove(item);
         }
 
-        public void Insert(int index, T item) => throw new NotSupportedException();
-        public void RemoveAt(int index) => m_baseCollection.Remove(m_items[index]);
+        public override void RemoveAt(int index) => m_baseCollection.Remove(m_items[index]);
     }
 }

@@ -1,8 +1,5 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
-using System.Collections.Specialized;
-using System.ComponentModel;
 using System.Linq;
 using Seldavex.MvvmTools.Collections.Interfaces;
 
@@ -13,40 +10,28 @@ namespace Seldavex.MvvmTools.Collections
     /// changes; with <c>distinct</c> an item that compares equal to an earlier one is left out. Add
     /// and the removals act on the base collection (an own list while none is set).
     /// </summary>
-    public class SortedObservableCollection<T> : IObservableCollection<T>
+    public class SortedObservableCollection<T> : DerivedObservableCollection<T>
     {
-        private readonly ObservableCollection<T> m_items = new ObservableCollection<T>();
         private readonly Comparison<T> m_comparison;
         private readonly bool m_distinct;
         private IObservableCollection<T> m_baseCollection;
 
         public SortedObservableCollection(IObservableCollection<T> baseCollection, Comparison<T> comparison, bool distinct = false)
+            : base(new ObservableCollection<T>())
         {
             m_comparison = comparison;
             m_distinct = distinct;
-            m_items.CollectionChanged += (s, e) => CollectionChanged?.Invoke(this, e);
-            ((INotifyPropertyChanged)m_items).PropertyChanged += (s, e) => PropertyChanged?.Invoke(this, e);
             BaseObservableCollection = baseCollection;
         }
-
-        public event NotifyCollectionChangedEventHandler CollectionChanged;
-        public event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>The collection that is sorted; null gives an own, empty one</summary>
         public IObservableCollection<T> BaseObservableCollection
         {
             get => m_baseCollection;
-            set
-            {
-                if (m_baseCollection != null)
-                    m_baseCollection.CollectionChanged -= OnBaseCollectionChanged;
-                m_baseCollection = value ?? new ObservableCollection<T>();
-                m_baseCollection.CollectionChanged += OnBaseCollectionChanged;
-                Update();
-            }
+            set => Follow(ref m_baseCollection, value ?? new ObservableCollection<T>());
         }
 
-        private void OnBaseCollectionChanged(object sender, NotifyCollectionChangedEventArgs args) => Update();
+        protected override void OnSourceChanged() => Update();
 
         /// <summary>Sorts the base collection's items again.</summary>
         public void Update()
@@ -63,30 +48,16 @@ namespace Seldavex.MvvmTools.Collections
             foreach (T item in sorted) m_items.Add(item);
         }
 
-        public int Count => m_items.Count;
-        public bool IsReadOnly => false;
+        public override bool IsReadOnly => false;
+        public override void Add(T item) => m_baseCollection.Add(item);
+        public override bool Remove(T item) => m_baseCollection.Remove(item);
 
-        public T this[int index]
-        {
-            get => m_items[index];
-            set => throw new NotSupportedException();
-        }
-
-        public int IndexOf(T item) => m_items.IndexOf(item);
-        public bool Contains(T item) => m_items.Contains(item);
-        public void CopyTo(T[] array, int arrayIndex) => m_items.CopyTo(array, arrayIndex);
-        public IEnumerator<T> GetEnumerator() => m_items.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
-        public void Add(T item) => m_baseCollection.Add(item);
-        public bool Remove(T item) => m_baseCollection.Remove(item);
-
-        public void Clear()
+        public override void Clear()
         {
             foreach (T item in m_items.ToList())
                 m_baseCollection.Remove(item);
         }
 
-        public void Insert(int index, T item) => throw new NotSupportedException();
-        public void RemoveAt(int index) => m_baseCollection.Remove(m_items[index]);
+        public override void RemoveAt(int index) => m_baseCollection.Remove(m_items[index]);
     }
 }
