@@ -20,6 +20,7 @@ using Common.Interfaces.Hardware;
 using Common.Interfaces.ModuleInterface;
 using Common.Interfaces.Setup;
 using Common.Localization.Properties;
+using Common.Print.ViewModels;
 using Common.SettingsUi;
 using Common.SuiteTools;
 using Help;
@@ -443,10 +444,10 @@ namespace SelviTix.Studio.ViewModels
             return DatabaseManager.Save(false);
         }
 
-        /// <summary>Printing is done by the print part, which the program does not hold yet.</summary>
+        /// <summary>Prints the selected module's report (at once when <paramref name="direct"/>, else after a preview).</summary>
         public void Print(bool direct)
         {
-            ErrorLogger.Log("Print", "No print part is available.");
+            new PrintingViewModel(SuiteProps.GetSetting<PrintSettings>(), this).Print(direct);
         }
 
         /// <summary>Saves (after asking) and ends the program.</summary>
