@@ -10,7 +10,7 @@ using Common.Config.Suite;
 using Common.Interfaces.Access;
 using Common.Interfaces.Data;
 using Common.Interfaces.ModuleInterface;
-using Common.Print.Data;
+using Common.Print.Data.Enums;
 using Common.Print.ViewModels.Standard;
 using Common.Print.ViewModels.Structure;
 using Common.SuiteTools;
@@ -78,13 +78,24 @@ namespace Common.Print.ViewModels
         }
 
         /// <summary>
-        /// A new template with one element of each type, placed in rows at their default sizes
-        /// within the pages' work area; a page is added where the next one doesn't fit.
+        /// A new template on the default paper and margins, with one element of each type, placed in
+        /// rows at their default sizes within the pages' work area; a page is added where the next
+        /// one doesn't fit.
         /// </summary>
         public PrintTemplateVM CreateTemplate(string name, IEnumerable<Type> elementTypes)
         {
             var template = new PrintTemplateVM { Name = name };
+            if (Enum.TryParse(m_printSettings?.DefaultPaperType, out PageSizeTypes paper))
+            {
+                template.PageData.PageType = template.PageData.DesignPageSize = paper;
+            }
+
             template.Initialize(m_printSettings);
+            if (m_printSettings?.EditorPageMargin is Thickness margin)
+            {
+                template.SetPageMargin(margin);
+            }
+
             var area = template.PageData.GetWorkAreaSize();
             PrintPageLayoutVM page = null;
             double x = 0, y = 0, rowHeight = 0;
@@ -170,16 +181,11 @@ namespace Common.Print.ViewModels
             template.Dispose();
         }
 
-        /// <summary>Prints the filled template after the printer is chosen</summary>
+        /// <summary>Prints the filled template on the default printer (the preview offers the choice of printer)</summary>
         public void Print(PrintTemplateVM template, IList<ISession> sessions)
         {
             Fill(template, sessions);
-            var dialog = new PrintDialog();
-            if (dialog.ShowDialog() == true)
-            {
-                dialog.PrintDocument(CreateDocument(template).DocumentPaginator, template.Name ?? Localization.Properties.Resources.Print);
-            }
-
+            new PrintDialog().PrintDocument(CreateDocument(template).DocumentPaginator, template.Name ?? Localization.Properties.Resources.Print);
             template.Dispose();
         }
 
