@@ -5,9 +5,14 @@ using System.Linq;
 using System.Threading;
 using Common.Data.Common;
 using Common.Data.Helpers;
+using Common.Data.Hit.Common;
+using Common.Data.Hit.FrequencyResponse;
+using Common.Data.Rem.Common;
+using Common.Data.Rem.ReXr;
 using Common.Data.SQLite;
 using Common.Data.Vng;
 using Common.Interfaces.Configuration;
+using Common.Interfaces.Core.Common;
 using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
 using Common.SuiteTools;
@@ -52,6 +57,15 @@ namespace Common.Data.Tests
             return database;
         }
 
+        private SQLiteDatabase OpenWithClient(out IClient client)
+        {
+            var database = Open();
+            client = database.CreateClient();
+            Assert.True(client.Save());
+            Assert.True(DatabaseManager.SelectClient(client));
+            return database;
+        }
+
         [Fact]
         public void SessionWithDataSetsIsStoredAndReadBackThroughTheSQLiteStore()
         {
@@ -87,6 +101,69 @@ namespace Common.Data.Tests
             database = Open();
             database.Remove(database.Single());
             Assert.Empty(Open());
+        }
+
+        [Fact]
+        public void HitAndRemSessionsAreStoredAndReadBackThroughTheSQLiteStore()
+        {
+            var database = OpenWithClient(out var client);
+
+            var hit = database.CreateSession(ModuleId.Hit, Earside.Left);
+            var hitData = new HitDataSet(TestId.FrequencyResponse) { RTG = 1.23456 };
+            hitData.Add(new FrequencyResponseCurveData(new[] { new ProbePoint(1000, 60, 95.5) }, 200, 5000));
+            hit.Add(hitData);
+            var rem = database.CreateSession(ModuleId.Rem, Earside.Right);
+            var remData = new ReXrDataSet(TestId.REAR);
+            var curve = new RemCurveData();
+            curve.Conditions.SignalLevel = 65.4321;
+            curve.SetPoints(new[] { new ProbePoint(2000, 65, 80.25) });
+            remData.Add(curve);
+            rem.Add(remData);
+            DatabaseManager.SetSession(hit);
+            DatabaseManager.SetSession(rem);
+            Assert.True(DatabaseManager.Save(false));
+
+            var sessions = Open().Single().Sessions;
+            var storedHit = (HitDataSet)sessions.Single(s => s.ModuleId == ModuleId.Hit).Single();
+            Assert.Equal(1.23, storedHit.RTG);
+            Assert.Equal(95.5, ((FrequencyResponseCurveData)storedHit.Single()).Points.Single().Output);
+            var storedCurve = ((ReXrDataSet)sessions.Single(s => s.ModuleId == ModuleId.Rem).Single()).Single();
+            Assert.Equal(65.43, storedCurve.Conditions.SignalLevel);
+            Assert.Equal(80.25, storedCurve.Points.Single().Output);
+        }
+
+        [Fact]
+        public void SavedNewSessionIsListedUnderItsClientAtOnce()
+        {
+            var database = OpenWithClient(out var client);
+            Assert.Empty(client.Sessions);
+
+            var session = database.CreateSession(ModuleId.VNG, Earside.Both);
+            session.Add(Recording(2f));
+            DatabaseManager.SetSession(session);
+            Assert.True(DatabaseManager.Save(false));
+            Assert.Same(session, client.Sessions.Single());
+            Assert.True(DatabaseManager.Save(true)); // stored again as new: still one entry for it
+            Assert.Single(client.Sessions);
+
+            Assert.True(DatabaseManager.SelectClient(client)); // the selected client is accepted again
+            Assert.Same(session, DatabaseManager.Sessions.Single());
+        }
+
+        [Fact]
+        public void JournalIsStoredAndReadBackThroughTheSQLiteStore()
+        {
+            var database = OpenWithClient(out var client);
+            Assert.True(DatabaseManager.IsJournalSupported);
+            var journal = DatabaseManager.Journal;
+            Assert.NotNull(journal);
+            journal.TextData = new byte[] { 1, 2, 3 };
+            journal.Save();
+
+            var stored = Open().Single().Journals.Single();
+            Assert.Equal(journal.Guid, stored.Guid);
+            Assert.Equal(new byte[] { 1, 2, 3 }, stored.TextData);
+            Assert.False(stored.IsReadOnly); // written today
         }
 
         [Fact]

@@ -1,18 +1,24 @@
 using System;
+using System.Linq;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace Common.Interfaces.JsonConverters
 {
     /// <summary>
-    /// Writes a number rounded to a number of decimals; with trimWhole, a whole number is written
-    /// without decimals. Reading is left to the serializer.
+    /// Writes a number, or the numbers inside a value (arrays, points), rounded to a number of decimals;
+    /// with trimWhole, a whole number is written without decimals. Reading is left to the serializer.
     /// </summary>
     public class NumberPrecisionConverter : JsonConverter
     {
         private readonly int m_decimals;
         private readonly bool m_trimWhole;
 
-        public NumberPrecisionConverter(int decimals, bool trimWhole = false)
+        public NumberPrecisionConverter(int decimals) : this(decimals, false)
+        {
+        }
+
+        public NumberPrecisionConverter(int decimals, bool trimWhole)
         {
             m_decimals = decimals;
             m_trimWhole = trimWhole;
@@ -20,21 +26,33 @@ namespace Common.Interfaces.JsonConverters
 
         public override bool CanRead => false;
 
-        public override bool CanConvert(Type objectType) => objectType == typeof(double) || objectType == typeof(double?);
+        public override bool CanConvert(Type objectType) => true;
 
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer) => throw new NotSupportedException();
 
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
         {
-            double number = Math.Round(Convert.ToDouble(value), m_decimals);
+            if (value is double || value is float || value is decimal)
+            {
+                writer.WriteValue(Round(Convert.ToDouble(value)));
+                return;
+            }
+            JToken token = value == null ? JValue.CreateNull() : JToken.FromObject(value, serializer);
+            foreach (JValue number in ((token as JContainer)?.DescendantsAndSelf() ?? new[] { token }).OfType<JValue>().Where(v => v.Type == JTokenType.Float).ToList())
+            {
+                number.Value = Round(Convert.ToDouble(number.Value));
+            }
+            token.WriteTo(writer);
+        }
+
+        private object Round(double value)
+        {
+            double number = Math.Round(value, m_decimals);
             if (m_trimWhole && number == Math.Truncate(number) && Math.Abs(number) < long.MaxValue)
             {
-                writer.WriteValue((long)number);
+                return (long)number;
             }
-            else
-            {
-                writer.WriteValue(number);
-            }
+            return number;
         }
     }
 }

@@ -16,12 +16,12 @@ using Newtonsoft.Json;
 namespace Common.Data.SQLite
 {
    /// <summary>
-   /// A client (patient) row of the SQLite store: its data as JSON; its sessions are read on first use.
+   /// A client (patient) row of the SQLite store: its data as JSON; its sessions and journals are read on first use.
    /// </summary>
    public class SQLiteClient : Client
    {
       private AsyncObservableCollection<ISession> m_sessions;
-      private readonly AsyncObservableCollection<IJournal> m_journals = new AsyncObservableCollection<IJournal>();
+      private AsyncObservableCollection<IJournal> m_journals;
 
       public SQLiteClient()
       {
@@ -54,19 +54,31 @@ namespace Common.Data.SQLite
          }
       }
 
-      /// <summary>
-      /// The store keeps no journals.
-      /// </summary>
       [JsonIgnore]
       [CloneIgnore]
-      public override IObservableCollection<IJournal> Journals => m_journals;
+      public override IObservableCollection<IJournal> Journals
+      {
+         get
+         {
+            if( m_journals == null )
+            {
+               m_journals = new AsyncObservableCollection<IJournal>();
+               SQLiteJournal.LoadJournals( this, m_journals );
+            }
+            return m_journals;
+         }
+      }
 
       public override Boolean Load()
       {
          Sessions.Clear();
          LoadSessions();
+         Journals.Clear();
+         SQLiteJournal.LoadJournals( this, m_journals );
          return true;
       }
+
+      private Dictionary<String, Object> IdParameter => new Dictionary<String, Object> { { "@clientid", SqlId } };
 
       private void LoadSessions()
       {
@@ -74,7 +86,7 @@ namespace Common.Data.SQLite
          {
             return;
          }
-         DataTable rows = Database.SQLiteEngine.GetDataTable( $"select * from sessions where clientid = {SqlId} order by createdate desc" );
+         DataTable rows = Database.SQLiteEngine.GetDataTable( "select * from sessions where clientid = @clientid order by createdate desc", IdParameter );
          foreach( DataRow row in rows.Rows )
          {
             if( !System.Enum.TryParse( row.ConvertTo<String>( "moduleid" ), out ModuleId moduleId ) ||
@@ -105,7 +117,7 @@ namespace Common.Data.SQLite
             }
             else
             {
-               Database.SQLiteEngine.Update( "clients", data, $"id={SqlId}" );
+               Database.SQLiteEngine.Update( "clients", data, "id = @clientid", IdParameter );
             }
             return true;
          }
@@ -118,7 +130,7 @@ namespace Common.Data.SQLite
       }
 
       /// <summary>
-      /// Deletes the client's row with its sessions and tests.
+      /// Deletes the client's row with its sessions, tests and journals.
       /// </summary>
       public override void Unlink()
       {
@@ -126,10 +138,11 @@ namespace Common.Data.SQLite
          {
             if( !Database.SQLiteEngine.IsCascadingSupported )
             {
-               Database.SQLiteEngine.Delete( "tests", $"sessionid in (select id from sessions where clientid={SqlId})" );
-               Database.SQLiteEngine.Delete( "sessions", $"clientid={SqlId}" );
+               Database.SQLiteEngine.Delete( "tests", "sessionid in (select id from sessions where clientid = @clientid)", IdParameter );
+               Database.SQLiteEngine.Delete( "sessions", "clientid = @clientid", IdParameter );
+               Database.SQLiteEngine.Delete( "journals", "clientid = @clientid", IdParameter );
             }
-            Database.SQLiteEngine.Delete( "clients", $"id={SqlId}" );
+            Database.SQLiteEngine.Delete( "clients", "id = @clientid", IdParameter );
          }
          base.Unlink();
       }

@@ -19,12 +19,12 @@ using Seldavex.MvvmTools.Helpers.Implementations;
 namespace Common.Data.SQLite
 {
    /// <summary>
-   /// Clients and their sessions in one SQLite file; the tables are created from Schema.sql when
-   /// the file is new.
+   /// Clients with their sessions and journals in one SQLite file; the tables are created from
+   /// Schema.sql when the file is new or older than the schema.
    /// </summary>
    public class SQLiteDatabase : PropertyChangeHelper, ILocalDatabase
    {
-      private const Int64 SchemaVersion = 1;
+      private const Int64 SchemaVersion = 2;
 
       private readonly String m_path;
       private readonly SQLiteEngine m_engine = new SQLiteEngine();
@@ -58,10 +58,7 @@ namespace Common.Data.SQLite
 
       public Type ClientType => typeof( SQLiteClient );
 
-      /// <summary>
-      /// The store keeps no journals.
-      /// </summary>
-      public Type JournalType => null;
+      public Type JournalType => typeof( SQLiteJournal );
 
       public Boolean IsReadOnly => false;
 
@@ -82,7 +79,7 @@ namespace Common.Data.SQLite
          try
          {
             m_engine.Open( new SQLiteConnectionStringBuilder { DataSource = m_path }.ConnectionString );
-            if( m_engine.GetDatabaseUserVersion() == 0 )
+            if( m_engine.GetDatabaseUserVersion() < SchemaVersion )
             {
                using( var reader = new StreamReader( typeof( SQLiteDatabase ).Assembly.GetManifestResourceStream( "Common.Data.SQLite.Schema.sql" ) ) )
                {
@@ -165,7 +162,7 @@ namespace Common.Data.SQLite
 
       public ISession GetLaunchSession( String[] args = null ) => null;
 
-      public IJournal CreateJournal() => null;
+      public IJournal CreateJournal() => new SQLiteJournal( SelectedClient );
 
       public IJournal GetLaunchJournal( String[] args = null ) => null;
 

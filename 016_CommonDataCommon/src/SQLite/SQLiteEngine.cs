@@ -99,9 +99,12 @@ namespace Common.Data.SQLite
 
       public Int64 GetDatabaseUserVersion() => Convert.ToInt64( ExecuteScalar( "PRAGMA user_version;" ) );
 
+      /// <summary>
+      /// SQLite takes no parameters in a PRAGMA: the number is written in invariant form.
+      /// </summary>
       public Boolean SetDatabaseUserVersion( Int64 newUserVersion )
       {
-         ExecuteNonQuery( $"PRAGMA user_version = {newUserVersion};" );
+         ExecuteNonQuery( "PRAGMA user_version = " + newUserVersion.ToString( System.Globalization.CultureInfo.InvariantCulture ) + ";" );
          return true;
       }
 
@@ -115,15 +118,27 @@ namespace Common.Data.SQLite
          return Connection.LastInsertRowId;
       }
 
-      public Boolean Update<ValueT>( String tableName, IDictionary<String, ValueT> rowData, String where = null )
+      public Boolean Update<ValueT>( String tableName, IDictionary<String, ValueT> rowData, String where = null ) =>
+         Update( tableName, rowData, where, null );
+
+      /// <summary>
+      /// Updates the rows that <paramref name="where"/> picks; its values go in as <paramref name="whereParameters"/>.
+      /// </summary>
+      public Boolean Update<ValueT>( String tableName, IDictionary<String, ValueT> rowData, String where, IEnumerable<KeyValuePair<String, Object>> whereParameters )
       {
          var parameters = ToParameters( rowData );
          String assignments = String.Join( ", ", rowData.Keys.Zip( parameters, ( column, p ) => $"{column} = {p.Key}" ) );
+         parameters.AddRange( whereParameters ?? Enumerable.Empty<KeyValuePair<String, Object>>() );
          return ExecuteNonQuery( $"UPDATE {tableName} SET {assignments}{( where != null ? " WHERE " + where : String.Empty )};", parameters ) > 0;
       }
 
-      public Boolean Delete( String tableName, String where ) =>
-         ExecuteNonQuery( $"DELETE FROM {tableName} WHERE {where};" ) > 0;
+      public Boolean Delete( String tableName, String where ) => Delete( tableName, where, null );
+
+      /// <summary>
+      /// Deletes the rows that <paramref name="where"/> picks; its values go in as <paramref name="parameters"/>.
+      /// </summary>
+      public Boolean Delete( String tableName, String where, IEnumerable<KeyValuePair<String, Object>> parameters ) =>
+         ExecuteNonQuery( $"DELETE FROM {tableName} WHERE {where};", parameters ) > 0;
 
       private static List<KeyValuePair<String, Object>> ToParameters<ValueT>( IDictionary<String, ValueT> rowData ) =>
          rowData.Select( ( pair, i ) => new KeyValuePair<String, Object>( "@p" + i, pair.Value ) ).ToList();

@@ -129,7 +129,19 @@ namespace Common.Data.Common
                 {
                     session.Client = SelectedClient;
                 }
-                success &= session.Save(asNew);
+                if (session.Save(asNew))
+                {
+                    // A newly stored session is listed under its client at once.
+                    var client = session.Client;
+                    if (client?.Sessions != null && !client.Sessions.Any(s => ReferenceEquals(s, session) || s.Guid == session.Guid))
+                    {
+                        client.Add(session);
+                    }
+                }
+                else
+                {
+                    success = false;
+                }
             }
             if (Journal != null && Journal.HasNewData && !Journal.IsReadOnly)
             {
@@ -146,13 +158,14 @@ namespace Common.Data.Common
         public static bool SelectClient(IClient client) => SelectClient(client, null, true);
 
         /// <summary>
-        /// Selects <paramref name="client"/> (the store may refuse, or it is selected already) and
+        /// Selects <paramref name="client"/> (the store may refuse; the one selected already stays) and
         /// opens <paramref name="session"/> when given; without a new journal the session's journal
         /// is taken.
         /// </summary>
         public static bool SelectClient(IClient client, ISession session, bool newJournal)
         {
-            if (Database == null || !Database.SelectClient(client))
+            // The client already selected is accepted as it is.
+            if (Database == null || !Equals(Database.SelectedClient, client) && !Database.SelectClient(client))
             {
                 return false;
             }
