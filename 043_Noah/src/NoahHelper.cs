@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Text;
 using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
 using Common.Interfaces.ModuleInterface;
@@ -7,6 +8,7 @@ using Common.SuiteTools;
 using Himsa.Noah.Modules;
 using Noah.Common;
 using Noah.Enums;
+using Newtonsoft.Json.Linq;
 using NoahData;
 using SuiteModuleId = Common.Interfaces.Enums.ModuleId;
 
@@ -119,13 +121,13 @@ namespace Noah
         }
 
         /// <summary>
-        /// The module and ear side of a Noah data type code, the reverse of ModuleIdToNoahCode; false
-        /// for codes that hold no session (journals, unknown codes).
+        /// The module and ear side of an action's data type code, the reverse of ModuleIdToNoahCode;
+        /// false for codes that hold no session (journals, unknown codes).
         /// </summary>
-        internal static bool NoahCodeToModuleId(short code, out SuiteModuleId moduleId, out Earside earside)
+        internal static bool NoahCodeToModuleId(Himsa.Noah.Modules.Action action, out SuiteModuleId moduleId, out Earside earside)
         {
             earside = Earside.Left;
-            switch ((NoahDataTypeCode)code)
+            switch ((NoahDataTypeCode)action.DataType.Code)
             {
                 case NoahDataTypeCode.Audiogram:
                     moduleId = SuiteModuleId.Aud;
@@ -159,10 +161,29 @@ namespace Noah
                     moduleId = SuiteModuleId.Tinnitus;
                     earside = Earside.Both;
                     return true;
+                case NoahDataTypeCode.OtherMeasurementLeft:
+                case NoahDataTypeCode.OtherMeasurementRight:
+                    // Several modules share these codes: the session in the private data names its own.
+                    return ReadStoredSession(action, out moduleId, out earside);
                 default:
                     moduleId = SuiteModuleId.None;
                     return false;
             }
+        }
+
+        private static bool ReadStoredSession(Himsa.Noah.Modules.Action action, out SuiteModuleId moduleId, out Earside earside)
+        {
+            moduleId = SuiteModuleId.None;
+            earside = Earside.None;
+            var noahData = new NoahSession.NoahData();
+            if (action.GetPrivateData() is byte[] data && data.Length > 0 && noahData.Load(data) && noahData.SessionData != null)
+            {
+                var session = JObject.Parse(Encoding.UTF8.GetString(noahData.SessionData));
+                moduleId = session["ModuleId"]?.ToObject<SuiteModuleId>() ?? SuiteModuleId.None;
+                earside = session["Earside"]?.ToObject<Earside>() ?? Earside.None;
+            }
+
+            return moduleId != SuiteModuleId.None;
         }
 
         public bool RegisterModule(short manufactureId, short moduleId, string moduleName, string iconModulePath, string version, SuiteModuleId[] supportedModules = null, bool interactive = false)

@@ -74,6 +74,9 @@ namespace Himsa.Noah.Modules
         {
             action.Id = ++m_patient.LastActionId;
             action.CreateDate = DateTime.Now;
+            // Noah stamps an action with the module that stored it.
+            action.ManufacturerId = ModuleAPI.ConnectedModule.ManufacturerId;
+            action.ModuleId = ModuleAPI.ConnectedModule.ModuleId;
             m_actions.Add(action);
             return action.Id;
         }
@@ -138,8 +141,13 @@ namespace Himsa.Noah.Modules
         public bool Connect(short manufacturerId, short moduleId)
         {
             IsConnected = Installation?.RegisteredModules.ContainsKey((manufacturerId, moduleId)) == true;
+            if (IsConnected)
+                ConnectedModule = (manufacturerId, moduleId);
             return IsConnected;
         }
+
+        /// <summary>The module connected last, which stores the actions</summary>
+        internal static (short ManufacturerId, short ModuleId) ConnectedModule { get; private set; }
 
         public bool IsConnected { get; private set; }
 

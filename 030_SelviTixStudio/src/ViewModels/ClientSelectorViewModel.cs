@@ -36,9 +36,10 @@ namespace SelviTix.Studio.ViewModels
             m_database = database;
             m_mainViewModel = mainViewModel;
             m_selectedClient = m_database.SelectedClient;
-            CreateClientCommand = new ManualCommand(CreateClient);
+            // Only a store of the program's own (not Noah's or OtoAccess's) creates and edits clients.
+            CreateClientCommand = new ManualCommand(CreateClient, () => m_database is ILocalDatabase);
             DeleteClientCommand = new ManualCommand(DeleteClient, () => SelectedClient != null);
-            EditClientCommand = new ManualCommand(() => EditClient(), () => SelectedClient != null);
+            EditClientCommand = new ManualCommand(() => EditClient(), () => SelectedClient != null && m_database is ILocalDatabase);
             DeleteSessionCommand = new GenericManualCommand<ISession>(DeleteSession);
             OpenSessionCommand = new GenericManualCommand<ISession>(s => OpenSession(s));
             SelectClientCommand = new Command(SelectClient);

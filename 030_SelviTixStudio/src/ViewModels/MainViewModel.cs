@@ -112,8 +112,9 @@ namespace SelviTix.Studio.ViewModels
         #region Start
 
         /// <summary>
-        /// The store of the launch (Noah or OtoAccess), else the SQL Express or PostgreSQL server
-        /// when one is installed, else the local SQLite file. Null when none connects.
+        /// The store of the launch (Noah or OtoAccess), else one SQL server (SQL Express, or
+        /// PostgreSQL where only its settings name a server) when installed, else the local SQLite
+        /// file. Null when none connects.
         /// </summary>
         private IDatabase ConnectDatabase(DatabaseType databaseType)
         {
@@ -132,10 +133,14 @@ namespace SelviTix.Studio.ViewModels
                         database = OtoAccessControl.ConnectToOtoAccess(databaseSettings);
                         break;
                     default:
-                        if (SQLExpressControl.IsServiceAvailable(m_configuration))
-                            database = SQLExpressControl.Connect();
-                        if (database == null && PostgreSQLControl.IsServiceAvailable(m_configuration))
-                            database = PostgreSQLControl.Connect();
+                        // One server back end a process: their EF6 configurations exclude each other.
+                        // PostgreSQL is taken where only its settings name a server.
+                        bool postgreSQLNamed = !string.IsNullOrWhiteSpace(databaseSettings?.PostgreSQLSettings?.ConnectAddress) &&
+                                               string.IsNullOrWhiteSpace(databaseSettings.SqlConnectAddress);
+                        if (!postgreSQLNamed && SQLExpressControl.IsServiceAvailable(m_configuration))
+                            database = ConnectServer(SQLExpressControl.ValidateConnection, SQLExpressControl.InitializeDatabase, SQLExpressControl.Connect);
+                        else if (PostgreSQLControl.IsServiceAvailable(m_configuration))
+                            database = ConnectServer(PostgreSQLControl.ValidateConnection, PostgreSQLControl.InitializeDatabaseAsync, PostgreSQLControl.Connect);
                         if (database == null)
                             database = ConnectSQLite();
                         break;
@@ -158,6 +163,26 @@ namespace SelviTix.Studio.ViewModels
                 localDatabase.SelectClientAction = ShowClientSelector;
             DatabaseManager.Database = database;
             return database;
+        }
+
+        /// <summary>
+        /// A SQL server store: when the connection can't be validated (a fresh server has no catalog
+        /// yet) the catalog is created first. Null when it can't be created or connected.
+        /// </summary>
+        private static IDatabase ConnectServer(Func<System.Threading.Tasks.Task<Exception>> validate, Action initializeDatabase, Func<IDatabase> connect)
+        {
+            if (System.Threading.Tasks.Task.Run(validate).GetAwaiter().GetResult() != null)
+            {
+                try
+                {
+                    initializeDatabase();
+                }
+                catch (Exception)
+                {
+                    return null; // logged by the control
+                }
+            }
+            return connect();
         }
 
         /// <summary>The local store (016, Common.Data.Common.dll) in the data folder, loaded by name.</summary>

@@ -53,7 +53,7 @@ namespace Noah.Common
                     m_sessions = new AsyncObservableCollection<ISession>();
                     foreach (var action in Actions.OrderByDescending(a => a.CreateDate))
                     {
-                        if (NoahHelper.NoahCodeToModuleId(action.DataType.Code, out ModuleId moduleId, out Earside earside)
+                        if (NoahHelper.NoahCodeToModuleId(action, out ModuleId moduleId, out Earside earside)
                             && (DatabaseManager.ModuleIds == null || DatabaseManager.ModuleIds.Contains(moduleId)))
                         {
                             m_sessions.Add(new NoahSession(action, moduleId, earside, this));

@@ -197,22 +197,21 @@ namespace Noah.Common
                 {
                     try
                     {
-                        _ = NoahActionConverter.PopulateAction(this, m_noahAction!);
+                        return NoahActionConverter.PopulateAction(this, m_noahAction!);
                     }
                     catch
                     {
                         asNew = true;
                         return false;
                     }
-
-                    return true;
                 }
 
                 // Try to update the existing action in place; if populating it throws, _try sets
-                // asNew so the block below writes a fresh action instead.
-                if (m_noahAction != null && !asNew)
+                // asNew so the block below writes a fresh action instead. An action that could not
+                // be filled is not saved.
+                if (m_noahAction != null && !asNew && !_try() && !asNew)
                 {
-                    _ = _try();
+                    return false;
                 }
 
                 if (m_noahAction == null || asNew)
@@ -222,6 +221,7 @@ namespace Noah.Common
                     short compatibleFormat = DataSetConverter.GetCompatibleFormat(ModuleId);
                     noahCode = NoahHelper.ModuleIdToNoahCode(ModuleId, Earside, compatibleFormat);
 
+                    Himsa.Noah.Modules.Action? previousAction = m_noahAction;
                     m_noahAction = new Himsa.Noah.Modules.Action
                     {
                         DataType = NoahHelper.FixDataType(new Himsa.Noah.Modules.DataType()
@@ -234,8 +234,11 @@ namespace Noah.Common
                         DeviceType = NoahHelper.DeviceType
                     };
 
-                    _ = NoahActionConverter.PopulateAction(this, m_noahAction);
-
+                    if (!NoahActionConverter.PopulateAction(this, m_noahAction))
+                    {
+                        m_noahAction = previousAction;
+                        return false;
+                    }
 
                     // Grouping with the journal's creation date links the new entry to that
                     // journal entry, but only when the journal holds data.
