@@ -133,7 +133,7 @@ namespace Common.Data.Common
                 {
                     // A newly stored session is listed under its client at once.
                     var client = session.Client;
-                    if (client?.Sessions != null && !client.Sessions.Any(s => ReferenceEquals(s, session) || s.Guid == session.Guid))
+                    if (client?.Sessions != null && !client.Sessions.Any(s => ReferenceEquals(s, session) || session.DatabaseKey != null && Equals(s.DatabaseKey, session.DatabaseKey)))
                     {
                         client.Add(session);
                     }
