@@ -159,6 +159,7 @@ namespace Common.Data.Tests
             Assert.NotNull(journal);
             journal.TextData = new byte[] { 1, 2, 3 };
             journal.Save();
+            Assert.Same(journal, client.Journals.Single());
 
             var stored = Open().Single().Journals.Single();
             Assert.Equal(journal.Guid, stored.Guid);

@@ -43,7 +43,10 @@ namespace Common.Data.SQLite
          };
          if( DatabaseKey == null )
          {
+            // The client's journals are read before the row exists, so the new journal is listed once.
+            _ = Client.Journals;
             DatabaseKey = Database.SQLiteEngine.Insert( "journals", data );
+            Client.Add( this );
          }
          else
          {
