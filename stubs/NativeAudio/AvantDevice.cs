@@ -2,7 +2,7 @@
 // the device session (CModeSwitch) with the product signature, EEPROM and command registers of the
 // device, the EEPROM helpers (Toolset), the native product-data blocks and the Bluetooth I/O
 // objects (CBtIo). No device is connected unless a test plugs one in (CModeSwitch.Plug); until then
-// a session exists but every read and write through it fails.
+// a session exists but every read and write through it fails, and the layer lists no device.
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
@@ -23,6 +23,8 @@ public unsafe struct CModeSwitch
         public readonly Dictionary<byte, byte[]> Registers = new Dictionary<byte, byte[]>();
         public readonly Dictionary<int, BtModule> BtModules = new Dictionary<int, BtModule>();
         public bool ProductionMode;
+        /// <summary>Model the device layer reports the device as (e.g. "AWRC", "ONE")</summary>
+        public string Model;
     }
 
     /// <summary>A Bluetooth module of the device: status word and data pages by (sector, page).</summary>
@@ -51,6 +53,18 @@ public unsafe struct CModeSwitch
     {
         lock (s_devices)
             s_devices.Remove(deviceId);
+    }
+
+    /// <summary>The connected devices: id and model of each</summary>
+    public static List<KeyValuePair<string, string>> EnumerateDevices()
+    {
+        lock (s_devices)
+        {
+            var list = new List<KeyValuePair<string, string>>();
+            foreach (var device in s_devices)
+                list.Add(new KeyValuePair<string, string>(device.Key, device.Value.Model));
+            return list;
+        }
     }
 
     /// <summary>Creates the session; the device need not be connected. Null only without an id.</summary>

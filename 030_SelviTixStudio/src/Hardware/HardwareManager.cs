@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -5,22 +6,41 @@ using Common.Config.Suite;
 using Common.Interfaces.Configuration;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;
+using Cores.CoreEx;
+using Hardware.AWRCHardware;
+using Hardware.ONEHardware;
+using Hardware.WinHardware;
+using Tools;
 
 namespace Hardware.HardwareManager
 {
     /// <summary>
-    /// The devices the program knows and the ones chosen for each module (the hardware settings'
-    /// defaults, else any known device when automatic assignment is on). The tree holds no device
-    /// discovery (the drivers' enumeration), so no device is found: "no device connected".
+    /// The devices the program finds and the ones chosen for each module (the hardware settings'
+    /// defaults, else any found device when automatic assignment is on). The Avant devices that the
+    /// device layer lists get their driver by model (AWRC, ONE); each other sound card of the
+    /// system is a Windows sound card. The list follows devices plugged in or removed once
+    /// <see cref="WatchDeviceChanges"/> has started.
     /// </summary>
-    public class HardwareManager : IHardwareManager
+    public class HardwareManager : IHardwareManager, IDisposable
     {
+        /// <summary>Error a device reports when it is removed (see AvantHardwareDevice.OnDeviceChange)</summary>
+        private const uint DeviceRemovedError = 1167;
+
+        private static readonly Dictionary<string, Func<IHardware, IHardwareDevice>> s_drivers =
+            new Dictionary<string, Func<IHardware, IHardwareDevice>>(StringComparer.OrdinalIgnoreCase)
+            {
+                { "AWRC", hardware => new AWRC(hardware) },
+                { "ONE", hardware => new ONE(hardware) },
+            };
+
         private readonly IConfiguration m_configuration;
         private readonly List<IHardware> m_availableDevices = new List<IHardware>();
+        private DeviceChangeWatcher m_deviceChangeWatcher;
 
         public HardwareManager(IConfiguration configuration)
         {
             m_configuration = configuration;
+            Refresh();
         }
 
         /// <summary>The devices found.</summary>
@@ -37,9 +57,12 @@ namespace Hardware.HardwareManager
         {
             var settings = Settings;
             var hardware = settings?.GetDefaultHardware(moduleId.HardwareNeeded());
-            if (hardware != null && m_availableDevices.Contains(hardware))
-                return hardware;
-            return anyIfNone && (settings?.AutoAssignHardware ?? true) ? m_availableDevices.FirstOrDefault() : null;
+            lock (m_availableDevices)
+            {
+                if (hardware != null && m_availableDevices.Contains(hardware))
+                    return hardware;
+                return anyIfNone && (settings?.AutoAssignHardware ?? true) ? m_availableDevices.FirstOrDefault() : null;
+            }
         }
 
         /// <summary>True when the CD drive of the settings holds a disc.</summary>
@@ -50,6 +73,88 @@ namespace Hardware.HardwareManager
                 var name = Settings?.CdDriveName;
                 return !string.IsNullOrEmpty(name) && DriveInfo.GetDrives().Any(d => d.DriveType == DriveType.CDRom && d.Name.StartsWith(name) && d.IsReady);
             }
+        }
+
+        /// <summary>Lists the devices again whenever the system reports a device plugged in or removed.</summary>
+        public void WatchDeviceChanges()
+        {
+            m_deviceChangeWatcher = new DeviceChangeWatcher();
+            m_deviceChangeWatcher.DeviceChanged += arrived => Refresh();
+            m_deviceChangeWatcher.Start();
+        }
+
+        /// <summary>
+        /// Adds the devices that came and drops (and closes) those gone; a device still there keeps
+        /// its entry, so the modules and settings holding it stay valid.
+        /// </summary>
+        private void Refresh()
+        {
+            var found = new List<IHardware>();
+            foreach (var device in CModeSwitch.EnumerateDevices())
+            {
+                if (device.Value != null && s_drivers.TryGetValue(device.Value, out var driver))
+                    found.Add(Find(device.Key) ?? new AvantHardware(device.Key, device.Value, driver, OnDeviceError));
+            }
+            foreach (var deviceInfo in StreamingDeviceInformation.Enumerate(false))
+            {
+                if (!found.Any(h => h.HardwareIds().Any(id => StreamingDeviceInformation.Match(deviceInfo.HardwareId, id))))
+                    found.Add(Find(deviceInfo.HardwareId) ?? new WinDevice(deviceInfo));
+            }
+
+            lock (m_availableDevices)
+            {
+                foreach (var gone in m_availableDevices.Except(found).ToList())
+                {
+                    m_availableDevices.Remove(gone);
+                    (gone.Device as IDisposable)?.Dispose();
+                }
+                m_availableDevices.AddRange(found.Except(m_availableDevices).ToList());
+            }
+        }
+
+        private IHardware Find(string id)
+        {
+            lock (m_availableDevices)
+                return m_availableDevices.FirstOrDefault(h => string.Equals(h.Id, id, StringComparison.OrdinalIgnoreCase));
+        }
+
+        private void OnDeviceError(uint code, string message)
+        {
+            if (code == DeviceRemovedError)
+                Refresh();
+        }
+
+        public void Dispose()
+        {
+            m_deviceChangeWatcher?.Dispose();
+            m_deviceChangeWatcher = null;
+        }
+
+        /// <summary>
+        /// An Avant device as the device layer lists it: its id (also the id of its session and of
+        /// its USB device) and its model, with the driver of that model.
+        /// </summary>
+        private class AvantHardware : IHardware
+        {
+            public AvantHardware(string id, string model, Func<IHardware, IHardwareDevice> driver, Action<uint, string> onDeviceError)
+            {
+                Id = id;
+                Name = model;
+                Device = driver(this);
+                Device.DeviceError += onDeviceError;
+            }
+
+            public string Id { get; }
+
+            public string HardwareId => Id;
+
+            public IList<string> HardwareIds => null;
+
+            public IDictionary<string, string> Options { get; } = new Dictionary<string, string>();
+
+            public IHardwareDevice Device { get; }
+
+            public string Name { get; }
         }
     }
 }

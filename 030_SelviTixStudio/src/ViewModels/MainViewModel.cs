@@ -69,7 +69,9 @@ namespace SelviTix.Studio.ViewModels
             SuiteProps.Register<IKeyboardModifierSource>(new KeyboardModifierSource());
             SuiteProps.Register<KeyMapSettings>(new KeyMapSettings());
             m_hardwareManager = new Hardware.HardwareManager.HardwareManager(configuration);
+            m_hardwareManager.WatchDeviceChanges();
             SuiteProps.Register<IHardwareManager>(m_hardwareManager);
+            SplMeterManagerResolver.Resolve();
             m_accessManager = new AccessManager(configuration);
             SuiteProps.Register<IAccessManager>(m_accessManager);
             m_accessManager.PropertyChanged += OnAccessManagerPropertyChanged;

@@ -324,7 +324,7 @@ namespace Hardware.CommonHardware
         }
 
 
-        public virtual CModeSwitch* ModeSwitch
+        public override CModeSwitch* ModeSwitch
         {
             get { return m_modeSwitch; }
         }
