@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 
+using Common.Interfaces.Core.Aud;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;
 using Common.Interfaces.Core.RemHit;
@@ -105,8 +106,25 @@ namespace Hardware.ONEHardware
         }
 
         /// <summary>
-        /// Opens the device with the lines of its mixer and starts watching the Bluetooth headset;
-        /// false without a session.
+        /// The EEPROM calibration of the open device; the REM probe state monitor (which needs the
+        /// program's dispatcher) is created on first use.
+        /// </summary>
+        public override T GetInterface<T>()
+        {
+            if (typeof(T) == typeof(IAudiometerCalibrationStorage))
+            {
+                return m_epromStorage as T;
+            }
+            if (typeof(T) == typeof(IRemProbeStateMonitor))
+            {
+                return (T)(m_remProbeStateMonitor ?? (m_remProbeStateMonitor = new BaseRemProbeStateMonitor()));
+            }
+            return base.GetInterface<T>();
+        }
+
+        /// <summary>
+        /// Opens the device with the lines of its mixer and its EEPROM calibration (loaded) and
+        /// starts watching the Bluetooth headset; false without a session.
         /// </summary>
         public override bool Open(bool quickOpen)
         {
@@ -126,6 +144,11 @@ namespace Hardware.ONEHardware
                     }
                 }
                 IsOpen = true;
+                if (m_epromStorage == null)
+                {
+                    m_epromStorage = new AudiometerEpromStorage(m_hardware, m_modeSwitch, 0);
+                    m_epromStorage.Load();
+                }
                 if (m_audHeadsetStateMonitor == null)
                 {
                     m_audHeadsetStateMonitor = new ONEAudHeadsetStateMonitor(this);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
+using Common.Interfaces.Core.Common;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;
 using Hardware.AWRCHardware;
@@ -28,6 +29,34 @@ public class AWRCTests
             Assert.Equal(0, BitConverter.ToInt16(device.Registers[0x34], 7 * 2)); // REM left not routed
             Assert.Equal(1, BitConverter.ToInt16(device.Registers[0x31], 0)); // routing bit of line 0
             Assert.Equal(1, BitConverter.ToInt16(device.Registers[0x30], 0)); // only the envelope with a signal opens
+        }
+    }
+
+    [Fact]
+    public void OpenFailsWithoutAConnectedDevice()
+    {
+        using (var awrc = new AWRC(new TestHardware("awrc-absent")))
+        {
+            Assert.False(awrc.Open(false));
+            Assert.False(awrc.IsOpen);
+        }
+    }
+
+    [Fact]
+    public void FeaturesAreAllowedOnlyByTheSignaturesFeatureAndLicensingBits()
+    {
+        var device = new CModeSwitch.Device(1024);
+        BitConverter.GetBytes(1u << (int)AudFeature.Masking).CopyTo(device.Signature, 4); // features
+        BitConverter.GetBytes(1u << (int)AudFeature.Speech).CopyTo(device.Signature, 16); // licensing
+        CModeSwitch.Plug("awrc-features", device);
+        using (var awrc = new AWRC(new TestHardware("awrc-features")))
+        {
+            var features = awrc.GetInterface<IFeatureControl>();
+            Assert.True(features.IsAllowed(AudFeature.Masking));
+            Assert.True(features.IsAllowed(AudFeature.Speech));
+            Assert.True(features.IsAllowed(AudFeature.AutoAudiometry)); // the AWRC's preset feature
+            Assert.True(features.IsDenied(AudFeature.HighFrequency));
+            Assert.False(features.IsAllowed(AudFeature.HighFrequency));
         }
     }
 

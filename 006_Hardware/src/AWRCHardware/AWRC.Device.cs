@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Windows.Threading;
 
 using Common.Interfaces.Core.Aud;
+using Common.Interfaces.Core.Rem;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;
 
@@ -59,7 +60,8 @@ namespace Hardware.AWRCHardware
 		}
 
 		/// <summary>
-		/// Opens the device with the lines of its mixer; false without a session.
+		/// Opens the device with the lines of its mixer, its EEPROM calibration (loaded) and its probe
+		/// monitor; false without a session or when no device answers.
 		/// </summary>
 		public override bool Open(bool quickOpen)
 		{
@@ -67,7 +69,8 @@ namespace Hardware.AWRCHardware
 			{
 				base.Open(quickOpen);
 				CModeSwitch* modeSwitch = this.ModeSwitch;
-				if (modeSwitch == null)
+				CProductSignature signature;
+				if (modeSwitch == null || !modeSwitch->ReadSignature(&signature))
 				{
 					return false;
 				}
@@ -80,6 +83,15 @@ namespace Hardware.AWRCHardware
 					}
 				}
 				this.IsOpen = true;
+				if (this.m_epromStorage == null)
+				{
+					this.m_epromStorage = new AudiometerEpromStorage(this.m_hardware, modeSwitch, 0);
+					this.m_epromStorage.Load();
+				}
+				if (this.m_probeMonitor == null)
+				{
+					this.m_probeMonitor = new ProbeMonitor(this);
+				}
 				return true;
 			}
 		}
@@ -153,7 +165,8 @@ namespace Hardware.AWRCHardware
 		}
 
 		/// <summary>
-		/// The monitor of the device is its sound monitor; its audiometer is created on first use.
+		/// The monitor of the device is its sound monitor; its audiometer and its REM probe state
+		/// monitor (which needs the program's dispatcher) are created on first use.
 		/// </summary>
 		public override T GetInterface<T>()
 		{
@@ -164,6 +177,22 @@ namespace Hardware.AWRCHardware
 			if (typeof(T) == typeof(IAudiometer))
 			{
 				return (T)(this.m_audiomter ?? (this.m_audiomter = new Cores.Core.Aud.Audiometer(this.m_hardware, IntPtr.Zero)));
+			}
+			if (typeof(T) == typeof(IAudiometerCalibrationStorage))
+			{
+				return this.m_epromStorage as T;
+			}
+			if (typeof(T) == typeof(IProbeMonitor))
+			{
+				return this.m_probeMonitor as T;
+			}
+			if (typeof(T) == typeof(IRemHitCalibration))
+			{
+				return this.m_remCalibration as T;
+			}
+			if (typeof(T) == typeof(IRemProbeStateMonitor))
+			{
+				return (T)(this.m_remProbeStateMonitor ?? (this.m_remProbeStateMonitor = new BaseRemProbeStateMonitor()));
 			}
 			return base.GetInterface<T>();
 		}

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Windows.Threading;
 using Common.Config.Suite;
 using Common.Interfaces.Configuration;
 using Common.Interfaces.Enums;
@@ -21,7 +22,7 @@ namespace Hardware.HardwareManager
     /// system is a Windows sound card. The list follows devices plugged in or removed once
     /// <see cref="WatchDeviceChanges"/> has started.
     /// </summary>
-    public class HardwareManager : IHardwareManager, IDisposable
+    public class HardwareManager : IHardwareManager
     {
         /// <summary>Error a device reports when it is removed (see AvantHardwareDevice.OnDeviceChange)</summary>
         private const uint DeviceRemovedError = 1167;
@@ -75,11 +76,15 @@ namespace Hardware.HardwareManager
             }
         }
 
-        /// <summary>Lists the devices again whenever the system reports a device plugged in or removed.</summary>
+        /// <summary>
+        /// Lists the devices again whenever the system reports a device plugged in or removed, on
+        /// the thread that calls this (the drivers' timers run on its dispatcher).
+        /// </summary>
         public void WatchDeviceChanges()
         {
+            var dispatcher = Dispatcher.CurrentDispatcher;
             m_deviceChangeWatcher = new DeviceChangeWatcher();
-            m_deviceChangeWatcher.DeviceChanged += arrived => Refresh();
+            m_deviceChangeWatcher.DeviceChanged += arrived => dispatcher.BeginInvoke(new Action(Refresh));
             m_deviceChangeWatcher.Start();
         }
 
@@ -122,12 +127,6 @@ namespace Hardware.HardwareManager
         {
             if (code == DeviceRemovedError)
                 Refresh();
-        }
-
-        public void Dispose()
-        {
-            m_deviceChangeWatcher?.Dispose();
-            m_deviceChangeWatcher = null;
         }
 
         /// <summary>

@@ -1,4 +1,5 @@
 using System;
+using Common.Interfaces.Core.Common;
 
 namespace Hardware.CommonHardware
 {
@@ -9,7 +10,8 @@ namespace Hardware.CommonHardware
     {
         /// <summary>
         /// Holds a signature from here on: the one the device reports, or a blank one when the
-        /// device cannot be read.
+        /// device cannot be read. Bit n of the signature's features, of its licensing and of the
+        /// preset features allows the AUD feature numbered n; every other AUD feature is denied.
         /// </summary>
         protected virtual unsafe void Initialize(CModeSwitch* modeSwitch, ProductType[] productTypes, int presetFeatures)
         {
@@ -20,6 +22,14 @@ namespace Hardware.CommonHardware
             if (modeSwitch != null)
                 modeSwitch->ReadSignature(m_productSignature);
             m_featureControl = new FeatureControl();
+            uint granted = m_productSignature->Features | m_productSignature->Licensing | (uint)presetFeatures;
+            foreach (AudFeature feature in Enum.GetValues(typeof(AudFeature)))
+            {
+                if ((granted & (1u << (int)feature)) != 0)
+                    m_featureControl.Allow(feature);
+                else
+                    m_featureControl.Deny(feature);
+            }
             GC.KeepAlive(this);
         }
 
