@@ -89,6 +89,12 @@ namespace Common.Localization.Properties {
             }
         }
         
+        public static string IMPTympGraphHeader {
+            get {
+                return ResourceManager.GetString("IMPTympGraphHeader", resourceCulture);
+            }
+        }
+        
         public static string IncorrectMacro {
             get {
                 return ResourceManager.GetString("IncorrectMacro", resourceCulture);

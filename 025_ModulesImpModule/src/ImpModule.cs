@@ -1,9 +1,11 @@
+using System;
 using System.Windows;
 using System.Windows.Controls;
 using Common.Config;
 using Common.Icons;
 using Common.Interfaces.Enums;
 using Common.Interfaces.ModuleInterface;
+using Common.Print.ViewModels.Impedance;
 using Seldavex.MvvmTools.Controls;
 using Hardware.Impedance;
 using Modules.BaseModule;
@@ -41,6 +43,8 @@ namespace Modules.ImpModule
         public override FrameworkElement View => m_viewModel?.View;
 
         public override bool IsAvailable => true;
+
+        public override Type[] PrintElements => new[] { typeof(PrintTympViewModel) };
 
         public override void Activate()
         {

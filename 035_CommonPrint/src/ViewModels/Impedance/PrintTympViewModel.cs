@@ -17,7 +17,6 @@ using Seldavex.MvvmTools.Collections.Interfaces;
 using Seldavex.MvvmTools.Extensions;
 using Seldavex.MvvmTools.Helpers.Implementations;
 using Newtonsoft.Json;
-using PdfSharp.Pdf;
 
 namespace Common.Print.ViewModels.Impedance
 {
@@ -151,7 +150,7 @@ namespace Common.Print.ViewModels.Impedance
             // Clearing first keeps curves from the previous ear or session list from mixing in.
             // When Sessions is null, the list stays empty.
             m_tympCurveViewModels.Clear();
-            var tympSessions = Sessions?.Where(n => n.ModuleId == ModuleId.Tymp);
+            var tympSessions = Sessions?.Where(n => n.ModuleId == ModuleId.Impedance);
 
             if (tympSessions == null)
             {
@@ -163,7 +162,7 @@ namespace Common.Print.ViewModels.Impedance
                 // Only the first data set per session that is a tympanometry curve for the chosen
                 // ear is used. If that data set is not a TympDataSet, the session adds no curves.
                 // Each point set inside it becomes one curve.
-                if (session.Where(dataSet => dataSet.TestId == TestId.TympCurve && dataSet.Session.Earside == Earside).FirstOrDefault() is TympDataSet tympDataSet)
+                if (session.Where(dataSet => dataSet.TestId == TestId.Tymp && dataSet.Session.Earside == Earside).FirstOrDefault() is TympDataSet tympDataSet)
                 {
                     foreach (var dataSet in tympDataSet)
                     {
