@@ -1,7 +1,8 @@
 // Stand-in for the IMC2 server wrapper (Seldavex.Imc.ServerWrapper) that registers with the HIMSA IMC2 COM
 // server, turns the fitting software's IMC2 commands into calls on an IImcControlServer and passes its
-// events back. The COM server is not rebuilt: the wrapper keeps the link it is given and connects to
-// nothing, so no fitting software calls in unless a test calls the server itself.
+// events back. The COM server is not rebuilt: the wrapper links its server to the client it is given
+// (ImcClient) and connects to nothing else, so no fitting software calls in unless a test calls the server
+// itself or through the client.
 using System;
 using System.Collections.Generic;
 using Himsa.IMC2.DataDefinitions;
@@ -61,10 +62,21 @@ namespace Seldavex.Imc.ServerWrapper
         {
             ImcClient = imcClient;
             Server = server;
+            if (imcClient is ImcClient client)
+                client.Server = server;
         }
 
         public object ImcClient { get; }
 
         public IImcControlServer Server { get; }
+    }
+
+    /// <summary>
+    /// The IMC2 client link that the practice software opens to the measurement program: the fitting
+    /// software's commands come in through it to the server linked to it.
+    /// </summary>
+    public class ImcClient
+    {
+        public IImcControlServer Server { get; internal set; }
     }
 }

@@ -23,6 +23,8 @@ namespace Himsa.Noah.Modules
         public Guid UserGuid { get; set; }
         /// <summary>Names of the registered modules by manufacturer and module id</summary>
         public IDictionary<(short, short), string> RegisteredModules { get; } = new Dictionary<(short, short), string>();
+        /// <summary>The IMC link Noah opens to the module it starts for a fitting program, or null</summary>
+        public object ImcClient { get; set; }
     }
 
     /// <summary>
@@ -155,7 +157,7 @@ namespace Himsa.Noah.Modules
         public byte[] UserData { get; set; }
 
         /// <summary>The IMC link Noah opened to this module: none without Noah.</summary>
-        public object ImcClient => null;
+        public object ImcClient => IsConnected ? Installation?.ImcClient : null;
 
         public void Dispose() => IsConnected = false;
     }

@@ -3,13 +3,20 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Windows.Threading;
 using Common.Config.Suite;
+using Common.Config.TestSettings.Rem;
+using Common.Config.TestSettings.Rem.Fitting;
 using Common.Interfaces.Configuration;
 using Common.Interfaces.Enums;
 using Common.Interfaces.ModuleInterface;
 using Common.Interfaces.Setup;
+using Himsa.IMC2.DataDefinitions;
+using Himsa.Noah.Modules;
 using Moq;
 using Newtonsoft.Json;
+using Seldavex.Imc.ServerWrapper;
+using Seldavex.MvvmTools.Services;
 using Seldavex.MvvmTools.Helpers.Implementations;
 using SelviTix.Studio.Plugins;
 using SelviTix.Studio.Services;
@@ -220,6 +227,33 @@ namespace SelviTix.Studio.Tests
             Assert.Contains(creators, c => c.GetType().FullName == "Modules.VoModule.ModuleCreator");
             Assert.All(creators, c => Assert.IsAssignableFrom<IModuleCreator>(c));
             Assert.Empty(PluginLoader.FindModuleCreators(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "none")));
+        }
+    }
+
+    public class NoahImcTests
+    {
+        [Fact]
+        public void NoahsImcLinkStartsTheImcServer_WhichAnswersTheFittingSoftware()
+        {
+            var dataPath = Path.Combine(Path.GetTempPath(), "StudioImc_" + Guid.NewGuid().ToString("N"));
+            var configuration = Mock.Of<IConfiguration>(c => c.IsLaunchedByNoah == true && c.NoahVendorId == 7 && c.NoahModuleId == 3
+                && c.DataPath == dataPath && c.ErrorLogPath == dataPath && c.ProgramKey == "Test");
+            SeldavexServiceProvider.Register<IConfiguration>(configuration);
+            var settings = Mock.Of<ISettingsManager>(m => m.GetSetting<RemSettings>() == new RemSettings() && m.GetSetting<FittingSettings>() == new FittingSettings());
+            var controller = Mock.Of<IModuleController>(m => m.SettingsManager == settings && m.Configuration == configuration
+                && m.Dispatcher == Dispatcher.CurrentDispatcher && m.CheckAccess() == true);
+
+            // Noah starts the program as its registered module with an IMC link open.
+            var client = new ImcClient();
+            ModuleAPI.Installation = new NoahProperties { Version = new Version(4, 0), ImcClient = client };
+            ModuleAPI.RegisterModule(7, 3, "Studio");
+            NoahControl.Configuration = configuration;
+            Assert.True(NoahControl.IsUsingImc);
+            Assert.True(NoahControl.StartImc(controller));
+
+            object request = "{\"jsonrpc\":\"2.0\",\"id\":\"5\",\"method\":\"Discovery\"}";
+            Assert.Equal(IMC2RetParam.SUCCESS, client.Server.CustomCommand(ref request));
+            Assert.Contains("SetPrescription", (string)request);
         }
     }
 }

@@ -4,6 +4,7 @@ using System.Reflection;
 using Common.Interfaces.Configuration;
 using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
+using Common.Interfaces.ModuleInterface;
 using Common.SuiteTools;
 
 namespace SelviTix.Studio.Services
@@ -59,6 +60,16 @@ namespace SelviTix.Studio.Services
 
         /// <summary>True when Noah started the program over IMC.</summary>
         public static bool IsUsingImc => (Configuration?.IsLaunchedByNoah ?? false) && (NoahHelper?.IsLauchedWithImc ?? false);
+
+        /// <summary>
+        /// Serves Noah's IMC link with the IMC server of Common.Imc.dll beside the program, loaded by
+        /// name; false when none starts.
+        /// </summary>
+        public static bool StartImc(IModuleController moduleController)
+        {
+            SuiteProps.Register<IImcCreator>(Activator.CreateInstance(Assembly.Load("Common.Imc").GetType("Common.Imc.ImcCreator", true)));
+            return NoahHelper.CreateImcServerWrapper(moduleController);
+        }
 
         /// <summary>
         /// Registers the program as a Noah module for the modules it offers, or removes the

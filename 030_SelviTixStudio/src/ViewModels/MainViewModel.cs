@@ -191,11 +191,7 @@ namespace SelviTix.Studio.ViewModels
             // Noah's IMC link (a fitting program driving the REM measurements) is served once the
             // modules are there.
             if (NoahControl.IsUsingImc)
-            {
-                // The IMC server comes from Common.Imc.dll beside the program, loaded by name.
-                SuiteProps.Register<IImcCreator>(Activator.CreateInstance(Assembly.Load("Common.Imc").GetType("Common.Imc.ImcCreator", true)));
-                NoahControl.NoahHelper.CreateImcServerWrapper(this);
-            }
+                NoahControl.StartImc(this);
         }
 
         /// <summary>
