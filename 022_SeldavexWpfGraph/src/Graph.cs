@@ -31,5 +31,16 @@ namespace Seldavex.WpfGraph
             double y = (MaxY - point.Y) / (MaxY - MinY);
             return new Point(x * size.Width, y * size.Height);
         }
+
+        /// <summary>
+        /// The data point at a pixel of an area of the given size: the reverse of ToPixel.
+        /// </summary>
+        public Point FromPixel(Point pixel, Size size)
+        {
+            double x = pixel.X / size.Width;
+            double y = pixel.Y / size.Height;
+            return new Point(LogarithmicX ? MinX * Math.Pow(MaxX / MinX, x) : MinX + x * (MaxX - MinX),
+                             MaxY - y * (MaxY - MinY));
+        }
     }
 }

@@ -1,7 +1,10 @@
 using System.ComponentModel;
 using System.Windows.Controls;
+using System.Windows.Input;
 
 using Common.Interfaces.Enums;
+
+using Modules.HlsMhaModule.ViewModels.Mha;
 
 namespace Modules.HlsMhaModule.Views.Mha
 {
@@ -44,6 +47,29 @@ namespace Modules.HlsMhaModule.Views.Mha
         public bool IsLeftShown => StaticEarside == Earside.Left || StaticEarside == Earside.Both;
 
         public bool IsRightShown => StaticEarside == Earside.Right || StaticEarside == Earside.Both;
+
+        /// <summary>
+        /// A click sets the point under the mouse on the curve of this graph's ear (of the ear being
+        /// edited where both are shown); a right click deletes it.
+        /// </summary>
+        private void OnGraphMouseDown(object sender, MouseButtonEventArgs e)
+        {
+            if (!(DataContext is MhaGraphViewModel viewModel))
+            {
+                return;
+            }
+
+            var point = Graph.FromPixel(e.GetPosition(Graph), Graph.RenderSize);
+            var earside = StaticEarside == Earside.Left || StaticEarside == Earside.Right ? StaticEarside : viewModel.CurrentEarside;
+            if (e.ChangedButton == MouseButton.Left)
+            {
+                viewModel.StorePoint(point, earside);
+            }
+            else if (e.ChangedButton == MouseButton.Right)
+            {
+                viewModel.DeletePoint(point, earside);
+            }
+        }
 
         public event PropertyChangedEventHandler PropertyChanged;
         protected virtual void OnPropertyChanged(string propertyName = null)
