@@ -25,15 +25,12 @@ namespace Hardware.SplMeters
         private readonly List<string> m_splMeterNames = new List<string>();
 
         public SplMeterManager(IConfiguration configuration)
-            : this(configuration.SettingsManager, GetMainAssemblyFolder())
-        {
-        }
-
-        /// <summary>Loads the meter plug-ins found in <paramref name="path"/>.</summary>
-        internal SplMeterManager(ISettingsManager settingsManager, string path)
         {       
+            // Plug-ins are searched only in the folder of the application's main assembly, not in
+            // subfolders.
+            var path = Path.GetDirectoryName(Application.ResourceAssembly.Location);
             var splMeterFilenames = Directory.GetFiles(path, SplMeterDllFileMask);
-            m_settings = settingsManager.GetSetting<SplManagerSettings>();
+            m_settings = configuration.SettingsManager.GetSetting<SplManagerSettings>();
             m_settings.PropertyChanged += this.OnSettingsPropertyChanged;
             foreach (var splMeterFilename in splMeterFilenames)
             {
@@ -59,15 +56,6 @@ namespace Hardware.SplMeters
             m_splMeterNames = m_splMeters.Select(x => x.Name).ToList();
             // Custom sits at index 0, ahead of the meter names in load order.
             m_splMeterNames.Insert(0, Resources.Custom);
-        }
-
-        /// <summary>
-        /// Plug-ins are searched only in the folder of the application's main assembly, not in
-        /// subfolders.
-        /// </summary>
-        private static string GetMainAssemblyFolder()
-        {
-            return Path.GetDirectoryName(Application.ResourceAssembly.Location);
         }
 
         public ISettings Settings

@@ -13,8 +13,6 @@ namespace HearingBI
     public class HBIEntity
     {
         public int Id { get; set; }
-
-        public string Name { get; set; }
     }
 
     /// <summary>Connection of a program (app id and secret) to the HearingBI server of the settings.</summary>
@@ -23,15 +21,9 @@ namespace HearingBI
         protected HBIControl(IHBISettings settings, string appId, string appSecret)
         {
             Settings = settings;
-            AppId = appId;
-            AppSecret = appSecret;
         }
 
         public IHBISettings Settings { get; }
-
-        public string AppId { get; }
-
-        protected string AppSecret { get; }
 
         /// <summary>Uploads the stored offline data after each login when set.</summary>
         public bool AutoSyncOfflineData { get; set; } = true;
@@ -39,9 +31,6 @@ namespace HearingBI
         public bool IsOpen { get; private set; }
 
         public bool IsLoggedIn { get; private set; }
-
-        /// <summary>The entities offered by the server after login; none without a server.</summary>
-        public IList<HBIEntity> Entities { get; } = new List<HBIEntity>();
 
         public HBIEntity SelectedEntity { get; set; }
 

@@ -51,7 +51,6 @@ namespace Himsa.Noah.Modules
         public DateTime LastModifiedDate { get; set; }
         /// <summary>The module that wrote the action</summary>
         public int ModuleId { get; set; }
-        public int ManufacturerId { get; set; }
         public short DeviceType { get; set; }
         public DataType DataType { get; set; }
         public string Description { get; set; }

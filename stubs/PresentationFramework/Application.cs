@@ -1,6 +1,7 @@
 // Stand-in for WPF's PresentationFramework under Mono, for the unit tests only: Mono has no WPF, so
 // code that asks for the running application (e.g. a resource lookup) cannot load there. Only the
-// members reached are declared: outside a WPF program there is no application and no resource.
+// members reached are declared: outside a WPF program there is no application and no resource; the
+// resource assembly is the one a test sets.
 namespace System.Windows
 {
     public class Application
@@ -8,5 +9,14 @@ namespace System.Windows
         public static Application Current => null;
 
         public object TryFindResource(object resourceKey) => null;
+
+        /// <summary>The assembly whose folder the program's files lie in: as in WPF, the entry assembly unless set.</summary>
+        public static Reflection.Assembly ResourceAssembly
+        {
+            get => s_resourceAssembly ?? (s_resourceAssembly = Reflection.Assembly.GetEntryAssembly());
+            set => s_resourceAssembly = value;
+        }
+
+        private static Reflection.Assembly s_resourceAssembly;
     }
 }

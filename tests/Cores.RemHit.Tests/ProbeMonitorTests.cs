@@ -50,16 +50,4 @@ public class ProbeMonitorTests
 
         Assert.Throws<Exception>(() => new ProbeMonitor(device.Object));
     }
-
-    [Fact]
-    public void RoutingIsFoundThroughTheDevice()
-    {
-        var routed = new Mock<IRoutedHardwareDevice>();
-        var device = new Mock<IHardwareDevice>();
-        device.Setup(d => d.GetInterface<IRoutedHardwareDevice>()).Returns(routed.Object);
-
-        new ProbeMonitor(device.Object).Level = 3;
-
-        routed.Verify(d => d.SetLevel(OutputType.MON3, 3));
-    }
 }

@@ -81,7 +81,7 @@ namespace Hardware.Impedance.Tests
             File.WriteAllText(Path.Combine(m_dir, "Broken.imp.dll"), "not an assembly");
             m_settings.ImpSettings.Device = "MT10v2";
 
-            using (var manager = new ImpHardwareManager(null, m_settings, m_dir))
+            using (var manager = new ImpHardwareManager(Fake<IConfiguration>.Create(new Dictionary<string, object> { ["SettingsManager"] = m_settings, ["InstallPath"] = m_dir })))
             {
                 Assert.Equal(new[] { "MT10v2", "OtherImp" }, manager.AvailableImps.OrderBy(n => n));
                 var first = manager.SelectedImp;

@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Windows;
+using Common.Interfaces.Configuration;
 using Common.Interfaces.Setup;
 using Seldavex.MvvmTools.Services;
+using Tests.Shared;
 using Xunit;
 
 namespace Hardware.SplMeters.Tests
@@ -27,23 +30,23 @@ namespace Hardware.SplMeters.Tests
 
     public class SplMeterManagerTests : IDisposable
     {
-        private readonly string m_dir = Path.Combine(Path.GetTempPath(), "sml-" + Guid.NewGuid().ToString("N"));
+        private readonly string m_broken = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Broken.sml");
 
         public void Dispose()
         {
             SeldavexServiceProvider.UnRegister<ISettingsManager>();
-            try { Directory.Delete(m_dir, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
+            File.Delete(m_broken);
         }
 
         [Fact]
-        public void ManagerLoadsTheMeterPlugInsAndHoldsTheSelectedMeter()
+        public void ManagerLoadsTheMeterPlugInsBesideTheProgramAndHoldsTheSelectedMeter()
         {
-            Directory.CreateDirectory(m_dir);
-            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "LarsonDavis800B.sml"), Path.Combine(m_dir, "LarsonDavis800B.sml"));
-            File.WriteAllText(Path.Combine(m_dir, "Broken.sml"), "not an assembly");
+            // The tests stand for the program: the meter plug-in is built beside them.
+            Application.ResourceAssembly = typeof(SplMeterManagerTests).Assembly;
+            File.WriteAllText(m_broken, "not an assembly");
             var settingsManager = SeldavexServiceProvider.Register<ISettingsManager>(new SettingsManager());
 
-            var manager = new SplMeterManager(settingsManager, m_dir);
+            var manager = new SplMeterManager(Fake<IConfiguration>.Create(new Dictionary<string, object> { ["SettingsManager"] = settingsManager }));
             var changed = new List<string>();
             manager.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
 

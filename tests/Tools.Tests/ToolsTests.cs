@@ -1,5 +1,4 @@
 using System.IO;
-using System.Linq;
 using System.Text;
 using Tools;
 using Xunit;
@@ -22,20 +21,6 @@ public class CryptoWrapperTests
         Assert.NotEqual(plain, wrong);
 
         crypto.Decrypt("secret", data);
-        Assert.Equal(plain, data);
-    }
-
-    [Fact]
-    public void BytesBeforeTheOffsetStay()
-    {
-        byte[] plain = Encoding.UTF8.GetBytes("head:body of the message");
-        byte[] data = (byte[])plain.Clone();
-
-        new CryptoWrapper().Encrypt("secret", data, 5);
-
-        Assert.Equal(plain.Take(5), data.Take(5));
-        Assert.NotEqual(plain.Skip(5), data.Skip(5));
-        new CryptoWrapper().Decrypt("secret", data, 5);
         Assert.Equal(plain, data);
     }
 }

@@ -1,7 +1,6 @@
 using Common.Config.TestSettings.Impedance;
 using Common.Interfaces.Configuration;
 using Common.Interfaces.Core.Impedance;
-using Common.Interfaces.Setup;
 using Common.SuiteTools;
 using Seldavex.MvvmTools.Helpers.Implementations;
 using System;
@@ -35,16 +34,11 @@ namespace Hardware.Impedance
 
         public static ImpHardwareManager Current { get; private set; }
         public ImpHardwareManager(IConfiguration configuration)
-            : this(configuration, configuration.SettingsManager, configuration.InstallPath)
-        {
-        }
-
-        internal ImpHardwareManager(IConfiguration configuration, ISettingsManager settingsManager, string installPath)
         {
             Current = this;
 
             Configuration = configuration;
-            ImpSettings = settingsManager.GetSetting<ImpSettings>();
+            ImpSettings = configuration.SettingsManager.GetSetting<ImpSettings>();
             
             ImpSettings.PropertyChanged += OnImpSettingsPropertyChanged;
 
@@ -52,7 +46,7 @@ namespace Hardware.Impedance
 
             // A plug-in that fails to load or construct is logged by file name and skipped, so one
             // bad file does not stop the others.
-            foreach (var file in Directory.EnumerateFiles(installPath, "*.imp.dll"))
+            foreach (var file in Directory.EnumerateFiles(configuration.InstallPath, "*.imp.dll"))
             {
                 try
                 {

@@ -27,8 +27,6 @@ namespace Common.Print.ViewModels.Standard
             }
         }
 
-        public bool CanSwapEarsides => m_canSwapEarsides;
-
         public override Earside GroupSide => m_earside;
 
         protected virtual void OnEarsideChanged()

@@ -10,8 +10,6 @@ namespace Seldavex.MvvmTools.Helpers.Implementations
     {
         public EnumAliasAttribute(string alias)
         {
-            Alias = alias;
         }
-        public string Alias { get; }
     }
 }
