@@ -76,7 +76,6 @@ namespace Himsa.Noah.Modules
             action.Id = ++m_patient.LastActionId;
             action.CreateDate = DateTime.Now;
             // Noah stamps an action with the module that stored it.
-            action.ManufacturerId = ModuleAPI.ConnectedModule.ManufacturerId;
             action.ModuleId = ModuleAPI.ConnectedModule.ModuleId;
             m_actions.Add(action);
             return action.Id;
