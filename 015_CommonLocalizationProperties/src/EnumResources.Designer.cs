@@ -781,139 +781,139 @@ namespace Common.Localization.Properties {
         
         public static string Common_Interfaces_Core_Aud_ITinnitusSignal_SignalShapeType_Broadband {
             get {
-                return ResourceManager.GetString("Common_Interfaces_Core_Aud_ITinnitusSignal+SignalShapeType_Broadband", resourceCulture);
+                return ResourceManager.GetString("Common_Interfaces_Core_Aud_ITinnitusSignal_SignalShapeType_Broadband", resourceCulture);
             }
         }
         
         public static string Common_Interfaces_Core_Aud_ITinnitusSignal_SignalShapeType_Noise {
             get {
-                return ResourceManager.GetString("Common_Interfaces_Core_Aud_ITinnitusSignal+SignalShapeType_Noise", resourceCulture);
+                return ResourceManager.GetString("Common_Interfaces_Core_Aud_ITinnitusSignal_SignalShapeType_Noise", resourceCulture);
             }
         }
         
         public static string Common_Interfaces_Core_Aud_ITinnitusSignal_SignalShapeType_ToneWithNoise {
             get {
-                return ResourceManager.GetString("Common_Interfaces_Core_Aud_ITinnitusSignal+SignalShapeType_ToneWithNoise", resourceCulture);
+                return ResourceManager.GetString("Common_Interfaces_Core_Aud_ITinnitusSignal_SignalShapeType_ToneWithNoise", resourceCulture);
             }
         }
         
         public static string Common_Interfaces_Core_Hit_Tests_HighFrequencyRange_Auto {
             get {
-                return ResourceManager.GetString("Common_Interfaces_Core_Hit_Tests_HighFrequencyRange_Auto", resourceCulture);
+                return ResourceManager.GetString("Common_Interfaces_Core_Hit_HighFrequencyRange_Auto", resourceCulture);
             }
         }
         
         public static string Common_Interfaces_Core_Hit_Tests_HitTestState_AdjustingLevel {
             get {
-                return ResourceManager.GetString("Common_Interfaces_Core_Hit_Tests_HitTestState_AdjustingLevel", resourceCulture);
+                return ResourceManager.GetString("Common_Interfaces_Core_Hit_HitTestState_AdjustingLevel", resourceCulture);
             }
         }
         
         public static string Common_Interfaces_Core_Hit_Tests_HitTestState_Calculating {
             get {
-                return ResourceManager.GetString("Common_Interfaces_Core_Hit_Tests_HitTestState_Calculating", resourceCulture);
+                return ResourceManager.GetString("Common_Interfaces_Core_Hit_HitTestState_Calculating", resourceCulture);
             }
         }
         
         public static string Common_Interfaces_Core_Hit_Tests_HitTestState_CanNotReach {
             get {
-                return ResourceManager.GetString("Common_Interfaces_Core_Hit_Tests_HitTestState_CanNotReach", resourceCulture);
+                return ResourceManager.GetString("Common_Interfaces_Core_Hit_HitTestState_CannotReachLevel", resourceCulture);
             }
         }
         
         public static string Common_Interfaces_Core_Hit_Tests_HitTestState_Done {
             get {
-                return ResourceManager.GetString("Common_Interfaces_Core_Hit_Tests_HitTestState_Done", resourceCulture);
+                return ResourceManager.GetString("Common_Interfaces_Core_Hit_HitTestState_ResultReady", resourceCulture);
             }
         }
         
         public static string Common_Interfaces_Core_Hit_Tests_HitTestState_Initializing {
             get {
-                return ResourceManager.GetString("Common_Interfaces_Core_Hit_Tests_HitTestState_Initializing", resourceCulture);
+                return ResourceManager.GetString("Common_Interfaces_Core_Hit_HitTestState_Initializing", resourceCulture);
             }
         }
         
         public static string Common_Interfaces_Core_Hit_Tests_HitTestState_Measuring {
             get {
-                return ResourceManager.GetString("Common_Interfaces_Core_Hit_Tests_HitTestState_Measuring", resourceCulture);
+                return ResourceManager.GetString("Common_Interfaces_Core_Hit_HitTestState_Measuring", resourceCulture);
             }
         }
         
         public static string Common_Interfaces_Core_Hit_Tests_HitTestState_NeedPrecalibration {
             get {
-                return ResourceManager.GetString("Common_Interfaces_Core_Hit_Tests_HitTestState_NeedPrecalibration", resourceCulture);
+                return ResourceManager.GetString("Common_Interfaces_Core_Hit_HitTestState_NeedPrecalibration", resourceCulture);
             }
         }
         
         public static string Common_Interfaces_Core_Hit_Tests_HitTestState_Precalibrating {
             get {
-                return ResourceManager.GetString("Common_Interfaces_Core_Hit_Tests_HitTestState_Precalibrating", resourceCulture);
+                return ResourceManager.GetString("Common_Interfaces_Core_Hit_HitTestState_Precalibrating", resourceCulture);
             }
         }
         
         public static string Common_Interfaces_Core_Hit_Tests_HitTestState_Ready {
             get {
-                return ResourceManager.GetString("Common_Interfaces_Core_Hit_Tests_HitTestState_Ready", resourceCulture);
+                return ResourceManager.GetString("Common_Interfaces_Core_Hit_HitTestState_Ready", resourceCulture);
             }
         }
         
         public static string Common_Interfaces_Core_Hit_Tests_HitTestState_Stablizing {
             get {
-                return ResourceManager.GetString("Common_Interfaces_Core_Hit_Tests_HitTestState_Stablizing", resourceCulture);
+                return ResourceManager.GetString("Common_Interfaces_Core_Hit_HitTestState_Stablizing", resourceCulture);
             }
         }
         
         public static string Common_Interfaces_Core_Hit_Tests_HitTestState_ToMuchNoise {
             get {
-                return ResourceManager.GetString("Common_Interfaces_Core_Hit_Tests_HitTestState_ToMuchNoise", resourceCulture);
+                return ResourceManager.GetString("Common_Interfaces_Core_Hit_HitTestState_TooMuchNoise", resourceCulture);
             }
         }
         
         public static string Common_Interfaces_Core_Hit_Tests_HitTestState_Verifing {
             get {
-                return ResourceManager.GetString("Common_Interfaces_Core_Hit_Tests_HitTestState_Verifing", resourceCulture);
+                return ResourceManager.GetString("Common_Interfaces_Core_Hit_HitTestState_Verifing", resourceCulture);
             }
         }
         
         public static string Common_Interfaces_Core_Hit_Tests_HitTestState_WaitingForUser {
             get {
-                return ResourceManager.GetString("Common_Interfaces_Core_Hit_Tests_HitTestState_WaitingForUser", resourceCulture);
+                return ResourceManager.GetString("Common_Interfaces_Core_Hit_HitTestState_WaitingForUser", resourceCulture);
             }
         }
         
         public static string Common_Interfaces_Core_Hit_Tests_LowFrequencyRange_Auto {
             get {
-                return ResourceManager.GetString("Common_Interfaces_Core_Hit_Tests_LowFrequencyRange_Auto", resourceCulture);
+                return ResourceManager.GetString("Common_Interfaces_Core_Hit_LowFrequencyRange_Auto", resourceCulture);
             }
         }
         
         public static string Common_Interfaces_Core_Hit_Tests_LowFrequencyRange_D125 {
             get {
-                return ResourceManager.GetString("Common_Interfaces_Core_Hit_Tests_LowFrequencyRange_D125", resourceCulture);
+                return ResourceManager.GetString("Common_Interfaces_Core_Hit_LowFrequencyRange_D125", resourceCulture);
             }
         }
         
         public static string Common_Interfaces_Core_Hit_Tests_LowFrequencyRange_D150 {
             get {
-                return ResourceManager.GetString("Common_Interfaces_Core_Hit_Tests_LowFrequencyRange_D150", resourceCulture);
+                return ResourceManager.GetString("Common_Interfaces_Core_Hit_LowFrequencyRange_D150", resourceCulture);
             }
         }
         
         public static string Common_Interfaces_Core_Hit_Tests_LowFrequencyRange_D200 {
             get {
-                return ResourceManager.GetString("Common_Interfaces_Core_Hit_Tests_LowFrequencyRange_D200", resourceCulture);
+                return ResourceManager.GetString("Common_Interfaces_Core_Hit_LowFrequencyRange_D200", resourceCulture);
             }
         }
         
         public static string Common_Interfaces_Core_Hit_Tests_LowFrequencyRange_D250 {
             get {
-                return ResourceManager.GetString("Common_Interfaces_Core_Hit_Tests_LowFrequencyRange_D250", resourceCulture);
+                return ResourceManager.GetString("Common_Interfaces_Core_Hit_LowFrequencyRange_D250", resourceCulture);
             }
         }
         
         public static string Common_Interfaces_Core_Hit_Tests_LowFrequencyRange_D300 {
             get {
-                return ResourceManager.GetString("Common_Interfaces_Core_Hit_Tests_LowFrequencyRange_D300", resourceCulture);
+                return ResourceManager.GetString("Common_Interfaces_Core_Hit_LowFrequencyRange_D300", resourceCulture);
             }
         }
         
@@ -1171,13 +1171,13 @@ namespace Common.Localization.Properties {
         
         public static string Common_Interfaces_Enums_FittingModuleType_ComfortInNoise {
             get {
-                return ResourceManager.GetString("Common_Interfaces_Enums_FittingModuleType_ComfortInNoise", resourceCulture);
+                return ResourceManager.GetString("Common_Interfaces_Targets_FittingModuleType_ComfortInNoise", resourceCulture);
             }
         }
         
         public static string Common_Interfaces_Enums_FittingModuleType_MinimalHearingLoss {
             get {
-                return ResourceManager.GetString("Common_Interfaces_Enums_FittingModuleType_MinimalHearingLoss", resourceCulture);
+                return ResourceManager.GetString("Common_Interfaces_Targets_FittingModuleType_MinimalHearingLoss", resourceCulture);
             }
         }
         
@@ -1537,13 +1537,13 @@ namespace Common.Localization.Properties {
         
         public static string Common_Interfaces_Enums_ImpSignalType_NarrowBand {
             get {
-                return ResourceManager.GetString("Common_Interfaces_Enums_ImpSignalType_NarrowBand", resourceCulture);
+                return ResourceManager.GetString("Common_Interfaces_Enums_ImpSignalType_NarrowBandNoise", resourceCulture);
             }
         }
         
         public static string Common_Interfaces_Enums_ImpSignalType_PurTone {
             get {
-                return ResourceManager.GetString("Common_Interfaces_Enums_ImpSignalType_PurTone", resourceCulture);
+                return ResourceManager.GetString("Common_Interfaces_Enums_ImpSignalType_PureTone", resourceCulture);
             }
         }
         
@@ -1585,7 +1585,7 @@ namespace Common.Localization.Properties {
         
         public static string Common_Interfaces_Enums_ModuleId_Imp {
             get {
-                return ResourceManager.GetString("Common_Interfaces_Enums_ModuleId_Imp", resourceCulture);
+                return ResourceManager.GetString("Common_Interfaces_Enums_ModuleId_Impedance", resourceCulture);
             }
         }
         
@@ -1957,7 +1957,7 @@ namespace Common.Localization.Properties {
         
         public static string Common_Interfaces_Enums_SignalType_Narrowband {
             get {
-                return ResourceManager.GetString("Common_Interfaces_Enums_SignalType_Narrowband", resourceCulture);
+                return ResourceManager.GetString("Common_Interfaces_Enums_SignalType_NarrowBand", resourceCulture);
             }
         }
         
@@ -2365,7 +2365,7 @@ namespace Common.Localization.Properties {
         
         public static string Common_Interfaces_Enums_TestId_ToneAudiometry {
             get {
-                return ResourceManager.GetString("Common_Interfaces_Enums_TestId_ToneAudiometry", resourceCulture);
+                return ResourceManager.GetString("Common_Interfaces_Enums_TestId_Audiometry", resourceCulture);
             }
         }
         
@@ -2443,7 +2443,7 @@ namespace Common.Localization.Properties {
         
         public static string Common_Interfaces_Enums_TransducerSubType_SuraAural {
             get {
-                return ResourceManager.GetString("Common_Interfaces_Enums_TransducerSubType_SuraAural", resourceCulture);
+                return ResourceManager.GetString("Common_Interfaces_Enums_TransducerSubType_SupraAural", resourceCulture);
             }
         }
         
@@ -2455,7 +2455,7 @@ namespace Common.Localization.Properties {
         
         public static string Common_Interfaces_Enums_TransducerType_BC {
             get {
-                return ResourceManager.GetString("Common_Interfaces_Enums_TransducerType_BC", resourceCulture);
+                return ResourceManager.GetString("Common_Interfaces_Enums_TransducerType_Bone", resourceCulture);
             }
         }
         
@@ -2947,7 +2947,7 @@ namespace Common.Localization.Properties {
         
         public static string short_Common_Interfaces_Enums_ModuleId_Imp {
             get {
-                return ResourceManager.GetString("short_Common_Interfaces_Enums_ModuleId_Imp", resourceCulture);
+                return ResourceManager.GetString("short_Common_Interfaces_Enums_ModuleId_Impedance", resourceCulture);
             }
         }
         
@@ -3151,7 +3151,7 @@ namespace Common.Localization.Properties {
         
         public static string short_Common_Interfaces_Enums_SignalType_Narrowband {
             get {
-                return ResourceManager.GetString("short_Common_Interfaces_Enums_SignalType_Narrowband", resourceCulture);
+                return ResourceManager.GetString("short_Common_Interfaces_Enums_SignalType_NarrowBand", resourceCulture);
             }
         }
         
@@ -3217,7 +3217,7 @@ namespace Common.Localization.Properties {
         
         public static string short_Common_Interfaces_Enums_TestId_EquviInputNoise {
             get {
-                return ResourceManager.GetString("short_Common_Interfaces_Enums_TestId_EquviInputNoise", resourceCulture);
+                return ResourceManager.GetString("short_Common_Interfaces_Enums_TestId_EquivalentInputNoise", resourceCulture);
             }
         }
         
@@ -3421,7 +3421,7 @@ namespace Common.Localization.Properties {
         
         public static string short_Common_Interfaces_Enums_TestId_ToneAudiometry {
             get {
-                return ResourceManager.GetString("short_Common_Interfaces_Enums_TestId_ToneAudiometry", resourceCulture);
+                return ResourceManager.GetString("short_Common_Interfaces_Enums_TestId_Audiometry", resourceCulture);
             }
         }
         
@@ -3487,7 +3487,7 @@ namespace Common.Localization.Properties {
         
         public static string short_Common_Interfaces_Enums_TransducerType_BC {
             get {
-                return ResourceManager.GetString("short_Common_Interfaces_Enums_TransducerType_BC", resourceCulture);
+                return ResourceManager.GetString("short_Common_Interfaces_Enums_TransducerType_Bone", resourceCulture);
             }
         }
         

@@ -2,14 +2,15 @@ using System;
 using System.ComponentModel;
 using System.Reflection;
 using System.Windows;
+using Common.Localization.Properties;
 
 namespace Seldavex.MvvmTools.Converters
 {
     /// <summary>
     /// Gives the shown text of an enum value: the application resource "[prefix_]Type_Member"
     /// (type: <see cref="EnumNameAttribute"/> or the full name with '_', of the
-    /// <see cref="ParentEnumAttribute"/> type if set; member: its EnumName or name), else its
-    /// Description, else its name.
+    /// <see cref="ParentEnumAttribute"/> type if set; member: its EnumName or name), else that
+    /// key of the enum table (Common.Localization EnumResources), else its Description, else its name.
     /// </summary>
     public static class EnumLocalizationConverter
     {
@@ -34,7 +35,7 @@ namespace Seldavex.MvvmTools.Converters
 
         static string Find(string key)
         {
-            string text = Application.Current?.TryFindResource(key) as string;
+            string text = Application.Current?.TryFindResource(key) as string ?? EnumResources.ResourceManager.GetString(key, EnumResources.Culture);
             return string.IsNullOrEmpty(text) ? null : text;
         }
     }
