@@ -550,5 +550,53 @@ namespace Common.Localization.Properties {
                 return ResourceManager.GetString("StartTalkForward", resourceCulture);
             }
         }
+        
+        public static string HearingBI {
+            get {
+                return ResourceManager.GetString("HearingBI", resourceCulture);
+            }
+        }
+        
+        public static string HBI_ServerPath {
+            get {
+                return ResourceManager.GetString("HBI_ServerPath", resourceCulture);
+            }
+        }
+        
+        public static string HBI_APIKey {
+            get {
+                return ResourceManager.GetString("HBI_APIKey", resourceCulture);
+            }
+        }
+        
+        public static string HBI_SyncActive {
+            get {
+                return ResourceManager.GetString("HBI_SyncActive", resourceCulture);
+            }
+        }
+        
+        public static string HBI_Login {
+            get {
+                return ResourceManager.GetString("HBI_Login", resourceCulture);
+            }
+        }
+        
+        public static string HBI_Register {
+            get {
+                return ResourceManager.GetString("HBI_Register", resourceCulture);
+            }
+        }
+        
+        public static string HBI_SyncData {
+            get {
+                return ResourceManager.GetString("HBI_SyncData", resourceCulture);
+            }
+        }
+        
+        public static string About {
+            get {
+                return ResourceManager.GetString("About", resourceCulture);
+            }
+        }
     }
 }

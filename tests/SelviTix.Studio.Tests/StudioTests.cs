@@ -135,10 +135,35 @@ namespace SelviTix.Studio.Tests
             Assert.Equal("Nurse", manager.CurrentUser.Name);
             Assert.Equal(AccessLevel.Administrator, manager.CurrentAccessLevel);
 
-            // Too many wrong passwords lock the name, even for the right one.
+            // Too many wrong passwords lock the name, even for the right one, at login and elevation alike.
             for (int i = 0; i < manager.AccessSettings.LockoutAttempts; i++)
                 manager.ChangeUser("Nurse", "wrong");
             Assert.False(manager.ChangeUser("Nurse", "s3cret"));
+            manager.CreateUser("Tech", null, "t3ch", AccessLevel.Technician, AccessLevel.User);
+            for (int i = 0; i < manager.AccessSettings.LockoutAttempts; i++)
+                Assert.False(manager.Elevate("Tech", "wrong"));
+            Assert.False(manager.Elevate("Tech", "t3ch"));
+            Assert.Equal(AccessLevel.Administrator, manager.HighestAccessLevel);
+        }
+
+        [Fact]
+        public void TheAdministratorGetsAPasswordThatIsAskedAtTheNextStart()
+        {
+            var manager = Open();
+            Assert.True(manager.LoginLastUser());
+            var administrator = (User)manager.CurrentUser;
+            Assert.True(manager.HighestAccessLevel.CanModifyUser());
+            Assert.False(AccessLevel.User.CanModifyUser());
+            administrator.SetPassword("adm1n");
+            Assert.True(manager.ModifyUser(administrator));
+
+            // A password-protected last user is asked for the password, unless auto login is on.
+            manager = Open();
+            Assert.False(manager.LoginLastUser());
+            Assert.True(manager.ChangeUser("Administrator", "adm1n"));
+            manager.AccessSettings.AutoLogin = true;
+            manager.Save();
+            Assert.True(Open().LoginLastUser());
         }
     }
 

@@ -10,8 +10,8 @@ namespace Common.Interfaces.Enums
         public static bool CanModifyUser(this AccessLevel l)
         {
             // These checks rely on the numeric order of AccessLevel; reordering the enum changes
-            // every permission.
-            return l >= AccessLevel.Technician;
+            // every permission. The administrator, who creates users, also edits and deletes them.
+            return l >= AccessLevel.Administrator;
         }
 
         /// <summary> what could a <paramref name="l"/> create as a new user </summary>

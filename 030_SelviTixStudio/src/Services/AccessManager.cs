@@ -84,7 +84,7 @@ namespace SelviTix.Studio.Services
     /// <summary>The shared account policy, kept with the users.</summary>
     public class AccessSettings : IAccessSettings
     {
-        public bool AutoLogin { get; set; } = true;
+        public bool AutoLogin { get; set; }
         public int MinimumPasswordLength { get; set; }
         public int LockoutAttempts { get; set; } = 5;
         /// <summary>Seconds a name stays locked after too many wrong passwords.</summary>
@@ -172,23 +172,32 @@ namespace SelviTix.Studio.Services
         /// </summary>
         public bool ChangeUser(string userName, string password)
         {
-            var user = Users.FirstOrDefault(u => u.Name == userName);
+            var user = CheckPassword(userName, password);
             if (user == null)
                 return false;
+            Login(user);
+            return true;
+        }
+
+        /// <summary>The named user when the password is right and the name is not locked; counts wrong passwords.</summary>
+        private IUser CheckPassword(string userName, string password)
+        {
+            var user = Users.FirstOrDefault(u => u.Name == userName);
+            if (user == null)
+                return null;
 
             if (m_failedLogins.TryGetValue(userName, out var failed) && AccessSettings.LockoutAttempts > 0 &&
                 failed.Count >= AccessSettings.LockoutAttempts && DateTime.Now - failed.Time < TimeSpan.FromSeconds(AccessSettings.LockoutDelay))
-                return false;
+                return null;
 
             if (!user.VerifyPassword(password, false))
             {
                 m_failedLogins[userName] = (failed.Count + 1, DateTime.Now);
-                return false;
+                return null;
             }
 
             m_failedLogins.Remove(userName);
-            Login(user);
-            return true;
+            return user;
         }
 
         public bool ChangeUser(Guid guid)
@@ -222,8 +231,8 @@ namespace SelviTix.Studio.Services
             return true;
         }
 
-        /// <summary>Logs the last user in without a password, when auto login is on.</summary>
-        public bool LoginLastUser() => AccessSettings.AutoLogin && LastUser != null && ChangeUser(LastUser.Guid);
+        /// <summary>Logs the last user in without asking: one without a password, or any when auto login is on.</summary>
+        public bool LoginLastUser() => LastUser != null && (AccessSettings.AutoLogin || LastUser.VerifyPassword(string.Empty, false)) && ChangeUser(LastUser.Guid);
 
         public bool TryToSetAccessLevel(AccessLevel accessLevel)
         {
@@ -239,8 +248,8 @@ namespace SelviTix.Studio.Services
         /// </summary>
         public bool Elevate(string userName, string password)
         {
-            var user = Users.FirstOrDefault(u => u.Name == userName);
-            if (user == null || !user.VerifyPassword(password, false))
+            var user = CheckPassword(userName, password);
+            if (user == null)
                 return false;
             if (m_currentUser == null)
             {

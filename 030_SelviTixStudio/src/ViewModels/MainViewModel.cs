@@ -290,7 +290,7 @@ namespace SelviTix.Studio.ViewModels
         public ICommand ExportSettingsCommand { get; }
         public ICommand ImportSettingsCommand { get; }
 
-        /// <summary>The program's own setup pages: users and general settings.</summary>
+        /// <summary>The program's own setup pages: users, general settings, the HearingBI database and About.</summary>
         public BaseSetupViewModel Setup
         {
             get
@@ -300,6 +300,11 @@ namespace SelviTix.Studio.ViewModels
                     m_setup = new BaseSetupViewModel(m_configuration.ProgramName, "Studio");
                     m_setup.SetupTabs.Add(new UserSetupViewModel(this));
                     m_setup.SetupTabs.Add(new ViewSetupViewModel(SuiteProps.GetSetting<GeneralSettings>()));
+                    var databaseSettings = SuiteProps.GetSetting<SuiteSettings>()?.DatabaseSettings;
+                    if (databaseSettings?.HearingBISettings != null)
+                        m_setup.SetupTabs.Add(new SetupPageViewModel(Resources.HearingBI, "SuiteHearingBI", "HearingBI",
+                            () => new Views.Setup.HBIDatabaseSetupView(new HBIDatabaseSetupViewModel(databaseSettings, this))));
+                    m_setup.SetupTabs.Add(new SetupPageViewModel(Resources.About, "SuiteAbout", "About", () => new AboutView(this)));
                     m_setup.SelectedSetupTab = m_setup.SetupTabs.FirstOrDefault();
                 }
                 return m_setup;
@@ -311,8 +316,12 @@ namespace SelviTix.Studio.ViewModels
             get => m_isSetupShown;
             set
             {
-                if (SetProperty(value, ref m_isSetupShown))
-                    OnPropertyChanged(nameof(Content));
+                if (!SetProperty(value, ref m_isSetupShown))
+                    return;
+                // What was changed in setup is kept for the next start.
+                if (!value)
+                    SettingsManager.Save();
+                OnPropertyChanged(nameof(Content));
             }
         }
 
@@ -460,6 +469,7 @@ namespace SelviTix.Studio.ViewModels
             m_selectedModule?.Deactivate();
             SuiteProps.Resolve<BackupHelper>()?.Close(true);
             m_accessManager.Save();
+            SettingsManager.Save();
             Application.Current?.Shutdown(0);
         }
 
