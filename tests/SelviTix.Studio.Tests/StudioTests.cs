@@ -4,6 +4,11 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using Common.Config.Suite;
+using Common.Data.Common;
+using Common.Data.Hit.Common;
+using Common.Data.Hit.FrequencyResponse;
+using Common.Interfaces.Core.Common;
+using Common.Interfaces.Data;
 using Common.Interfaces.Configuration;
 using Common.Interfaces.Enums;
 using Common.Interfaces.ModuleInterface;
@@ -96,6 +101,54 @@ namespace SelviTix.Studio.Tests
             Assert.Equal(ModuleId.None, start.ModuleId);
             start.Pick("activeaud", null, helper);
             Assert.Equal(ModuleId.Aud, start.ModuleId);
+
+            // A second start forwards its arguments (the program's path first): they pick alike.
+            start = StartModule.FromArguments(new[] { "Studio.exe", "-test:VideoOtoscopy", "-client:ActiveAudTest 1", "-activeaud" });
+            Assert.Equal(ModuleId.Aud, start.ModuleId);
+            Assert.Equal(new object[] { TestId.VideoOtoscopy }, start.Parameters);
+            Assert.Equal(ModuleId.Vo, StartModule.FromArguments(new[] { "Studio.exe", "-module:vo" }).ModuleId);
+        }
+    }
+
+    public class SessionFileTests : IDisposable
+    {
+        private readonly string m_dir = Path.Combine(Path.GetTempPath(), "StudioSessions_" + Guid.NewGuid().ToString("N"));
+
+        public void Dispose()
+        {
+            if (Directory.Exists(m_dir))
+                Directory.Delete(m_dir, true);
+        }
+
+        private static SimpleSession HitSession(double output)
+        {
+            var session = new SimpleSession(ModuleId.Hit, Earside.Left);
+            var dataSet = new HitDataSet(TestId.FrequencyResponse);
+            dataSet.Add(new FrequencyResponseCurveData { Points = new[] { new ProbePoint(1000, 60, output) } });
+            session.Add(dataSet);
+            return session;
+        }
+
+        [Fact]
+        public void AutoSaveWritesTheChosenModulesAndAutoLoadOpensThem()
+        {
+            var file = new SessionFile();
+            var hit = HitSession(92);
+            var paths = new[] { Path.Combine(m_dir, "a", "auto.json"), Path.Combine(m_dir, "b.json") };
+
+            // Only the chosen modules are written, and only with new data unless forced.
+            Assert.False(file.AutoSave(new[] { hit }, paths, new[] { ModuleId.Rem }, false));
+            hit.HasNewData = false;
+            Assert.False(file.AutoSave(new[] { hit }, paths, null, false));
+            Assert.True(file.AutoSave(new[] { hit }, paths, new[] { ModuleId.Hit }, true));
+            Assert.All(paths, p => Assert.True(File.Exists(p)));
+
+            // Auto load makes the session that is not open and reads the data into it.
+            var opened = new List<ISession>();
+            Assert.True(SessionFile.Load(paths[1], opened, (m, e) => { var s = new SimpleSession(m, e); opened.Add(s); return s; }));
+            var curve = (FrequencyResponseCurveData)((HitDataSet)opened.Single().Single()).Single();
+            Assert.Equal(92, curve.Points.Single().Output);
+            Assert.Equal(Earside.Left, opened.Single().Earside);
         }
     }
 

@@ -12,7 +12,14 @@ namespace Common.Interfaces.JsonConverters
         private readonly int m_decimals;
         private readonly bool m_trimWhole;
 
-        public NumberPrecisionConverter(int decimals, bool trimWhole = false)
+        // The serializer matches a [JsonConverter] attribute's arguments to a constructor exactly,
+        // so the one-argument form needs its own.
+        public NumberPrecisionConverter(int decimals)
+            : this(decimals, false)
+        {
+        }
+
+        public NumberPrecisionConverter(int decimals, bool trimWhole)
         {
             m_decimals = decimals;
             m_trimWhole = trimWhole;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Common.Interfaces.Enums;
 using Seldavex.MvvmTools.Helpers.Implementations;
 
@@ -14,6 +15,20 @@ namespace SelviTix.Studio.Services
         public ModuleId ModuleId;
 
         public List<object> Parameters;
+
+        /// <summary>
+        /// The start module of the arguments a second start forwards (the first is the program's
+        /// path); a value with blanks is quoted again so it stays one option.
+        /// </summary>
+        public static StartModule FromArguments(IEnumerable<string> args)
+        {
+            var start = new StartModule();
+            var helper = new CommandLineHelper();
+            var commandLine = string.Join(" ", args.Skip(1).Select(a =>
+                a.Any(char.IsWhiteSpace) && a.IndexOfAny(new[] { ':', '=' }) is int i && i > 0 ? a.Substring(0, i + 1) + "\"" + a.Substring(i + 1).Trim('"') + "\"" : a));
+            helper.Parse(commandLine, (cmd, param) => { start.Pick(cmd, param, helper); return null; });
+            return start;
+        }
 
         /// <summary>Takes the option when it is one of these; false for any other option.</summary>
         public bool Pick(string cmd, string param, CommandLineHelper cmdHelper)

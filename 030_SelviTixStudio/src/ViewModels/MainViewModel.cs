@@ -51,6 +51,7 @@ namespace SelviTix.Studio.ViewModels
         private readonly EarsideController m_earsideController = new EarsideController();
         private readonly IObservableCollection<IModule> m_modules = new ObservableCollection<IModule>();
         private readonly JournalEditorViewModel m_journalEditor;
+        private readonly SessionFile m_sessionFile = new SessionFile();
         private IModule m_selectedModule;
         private IModule m_previousModule;
         private string m_moduleTitle;
@@ -59,6 +60,8 @@ namespace SelviTix.Studio.ViewModels
         private bool m_isShowingJournalEditor;
         private UpdateManager m_updateManager;
         private bool m_isClosing;
+        /// <summary>The stand-alone IMC server (-IMCLOCAL), kept for the program's lifetime.</summary>
+        private object m_imcServer;
 
         public MainViewModel(ConfigurationNS.Configuration configuration, DatabaseType databaseType)
         {
@@ -95,6 +98,7 @@ namespace SelviTix.Studio.ViewModels
 
             m_journalEditor = new JournalEditorViewModel();
             SuiteProps.Register<IJournalEditor>(m_journalEditor);
+            SuiteProps.Register<IFileExportImport>(m_sessionFile);
             SuiteProps.Register<BackupHelper>(new BackupHelper(DatabaseManager.Sessions, configuration.ProgramKey, configuration.DataPath, true));
             DatabaseManager.DatabaseManagerPropertyChanged += OnDatabaseManagerPropertyChanged;
 
@@ -106,7 +110,19 @@ namespace SelviTix.Studio.ViewModels
             if (SuiteProps.GetSetting<SuiteSettings>()?.DatabaseSettings?.HearingBISettings?.SyncActive == true)
                 ActivateHearingBI(true);
             if (SuiteProps.Resolve<ISingleAplicationArgumentProvider>() is ISingleAplicationArgumentProvider instance)
-                instance.ArgumentsReceived += args => Dispatcher.BeginInvoke(new Action(() => ShowUI()));
+                instance.ArgumentsReceived += args => Dispatcher.BeginInvoke(new Action(() => OnArgumentsReceived(args)));
+        }
+
+        /// <summary>
+        /// A second start hands on its arguments: the window comes up and the module (and test)
+        /// they name is opened, as at the first start.
+        /// </summary>
+        private void OnArgumentsReceived(string[] args)
+        {
+            ShowUI();
+            var start = StartModule.FromArguments(args);
+            if (start.ModuleId != ModuleId.None)
+                SelectModule(m_modules.FirstOrDefault(m => m.ModuleId == start.ModuleId), start.Parameters);
         }
 
         #region Start
@@ -189,12 +205,34 @@ namespace SelviTix.Studio.ViewModels
             OnPropertyChanged(nameof(ShownModules));
 
             // Noah's IMC link (a fitting program driving the REM measurements) is served once the
-            // modules are there.
-            if (NoahControl.IsUsingImc)
+            // modules are there; with -IMCLOCAL the server stands alone for a local fitting program.
+            if (NoahControl.IsUsingImc || App.IsLocalImc)
             {
                 // The IMC server comes from Common.Imc.dll beside the program, loaded by name.
-                SuiteProps.Register<IImcCreator>(Activator.CreateInstance(Assembly.Load("Common.Imc").GetType("Common.Imc.ImcCreator", true)));
-                NoahControl.NoahHelper.CreateImcServerWrapper(this);
+                var imcCreator = (IImcCreator)Activator.CreateInstance(Assembly.Load("Common.Imc").GetType("Common.Imc.ImcCreator", true));
+                SuiteProps.Register<IImcCreator>(imcCreator);
+                if (NoahControl.IsUsingImc)
+                    NoahControl.NoahHelper.CreateImcServerWrapper(this);
+                else
+                    m_imcServer = imcCreator.CreateStandaloneImcServerWrapper(this);
+            }
+
+            // -autoload: the sessions of the file are opened, made for the modules that have none open.
+            if (App.AutoLoadPath != null)
+            {
+                try
+                {
+                    SessionFile.Load(App.AutoLoadPath, DatabaseManager.Sessions, (moduleId, earside) =>
+                    {
+                        var session = Database.CreateSession(moduleId, earside);
+                        DatabaseManager.SetSession(session);
+                        return session;
+                    });
+                }
+                catch (Exception e)
+                {
+                    ErrorLogger.Log("AutoLoad", e);
+                }
             }
         }
 
@@ -464,6 +502,15 @@ namespace SelviTix.Studio.ViewModels
             if (m_isClosing)
                 return;
             m_isClosing = true;
+            // -autosave: the sessions (of -autosavemodules) go to the files, with new data or when forced.
+            try
+            {
+                m_sessionFile.AutoSave(DatabaseManager.Sessions, App.AutoSavePath, App.AutoSaveModuleIds, App.AutoSaveForce);
+            }
+            catch (Exception e)
+            {
+                ErrorLogger.Log("AutoSave", e);
+            }
             if (DatabaseManager.HasNewData)
                 SaveSessions(true);
             m_selectedModule?.Deactivate();
