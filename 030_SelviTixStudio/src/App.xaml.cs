@@ -549,7 +549,7 @@ namespace SelviTix.Studio
       {
          // Waits at most ten minutes for the offline data upload; a failed open or login ends
          // quietly.
-         var control = new StudioHBIControl(null) { AutoSyncOfflineData = false };
+         var control = new StudioHBIControl(SuiteProps.GetSetting<SuiteSettings>()?.DatabaseSettings?.HearingBISettings) { AutoSyncOfflineData = false };
          if (!control.Open())
             return;
 

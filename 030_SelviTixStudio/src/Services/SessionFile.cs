@@ -24,13 +24,30 @@ namespace SelviTix.Studio.Services
         /// <summary>Writes the sessions that hold data; false when none does or writing fails.</summary>
         public bool Save(string path, IList<ISession> sessions, IJournal journal = null)
         {
+            var text = ToText(sessions);
+            if (text == null)
+                return false;
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(path)));
+            File.WriteAllText(path, text);
+            return true;
+        }
+
+        /// <summary>The file's bytes for the sessions (the HearingBI report of a module); null when none holds data.</summary>
+        public byte[] ToBytes(IList<ISession> sessions)
+        {
+            var text = ToText(sessions);
+            return text == null ? null : Encoding.UTF8.GetBytes(text);
+        }
+
+        private static string ToText(IList<ISession> sessions)
+        {
             var entries = new JArray();
             foreach (var session in sessions.Where(s => s != null && s.HasData))
             {
                 using (var stream = new MemoryStream())
                 {
                     if (!session.SaveBackup(stream, true))
-                        return false;
+                        return null;
                     entries.Add(new JObject
                     {
                         ["ModuleId"] = session.ModuleId.ToString(),
@@ -39,11 +56,7 @@ namespace SelviTix.Studio.Services
                     });
                 }
             }
-            if (entries.Count == 0)
-                return false;
-            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(path)));
-            File.WriteAllText(path, new JObject { ["Sessions"] = entries }.ToString());
-            return true;
+            return entries.Count == 0 ? null : new JObject { ["Sessions"] = entries }.ToString();
         }
 
         public bool Save(IList<ISession> sessions, IJournal journal = null)

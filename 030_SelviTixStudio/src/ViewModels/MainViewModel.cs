@@ -452,7 +452,14 @@ namespace SelviTix.Studio.ViewModels
 
         public bool CheckAccess() => Dispatcher.CheckAccess();
 
-        public IHardware GetHardware(ModuleId moduleId) => m_hardwareManager.GetHardware(moduleId, true);
+        /// <summary>The module's device; HearingBI keeps the data of a device found.</summary>
+        public IHardware GetHardware(ModuleId moduleId)
+        {
+            var hardware = m_hardwareManager.GetHardware(moduleId, true);
+            if (hardware != null)
+                (SuiteProps.Resolve<HBIControl>() as StudioHBIControl)?.CacheHardware(moduleId, hardware);
+            return hardware;
+        }
 
         /// <summary>Opens or closes the journal editor window.</summary>
         public bool IsShowingJournalEditor
@@ -487,6 +494,10 @@ namespace SelviTix.Studio.ViewModels
             if (ask && !SuiteProps.QuestionMessageBox(Resources.Save_Session + "?", Resources.Save))
                 return false;
             SuiteProps.StartWaitCursor();
+            // HearingBI uploads what is saved.
+            if (SuiteProps.Resolve<HBIControl>() is StudioHBIControl hbiControl)
+                foreach (var session in DatabaseManager.Sessions.Where(s => s.HasNewData).ToList())
+                    hbiControl.CacheSession(session, false);
             return DatabaseManager.Save(false);
         }
 
@@ -546,7 +557,12 @@ namespace SelviTix.Studio.ViewModels
             var settings = SuiteProps.GetSetting<SuiteSettings>()?.DatabaseSettings?.HearingBISettings;
             if (settings == null || SuiteProps.Resolve<HBIControl>() != null)
                 return;
-            var control = new StudioHBIControl(settings) { AutoSyncOfflineData = autoSyncOfflineData };
+            // The report of a module's data is its sessions in the program's session file.
+            var control = new StudioHBIControl(settings)
+            {
+                AutoSyncOfflineData = autoSyncOfflineData,
+                CreateReport = (moduleId, sessions) => m_sessionFile.ToBytes(sessions.Where(s => s.ModuleId == moduleId).ToList())
+            };
             if (control.Open())
                 SuiteProps.Register<HBIControl>(control);
         }
