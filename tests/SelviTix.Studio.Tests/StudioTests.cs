@@ -110,6 +110,34 @@ namespace SelviTix.Studio.Tests
         }
     }
 
+    public class ResourceKeyTests
+    {
+        // The dictionaries App.LoadResources merges into the application's resources.
+        private static readonly string[] s_dictionaries =
+        {
+            "039_CommonSybeVelControls/src/ColorsDefault.xaml", "039_CommonSybeVelControls/src/Brushes.xaml",
+            "068_CommonSelviTixUiElements/src/Style/SybeVel.xaml", "066_CommonIcons/src/Icons.xaml"
+        };
+
+        [Fact]
+        public void EveryKeyTheCodeFindsInTheApplicationResourcesIsDefined()
+        {
+            var root = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (!File.Exists(Path.Combine(root.FullName, "SelviTix.sln")))
+                root = root.Parent;
+            var defined = new HashSet<string>(s_dictionaries.SelectMany(d =>
+                System.Text.RegularExpressions.Regex.Matches(File.ReadAllText(Path.Combine(root.FullName, d)), "x:Key=\"([^\"]+)\"").Cast<System.Text.RegularExpressions.Match>().Select(m => m.Groups[1].Value)));
+
+            // The help part's own keys come with its help window's dictionaries.
+            var lookUps = Directory.GetFiles(root.FullName, "*.cs", SearchOption.AllDirectories)
+                .Where(f => !f.Contains(Path.DirectorySeparatorChar + "obj" + Path.DirectorySeparatorChar) && !f.Contains("049_Help") && !f.Contains(Path.DirectorySeparatorChar + "tests" + Path.DirectorySeparatorChar))
+                .SelectMany(f => System.Text.RegularExpressions.Regex.Matches(File.ReadAllText(f), "(?:FindResource|ResourceBrush|ResourceColor)\\(\"([^\"]+)\"\\)").Cast<System.Text.RegularExpressions.Match>().Select(m => m.Groups[1].Value))
+                .Distinct().ToList();
+            Assert.Contains("HelpIcon", lookUps);
+            Assert.Empty(lookUps.Where(k => !defined.Contains(k)));
+        }
+    }
+
     public class SessionFileTests : IDisposable
     {
         private readonly string m_dir = Path.Combine(Path.GetTempPath(), "StudioSessions_" + Guid.NewGuid().ToString("N"));
