@@ -7,6 +7,11 @@ using System.Windows.Threading;
 using Common.Config.Suite;
 using Common.Config.TestSettings.Rem;
 using Common.Config.TestSettings.Rem.Fitting;
+using Common.Data.Common;
+using Common.Data.Hit.Common;
+using Common.Data.Hit.FrequencyResponse;
+using Common.Interfaces.Core.Common;
+using Common.Interfaces.Data;
 using Common.Interfaces.Configuration;
 using Common.Interfaces.Enums;
 using Common.Interfaces.ModuleInterface;
@@ -103,6 +108,82 @@ namespace SelviTix.Studio.Tests
             Assert.Equal(ModuleId.None, start.ModuleId);
             start.Pick("activeaud", null, helper);
             Assert.Equal(ModuleId.Aud, start.ModuleId);
+
+            // A second start forwards its arguments (the program's path first): they pick alike.
+            start = StartModule.FromArguments(new[] { "Studio.exe", "-test:VideoOtoscopy", "-client:ActiveAudTest 1", "-activeaud" });
+            Assert.Equal(ModuleId.Aud, start.ModuleId);
+            Assert.Equal(new object[] { TestId.VideoOtoscopy }, start.Parameters);
+            Assert.Equal(ModuleId.Vo, StartModule.FromArguments(new[] { "Studio.exe", "-module:vo" }).ModuleId);
+        }
+    }
+
+    public class ResourceKeyTests
+    {
+        // The dictionaries App.LoadResources merges into the application's resources.
+        private static readonly string[] s_dictionaries =
+        {
+            "039_CommonSybeVelControls/src/ColorsDefault.xaml", "039_CommonSybeVelControls/src/Brushes.xaml",
+            "068_CommonSelviTixUiElements/src/Style/SybeVel.xaml", "066_CommonIcons/src/Icons.xaml"
+        };
+
+        [Fact]
+        public void EveryKeyTheCodeFindsInTheApplicationResourcesIsDefined()
+        {
+            var root = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (!File.Exists(Path.Combine(root.FullName, "SelviTix.sln")))
+                root = root.Parent;
+            var defined = new HashSet<string>(s_dictionaries.SelectMany(d =>
+                System.Text.RegularExpressions.Regex.Matches(File.ReadAllText(Path.Combine(root.FullName, d)), "x:Key=\"([^\"]+)\"").Cast<System.Text.RegularExpressions.Match>().Select(m => m.Groups[1].Value)));
+
+            // The help part's own keys come with its help window's dictionaries.
+            var lookUps = Directory.GetFiles(root.FullName, "*.cs", SearchOption.AllDirectories)
+                .Where(f => !f.Contains(Path.DirectorySeparatorChar + "obj" + Path.DirectorySeparatorChar) && !f.Contains("049_Help") && !f.Contains(Path.DirectorySeparatorChar + "tests" + Path.DirectorySeparatorChar))
+                .SelectMany(f => System.Text.RegularExpressions.Regex.Matches(File.ReadAllText(f), "(?:FindResource|ResourceBrush|ResourceColor)\\(\"([^\"]+)\"\\)").Cast<System.Text.RegularExpressions.Match>().Select(m => m.Groups[1].Value))
+                .Distinct().ToList();
+            Assert.Contains("HelpIcon", lookUps);
+            Assert.Empty(lookUps.Where(k => !defined.Contains(k)));
+        }
+    }
+
+    public class SessionFileTests : IDisposable
+    {
+        private readonly string m_dir = Path.Combine(Path.GetTempPath(), "StudioSessions_" + Guid.NewGuid().ToString("N"));
+
+        public void Dispose()
+        {
+            if (Directory.Exists(m_dir))
+                Directory.Delete(m_dir, true);
+        }
+
+        private static SimpleSession HitSession(double output)
+        {
+            var session = new SimpleSession(ModuleId.Hit, Earside.Left);
+            var dataSet = new HitDataSet(TestId.FrequencyResponse);
+            dataSet.Add(new FrequencyResponseCurveData { Points = new[] { new ProbePoint(1000, 60, output) } });
+            session.Add(dataSet);
+            return session;
+        }
+
+        [Fact]
+        public void AutoSaveWritesTheChosenModulesAndAutoLoadOpensThem()
+        {
+            var file = new SessionFile();
+            var hit = HitSession(92);
+            var paths = new[] { Path.Combine(m_dir, "a", "auto.json"), Path.Combine(m_dir, "b.json") };
+
+            // Only the chosen modules are written, and only with new data unless forced.
+            Assert.False(file.AutoSave(new[] { hit }, paths, new[] { ModuleId.Rem }, false));
+            hit.HasNewData = false;
+            Assert.False(file.AutoSave(new[] { hit }, paths, null, false));
+            Assert.True(file.AutoSave(new[] { hit }, paths, new[] { ModuleId.Hit }, true));
+            Assert.All(paths, p => Assert.True(File.Exists(p)));
+
+            // Auto load makes the session that is not open and reads the data into it.
+            var opened = new List<ISession>();
+            Assert.True(SessionFile.Load(paths[1], opened, (m, e) => { var s = new SimpleSession(m, e); opened.Add(s); return s; }));
+            var curve = (FrequencyResponseCurveData)((HitDataSet)opened.Single().Single()).Single();
+            Assert.Equal(92, curve.Points.Single().Output);
+            Assert.Equal(Earside.Left, opened.Single().Earside);
         }
     }
 
@@ -142,10 +223,35 @@ namespace SelviTix.Studio.Tests
             Assert.Equal("Nurse", manager.CurrentUser.Name);
             Assert.Equal(AccessLevel.Administrator, manager.CurrentAccessLevel);
 
-            // Too many wrong passwords lock the name, even for the right one.
+            // Too many wrong passwords lock the name, even for the right one, at login and elevation alike.
             for (int i = 0; i < manager.AccessSettings.LockoutAttempts; i++)
                 manager.ChangeUser("Nurse", "wrong");
             Assert.False(manager.ChangeUser("Nurse", "s3cret"));
+            manager.CreateUser("Tech", null, "t3ch", AccessLevel.Technician, AccessLevel.User);
+            for (int i = 0; i < manager.AccessSettings.LockoutAttempts; i++)
+                Assert.False(manager.Elevate("Tech", "wrong"));
+            Assert.False(manager.Elevate("Tech", "t3ch"));
+            Assert.Equal(AccessLevel.Administrator, manager.HighestAccessLevel);
+        }
+
+        [Fact]
+        public void TheAdministratorGetsAPasswordThatIsAskedAtTheNextStart()
+        {
+            var manager = Open();
+            Assert.True(manager.LoginLastUser());
+            var administrator = (User)manager.CurrentUser;
+            Assert.True(manager.HighestAccessLevel.CanModifyUser());
+            Assert.False(AccessLevel.User.CanModifyUser());
+            administrator.SetPassword("adm1n");
+            Assert.True(manager.ModifyUser(administrator));
+
+            // A password-protected last user is asked for the password, unless auto login is on.
+            manager = Open();
+            Assert.False(manager.LoginLastUser());
+            Assert.True(manager.ChangeUser("Administrator", "adm1n"));
+            manager.AccessSettings.AutoLogin = true;
+            manager.Save();
+            Assert.True(Open().LoginLastUser());
         }
     }
 

@@ -52,6 +52,7 @@ namespace SelviTix.Studio.ViewModels
         private readonly EarsideController m_earsideController = new EarsideController();
         private readonly IObservableCollection<IModule> m_modules = new ObservableCollection<IModule>();
         private readonly JournalEditorViewModel m_journalEditor;
+        private readonly SessionFile m_sessionFile = new SessionFile();
         private IModule m_selectedModule;
         private IModule m_previousModule;
         private string m_moduleTitle;
@@ -60,6 +61,8 @@ namespace SelviTix.Studio.ViewModels
         private bool m_isShowingJournalEditor;
         private UpdateManager m_updateManager;
         private bool m_isClosing;
+        /// <summary>The stand-alone IMC server (-IMCLOCAL), kept for the program's lifetime.</summary>
+        private object m_imcServer;
 
         public MainViewModel(ConfigurationNS.Configuration configuration, DatabaseType databaseType)
         {
@@ -98,6 +101,7 @@ namespace SelviTix.Studio.ViewModels
 
             m_journalEditor = new JournalEditorViewModel();
             SuiteProps.Register<IJournalEditor>(m_journalEditor);
+            SuiteProps.Register<IFileExportImport>(m_sessionFile);
             SuiteProps.Register<BackupHelper>(new BackupHelper(DatabaseManager.Sessions, configuration.ProgramKey, configuration.DataPath, true));
             DatabaseManager.DatabaseManagerPropertyChanged += OnDatabaseManagerPropertyChanged;
 
@@ -109,7 +113,19 @@ namespace SelviTix.Studio.ViewModels
             if (SuiteProps.GetSetting<SuiteSettings>()?.DatabaseSettings?.HearingBISettings?.SyncActive == true)
                 ActivateHearingBI(true);
             if (SuiteProps.Resolve<ISingleAplicationArgumentProvider>() is ISingleAplicationArgumentProvider instance)
-                instance.ArgumentsReceived += args => Dispatcher.BeginInvoke(new Action(() => ShowUI()));
+                instance.ArgumentsReceived += args => Dispatcher.BeginInvoke(new Action(() => OnArgumentsReceived(args)));
+        }
+
+        /// <summary>
+        /// A second start hands on its arguments: the window comes up and the module (and test)
+        /// they name is opened, as at the first start.
+        /// </summary>
+        private void OnArgumentsReceived(string[] args)
+        {
+            ShowUI();
+            var start = StartModule.FromArguments(args);
+            if (start.ModuleId != ModuleId.None)
+                SelectModule(m_modules.FirstOrDefault(m => m.ModuleId == start.ModuleId), start.Parameters);
         }
 
         #region Start
@@ -217,9 +233,34 @@ namespace SelviTix.Studio.ViewModels
             OnPropertyChanged(nameof(ShownModules));
 
             // Noah's IMC link (a fitting program driving the REM measurements) is served once the
-            // modules are there.
+            // modules are there; with -IMCLOCAL the server stands alone for a local fitting program.
             if (NoahControl.IsUsingImc)
                 NoahControl.StartImc(this);
+            else if (App.IsLocalImc)
+            {
+                // The IMC server comes from Common.Imc.dll beside the program, loaded by name.
+                var imcCreator = (IImcCreator)Activator.CreateInstance(Assembly.Load("Common.Imc").GetType("Common.Imc.ImcCreator", true));
+                SuiteProps.Register<IImcCreator>(imcCreator);
+                m_imcServer = imcCreator.CreateStandaloneImcServerWrapper(this);
+            }
+
+            // -autoload: the sessions of the file are opened, made for the modules that have none open.
+            if (App.AutoLoadPath != null)
+            {
+                try
+                {
+                    SessionFile.Load(App.AutoLoadPath, DatabaseManager.Sessions, (moduleId, earside) =>
+                    {
+                        var session = Database.CreateSession(moduleId, earside);
+                        DatabaseManager.SetSession(session);
+                        return session;
+                    });
+                }
+                catch (Exception e)
+                {
+                    ErrorLogger.Log("AutoLoad", e);
+                }
+            }
         }
 
         /// <summary>
@@ -314,7 +355,7 @@ namespace SelviTix.Studio.ViewModels
         public ICommand ExportSettingsCommand { get; }
         public ICommand ImportSettingsCommand { get; }
 
-        /// <summary>The program's own setup pages: users and general settings.</summary>
+        /// <summary>The program's own setup pages: users, general settings, the HearingBI database and About.</summary>
         public BaseSetupViewModel Setup
         {
             get
@@ -324,6 +365,11 @@ namespace SelviTix.Studio.ViewModels
                     m_setup = new BaseSetupViewModel(m_configuration.ProgramName, "Studio");
                     m_setup.SetupTabs.Add(new UserSetupViewModel(this));
                     m_setup.SetupTabs.Add(new ViewSetupViewModel(SuiteProps.GetSetting<GeneralSettings>()));
+                    var databaseSettings = SuiteProps.GetSetting<SuiteSettings>()?.DatabaseSettings;
+                    if (databaseSettings?.HearingBISettings != null)
+                        m_setup.SetupTabs.Add(new SetupPageViewModel(Resources.HearingBI, "SuiteHearingBI", "HearingBI",
+                            () => new Views.Setup.HBIDatabaseSetupView(new HBIDatabaseSetupViewModel(databaseSettings, this))));
+                    m_setup.SetupTabs.Add(new SetupPageViewModel(Resources.About, "SuiteAbout", "About", () => new AboutView(this)));
                     m_setup.SelectedSetupTab = m_setup.SetupTabs.FirstOrDefault();
                 }
                 return m_setup;
@@ -335,8 +381,12 @@ namespace SelviTix.Studio.ViewModels
             get => m_isSetupShown;
             set
             {
-                if (SetProperty(value, ref m_isSetupShown))
-                    OnPropertyChanged(nameof(Content));
+                if (!SetProperty(value, ref m_isSetupShown))
+                    return;
+                // What was changed in setup is kept for the next start.
+                if (!value)
+                    SettingsManager.Save();
+                OnPropertyChanged(nameof(Content));
             }
         }
 
@@ -429,7 +479,14 @@ namespace SelviTix.Studio.ViewModels
 
         public bool CheckAccess() => Dispatcher.CheckAccess();
 
-        public IHardware GetHardware(ModuleId moduleId) => m_hardwareManager.GetHardware(moduleId, true);
+        /// <summary>The module's device; HearingBI keeps the data of a device found.</summary>
+        public IHardware GetHardware(ModuleId moduleId)
+        {
+            var hardware = m_hardwareManager.GetHardware(moduleId, true);
+            if (hardware != null)
+                (SuiteProps.Resolve<HBIControl>() as StudioHBIControl)?.CacheHardware(moduleId, hardware);
+            return hardware;
+        }
 
         /// <summary>Opens or closes the journal editor window.</summary>
         public bool IsShowingJournalEditor
@@ -464,6 +521,10 @@ namespace SelviTix.Studio.ViewModels
             if (ask && !SuiteProps.QuestionMessageBox(Resources.Save_Session + "?", Resources.Save))
                 return false;
             SuiteProps.StartWaitCursor();
+            // HearingBI uploads what is saved.
+            if (SuiteProps.Resolve<HBIControl>() is StudioHBIControl hbiControl)
+                foreach (var session in DatabaseManager.Sessions.Where(s => s.HasNewData).ToList())
+                    hbiControl.CacheSession(session, false);
             return DatabaseManager.Save(false);
         }
 
@@ -479,11 +540,21 @@ namespace SelviTix.Studio.ViewModels
             if (m_isClosing)
                 return;
             m_isClosing = true;
+            // -autosave: the sessions (of -autosavemodules) go to the files, with new data or when forced.
+            try
+            {
+                m_sessionFile.AutoSave(DatabaseManager.Sessions, App.AutoSavePath, App.AutoSaveModuleIds, App.AutoSaveForce);
+            }
+            catch (Exception e)
+            {
+                ErrorLogger.Log("AutoSave", e);
+            }
             if (DatabaseManager.HasNewData)
                 SaveSessions(true);
             m_selectedModule?.Deactivate();
             SuiteProps.Resolve<BackupHelper>()?.Close(true);
             m_accessManager.Save();
+            SettingsManager.Save();
             Application.Current?.Shutdown(0);
         }
 
@@ -513,7 +584,12 @@ namespace SelviTix.Studio.ViewModels
             var settings = SuiteProps.GetSetting<SuiteSettings>()?.DatabaseSettings?.HearingBISettings;
             if (settings == null || SuiteProps.Resolve<HBIControl>() != null)
                 return;
-            var control = new StudioHBIControl(settings) { AutoSyncOfflineData = autoSyncOfflineData };
+            // The report of a module's data is its sessions in the program's session file.
+            var control = new StudioHBIControl(settings)
+            {
+                AutoSyncOfflineData = autoSyncOfflineData,
+                CreateReport = (moduleId, sessions) => m_sessionFile.ToBytes(sessions.Where(s => s.ModuleId == moduleId).ToList())
+            };
             if (control.Open())
                 SuiteProps.Register<HBIControl>(control);
         }
