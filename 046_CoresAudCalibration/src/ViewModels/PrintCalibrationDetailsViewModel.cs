@@ -165,13 +165,13 @@ namespace Cores.AudCalibration.ViewModels
 				return null;
 			}
 			
-			// Ordering by signal type must place Frequency before NBN, because NBN offsets are
+			// Ordering by signal type must place Tone before NarrowBand, because NBN offsets are
 			// merged into rows already created for the same frequency.
 			foreach (var c in calibrations.OrderBy(c => c.Key))
 			{
 				switch (c.Key)
 				{
-					case SignalType.Frequency:
+					case SignalType.Tone:
 						foreach (var i in c.Value)
 						{
 							list.Add(
@@ -184,7 +184,7 @@ namespace Cores.AudCalibration.ViewModels
 								});
 						}
 						break;
-					case SignalType.NBN:
+					case SignalType.NarrowBand:
 						foreach (var valuePair in c.Value)
 						{
 							// An NBN frequency with no matching pure-tone row is dropped; a
@@ -222,7 +222,7 @@ namespace Cores.AudCalibration.ViewModels
 			}
 			// Reads Standard through the raw interface, while the lines below use the
 			// TransducerCalibration cast, which is null for other implementations.
-			InformationDisplay.Title = m_transducerCalibration.Standard.ToText(true)+" Audiometer Calibration Report";
+			InformationDisplay.Title = EnumLocalizationConverter.Convert(m_transducerCalibration.Standard)+" Audiometer Calibration Report";
 			InformationDisplay.Transducer = data.TransducerId;
 			string serialEp1 = data.Transducer.Calibration.GetSerial(Earside.None);
 			InformationDisplay.SerialNumber = serialEp1;
@@ -252,18 +252,18 @@ namespace Cores.AudCalibration.ViewModels
 
 				UpdateCalibrationInformation();
 
-				var ep1Data = cal.FirstOrDefault(e => e.Key == Earside.EpA || e.Key == Earside.EpAmt);
-				var ep2Data = cal.FirstOrDefault(e => e.Key == Earside.EpB);
+				var ep1Data = cal.FirstOrDefault(e => e.Key == Earside.Left || e.Key == Earside.Both);
+				var ep2Data = cal.FirstOrDefault(e => e.Key == Earside.Right);
 
 				// With exactly one earside entry the left table gets no title, so a
-				// single-earphone report shows one unlabeled table; EpAmt is read as the first
-				// earphone too.
-				m_calInfo[0] = BuildCal(ep1Data.Value, cal.Count == 1 ? null : EnumLocalizationConverter.Convert(Earside.EpA));
+				// single-earphone report shows one unlabeled table; Both (a single transducer) is read as the
+				// first earphone too.
+				m_calInfo[0] = BuildCal(ep1Data.Value, cal.Count == 1 ? null : EnumLocalizationConverter.Convert(Earside.Left));
 				// Count is never zero here once the first lookup has run, so the second table is
-				// always rebuilt; with no EpB entry the FirstOrDefault pair has a null Value and
+				// always rebuilt; with no Right entry the FirstOrDefault pair has a null Value and
 				// BuildCal returns null.
 				if (cal.Count >= 1)
-					 m_calInfo[1] = BuildCal(ep2Data.Value, EnumLocalizationConverter.Convert(Earside.EpB));
+					 m_calInfo[1] = BuildCal(ep2Data.Value, EnumLocalizationConverter.Convert(Earside.Right));
 			}
 		}
 

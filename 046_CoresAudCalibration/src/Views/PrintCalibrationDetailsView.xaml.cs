@@ -2,9 +2,7 @@ using Common.Config.Suite;
 using Common.Interfaces.Core.Aud;
 using Common.Localization.Properties;
 using Cores.AudCalibration.ViewModels;
-using Cores.AudCalibration.ViewModels.Calibrators;
 using Seldavex.MvvmTools.Services;
-using Print;
 using System.Windows;
 using System.Windows.Controls;
 
