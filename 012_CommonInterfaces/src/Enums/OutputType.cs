@@ -81,6 +81,17 @@ namespace Common.Interfaces.Enums
         Volume = 1 << 20,
 
         /// <summary>
+        /// Outputs of an audiometer's own transducer set: its headset, its phone, a speaker that the
+        /// earphone controls, and the insert earphones (plain, with comply tips, comply impedance).
+        /// </summary>
+        ADLHeadset = 1 << 21,
+        ADLPhone = 1 << 22,
+        EarPhoneControlledSpeaker = 1 << 23,
+        OTEph = 1 << 24,
+        OTEphComply = 1 << 25,
+        OTComplyImpedance = 1 << 26,
+
+        /// <summary>
         /// Side bits sit high, at bits 29 and 30, so they never collide with transducer bits.
         /// </summary>
         Left = 1 << 29,

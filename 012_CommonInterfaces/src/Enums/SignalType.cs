@@ -64,5 +64,8 @@ namespace Common.Interfaces.Enums
 
         /// <summary>Binaural pitch in noise that the hearing loss simulator offers.</summary>
         HugginsPitch,
+
+        // Input-based masking noises and speech signals of the audiometer.
+        H2017Noise, DynamicLpNoise, SolaSongWithTranscript, XXX50speech, XXX75speech,
     }
 }

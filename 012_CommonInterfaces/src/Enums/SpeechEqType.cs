@@ -31,6 +31,12 @@ namespace Common.Interfaces.Enums
         /// </summary>
         Custom = 3,
         ICRA57 = 4,
-        Olsen = 5
+        Olsen = 5,
+
+        /// <summary>
+        /// The broadband equalization of a tone test and the speech equalization of a test's own speech signal.
+        /// </summary>
+        Eq3 = 6,
+        Speech = 7
     }
 }

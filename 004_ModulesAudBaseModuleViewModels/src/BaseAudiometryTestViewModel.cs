@@ -29,7 +29,7 @@ using Modules.BaseModule.ViewModels;
 
 #endregion
 
-namespace Modules.AudModule.ViewModels.AudCommon {
+namespace Modules.AudBaseModule.ViewModels {
 
     /// <summary>
     ///   Base view model class for Audiometry Tests.
@@ -1154,13 +1154,13 @@ namespace Modules.AudModule.ViewModels.AudCommon {
         // Without an explicit list, only the two known list kinds are supported. Any other kind
         // returns without creating the view model, so MaskingSignalsViewModel stays as it was.
         if ( signalTypes is null ) {
-          if ( signalType == CustomSignalType.InputBasedMaskingSignalList ) {
+          if ( signalType == CustomSignalType.ToneMasking ) {
             signalTypes = new List<SignalType> {
                                                  SignalType.H2017Noise ,
                                                  SignalType.DynamicLpNoise ,
                                                  SignalType.SolaSongWithTranscript
                                                };
-          } else if ( signalType == CustomSignalType.SpeechSignalList ) {
+          } else if ( signalType == CustomSignalType.SpeechMasking ) {
             signalTypes = new List<SignalType> {SignalType.DynamicLpNoise , SignalType.SolaSongWithTranscript};
           } else {
             return;

@@ -1,4 +1,4 @@
-using Modules.AudModule.ViewModels.AudCommon;
+using Modules.AudBaseModule.ViewModels;
 
 namespace Modules.AudModule.Views.AudCommon
 {

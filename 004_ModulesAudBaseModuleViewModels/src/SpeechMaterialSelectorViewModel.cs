@@ -12,7 +12,7 @@ using Seldavex.MvvmTools.Helpers.Implementations;
 using Seldavex.MvvmTools.Helpers.Interfaces;
 using Modules.AudModule.Views.AudCommon;
 
-namespace Modules.AudModule.ViewModels.AudCommon
+namespace Modules.AudBaseModule.ViewModels
 {
 	/// <summary>
 	/// Dialog for choosing speech material; the choice is applied to the owning

@@ -10,7 +10,7 @@ using Seldavex.MvvmTools.Commands;
 using Seldavex.MvvmTools.Helpers.Implementations;
 using Modules.AudModule.Views.AudCommon;
 
-namespace Modules.AudModule.ViewModels.AudCommon
+namespace Modules.AudBaseModule.ViewModels
 {
 	/// <summary>
 	/// Dialog that tells the tester a transducer's calibration is missing or expiring, and can open

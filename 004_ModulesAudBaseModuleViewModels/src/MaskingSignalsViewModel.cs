@@ -6,7 +6,7 @@ using Seldavex.MvvmTools.Collections;
 using Seldavex.MvvmTools.Converters;
 using Seldavex.MvvmTools.Helpers.Implementations;
 using JetBrains.Annotations;
-namespace Modules.AudModule.ViewModels.AudCommon
+namespace Modules.AudBaseModule.ViewModels
 {
 	/// <summary>
 	/// Encapsulates masking signals that can be used with a speech test.

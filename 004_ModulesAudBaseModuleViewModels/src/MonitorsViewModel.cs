@@ -11,7 +11,7 @@ using Modules.AudModule.Views.AudCommon;
 using IAudCore = Common.Interfaces.Core.Aud.IAudCore;
 using SuspendUpdate = Common.Interfaces.Core.Common.SuspendUpdate;
 
-namespace Modules.AudModule.ViewModels.AudCommon
+namespace Modules.AudBaseModule.ViewModels
 {
     /// <summary>
     /// Dialog for monitor settings; keeps the hardware monitor in sync with the shared

@@ -5,7 +5,6 @@ using Seldavex.MvvmTools.Helpers.Interfaces;
 using Seldavex.MvvmTools.Services;
 using JetBrains.Annotations;
 using Modules.AudModule.Helpers;
-using Modules.AudModule.ViewModels.Common;
 using Modules.BaseModule;
 using Modules.BaseModule.ViewModels.Common;
 using System;
@@ -30,7 +29,7 @@ using Common.Playlists;
 using Common.SuiteTools;
 using Cores.Core.Aud;
 
-namespace Modules.AudModule.ViewModels
+namespace Modules.AudBaseModule.ViewModels
 {
     public class BaseAudViewModel : BaseModuleViewModel
     {

@@ -40,7 +40,7 @@ using Seldavex.MvvmTools.ViewModels;
 using Common.Icons;
 using Common.SuiteTools;
 
-namespace Modules.AudModule.ViewModels.AudCommon
+namespace Modules.AudBaseModule.ViewModels
 {
     internal abstract partial class BaseSpeechTestViewModel : BaseAudiometryTestViewModel, ISpeechTest
     {

@@ -2,7 +2,7 @@ using System.Linq;
 using Common.Interfaces.Core.Aud;
 using Common.Interfaces.Enums;
 
-namespace Modules.AudModule.ViewModels.AudCommon
+namespace Modules.AudBaseModule.ViewModels
 {
     public partial class OutputViewModel
     {

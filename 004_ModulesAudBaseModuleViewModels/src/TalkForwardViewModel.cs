@@ -12,7 +12,7 @@ using Seldavex.MvvmTools.Helpers.Implementations;
 using Modules.AudModule.Views.AudCommon;
 using ITalkForward = Common.Interfaces.Core.Aud.ITalkForward;
 
-namespace Modules.AudModule.ViewModels.AudCommon
+namespace Modules.AudBaseModule.ViewModels
 {
     /// <summary>
     /// Dialog that hands the audiometer to a talk-forward session while shown, suspends the

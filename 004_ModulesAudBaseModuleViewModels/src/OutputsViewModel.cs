@@ -18,7 +18,7 @@ using Seldavex.MvvmTools.Commands;
 using Seldavex.MvvmTools.Converters;
 using Seldavex.MvvmTools.Helpers.Implementations;
 
-namespace Modules.AudModule.ViewModels.AudCommon
+namespace Modules.AudBaseModule.ViewModels
 {
     /// <summary>
     /// Offers the outputs allowed by the settings and present on the audiometer as a sorted list of

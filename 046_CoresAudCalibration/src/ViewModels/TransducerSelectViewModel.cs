@@ -1,0 +1,62 @@
+using System.Linq;
+using System.Windows;
+using Cores.AudCalibration.Views;
+using Common.Config.Suite;
+using Common.Icons;
+using Common.Interfaces.Core.Aud;
+using Common.Interfaces.Hardware;
+using Common.Interfaces.Setup;
+using Common.Localization.Properties;
+using Common.SuiteTools;
+using Seldavex.MvvmTools.Collections.Interfaces;
+using Seldavex.MvvmTools.Interfaces;
+using Seldavex.MvvmTools.Services;
+
+namespace Cores.AudCalibration.ViewModels
+{
+    /// <summary>
+    /// Dialog for a user with calibration rights: picks the transducer of the device to calibrate
+    /// (the one in use preselected) and opens the calibrations as calibrator, where they are loaded
+    /// and deleted.
+    /// </summary>
+    public class TransducerSelectViewModel : BaseDialogViewModel
+    {
+        private readonly IHardware m_hardware;
+        private readonly ISettingsManager m_settingsManager;
+        private ITransducer m_selectedTransducer;
+
+        public TransducerSelectViewModel(IHardware hardware, ISettingsManager settingsManager, ITransducer transducer)
+        {
+            m_hardware = hardware;
+            m_settingsManager = settingsManager;
+            Transducers = SeldavexServiceProvider.Resolve<IAudCore>().TransducerManager?.Transducers;
+            m_selectedTransducer = transducer ?? Transducers?.FirstOrDefault();
+            m_title = Resources.Calibration;
+            m_icon = new CalibrationIcon();
+            m_buttons.Add(new DialogButton(ButtonType.Select));
+            m_buttons.Add(new DialogButton(ButtonType.Cancel));
+        }
+
+        public IObservableCollection<ITransducer> Transducers { get; }
+
+        public ITransducer SelectedTransducer
+        {
+            get => m_selectedTransducer;
+            set => SetProperty(value, ref m_selectedTransducer);
+        }
+
+        public override void Close(ButtonType buttonType)
+        {
+            base.Close(buttonType);
+            if (buttonType == ButtonType.Select && m_selectedTransducer != null && m_hardware != null)
+            {
+                SuiteProps.Dialog.ShowDialog(new CalibrationInfoViewModel(m_settingsManager.GetSetting<CalibrationSettings>())
+                {
+                    IsCalibrator = true
+                });
+            }
+        }
+
+        protected override FrameworkElement GenerateView() => new TransducerSelectView { DataContext = this };
+    }
+}
