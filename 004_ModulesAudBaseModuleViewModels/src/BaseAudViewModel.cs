@@ -8,6 +8,7 @@ using Modules.AudModule.Helpers;
 using Modules.BaseModule;
 using Modules.BaseModule.ViewModels.Common;
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows.Media;
@@ -118,7 +119,21 @@ namespace Modules.AudBaseModule.ViewModels
 
         public InputCalibrationSettings InputCalibrationSettings => m_inputCalibrationSettings;
 
-        internal IAudiometer Audiometer => m_hardware?.Device.GetInterface<IAudiometer>();
+        public IAudiometer Audiometer => m_hardware?.Device.GetInterface<IAudiometer>();
+
+        /// <summary>
+        /// A screener is a device that allows the screener feature.
+        /// </summary>
+        public bool IsScreener => m_hardware?.Device.GetInterface<IFeatureControl>()?.IsAllowed(AudFeature.Screener) == true;
+
+        /// <summary>
+        /// The summaries of the left and the right ear, made on first use.
+        /// </summary>
+        public IList<AudSummary> AudSummary => m_audSummary ??= new List<AudSummary>
+        {
+            new AudSummary(Earside.Left, this),
+            new AudSummary(Earside.Right, this)
+        };
 
         public override IHardware Hardware
         {
@@ -491,6 +506,7 @@ namespace Modules.AudBaseModule.ViewModels
         protected MediaPlayerViewModel m_cdPlayerViewModel;
 
         private ManualCommand m_calibrateCommand;
+        private IList<AudSummary> m_audSummary;
 
         #endregion
     }

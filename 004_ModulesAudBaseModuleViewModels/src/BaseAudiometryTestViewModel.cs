@@ -201,6 +201,18 @@ namespace Modules.AudBaseModule.ViewModels {
 
       protected ISignalChannel MaskingChannel => m_audiometer?.Channels[1];
 
+      /// <summary>
+      /// The audiometer's first and second channel, for a test that drives both ears alike.
+      /// </summary>
+      protected ISignalChannel Channel1 => m_audiometer?.Channels[0];
+
+      protected ISignalChannel Channel2 => m_audiometer?.Channels[1];
+
+      /// <summary>
+      /// The AUD module view model the test belongs to.
+      /// </summary>
+      public BaseAudViewModel BaseAudViewModel => m_audViewModel;
+
       protected bool HaveMaskingChannel => ChannelNumber > 1 && ( IsMaskingSupported || IsLevel2Supported );
 
       /// <summary>

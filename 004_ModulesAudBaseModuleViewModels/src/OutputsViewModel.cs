@@ -46,7 +46,7 @@ namespace Modules.AudBaseModule.ViewModels
             m_transducerManager = Seldavex.MvvmTools.Services.SeldavexServiceProvider.Resolve<IAudCore>().TransducerManager;
         }
 
-        public OutputsViewModel(IObservableCollection<OutputType> outputTypes, BaseAudViewModel audViewModel, TransducerSettings transducerSettings = null, ICollection<OutputType> excludedOutputs = null)
+        public OutputsViewModel(IObservableCollection<OutputType> outputTypes, BaseAudViewModel audViewModel, TransducerSettings transducerSettings = null, ICollection<OutputType> excludedOutputs = null, ICollection<OutputType> includedOutputs = null)
             : this(audViewModel, transducerSettings)
         {
             m_availableOutputTypes = outputTypes;
@@ -68,7 +68,7 @@ namespace Modules.AudBaseModule.ViewModels
                 new FilteredObservableCollection<OutputType>(
                     m_availableOutputTypes,
                     // ReSharper disable once ImplicitlyCapturedClosure
-                    o => (excludedOutputs == null || !excludedOutputs.Contains(o)) && (m_hardware == null || m_audViewModel.Audiometer.Outputs.Contains(o))),
+                    o => (excludedOutputs == null || !excludedOutputs.Contains(o)) && (includedOutputs == null || includedOutputs.Contains(o)) && (m_hardware == null || m_audViewModel.Audiometer.Outputs.Contains(o))),
                 output => new OutputViewModel(output, m_transducerManager, hardwarePowerMonitor)), (o1, o2) => o1.OutputType.CompareTo(o2.OutputType));
 
             // When nothing passes the filter, one type is forced in so the list is never left

@@ -550,5 +550,40 @@ namespace Common.Localization.Properties {
                 return ResourceManager.GetString("StartTalkForward", resourceCulture);
             }
         }
+            public static string Srt {
+            get {
+                return ResourceManager.GetString("Srt", resourceCulture);
+            }
+        }
+        
+        public static string Wr {
+            get {
+                return ResourceManager.GetString("Wr", resourceCulture);
+            }
+        }
+        
+        public static string WrAided {
+            get {
+                return ResourceManager.GetString("WrAided", resourceCulture);
+            }
+        }
+        
+        public static string Ucl {
+            get {
+                return ResourceManager.GetString("Ucl", resourceCulture);
+            }
+        }
+        
+        public static string Mcl {
+            get {
+                return ResourceManager.GetString("Mcl", resourceCulture);
+            }
+        }
+        
+        public static string QuickSIN_Short {
+            get {
+                return ResourceManager.GetString("QuickSIN_Short", resourceCulture);
+            }
+        }
     }
 }

@@ -1,3 +1,4 @@
+using Modules.AudModule.ACT.ViewModels;
 using Modules.AudModule.ViewModels.Ablb;
 using Modules.BaseModule;
 
@@ -12,6 +13,7 @@ namespace Modules.AudModule.ViewModels
         {
             ShownTestSettings = m_audSettings.ShownTestSettings;
             Tests.Add(new AblbTestViewModel(m_moduleController, this));
+            Tests.Add(new ActTestViewModel(m_moduleController, this));
         }
     }
 }

@@ -45,6 +45,11 @@ namespace Common.Interfaces.Enums
         /// <summary>
         /// Levels per octave band
         /// </summary>
-        OctaveBands = 8
+        OctaveBands = 8,
+
+        /// <summary>
+        /// High-frequency audiometry
+        /// </summary>
+        HighFreq = 9
     }
 }

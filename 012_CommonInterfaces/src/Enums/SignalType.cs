@@ -67,5 +67,7 @@ namespace Common.Interfaces.Enums
 
         // Input-based masking noises and speech signals of the audiometer.
         H2017Noise, DynamicLpNoise, SolaSongWithTranscript, XXX50speech, XXX75speech,
+        // The audible contrast threshold (ACT) stimulus: a carrier with its correlated sideband.
+        CarrierAndSidebandCorrelated,
     }
 }

@@ -209,7 +209,7 @@ namespace Modules.AudModule.ACT.ViewModels
         /// </summary>
         public override Earside Earside
         {
-            get { return Earside.Bin; }
+            get { return Earside.Both; }
         }
 
         /// <summary>
@@ -253,7 +253,7 @@ namespace Modules.AudModule.ACT.ViewModels
             if (IsActive)
                 return;
 
-            m_audViewModel.EarsideController.Earside = Earside.Bin;
+            m_audViewModel.EarsideController.Earside = Earside.Both;
             AudioMode = AudioMode.HighFreq;
 
             if (m_audiometer == null || m_audiometer.Hardware != m_audViewModel.Hardware)
@@ -284,7 +284,7 @@ namespace Modules.AudModule.ACT.ViewModels
 
                 if (loadDefault)
                 {
-                    SignalType = AudiometryGeneralSettings.SignalSettings.DefaultSignal;
+                    SignalType = AudiometryGeneralSettings.DefaultSignalType;
                     SetDefaultLevels();
                 }
 
@@ -383,7 +383,7 @@ namespace Modules.AudModule.ACT.ViewModels
                 BaseAudViewModel baseAudViewModel = m_audViewModel;
                 TransducerSettings transducerSettings = m_audSettings.GeneralAudSettings.TransducerSettings;
                 List<OutputType> restrictedOutputTypes = new List<OutputType>(3) { OutputType.OTEph, OutputType.OTEphComply, OutputType.OTComplyImpedance };
-                List<OutputType> masterFilterOutputTypes = Hardware.Device?.Outputs?.Where(o => o.IsAC()).ToList();
+                List<OutputType> masterFilterOutputTypes = Hardware.Device?.Outputs?.Where(o => o.TransducerType().IsAC()).ToList();
                 OutputsViewModel = new OutputsViewModel(outputs, baseAudViewModel, transducerSettings, restrictedOutputTypes, masterFilterOutputTypes);
                 // Falls back to the first available output when the configured default output is
                 // not available.
@@ -397,7 +397,7 @@ namespace Modules.AudModule.ACT.ViewModels
             Level = AudiometryGeneralSettings.DefaultLevel;
         }
 
-        protected override int RoundLevel(double dbValue, double min, double max, int? units = null)
+        protected override int RoundLevel(double dbValue, double? min, double? max, int? units = null)
         {
             // Levels are always rounded in steps of 1, whatever step the caller passes.
             return base.RoundLevel(dbValue, min, max, 1);

@@ -12,7 +12,7 @@ namespace Seldavex.MvvmTools.Interfaces
     /// stores it as Result and closes the dialog (IsShown = false). Showing the dialog calls
     /// Activate, closing it Deactivate. The view comes from GenerateView.
     /// </summary>
-    public abstract class BaseDialogViewModel : PropertyChangeHelper, IDialogViewModel
+    public class BaseDialogViewModel : PropertyChangeHelper, IDialogViewModel
     {
         protected string m_title;
         protected UIElement m_icon;
@@ -26,6 +26,15 @@ namespace Seldavex.MvvmTools.Interfaces
         protected BaseDialogViewModel()
         {
             ButtonCommand = new Command(p => Pressed((DialogButton)p));
+        }
+
+        /// <summary>
+        /// A dialog that shows a given view of a given view model.
+        /// </summary>
+        public BaseDialogViewModel(object viewModel, FrameworkElement view) : this()
+        {
+            view.DataContext = viewModel;
+            m_view = view;
         }
 
         public string Title { get => m_title; set => SetProperty(value, ref m_title); }
@@ -61,7 +70,7 @@ namespace Seldavex.MvvmTools.Interfaces
 
         public FrameworkElement View => m_view ??= GenerateView();
 
-        protected abstract FrameworkElement GenerateView();
+        protected virtual FrameworkElement GenerateView() => null;
 
         public virtual bool IsShown
         {

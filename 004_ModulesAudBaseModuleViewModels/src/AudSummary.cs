@@ -11,7 +11,6 @@ using Common.Data.Aud.Speech;
 using Common.Data.Aud.SpeechRecognition;
 using Common.Data.Aud.WordRecognition;
 using Common.Data.Helpers.Calc;
-using Common.Data.Helpers.CommandState;
 using Common.Interfaces;
 using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
@@ -20,7 +19,7 @@ using Common.Localization.Properties;
 using Common.SuiteTools;
 using Seldavex.MvvmTools.Helpers.Implementations;
 
-namespace Modules.AudModule.ViewModels.Common
+namespace Modules.AudBaseModule.ViewModels
 {
 	/// <summary>
 	/// Summary for one ear. It subscribes to settings, the session list, the active session and its
@@ -45,7 +44,7 @@ namespace Modules.AudModule.ViewModels.Common
 
 			// The first curve of the selected norm set is used; a missing selection passes null
 			// and the calculator works without a norm curve.
-			m_srtCalculator = new SrtCalculator(SrtSettings.SrtCalcualtionMethod, null, AudSettings.GeneralSpeechSettings.NormCurveSettings.SelectedCurve?.Curves?.FirstOrDefault());
+			m_srtCalculator = new SrtCalculator(ToSrtCalculationMethod(SrtSettings.SrtCalcualtionMethod)) { NormCurve = AudSettings.GeneralSpeechSettings.NormCurveSettings.SelectedCurve?.Curves?.FirstOrDefault() };
 			m_wrCalculator = new WrCalculator(WrSettings.WrCalcualtionMethod, null);
 			m_aidedWrCalculator = new WrCalculator(WrSettings.WrCalcualtionMethod, null);
 
@@ -129,7 +128,7 @@ namespace Modules.AudModule.ViewModels.Common
 				// selected transducer, so older or generic results still show.
 				if (curve == null)
 					curve = srtDataSet.GetCommonData(m_earside, null, this.AudioMode);
-				m_srtCalculator.Curve = curve;
+				m_srtCalculator.CurveData = curve;
 			}
 
 			OnPropertyChanged(nameof(SrtCalculator));
@@ -162,22 +161,22 @@ namespace Modules.AudModule.ViewModels.Common
 			if (m_wordRecognitionDataSet != null && m_outputsViewModel != null)
 			{
 				// Look for transducer specific films, then fall back to none.
-				var wrCurve = m_wordRecognitionDataSet.GetCommonData(m_earside, ThresholdType.Ldl, m_outputsViewModel.SelectedOutputViewModel?.Transducer, this.AudioMode, false);
+				var wrCurve = m_wordRecognitionDataSet.GetCommonData(m_earside, ThresholdType.Threshold, m_outputsViewModel.SelectedOutputViewModel?.Transducer, this.AudioMode, false);
 				if (wrCurve == null)
-					wrCurve = m_wordRecognitionDataSet.GetCommonData(m_earside, ThresholdType.Ldl, null, this.AudioMode, false);
+					wrCurve = m_wordRecognitionDataSet.GetCommonData(m_earside, ThresholdType.Threshold, null, this.AudioMode, false);
 				m_wrCalculator.Curve = wrCurve;
 				OnPropertyChanged(nameof(WrText));
 
-				var aidedCurve = m_wordRecognitionDataSet.GetCommonData(m_earside, ThresholdType.Ldl, m_outputsViewModel.SelectedOutputViewModel?.Transducer, this.AudioMode, true);
+				var aidedCurve = m_wordRecognitionDataSet.GetCommonData(m_earside, ThresholdType.Threshold, m_outputsViewModel.SelectedOutputViewModel?.Transducer, this.AudioMode, true);
 				if (aidedCurve == null)
-					aidedCurve = m_wordRecognitionDataSet.GetCommonData(m_earside, ThresholdType.Ldl, null, this.AudioMode, true);
+					aidedCurve = m_wordRecognitionDataSet.GetCommonData(m_earside, ThresholdType.Threshold, null, this.AudioMode, true);
 				m_aidedWrCalculator.Curve = aidedCurve;
 				OnPropertyChanged(nameof(WrAidedText));
 
 				// MCL
-				var mclCurve = m_wordRecognitionDataSet.GetCommonData(m_earside, ThresholdType.Datum, m_outputsViewModel.SelectedOutputViewModel?.Transducer, this.AudioMode, false);
+				var mclCurve = m_wordRecognitionDataSet.GetCommonData(m_earside, ThresholdType.MCL, m_outputsViewModel.SelectedOutputViewModel?.Transducer, this.AudioMode, false);
 				if (mclCurve == null)
-					mclCurve = m_wordRecognitionDataSet.GetCommonData(m_earside, ThresholdType.Datum, null, this.AudioMode, false);
+					mclCurve = m_wordRecognitionDataSet.GetCommonData(m_earside, ThresholdType.MCL, null, this.AudioMode, false);
 				// Handlers are only swapped when the curve instance changes, so repeated refreshes
 				// never attach a second handler to the same curve.
 				if (m_mclData != mclCurve)
@@ -194,9 +193,9 @@ namespace Modules.AudModule.ViewModels.Common
 				}
 
 				// UCL
-				var uclCurve = m_wordRecognitionDataSet.GetCommonData(m_earside, ThresholdType.Discomfort, m_outputsViewModel.SelectedOutputViewModel?.Transducer, this.AudioMode);
+				var uclCurve = m_wordRecognitionDataSet.GetCommonData(m_earside, ThresholdType.UCL, m_outputsViewModel.SelectedOutputViewModel?.Transducer, this.AudioMode);
 				if (uclCurve == null)
-					uclCurve = m_wordRecognitionDataSet.GetCommonData(m_earside, ThresholdType.Discomfort, null, this.AudioMode);
+					uclCurve = m_wordRecognitionDataSet.GetCommonData(m_earside, ThresholdType.UCL, null, this.AudioMode);
 				if (m_uclData != uclCurve)
 				{
 					if (m_uclData != null)
@@ -258,8 +257,8 @@ namespace Modules.AudModule.ViewModels.Common
 
 				if (SrtCalculator?.Level != null)
 				{
-					if (SrtCalculator.Curve?.TransducerData?.Transducer != null)
-						text += SrtCalculator.Curve.TransducerData?.Transducer?.Type.ResourceEnumString(withUnits: true);
+					if (SrtCalculator.CurveData?.TransducerData?.Transducer != null)
+						text += SuiteProps.ResourceEnumString(SrtCalculator.CurveData.TransducerData?.Transducer?.Type);
 					text += GetLevelText(SrtCalculator.Level, SrtCalculator.MaskingLevel, ",\u2009");
 				}
 				else
@@ -276,14 +275,14 @@ namespace Modules.AudModule.ViewModels.Common
 			if (calc.Score.HasValue)
 			{
 				if (calc.Curve?.TransducerData?.Transducer != null)
-					text += calc.Curve.TransducerData?.Transducer?.Type.ResourceEnumString(withUnits: true);
+					text += SuiteProps.ResourceEnumString(calc.Curve.TransducerData?.Transducer?.Type);
 				// The score is rounded to whole percent, e.g. 87.5 becomes "88%", followed by the
 				// presentation level.
 				text += $", {calc.Score:F0}%\u2009";
 				text += GetLevelText(calc.Level, calc.MaskingLevel);
 			}
 			else if (calc.Status.IsInvalid())
-				text += calc.Status.ResourceEnumString(withUnits: true);
+				text += SuiteProps.ResourceEnumString(calc.Status);
 			else
 				text += "-";
 			return text;
@@ -400,13 +399,20 @@ namespace Modules.AudModule.ViewModels.Common
 			}
 		}
 
+		/// <summary>
+		/// The settings' SRT scoring choice as the calculator's method: the norm curve, or else the
+		/// last scored level.
+		/// </summary>
+		private static SrtCalculationMethod ToSrtCalculationMethod(SrtCalcualtionMethod method) =>
+			method == SrtCalcualtionMethod.Norm ? SrtCalculationMethod.NormCurve : SrtCalculationMethod.LastScored;
+
 		private void OnSpeechRecognitionSettingsPropertyChanged(object sender, PropertyChangedEventArgs args)
 		{
 			if (args.PropertyName == nameof(SpeechRecognitionSettings.SrtCalcualtionMethod))
 			{
 				if (sender is SpeechRecognitionSettings settings)
 				{
-					m_srtCalculator.SrtCalcualtionMethod = settings.SrtCalcualtionMethod;
+					m_srtCalculator.SrtCalculationMethod = ToSrtCalculationMethod(settings.SrtCalcualtionMethod);
 				}
 			}
 		}
