@@ -585,5 +585,10 @@ namespace Common.Localization.Properties {
                 return ResourceManager.GetString("QuickSIN_Short", resourceCulture);
             }
         }
+            public static string DataAlreadyExists {
+            get {
+                return ResourceManager.GetString("DataAlreadyExists", resourceCulture);
+            }
+        }
     }
 }

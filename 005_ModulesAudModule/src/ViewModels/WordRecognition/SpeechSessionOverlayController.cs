@@ -1,6 +1,5 @@
 using Common.Data.Aud.Speech;
 using Common.Data.Aud.WordRecognition;
-using Common.Localization.Extensions;
 using Common.Localization.Properties;
 using Common.Interfaces.Data;
 using Common.Interfaces.Enums;

@@ -1,7 +1,6 @@
 using Common.Config.TestSettings.Aud;
 using Common.Data.Aud.Speech;
 using Common.Data.Aud.WordRecognition;
-using Common.Localization.Extensions;
 using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
 using Common.SelviTixUiElements.Module.ViewModels.Aud.Speech;

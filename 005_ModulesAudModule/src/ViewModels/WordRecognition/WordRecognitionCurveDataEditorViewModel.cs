@@ -1,5 +1,4 @@
 using Common.Data.Aud.Speech;
-using Common.Localization.Extensions;
 using Common.Localization.Properties;
 using Common.Interfaces.Enums;
 using Common.SelviTixUiElements.Module.ViewModels.Aud.Speech;

@@ -23,6 +23,12 @@ namespace Common.Data.Aud.Speech
             }
         }
 
+        /// <summary>
+        /// Measured with both ears at once.
+        /// </summary>
+        [JsonIgnore]
+        public bool IsBinaural => Earside == Earside.Both;
+
         [JsonIgnore]
         public SpeechDataPoint CurrentDataPoint
         {

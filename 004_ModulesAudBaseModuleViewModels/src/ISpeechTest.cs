@@ -4,7 +4,7 @@ using Common.Config.TestSettings.Aud.Speech;
 using Common.Interfaces.Core.Aud;
 using Common.Interfaces.Enums;
 
-namespace Modules.AudModule.ViewModels.Common
+namespace Modules.AudBaseModule.ViewModels
 {
     /// <summary>
     /// Bound views can follow changes through PropertyChanged. Level is the only member that can be

@@ -6,7 +6,7 @@ using Common.Data.Aud.Speech;
 using Seldavex.MvvmTools.Commands;
 using Seldavex.MvvmTools.Helpers.Implementations;
 
-namespace Modules.AudModule.ViewModels.Common
+namespace Modules.AudBaseModule.ViewModels
 {
     /// <summary>
     /// Wraps one SpeechDataPoint for binding. Level, MaskingLevel and IsMasked are read straight
