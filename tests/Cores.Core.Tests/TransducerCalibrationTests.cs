@@ -49,3 +49,49 @@ namespace Cores.Core.Tests
         }
     }
 }
+
+namespace Cores.Core.Tests
+{
+    using System.Collections.Generic;
+    using System.IO;
+    using System.Linq;
+    using Common.Interfaces.Core.Aud;
+    using Common.Interfaces.Hardware;
+    using Moq;
+
+    public class TransducerManagerTests
+    {
+        [Fact]
+        public void ACalibrationFileIsLoadedIntoTheDeviceStorageAndDeletedFromIt()
+        {
+            var stored = new List<ITransducerCalibration>();
+            var storage = new Mock<IAudiometerCalibrationStorage>();
+            storage.Setup(s => s.Calibrations).Returns(stored);
+            storage.Setup(s => s.Add(It.IsAny<ITransducerCalibration>())).Callback<ITransducerCalibration>(stored.Add);
+            storage.Setup(s => s.Remove(It.IsAny<string>())).Callback<string>(id => stored.RemoveAll(c => c.TransducerId == id));
+            storage.Setup(s => s.Save()).Returns(true);
+            var device = new Mock<IHardwareDevice>();
+            device.Setup(d => d.GetInterface<IAudiometerCalibrationStorage>()).Returns(storage.Object);
+            var hardware = new Mock<IHardware>();
+            hardware.Setup(h => h.Device).Returns(device.Object);
+            var core = new global::Cores.Core.Aud.AudCore { Hardware = hardware.Object };
+            var manager = core.TransducerManager;
+
+            var file = Path.GetTempFileName();
+            var calibration = new TransducerCalibration { TransducerId = "DD45" };
+            calibration.SetLevel(Earside.Right, SignalType.Tone, 1000, 3);
+            calibration.Export(file);
+
+            Assert.True(manager.ImportCalibration(file));
+            Assert.True(manager.ImportCalibration(file));
+            Assert.Equal(3, stored.Single().GetLevel(Earside.Right, SignalType.Tone, 1000));
+            Assert.Same(hardware.Object, manager.Hardware);
+
+            manager.DeleteCalibration(stored.Single());
+            Assert.Empty(stored);
+            storage.Setup(s => s.IsReadOnly).Returns(true);
+            Assert.False(manager.ImportCalibration(file));
+            File.Delete(file);
+        }
+    }
+}

@@ -20,11 +20,25 @@ namespace Cores.Core.Aud
             return SeldavexServiceProvider.ResolveOrDefault<IAudCore>() ?? SeldavexServiceProvider.Register<IAudCore>(new AudCore());
         }
 
-        public IHardware Hardware { get; set; }
+        /// <summary>
+        /// The device, whose calibrations the transducer manager serves.
+        /// </summary>
+        public IHardware Hardware
+        {
+            get => TransducerManager.Hardware;
+            set => TransducerManager.Hardware = value;
+        }
 
-        public AudStandard Standard { get; set; }
+        /// <summary>
+        /// The standard, which the transducer manager shares.
+        /// </summary>
+        public AudStandard Standard
+        {
+            get => TransducerManager.Standard;
+            set => TransducerManager.Standard = value;
+        }
 
-        public ITransducerManager TransducerManager { get; }
+        public ITransducerManager TransducerManager { get; } = new TransducerManager();
 
         public Func<TransducerType, int, string> GetPreferredTransducer { get; set; }
 
