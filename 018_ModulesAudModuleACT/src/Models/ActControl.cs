@@ -48,9 +48,9 @@ namespace Modules.AudModule.ACT.Models
         }
 
         /// <summary>
-        /// The stream both channels play.
+        /// The stream both channels play; none without the stimulus sound.
         /// </summary>
-        public IExternalAudioStream ExternalSignal => m_signal;
+        public IExternalAudioStream ExternalSignal => m_signal.IsValid ? m_signal : null;
 
         /// <summary>
         /// False without the stimulus sound: the test can't start.
