@@ -596,6 +596,44 @@ namespace Common.Localization.Properties {
         public static string About {
             get {
                 return ResourceManager.GetString("About", resourceCulture);
+            public static string Srt {
+            get {
+                return ResourceManager.GetString("Srt", resourceCulture);
+            }
+        }
+        
+        public static string Wr {
+            get {
+                return ResourceManager.GetString("Wr", resourceCulture);
+            }
+        }
+        
+        public static string WrAided {
+            get {
+                return ResourceManager.GetString("WrAided", resourceCulture);
+            }
+        }
+        
+        public static string Ucl {
+            get {
+                return ResourceManager.GetString("Ucl", resourceCulture);
+            }
+        }
+        
+        public static string Mcl {
+            get {
+                return ResourceManager.GetString("Mcl", resourceCulture);
+            }
+        }
+        
+        public static string QuickSIN_Short {
+            get {
+                return ResourceManager.GetString("QuickSIN_Short", resourceCulture);
+            }
+        }
+            public static string DataAlreadyExists {
+            get {
+                return ResourceManager.GetString("DataAlreadyExists", resourceCulture);
             }
         }
     }

@@ -29,7 +29,7 @@ using Modules.BaseModule.ViewModels;
 
 #endregion
 
-namespace Modules.AudModule.ViewModels.AudCommon {
+namespace Modules.AudBaseModule.ViewModels {
 
     /// <summary>
     ///   Base view model class for Audiometry Tests.
@@ -200,6 +200,18 @@ namespace Modules.AudModule.ViewModels.AudCommon {
       protected ISignalChannel SignalChannel => m_audiometer?.Channels[0];
 
       protected ISignalChannel MaskingChannel => m_audiometer?.Channels[1];
+
+      /// <summary>
+      /// The audiometer's first and second channel, for a test that drives both ears alike.
+      /// </summary>
+      protected ISignalChannel Channel1 => m_audiometer?.Channels[0];
+
+      protected ISignalChannel Channel2 => m_audiometer?.Channels[1];
+
+      /// <summary>
+      /// The AUD module view model the test belongs to.
+      /// </summary>
+      public BaseAudViewModel BaseAudViewModel => m_audViewModel;
 
       protected bool HaveMaskingChannel => ChannelNumber > 1 && ( IsMaskingSupported || IsLevel2Supported );
 
@@ -1154,13 +1166,13 @@ namespace Modules.AudModule.ViewModels.AudCommon {
         // Without an explicit list, only the two known list kinds are supported. Any other kind
         // returns without creating the view model, so MaskingSignalsViewModel stays as it was.
         if ( signalTypes is null ) {
-          if ( signalType == CustomSignalType.InputBasedMaskingSignalList ) {
+          if ( signalType == CustomSignalType.ToneMasking ) {
             signalTypes = new List<SignalType> {
                                                  SignalType.H2017Noise ,
                                                  SignalType.DynamicLpNoise ,
                                                  SignalType.SolaSongWithTranscript
                                                };
-          } else if ( signalType == CustomSignalType.SpeechSignalList ) {
+          } else if ( signalType == CustomSignalType.SpeechMasking ) {
             signalTypes = new List<SignalType> {SignalType.DynamicLpNoise , SignalType.SolaSongWithTranscript};
           } else {
             return;
