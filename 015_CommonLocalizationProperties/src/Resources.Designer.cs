@@ -596,7 +596,10 @@ namespace Common.Localization.Properties {
         public static string About {
             get {
                 return ResourceManager.GetString("About", resourceCulture);
-            public static string Srt {
+            }
+        }
+        
+        public static string Srt {
             get {
                 return ResourceManager.GetString("Srt", resourceCulture);
             }
