@@ -17,5 +17,9 @@ namespace Common.Interfaces.Enums
         GainDiff = 6,
         SplHl = 7,
         Rem = 8,
+        HL = 9,
+        RECD = 10,
+        Sound3D = 11,
+        UnitBased = 12,
     }
 }

@@ -133,5 +133,11 @@ namespace Common.Interfaces.Targets
         /// </summary>
         NL3wEstimate,
         DSL3wEstimate,
+
+        /// <summary>
+        /// The client's audiogram of either ear, as the calculator takes it from the data set.
+        /// </summary>
+        AudiogramLeft,
+        AudiogramRight,
     }
 }

@@ -15,5 +15,8 @@ namespace Common.Config.TestSettings.Rem
         /// ShowSpeechOGram
         /// </summary>
         bool ShowSpeechOGram { get; set; }
+
+        /// <summary>Half width [dB] of a speech-o-gram target band where the prescription gives no range.</summary>
+        int DefaultSpeechOGramOffset { get; }
     }
 }

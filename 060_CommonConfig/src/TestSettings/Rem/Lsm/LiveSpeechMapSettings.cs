@@ -75,6 +75,13 @@ namespace Common.Config.TestSettings.Rem.Lsm
             set { SetProperty(value, ref m_showSpeechOGram); }
         }
 
+        private int m_defaultSpeechOGramOffset = 3;
+        public int DefaultSpeechOGramOffset
+        {
+            get { return m_defaultSpeechOGramOffset; }
+            set { SetProperty(value, ref m_defaultSpeechOGramOffset); }
+        }
+
         private bool m_showFallCurve;
         [Group("View_Group")]
         [Label("ShowFallCurve_Desc")]

@@ -13,5 +13,13 @@ namespace Common.SelviTixUiElements.Module.ViewModels.Common
         }
 
         public ICurveViewModel CurveViewModel { get; }
+
+        private object m_toolTip;
+
+        public object ToolTip
+        {
+            get => m_toolTip;
+            set => SetProperty(value, ref m_toolTip);
+        }
     }
 }
