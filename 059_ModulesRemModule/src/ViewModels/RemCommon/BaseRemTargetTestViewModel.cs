@@ -13,7 +13,6 @@ using Common.Localization.Properties;
 using Common.SelviTixUiElements.Module.ViewModels.Aud.Audiometry.Audiogram;
 using Common.SelviTixUiElements.Module.ViewModels.Common;
 using Common.SelviTixUiElements.Module.ViewModels.Rem;
-using Common.SelviTixUiElements.Module.Views.Aud.Audiometry.Audiogram.Curves;
 using Common.Icons;
 using Common.SuiteTools;
 using Seldavex.MvvmTools.Collections;

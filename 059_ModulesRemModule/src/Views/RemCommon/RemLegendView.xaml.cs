@@ -5,6 +5,7 @@ namespace Modules.RemModule.Views.RemCommon
 	using Seldavex.MvvmTools.Collections.Interfaces;
 	using Common.Interfaces.Enums;
 	using ViewModels.RemCommon;
+	using Common.SelviTixUiElements.Module.ViewModels.Rem;
 
 	public partial class RemLegendView : UserControl
 	{

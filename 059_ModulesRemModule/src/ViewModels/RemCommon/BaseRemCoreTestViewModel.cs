@@ -1,0 +1,305 @@
+using System;
+using System.ComponentModel;
+using System.Windows.Input;
+using Common.Config.TestSettings.Common;
+using Common.Config.TestSettings.Rem;
+using Common.Config.TestSettings.Rem.Common;
+using Common.Interfaces.Core.Common;
+using Common.Interfaces.Core.Rem;
+using Common.Interfaces.Core.RemHit;
+using Common.Interfaces.Enums;
+using Common.Interfaces.Playlists;
+using Common.SuiteTools;
+using Modules.BaseModule.ViewModels;
+using Modules.BaseModule.ViewModels.RemHit;
+using Seldavex.MvvmTools.Commands;
+
+namespace Modules.RemModule.ViewModels.RemCommon
+{
+    /// <summary>
+    /// Base of the tests that measure through the REM core: the signal and its level, start and
+    /// stop of the core for the ears to measure, progress and state while running, and the core's
+    /// own stop (auto stop) ending the test with its data saved.
+    /// </summary>
+    public abstract class BaseRemCoreTestViewModel : BaseTestViewModel
+    {
+        protected readonly BaseRemViewModel m_remViewModel;
+        protected bool m_isRunning;
+        protected int m_level = 65;
+        protected int? m_autoTestLevel;
+        private SignalType m_signalType = SignalType.Undefined;
+        private TestState m_testState;
+        private double m_progress;
+        private bool m_useDualPlot;
+        private string m_informationText;
+
+        protected BaseRemCoreTestViewModel(BaseRemViewModel remViewModel, TestId testId)
+            : base(remViewModel.ModuleController, testId)
+        {
+            m_remViewModel = remViewModel;
+            m_useDualPlot = remViewModel.GeneralRemSettings?.UseDualPlot ?? false;
+            StartCommand = new ManualCommand(() => Start(true), () => CanStart && !IsRunning);
+            StopCommand = new ManualCommand(() => Stop(), () => IsRunning);
+        }
+
+        #region Module and core
+
+        public BaseRemViewModel RemViewModel => m_remViewModel;
+
+        public IRemHitCore RemCore => m_remViewModel.RemHitCore;
+
+        public RemSettings RemSettings => m_remViewModel.RemSettings;
+
+        public GeneralRemSettings GeneralRemSettings => m_remViewModel.GeneralRemSettings;
+
+        public MeasurementSettings MeasurementSettings => m_remViewModel.MeasurementSettings;
+
+        public IPlaylistManager PlaylistManager => m_remViewModel.PlaylistManager;
+
+        public ITestSignal TestSignal => RemCore?.TestSignal;
+
+        public ILevelRegulator LevelRegulator => RemCore?.LevelRegulator;
+
+        public IOpenFitControl OpenFitControl => RemCore?.OpenFitControl;
+
+        public ProbeStateMonitorViewModels ProbeStateMonitorViewModels => m_remViewModel.ProbeStateMonitorViewModels;
+
+        public virtual RemSignalsViewModel RemSignalsViewModel => m_remViewModel.RemSignalsViewModel;
+
+        public ISignalsViewModel SignalsViewModel => RemSignalsViewModel;
+
+        #endregion
+
+        #region Signal and level
+
+        public virtual SignalType SignalType
+        {
+            get => m_signalType == SignalType.Undefined ? RemSignalsViewModel?.SignalType ?? m_signalType : m_signalType;
+            set
+            {
+                if (!SetProperty(value, ref m_signalType)) return;
+                if (IsActive && TestSignal != null) TestSignal.SignalType = value;
+                OnSignalChanged();
+            }
+        }
+
+        protected virtual void OnSignalChanged()
+        {
+        }
+
+        public virtual int Level
+        {
+            get => m_level;
+            set
+            {
+                if (value == m_level) return;
+                m_level = value;
+                if (IsActive && RemCore != null) RemCore.Level = value;
+                OnPropertyChanged(nameof(Level));
+                OnLevelChanged(value);
+            }
+        }
+
+        protected virtual void OnLevelChanged(int level)
+        {
+        }
+
+        public virtual LevelStatus LevelStatus => LevelStatus.DB;
+
+        public virtual bool IsLevelEnabled => LevelStatus != LevelStatus.Hidden && LevelStatus != LevelStatus.Undefined;
+
+        /// <summary>The signal level is calibrated (not being calibrated now).</summary>
+        protected virtual bool IsSignalCalibrated => !(TestSignal?.IsCalibrating ?? false);
+
+        /// <summary>Whether the level's context menu offers to measure without signal calibration.</summary>
+        public virtual bool CanBypassSignalCalibration => false;
+
+        #endregion
+
+        #region State
+
+        public bool UseDualPlot
+        {
+            get => m_useDualPlot;
+            set => SetProperty(value, ref m_useDualPlot);
+        }
+
+        public bool CanStart => m_remViewModel.CanStart;
+
+        public virtual bool IsRunning
+        {
+            get => m_isRunning;
+            protected set
+            {
+                if (SetProperty(value, ref m_isRunning)) UpdateCommands();
+            }
+        }
+
+        protected virtual bool IsAutoStop => RemCore?.IsAutoStop ?? false;
+
+        public TestState TestState
+        {
+            get => m_testState;
+            set => SetProperty(value, ref m_testState);
+        }
+
+        /// <summary>Part of the measurement done, 0..1.</summary>
+        public double Progress
+        {
+            get => m_progress;
+            protected set => SetProperty(value, ref m_progress);
+        }
+
+        public string InformationText
+        {
+            get => m_informationText;
+            set => SetProperty(value, ref m_informationText);
+        }
+
+        protected void UpdateProgress() => Progress = RemCore?.TestProgress ?? 0;
+
+        public ICommand StartCommand { get; }
+
+        public ICommand StopCommand { get; }
+
+        protected virtual void UpdateCommands()
+        {
+            (StartCommand as ManualCommand)?.Update();
+            (StopCommand as ManualCommand)?.Update();
+            OnPropertyChanged(nameof(CanStart));
+        }
+
+        /// <summary>A single-ear test measures the selected ear only, never both.</summary>
+        protected virtual bool IsSingleEarside => false;
+
+        /// <summary>The ears a start measures: the selected ear, or both in dual plot.</summary>
+        protected Earside MeasuredEarside => UseDualPlot && !IsSingleEarside ? Earside.Both : Earside;
+
+        public bool IsEarsideEnabled(Earside earside) =>
+            (IsRunning ? RemCore?.ActiveRunningEarside ?? MeasuredEarside : MeasuredEarside).Includes(earside);
+
+        public bool IsEarsideEnabled(int side) => IsEarsideEnabled(side.ToEarside());
+
+        #endregion
+
+        #region Activation
+
+        public override void Activate(bool resetTest = true)
+        {
+            if (IsActive) return;
+            base.Activate(resetTest);
+            if (RemCore != null)
+            {
+                RemCore.Level = m_level;
+                RemCore.PropertyChanged -= OnRemCorePropertyChanged;
+                RemCore.PropertyChanged += OnRemCorePropertyChanged;
+            }
+            m_remViewModel.PropertyChanged -= OnRemViewModelCanStartChanged;
+            m_remViewModel.PropertyChanged += OnRemViewModelCanStartChanged;
+            UpdateCommands();
+        }
+
+        public override void Deactivate(bool resetTest = true)
+        {
+            if (IsRunning) Stop(false);
+            if (RemCore != null) RemCore.PropertyChanged -= OnRemCorePropertyChanged;
+            m_remViewModel.PropertyChanged -= OnRemViewModelCanStartChanged;
+            base.Deactivate(resetTest);
+        }
+
+        private void OnRemViewModelCanStartChanged(object sender, PropertyChangedEventArgs args)
+        {
+            if (args.PropertyName == nameof(BaseRemViewModel.CanStart)) UpdateCommands();
+        }
+
+        private void OnRemCorePropertyChanged(object sender, PropertyChangedEventArgs args)
+        {
+            switch (args.PropertyName)
+            {
+                // The core stopped by itself (auto stop): the test ends and saves its data.
+                case nameof(IRemHitCore.IsRunning):
+                    if (IsRunning && !RemCore.IsRunning) Stop(true);
+                    break;
+                case nameof(IRemHitCore.TestProgress):
+                    if (IsAutoStop) UpdateProgress();
+                    break;
+            }
+        }
+
+        #endregion
+
+        #region Start / Stop
+
+        public virtual void Start(bool autoStop) => Start(MeasuredEarside, autoStop);
+
+        /// <summary>
+        /// Starts the core for <paramref name="earside"/>; false when the test refuses to start or
+        /// the core can't (its message is shown).
+        /// </summary>
+        public virtual bool Start(Earside earside, bool autoStop = true)
+        {
+            if (IsRunning || RemCore == null) return false;
+            if (!PreStart(earside)) return false;
+            OnCreateCurveData();
+            SubscribeDataEvents();
+            RemCore.Level = m_level;
+            m_isRunning = true;
+            if (!RemCore.Start(out Exception exception, autoStop, earside))
+            {
+                m_isRunning = false;
+                UnsubscribeDataEvents();
+                if (exception != null) SuiteProps.WarningMessageBox(exception.Message);
+                return false;
+            }
+            TestState = TestState.Measuring;
+            Progress = 0;
+            OnPropertyChanged(nameof(IsRunning));
+            UpdateCommands();
+            OnStarted(autoStop);
+            return true;
+        }
+
+        public virtual void Stop(bool saveData = true)
+        {
+            if (!IsRunning) return;
+            UnsubscribeDataEvents();
+            m_isRunning = false;
+            RemCore?.Stop();
+            TestState = TestState.Ready;
+            OnPropertyChanged(nameof(IsRunning));
+            UpdateCommands();
+            OnStopped(saveData);
+            m_autoTestLevel = saveData ? m_autoTestLevel : null;
+        }
+
+        protected virtual bool PreStart(Earside earside) => true;
+
+        protected virtual void OnStarted(bool autoStop)
+        {
+        }
+
+        protected virtual void OnStopped(bool saveData)
+        {
+        }
+
+        protected virtual void OnCreateCurveData()
+        {
+        }
+
+        protected virtual void SubscribeDataEvents()
+        {
+        }
+
+        protected virtual void UnsubscribeDataEvents()
+        {
+        }
+
+        public virtual void Reset(bool softReset = false)
+        {
+            if (IsRunning) Stop(false);
+            RemCore?.Reset(!softReset);
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,13 @@
+using System.Windows.Controls;
+
+namespace Modules.RemModule.Views.ReXr
+{
+    public partial class ReXrView : UserControl
+    {
+        public ReXrView(object context = null)
+        {
+            DataContext = context;
+            InitializeComponent();
+        }
+    }
+}
