@@ -550,5 +550,89 @@ namespace Common.Localization.Properties {
                 return ResourceManager.GetString("StartTalkForward", resourceCulture);
             }
         }
+        
+        public static string DataAlreadyExists {
+            get {
+                return ResourceManager.GetString("DataAlreadyExists", resourceCulture);
+            }
+        }
+        
+        public static string GenericSpeakerName {
+            get {
+                return ResourceManager.GetString("GenericSpeakerName", resourceCulture);
+            }
+        }
+        
+        public static string HardwareDisconnected {
+            get {
+                return ResourceManager.GetString("HardwareDisconnected", resourceCulture);
+            }
+        }
+        
+        public static string Microphone_Calibration {
+            get {
+                return ResourceManager.GetString("Microphone_Calibration", resourceCulture);
+            }
+        }
+        
+        public static string On_Top_window {
+            get {
+                return ResourceManager.GetString("On_Top_window", resourceCulture);
+            }
+        }
+        
+        public static string Predict {
+            get {
+                return ResourceManager.GetString("Predict", resourceCulture);
+            }
+        }
+        
+        public static string ProbeGuide_Desc {
+            get {
+                return ResourceManager.GetString("ProbeGuide_Desc", resourceCulture);
+            }
+        }
+        
+        public static string Probe_Monitor {
+            get {
+                return ResourceManager.GetString("Probe_Monitor", resourceCulture);
+            }
+        }
+        
+        public static string RemMicCorrection {
+            get {
+                return ResourceManager.GetString("RemMicCorrection", resourceCulture);
+            }
+        }
+        
+        public static string Speaker_Calibration {
+            get {
+                return ResourceManager.GetString("Speaker_Calibration", resourceCulture);
+            }
+        }
+        
+        public static string Start_Please_recored_a_REUR_first {
+            get {
+                return ResourceManager.GetString("Start_Please_recored_a_REUR_first", resourceCulture);
+            }
+        }
+        
+        public static string Tube_Calibration {
+            get {
+                return ResourceManager.GetString("Tube_Calibration", resourceCulture);
+            }
+        }
+        
+        public static string Verified {
+            get {
+                return ResourceManager.GetString("Verified", resourceCulture);
+            }
+        }
+        
+        public static string Verifying {
+            get {
+                return ResourceManager.GetString("Verifying", resourceCulture);
+            }
+        }
     }
 }

@@ -195,6 +195,9 @@ namespace Common.Interfaces.Enums
         AblbStopSamePass,
         AblbDone,
         AblbFavorLeftStore,
-        AblbFavorRightStore
+        AblbFavorRightStore,
+        // REM
+        ShowProbeMonitor,
+        OpenSamplingModule
     }
 }

@@ -79,6 +79,8 @@ namespace Common.Interfaces.Enums
         /// </summary>
         RecordersAc = 1 << 19,
         Volume = 1 << 20,
+        // Added to an output: the output's speaker correction is applied.
+        Correction_On = 1 << 21,
 
         /// <summary>
         /// Side bits sit high, at bits 29 and 30, so they never collide with transducer bits.

@@ -59,6 +59,11 @@ namespace Common.Interfaces.Enums
             return Enums.TransducerType.Undefined;
         }
 
+        public static bool IsAC(this OutputType type)
+        {
+            return type.TransducerType() == Enums.TransducerType.AC;
+        }
+
         public static bool IsBC(this OutputType type)
         {
             return type.TransducerType() == Enums.TransducerType.Bone;

@@ -64,5 +64,12 @@ namespace Common.Interfaces.Enums
 
         /// <summary>Binaural pitch in noise that the hearing loss simulator offers.</summary>
         HugginsPitch,
+        // REM signals: dynamic (speech-like modulated) and pulsed noise of the unaided tests, the
+        // noise warble of the RECD, and the microphone calibration tone with and without correction.
+        Dynamic,
+        Pulse,
+        NoiseWarble,
+        Test,
+        NoCorrection,
     }
 }

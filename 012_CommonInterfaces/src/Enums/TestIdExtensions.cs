@@ -26,6 +26,9 @@ namespace Common.Interfaces.Enums
         /// The module a test belongs to, from the ranges of <see cref="TestId"/>; None for an
         /// unassigned id.
         /// </summary>
+        /// <summary>A test of the REM or LSM module.</summary>
+        public static bool IsRemLsm(this TestId testId) => testId.ToModuleId() is ModuleId.Rem or ModuleId.Lsm;
+
         public static ModuleId ToModuleId(this TestId testId)
         {
             switch (testId)

@@ -32,7 +32,7 @@ internal class LsmCompactViewModel : PropertyChangeHelper, IWindowViewModel, IRe
         BackCommand = new ManualCommand(() => lsmViewModel.ModuleController.DialogHelper.CloseWindow(this));
         // The tube calibration command's enabled state is bound to CanStart on the test view
         // model, so it follows whether a test could be started.
-        ShowTubeCalibrationCommand = new ManualCommand(ShowTubeCalibration, new Binding("CanStart") { Source = m_lsmTestViewModel });
+        ShowTubeCalibrationCommand = new ManualCommand(ShowTubeCalibration, () => m_lsmTestViewModel.CanStart);
 
         m_view = new TextBlock()
         {

@@ -330,7 +330,7 @@ namespace Modules.LsmModule.ViewModels.Percentile
             {
                 // Older curves are hidden when a run starts, so the curves being recorded are the
                 // ones drawn.
-                if (curveViewModel.CurveData != m_curveData[0] && curveViewModel.CurveData != m_curveData[1])
+                if (curveViewModel.BaseRemCurveData != m_curveData[0] && curveViewModel.BaseRemCurveData != m_curveData[1])
                 {
                     curveViewModel.IsShown = false;
                 }

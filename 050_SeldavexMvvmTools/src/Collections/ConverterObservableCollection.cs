@@ -12,6 +12,7 @@ namespace Seldavex.MvvmTools.Collections
     {
         private IObservableCollection<TSource> m_source;
         private readonly Func<TSource, TTarget> m_convert;
+        private readonly bool m_disposeItems;
 
         public ConverterObservableCollection(IObservableCollection<TSource> source, Func<TSource, TTarget> convert)
             : base(new ObservableCollection<TTarget>())
@@ -19,6 +20,13 @@ namespace Seldavex.MvvmTools.Collections
             m_convert = convert;
             // A null source (nothing to show yet) gives an empty collection.
             Follow(ref m_source, source);
+        }
+
+        /// <summary>With <paramref name="disposeItems"/>, converted items are disposed when they are made anew.</summary>
+        public ConverterObservableCollection(IObservableCollection<TSource> source, Func<TSource, TTarget> convert, bool disposeItems)
+            : this(source, convert)
+        {
+            m_disposeItems = disposeItems;
         }
 
         /// <summary>The source collection whose items are converted; a new one is followed instead.</summary>
@@ -33,6 +41,9 @@ namespace Seldavex.MvvmTools.Collections
         /// <summary>Converts the source's items anew.</summary>
         public void Update()
         {
+            if (m_disposeItems)
+                foreach (var item in m_items.OfType<IDisposable>().ToList())
+                    item.Dispose();
             m_items.Clear();
             if (m_source == null)
                 return;

@@ -230,10 +230,10 @@ namespace Modules.RemModule.ViewModels
                 // Only the speaker test and REM tests can start. For any other test, or with no
                 // test selected, the calibration and dialog actions are disabled.
                 if (SelectedTest != null &&
-                    (SelectedTest.TestId == TestId.Speaker || SelectedTest.TestId.IsRemLsm()))
+                    SelectedTest.TestId.IsRemLsm())
                 {
                     // In dual plot the core must be ready for both ears, not just the active one.
-                    return RemCore?.IsReady(UseDualPlot ? Earside.Combined : Earside, false, false) ?? false;
+                    return RemCore?.IsReady(UseDualPlot ? Earside.Both : Earside, false, false) ?? false;
                 }
                 return false;
             }
@@ -330,7 +330,7 @@ namespace Modules.RemModule.ViewModels
             var type = TargetCalculatorManager.GetFittingPrescriptionType(name);
             // The Default prescription means no targets, so no calculator is created and the
             // current one is disposed through the TargetCalculator setter.
-            if (type == FittingPrescriptionType.Default)
+            if (type == FittingPrescriptionType.None)
                 return null;
             ITargetCalculator calc = TargetCalculatorManager.CreateCalculator(name);
             if (calc == null)
@@ -491,7 +491,7 @@ namespace Modules.RemModule.ViewModels
             UpdateCommands();
             // Only a real, non-simulated HitBox counts as available. A missing one gives null,
             // which compares as not equal to false.
-            IsHitBoxAvailable = ModuleController.GetHardware(ModuleId.HitBox)?.Device?.IsSimulated == false; // as rem module uses only left remote control.
+            IsHitBoxAvailable = ModuleController.GetHardware(ModuleId.Hit)?.Device?.IsSimulated == false; // as rem module uses only left remote control.
         }
 
         public override void Activate()
@@ -706,7 +706,7 @@ namespace Modules.RemModule.ViewModels
         public bool HaveReur(Earside earside)
         {
             // For a binaural earside, data from either ear is enough.
-            if (earside.IsBinaural())
+            if (earside.IsDualSide())
             {
                 return HaveReur(Earside.Left) || HaveReur(Earside.Right);
             }
@@ -715,7 +715,7 @@ namespace Modules.RemModule.ViewModels
 
         public bool HaveRecd(Earside earside)
         {
-            if (earside.IsBinaural())
+            if (earside.IsDualSide())
             {
                 return HaveRecd(Earside.Left) || HaveRecd(Earside.Right);
             }
@@ -787,7 +787,7 @@ namespace Modules.RemModule.ViewModels
         {
             // The special save applies only on the RECD test with RECD for at least one ear. Other
             // cases go to the base save.
-            if (SelectedTest?.TestId == TestId.RECD && HaveRecd(Earside.Combined))
+            if (SelectedTest?.TestId == TestId.RECD && HaveRecd(Earside.Both))
             {
                 // save RECD into additional text file.
                 var exportImport = SuiteProps.Resolve<IFileExportImport>();
@@ -810,7 +810,7 @@ namespace Modules.RemModule.ViewModels
                             {
                                 sw.WriteLine("RECD " + earside.ToString());
                                 foreach (var p in recdData)
-                                    sw.WriteLine(string.Format("{0,4:#}, {1,0:0.0}", p.Frequency, p.Level)); //2K,   2.2
+                                    sw.WriteLine(string.Format("{0,4:#}, {1,0:0.0}", p.Frequency, p.Gain)); //2K,   2.2
                                 // An empty line separates the left and right blocks.
                                 sw.WriteLine(""); // 1 empty line.
                             }
@@ -830,14 +830,14 @@ namespace Modules.RemModule.ViewModels
             {
                 // The audiometry test keeps its own dual-plot setting. REM core tests keep theirs
                 // per test, and every other test shares the general REM setting.
-                if (SelectedTest.TestId == TestId.Aud) return AudSettings.AudiometryViewSettings.UseDualPlot;
+                if (SelectedTest.TestId == TestId.Audiometry) return AudSettings.AudiometryViewSettings.UseDualPlot;
                 if (SelectedTest is BaseRemCoreTestViewModel test)
                     return test.UseDualPlot;
                 else return GeneralRemSettings.UseDualPlot;
             }
             set
             {
-                if (SelectedTest.TestId == TestId.Aud) AudSettings.AudiometryViewSettings.UseDualPlot = value;
+                if (SelectedTest.TestId == TestId.Audiometry) AudSettings.AudiometryViewSettings.UseDualPlot = value;
                 else if (SelectedTest is BaseRemCoreTestViewModel test)
                 {
                     test.UseDualPlot = value;
@@ -853,33 +853,33 @@ namespace Modules.RemModule.ViewModels
             {
                 switch (command)
                 {
-                    case Commands.UseDualPlot:
+                    case Commands.ToggleSingleDualPlot:
                         UseDualPlot = !UseDualPlot;
                         return true;
                     case Commands.UseSinglePlot:
                         UseDualPlot = false;
                         return true;
-                    case Commands.UseDoublePlot:
+                    case Commands.UseDualPlot:
                         UseDualPlot = true;
                         return true;
-                    case Commands.ShowReferenceCurve:
+                    case Commands.ToggleShowReferenceCurve:
                         GeneralRemSettings.ShowReferenceCurve = !GeneralRemSettings.ShowReferenceCurve;
                         return true;
                     case Commands.ShowProbeMonitor:
                         ShowProbeMonitor();
                         return true;
-                    case Commands.ProbeTubeCalibration:
+                    case Commands.CalibrateTube:
                         ShowTubeCalibration();
                         return true;
                     case Commands.ProbeGuide:
                         ShowProbeGuide();
                         return true;
-                    // PopUp and OpenSamplingModule break instead of returning, so the base
+                    // OnTopMode and OpenSamplingModule break instead of returning, so the base
                     // executer also sees these commands.
-                    case Commands.PopUp:
+                    case Commands.OnTopMode:
                         OpenOnTopWindow();
                         break;
-                    case Commands.ChangeEar:
+                    case Commands.ToggleEarside:
                         // Any non-left earside, including combined, toggles to Left.
                         Earside = Earside == Earside.Left ? Earside.Right : Earside.Left; // toggle between Left and Right.
                         return true;

@@ -28,6 +28,13 @@ namespace Cores.Core.RemHit
         private readonly IPlaylistManager m_playlistManager;
         private readonly RemMeasurement[] m_measurements = { new RemMeasurement(), new RemMeasurement() };
         private readonly RemRmsMeasurement[] m_rmsMeasurements = { new RemRmsMeasurement(), new RemRmsMeasurement() };
+
+        /// <summary>
+        /// The sound level calibrator measurement of each probe: how the probe's level is read
+        /// while a calibrator sits on it (off, measuring).
+        /// </summary>
+        public global::Cores.Core.RemHit.CalibratorMeasurement[] CalibratorMeasurement { get; } =
+            { new global::Cores.Core.RemHit.CalibratorMeasurement(), new global::Cores.Core.RemHit.CalibratorMeasurement() };
         private readonly Result[] m_results = new Result[2];
         private readonly ProbePoint[][] m_probeLevelLimits = new ProbePoint[2][];
         private readonly double[] m_probeCalOffsets = new double[2];

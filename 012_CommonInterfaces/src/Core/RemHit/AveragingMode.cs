@@ -20,6 +20,7 @@ namespace Common.Interfaces.Core.RemHit
 		/// variants differ the same way as the exponential pair.
 		/// </summary>
 		Ltas,                   // Average in dB Linear Term Average Spectrum, user defined times
-		LtasLinear              // Average in Lin Linear Term Average Spectrum, user defined times
+		LtasLinear,
+		SevenPassPointWise // Seven passes, each point averaged on its own              // Average in Lin Linear Term Average Spectrum, user defined times
     }
 }

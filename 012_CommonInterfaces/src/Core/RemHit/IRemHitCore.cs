@@ -42,6 +42,20 @@ namespace Common.Interfaces.Core.RemHit
 		/// All = 0x1F, all five flag bits.
 		/// </summary>
 		All = (LeftProbe | LeftRef | RightProbe | RightRef | Coupler),
+        // All microphones of one side, the probes, and the references of both sides.
+        Left           = 0x01,
+        Right          = 0x02,
+        Probe          = 0x04,
+        ReferenceBoth  = (LeftRef | RightRef),
+        // Microphone setups offered by the REM microphone calibration; they name no side or
+        // microphone, so they stand for all of them.
+        AA             = 0x100,
+        SM_1           = 0x200,
+        SM_2           = 0x300,
+        SG_1           = 0x400,
+        SG_2           = 0x500,
+        SG_3           = 0x600,
+        SG_4           = 0x700,
     }
 
     // Used by external hardware, do not change as values are transfered
@@ -97,6 +111,35 @@ namespace Common.Interfaces.Core.RemHit
     /// <summary>
     /// Per-side callbacks. Each call carries one ear side.
     /// </summary>
+    public static class RemHitMicsExtensions
+    {
+        private const int c_sides = (int)RemHitMicsFlags.Side;
+        private const int c_mics = (int)(RemHitMicsFlags.Probe | RemHitMicsFlags.Reference);
+
+        /// <summary>True when the set holds the side's microphones, or names no side (then it holds both).</summary>
+        public static bool HasSideOrDefault(this RemHitMics mics, Earside earside)
+        {
+            int sides = (int)mics & c_sides;
+            return sides == 0 || earside.Index() is int i && i >= 0 && i < 2 && (sides & (1 << i)) != 0;
+        }
+
+        public static bool HasSideOrDefault(this RemHitMics mics, int side) => mics.HasSideOrDefault(side.ToEarside());
+
+        /// <summary>True when the set holds reference microphones, or names no microphone (then it holds both).</summary>
+        public static bool HasReference(this RemHitMics mics) => ((int)mics & c_mics) == 0 || ((int)mics & (int)RemHitMicsFlags.Reference) != 0;
+
+        /// <summary>True when the set holds probe microphones, or names no microphone (then it holds both).</summary>
+        public static bool HasProbe(this RemHitMics mics) => ((int)mics & c_mics) == 0 || ((int)mics & (int)RemHitMicsFlags.Probe) != 0;
+
+        public static bool HasCalMic(this RemHitMics mics, Hardware.RemHitCalibrationType calType) =>
+            calType == Hardware.RemHitCalibrationType.Reference ? mics.HasReference() :
+            calType == Hardware.RemHitCalibrationType.Probe && mics.HasProbe();
+
+        /// <summary>The microphone calibrated against the other: the probe unless only references are in the set.</summary>
+        public static Hardware.RemHitCalibrationType ToCalMic(this RemHitMics mics) =>
+            mics.HasProbe() ? Hardware.RemHitCalibrationType.Probe : Hardware.RemHitCalibrationType.Reference;
+    }
+
     public delegate void NewDataPointsDelegate(Earside earside, ProbePoint[] points);
     public delegate void NewReferenceRmsDelegate(Earside earside, double rms);
     /// <summary>

@@ -20,3 +20,13 @@ namespace Common.Interfaces.Core.RemHit
         ISpeakerCalibrationData RightCalibration { get; set; }
     }
 }
+
+namespace Common.Interfaces.Core.RemHit
+{
+    public static class SpeakerCalibrationExtensions
+    {
+        /// <summary>The calibration data of the speaker on one side (Left, else Right).</summary>
+        public static ISpeakerCalibrationData Get(this ISpeakerCalibration calibration, Enums.Earside earside) =>
+            earside == Enums.Earside.Left ? calibration.LeftCalibration : calibration.RightCalibration;
+    }
+}

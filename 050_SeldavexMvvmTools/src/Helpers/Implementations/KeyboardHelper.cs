@@ -12,6 +12,9 @@ namespace Seldavex.MvvmTools.Helpers.Implementations
             get { return (Keyboard.Modifiers & (ModifierKeys.Control | ModifierKeys.Shift)) == (ModifierKeys.Control | ModifierKeys.Shift); }
         }
 
+        /// <summary>Ctrl, Shift and Tab held together.</summary>
+        public static bool IsCtrlShiftTabDown => IsCtrlShiftDown && Keyboard.IsKeyDown(Key.Tab);
+
         public static bool IsCtrlAltDown => (Keyboard.Modifiers & (ModifierKeys.Control | ModifierKeys.Alt)) == (ModifierKeys.Control | ModifierKeys.Alt);
 
         public static bool IsCtrlDown => (Keyboard.Modifiers & ModifierKeys.Control) != 0;

@@ -17,6 +17,12 @@ namespace Seldavex.MvvmTools.Helpers.Implementations
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 
+        /// <summary>Passes on another object's notice as it is, with that object as sender.</summary>
+        protected void InvokePropertyChanged(object sender, PropertyChangedEventArgs args)
+        {
+            PropertyChanged?.Invoke(sender, args);
+        }
+
         /// <summary>
         /// Stores the value and raises PropertyChanged; returns false, raising nothing, when the
         /// value is unchanged.

@@ -67,7 +67,7 @@ namespace Modules.RemModule.ViewModels.Mpo
             // The TargetLevel setter returns early when the value is unchanged, so Level is
             // recomputed below even if the default already matches.
             TargetLevel = m_mpoSettings.DefaultLevel;
-            RemCore.TestSignal.SignalType = SignalType.Mpo;
+            RemCore.TestSignal.SignalType = SignalType.IstsMpo;
 
             // Unsubscribing before subscribing means repeated Activate calls never attach a
             // handler twice. A double handler would build and save each ear twice per finish.

@@ -15,6 +15,7 @@ using Common.SelviTixUiElements.Module.ViewModels.Common;
 using Seldavex.MvvmTools.Collections;
 using Seldavex.MvvmTools.Collections.Interfaces;
 using Seldavex.MvvmTools.Commands;
+using Seldavex.MvvmTools.Converters;
 using Seldavex.MvvmTools.Helpers.Implementations;
 using Modules.RemModule.ViewModels.RemCommon;
 using Modules.RemModule.Views.ReXr;
@@ -48,7 +49,7 @@ namespace Modules.RemModule.ViewModels.ReXr
                 // Mapped to the data set id so that variants of a test are checked against the
                 // same unaided and occluded ids.
                 var id = TestId.ToDataSetId();
-                return !(id == TestId.REUR || id == TestId.REOR || id == TestId.ReDD || id == TestId.RECD);
+                return !(id == TestId.REUR || id == TestId.REOR || id == TestId.RECD);
             }
         }
 
@@ -112,7 +113,7 @@ namespace Modules.RemModule.ViewModels.ReXr
         {
             // Progress only moves on stable data while auto-stop runs and the level regulator has
             // found its level.
-            if(IsAutoStop && LevelRegulator.State == RegulationState.Found)
+            if(IsAutoStop && LevelRegulator.State == RegulationState.LevelReached)
                 UpdateProgress();
         }
 
@@ -355,8 +356,8 @@ namespace Modules.RemModule.ViewModels.ReXr
                     m_reurCurve[side] = reur.FirstOrDefault();
                     if (ShowReur)
                     {
-                        newCollection.AddCollection(new ConverterObservableCollection<RemCurveData, IRemCurveViewModel>(reur, curveData => 
-                            CreateRemCurveViewModel(curveData, earside, TestSettings.CurveType.ToREUG(), (TestSettings.CurveType.ToREUG().IsGain() ? TestId.REUG : TestId.REUR).ToShortString()), true));
+                        newCollection.AddCollection(new ConverterObservableCollection<RemCurveData, IRemCurveViewModel>(reur.Data, curveData => 
+                            CreateRemCurveViewModel(curveData, earside, TestSettings.CurveType.ToREUG(), (TestSettings.CurveType.ToREUG().IsGain() ? TestId.REUG : TestId.REUR).Convert("short")), true));
                     }
                 }
             }
@@ -370,7 +371,7 @@ namespace Modules.RemModule.ViewModels.ReXr
 
             var dataSet = GetDataSet(earside);
             newCollection.AddCollection(new ConverterObservableCollection<RemCurveData, IRemCurveViewModel>(
-                dataSet,
+                dataSet?.Data,
                 curveData => CreateRemCurveViewModel(curveData, m_remViewModel.Session[side].Earside, CurveType), true));
             
             return newCollection;

@@ -75,7 +75,7 @@ namespace Modules.RemModule.ViewModels.Recd
         {
             const string key = "Predicted_RECD_Quesition";
             string message = SuiteProps.ResourceString(key);
-            switch (SuiteProps.Dialog.ShowMessageDialog(Resources.Predict + " (" + (m_remViewModel.TargetCalculator?.Name ?? EnumLocalizationConverter.Convert(FittingPrescriptionType.Bilateral)) + ")", message, new List<DialogButton>{new DialogButton(ButtonType.Left){ HorizontalAlignment = HorizontalAlignment.Left}, new DialogButton(ButtonType.Right){ HorizontalAlignment = HorizontalAlignment.Left }, new DialogButton(ButtonType.Both){ HorizontalAlignment = HorizontalAlignment.Center }, new DialogButton(ButtonType.Cancel){ HorizontalAlignment = HorizontalAlignment.Right}}))
+            switch (SuiteProps.Dialog.ShowMessageDialog(Resources.Predict + " (" + (m_remViewModel.TargetCalculator?.Name ?? EnumLocalizationConverter.Convert(FittingPrescriptionType.Dsl)) + ")", message, new List<DialogButton>{new DialogButton(ButtonType.Left){ HorizontalAlignment = HorizontalAlignment.Left}, new DialogButton(ButtonType.Right){ HorizontalAlignment = HorizontalAlignment.Left }, new DialogButton(ButtonType.Both){ HorizontalAlignment = HorizontalAlignment.Center }, new DialogButton(ButtonType.Cancel){ HorizontalAlignment = HorizontalAlignment.Right}}))
             {
                 case ButtonType.Left:
                     return Earside.Left;
@@ -84,21 +84,21 @@ namespace Modules.RemModule.ViewModels.Recd
                 case ButtonType.Both:
                     return Earside.Both;
             }
-            // Earside.Min serves as the "cancelled" result. The caller checks for it and returns.
-            return Earside.Min;
+            // Earside.None serves as the "cancelled" result. The caller checks for it and returns.
+            return Earside.None;
         }
 
         private void PredictRecd()
         {
             Earside earside = AskPredicted();
-            if (earside == Earside.Min)
+            if (earside == Earside.None)
             {
                 return;
             }
 
             IsInEditMode = false;
 
-            for (int e = 0; e < EarsideExtensions.Count; e++)
+            for (int e = 0; e < 2; e++)
             {
                 if (!earside.Includes(e))
                 {
@@ -109,7 +109,7 @@ namespace Modules.RemModule.ViewModels.Recd
                 TargetData targetData = m_remViewModel.TargetCalculator?.CalculateTarget(e.ToEarside(), FittingCurveType.PredictedRecd);
                 // If the selected prescription gives no RECD target, a bilateral calculator is
                 // tried as the fallback.
-                if (targetData == null && m_remViewModel.CreateTargetCalculator(FittingPrescriptionType.Bilateral) is {} calc)
+                if (targetData == null && m_remViewModel.CreateTargetCalculator(FittingPrescriptionType.Dsl) is {} calc)
                 {
                     // attempt to calculate bilateral target
                     targetData = calc.CalculateTarget(e.ToEarside(), FittingCurveType.PredictedRecd);
@@ -141,7 +141,7 @@ namespace Modules.RemModule.ViewModels.Recd
         protected override RemLegendViewModel CreateLegendViewModel(IRemCurveViewModel curve)
         {
             RemLegendViewModel vm = new RemLegendViewModel(curve, DeleteCurveCommand, CopyToOppositeCommand);
-            if (curve.CurveData is BaseRemCurveData data && data.CreateTime != default && data.CreateTime.Date != DateTime.Today)
+            if (curve.BaseRemCurveData is BaseRemCurveData data && data.CreateTime != default && data.CreateTime.Date != DateTime.Today)
             {
                 vm.LegendItemViewModel.ToolTip = data.CreateTime.ToShortDateString();
             }
@@ -155,7 +155,7 @@ namespace Modules.RemModule.ViewModels.Recd
                 return new List<ValueTuple<string, object>>
                 {
                     new ValueTuple<string, object>("Type", MeasurementType),
-                    new ValueTuple<string, object>("Output", MeasurementType == RecdMeasurementType.Insert ? OutputType.Output() : OutputType.Output_None)
+                    new ValueTuple<string, object>("Output", MeasurementType == RecdMeasurementType.Insert ? OutputType.Output() : OutputType.None)
                 };
             }
         }
@@ -488,7 +488,7 @@ namespace Modules.RemModule.ViewModels.Recd
 
         private void OnStableDataAvailable(Earside earside, ProbePoint[] points)
         {
-            if (m_autoStop && LevelRegulator.State == RegulationState.Stable)
+            if (m_autoStop && LevelRegulator.State == RegulationState.LevelReached)
             {
                 UpdateProgress();
             }
@@ -652,7 +652,7 @@ namespace Modules.RemModule.ViewModels.Recd
                 return;
             }
 
-            for (int e = 0; e < EarsideExtensions.Count; ++e)
+            for (int e = 0; e < 2; ++e)
             {
                 if (!IsEarsideEnabled(e))
                 {
@@ -946,12 +946,12 @@ namespace Modules.RemModule.ViewModels.Recd
             LevelRegulator.TargetLevel = Level;
             if (m_signalLevel.HasValue)
             {
-                LevelRegulator.Mode = LevelRegulatorMode.SignalBased;
+                LevelRegulator.Mode = LevelRegulatorMode.Regulate;
                 LevelRegulator.SignalLevel = m_signalLevel.Value;
             }
             else
             {
-                LevelRegulator.Mode = LevelRegulatorMode.Direct;
+                LevelRegulator.Mode = LevelRegulatorMode.Inactive;
             }
         }
 
@@ -1084,9 +1084,7 @@ namespace Modules.RemModule.ViewModels.Recd
                     m_calData = null;
                     if (m_allCalData != null && m_allCalData.TryGetValue(RemCore.Hardware.Id, out var data))
                     {
-                        // This removes the entry keyed by OutputType.Output(), while
-                        // SaveCalibration stores entries under m_recdSettings.InsertOutputType.
-                        data.Remove(OutputType.Output());
+                        data.Remove(m_recdSettings.InsertOutputType);
                     }
                     break;
                 case RecdCurveType.Earpiece:
@@ -1113,7 +1111,7 @@ namespace Modules.RemModule.ViewModels.Recd
         {
             bool DeteteOld(RecdCurveViewModel oldCurveVm)
             {
-                if (m_oldRecdCurveData[oldCurveVm.Earside.Index()] == oldCurveVm.CurveData)
+                if (m_oldRecdCurveData[oldCurveVm.Earside.Index()] == oldCurveVm.RecdCurveData)
                 {
                     m_oldRecdCurveData[oldCurveVm.Earside.Index()] = null;
                     return true;

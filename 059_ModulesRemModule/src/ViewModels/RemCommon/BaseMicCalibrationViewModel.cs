@@ -1,3 +1,4 @@
+using System.Linq;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -109,9 +110,9 @@ namespace Modules.RemModule.ViewModels.RemCommon
           RemHitCore.CalibratorMeasurement[i].Mode = CalibratorMeasurement.CalibratorMode.Measure;
       }
 
-      m_remCore.TestSignal.Frequency = 1000.0;
-      m_remCore.ProbeGainControlMode = GainControlMode.OnAverage;
-      m_remCore.ProbeGainHint = GainHintType.Probe60;
+      m_remCore.TestSignal.Frequency = 1000;
+      m_remCore.ProbeGainControlMode = GainControlMode.Auto;
+      m_remCore.ProbeGainHint = GainHintType.Normal;
       UpdateRemCoreOutput();
 
       // Restrict active Earsides in case of missing device:
@@ -160,7 +161,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
       else
       {
         m_remCore.TestSignal.SignalType = SignalType.Test;
-        m_remCore.LevelRegulator.Mode = LevelRegulatorMode.Follow;
+        m_remCore.LevelRegulator.Mode = LevelRegulatorMode.Measure;
         m_remCore.TestSignal.Level = ActualToneLevel;
       }
     }
@@ -246,7 +247,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
       if (AvailableMicrophones.Contains(RemHitMics.ReferenceBoth))
       {
         if (m_remCore.ReferenceEarside == Earside.Left && m_remCore.IsReady(Earside.Left, false, false))
-          ActiveMicrophones = RemHitMics.ReferenceLeft | RemHitMics.Probe;
+          ActiveMicrophones = RemHitMics.LeftRef | RemHitMics.Probe;
       }
       else
       {
@@ -376,7 +377,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
 
         m_isAutoCalibrating = value;
         // OK is disabled during auto-calibration so a half-finished average cannot be accepted.
-        GetButton(ButtonType.OK).IsEnabled = !m_isAutoCalibrating;
+        Buttons.First(b => b.ButtonType == ButtonType.OK).IsEnabled = !m_isAutoCalibrating;
         AutoCalibrateCommand.Update();
         OnPropertyChanged(nameof(IsAutoCalibrating));
 
@@ -565,7 +566,6 @@ namespace Modules.RemModule.ViewModels.RemCommon
       switch (button)
       {
         case ButtonType.OK:
-        case ButtonType.Execute:
           _Stop();
           Accept();
           break;

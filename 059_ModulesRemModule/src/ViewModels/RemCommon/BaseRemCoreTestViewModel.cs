@@ -27,7 +27,8 @@ namespace Modules.RemModule.ViewModels.RemCommon
         protected bool m_isRunning;
         protected int m_level = 65;
         protected int? m_autoTestLevel;
-        private SignalType m_signalType = SignalType.Undefined;
+        protected bool m_autoStop;
+        private SignalType m_signalType = SignalType.None;
         private TestState m_testState;
         private double m_progress;
         private bool m_useDualPlot;
@@ -74,7 +75,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
 
         public virtual SignalType SignalType
         {
-            get => m_signalType == SignalType.Undefined ? RemSignalsViewModel?.SignalType ?? m_signalType : m_signalType;
+            get => m_signalType == SignalType.None ? RemSignalsViewModel?.SignalType ?? m_signalType : m_signalType;
             set
             {
                 if (!SetProperty(value, ref m_signalType)) return;
@@ -126,6 +127,17 @@ namespace Modules.RemModule.ViewModels.RemCommon
 
         public bool CanStart => m_remViewModel.CanStart;
 
+        /// <summary>Whether the RECD coupler correction is applied to the measurement (kept by the module).</summary>
+        public bool UseCoupler
+        {
+            get => m_remViewModel.UseCoupler;
+            set
+            {
+                m_remViewModel.UseCoupler = value;
+                OnPropertyChanged(nameof(UseCoupler));
+            }
+        }
+
         public virtual bool IsRunning
         {
             get => m_isRunning;
@@ -135,7 +147,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
             }
         }
 
-        protected virtual bool IsAutoStop => RemCore?.IsAutoStop ?? false;
+        protected virtual bool IsAutoStop => m_autoStop;
 
         public TestState TestState
         {
@@ -158,14 +170,14 @@ namespace Modules.RemModule.ViewModels.RemCommon
 
         protected void UpdateProgress() => Progress = RemCore?.TestProgress ?? 0;
 
-        public ICommand StartCommand { get; }
+        public ManualCommand StartCommand { get; }
 
-        public ICommand StopCommand { get; }
+        public ManualCommand StopCommand { get; }
 
         protected virtual void UpdateCommands()
         {
-            (StartCommand as ManualCommand)?.Update();
-            (StopCommand as ManualCommand)?.Update();
+            StartCommand.Update();
+            StopCommand.Update();
             OnPropertyChanged(nameof(CanStart));
         }
 
@@ -243,6 +255,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
             OnCreateCurveData();
             SubscribeDataEvents();
             RemCore.Level = m_level;
+            m_autoStop = autoStop;
             m_isRunning = true;
             if (!RemCore.Start(out Exception exception, autoStop, earside))
             {

@@ -139,9 +139,7 @@ public abstract class BaseRemTargetTestViewModel : BaseRemTestViewModel, ITarget
 
     protected virtual bool CanSetCurveColorByTarget(IRemCurveViewModel curveVm)
         => GeneralRemSettings.UseTargetColors && FittingCurveType != FittingCurveType.None &&
-            ((curveVm is ReXrCurveViewModel { TestId:
-                TestId.ReflexDecayUpwards or TestId.ReflexDecayDownwards or TestId.AcousticReflexTest or TestId.ReflexMpo }) ||
-            curveVm is LsmCurveViewModel);
+            (curveVm is ReXrCurveViewModel || curveVm is LsmCurveViewModel);
 
     private Color? GetColorByTarget(BaseRemCurveData curveData)
     {
@@ -197,11 +195,11 @@ public abstract class BaseRemTargetTestViewModel : BaseRemTestViewModel, ITarget
             // adjusted.
             case "TargetCalculator":
                 {
-                    m_targets[Earside.A.Index()].Update();
-                    m_targets[Earside.B.Index()].Update();
+                    m_targets[Earside.Left.Index()].Update();
+                    m_targets[Earside.Right.Index()].Update();
                     UpdateCurrentLevelTargets();
-                    UpdateAudiometryCurves(Earside.A);
-                    UpdateAudiometryCurves(Earside.B);
+                    UpdateAudiometryCurves(Earside.Left);
+                    UpdateAudiometryCurves(Earside.Right);
                     EnsureMaxTargetVisibility();
                     OnPropertyChanged("TargetCalculator");
                     break;
@@ -352,13 +350,11 @@ public abstract class BaseRemTargetTestViewModel : BaseRemTestViewModel, ITarget
         m_sidePanels.Remove(m_remViewModel.FittingSidePanelViewModel);
         m_sidePanels.Remove(m_remViewModel.OverlaySidePanelViewModel);
 
-        if (TestId is TestId.ReflexDecayDownwards or TestId.ReflexDecayUpwards)
+        if (TargetsSupported)
         {
             m_sidePanels.Add(m_remViewModel.FittingSidePanelViewModel);
             m_sidePanels.Add(m_remViewModel.OverlaySidePanelViewModel);
         }
-        else if (TestId == TestId.DpoaeTest)
-            m_sidePanels.Add(m_remViewModel.FittingSidePanelViewModel);
 
         // The previously active panel stays active if it is still in the list; otherwise the first
         // panel is used.
@@ -374,8 +370,7 @@ public abstract class BaseRemTargetTestViewModel : BaseRemTestViewModel, ITarget
             UpdateTargets();
     }
 
-    protected virtual bool UseInlineSpeakerCalibration => TestId is >= TestId.DpofaePrecheck and <= TestId.DpoaePostcheck or >= TestId.ReflexMpo and <= TestId.Monitor ?
-        (GeneralRemSettings?.FFSpeakerSettings?.UseInlineSpeakerCalibration ?? false) : false;
+    protected virtual bool UseInlineSpeakerCalibration => GeneralRemSettings?.FFSpeakerSettings?.UseInlineSpeakerCalibration ?? false;
 
     protected override bool PreStart(Earside earside)
     {
@@ -383,8 +378,8 @@ public abstract class BaseRemTargetTestViewModel : BaseRemTestViewModel, ITarget
         {
             // With REUR required, each ear to be measured must already have a REUR curve, or the
             // start is refused with a warning.
-            if ((earside.Includes(Earside.A) && m_reurCurve[0] == null)
-                || (earside.Includes(Earside.B) && m_reurCurve[1] == null))
+            if ((earside.Includes(Earside.Left) && m_reurCurve[0] == null)
+                || (earside.Includes(Earside.Right) && m_reurCurve[1] == null))
             {
                 SuiteProps.WarningMessageBox(Resources.Start_Please_recored_a_REUR_first);
                 return false;
@@ -422,7 +417,7 @@ public abstract class BaseRemTargetTestViewModel : BaseRemTestViewModel, ITarget
         {
             // Skips up to the current level, then takes the one after it. If the current level is
             // not in the list, nothing is found and stepping ends.
-            m_autoTestLevel = (int?)m_targetLevels.SkipWhile(l => l.Level != m_autoTestLevel).Skip(1).FirstOrDefault();
+            m_autoTestLevel = m_targetLevels.SkipWhile(l => l.Level != m_autoTestLevel).Skip(1).FirstOrDefault()?.Level;
             if (m_autoTestLevel != null)
             {
                 Level = m_autoTestLevel.Value;
@@ -539,12 +534,12 @@ public abstract class BaseRemTargetTestViewModel : BaseRemTestViewModel, ITarget
         if (!(TestSettings?.TargetOverlaySettings?.ShowTargetForCurrentLevel ?? false) ||
             !IsLevelEnabled || LevelStatus != LevelStatus.DB || IsHlMode)
             return;
-        m_currentLevelTargets.Add(new DelayedTargetCurveViewModel(FittingCurveType, TargetCalculator, m_level, Earside.A, true)
+        m_currentLevelTargets.Add(new DelayedTargetCurveViewModel(FittingCurveType, TargetCalculator, m_level, Earside.Left, true)
         {
             IsSpeechOGram = TestSettings?.SpeechOGramOverlaySettings?.ShowSpeechOGram ?? false,
             DefaultSpeechOGramOffset = TestSettings?.SpeechOGramOverlaySettings?.DefaultSpeechOGramOffset ?? 3
         });
-        m_currentLevelTargets.Add(new DelayedTargetCurveViewModel(FittingCurveType, TargetCalculator, m_level, Earside.B, true)
+        m_currentLevelTargets.Add(new DelayedTargetCurveViewModel(FittingCurveType, TargetCalculator, m_level, Earside.Right, true)
         {
             IsSpeechOGram = TestSettings?.SpeechOGramOverlaySettings?.ShowSpeechOGram ?? false,
             DefaultSpeechOGramOffset = TestSettings?.SpeechOGramOverlaySettings?.DefaultSpeechOGramOffset ?? 3
@@ -589,7 +584,7 @@ public abstract class BaseRemTargetTestViewModel : BaseRemTestViewModel, ITarget
                 break;
         }
     }
-    protected virtual bool CanShowMSSTarget => TestId is TestId.ReflexDecayUpwards or TestId.ReflexMpo;
+    protected virtual bool CanShowMSSTarget => TestId is TestId.REAR or TestId.LiveSpeechMap;
     protected virtual void UpdateSpeechBanana(bool recalculate = false)
     {
         bool showTarget = false;
@@ -603,7 +598,7 @@ public abstract class BaseRemTargetTestViewModel : BaseRemTestViewModel, ITarget
         {
             // Outside HL mode the speech area is shown only for in-situ prescriptions, non-gain
             // curve types and tests that allow it.
-            if ((FittingPrescriptionType == FittingPrescriptionType.InSitu) && !CurveType.IsLikeGain() && CanShowMSSTarget)
+            if ((FittingPrescriptionType == FittingPrescriptionType.MSS) && !CurveType.IsLikeGain() && CanShowMSSTarget)
                 showTarget = true;
             if (showTarget)
                 m_speechBananaTransform.AudiometryDataSet = AudDataSet;
@@ -635,7 +630,6 @@ public abstract class BaseRemTargetTestViewModel : BaseRemTestViewModel, ITarget
     protected override RemDataTableViewModel CreateDataTableViewModel()
     {
         List<IRemCurveViewModel> addedCurves = null;
-        if (TestId != TestId.DpoaeTest)
         {
             for (int a = 0; a < 2; ++a)
             {
@@ -650,8 +644,7 @@ public abstract class BaseRemTargetTestViewModel : BaseRemTestViewModel, ITarget
                 }
             }
         }
-        // MPO curves are left out of the table for the Monitor test.
-        if (TestId != TestId.Monitor && m_mpoCurves != null)
+        if (m_mpoCurves != null)
         {
             foreach (var curveVm in m_mpoCurves)
             {

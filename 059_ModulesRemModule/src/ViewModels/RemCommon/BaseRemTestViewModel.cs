@@ -40,6 +40,8 @@ namespace Modules.RemModule.ViewModels.RemCommon
         protected readonly IList<BaseRemGraphViewModel> m_remGraphViewModel = new List<BaseRemGraphViewModel>();
         protected readonly MergingObservableCollection<IRemCurveViewModel> m_visibleRemCurves = new MergingObservableCollection<IRemCurveViewModel>(false);
         protected readonly IObservableCollection<IRemCurveViewModel>[] m_visibleCurves = new IObservableCollection<IRemCurveViewModel>[2];
+        private readonly IObservableCollection<IRemCurveViewModel>[] m_addedCurves =
+            { new ObservableCollection<IRemCurveViewModel>(), new ObservableCollection<IRemCurveViewModel>() };
         protected readonly IObservableCollection<IRemCurveViewModel> m_liveRemCurves = new ObservableCollection<IRemCurveViewModel>();
         protected readonly IObservableCollection<ITargetCurveViewModel> m_kemarCurves = new ObservableCollection<ITargetCurveViewModel>();
         protected readonly IObservableCollection<AudiogramCurveViewModel> m_audiogramCurves = new ObservableCollection<AudiogramCurveViewModel>();
@@ -51,6 +53,8 @@ namespace Modules.RemModule.ViewModels.RemCommon
         protected BaseRemTestViewModel(BaseRemViewModel remViewModel, TestId testId) : base(remViewModel, testId)
         {
             m_curveName = testId.ToString();
+            m_visibleRemCurves.AddCollection(m_addedCurves[0]);
+            m_visibleRemCurves.AddCollection(m_addedCurves[1]);
             SetOverlaySettings(SettingsOfTest(testId));
             m_testSettings.CurveTypes = CurveTypesOfTest(testId);
             m_testSettings.CurveType = m_testSettings.CurveTypes.FirstOrDefault();
@@ -212,16 +216,41 @@ namespace Modules.RemModule.ViewModels.RemCommon
         /// <summary>The stored curves of an ear; null when the ear shows none.</summary>
         protected virtual IObservableCollection<IRemCurveViewModel> CreateVisibleCurves(Earside earside) => null;
 
-        /// <summary>Builds the stored curves of an ear again; false when it shows none.</summary>
+        protected void UpdateVisibleCurves() => UpdateVisibleCurves(Earside.Both);
+
+        /// <summary>Removes the shown curves of an ear (of both for Both).</summary>
+        protected void ClearVisibleCurves(Earside earside)
+        {
+            for (int side = 0; side < 2; side++)
+            {
+                if (!earside.Includes(side)) continue;
+                if (m_visibleCurves[side] != null)
+                {
+                    m_visibleRemCurves.RemoveCollection(m_visibleCurves[side]);
+                    foreach (var curveVm in m_visibleCurves[side]) curveVm?.Dispose();
+                    m_visibleCurves[side] = null;
+                }
+                foreach (var curveVm in m_addedCurves[side]) curveVm?.Dispose();
+                m_addedCurves[side].Clear();
+            }
+        }
+
+        /// <summary>Shows one more curve on an ear's graph, beside those of its data set.</summary>
+        protected void AddVisibleCurve(Earside earside, IRemCurveViewModel curveVm)
+        {
+            if (curveVm == null) return;
+            SetCurveColor(curveVm);
+            m_addedCurves[earside.Index()].Add(curveVm);
+        }
+
+        /// <summary>Builds the stored curves of an ear (of both for Both) again; false when it shows none.</summary>
         protected virtual bool UpdateVisibleCurves(Earside earside)
         {
+            if (earside.IsDualSide())
+                return UpdateVisibleCurves(Earside.Left) | UpdateVisibleCurves(Earside.Right);
             int side = earside.Index();
             if (side < 0 || side > 1) return false;
-            if (m_visibleCurves[side] != null)
-            {
-                m_visibleRemCurves.RemoveCollection(m_visibleCurves[side]);
-                foreach (var curveVm in m_visibleCurves[side]) curveVm?.Dispose();
-            }
+            ClearVisibleCurves(earside);
             m_visibleCurves[side] = CreateVisibleCurves(earside);
             if (m_visibleCurves[side] == null) return false;
             foreach (var curveVm in m_visibleCurves[side]) SetCurveColor(curveVm);
@@ -240,13 +269,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
         /// <summary>Drops the stored curves; they are built again now when <paramref name="rebuild"/>, else on the next update.</summary>
         protected void DestroyVisibleCurves(bool rebuild)
         {
-            for (int side = 0; side < 2; side++)
-            {
-                if (m_visibleCurves[side] == null) continue;
-                m_visibleRemCurves.RemoveCollection(m_visibleCurves[side]);
-                foreach (var curveVm in m_visibleCurves[side]) curveVm?.Dispose();
-                m_visibleCurves[side] = null;
-            }
+            ClearVisibleCurves(Earside.Both);
             m_dataNeedsUpdate = true;
             if (rebuild && IsActive) UpdateAllCurves();
         }
@@ -390,7 +413,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
             if (IsActive) return;
             Construct();
             base.Activate(resetTest);
-            if (TestSignal != null && SignalType != SignalType.Undefined) TestSignal.SignalType = SignalType;
+            if (TestSignal != null && SignalType != SignalType.None) TestSignal.SignalType = SignalType;
             SubscribeOverlaySettings();
             UpdateAllCurves();
         }

@@ -38,7 +38,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
     protected bool m_suppressCurrentSpeakerCalibrationUpdate;
     private SpeakerCalibrationListViewModel m_speakerCalibrationListViewModel;
     private bool m_debugMode;
-    protected OutputType m_outputType = OutputType.Earphone;
+    protected OutputType m_outputType = OutputType.AC1;
     private readonly List<int> m_frequencies = new List<int>();
 
     public BaseSpeakerCalibrationViewModel(
@@ -80,7 +80,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
     public override void Close(ButtonType buttonType = ButtonType.OK)
     {
       // Cancelling stops a running measurement without accepting it, so nothing partial is saved.
-      if (buttonType.IsCancel())
+      if (!buttonType.IsOK())
         Stop();
       base.Close(buttonType);
     }

@@ -10,4 +10,9 @@ namespace Modules.RemModule.ViewModels.RemCommon
         DB,
         Percentage
     }
+
+    public static class LevelStatusExtensions
+    {
+        public static bool IsPercent(this LevelStatus status) => status == LevelStatus.Percentage;
+    }
 }

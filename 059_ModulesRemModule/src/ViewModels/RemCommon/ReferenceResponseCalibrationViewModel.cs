@@ -24,7 +24,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
         public ReferenceResponseCalibrationViewModel(IRemHitCore remCore, Earside earside)
         {
             m_remCore = remCore;
-            Earside = earside.IsBinaural() ? Earside.Left : earside;
+            Earside = earside.IsDualSide() ? Earside.Left : earside;
             StartCommand = new ManualCommand(Start, () => !m_remCore.IsRunning);
             m_buttons.Add(new DialogButton(ButtonType.OK, () => Difference != null && !m_remCore.IsRunning));
             m_buttons.Add(new DialogButton(ButtonType.Cancel));

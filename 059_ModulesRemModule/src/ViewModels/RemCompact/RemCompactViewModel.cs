@@ -36,7 +36,7 @@ namespace Modules.RemModule.ViewModels.RemCompact
 
             BackCommand = new ManualCommand(() => remViewModel.ModuleController.DialogHelper.CloseWindow(this));
             // Tube calibration is enabled only while the test reports CanStart.
-            ShowTubeCalibrationCommand = new ManualCommand(ShowTubeCalibration, new Binding(GetPropertyName(() => remTestViewModel.CanStart)){Source = remTestViewModel});
+            ShowTubeCalibrationCommand = new ManualCommand(ShowTubeCalibration, () => remTestViewModel.CanStart);
             
         }
 
@@ -66,7 +66,7 @@ namespace Modules.RemModule.ViewModels.RemCompact
                 // it is, but the selection is still applied again and change is still raised.
                 switch (value)
                 {
-                    case TestId.SpeechMapping:
+                    case TestId.LiveSpeechMap:
                     case TestId.REIG:
                     case TestId.REAR:
                     case TestId.REAG:
@@ -75,7 +75,7 @@ namespace Modules.RemModule.ViewModels.RemCompact
                 }
                 // Becomes null when the remote test list has no test with this id.
                 m_remViewModel.SelectedTest = m_remViewModel.Tests.FirstOrDefault(n => n.TestId == m_testId);
-                OnPropertyChanged(GetPropertyName(() => TestId));
+                OnPropertyChanged(nameof(TestId));
             }
         }
 

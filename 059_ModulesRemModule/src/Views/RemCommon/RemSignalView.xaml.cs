@@ -27,7 +27,7 @@ namespace Modules.RemModule.Views.RemCommon
 				(s, e) =>
 				{
 					if (NoSetupMenu || (DataContext is RemSignalsViewModel remSignalVm &&
-					                    remSignalVm.SignalsSetupCommand == null))
+					                    remSignalVm.SetupCommand == null))
 					{
 						e.Handled = true;
 					}

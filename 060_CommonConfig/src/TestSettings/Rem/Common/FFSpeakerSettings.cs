@@ -44,6 +44,14 @@ namespace Common.Config.TestSettings.Rem.Common
         }
         #endregion
 
+        private bool m_useInlineSpeakerCalibration;
+        /// <summary>Whether the REM core corrects the free-field speaker by its calibration while measuring.</summary>
+        public bool UseInlineSpeakerCalibration
+        {
+            get { return m_useInlineSpeakerCalibration; }
+            set { SetProperty(value, ref m_useInlineSpeakerCalibration, nameof(UseInlineSpeakerCalibration)); }
+        }
+
         /// <summary>
         /// The audiometer counts only when it is a separate device from the diagnostic module and
         /// exposes output control.

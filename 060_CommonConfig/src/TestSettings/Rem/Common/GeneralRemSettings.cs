@@ -70,6 +70,16 @@ namespace Common.Config.TestSettings.Rem.Common
         }
         #endregion
 
+        #region UseTargetColors
+        private bool m_useTargetColors;
+        /// <summary>Live curves are drawn in the colour of the target of their input level.</summary>
+        public bool UseTargetColors
+        {
+            get { return m_useTargetColors; }
+            set { SetProperty(value, ref m_useTargetColors, nameof(UseTargetColors)); }
+        }
+        #endregion
+
         #region ShowReferenceCurve
         [Group("View_Group")]
         [Label("ShowReferenceCurve_Desc")]

@@ -122,6 +122,20 @@ namespace Common.Config.TestSettings.Rem.Fitting
         /// <summary>
         /// Any side other than Left, including an undefined value, maps to the right aid.
         /// </summary>
+        private global::Common.Interfaces.Data.IClient m_client;
+
+        /// <summary>The client the targets are calculated for; null before one is set.</summary>
+        public global::Common.Interfaces.Data.IClient GetClient() => m_client;
+
+        /// <summary>Takes the client and its birth date and gender into the fitting client settings.</summary>
+        public void SetClient(global::Common.Interfaces.Data.IClient client)
+        {
+            m_client = client;
+            if (client == null) return;
+            if (client.DateOfBirth != null) FittingClientSettings.DateOfBirth = client.DateOfBirth.Value;
+            FittingClientSettings.Gender = client.Gender;
+        }
+
         public HearingAidSettings GetHearingAidSettings(Earside earside)
         {
             return earside == Earside.Left

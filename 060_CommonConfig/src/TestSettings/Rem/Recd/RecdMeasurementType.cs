@@ -12,8 +12,21 @@ namespace Common.Config.TestSettings.Rem.Recd
         Monitor = 1
     }
 
+    public static class RecdMeasurementTypeExtensions
+    {
+        public static bool IsInsert(this RecdMeasurementType type) => type == RecdMeasurementType.Insert;
+    }
+
     public class RecdSettings : Settings
     {
+        private global::Common.Interfaces.Enums.OutputType m_insertOutputType = global::Common.Interfaces.Enums.OutputType.AC1;
+        /// <summary>The output the insert phone of an insert RECD is on.</summary>
+        public global::Common.Interfaces.Enums.OutputType InsertOutputType
+        {
+            get { return m_insertOutputType; }
+            set { SetProperty(value, ref m_insertOutputType, nameof(InsertOutputType)); }
+        }
+
         private RecdMeasurementType m_measurementType = RecdMeasurementType.Insert;
         [Label("RecdSoundSource_Desc")]
         [AccessLevel(global::Common.Interfaces.Enums.AccessLevel.Technician)]

@@ -79,6 +79,15 @@ namespace Common.SelviTixUiElements.Module.ViewModels.Rem
             set => SetProperty(value, ref m_showDots);
         }
 
+        /// <summary>What the legend offers for the curve: delete, hide, edit and show its comment.</summary>
+        public bool CanDelete { get; set; } = true;
+
+        public bool CanHide { get; set; } = true;
+
+        public bool CanEditComment { get; set; } = true;
+
+        public bool CanShowComment { get; set; } = true;
+
         public double LineThickness
         {
             get => m_lineThickness;

@@ -21,6 +21,9 @@ namespace Common.SelviTixUiElements.Module.ViewModels.Rem
         /// <summary>Drawn pale, e.g. a stored curve while a measurement runs.</summary>
         bool IsFaded { get; set; }
 
+        /// <summary>The measured points are marked with dots.</summary>
+        bool ShowDots { get; set; }
+
         /// <summary>The curve's values [Hz, dB] as drawn, in order of frequency.</summary>
         System.Collections.Generic.IList<System.Windows.Point> Points { get; }
     }
