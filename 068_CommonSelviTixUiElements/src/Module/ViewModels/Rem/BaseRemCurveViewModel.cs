@@ -135,7 +135,7 @@ namespace Common.SelviTixUiElements.Module.ViewModels.Rem
             if (BaseRemCurveData != null) BaseRemCurveData.PropertyChanged -= OnCurveDataPropertyChanged;
         }
 
-        /// <summary>Value of <paramref name="points"/> at a frequency, linear between neighbours; null outside them.</summary>
+        /// <summary>Value of <paramref name="points"/> at a frequency, between neighbours on a log frequency scale; null outside them.</summary>
         public static double? ValueAt(IList<Point> points, double frequency)
         {
             if (points == null) return null;
@@ -145,8 +145,10 @@ namespace Common.SelviTixUiElements.Module.ViewModels.Rem
                 if (points[i].X > frequency)
                 {
                     if (i == 0) return null;
+                    // Between two points the value goes linearly over the logarithm of the frequency.
                     Point before = points[i - 1], after = points[i];
-                    return before.Y + (after.Y - before.Y) * (frequency - before.X) / (after.X - before.X);
+                    if (before.X <= 0) return before.Y + (after.Y - before.Y) * (frequency - before.X) / (after.X - before.X);
+                    return before.Y + (after.Y - before.Y) * Math.Log(frequency / before.X) / Math.Log(after.X / before.X);
                 }
             }
             return null;
