@@ -2,17 +2,13 @@ using System;
 using System.Windows;
 using Common.Interfaces;
 using Common.Interfaces.Core.Common;
-using Common.Interfaces.Core.Remote.Hardware;
 using Common.Interfaces.Enums;
 using Common.Interfaces.ModuleInterface;
 using Common.Interfaces.Setup;
 using Seldavex.MvvmTools.Converters;
 using Seldavex.MvvmTools.Helpers.Implementations;
-using Microsoft.Practices.Unity;
 using Modules.BaseModule.ViewModels;
-using Modules.BaseModule.ViewModels.Curves;
 using Modules.LsmModule.ViewModels.LsmCompact;
-using Modules.RemModule.ViewModels.FittingSidePanel;
 using Modules.RemModule.ViewModels.RemCommon;
 
 namespace Modules.LsmModule.ViewModels.LiveSpeechMap
