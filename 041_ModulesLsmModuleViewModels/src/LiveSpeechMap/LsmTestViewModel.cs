@@ -283,7 +283,8 @@ namespace Modules.LsmModule.ViewModels.LiveSpeechMap
             {
                 // Percentiles are only replaced when the processor reports a result; otherwise the
                 // previous range stays on the curve data.
-                if (m_percentileProcessor?.GetPercentiles(earside, out var percentiles) ?? false)
+                PercentileDataPoint[] percentiles = null;
+                if (m_percentileProcessor?.GetPercentiles(earside, ref percentiles) ?? false)
                 {
                     curveData.Percentiles = percentiles
                         .Select(p => new RangePoint(p.Frequency, p.OutputPercentiles[0], p.OutputPercentiles[1])).ToArray();

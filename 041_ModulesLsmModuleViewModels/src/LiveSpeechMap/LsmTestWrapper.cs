@@ -133,10 +133,10 @@ namespace Modules.LsmModule.ViewModels.LiveSpeechMap
         }
 
         /// <summary>
-        /// Built from the LiveSpeechMap module id and this wrapper's own id, so the HL variant gets
+        /// Built from the LSM module id and this wrapper's own id, so the HL variant gets
         /// a separate help key.
         /// </summary>
-        public string HelpKey => $"{ModuleId.LiveSpeechMap}.{m_testId}";
+        public string HelpFile => $"{ModuleId.Lsm}.{m_testId}";
 
         public System.Collections.Generic.IList<IAction> Actions => m_lsmTestViewModel.Actions;
 

@@ -105,7 +105,18 @@ namespace Modules.RemModule.ViewModels.RemCommon
         {
         }
 
-        public virtual LevelStatus LevelStatus => LevelStatus.DB;
+        private LevelStatus m_levelStatus = LevelStatus.DB;
+
+        public virtual LevelStatus LevelStatus
+        {
+            get => m_levelStatus;
+            set => SetProperty(value, ref m_levelStatus);
+        }
+
+        /// <summary>Range of the level: percent of the signal's range, or the test signal's range [dB SPL].</summary>
+        public int MinLevel => LevelStatus.IsPercent() ? 0 : (int)(TestSignal?.MinLevel ?? 0);
+
+        public int MaxLevel => LevelStatus.IsPercent() ? 100 : (int)(TestSignal?.MaxLevel ?? 0);
 
         public virtual bool IsLevelEnabled => LevelStatus != LevelStatus.Hidden && LevelStatus != LevelStatus.Undefined;
 

@@ -8,7 +8,9 @@ namespace Modules.RemModule.ViewModels.RemCommon
         Undefined,
         Hidden,
         DB,
-        Percentage
+        Percentage,
+        // A level in dB that has no target of its own (live speech).
+        LevelWithNoTarget
     }
 
     public static class LevelStatusExtensions

@@ -11,23 +11,31 @@ namespace Common.SelviTixUiElements.Module.ViewModels.Rem
     /// A live speech map curve: the long-term average (LTAS) or the peaks of the speech in the
     /// ear [dB SPL]. With a REDD given (HL mode) the values are taken less the REDD, i.e. in dB HL.
     /// </summary>
-    public class LsmCurveViewModel : BaseRemCurveViewModel
+    public class LsmCurveViewModel : BaseRemCurveViewModel, ILsmCurveViewModel
     {
         private IList<GainPoint> m_redd;
         private bool m_isRangeShown;
         private bool m_isBins;
+        private LsmCurveType m_lsmCurveType;
 
         public LsmCurveViewModel(LsmCurveData curveData, LsmCurveType curveType, Earside earside,
                                  InterpolationMethod interpolation = InterpolationMethod.Linear, int smoothIndex = Interfaces.Enums.SmoothIndex.None)
             : base(curveData, earside, interpolation, smoothIndex)
         {
-            LsmCurveType = curveType;
+            m_lsmCurveType = curveType;
             Name = curveType.ToString();
         }
 
         public LsmCurveData LsmCurveData => (LsmCurveData)BaseRemCurveData;
 
-        public LsmCurveType LsmCurveType { get; }
+        public LsmCurveType LsmCurveType
+        {
+            get => m_lsmCurveType;
+            set
+            {
+                if (SetProperty(value, ref m_lsmCurveType)) UpdatePoints();
+            }
+        }
 
         /// <summary>The real-ear-to-dial difference the values are lowered by; null in SPL.</summary>
         public IList<GainPoint> Redd
