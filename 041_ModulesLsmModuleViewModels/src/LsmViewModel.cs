@@ -30,7 +30,7 @@ namespace Modules.LsmModule.ViewModels
             if (isConstructed) return;
             m_lsmTestViewModel = new LsmTestViewModel(this);
             Tests.Add(new LsmTestWrapper(m_lsmTestViewModel, TestId.LiveSpeechMap));
-            Tests.Add(new LsmTestWrapper(m_lsmTestViewModel, TestId.LiveSpeechMapHl));
+            Tests.Add(new LsmTestWrapper(m_lsmTestViewModel, TestId.HlLiveSpeechMap));
             Tests.Add(new PercentileTestViewModel(this));
         }
 

@@ -14,5 +14,7 @@ namespace Common.Interfaces.Enums
         FallingPeaks = 3,
         Rising = 4,
         Falling = 5,
+        // The spectrum of the speech per band, drawn 10 dB below the LTAS scale.
+        Spectrum = 6,
     }
 }

@@ -13,5 +13,7 @@ namespace Common.Interfaces.Enums
         /// <summary>How a curve's signal was processed: linear (a live voice) or multichannel.</summary>
         Linear = 5,
         MultiChannel = 6,
+        // Live speech measured for its percentiles.
+        Percentile = 7,
     }
 }

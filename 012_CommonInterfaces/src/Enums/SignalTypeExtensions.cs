@@ -28,6 +28,17 @@ namespace Common.Interfaces.Enums
             return signalType != SignalType.None && signalType != SignalType.Silent && !signalType.IsFrequencyDependent();
         }
 
+        /// <summary>True for a sound file played as the signal</summary>
+        public static bool IsFile(this SignalType signalType)
+        {
+            return signalType == SignalType.Wave;
+        }
+
+        public static bool IsSilent(this SignalType signalType)
+        {
+            return signalType == SignalType.Silent;
+        }
+
         public static bool IsMicrophone(this SignalType signalType)
         {
             return signalType == SignalType.Microphone;

@@ -39,7 +39,7 @@ internal class BaseLsmTestViewModel : BaseRemTargetTestViewModel, IRemDataViewMo
         // affects all overlays together.
         TestSettings = new RemTestSettings
         {
-            CurveType = RemCurveType.LiveSpeech,
+            CurveType = RemCurveType.Spl,
             ThresholdOverlaySettings = LsmSettings.LiveSpeechMapSettings,
             TargetOverlaySettings = LsmSettings.LiveSpeechMapSettings,
             ShowPeaksAndValleysSettings = LsmSettings.LiveSpeechMapSettings,
@@ -87,7 +87,7 @@ internal class BaseLsmTestViewModel : BaseRemTargetTestViewModel, IRemDataViewMo
             // refreshed for every signal type, because it depends on whether the source is a
             // microphone.
             case "SignalType":
-                if (RemSignalsViewModel.SignalType == SignalType.File)
+                if (RemSignalsViewModel.SignalType == SignalType.Wave)
                     TestSignal.Playlist = FilePlayerViewModel.Playlist;
                 UpdateLevelVisibility();
                 break;
@@ -184,7 +184,7 @@ internal class BaseLsmTestViewModel : BaseRemTargetTestViewModel, IRemDataViewMo
     {
         switch (SignalType)
         {
-            case SignalType.File:
+            case SignalType.Wave:
                 FilePlayerViewModel.Playlist ??= FilePlayerViewModel.SelectedPlaylist;
                 TestSignal.Playlist = FilePlayerViewModel.Playlist;
                 TestSignal.SubSignalIndex = m_selectedAudioFileIndex;
@@ -234,7 +234,7 @@ internal class BaseLsmTestViewModel : BaseRemTargetTestViewModel, IRemDataViewMo
             m_selectedAudioFileIndex = value;
             // The index goes to the core signal only for File. For other types it is only stored,
             // and UpdateSignal applies it when File is selected.
-            if (SignalType == SignalType.File)
+            if (SignalType == SignalType.Wave)
                 RemCore.TestSignal.SubSignalIndex = m_selectedAudioFileIndex;
             OnPropertyChanged(nameof(SelectedAudioFileIndex));
         }

@@ -6,6 +6,8 @@ using System.Windows;
 using Cores.Core.Rem;
 using Common.Config.Helpers;
 using Common.Config.TestSettings.Aud;
+using Common.Config.TestSettings.Common;
+using Common.Config.TestSettings.Rem;
 using Common.Data.Common;
 using Common.Data.Rem.Common;
 using Common.Data.Rem.Lsm;
@@ -55,7 +57,7 @@ namespace Modules.LsmModule.ViewModels.LiveSpeechMap
         private readonly LsmCurveData[] m_lsmLiveCurveData = new LsmCurveData[2];
         private readonly IList<GainPoint>[] m_redd = new IList<GainPoint>[2];
 
-        public LsmTestViewModel(LsmViewModel lsmViewModel) : base(lsmViewModel)
+        public LsmTestViewModel(LsmViewModel lsmViewModel) : base(lsmViewModel, TestId.LiveSpeechMap)
         {
             m_lsmCurveType = m_lsmSettings.LiveSpeechMapSettings.DefaultCurveType;
             m_lsmSetupViewModel = new BaseSetupViewModel(Common.Localization.Properties.SettingsResources.General_Group,
@@ -472,7 +474,7 @@ namespace Modules.LsmModule.ViewModels.LiveSpeechMap
         {
             // Saved curves take the Redd active at creation; IsHlMode later pushes changes into
             // the existing view models.
-            return new ConverterObservableCollection<LsmCurveData, IRemCurveViewModel>(GetDataSet(earside), dataCurve =>
+            return new ConverterObservableCollection<LsmCurveData, IRemCurveViewModel>(GetDataSet(earside)?.Data, dataCurve =>
                 new LsmCurveViewModel(dataCurve, m_lsmCurveType, earside, InterpolationMethod, GeneralRemSettings.SmoothIndex)
                 {
                     Redd = m_redd[earside.Index()],
@@ -519,7 +521,7 @@ namespace Modules.LsmModule.ViewModels.LiveSpeechMap
 
                         if (m_lsmSettings.LiveSpeechMapSettings.ShowFallCurve)
                         {
-                            var fallVM = new LsmCurveViewModel(m_lsmLiveCurveData[index], LsmCurveType.PeakFall,
+                            var fallVM = new LsmCurveViewModel(m_lsmLiveCurveData[index], LsmCurveType.FallingPeaks,
                                 earside, InterpolationMethod, GeneralRemSettings.SmoothIndex)
                             {
                                 Redd = m_redd[index],
@@ -540,7 +542,7 @@ namespace Modules.LsmModule.ViewModels.LiveSpeechMap
         {
             // Uses the calculated reference target when one exists; otherwise falls back to the
             // fixed GenericRedd table in frequency and dB pairs.
-            return m_remViewModel.TargetCalculator?.CalculateTarget(earside, FittingCurveType.Reference)?.Target
+            return m_remViewModel.TargetCalculator?.CalculateTarget(earside, FittingCurveType.Redd)?.Target
                 ?.Select(p => (GainPoint)p)
                 ?.ToList() ?? GenericRedd.Select(p => new GainPoint(p.Item1, p.Item2)).ToList();
         }
@@ -562,7 +564,7 @@ namespace Modules.LsmModule.ViewModels.LiveSpeechMap
                     // Redd is set only in HL mode; null removes the correction from every curve.
                     m_redd[earside] = m_isHlMode ? GetRedd((Earside)earside) : null;
 
-                    var visibleCurves = MergingVisibleRemCurves.GetCollection(earside);
+                    var visibleCurves = m_visibleCurves[earside];
                     if (visibleCurves != null)
                     {
                         foreach (var curveViewModel in visibleCurves)
@@ -596,7 +598,7 @@ namespace Modules.LsmModule.ViewModels.LiveSpeechMap
                 }
             }
 
-            Update(MergingVisibleRemCurves);
+            Update(VisibleRemCurves);
             Update(LiveRemCurves);
         }
 
@@ -604,7 +606,7 @@ namespace Modules.LsmModule.ViewModels.LiveSpeechMap
         {
             switch (args.PropertyName)
             {
-                case nameof(IOverlaySettings.ShowPeaksAndValleys):
+                case nameof(IRemPeaksAndValleysSettings.ShowPeaksAndValleys):
                     UpdatePercentileRanges();
                     break;
 
@@ -622,7 +624,7 @@ namespace Modules.LsmModule.ViewModels.LiveSpeechMap
             }
 
             if (args.PropertyName == nameof(LevelRegulator.ProcessState)
-                             && LevelRegulator.ProcessState == RegulationProcessState.Passed)
+                             && LevelRegulator.ProcessState == RegulationProcessState.WithinTolerance)
             {
                 // Once regulation passes, data gathered while the level was still settling is
                 // dropped, but live curves are kept.
@@ -632,7 +634,7 @@ namespace Modules.LsmModule.ViewModels.LiveSpeechMap
 
         private void OnMeasurementSettingsPropertyChanged(object sender, PropertyChangedEventArgs args)
         {
-            if (args.PropertyName == nameof(IRemMeasurementSettings.LtasWindow))
+            if (args.PropertyName == nameof(MeasurementSettings.LtasWindow))
             {
                 if (m_percentileProcessor != null)
                 {

@@ -34,7 +34,7 @@ namespace Modules.LsmModule.ViewModels.LiveSpeechMap
             switch (testId)
             {
                 case TestId.LiveSpeechMap:
-                case TestId.LiveSpeechMapHl:
+                case TestId.HlLiveSpeechMap:
                     m_baseTestId = TestId.LiveSpeechMap;
                     break;
                 default:
@@ -95,14 +95,14 @@ namespace Modules.LsmModule.ViewModels.LiveSpeechMap
             m_isActive = true;
             // The HL variant differs from the base test only by this flag; the view model always
             // runs under the base id set below.
-            m_lsmTestViewModel.IsHlMode = m_testId == TestId.LiveSpeechMapHl;
+            m_lsmTestViewModel.IsHlMode = m_testId == TestId.HlLiveSpeechMap;
             // Only true when the wrapper's own id is RealEarUnaided, but the constructor rejects
             // that id, so this is always false here.
-            m_lsmTestViewModel.RequireReur = m_testId == TestId.RealEarUnaided;
+            m_lsmTestViewModel.RequireReur = m_testId == TestId.REUR;
             m_lsmTestViewModel.TestId = m_baseTestId;
             m_lsmTestViewModel.CurveName = EnumLocalizationConverter.Convert(m_testId, "short");
-            m_lsmTestViewModel.RemViewModel.FittingSidePanelViewModel.TestId = m_testId == TestId.RealEarUnaided
-                ? TestId.RealEarUnaided
+            m_lsmTestViewModel.RemViewModel.FittingSidePanelViewModel.TestId = m_testId == TestId.REUR
+                ? TestId.REUR
                 : TestId.LiveSpeechMap;
             m_lsmTestViewModel.Activate(loadDefault);
         }

@@ -81,14 +81,14 @@ internal class LsmCompactViewModel : PropertyChangeHelper, IWindowViewModel, IRe
             switch (m_state)
             {
                 case LsmCompactState.Aud:
-                    m_lsmViewModel.SelectedTest = m_lsmViewModel.Tests.FirstOrDefault(n => n.TestId == TestId.AUD);
+                    m_lsmViewModel.SelectedTest = m_lsmViewModel.Tests.FirstOrDefault(n => n.TestId == TestId.Audiometry);
                     break;
                 case LsmCompactState.Peaks:
-                    m_lsmViewModel.SelectedTest = m_lsmViewModel.Tests.FirstOrDefault(n => n.TestId == TestId.RemLsm);
+                    m_lsmViewModel.SelectedTest = m_lsmViewModel.Tests.FirstOrDefault(n => n.TestId == TestId.LiveSpeechMap);
                     m_lsmTestViewModel.LsmCurveType = LsmCurveType.Peaks;
                     break;
                 case LsmCompactState.Ltas:
-                    m_lsmViewModel.SelectedTest = m_lsmViewModel.Tests.FirstOrDefault(n => n.TestId == TestId.RemLsm);
+                    m_lsmViewModel.SelectedTest = m_lsmViewModel.Tests.FirstOrDefault(n => n.TestId == TestId.LiveSpeechMap);
                     m_lsmTestViewModel.LsmCurveType = LsmCurveType.Ltas;
                     break;
                 case LsmCompactState.Undefined:

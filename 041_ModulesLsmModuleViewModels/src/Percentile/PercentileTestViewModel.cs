@@ -62,9 +62,9 @@ namespace Modules.LsmModule.ViewModels.Percentile
 
         #region Constructors
 
-        public PercentileTestViewModel(LsmViewModel lsmViewModel) : base(lsmViewModel, TestId.Percentile)
+        public PercentileTestViewModel(LsmViewModel lsmViewModel) : base(lsmViewModel, TestId.Percentiles)
         {
-            m_name = EnumLocalizationConverter.Convert(TestId.Percentile);
+            m_name = EnumLocalizationConverter.Convert(TestId.Percentiles);
             m_percentileSettings = m_lsmSettings.PercentileSettings;
             if (m_percentileSettings.Percentiles.Count == 0)
             {
@@ -80,9 +80,9 @@ namespace Modules.LsmModule.ViewModels.Percentile
 
         #region Properties
 
-        public override RemCurveType CurveType => RemCurveType.Percentile;
+        public override RemCurveType CurveType => RemCurveType.Spl;
 
-        protected override FittingCurveType FittingCurveType => CurveType.ToFittingCurveType(TestId.RealEarCalibration);
+        protected override FittingCurveType FittingCurveType => CurveType.ToFittingCurveType(TestId.Percentiles);
 
         #endregion
 
@@ -103,7 +103,7 @@ namespace Modules.LsmModule.ViewModels.Percentile
             // Built once and shared by both graphs. The graph for the second ear reuses it.
             if (m_castedVisibleCurves == null) m_castedVisibleCurves = new CastObservableCollection<IRemCurveViewModel, PercentileCurveViewModel>(m_visibleRemCurves);
             PercentileGraphViewModel graphViewModel = new PercentileGraphViewModel(earside, this, m_remViewModel.RemSettings, LsmSettings, m_remViewModel.AudSettings, EarsideController);
-            graphViewModel.CurveTypeUnits = RemCurveType.Percentile;
+            graphViewModel.CurveTypeUnits = RemCurveType.Spl;
             graphViewModel.MaxFrequency = m_remViewModel.RemSettings.MeasurementSettings.MaxFrequency;
             // The Y axis goes from 20 to 140 dB.
             graphViewModel.StartY = 20;
@@ -211,7 +211,7 @@ namespace Modules.LsmModule.ViewModels.Percentile
             if (IsActive) return;
             // Created on each activation with the current percentiles for both ears. The boolean
             // argument is passed as the processor expects it.
-            m_percentileProcessor = new PercentileProcessor(m_percentileSettings.Percentiles, Earside.BE, true) { ProcessInput = true };
+            m_percentileProcessor = new PercentileProcessor(m_percentileSettings.Percentiles, Earside.Both, true) { ProcessInput = true };
             RemCore.OnPeakData += OnPeakDataAvailable;
             RemCore.OnStableData += OnStableDataAvailable;
             RemCore.TestSignal.SignalType = SignalType;
@@ -262,7 +262,7 @@ namespace Modules.LsmModule.ViewModels.Percentile
 
         protected override IObservableCollection<IRemCurveViewModel> CreateVisibleCurves(Earside earside)
         {
-            return new ConverterObservableCollection<PercentileCurveData, IRemCurveViewModel>(GetDataSet(earside), n => new PercentileCurveViewModel(n, earside, InterpolationMethod, GeneralRemSettings.SmoothIndex, m_pctCurveType) { ShowLowestPart = m_percentileSettings.ShowLowestLevel });
+            return new ConverterObservableCollection<PercentileCurveData, IRemCurveViewModel>(GetDataSet(earside)?.Data, n => new PercentileCurveViewModel(n, earside, InterpolationMethod, GeneralRemSettings.SmoothIndex, m_pctCurveType) { ShowLowestPart = m_percentileSettings.ShowLowestLevel });
         }
 
         private PercentileDataSet GetDataSet(Earside earside)
@@ -405,7 +405,7 @@ namespace Modules.LsmModule.ViewModels.Percentile
 
         protected override ISetup GenerateSetup()
         {
-            return new BaseSetupViewModel(SettingsResources.General_Group, m_percentileSettings, TestId.Percentile);
+            return new BaseSetupViewModel(SettingsResources.General_Group, m_percentileSettings, TestId.Percentiles);
         }
 
         #endregion

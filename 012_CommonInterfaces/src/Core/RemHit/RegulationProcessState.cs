@@ -22,4 +22,9 @@ namespace Common.Interfaces.Core.RemHit
         /// </summary>
         Reset,
     }
+
+    public static class RegulationProcessStateExtensions
+    {
+        public static bool IsStabilizing(this RegulationProcessState state) => state == RegulationProcessState.Stabilizing;
+    }
 }

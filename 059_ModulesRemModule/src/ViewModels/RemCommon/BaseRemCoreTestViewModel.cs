@@ -123,6 +123,24 @@ namespace Modules.RemModule.ViewModels.RemCommon
         /// <summary>The signal level is calibrated (not being calibrated now).</summary>
         protected virtual bool IsSignalCalibrated => !(TestSignal?.IsCalibrating ?? false);
 
+        /// <summary>The user chose to measure without calibrating the signal first.</summary>
+        protected bool IsSignalCalibrationBypassed => RemCore?.BypassSignalCalibration == true;
+
+        /// <summary>Tells the views that the level's status (and so whether it can be set) may have changed.</summary>
+        protected virtual void UpdateLevelStatus()
+        {
+            OnPropertyChanged(nameof(LevelStatus));
+            OnPropertyChanged(nameof(IsLevelEnabled));
+        }
+
+        /// <summary>The level [dB SPL] the reference microphone of an ear measures.</summary>
+        protected double GetRefLevel(Earside earside)
+        {
+            var rms = RemCore?.ReferenceRms;
+            int index = earside.Index();
+            return rms != null && index >= 0 && index < rms.Length ? rms[index] : m_level;
+        }
+
         /// <summary>Whether the level's context menu offers to measure without signal calibration.</summary>
         public virtual bool CanBypassSignalCalibration => false;
 

@@ -209,6 +209,13 @@ namespace Modules.RemModule.ViewModels.RemCommon
 
         public ICommand DeleteCurveCommand { get; }
 
+        /// <summary>The name new curves of the test get.</summary>
+        public string CurveName
+        {
+            get => m_curveName;
+            set => m_curveName = value;
+        }
+
         public ICommand ShowDataTableCommand { get; }
 
         protected ISession GetSession(Earside earside) => m_remViewModel.Session?[earside.Index()];
@@ -317,7 +324,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
         }
 
         /// <summary>Removes the curve's data from the data set of its ear, after asking when <paramref name="ask"/>.</summary>
-        protected void DeleteCurve<TDataSet, TCurve>(IRemCurveViewModel curveVm, bool ask)
+        protected void DeleteCurve<TDataSet, TCurve>(IRemCurveViewModel curveVm, bool ask = false)
             where TDataSet : BaseRemDataSet<TCurve> where TCurve : BaseRemCurveData
         {
             if (!(curveVm.BaseRemCurveData is TCurve curveData)) return;
@@ -386,6 +393,14 @@ namespace Modules.RemModule.ViewModels.RemCommon
                 m_legendViewModels[side] = new ConverterObservableCollection<IRemCurveViewModel, RemLegendViewModel>(
                     new FilteredObservableCollection<IRemCurveViewModel>(m_visibleRemCurves, c => c.Earside == earside), CreateLegendViewModel);
             }
+        }
+
+        /// <summary>Makes the legend entries of an ear (of both for Both) anew.</summary>
+        protected void UpdateLegend(Earside earside)
+        {
+            for (int side = 0; side < 2; side++)
+                if (earside.Includes(side))
+                    (m_legendViewModels[side] as ConverterObservableCollection<IRemCurveViewModel, RemLegendViewModel>)?.Update();
         }
 
         public virtual IObservableCollection<RemLegendViewModel> RemLeftGraphLegendViewModels => m_legendViewModels[0];

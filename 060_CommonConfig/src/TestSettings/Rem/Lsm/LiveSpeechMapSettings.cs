@@ -12,7 +12,8 @@ namespace Common.Config.TestSettings.Rem.Lsm
     /// reads the Group, Label and View attributes; ShowTargetForCurrentLevel is the only view flag
     /// left off by default.
     /// </summary>
-    public class LiveSpeechMapSettings : Settings, IRemTargetOverlaySettings, INotifyPropertyChanged, IRemThresholdOverlaySettings, IRemSpeechOGramOverlaySettings
+    public class LiveSpeechMapSettings : Settings, IRemTargetOverlaySettings, INotifyPropertyChanged, IRemThresholdOverlaySettings, IRemSpeechOGramOverlaySettings,
+        IRemPeaksAndValleysSettings, IRemHLOverlaySettings, IRemMpoOverlaySettings
     {
         public LiveSpeechMapSettings()
         {
@@ -80,6 +81,29 @@ namespace Common.Config.TestSettings.Rem.Lsm
         {
             get { return m_defaultSpeechOGramOffset; }
             set { SetProperty(value, ref m_defaultSpeechOGramOffset); }
+        }
+
+        private bool m_showPeaksAndValleys;
+        /// <summary>The percentile range (peaks to valleys) is drawn around the LTAS.</summary>
+        public bool ShowPeaksAndValleys
+        {
+            get { return m_showPeaksAndValleys; }
+            set { SetProperty(value, ref m_showPeaksAndValleys); }
+        }
+
+        private bool m_showCanoe;
+        /// <summary>The speech area is drawn on the HL graph.</summary>
+        public bool ShowCanoe
+        {
+            get { return m_showCanoe; }
+            set { SetProperty(value, ref m_showCanoe); }
+        }
+
+        private bool m_showMpo;
+        public bool ShowMpo
+        {
+            get { return m_showMpo; }
+            set { SetProperty(value, ref m_showMpo); }
         }
 
         private bool m_showFallCurve;

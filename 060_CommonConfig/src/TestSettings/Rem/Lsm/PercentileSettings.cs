@@ -16,6 +16,14 @@ namespace Common.Config.TestSettings.Rem.Lsm
 
         [Group("View_Group")]
         [Label("ShowLowestLevel_Desc")]
+        private double m_testTime = 20;
+        /// <summary>How long [s] the percentile analysis measures.</summary>
+        public double TestTime
+        {
+            get { return m_testTime; }
+            set { SetProperty(value, ref m_testTime); }
+        }
+
         public bool ShowLowestLevel
         {
             get { return m_showLowestLevel; }

@@ -15,6 +15,7 @@ namespace Common.SelviTixUiElements.Module.ViewModels.Percentile
     {
         private PercentileCurveType m_percentileCurveType;
         private bool m_showLowestPart;
+        private bool m_isStabilizing;
 
         public PercentileCurveViewModel(PercentileCurveData curveData, Earside earside, InterpolationMethod interpolation = InterpolationMethod.Linear,
                                         int smoothIndex = Interfaces.Enums.SmoothIndex.None, PercentileCurveType percentileCurveType = PercentileCurveType.Background)
@@ -36,6 +37,13 @@ namespace Common.SelviTixUiElements.Module.ViewModels.Percentile
         {
             get => m_showLowestPart;
             set => SetProperty(value, ref m_showLowestPart);
+        }
+
+        /// <summary>Drawn as not yet valid while the level regulation stabilizes.</summary>
+        public bool IsStabilizing
+        {
+            get => m_isStabilizing;
+            set => SetProperty(value, ref m_isStabilizing);
         }
 
         /// <summary>The output level [dB] of each percentile per frequency, in order of the percentages.</summary>

@@ -11,6 +11,14 @@ namespace Common.SelviTixUiElements.Module.ViewModels.Rem
     {
         private AudiometryDataSet m_audiometryDataSet;
         private int m_version;
+        private double m_offset;
+
+        /// <summary>Shift [dB] of the speech area, e.g. down for curves per band rather than per third octave.</summary>
+        public double Offset
+        {
+            get => m_offset;
+            set => SetProperty(value, ref m_offset);
+        }
 
         public AudiometryDataSet AudiometryDataSet
         {
