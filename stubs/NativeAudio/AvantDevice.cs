@@ -402,3 +402,15 @@ public static partial class Module1
         return (uint)Environment.TickCount;
     }
 }
+
+/// <summary>The native HIT calibration block of the product data (1556 bytes), read by byte offsets.</summary>
+[StructLayout(LayoutKind.Sequential, Size = 1556)]
+public struct bh
+{
+}
+
+/// <summary>The native REM product data of both probes (556 bytes, a 140-byte record per side), read by byte offsets.</summary>
+[StructLayout(LayoutKind.Sequential, Size = 556)]
+public struct CRemProductData3
+{
+}

@@ -1,3 +1,4 @@
+using System;
 // Stand-in for the C functions of the PixAudio engine that the decompiled C++/CLI code calls as
 // members of <Module>.
 public static unsafe partial class Module1
@@ -16,4 +17,13 @@ public static unsafe partial class Module1
     public static void pix_Audio_AddFilter(CPixAudio* audio, CPixAudioFilter* filter, bool first)
     {
     }
+}
+
+public static unsafe partial class Module1
+{
+    /// <summary>C++ operator delete of a native block of <paramref name="size"/> bytes.</summary>
+    public static void delete(void* memory, uint size) => NativeHeap.Delete(memory, (int)size);
+
+    /// <summary>The C runtime's rounding to the nearest integer.</summary>
+    public static int froundi(double value) => (int)Math.Round(value, MidpointRounding.AwayFromZero);
 }

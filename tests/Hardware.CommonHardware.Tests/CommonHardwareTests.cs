@@ -123,6 +123,35 @@ public unsafe class CommonHardwareTests
         }
     }
 
+    [Fact]
+    public void HitCalibrationKeepsOneSetOfValues_MicNamesFoldTogether_ExportedValuesComeBack()
+    {
+        var device = new CModeSwitch.Device(1024);
+        Encoding.ASCII.GetBytes("HB7").CopyTo(device.Signature, 26);
+        CModeSwitch.Plug("hit", device);
+        var hardware = new TestHardware("hit");
+        new TestDevice(hardware);
+        using (var calibration = new HitCalibration(hardware, 0, 0))
+        {
+            Assert.Equal("HB7", calibration.GetDeviceSerial(Earside.Right));
+            calibration.SetCalValue(Earside.Right, RemHitCalibrationType.MicL, 12.5);
+            Assert.Equal(12.5, calibration.GetCalValue(Earside.Left, RemHitCalibrationType.Mic));
+
+            var path = System.IO.Path.GetTempFileName();
+            try
+            {
+                calibration.Export(path);
+                calibration.SetCalValue(Earside.Left, RemHitCalibrationType.Mic, 3);
+                calibration.Import(path);
+                Assert.Equal(12.5, calibration.GetCalValue(Earside.Right, RemHitCalibrationType.MicL));
+            }
+            finally
+            {
+                System.IO.File.Delete(path);
+            }
+        }
+    }
+
     private class TestHardware : IHardware
     {
         public TestHardware(string id) { Id = id; }

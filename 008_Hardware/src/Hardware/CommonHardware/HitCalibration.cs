@@ -2,7 +2,6 @@ using System;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;
-using Cores.Core.Hit;
 using Cores.Core.RemHit;
 
 namespace Hardware.CommonHardware
@@ -56,6 +55,27 @@ namespace Hardware.CommonHardware
 
         #endregion
         #region Methods
+
+        /// <summary>
+        /// Takes the calibration out of the native HIT product data: the tube and microphone values
+        /// (tenths of a dB at offsets 8 and 10), their time (offset 0) and the device serial. The
+        /// blocks start zeroed; the device that reads its product data fills them, and a block
+        /// without a header size counts as no calibration.
+        /// </summary>
+        private void Load()
+        {
+            m_hitProductDataHeader = (CProductDataHeaderEx*) NativeHeap.New(sizeof(CProductDataHeaderEx));
+            m_data = (bh*) NativeHeap.New(sizeof(bh));
+            m_isValid = m_hitProductDataHeader->m_size != 0;
+            SetDeviceSerial(Earside.Left, ReadDeviceSerial());
+            double time = *(double*) m_data;
+            DateTime? calibrationTime = time != 0 ? DateTime.FromOADate(time) : (DateTime?) null;
+            foreach (var calType in new[] { RemHitCalibrationType.TubeL, RemHitCalibrationType.Mic })
+            {
+                base.SetCalValue(Earside.Left, calType, ReadCalValue(calType));
+                SetCalibrationTime(Earside.Left, calType, calibrationTime);
+            }
+        }
 
         /// <summary>
         /// Managed cleanup: drops the correction arrays, disposes the equalization if it is
@@ -135,7 +155,7 @@ namespace Hardware.CommonHardware
                             {
                                 // The negation makes the stored value the correction to apply, not
                                 // the measured level.
-                                short num2 = (short) -(short) Module1.froundi(m_couplerCalibration[index].Level*10.0);
+                                short num2 = (short) -(short) Module1.froundi(m_couplerCalibration[index].Gain*10.0);
                                 *(short*) ((byte*) m_data + index*2 + 500) = num2;
                                 checked { index++; }
                             } while (index < m_couplerCalibration.Length);
@@ -198,7 +218,7 @@ namespace Hardware.CommonHardware
                         }
                         do
                         {
-                            num4 = (short) Module1.froundi(m_toneSweepCorrections[num2].Level*10.0);
+                            num4 = (short) Module1.froundi(m_toneSweepCorrections[num2].Gain*10.0);
                             *(short*) ((byte*) m_data + num2*2 + 26) = (short) num4;
                             checked { num2++; }
                         } while (num2 < num);
@@ -268,11 +288,11 @@ namespace Hardware.CommonHardware
                                 }
                                 var num2 = (short) equalizationPoints[index].Frequency;
                                 *(short*) ((byte*) m_data + index*4 + 843) = num2;
-                                var num3 = (short) Module1.froundi(equalizationPoints[index].Level*100.0);
+                                var num3 = (short) Module1.froundi(equalizationPoints[index].Gain*100.0);
                                 *(short*) ((byte*) m_data + index*4 + 845) = num3;
-                                if (equalizationPoints[index].Level > num)
+                                if (equalizationPoints[index].Gain > num)
                                 {
-                                    num = equalizationPoints[index].Level;
+                                    num = equalizationPoints[index].Gain;
                                 }
                                 checked { index++; }
                             }

@@ -22,6 +22,19 @@ namespace Hardware.CommonHardware
 
         #endregion
 
+        /// <summary>
+        /// The REM calibration of a device: its native product data (a 140-byte record per probe,
+        /// the serial 16 bytes in) starts zeroed until the device that reads its product data
+        /// fills it; the serials of both sides are taken from it.
+        /// </summary>
+        public RemCalibration(IHardware hardware)
+        {
+            m_hardware = hardware;
+            m_remProductData = (CRemProductData3*) NativeHeap.New(sizeof(CRemProductData3));
+            for (int index = 0; index < 2; index++)
+                SetDeviceSerial((Earside)index, new string((sbyte*) ((byte*) m_remProductData + index*140 + 16)));
+        }
+
         #region IDisposable Members
 
         private void _dispose0()

@@ -8,6 +8,9 @@ namespace Common.Interfaces.Core.Common
 
         /// <summary>Gain [dB]</summary>
         public double Gain { get; set; }
+
+        /// <summary>Bandwidth [octaves] of the band around the frequency; null when not given.</summary>
+        public double? Bandwidth { get; set; }
     }
 
     /// <summary>A biquad filter section of an equalization.</summary>
