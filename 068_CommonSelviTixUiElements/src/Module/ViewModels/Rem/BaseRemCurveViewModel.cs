@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 using Common.Data.Rem.Common;
+using Common.Interfaces.Core.Common;
 using Common.Interfaces.Enums;
 using Seldavex.MvvmTools.Helpers.Implementations;
 
@@ -96,6 +97,29 @@ namespace Common.SelviTixUiElements.Module.ViewModels.Rem
 
         public IList<Point> Points => m_points ??= Smooth(MakePoints(), SmoothIndex);
 
+        public double[] Frequencies => Points?.Select(p => p.X).ToArray();
+
+        public double[] Levels => Points?.Select(p => p.Y).ToArray();
+
+        public double? SignalLevel => BaseRemCurveData?.Conditions?.SignalLevel;
+
+        public virtual ProbePoint[] DataPoints => null;
+
+        public virtual RangePoint[] Range => null;
+
+        public virtual bool IsDashed => false;
+
+        private bool m_isBins;
+
+        public bool IsBins
+        {
+            get => m_isBins;
+            set => SetProperty(value, ref m_isBins);
+        }
+
+        public string ToDescription(bool shortFormat = false) =>
+            shortFormat || SignalLevel == null ? Name : $"{Name} {SignalLevel.Value:0} dB";
+
         /// <summary>The curve's raw values [Hz, dB]; null when there are none.</summary>
         protected abstract IList<Point> MakePoints();
 
@@ -104,6 +128,8 @@ namespace Common.SelviTixUiElements.Module.ViewModels.Rem
         {
             m_points = null;
             OnPropertyChanged(nameof(Points));
+            OnPropertyChanged(nameof(Frequencies));
+            OnPropertyChanged(nameof(Levels));
         }
 
         /// <summary>

@@ -15,7 +15,6 @@ namespace Common.SelviTixUiElements.Module.ViewModels.Rem
     {
         private IList<GainPoint> m_redd;
         private bool m_isRangeShown;
-        private bool m_isBins;
         private LsmCurveType m_lsmCurveType;
 
         public LsmCurveViewModel(LsmCurveData curveData, LsmCurveType curveType, Earside earside,
@@ -54,12 +53,9 @@ namespace Common.SelviTixUiElements.Module.ViewModels.Rem
             set => SetProperty(value, ref m_isRangeShown);
         }
 
-        /// <summary>Drawn as bars per band rather than a line.</summary>
-        public bool IsBins
-        {
-            get => m_isBins;
-            set => SetProperty(value, ref m_isBins);
-        }
+        public override ProbePoint[] DataPoints => LsmCurveType.IsLtas() ? LsmCurveData?.Ltas : LsmCurveData?.Peaks;
+
+        public override RangePoint[] Range => IsRangeShown ? LsmCurveData?.Percentiles : null;
 
         protected override IList<Point> MakePoints()
         {

@@ -35,6 +35,11 @@ namespace Common.SelviTixUiElements.Module.ViewModels.Rem
 
         public RemCurveData RemCurveData => (RemCurveData)BaseRemCurveData;
 
+        public override Interfaces.Core.Common.ProbePoint[] DataPoints => RemCurveData?.Points;
+
+        /// <summary>The input (reference) curve is drawn dashed.</summary>
+        public override bool IsDashed => CurveType == RemCurveType.Input;
+
         /// <summary>The unaided curve the gain is taken relative to; null for none.</summary>
         public RemCurveData Reur { get; }
 

@@ -48,9 +48,9 @@ namespace Common.SelviTixUiElements.Module.ViewModels.Rem
                 if (curve == null || !curve.IsShown) continue;
                 containers.Add(new RemDataContainer
                 {
-                    Name = curve.Name, Earside = curve.Earside, Color = curve.Color,
+                    Name = curve.ToDescription(), Earside = curve.Earside, Color = curve.Color,
                     Comment = showComments ? (curve.BaseRemCurveData as BaseRemCurveData)?.Comment : null,
-                    Values = Frequencies.Select(f => BaseRemCurveViewModel.ValueAt(curve.Points, f)).ToArray()
+                    Values = Frequencies.Select(f => BaseRemCurveViewModel.ValueAt(Points(curve), f)).ToArray()
                 });
             }
             foreach (var target in targets ?? Enumerable.Empty<ITargetCurveViewModel>())
@@ -75,6 +75,9 @@ namespace Common.SelviTixUiElements.Module.ViewModels.Rem
             }
             RemDataContainers = containers;
         }
+
+        private static IList<Point> Points(IRemCurveViewModel curve) =>
+            curve.Frequencies?.Zip(curve.Levels, (f, l) => new Point(f, l)).ToList();
 
         public TestId TestId { get; }
 
