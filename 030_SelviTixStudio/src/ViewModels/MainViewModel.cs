@@ -32,6 +32,7 @@ using Seldavex.MvvmTools.Interfaces;
 using Seldavex.MvvmTools.Services;
 using SelviTix.Studio.Plugins;
 using SelviTix.Studio.Services;
+using Modules.BaseModule.ViewModels.Common;
 using SelviTix.Studio.ViewModels.Setup;
 using SelviTix.Studio.Views;
 

@@ -4,7 +4,7 @@ using Common.Interfaces.ModuleInterface;
 using Common.SuiteTools;
 using Seldavex.MvvmTools.Helpers.Implementations;
 
-namespace SelviTix.Studio.Services
+namespace Modules.BaseModule.ViewModels.Common
 {
     /// <summary>
     /// The ear chosen in the program, shared by the modules. While both ears are disabled a
