@@ -79,6 +79,8 @@ namespace Common.Interfaces.Enums
         /// </summary>
         RecordersAc = 1 << 19,
         Volume = 1 << 20,
+        // Added to an output: the output's speaker correction is applied.
+        Correction_On = 1 << 21,
 
         /// <summary>
         /// Outputs of an audiometer's own transducer set: its headset, its phone, a speaker that the

@@ -69,5 +69,12 @@ namespace Common.Interfaces.Enums
         H2017Noise, DynamicLpNoise, SolaSongWithTranscript, XXX50speech, XXX75speech,
         // The audible contrast threshold (ACT) stimulus: a carrier with its correlated sideband.
         CarrierAndSidebandCorrelated,
+        // REM signals: dynamic (speech-like modulated) and pulsed noise of the unaided tests, the
+        // noise warble of the RECD, and the microphone calibration tone with and without correction.
+        Dynamic,
+        Pulse,
+        NoiseWarble,
+        Test,
+        NoCorrection,
     }
 }

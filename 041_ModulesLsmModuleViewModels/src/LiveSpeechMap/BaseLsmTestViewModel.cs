@@ -4,21 +4,14 @@ using Cores.Core.Rem;
 using Common.Config.TestSettings;
 using Common.Config.TestSettings.Rem;
 using Common.Config.TestSettings.Rem.Lsm;
-using Common.Interfaces.Audiograms;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Playlists;
-using Cores.Core.AdvSettings;
-using Data.Tests;
 using Seldavex.MvvmTools.Commands;
 using Seldavex.MvvmTools.Extensions;
 using Modules.BaseModule;
-using Modules.BaseModule.CalibrationFactors;
-using Modules.BaseModule.TestGates.TestCompletionGating;
-using Modules.BaseModule.ViewModels.BaseModule.SignalViewModels;
 using Modules.BaseModule.ViewModels.Common;
 using Modules.RemModule.ViewModels;
 using Modules.RemModule.ViewModels.RemCommon;
-using Settings.Settings.ResultsSettings;
 using Common.SelviTixUiElements.Module.ViewModels.Rem;
 
 namespace Modules.LsmModule.ViewModels.LiveSpeechMap;
@@ -46,7 +39,7 @@ internal class BaseLsmTestViewModel : BaseRemTargetTestViewModel, IRemDataViewMo
         // affects all overlays together.
         TestSettings = new RemTestSettings
         {
-            CurveType = RemCurveType.LiveSpeech,
+            CurveType = RemCurveType.Spl,
             ThresholdOverlaySettings = LsmSettings.LiveSpeechMapSettings,
             TargetOverlaySettings = LsmSettings.LiveSpeechMapSettings,
             ShowPeaksAndValleysSettings = LsmSettings.LiveSpeechMapSettings,
@@ -94,7 +87,7 @@ internal class BaseLsmTestViewModel : BaseRemTargetTestViewModel, IRemDataViewMo
             // refreshed for every signal type, because it depends on whether the source is a
             // microphone.
             case "SignalType":
-                if (RemSignalsViewModel.SignalType == SignalType.File)
+                if (RemSignalsViewModel.SignalType == SignalType.Wave)
                     TestSignal.Playlist = FilePlayerViewModel.Playlist;
                 UpdateLevelVisibility();
                 break;
@@ -191,7 +184,7 @@ internal class BaseLsmTestViewModel : BaseRemTargetTestViewModel, IRemDataViewMo
     {
         switch (SignalType)
         {
-            case SignalType.File:
+            case SignalType.Wave:
                 FilePlayerViewModel.Playlist ??= FilePlayerViewModel.SelectedPlaylist;
                 TestSignal.Playlist = FilePlayerViewModel.Playlist;
                 TestSignal.SubSignalIndex = m_selectedAudioFileIndex;
@@ -241,7 +234,7 @@ internal class BaseLsmTestViewModel : BaseRemTargetTestViewModel, IRemDataViewMo
             m_selectedAudioFileIndex = value;
             // The index goes to the core signal only for File. For other types it is only stored,
             // and UpdateSignal applies it when File is selected.
-            if (SignalType == SignalType.File)
+            if (SignalType == SignalType.Wave)
                 RemCore.TestSignal.SubSignalIndex = m_selectedAudioFileIndex;
             OnPropertyChanged(nameof(SelectedAudioFileIndex));
         }

@@ -2,17 +2,13 @@ using System;
 using System.Windows;
 using Common.Interfaces;
 using Common.Interfaces.Core.Common;
-using Common.Interfaces.Core.Remote.Hardware;
 using Common.Interfaces.Enums;
 using Common.Interfaces.ModuleInterface;
 using Common.Interfaces.Setup;
 using Seldavex.MvvmTools.Converters;
 using Seldavex.MvvmTools.Helpers.Implementations;
-using Microsoft.Practices.Unity;
 using Modules.BaseModule.ViewModels;
-using Modules.BaseModule.ViewModels.Curves;
 using Modules.LsmModule.ViewModels.LsmCompact;
-using Modules.RemModule.ViewModels.FittingSidePanel;
 using Modules.RemModule.ViewModels.RemCommon;
 
 namespace Modules.LsmModule.ViewModels.LiveSpeechMap
@@ -38,7 +34,7 @@ namespace Modules.LsmModule.ViewModels.LiveSpeechMap
             switch (testId)
             {
                 case TestId.LiveSpeechMap:
-                case TestId.LiveSpeechMapHl:
+                case TestId.HlLiveSpeechMap:
                     m_baseTestId = TestId.LiveSpeechMap;
                     break;
                 default:
@@ -99,14 +95,14 @@ namespace Modules.LsmModule.ViewModels.LiveSpeechMap
             m_isActive = true;
             // The HL variant differs from the base test only by this flag; the view model always
             // runs under the base id set below.
-            m_lsmTestViewModel.IsHlMode = m_testId == TestId.LiveSpeechMapHl;
+            m_lsmTestViewModel.IsHlMode = m_testId == TestId.HlLiveSpeechMap;
             // Only true when the wrapper's own id is RealEarUnaided, but the constructor rejects
             // that id, so this is always false here.
-            m_lsmTestViewModel.RequireReur = m_testId == TestId.RealEarUnaided;
+            m_lsmTestViewModel.RequireReur = m_testId == TestId.REUR;
             m_lsmTestViewModel.TestId = m_baseTestId;
             m_lsmTestViewModel.CurveName = EnumLocalizationConverter.Convert(m_testId, "short");
-            m_lsmTestViewModel.RemViewModel.FittingSidePanelViewModel.TestId = m_testId == TestId.RealEarUnaided
-                ? TestId.RealEarUnaided
+            m_lsmTestViewModel.RemViewModel.FittingSidePanelViewModel.TestId = m_testId == TestId.REUR
+                ? TestId.REUR
                 : TestId.LiveSpeechMap;
             m_lsmTestViewModel.Activate(loadDefault);
         }
@@ -137,10 +133,10 @@ namespace Modules.LsmModule.ViewModels.LiveSpeechMap
         }
 
         /// <summary>
-        /// Built from the LiveSpeechMap module id and this wrapper's own id, so the HL variant gets
+        /// Built from the LSM module id and this wrapper's own id, so the HL variant gets
         /// a separate help key.
         /// </summary>
-        public string HelpKey => $"{ModuleId.LiveSpeechMap}.{m_testId}";
+        public string HelpFile => $"{ModuleId.Lsm}.{m_testId}";
 
         public System.Collections.Generic.IList<IAction> Actions => m_lsmTestViewModel.Actions;
 

@@ -32,7 +32,7 @@ internal class LsmCompactViewModel : PropertyChangeHelper, IWindowViewModel, IRe
         BackCommand = new ManualCommand(() => lsmViewModel.ModuleController.DialogHelper.CloseWindow(this));
         // The tube calibration command's enabled state is bound to CanStart on the test view
         // model, so it follows whether a test could be started.
-        ShowTubeCalibrationCommand = new ManualCommand(ShowTubeCalibration, new Binding("CanStart") { Source = m_lsmTestViewModel });
+        ShowTubeCalibrationCommand = new ManualCommand(ShowTubeCalibration, () => m_lsmTestViewModel.CanStart);
 
         m_view = new TextBlock()
         {
@@ -81,14 +81,14 @@ internal class LsmCompactViewModel : PropertyChangeHelper, IWindowViewModel, IRe
             switch (m_state)
             {
                 case LsmCompactState.Aud:
-                    m_lsmViewModel.SelectedTest = m_lsmViewModel.Tests.FirstOrDefault(n => n.TestId == TestId.AUD);
+                    m_lsmViewModel.SelectedTest = m_lsmViewModel.Tests.FirstOrDefault(n => n.TestId == TestId.Audiometry);
                     break;
                 case LsmCompactState.Peaks:
-                    m_lsmViewModel.SelectedTest = m_lsmViewModel.Tests.FirstOrDefault(n => n.TestId == TestId.RemLsm);
+                    m_lsmViewModel.SelectedTest = m_lsmViewModel.Tests.FirstOrDefault(n => n.TestId == TestId.LiveSpeechMap);
                     m_lsmTestViewModel.LsmCurveType = LsmCurveType.Peaks;
                     break;
                 case LsmCompactState.Ltas:
-                    m_lsmViewModel.SelectedTest = m_lsmViewModel.Tests.FirstOrDefault(n => n.TestId == TestId.RemLsm);
+                    m_lsmViewModel.SelectedTest = m_lsmViewModel.Tests.FirstOrDefault(n => n.TestId == TestId.LiveSpeechMap);
                     m_lsmTestViewModel.LsmCurveType = LsmCurveType.Ltas;
                     break;
                 case LsmCompactState.Undefined:

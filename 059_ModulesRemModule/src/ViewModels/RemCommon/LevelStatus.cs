@@ -8,6 +8,13 @@ namespace Modules.RemModule.ViewModels.RemCommon
         Undefined,
         Hidden,
         DB,
-        Percentage
+        Percentage,
+        // A level in dB that has no target of its own (live speech).
+        LevelWithNoTarget
+    }
+
+    public static class LevelStatusExtensions
+    {
+        public static bool IsPercent(this LevelStatus status) => status == LevelStatus.Percentage;
     }
 }
