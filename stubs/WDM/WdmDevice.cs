@@ -5,8 +5,59 @@ using System.Collections.Generic;
 
 namespace WDM
 {
-    public class WdmDevice
+    public class WdmDevice : IDisposable
     {
+        public enum PropPages
+        {
+            Source,
+            Format,
+            Adjustments,
+            SetupPage
+        }
+
+        public enum Status
+        {
+            Stopped,
+            Running,
+            Error
+        }
+
+        public delegate void StatusEventHandler(WdmDevice device, Status status, string text);
+
+        /// <summary>Raised by a running device; never here, since no device opens.</summary>
+        public event StatusEventHandler EStatusEvent;
+
+        private bool m_isOpen;
+
+        /// <summary>
+        /// Opens the named camera and shows its preview in the host window. No camera is connected, so
+        /// this fails and the device stays invalid.
+        /// </summary>
+        public bool Open(string name, string id, WdmHwndHost host, string companyName, string dataKey)
+        {
+            m_isOpen = false;
+            return m_isOpen;
+        }
+
+        public bool IsValid() => m_isOpen;
+
+        public bool Start() => m_isOpen;
+
+        public void Stop() { }
+
+        public void Close() => m_isOpen = false;
+
+        public void Dispose() => Close();
+
+        public bool HaveProperties(PropPages page) => false;
+
+        public void ShowProperties(PropPages page) { }
+
+        /// <summary>Records the preview to the file; without a device nothing records.</summary>
+        public bool StartCaptureVideo(string path) => false;
+
+        public void StopCaptureVideo() { }
+
         /// <summary>
         /// A video capture device as listed by the system: its friendly name and device id.
         /// Two entries are equal when name and id are.

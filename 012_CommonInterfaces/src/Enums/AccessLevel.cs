@@ -14,11 +14,13 @@ namespace Common.Interfaces.Enums
         Calibrator = 5,
         Manager = 6,
         Developer = 7,
+        Research = 8,
+        Analyst = 9,
 
         /// <summary>
         /// Update Highest if a level above Developer is added.
         /// </summary>
         Lowest = Restricted,
-        Highest = Developer
+        Highest = Analyst
     }
 }

@@ -53,6 +53,11 @@ namespace Common.Interfaces.Enums
         /// <summary>
         /// Loudness balance: right ear failed
         /// </summary>
-        RightEarFailed = 9
+        RightEarFailed = 9,
+
+        /// <summary>
+        /// VRA: the response could not be judged
+        /// </summary>
+        Uncertain = 10
     }
 }

@@ -29,6 +29,12 @@ namespace Common.Interfaces.Enums
         Primary = 1 << 4,
 
         [EnumMember]
+        Any = 1 << 3,
+
+        [EnumMember]
+        LeftRight = Left | Right,
+
+        [EnumMember]
         All = 0xFF
     }
 }

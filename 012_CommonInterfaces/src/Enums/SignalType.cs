@@ -64,5 +64,12 @@ namespace Common.Interfaces.Enums
 
         /// <summary>Binaural pitch in noise that the hearing loss simulator offers.</summary>
         HugginsPitch,
+        SSM300,
+        SSM500,
+        SSM650,
+        SSM800,
+        Hoth,
+        Babble,
+        CocktailParty,
     }
 }

@@ -10,6 +10,7 @@ namespace Common.Interfaces.Enums
         SPLforFF,
         Unweighted,
         Amplitude,
-        AmplitudeNoPost
+        AmplitudeNoPost,
+        NormalHearing
     }
 }

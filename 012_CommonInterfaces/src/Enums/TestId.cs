@@ -286,6 +286,7 @@ namespace Common.Interfaces.Enums
         AcousticRiseTime = 75,
 
         HintAidReceiver = 76,
-        HintReceiver = 77
+        HintReceiver = 77,
+        PureToneAudiometryBt = 78
     }
 }

@@ -48,7 +48,12 @@ namespace Common.Interfaces.Enums
         /// <summary>
         /// No response up to the output limit
         /// </summary>
-        Limit
+        Limit,
+
+        /// <summary>
+        /// The logged trial is pruned from the scoring
+        /// </summary>
+        Prune
 
     }
 }

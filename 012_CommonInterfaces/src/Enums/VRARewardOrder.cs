@@ -8,6 +8,9 @@ namespace Common.Interfaces.Enums
         Undefined = 0,
         None,
         Consecutive,
-        Random
+        Random,
+        SameAlways,
+        EqualProbability,
+        PTAMatched
     }
 }

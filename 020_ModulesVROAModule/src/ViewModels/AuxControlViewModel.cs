@@ -14,7 +14,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using Modules.VROAModule.Views;
-using ToolsClr;
+using Tools;
 
 
 namespace Modules.VROAModule.ViewModels

@@ -10,7 +10,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using Modules.VROAModule.Views;
-using ToolsClr;
+using Tools;
 
 
 namespace Modules.VROAModule.ViewModels

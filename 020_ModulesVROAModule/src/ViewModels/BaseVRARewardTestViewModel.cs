@@ -1,15 +1,12 @@
 #region Using directives
-using Common.Config.Enums;
 using Common.Config.Suite.Aud;
 using Common.Data.Aud.Audiometry;
 using Common.Data.Aud.Common;
-using Common.Data.Aud.Masking;
 using Common.Data.VROA;
 using Common.Icons;
 using Common.Interfaces.Core.Aud;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Data;
-using Common.Interfaces.Data.Aud;
 using Common.Interfaces.Enums;
 using Common.Interfaces.ModuleInterface;
 using Common.Interfaces.Playlists;
@@ -27,9 +24,7 @@ using Modules.BaseModule.ViewModels.Aud;
 using Modules.BaseModule.ViewModels.Common;
 using Modules.VROA.AUXControl;
 using Modules.VROAModule.Base;
-using Modules.VROAModule.Base.Enums;
 using Modules.VROAModule.Base.Remote;
-using Modules.VROAModule.ViewModels.Interfaces;
 using Modules.VROAModule.Views;
 using System;
 using System.Collections.Generic;
@@ -714,11 +709,11 @@ namespace Modules.VROAModule.ViewModels
                     // Each level change or onset while presenting stores a NOT_HEARD point, if
                     // auto-record is on; a later explicit store can overwrite it.
                     if (SignalChannel.IsSignalPresented && IsAutoRecordEnabled)
-                        StorePoint(AudStatus.NOT_HEARD);
+                        StorePoint(AudStatus.NotHeard);
                     break;
                 case nameof(ISignalChannel.IsSignalPresented):
                     if (SignalChannel.IsSignalPresented && IsAutoRecordEnabled)
-                        StorePoint(AudStatus.NOT_HEARD);
+                        StorePoint(AudStatus.NotHeard);
                     break;
                 case nameof(ISignalChannel.OutputChannel):
                     UpdateVROATransducerType();
@@ -759,7 +754,7 @@ namespace Modules.VROAModule.ViewModels
                     // With free-field transducers and FFBinaural set, the ear side is forced to
                     // binaural.
                     if (SignalChannel?.OutputChannel?.Transducer != null && SignalChannel.OutputChannel.Transducer.Type.IsFF() && VRACommonSettings.FFBinaural)
-                        Earside = Earside.Binaural;
+                        Earside = Earside.Both;
                     break;
                 case nameof(IVROASettings.EnableNST):
                 case nameof(IVROASettings.NoSoundTrialsPercent):
@@ -936,14 +931,14 @@ namespace Modules.VROAModule.ViewModels
 
                     // If still the same, then just try a next reward in sequence
                     if (VRAPlaylistManager.SelectedPath == next.RewardVideoPathUri)
-                        NextReward(VRARewardOrder.Sequential);
+                        NextReward(VRARewardOrder.Consecutive);
                     else
                     {
                         VRAPlaylistManager.LastReward = LastPlayedReward;
                         VRAPlaylistManager.SelectedReward = next;
                     }
                     break;
-                case VRARewardOrder.Sequential:
+                case VRARewardOrder.Consecutive:
                     var index = collection.IndexOf(collection.FirstOrDefault(x => object.Equals(x.RewardVideoPathUri, VRAPlaylistManager.SelectedPath)));
                     // IndexOf returns -1 when the current clip is not found, so selection wraps to
                     // the first clip. Example: with 3 clips, index 2 goes to 0.
@@ -1012,7 +1007,7 @@ namespace Modules.VROAModule.ViewModels
         private void UpdateVROATransducerType()
         {
             if (SignalChannel.OutputChannel?.Transducer != null && SignalChannel.OutputChannel.Transducer.Type.IsFF() && VRACommonSettings.FFBinaural)
-                Earside = Earside.Binaural;
+                Earside = Earside.Both;
         }
         protected virtual void StartRewardResponseTimer(bool start = true)
         {
@@ -1121,7 +1116,7 @@ namespace Modules.VROAModule.ViewModels
             // When ScoreAlwaysAsBinaural is set, free-field results are stored as binaural
             // regardless of the selected ear.
             if (SignalChannel.OutputChannel?.Transducer != null && SignalChannel.OutputChannel.Transducer.Type.IsFF() && VRACommonSettings.ScoreAlwaysAsBinaural)
-                earside = Earside.Binaural;
+                earside = Earside.Both;
 
             StorePoint(earside, SignalChannel.Frequency, ToIntLevel(SignalChannel.Level), status);
 
@@ -1168,13 +1163,13 @@ namespace Modules.VROAModule.ViewModels
 
             earside = Earside;
             if (SignalChannel.OutputChannel?.Transducer != null && SignalChannel.OutputChannel.Transducer.Type.IsFF() && VRACommonSettings.ScoreAlwaysAsBinaural)
-                earside = Earside.Binaural;
+                earside = Earside.Both;
 
             StorePoint(earside, frequency, level);
         }
 
         /// <inheritdoc />
-        protected AudiometryDataPoint StorePoint(Earside earside, int frequency, int level, AudStatus status = AudStatus.NOT_HEARD)
+        protected AudiometryDataPoint StorePoint(Earside earside, int frequency, int level, AudStatus status = AudStatus.NotHeard)
         {
             var audiogram = GetCurrentAudiogram(earside, true);
             // Read-only curves are never changed; callers get null.
@@ -1241,7 +1236,7 @@ namespace Modules.VROAModule.ViewModels
             // is displayed as −7.5.
             const double VU_ADJUST = 12.5;
             // For Binaural1 only the selected microphone is shown, on the left meter.
-            if (SignalType == SignalType.Binaural1)
+            if (SignalType == SignalType.Microphone)
             {
                 if (SignalType.ToInputType(MicrophoneIndex) == inputType)
                     m_vuMeterViewModel.VuMeterLevelLeft = level + VU_ADJUST;
@@ -1268,7 +1263,7 @@ namespace Modules.VROAModule.ViewModels
         /// CD tracks use the CD player; every other signal type uses the file player.
         /// </summary>
         protected MediaPlayerViewModel MediaPlayerViewModel =>
-            SignalType != SignalType.CdTrack
+            SignalType != SignalType.Cd
                 ? FilePlayerViewModel
                 : CdPlayerViewModel;
 
@@ -1382,19 +1377,19 @@ namespace Modules.VROAModule.ViewModels
                     break;
 
                 case Commands.StorePointNotHeard:
-                    StorePointCommand.Execute(AudStatus.NOT_HEARD);
+                    StorePointCommand.Execute(AudStatus.NotHeard);
                     break;
                 case Commands.StorePointHeard:
-                    StorePointCommand.Execute(AudStatus.HEARD);
+                    StorePointCommand.Execute(AudStatus.Heard);
                     break;
                 case Commands.StorePointNoResponse:
-                    StorePointCommand.Execute(AudStatus.NO_RESPONSE);
+                    StorePointCommand.Execute(AudStatus.NoResponse);
                     break;
                 case Commands.StorePointUncertain:
-                    StorePointCommand.Execute(AudStatus.UNCERTAIN);
+                    StorePointCommand.Execute(AudStatus.Uncertain);
                     break;
                 case Commands.StorePointCouldNotTest:
-                    StorePointCommand.Execute(AudStatus.COULD_NOT_TEST);
+                    StorePointCommand.Execute(AudStatus.CouldNotTest);
                     break;
                 case Commands.TogglePulseType:
                     PulseType = PulseType.Toggle();
@@ -1423,7 +1418,7 @@ namespace Modules.VROAModule.ViewModels
                     break;
 
                 case Commands.RewardVideo: // 1
-                    SignalType = SignalType.Binaural1;
+                    SignalType = SignalType.Microphone;
                     break;
                 case Commands.StartStop: // Ctrl + S
                     StartStop(true);

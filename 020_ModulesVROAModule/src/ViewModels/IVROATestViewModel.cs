@@ -5,7 +5,6 @@ namespace Modules.VROAModule.ViewModels
     using Common.Data.Common;
     using Common.Data.Helpers;
     using Common.Data.VROA;
-    using Common.Data.VROA.Remote;
     using Common.Interfaces.Core.Aud;
     using Common.Interfaces.Core.Common;
     using Common.Interfaces.Data;
@@ -13,7 +12,6 @@ namespace Modules.VROAModule.ViewModels
     using Common.Interfaces.ModuleInterface;
     using Common.Localization.Properties;
     using Common.SuiteTools;
-    using Common.Utils;
     using Seldavex.MvvmTools.Collections;
     using Seldavex.MvvmTools.Collections.Interfaces;
     using Seldavex.MvvmTools.Commands;
@@ -56,7 +54,7 @@ namespace Modules.VROAModule.ViewModels
         private bool? m_wasDeviceConnected = null;
 
         public IVROATestViewModel(IModuleController moduleController, VROAViewModel vroaViewModel)
-            : base(TestId.IVRA, moduleController, vroaViewModel)
+            : base(TestId.VROA, moduleController, vroaViewModel)
         {
             m_vroaWrapper = new VROAWrapper();
             ClearLogCommand = new Command(() => TestLog?.Clear());
@@ -309,7 +307,7 @@ namespace Modules.VROAModule.ViewModels
             {
                 // The controller is given one maximum per fixed test frequency, read for a steady
                 // signal and rounded with the channel's level step.
-                maxLevels[index] = RoundLevel((int)SignalChannel.GetMaxLevel(m_frequencies[index], Common.Interfaces.Enums.SignalType.Steady), SignalChannel);
+                maxLevels[index] = RoundLevel((int)SignalChannel.GetMaxLevel(m_frequencies[index], Common.Interfaces.Enums.SignalType.Tone), SignalChannel);
             }
 
             m_vroaWrapper.MaxTestLevels = maxLevels;
@@ -325,7 +323,7 @@ namespace Modules.VROAModule.ViewModels
                 if (SignalChannel.OutputChannel.Transducer.Type.IsFF() && VRACommonSettings.FFBinaural
                     && TestMode != TestModeEntry.Conditioning)
                 {
-                    Earside = Earside.Binaural;
+                    Earside = Earside.Both;
                 }
             }
 
@@ -397,7 +395,7 @@ namespace Modules.VROAModule.ViewModels
                 }
                 else if ((SignalChannel.OutputChannel?.Transducer.Type == TransducerType.FreeField) && VRACommonSettings.FFBinaural)
                 {
-                    Earside = Earside.Binaural;
+                    Earside = Earside.Both;
                 }
                 else
                 {
@@ -453,23 +451,23 @@ namespace Modules.VROAModule.ViewModels
                 if (SignalChannel.OutputChannel.Transducer.Type.IsFF() && VRACommonSettings.ScoreAlwaysAsBinaural)
                 {
                     AddTestLog($"{SettingsResources.FreeFieldBinauralScoring}: {VRACommonSettings.ScoreAlwaysAsBinaural.ToString()}");
-                    Earside = Earside.Binaural;
+                    Earside = Earside.Both;
                     for (int index = 0; index < m_frequencies.Length; index++)
                     {
                         // With binaural free-field scoring the better ear wins, e.g. left 35 and
                         // right 25 store 25; when one side is NAL_NO_LEVEL (999) the other side's
                         // level is kept, and if both are 999 StorePoint skips the frequency.
                         var level = Math.Min(leftThresholds[index], rightThresholds[index]);
-                        StorePoint(Earside.Binaural, m_frequencies[index], level);
+                        StorePoint(Earside.Both, m_frequencies[index], level);
                     }
                 }
-                else if (Earside == Earside.Binaural)
+                else if (Earside == Earside.Both)
                 {
                     for (int index = 0; index < m_frequencies.Length; index++)
                     {
                         // When the session is already binaural, only the left array is read and
                         // the right array is ignored.
-                        StorePoint(Earside.Binaural, m_frequencies[index], leftThresholds[index]);
+                        StorePoint(Earside.Both, m_frequencies[index], leftThresholds[index]);
                     }
                 }
                 else
@@ -521,7 +519,7 @@ namespace Modules.VROAModule.ViewModels
             return audiometryCurveData;
         }
 
-        private void StorePoint(Common.Interfaces.Enums.Earside earside, int frequency, int level, AudStatus status = AudStatus.OK)
+        private void StorePoint(Common.Interfaces.Enums.Earside earside, int frequency, int level, AudStatus status = AudStatus.Heard)
         {
             // NAL_NO_LEVEL marks a frequency without a threshold; returning here keeps 999 dB off
             // the audiogram and avoids creating an empty curve.
@@ -532,7 +530,7 @@ namespace Modules.VROAModule.ViewModels
 
             // A binaural request is routed through the current Earside, so the curve follows
             // whatever ear side the view model holds at the time of storing.
-            AudiometryCurveData curve = GetCurrentAudiogram(earside == Common.Interfaces.Enums.Earside.Binaural ? Earside : earside, create: true);
+            AudiometryCurveData curve = GetCurrentAudiogram(earside == Common.Interfaces.Enums.Earside.Both ? Earside : earside, create: true);
             // Read-only curves are left untouched, so the point is dropped without notice.
             if (curve.IsReadOnly)
             {
@@ -830,7 +828,7 @@ namespace Modules.VROAModule.ViewModels
                 return;
             }
 
-            VROADataSet vroaData = session.FirstOrDefault(n => n.TestId == TestId.IVRA) as VROADataSet;
+            VROADataSet vroaData = session.FirstOrDefault(n => n.TestId == TestId.VROA) as VROADataSet;
             if (vroaData == null)
             {
                 return;
@@ -898,7 +896,7 @@ namespace Modules.VROAModule.ViewModels
                         SignalChannel.OutputChannel.Transducer.Type.IsFF() &&
                         VRACommonSettings.FFBinaural)
                     {
-                        Earside = Earside.Binaural;
+                        Earside = Earside.Both;
                     }
                     m_vroaWrapper.BinauralFFConvention = VRACommonSettings.FFBinaural;
                     break;

@@ -36,7 +36,7 @@ namespace Modules.VROAModule.ViewModels
 
             public VRAResult Result
             {
-                get { return Point?.Result ?? VRAResult.NoResponse; }
+                get { return Point?.Result ?? VRAResult.Undefined; }
             }
 
             #endregion Properties

@@ -7,10 +7,8 @@ using Common.Interfaces.Setup;
 using Common.SelviTixUiElements.Module.ViewModels.Aud.Audiometry.Audiogram;
 using Common.SettingsUi;
 using Seldavex.MvvmTools.Converters;
-using Modules.AudBaseModule.Models.Data;
 using Modules.AudBaseModule.ViewModels;
 using Modules.VROAModule.ViewModels.Setup;
-using Modules.VROAModule.ViewModels.Signals;
 using Modules.VROAModule.Views;
 
 namespace Modules.VROAModule.ViewModels
@@ -25,9 +23,9 @@ namespace Modules.VROAModule.ViewModels
         #endregion
 
         public ScreeningVRATestViewModel(IModuleController moduleController, VROAViewModel vroaViewModel)
-            : base(TestId.ScreeningVRATest, moduleController, vroaViewModel)
+            : base(TestId.ScreeningVRA, moduleController, vroaViewModel)
         {
-            m_name = EnumLocalizationConverter.Convert(TestId.ScreeningVRATest, null);
+            m_name = EnumLocalizationConverter.Convert(TestId.ScreeningVRA, null);
         }
 
         #region Properties
@@ -113,7 +111,7 @@ namespace Modules.VROAModule.ViewModels
 
         protected override ISetup GenerateSetup()
         {
-            return new BaseSetupViewModel(ScreeningSettings, EnumLocalizationConverter.Convert(TestId.ScreeningVRATest, null), TestId.ScreeningVRATest);
+            return new BaseSetupViewModel(ScreeningSettings, EnumLocalizationConverter.Convert(TestId.ScreeningVRA, null), TestId.ScreeningVRA);
         }
 
         public override bool ShowLevel

@@ -4,11 +4,8 @@ using Common.Interfaces.Enums;
 using Common.Interfaces.Setup;
 using Common.SelviTixUiElements.Module.ViewModels.Aud.Audiometry;
 using Common.SelviTixUiElements.Module.ViewModels.Aud.Audiometry.Audiogram;
-using Common.Pdf.Data.Aud.Enums;
-using Common.Pdf.Modularity;
 using Common.SettingsUi;
 using Common.SuiteTools;
-using Courier;
 using Seldavex.MvvmTools.Commands;
 using Seldavex.MvvmTools.Converters;
 using Seldavex.MvvmTools.Helpers.Implementations;
@@ -147,7 +144,7 @@ namespace Modules.VROAModule.ViewModels
         /// <summary>
         /// Last logged VRA result.
         /// </summary>
-        private VRAResult m_logResult = VRAResult.NoResult;
+        private VRAResult m_logResult = VRAResult.Undefined;
 
         /// <summary>
         /// Last logged point.
@@ -162,9 +159,9 @@ namespace Modules.VROAModule.ViewModels
         private readonly SignalTimer m_signalTimer;
 
         public TraditionalVRATestViewModel(Common.Interfaces.ModuleInterface.IModuleController moduleController, VROAViewModel vroaViewModel)
-            : base(TestId.VRATraditional, moduleController, vroaViewModel)
+            : base(TestId.TraditionalVRA, moduleController, vroaViewModel)
         {
-            m_name = TestId.VRATraditional.ToLocString();
+            m_name = TestId.TraditionalVRA.ToLocString();
 
             for (int i = 0; i < m_audiogramGraph.Length; i++)
             {
@@ -282,7 +279,7 @@ namespace Modules.VROAModule.ViewModels
                 m_loggingViewModel = null;
             }
 
-            m_logResult = VRAResult.NoResult;
+            m_logResult = VRAResult.Undefined;
         }
 
 
@@ -546,7 +543,7 @@ namespace Modules.VROAModule.ViewModels
             if (DateTime.Now >= m_rewardResponseTime + TimeSpan.FromSeconds(VROASettings.RewardResponseTimer))
             {
                 // Log absent if nothing has been logged yet.
-                StopRewardResponseTimer(m_logResult != VRAResult.NoResult ? (VRAResult?)null : VRAResult.Absent);
+                StopRewardResponseTimer(m_logResult != VRAResult.Undefined ? (VRAResult?)null : VRAResult.Absent);
             }
             else
             {
@@ -564,7 +561,7 @@ namespace Modules.VROAModule.ViewModels
 
                 // A new window clears the pending result and the last point. A following LogPoint
                 // then appends and never replaces across windows.
-                m_logResult = VRAResult.NoResult;
+                m_logResult = VRAResult.Undefined;
                 m_lastLogPoint = null;
                 m_rewardResponseTime = DateTime.Now;
                 m_rewardResponseTimer?.Start();
@@ -680,7 +677,7 @@ namespace Modules.VROAModule.ViewModels
                 return;
 
             if (SignalChannel.OutputChannel?.Transducer != null && SignalChannel.OutputChannel.Transducer.Type.IsFF() && VRACommonSettings.ScoreAlwaysAsBinaural)
-                earside = Earside.Bilateral;
+                earside = Earside.Both;
 
             StorePoint(earside, vraPoint.Frequency, ToIntLevel(vraPoint.Level), vraPoint.Result.ToAudStatus());
             ExecuteFrequencyJumpStrategy();
@@ -736,7 +733,7 @@ namespace Modules.VROAModule.ViewModels
 			// Free-field output with ScoreAlwaysAsBinaural logs under Bilateral, whatever ear is
 			// selected. StorePoint applies the same rule, so both land on the same curve.
 			if (SignalChannel.OutputChannel?.Transducer != null && SignalChannel.OutputChannel.Transducer.Type.IsFF() && VRACommonSettings.ScoreAlwaysAsBinaural)
-				earside = Earside.Bilateral;
+				earside = Earside.Both;
 
 			// When there is no transducer, A_D580 is recorded as the transducer type. IsNSTPlayed
 			// is read as false when unknown.
@@ -776,7 +773,7 @@ namespace Modules.VROAModule.ViewModels
             m_lastLogPoint = newLogPoint;
             // This clears the pending result, so a later window timeout will log Absent again
             // instead of treating this point as already answered.
-            m_logResult = VRAResult.NoResult;
+            m_logResult = VRAResult.Undefined;
 
             if (replaceLast)
                 m_loggingViewModel?.ReplaceLastLogPoint(newLogPoint);
@@ -859,7 +856,7 @@ namespace Modules.VROAModule.ViewModels
                     return true;
 
                 case Commands.VROA_ModifyLastLog_Inconclusive:
-                    LogPoint(VRAResult.Inconclusive);
+                    LogPoint(VRAResult.Uncertain);
                     return true;
 
                 case Commands.DeleteCurrentCurve:
@@ -881,7 +878,7 @@ namespace Modules.VROAModule.ViewModels
 
         protected override ISetup GenerateSetup()
         {
-            return new BaseSetupViewModel(VROASettings, TestId.VRATraditional.ToLocString(), TestId.VRATraditional);
+            return new BaseSetupViewModel(VROASettings, TestId.TraditionalVRA.ToLocString(), TestId.TraditionalVRA);
         }
 
         protected override FrameworkElement GenerateView()

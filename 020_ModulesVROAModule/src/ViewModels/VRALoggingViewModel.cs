@@ -13,12 +13,9 @@ using Common.Interfaces.ModuleInterface;
 using Seldavex.MvvmTools.Collections;
 using System.Linq;
 using Common.Config.TestSettings;
-using Common.Data.VROA.TraditionalVRA;
 using Common.Data.Aud.Common;
-using Common.Services.Implementations;
 using Modules.VROAModule.ViewModels.Setup;
 using Modules.VROAModule.Views;
-using ToolsClr.Extensions;
 
 namespace Modules.VROAModule.ViewModels
 {

@@ -30,27 +30,27 @@ namespace Modules.VROAModule.ViewModels
                 {
                     switch (result)
                     {
-                        case VRAResult.NoCoinch:
+                        case VRAResult.Undefined:
                             brush = new SolidColorBrush(Colors.Blue);
                             break;
 
-                        case VRAResult.OrLess:
+                        case VRAResult.Conditioning:
                             brush = new SolidColorBrush(Colors.DarkSlateGray);
                             break;
 
-                        case VRAResult.NoAnswer:
+                        case VRAResult.Present:
                             brush = new SolidColorBrush(Colors.DarkGreen);
                             break;
 
-                        case VRAResult.NoDevice:
+                        case VRAResult.Absent:
                             brush = new SolidColorBrush(Colors.DarkRed);
                             break;
 
-                        case VRAResult.NoRange:
+                        case VRAResult.Uncertain:
                             brush = new SolidColorBrush(Colors.Navy);
                             break;
 
-                        case VRAResult.NoAnswerInstructions:
+                        case VRAResult.Placeholder:
                             brush = new SolidColorBrush(Colors.Black);
                             break;
                     }
@@ -66,14 +66,14 @@ namespace Modules.VROAModule.ViewModels
                 {
                     switch ((VRAResult)value)
                     {
-                        case VRAResult.NoCoinch:
+                        case VRAResult.Undefined:
                             return new Thickness(0);
 
-                        case VRAResult.OrLess:
-                        case VRAResult.NoAnswer:
-                        case VRAResult.NoDevice:
-                        case VRAResult.NoRange:
-                        case VRAResult.NoAnswerInstructions:
+                        case VRAResult.Conditioning:
+                        case VRAResult.Present:
+                        case VRAResult.Absent:
+                        case VRAResult.Uncertain:
+                        case VRAResult.Placeholder:
                             // Every listed result except NoCoinch gets a right border of 0.5.
                             return new Thickness(0, 0, 0.5, 0);
                     }
@@ -86,19 +86,19 @@ namespace Modules.VROAModule.ViewModels
                 {
                     switch ((VRAResult)value)
                     {
-                        case VRAResult.NoCoinch:
+                        case VRAResult.Undefined:
                             return "·";
 
-                        case VRAResult.OrLess:
+                        case VRAResult.Conditioning:
                             return "C";
 
-                        case VRAResult.NoAnswer:
+                        case VRAResult.Present:
                             return "Y";
 
-                        case VRAResult.NoDevice:
+                        case VRAResult.Absent:
                             return "X";
 
-                        case VRAResult.NoRange:
+                        case VRAResult.Uncertain:
                             return "?";
                     }
                 }

@@ -18,7 +18,7 @@ namespace Modules.VROAModule.ViewModels
         internal VRASessionOverlayViewModel(ISession session, TestId testId, AudSettings audSettings, Action<ISession> viewLog)
             : base(session, testId, audSettings, null)
         {
-            if ((testId == TestId.ScreeningVRATest) && (viewLog != null))
+            if ((testId == TestId.ScreeningVRA) && (viewLog != null))
             {
                 ViewLogCommand = new ManualCommand(()=>viewLog(session));
             }
@@ -32,7 +32,7 @@ namespace Modules.VROAModule.ViewModels
     {
         private readonly Action<ISession> m_viewLogAction;
 
-        public VRASessionOverlayController(TestId testId, IModuleController moduleController, Action<ISession> viewLog) : base(ModuleId.ProcedureModuleId, testId, moduleController)
+        public VRASessionOverlayController(TestId testId, IModuleController moduleController, Action<ISession> viewLog) : base(ModuleId.VROA, testId, moduleController)
         {
             m_viewLogAction = viewLog;
         }

@@ -1,5 +1,3 @@
-using Common.Config.TestConfig;
-using Common.Error;
 using Common.Interfaces.Data;
 using Common.Interfaces.ModuleInterface;
 using Common.Localization.Properties;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.ServiceModel;
 using System.ServiceModel.Description;
-using Common.Interfaces.Core.Tables;
 using Seldavex.MvvmTools.Helpers.Implementations;
 using Cores.CoreEx;
 

@@ -132,7 +132,7 @@ namespace Modules.VROAModule.Print.ViewModels {
 
     #region Private Fields
 
-    private static readonly Earside[] m_allEars = new Earside[] { Earside.Binaural, Earside.Left, Earside.Right };
+    private static readonly Earside[] m_allEars = new Earside[] { Earside.Both, Earside.Left, Earside.Right };
 
     private List<int> m_frequenciesFilter = new List<int>();
 
@@ -231,7 +231,7 @@ namespace Modules.VROAModule.Print.ViewModels {
         if ( Sessions != null ) {
           // Only the first localization session is used. Data is only pushed when one is found,
           // and a missing one leaves the previous session in place.
-          m_vroaSession = Sessions.FirstOrDefault( n => n.ModuleId == ModuleId.VROALocalization );
+          m_vroaSession = Sessions.FirstOrDefault( n => n.ModuleId == ModuleId.VROA );
 
           if ( m_vroaSession != null ) {
             SetLoggingVMData();
@@ -264,7 +264,7 @@ namespace Modules.VROAModule.Print.ViewModels {
           if ( m_loggingViewModel != null ) {
             // None means no ear filter, so all three ear sides are passed on.
             if ( m_vraPrintSelectedEarside == Earside.None ) {
-              m_loggingViewModel.EarsFilter = new List<Earside>() { Earside.Binaural, Earside.Left, Earside.Right };
+              m_loggingViewModel.EarsFilter = new List<Earside>() { Earside.Both, Earside.Left, Earside.Right };
             }
             else {
               m_loggingViewModel.EarsFilter = new List<Earside>() { m_vraPrintSelectedEarside };
@@ -323,7 +323,7 @@ namespace Modules.VROAModule.Print.ViewModels {
 
         if(updateData) {
           HideEmptyCells = true;
-          VRAPrintSelectedEarside = Earside.Binaural;
+          VRAPrintSelectedEarside = Earside.Both;
         }
 
         SetLoggingVMData();
@@ -394,10 +394,10 @@ namespace Modules.VROAModule.Print.ViewModels {
 
       VROADataSet dataSet = null;
 
-      dataSet = session.FirstOrDefault( n => n.TestId == TestId.VROALoggingResults ) as VROADataSet;
+      dataSet = session.FirstOrDefault( n => n.TestId == TestId.TraditionalVRA ) as VROADataSet;
 
       if ( dataSet == null ) {
-        dataSet = session.FirstOrDefault( n => n.TestId == TestId.VROATonePerception ) as VROADataSet;
+        dataSet = session.FirstOrDefault( n => n.TestId == TestId.VROA ) as VROADataSet;
 
         if ( dataSet != null ) {
           // A tone perception set counts as a training test when every entry has ExtraData; such a

@@ -12,7 +12,7 @@ namespace Modules.VROAModule.ViewModels.Setup
     /// The common settings for VRA
     /// </summary>
     [UserSpecific]
-    [SettingFlags(ModuleId.VRA)]
+    [SettingFlags(ModuleId.VROA)]
     public class VRACommonSettings : RootSettings, IVRASettings
     {
         private OutputType m_defaultOutputType = OutputType.HPL0;
@@ -48,7 +48,7 @@ namespace Modules.VROAModule.ViewModels.Setup
 
         [Group("VROATestSettings")]
         [Label("dBWeighting")]
-        [AvailableValuesList(TestAudioMode.NormalHearing, TestAudioMode.HearingLevel)]
+        [AvailableValuesList(TestAudioMode.NormalHearing, TestAudioMode.HL)]
         [AccessLevel(Common.Interfaces.Enums.AccessLevel.Analyst, false)]
         public TestAudioMode TestAudioMode
         {
@@ -77,7 +77,7 @@ namespace Modules.VROAModule.ViewModels.Setup
         /// </summary>
         [Group("Default")]
         [AvailableValuesList(SignalType.SSM300, SignalType.SSM500, SignalType.SSM650, SignalType.SSM800, SignalType.Speech)]
-        [View(ViewType.Normal)]
+        [View(ViewType.ComboBox)]
         [Label("DefaultSignal_Desc")]
         public SignalType DefaultSignalType
         {

@@ -1,11 +1,8 @@
 using Common.Icons;
 using Common.Interfaces.Enums;
-using Common.Interfaces.Localization;
 using Common.Interfaces.Setup;
 using Common.Localization.Properties;
 using Common.SuiteTools;
-using Common.VROA.Remote;
-using Common.VROA.Views.Setup;
 using Seldavex.MvvmTools.Collections;
 using Seldavex.MvvmTools.Commands;
 using Seldavex.MvvmTools.Controls;

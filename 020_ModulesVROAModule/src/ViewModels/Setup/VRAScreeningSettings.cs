@@ -10,7 +10,7 @@ namespace Modules.VROAModule.ViewModels.Setup
     /// The settings required for VRA Screening test
     /// </summary>
     [UserSpecific]
-    [SettingFlags(ModuleId.VRA)]
+    [SettingFlags(ModuleId.VROA)]
     public class VRAScreeningSettings : Settings, IVRASettings
     {
         /// <summary>
@@ -25,7 +25,7 @@ namespace Modules.VROAModule.ViewModels.Setup
 
         [Group("Default")]
         [AvailableValuesList(SignalType.SSM300, SignalType.SSM500, SignalType.SSM650, SignalType.SSM800)]
-        [View(ViewType.Normal)]
+        [View(ViewType.ComboBox)]
         [Label("DefaultSignal_Desc")]
         public SignalType DefaultSignalType
         {
@@ -46,7 +46,7 @@ namespace Modules.VROAModule.ViewModels.Setup
         /// Range 0 to 5 in steps of 1.
         /// </summary>
         [Label("VRASettingsStimulusLength")]
-        [View(ViewType.Range, 0, 5, 1, 1, false)]
+        [View(ViewType.Slider, 0, 5, 1, 1, false)]
         public int SignalLength
         {
             get { return m_signalLength; }
@@ -58,7 +58,7 @@ namespace Modules.VROAModule.ViewModels.Setup
         /// </summary>
         [AccessLevel(Common.Interfaces.Enums.AccessLevel.Developer, false)]
         [Label("Level for 1kHz")]
-        [View(ViewType.SpinBox)]
+        [View(ViewType.ComboBox)]
         [AvailableValuesList(20, 25, 30, 35, 40, 45, 50)]
         public int Level1000
         {
@@ -68,7 +68,7 @@ namespace Modules.VROAModule.ViewModels.Setup
 
         [AccessLevel(Common.Interfaces.Enums.AccessLevel.Developer, false)]
         [Label("Level for 4kHz")]
-        [View(ViewType.SpinBox)]
+        [View(ViewType.ComboBox)]
         [AvailableValuesList(20, 25, 30, 35, 40, 45, 50)]
         public int Level4000
         {

@@ -1,14 +1,11 @@
 using Common.Icons;
 using Common.Localization.Properties;
 using Common.SuiteTools;
-using Common.VROA.Remote;
-using Common.VROA.Views.Setup;
 using Seldavex.MvvmTools.Collections;
 using Seldavex.MvvmTools.Commands;
 using Seldavex.MvvmTools.Controls;
 using Seldavex.MvvmTools.Helpers.Interfaces;
 using Seldavex.MvvmTools.Interfaces;
-using Seldavex.MvvmTools.ViewModels;
 using Microsoft.Win32;
 using Modules.VROAModule.Base;
 using Modules.VROAModule.Base.Remote;

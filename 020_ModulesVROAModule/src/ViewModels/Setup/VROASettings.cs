@@ -26,7 +26,7 @@ namespace Modules.VROAModule.ViewModels.Setup
         /// </summary>
         [Group("VROATestSettings")]
         [Label("VRASettingsStimulusLength")]
-        [View(ViewType.Int, 0, 5, 1, 1, false)]
+        [View(ViewType.IntText, 0, 5, 1, 1, false)]
         public int SignalLength
         {
             get => m_signalLength;
@@ -40,7 +40,7 @@ namespace Modules.VROAModule.ViewModels.Setup
         private int m_responseWindow = 1;
         [Group("VROATestSettings")]
         [Label("VRASettingsResponseWindow")]
-        [View(ViewType.Int, 1, 6, 1)]
+        [View(ViewType.IntText, 1, 6, 1)]
         [DoNotShow]
         public int ResponseWindow
         {
@@ -63,7 +63,7 @@ namespace Modules.VROAModule.ViewModels.Setup
         private int m_rewardLength = 5;
         [Group("VROATestSettings")]
         [Label("VRASettingsRewardLength")]
-        [View(ViewType.Int, 3, 20, 1, 1, false)]
+        [View(ViewType.IntText, 3, 20, 1, 1, false)]
         public int RewardLength
         {
             get => m_rewardLength;
@@ -76,7 +76,7 @@ namespace Modules.VROAModule.ViewModels.Setup
         private int m_rewardResponseTimer = 5;
         [Group("VROATestSettings")]
         [Label("VRASettingsRewardAutoTimer")]
-        [View(ViewType.Int, 3, 7, 1, 1, false)]
+        [View(ViewType.IntText, 3, 7, 1, 1, false)]
         [VisibilityBinding("AutoRecord", "EnableLogging", "x and y")]
         public int RewardResponseTimer
         {
@@ -132,7 +132,7 @@ namespace Modules.VROAModule.ViewModels.Setup
         private int m_noSoundTrialsPercent = 25;
         [Group("VROATestSettings")]
         [VisibilityBinding("EnableNST")]
-        [View(ViewType.DropDown)]
+        [View(ViewType.ComboBox)]
         [AvailableValuesList(0, 5, 10, 15, 20, 25, 30, 40, 50)]
         [Common.Config.Attributes.Format("{0}%")]
         [Label("VRASettingsNonStimulusRate")]
@@ -212,7 +212,7 @@ namespace Modules.VROAModule.ViewModels.Setup
         {
             // Created on first read, listing VROA and VROAPTA, so the getter never returns null.
             get => m_shownTestSettings ?? (m_shownTestSettings =
-                new ShownTestSettings(TestId.VROA, TestId.VROAPTA));
+                new ShownTestSettings(TestId.VROA, TestId.TraditionalVRA));
 
             set => m_shownTestSettings = value;
         }
@@ -226,7 +226,7 @@ namespace Modules.VROAModule.ViewModels.Setup
         {
             if (ShownTestSettings.TestsToShow.Count == 0)
             {
-                ShownTestSettings.TestsToShow.AddRange(new[] { TestId.VROA, TestId.VROAPTA });
+                ShownTestSettings.TestsToShow.AddRange(new[] { TestId.VROA, TestId.TraditionalVRA });
             }
         }
 
@@ -279,7 +279,7 @@ namespace Modules.VROAModule.ViewModels.Setup
 
         private VRARewardOrder m_rewardOrder = VRARewardOrder.PTAMatched;
         [Group("VROATestSettings")]
-        [View(ViewType.DropDown)]
+        [View(ViewType.ComboBox)]
         [AvailableValuesList(VRARewardOrder.EqualProbability, VRARewardOrder.PTAMatched, VRARewardOrder.Random)]
         [Label("VRASettingsRewardOrder")]
         public VRARewardOrder RewardOrder

@@ -1,4 +1,3 @@
-using Common.Config.TestSettings.VRO;
 using Common.Interfaces.Core.Aud;
 using Common.Interfaces.Enums;
 using Common.Interfaces.ModuleInterface;
@@ -6,7 +5,6 @@ using Common.Interfaces.Setup;
 using Common.Localization.Properties;
 using Common.SettingsUi;
 using Common.SuiteTools;
-using Common.SuiteTools.ViewModels;
 using Seldavex.MvvmTools.Collections;
 using Seldavex.MvvmTools.Collections.Interfaces;
 using Seldavex.MvvmTools.Commands;
@@ -25,7 +23,6 @@ using System.Net;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Windows.Forms;
-using App = Common.SuiteTools.App;
 
 namespace Modules.VROAModule.ViewModels.Setup
 {
@@ -38,7 +35,7 @@ namespace Modules.VROAModule.ViewModels.Setup
     {
         public Dictionary<ScreenSide, string> ScreenSides { get; } = new Dictionary<ScreenSide, string>
             {
-                { ScreenSide.Unused, Resources.Unused },
+                { ScreenSide.Undefined, Resources.Unused },
                 { ScreenSide.Center, Resources.Center },
                 { ScreenSide.Left, Resources.Left },
                 { ScreenSide.Right, Resources.Right },
@@ -58,7 +55,7 @@ namespace Modules.VROAModule.ViewModels.Setup
         private readonly IObservableCollection<string> m_cameras = new ObservableCollection<string>();
         private static readonly string m_noCameraName = $"({Resources.None})";
 
-        public VROASetupViewModel(VROAViewModel vroaViewModel) : base(EnumLocalizationConverter.Convert(Common.Interfaces.Enums.ModuleId.VRO, "short"), TestId.VRO)
+        public VROASetupViewModel(VROAViewModel vroaViewModel) : base(EnumLocalizationConverter.Convert(Common.Interfaces.Enums.ModuleId.VROA, "short"), TestId.VROA)
         {
             m_vroaViewModel = vroaViewModel;
             m_vroaSettings = vroaViewModel.VROASettings;
@@ -118,7 +115,7 @@ namespace Modules.VROAModule.ViewModels.Setup
             }
         }
 
-        public bool IsTraditionalSetup => SelectedSetupTab?.TestId == TestId.VRAudiometer;
+        public bool IsTraditionalSetup => SelectedSetupTab?.TestId == TestId.TraditionalVRA;
 
         public override ISetupTab SelectedSetupTab
         {
@@ -167,7 +164,7 @@ namespace Modules.VROAModule.ViewModels.Setup
                 OnPropertyChanged(nameof(NumberOfScreens));
             foreach (var info in ScreenSettings.Screens)
             {
-                info.ScreenSide = ScreenSide.Unused;
+                info.ScreenSide = ScreenSide.Undefined;
             }
             // Holding Ctrl leaves every screen Unused instead of assigning sides automatically.
             if (!KeyboardHelper.IsCtrlDown)
@@ -249,18 +246,18 @@ namespace Modules.VROAModule.ViewModels.Setup
 
         private void CreateTestSetupTabs()
         {
-            if (m_vroaSettings.ShownTestSettings.TestsToShow.Contains(TestId.VRO))
+            if (m_vroaSettings.ShownTestSettings.TestsToShow.Contains(TestId.VROA))
             {
                 // This guard keeps repeated calls from FilterSetups from adding a second general
                 // tab.
-                if (!m_setupTabs.Any(t => t.TestId == TestId.VRO))
+                if (!m_setupTabs.Any(t => t.TestId == TestId.VROA))
                 {
                     m_setupTabs.Insert(0,
                         new GenericSetupTabViewModel(SettingsResources.General_Group, "General",
                             new Common.Icons.GlobalSettingsIcon(), new ObservableCollection<ISettings>()
                             {
                                 m_vraCommonSettings
-                            }, null, true) { TestId = TestId.VRO, ExtraView = new VROASetupView(this)}
+                            }, null, true) { TestId = TestId.VROA, ExtraView = new VROASetupView(this)}
                         );
                 }
             }
