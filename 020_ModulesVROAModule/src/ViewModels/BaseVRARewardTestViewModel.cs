@@ -1,4 +1,5 @@
 #region Using directives
+using InputType = Common.Interfaces.Enums.InputType;
 using Common.Config.Suite.Aud;
 using Common.Data.Aud.Audiometry;
 using Common.Data.Aud.Common;

@@ -1,3 +1,4 @@
+using Common.SelviTixUiElements.Module.ViewModels.Aud.Audiometry;
 using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;

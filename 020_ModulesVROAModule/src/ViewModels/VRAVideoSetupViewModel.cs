@@ -89,7 +89,7 @@ namespace Modules.VROAModule.ViewModels
         {
         }
 
-        public override void Close(ButtonType buttonType = ButtonType.X)
+        public override void Close(ButtonType buttonType = ButtonType.Close)
         {
             if (buttonType == ButtonType.OK)
             {

@@ -1,7 +1,6 @@
 using Common.Interfaces.Configuration;
 using Common.SuiteTools;
 using Seldavex.MvvmTools.Helpers.Implementations;
-using Modules.VROAModule.Settings;
 using Modules.VROAModule.ViewModels;
 using System.ComponentModel;
 using System.Windows;
@@ -69,7 +68,7 @@ namespace Modules.VROAModule.Views
         private void OnVROASettingsPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             // Only the topmost setting is acted on; other setting changes are ignored.
-            if (e.PropertyName == nameof(VROAGlobal.Settings.TopmostLoggingWindow))
+            if (e.PropertyName == nameof(VRALoggingViewModel.VROASettings.TopmostLoggingWindow))
             {
                 if (VRALoggingViewModel?.VROASettings != null)
                 {

@@ -1,3 +1,4 @@
+using Modules.VROAModule.Base;
 using Common.Config;
 using Modules.VROAModule.Base.Remote;
 

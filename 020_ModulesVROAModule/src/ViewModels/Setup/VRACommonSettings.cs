@@ -48,7 +48,7 @@ namespace Modules.VROAModule.ViewModels.Setup
 
         [Group("VROATestSettings")]
         [Label("dBWeighting")]
-        [AvailableValuesList(TestAudioMode.NormalHearing, TestAudioMode.HL)]
+        [AvailableValues(TestAudioMode.NormalHearing, TestAudioMode.HL)]
         [AccessLevel(Common.Interfaces.Enums.AccessLevel.Analyst, false)]
         public TestAudioMode TestAudioMode
         {
@@ -76,7 +76,7 @@ namespace Modules.VROAModule.ViewModels.Setup
         /// Unlike the screening settings, the common defaults also allow Speech.
         /// </summary>
         [Group("Default")]
-        [AvailableValuesList(SignalType.SSM300, SignalType.SSM500, SignalType.SSM650, SignalType.SSM800, SignalType.Speech)]
+        [AvailableValues(SignalType.SSM300, SignalType.SSM500, SignalType.SSM650, SignalType.SSM800, SignalType.Speech)]
         [View(ViewType.ComboBox)]
         [Label("DefaultSignal_Desc")]
         public SignalType DefaultSignalType
@@ -87,7 +87,7 @@ namespace Modules.VROAModule.ViewModels.Setup
 
         [Group("Default")]
         [Label("DefaultPulseType_Desc")]
-        [AvailableValuesList(PulseType.Gated, PulseType.Continuous)]
+        [AvailableValues(PulseType.Gated, PulseType.Continuous)]
         public PulseType DefaultPulseType
         {
             get { return m_defaultPulseType; }

@@ -24,7 +24,7 @@ namespace Modules.VROAModule.ViewModels.Setup
         private int m_level4000 = 25;
 
         [Group("Default")]
-        [AvailableValuesList(SignalType.SSM300, SignalType.SSM500, SignalType.SSM650, SignalType.SSM800)]
+        [AvailableValues(SignalType.SSM300, SignalType.SSM500, SignalType.SSM650, SignalType.SSM800)]
         [View(ViewType.ComboBox)]
         [Label("DefaultSignal_Desc")]
         public SignalType DefaultSignalType
@@ -35,7 +35,7 @@ namespace Modules.VROAModule.ViewModels.Setup
 
         [Group("Default")]
         [Label("DefaultPulseType_Desc")]
-        [AvailableValuesList(PulseType.Gated, PulseType.Continuous)]
+        [AvailableValues(PulseType.Gated, PulseType.Continuous)]
         public PulseType DefaultPulseType
         {
             get { return m_defaultPulseType; }
@@ -59,7 +59,7 @@ namespace Modules.VROAModule.ViewModels.Setup
         [AccessLevel(Common.Interfaces.Enums.AccessLevel.Developer, false)]
         [Label("Level for 1kHz")]
         [View(ViewType.ComboBox)]
-        [AvailableValuesList(20, 25, 30, 35, 40, 45, 50)]
+        [AvailableValues(20, 25, 30, 35, 40, 45, 50)]
         public int Level1000
         {
             get { return m_level1000; }
@@ -69,7 +69,7 @@ namespace Modules.VROAModule.ViewModels.Setup
         [AccessLevel(Common.Interfaces.Enums.AccessLevel.Developer, false)]
         [Label("Level for 4kHz")]
         [View(ViewType.ComboBox)]
-        [AvailableValuesList(20, 25, 30, 35, 40, 45, 50)]
+        [AvailableValues(20, 25, 30, 35, 40, 45, 50)]
         public int Level4000
         {
             get { return m_level4000; }

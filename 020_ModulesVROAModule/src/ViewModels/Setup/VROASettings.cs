@@ -133,7 +133,7 @@ namespace Modules.VROAModule.ViewModels.Setup
         [Group("VROATestSettings")]
         [VisibilityBinding("EnableNST")]
         [View(ViewType.ComboBox)]
-        [AvailableValuesList(0, 5, 10, 15, 20, 25, 30, 40, 50)]
+        [AvailableValues(0, 5, 10, 15, 20, 25, 30, 40, 50)]
         [Common.Config.Attributes.Format("{0}%")]
         [Label("VRASettingsNonStimulusRate")]
         public int NoSoundTrialsPercent
@@ -280,7 +280,7 @@ namespace Modules.VROAModule.ViewModels.Setup
         private VRARewardOrder m_rewardOrder = VRARewardOrder.PTAMatched;
         [Group("VROATestSettings")]
         [View(ViewType.ComboBox)]
-        [AvailableValuesList(VRARewardOrder.EqualProbability, VRARewardOrder.PTAMatched, VRARewardOrder.Random)]
+        [AvailableValues(VRARewardOrder.EqualProbability, VRARewardOrder.PTAMatched, VRARewardOrder.Random)]
         [Label("VRASettingsRewardOrder")]
         public VRARewardOrder RewardOrder
         {
