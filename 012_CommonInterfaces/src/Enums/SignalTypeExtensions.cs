@@ -41,6 +41,22 @@ namespace Common.Interfaces.Enums
         }
 
         /// <summary>True for the one-channel signals, the same for either ear: all but media and line inputs</summary>
+        /// <summary>
+        /// Signals played from a file (wave and speech files), not from a disc or a live input.
+        /// </summary>
+        public static bool IsFile(this SignalType signalType)
+        {
+            return signalType.IsMedia() && signalType != SignalType.Cd;
+        }
+
+        /// <summary>
+        /// Signals whose level varies and is watched on the VU meter: live inputs and media.
+        /// </summary>
+        public static bool IsVuMetered(this SignalType signalType)
+        {
+            return signalType.IsMicrophone() || !signalType.IsMono();
+        }
+
         public static bool IsMono(this SignalType signalType)
         {
             return !signalType.IsMedia() && signalType != SignalType.Aux && signalType != SignalType.External;

@@ -91,7 +91,7 @@ namespace Modules.VROAModule.ViewModels
                                             }),
                                             new EditIconLight()));
 
-            CreateMaskingSignalsViewModel(CustomSignalType.Transducers);
+            CreateMaskingSignalsViewModel(CustomSignalType.ToneMasking);
 
             UpdateScreenButtons();
         }
@@ -150,7 +150,7 @@ namespace Modules.VROAModule.ViewModels
                                                    Margin = new Thickness(5, 0, 5, 0)
                                                }, null, new Binding("IsMonitoringEnabled") { Source = this }));
 
-            ToolControls = new AuxToolView(this, TestId == TestId.PureToneAudiometryBt);
+            Tools = new AuxToolView(this, TestId == TestId.PureToneAudiometryBt);
         }
 
         #region AUX Control
@@ -262,7 +262,7 @@ namespace Modules.VROAModule.ViewModels
 
                     // The device is forced to binaural before the configured test mode is applied,
                     // so every start begins from the same known mode.
-                    m_audiometer.AudioMode = AudioMode.Binaural;
+                    m_audiometer.AudioMode = AudioMode.Tone;
                     AudioMode = VRACommonSettings.TestAudioMode.ToAudioMode(OutputType);
 
                     SignalChannel.PropertyChanged += OnMainChannelPropertyChanged;
@@ -282,7 +282,7 @@ namespace Modules.VROAModule.ViewModels
                         MaskingChannel.InputChannel = m_signalChannelSide.Opposite().Index();
                         MaskingChannel.Frequency = m_frequency;
                         MaskingChannel.Level = m_level2;
-                        MaskingChannel.PulseType = PulseType.Plateau;
+                        MaskingChannel.PulseType = PulseType.Continuous;
                         MaskingChannel.IsSignalPresented = m_isMaskingPresented;
                     }
 
@@ -303,10 +303,10 @@ namespace Modules.VROAModule.ViewModels
                     // Callbacks are cleared first so that repeated activations do not register the
                     // same handler twice.
                     m_audiometer.VuMeter.UnRegisterCallbacks();
-                    m_audiometer.VuMeter.RegisterCallback(InputType.Noise, OnVuLevelChanged);
-                    m_audiometer.VuMeter.RegisterCallback(InputType.AuxNoise, OnVuLevelChanged);
-                    m_audiometer.VuMeter.RegisterCallback(InputType.LeftMic, OnVuLevelChanged);
-                    m_audiometer.VuMeter.RegisterCallback(InputType.RightMic, OnVuLevelChanged);
+                    m_audiometer.VuMeter.RegisterCallback(InputType.Usb1, OnVuLevelChanged);
+                    m_audiometer.VuMeter.RegisterCallback(InputType.Usb2, OnVuLevelChanged);
+                    m_audiometer.VuMeter.RegisterCallback(InputType.Mic1, OnVuLevelChanged);
+                    m_audiometer.VuMeter.RegisterCallback(InputType.Mic2, OnVuLevelChanged);
                     // The VU meter runs only for signal types that are metered; Deactivate and
                     // OnSignalTypeChanged keep this flag in step.
                     m_audiometer.VuMeter.IsActive = SignalType.IsVuMetered();
@@ -1023,7 +1023,7 @@ namespace Modules.VROAModule.ViewModels
         {
             // The lookup uses the currently selected transducer, mode and aided state, so a curve
             // is found only for matching conditions.
-            var audiogram = m_dataSet.GetAudiogram(earside, OutputsViewModel.SelectedOutputViewModel.Transducer, AudioMode, ThresholdType.AC, m_isAided);
+            var audiogram = m_dataSet.GetAudiogram(earside, OutputsViewModel.SelectedOutputViewModel.Transducer, AudioMode, ThresholdType.Threshold, m_isAided);
 
             if (audiogram == null && create)
             {
@@ -1031,7 +1031,7 @@ namespace Modules.VROAModule.ViewModels
                 audiogram.AudioMode = m_audioMode;
                 audiogram.Signal = SignalChannel.SignalType;
                 audiogram.IsPulsed = SignalChannel.PulseType.IsPulsed();
-                audiogram.ThresholdType = ThresholdType.AC;
+                audiogram.ThresholdType = ThresholdType.Threshold;
                 audiogram.TransducerData = new TransducerData(OutputsViewModel.SelectedOutputViewModel.Transducer, earside);
                 audiogram.Earside = earside;
                 audiogram.IsAided = m_isAided;
@@ -1297,7 +1297,7 @@ namespace Modules.VROAModule.ViewModels
                 SelectedEarside	        = Earside,
                 SelectedTransducer      = m_outputsViewModel.SelectedOutputViewModel.Transducer,
                 SelectedThresholdType   = m_thresholdType,
-                ShowHighFrequencies     = FrequencyRange != FrequencyRange.Standard,
+                ShowHighFrequencies     = FrequencyRange != FrequencyRange.Normal,
             };
 
             SuiteProps.Dialog.ShowDialog(dataEditorViewModel);
@@ -1308,7 +1308,7 @@ namespace Modules.VROAModule.ViewModels
             var srcCurveData = curveDataObject as AudiometryCurveData;
             // Air-conduction curves are matched by transducer; other threshold types ignore the
             // transducer.
-            var dstAudiogram = (srcCurveData.ThresholdType == ThresholdType.AC) ? m_dataSet.GetAudiogram(srcCurveData.Earside.Opposite(), srcCurveData.TransducerData.Transducer, srcCurveData.AudioMode, srcCurveData.ThresholdType, srcCurveData.IsAided)
+            var dstAudiogram = (srcCurveData.ThresholdType == ThresholdType.Threshold) ? m_dataSet.GetAudiogram(srcCurveData.Earside.Opposite(), srcCurveData.TransducerData.Transducer, srcCurveData.AudioMode, srcCurveData.ThresholdType, srcCurveData.IsAided)
                                                                                 : m_dataSet.GetAudiogram(srcCurveData.Earside.Opposite(), null, srcCurveData.AudioMode, srcCurveData.ThresholdType, srcCurveData.IsAided);
 
             if (dstAudiogram != null)

@@ -144,7 +144,7 @@ namespace Modules.VROAModule.ViewModels
                     PulseType = VRACommonSettings.DefaultPulseType;
                 }
 
-                m_audiometer.AudioMode = Common.Interfaces.Enums.AudioMode.Hz;
+                m_audiometer.AudioMode = Common.Interfaces.Enums.AudioMode.Tone;
 
                 AudioMode = VRACommonSettings.TestAudioMode.ToAudioMode(OutputType);
 
@@ -393,7 +393,7 @@ namespace Modules.VROAModule.ViewModels
                 {
                     Earside = (Earside)ear;
                 }
-                else if ((SignalChannel.OutputChannel?.Transducer.Type == TransducerType.FreeField) && VRACommonSettings.FFBinaural)
+                else if ((SignalChannel.OutputChannel?.Transducer.Type == TransducerType.FF) && VRACommonSettings.FFBinaural)
                 {
                     Earside = Earside.Both;
                 }
@@ -501,14 +501,14 @@ namespace Modules.VROAModule.ViewModels
 
         public AudiometryCurveData GetCurrentAudiogram(Earside earside, bool create = false)
         {
-            AudiometryCurveData audiometryCurveData = DataSet.GetAudiogram(earside, OutputsViewModel.SelectedOutputViewModel.Transducer, AudioMode, ThresholdType.Unmasked, m_isAided);
+            AudiometryCurveData audiometryCurveData = DataSet.GetAudiogram(earside, OutputsViewModel.SelectedOutputViewModel.Transducer, AudioMode, ThresholdType.Threshold, m_isAided);
             if (audiometryCurveData == null && create)
             {
                 audiometryCurveData = DataSet.CreateCurve();
                 audiometryCurveData.AudioMode = m_audioMode;
                 audiometryCurveData.Signal = SignalChannel.SignalType;
                 audiometryCurveData.IsPulsed = SignalChannel.PulseType.IsPulsed();
-                audiometryCurveData.ThresholdType = ThresholdType.Unmasked;
+                audiometryCurveData.ThresholdType = ThresholdType.Threshold;
                 audiometryCurveData.TransducerData = new TransducerData(OutputsViewModel.SelectedOutputViewModel.Transducer, earside);
                 audiometryCurveData.Earside = earside;
                 audiometryCurveData.IsAided = m_isAided;
@@ -604,8 +604,7 @@ namespace Modules.VROAModule.ViewModels
                 return;
             }
 
-            // The signal timer is set active here, the same as on start.
-            m_signalTimer.IsActive = true;
+            m_signalTimer.IsActive = false;
             base.StopVRA();
 
             // Results are requested only while a controller is connected; without one nothing is
@@ -779,17 +778,13 @@ namespace Modules.VROAModule.ViewModels
         #region helpers
         private VROATransducerType ConvertAUDTransducerTypeToVROATransducerType(ITransducer transducer)
         {
-            // The checks run in order; Undefined throws, and any other type not listed falls back
-            // to FIFTEEN_A.
-            if (transducer.Type == TransducerType.SoftBand) return VROATransducerType.SOFTBAND;
-            if (transducer.Type == TransducerType.FreeField) return VROATransducerType.FREEFIELD;
+            // The checks run in order; Undefined throws, and an air-conduction phone that is not
+            // supra-aural counts as inserts.
+            if (transducer.Type == TransducerType.Bone) return VROATransducerType.BC;
+            if (transducer.Type == TransducerType.FF) return VROATransducerType.FF;
             if (transducer.Type == TransducerType.Undefined) throw new Exception("Unable to convert to VROATransducerType");
-            if (transducer.Type == TransducerType.Supraaural)
-            {
-                if (transducer.SubType == TransducerSubType.FifteenA) { return VROATransducerType.FIFTEEN_A; }
-                else return VROATransducerType.TDH_50P;
-            }
-            return VROATransducerType.FIFTEEN_A;
+            if (transducer.SubType == TransducerSubType.SupraAural) return VROATransducerType.Headphone;
+            return VROATransducerType.Inserts;
         }
         private string FormatTestLog(string log)
         {

@@ -166,9 +166,9 @@ namespace Modules.VROAModule.ViewModels
             }
         }
 
-        public override Action<bool, object> TestAction
+        public override Action<bool> TestAction
         {
-            get { return (b,o) => ScreeningControl.PresentSignal(b, o); }
+            get { return b => ScreeningControl.PresentSignal(b, null); }
         }
 
         #endregion

@@ -161,7 +161,7 @@ namespace Modules.VROAModule.ViewModels
         public TraditionalVRATestViewModel(Common.Interfaces.ModuleInterface.IModuleController moduleController, VROAViewModel vroaViewModel)
             : base(TestId.TraditionalVRA, moduleController, vroaViewModel)
         {
-            m_name = TestId.TraditionalVRA.ToLocString();
+            m_name = TestId.TraditionalVRA.Convert();
 
             for (int i = 0; i < m_audiogramGraph.Length; i++)
             {
@@ -739,7 +739,7 @@ namespace Modules.VROAModule.ViewModels
 			// is read as false when unknown.
 			var newLogPoint = new LoggingPointViewModel(
 				earside, 
-				Transducer?.Type ?? TransducerType.A_D580, 
+				Transducer?.Type ?? TransducerType.AC, 
 				SignalChannel.Frequency,
 				Level,
 				result,
@@ -878,7 +878,7 @@ namespace Modules.VROAModule.ViewModels
 
         protected override ISetup GenerateSetup()
         {
-            return new BaseSetupViewModel(VROASettings, TestId.TraditionalVRA.ToLocString(), TestId.TraditionalVRA);
+            return new BaseSetupViewModel(VROASettings, TestId.TraditionalVRA.Convert(), TestId.TraditionalVRA);
         }
 
         protected override FrameworkElement GenerateView()

@@ -464,7 +464,7 @@ namespace Modules.VROAModule.ViewModels
                         allTransducers.Add(logData.TransducerType);
                         // Both may be added once per binaural curve. The Distinct below reduces it
                         // to one entry and keeps its position after Left and Right.
-                        if (logData.Earside.IsBinaural())
+                        if (logData.Earside.IsDualSide())
                         {
                             allEarsides.Add(Earside.Both);
                         }
@@ -534,7 +534,7 @@ namespace Modules.VROAModule.ViewModels
                     // A table whose only ear is Both keeps all its columns. Without this check,
                     // splitting by ear would drop the binaural table whenever no binaural data
                     // exists for a transducer.
-                    bool isOnlyBoth = (earsides.Count == 1 && earsides[0].IsBinaural());
+                    bool isOnlyBoth = (earsides.Count == 1 && earsides[0].IsDualSide());
                     // Let each column decide to be hidden, or not, When not hidden, use it.
                     var columns = frequencies.SelectMany(f =>
                         transducers.SelectMany(t => earsides,
@@ -555,7 +555,7 @@ namespace Modules.VROAModule.ViewModels
                 // computed here. Moving these lines after the loop would hide every binaural
                 // column that is not in an only-Both table.
                 haveBinAC = GetLogData(Earside.Both, TransducerType.AC)?.Points?.Any() ?? false;
-                haveBinBC = GetLogData(Earside.Both, TransducerType.BC)?.Points?.Any() ?? false;
+                haveBinBC = GetLogData(Earside.Both, TransducerType.Bone)?.Points?.Any() ?? false;
                 haveBinFF = GetLogData(Earside.Both, TransducerType.FF)?.Points?.Any() ?? false;
 
                 foreach (var tableFrequency in tableFrequencies)

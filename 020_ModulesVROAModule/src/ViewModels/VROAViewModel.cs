@@ -449,7 +449,7 @@ namespace Modules.VROAModule.ViewModels
                 // When the base class does not allow calibration, only speaker and player-out
                 // transducers are offered; null allows all.
                 if (!base.CanCalibrate)
-                    allowedHeadphones = new List<OutputType> { OutputType.Speaker, OutputType.PlayerOut };
+                    allowedHeadphones = new List<OutputType> { OutputType.FF, OutputType.Playback };
 
                 TransducerSelectViewModel transducerSelectViewModel =
                     new TransducerSelectViewModel(m_hardware, m_moduleController.SettingsManager,

@@ -15,7 +15,7 @@ namespace Modules.VROAModule.ViewModels.Setup
     [SettingFlags(ModuleId.VROA)]
     public class VRACommonSettings : RootSettings, IVRASettings
     {
-        private OutputType m_defaultOutputType = OutputType.HPL0;
+        private OutputType m_defaultOutputType = OutputType.AC1;
         private SignalType m_defaultSignalType = SignalType.SSM300;
         private PulseType m_defaultPulseType = PulseType.Gated;
         private TestAudioMode m_testAudioMode;
