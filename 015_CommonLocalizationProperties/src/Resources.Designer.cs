@@ -550,5 +550,107 @@ namespace Common.Localization.Properties {
                 return ResourceManager.GetString("StartTalkForward", resourceCulture);
             }
         }
+        
+        public static string AUXDevice {
+            get {
+                return ResourceManager.GetString("AUXDevice", resourceCulture);
+            }
+        }
+        
+        public static string Any {
+            get {
+                return ResourceManager.GetString("Any", resourceCulture);
+            }
+        }
+        
+        public static string Center {
+            get {
+                return ResourceManager.GetString("Center", resourceCulture);
+            }
+        }
+        
+        public static string ContinueAnyway_Question {
+            get {
+                return ResourceManager.GetString("ContinueAnyway_Question", resourceCulture);
+            }
+        }
+        
+        public static string DataAlreadyExists {
+            get {
+                return ResourceManager.GetString("DataAlreadyExists", resourceCulture);
+            }
+        }
+        
+        public static string DataEditor {
+            get {
+                return ResourceManager.GetString("DataEditor", resourceCulture);
+            }
+        }
+        
+        public static string Hardware {
+            get {
+                return ResourceManager.GetString("Hardware", resourceCulture);
+            }
+        }
+        
+        public static string Left {
+            get {
+                return ResourceManager.GetString("Left", resourceCulture);
+            }
+        }
+        
+        public static string LogFileLabel {
+            get {
+                return ResourceManager.GetString("LogFileLabel", resourceCulture);
+            }
+        }
+        
+        public static string MonitorVideo_WindowTitle {
+            get {
+                return ResourceManager.GetString("MonitorVideo_WindowTitle", resourceCulture);
+            }
+        }
+        
+        public static string Right {
+            get {
+                return ResourceManager.GetString("Right", resourceCulture);
+            }
+        }
+        
+        public static string Setup {
+            get {
+                return ResourceManager.GetString("Setup", resourceCulture);
+            }
+        }
+        
+        public static string Transducer {
+            get {
+                return ResourceManager.GetString("Transducer", resourceCulture);
+            }
+        }
+        
+        public static string Unused {
+            get {
+                return ResourceManager.GetString("Unused", resourceCulture);
+            }
+        }
+        
+        public static string VideoAdjustments {
+            get {
+                return ResourceManager.GetString("VideoAdjustments", resourceCulture);
+            }
+        }
+        
+        public static string VideoFormat {
+            get {
+                return ResourceManager.GetString("VideoFormat", resourceCulture);
+            }
+        }
+        
+        public static string VideoSource {
+            get {
+                return ResourceManager.GetString("VideoSource", resourceCulture);
+            }
+        }
     }
 }

@@ -195,6 +195,24 @@ namespace Common.Interfaces.Enums
         AblbStopSamePass,
         AblbDone,
         AblbFavorLeftStore,
-        AblbFavorRightStore
+        AblbFavorRightStore,
+
+        // VRA
+        StorePointNoResponse,
+        StorePointUncertain,
+        ToggleActualSignal,
+        PresentUnmaskedSignal,
+        CancelDelayedSignal,
+        DeleteCurrentCurve,
+        RewardVideo,
+        StopNotBinValPlayRewardContinues,
+        TestToggle,
+        VRAPlayVideo,
+        VRAStopTest,
+        VROA_ModifyLastLog_Passed,
+        VROA_ModifyLastLog_Failed,
+        VROA_ModifyLastLog_Pruned,
+        VROA_ModifyLastLog_Inconclusive,
+        VROA_NST_Visibility
     }
 }

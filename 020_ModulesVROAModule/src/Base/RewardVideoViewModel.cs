@@ -35,7 +35,7 @@ namespace Modules.VROAModule.Base
             CloseCommand = new ManualCommand(() =>
             {
                 stopVROA();
-            }, default(Dispatcher));
+            });
 
         }
 

@@ -29,7 +29,7 @@ namespace Modules.VROAModule.Base
             }
         }
 
-        public ObservableCollection<RewardVideoDTO> RewardVideos { get; } = new ObservableCollection<RewardVideoDTO>();
+        public AsyncObservableCollection<RewardVideoDTO> RewardVideos { get; } = new AsyncObservableCollection<RewardVideoDTO>();
 
         [JsonIgnore]
         public bool IsDirty

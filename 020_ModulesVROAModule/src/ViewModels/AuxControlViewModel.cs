@@ -1,3 +1,4 @@
+using InputType = Common.Interfaces.Enums.InputType;
 using Common.Icons;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Enums;
@@ -39,7 +40,7 @@ namespace Modules.VROAModule.ViewModels
       m_buttons.Clear();
 
       m_buttons.Add(new DialogButton(ButtonType.Close) { HorizontalAlignment = HorizontalAlignment.Right });
-      m_buttons.Add(new DialogButton(ButtonType.UserButton31)
+      m_buttons.Add(new DialogButton(ButtonType.Setup)
       {
         Icon = new SettingsIcon(), 
         Label = Resources.Setup,
@@ -50,7 +51,7 @@ namespace Modules.VROAModule.ViewModels
         HorizontalAlignment = HorizontalAlignment.Left
       });
 
-      m_auxControl.InputVuMeter.RegisterCallback(InputType.Manual, (signal, level) =>
+      m_auxControl.InputVuMeter.RegisterCallback(InputType.Mic1, (signal, level) =>
       {
         InputVuValue = level;
       });
@@ -263,7 +264,7 @@ namespace Modules.VROAModule.ViewModels
 
     public double AuxBalanceNoise => AuxBalance;
 
-    public IList<AuxNoiseType> NoiseTypes => new List<AuxNoiseType> { AuxNoiseType.Noise, AuxNoiseType.Tones, AuxNoiseType.MultiTone };
+    public IList<AuxNoiseType> NoiseTypes => new List<AuxNoiseType> { AuxNoiseType.None, AuxNoiseType.SignalLength, AuxNoiseType.All };
 
     public AuxNoiseType NoiseType
     {
@@ -313,7 +314,7 @@ namespace Modules.VROAModule.ViewModels
 
     public override void Pressed(DialogButton button)
     {
-      if (button.ButtonType == ButtonType.UserButton31)
+      if (button.ButtonType == ButtonType.Setup)
       {
         Setup();
         return;

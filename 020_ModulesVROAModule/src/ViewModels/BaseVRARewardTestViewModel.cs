@@ -1377,10 +1377,10 @@ namespace Modules.VROAModule.ViewModels
                     DeleteCurve(GetCurrentAudiogram(m_audViewModel.Earside));
                     break;
 
-                case Commands.StorePointNotHeard:
+                case Commands.StoreNotHeard:
                     StorePointCommand.Execute(AudStatus.NotHeard);
                     break;
-                case Commands.StorePointHeard:
+                case Commands.StoreHeard:
                     StorePointCommand.Execute(AudStatus.Heard);
                     break;
                 case Commands.StorePointNoResponse:
@@ -1389,27 +1389,27 @@ namespace Modules.VROAModule.ViewModels
                 case Commands.StorePointUncertain:
                     StorePointCommand.Execute(AudStatus.Uncertain);
                     break;
-                case Commands.StorePointCouldNotTest:
+                case Commands.StoreCouldNotTest:
                     StorePointCommand.Execute(AudStatus.CouldNotTest);
                     break;
-                case Commands.TogglePulseType:
+                case Commands.TogglePulse:
                     PulseType = PulseType.Toggle();
                     break;
 
-                case Commands.PresentAnyReward: // F5
+                case Commands.AllScreens: // F5
                     PlayReward(ScreenSide.All);
                     break;
-                case Commands.PresentRight: // F7
+                case Commands.RightScreen: // F7
                     PlayReward(ScreenSide.Right);
                     break;
-                case Commands.PresentLeft: // F6
+                case Commands.LeftScreen: // F6
                     PlayReward(ScreenSide.Left);
                     break;
-                case Commands.PresentCenter: // F8
+                case Commands.CenterScreen: // F8
                     PlayReward(ScreenSide.Center);
                     break;
 
-                case Commands.StopReward: // F9
+                case Commands.StopScreen: // F9
                     // This is bound to PlayReward(All), so F9 shows a reward on all screens.
                     PlayReward(ScreenSide.All);
                     break;
@@ -1421,15 +1421,15 @@ namespace Modules.VROAModule.ViewModels
                 case Commands.RewardVideo: // 1
                     SignalType = SignalType.Microphone;
                     break;
-                case Commands.StartStop: // Ctrl + S
+                case Commands.ToggleStartStop: // Ctrl + S
                     StartStop(true);
                     break;
 
-                case Commands.SwitchEarside: //ctrl + X, on page in db binaural/left/reversed/right order is used
+                case Commands.ToggleEarside: //ctrl + X, on page in db binaural/left/reversed/right order is used
                     SwitchEarsideCommand.Execute(null);
                     break;
 
-                case Commands.ToggleMasking: //Z
+                case Commands.ToggleIsMasking: //Z
                     ToggleIsMaskingCommand?.Execute(null);
                     break;
 

@@ -81,7 +81,7 @@ namespace Modules.VROAModule.ViewModels
 
             // Row labels follow the first column's cells, rounded to whole levels; this needs at
             // least one column.
-            Levels = new ConverterObservableCollection<LoggingCellViewModel, int>(Columns.First().Cells, c => (int)Math.Round(c.Level), false);
+            Levels = new ConverterObservableCollection<LoggingCellViewModel, int>(Columns.First().Cells, c => (int)Math.Round(c.Level));
         }
         #endregion
 

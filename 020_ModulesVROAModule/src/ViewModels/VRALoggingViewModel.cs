@@ -42,10 +42,10 @@ namespace Modules.VROAModule.ViewModels
         private IList<TransducerType> m_transducersFilter = new List<TransducerType>();
         #region Properties
 
-        private readonly ObservableCollection<LoggingTableViewModel> m_tables = new ObservableCollection<LoggingTableViewModel>();
+        private readonly AsyncObservableCollection<LoggingTableViewModel> m_tables = new AsyncObservableCollection<LoggingTableViewModel>();
 
-        private readonly ObservableCollection<LoggingNstViewModel> m_nstTable =
-            new ObservableCollection<LoggingNstViewModel>();
+        private readonly AsyncObservableCollection<LoggingNstViewModel> m_nstTable =
+            new AsyncObservableCollection<LoggingNstViewModel>();
         
         private bool m_showMinResults;
 
@@ -318,9 +318,9 @@ namespace Modules.VROAModule.ViewModels
         /// <value>
         /// The tables.
         /// </value>
-        public ObservableCollection<LoggingTableViewModel> LoggingTables => m_tables;
+        public AsyncObservableCollection<LoggingTableViewModel> LoggingTables => m_tables;
 
-        public ObservableCollection<LoggingNstViewModel> NstTable => m_nstTable;
+        public AsyncObservableCollection<LoggingNstViewModel> NstTable => m_nstTable;
 
         /// <summary>
         /// Gets a value indicating whether [show legend].
@@ -640,7 +640,7 @@ namespace Modules.VROAModule.ViewModels
         public void DeleteLastNstPoint()
         {
             // Delete NST point
-            if (NstTable.NotAny())
+            if (!NstTable.Any())
             {
                 return;
             }
@@ -723,7 +723,7 @@ namespace Modules.VROAModule.ViewModels
 
         private void UpdateNSTResults()
         {
-            if (NstTable.NotAny())
+            if (!NstTable.Any())
             {
                 NstTotalX = 0;
                 NstXPct = 0;

@@ -1,3 +1,4 @@
+using Modules.BaseModule.ViewModels.Common;
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -61,7 +62,7 @@ namespace Modules.VROAModule.ViewModels
             VRACommonSettings = m_moduleController.SettingsManager.GetSetting<VRACommonSettings>();
             VROASettings = m_moduleController.SettingsManager.GetSetting<VROASettings>();
 
-            SettingsViewModelFactory.Resources.Add(Localization.Properties.VRAResources.ResourceManager);
+            SettingsViewModelFactory.Resources.Add(VRAResources.ResourceManager);
 
             m_vraPlaylistManager = new VRAPlaylistManager(false);
             
@@ -335,7 +336,7 @@ namespace Modules.VROAModule.ViewModels
             {
                 // Passing the handler lets ClientCount changes on the server raise
                 // IsRemoteClientConnected.
-                SetProperty(value, ref  m_remoteServer, OnVRARemoteServerPropertyChanged);
+                ReplaceProperty(value, ref m_remoteServer, OnVRARemoteServerPropertyChanged);
             }
         }
 

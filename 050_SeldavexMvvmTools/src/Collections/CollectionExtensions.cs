@@ -5,6 +5,15 @@ namespace Seldavex.MvvmTools.Collections
 {
     public static class CollectionExtensions
     {
+        /// <summary>Inserts the item before the first one that sorts after it, so a sorted list stays sorted.</summary>
+        public static void AddSorted<T>(this IList<T> list, T item) where T : IComparable<T>
+        {
+            int index = 0;
+            while (index < list.Count && list[index].CompareTo(item) <= 0)
+                index++;
+            list.Insert(index, item);
+        }
+
         /// <summary>Removes every item that matches, one by one (each removal raises its own change event); returns how many</summary>
         public static int RemoveAll<T>(this IList<T> list, Func<T, bool> match)
         {

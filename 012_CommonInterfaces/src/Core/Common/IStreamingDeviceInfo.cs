@@ -31,4 +31,10 @@ namespace Common.Interfaces.Core.Common
         /// </summary>
         bool Match(string hardwareId);
     }
+
+    public static class StreamingDeviceInfoExtensions
+    {
+        /// <summary>No device chosen: none at all, or one without a device id.</summary>
+        public static bool IsEmpty(this IStreamingDeviceInfo info) => info == null || string.IsNullOrEmpty(info.DeviceId);
+    }
 }

@@ -34,7 +34,7 @@ namespace Modules.VROAModule.ViewModels.Setup
 
             Title = VRAResources.VRAPlaylistSetup;
             Icon = new VoVideoIcon();
-            Buttons = new System.Collections.Generic.List<DialogButton> { new DialogButton(ButtonType.Ok), new DialogButton(ButtonType.Cancel) };
+            Buttons = new System.Collections.Generic.List<DialogButton> { new DialogButton(ButtonType.OK), new DialogButton(ButtonType.Cancel) };
         }
 
         public VRAPlaylistManager VRAPlaylistManager { get; }
@@ -166,7 +166,7 @@ namespace Modules.VROAModule.ViewModels.Setup
         /// </summary>
         public override void Close(ButtonType buttonType = ButtonType.Cancel)
         {
-            if (buttonType == ButtonType.Ok)
+            if (buttonType == ButtonType.OK)
             {
                 foreach (var playlist in VRAPlaylistManager.Playlists)
                 {

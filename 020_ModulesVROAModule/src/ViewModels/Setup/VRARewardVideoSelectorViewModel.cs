@@ -55,7 +55,7 @@ namespace Modules.VROAModule.ViewModels.Setup
             Icon = new VoVideoIcon();
             Buttons = new List<DialogButton>()
             {
-                new DialogButton(ButtonType.OKAY),
+                new DialogButton(ButtonType.OK),
                 new DialogButton(ButtonType.Cancel),
             };
         }

@@ -29,7 +29,7 @@ namespace Modules.VROAModule.ViewModels.Setup
         private RewardVideoDTO m_reward;
         private IList<RewardVideoDTO> m_allVideoRewards;
 
-        public VRAVideoDetailsViewModel(VRAPlaylistManager playlistManager, IList<RewardVideoDTO> allRewards, RewardVideoDTO editReward)
+        public VRAVideoDetailsViewModel(VRAPlaylistManager playlistManager, IList<RewardVideoDTO> allRewards = null, RewardVideoDTO editReward = null)
         {
             m_playlistManager = playlistManager;
             IsNew = editReward == null;

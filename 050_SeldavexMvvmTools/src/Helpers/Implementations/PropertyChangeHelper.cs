@@ -17,6 +17,28 @@ namespace Seldavex.MvvmTools.Helpers.Implementations
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 
+        /// <summary>Raises PropertyChanged for each of the properties in turn.</summary>
+        protected void OnPropertyChanged(params string[] propertyNames)
+        {
+            foreach (var propertyName in propertyNames)
+            {
+                OnPropertyChanged(propertyName);
+            }
+        }
+
+        /// <summary>
+        /// Like SetProperty, and then runs <paramref name="onChanged"/> when the value changed.
+        /// </summary>
+        protected bool SetProperty<T>(T value, ref T field, Action onChanged, [CallerMemberName] string propertyName = null)
+        {
+            if (!SetProperty(value, ref field, propertyName))
+            {
+                return false;
+            }
+            onChanged?.Invoke();
+            return true;
+        }
+
         /// <summary>
         /// Stores the value and raises PropertyChanged; returns false, raising nothing, when the
         /// value is unchanged.
