@@ -68,14 +68,14 @@ namespace Modules.VROAModule.ViewModels
 
             StorePointCommand = new GenericManualCommand<AudStatus>(StorePoint);
 
-            LevelContextMenuCommand = new Command(delegate { IsLevelContextMenuVisible = true; });
+            LevelContextMenuCommand = new Command(() => { IsLevelContextMenuVisible = true; });
             LevelUnitsCommand = new GenericCommand<int[]>(OnLevelUnits);
 
             PresentRewardCommand = new GenericCommand<ScreenSide>(delegate(ScreenSide screenSide)
             {
                 PlayReward(screenSide);
             });
-            StopRewardCommand = new Command(delegate
+            StopRewardCommand = new Command(()=>
             {
                 StopReward();
             });
@@ -193,7 +193,7 @@ namespace Modules.VROAModule.ViewModels
                 if (AuxControlViewModel == null)
                 {
                     // Создаем экземпляр AuxControlViewModel и обновляем список устройств и треков.
-                    m_vroaViewModel.CreateAuxControlViewModel();
+                    VROAViewModel.CreateAuxControlViewModel();
                     // Unsubscribing before subscribing keeps a single handler attached if this
                     // path runs more than once.
                     AuxControlViewModel.PropertyChanged -= OnAuxControlViewModelPropertyChanged;
@@ -751,15 +751,15 @@ namespace Modules.VROAModule.ViewModels
         {
             switch (e.PropertyName)
             {
-                case nameof(IVROASettings.FFBinaural):
+                case nameof(VRACommonSettings.FFBinaural):
                     // With free-field transducers and FFBinaural set, the ear side is forced to
                     // binaural.
                     if (SignalChannel?.OutputChannel?.Transducer != null && SignalChannel.OutputChannel.Transducer.Type.IsFF() && VRACommonSettings.FFBinaural)
                         Earside = Earside.Both;
                     break;
-                case nameof(IVROASettings.EnableNST):
-                case nameof(IVROASettings.NoSoundTrialsPercent):
-                case nameof(IVROASettings.IsDoubleBlind):
+                case nameof(VROASettings.EnableNST):
+                case nameof(VROASettings.NoSoundTrialsPercent):
+                case nameof(VROASettings.IsDoubleBlind):
                     OnPropertyChanged(nameof(IsDoubleBlind));
                     UpdateSoundMonitors();
                     break;

@@ -3,9 +3,12 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using Common.Data.VROA;
+using Modules.AudModule.ViewModels.Common;
 using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
+using System.Windows.Input;
 using Common.Interfaces.ModuleInterface;
+using Seldavex.MvvmTools.Commands;
 using Modules.VROAModule.Base;
 using Modules.VROAModule.Base.Remote;
 using Modules.VROAModule.ViewModels.Setup;
@@ -17,13 +20,14 @@ namespace Modules.VROAModule.ViewModels
     /// windows on the local screens (or the remote display), playing and stopping rewards, the module's
     /// VRA settings and the overlays of earlier sessions.
     /// </summary>
-    public abstract class BaseVRATestViewModel : BaseAudiometryTestViewModel
+    public abstract class BaseVRATestViewModel : BaseToneTestViewModel
     {
         protected readonly List<RewardVideoViewModel> m_rewardVideoViewModels = new List<RewardVideoViewModel>();
         protected ScreenSide[] m_remoteScreens;
         protected readonly VRASessionOverlayController m_vraSessionOverlayController;
 
         protected VROADataSet m_dataSet;
+        protected VuMeterViewModel m_vuMeterViewModel;
         private bool m_isVRAStarted;
         private bool m_isVideoPlaying;
         private RewardVideoDTO m_lastPlayedReward;
@@ -102,6 +106,17 @@ namespace Modules.VROAModule.ViewModels
             get => m_lastPlayedReward;
             protected set => SetProperty(value, ref m_lastPlayedReward);
         }
+
+        public VuMeterViewModel VuMeterViewModel => m_vuMeterViewModel;
+
+        /// <summary>Stores the current point with the response status given.</summary>
+        public GenericManualCommand<AudStatus> StorePointCommand { get; protected set; }
+
+        /// <summary>Takes the level steps the audiometer offers.</summary>
+        public ICommand LevelUnitsCommand { get; protected set; }
+
+        /// <summary>Whether a response window ends by logging the point itself.</summary>
+        public virtual bool IsAutoRecordEnabled => false;
 
         /// <summary>True for the tests the tester runs by hand (traditional and screening VRA).</summary>
         public virtual bool TraditionalVRA => false;

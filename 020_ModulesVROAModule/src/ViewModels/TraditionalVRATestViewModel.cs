@@ -206,7 +206,7 @@ namespace Modules.VROAModule.ViewModels
             }
             else
             {
-                var vraLoggingPanel = m_sidePanels.FirstOrDefault(p => p.Tag == "VraLog");
+                var vraLoggingPanel = m_sidePanels.FirstOrDefault(p => (p as BaseSidePanel)?.Tag == "VraLog");
                 if (IsLoggingEnabled)
                 {
                     // Panel 0 is always the controls panel. It is swapped for the variant that
@@ -303,7 +303,7 @@ namespace Modules.VROAModule.ViewModels
             // Change left panel to VRA controls panel
             if (IsLoggingEnabled)
             {
-                var vraPanel = m_sidePanels.FirstOrDefault(p => p.Tag == "VraLog");
+                var vraPanel = m_sidePanels.FirstOrDefault(p => (p as BaseSidePanel)?.Tag == "VraLog");
                 if (vraPanel != null)
                     ActiveSidePanel = vraPanel;
             }

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using Common.Config;
+using Common.Config.Suite;
 using Common.Config.TestSettings.Common;
 using Common.Interfaces.Core.Aud;
 using Common.Interfaces.Enums;
@@ -51,6 +52,7 @@ namespace Modules.VROAModule.ViewModels
         private VROASetupViewModel m_setupViewModel;
         private ManualCommand m_calibrateCommand;
         private AuxControlViewModel m_auxControlViewModel;
+        private readonly WindowsPositionSettings m_windowsPositionSettings;
 
         /// <summary>
         /// Settings are read before the test view models are built, since each test view model is
@@ -61,6 +63,7 @@ namespace Modules.VROAModule.ViewModels
         {
             VRACommonSettings = m_moduleController.SettingsManager.GetSetting<VRACommonSettings>();
             VROASettings = m_moduleController.SettingsManager.GetSetting<VROASettings>();
+            m_windowsPositionSettings = m_moduleController.SettingsManager.GetSetting<WindowsPositionSettings>();
 
             SettingsViewModelFactory.Resources.Add(VRAResources.ResourceManager);
 
