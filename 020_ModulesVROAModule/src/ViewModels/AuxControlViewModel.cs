@@ -40,10 +40,9 @@ namespace Modules.VROAModule.ViewModels
       m_buttons.Clear();
 
       m_buttons.Add(new DialogButton(ButtonType.Close) { HorizontalAlignment = HorizontalAlignment.Right });
-      m_buttons.Add(new DialogButton(ButtonType.Setup)
+      m_buttons.Add(new DialogButton(ButtonType.Setup, Resources.Setup)
       {
         Icon = new SettingsIcon(), 
-        Label = Resources.Setup,
         BorderThickness = new Thickness(0.75),
         MinWidth = 60,
         Padding = new Thickness(10, 2, 10, 2),

@@ -185,9 +185,8 @@ namespace Modules.VROAModule.ViewModels
 
         private void ActivateAux(bool activate)
         {
-            // Activation goes ahead only when the AUX control is not already active. Any other
-            // call, including activate=true on an active control, falls through to the deactivate
-            // branch.
+            // Activation goes ahead only when the AUX control is not already active; an active
+            // control is left as it is.
             if (activate && AuxControl?.IsActive != true)
             {
                 if (AuxControlViewModel == null)
@@ -206,13 +205,11 @@ namespace Modules.VROAModule.ViewModels
                 // Активируем AUX.
                 AuxControlViewModel.ActivateAux();
             }
-            else
+            else if (!activate)
             {
                 if (AuxControlViewModel != null)
                     AuxControlViewModel.PropertyChanged -= OnAuxControlViewModelPropertyChanged;
-                // This dereference does not repeat the null check above, so it needs
-                // AuxControlViewModel to be set on the deactivate path.
-                AuxControlViewModel.DeactivateAux();
+                AuxControlViewModel?.DeactivateAux();
             }
 
             OnPropertyChanged(nameof(IsAuxActive));

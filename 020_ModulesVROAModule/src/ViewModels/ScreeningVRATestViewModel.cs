@@ -68,7 +68,9 @@ namespace Modules.VROAModule.ViewModels
             // ScreeningControl. That way it does not create a control only to stop it.
             ScreeningControl?.Deactivate();
             // Both modes are cleared before the base deactivates, so the next activation starts
-            // with levels visible.
+            // with levels visible; through the control, which also shows the matrix cells again.
+            if (m_screeningControl != null)
+                m_screeningControl.IsDoubleBlind = false;
             IsDoubleBlind = false;
             IsFreehand = false;
             base.Deactivate(resetTest);
@@ -98,8 +100,9 @@ namespace Modules.VROAModule.ViewModels
         protected override void StopVRA()
         {
             base.StopVRA();
-            // Stopping the test ends double-blind mode, which makes the levels visible again.
-            IsDoubleBlind = false;
+            // Stopping the test ends double-blind mode, which makes the levels and the matrix cells
+            // visible again.
+            ScreeningControl.IsDoubleBlind = false;
         }
 
         protected override void Test(bool test)

@@ -64,6 +64,17 @@ namespace Seldavex.MvvmTools.Interfaces
         /// <summary>Where the button stands in the button row.</summary>
         public HorizontalAlignment HorizontalAlignment { get; set; } = HorizontalAlignment.Right;
 
+        /// <summary>How the dialog draws the button: icon beside the text, border, size, padding, keyboard focus.</summary>
+        public object Icon { get; set; }
+
+        public Thickness BorderThickness { get; set; } = new Thickness(1);
+
+        public double MinWidth { get; set; }
+
+        public Thickness Padding { get; set; }
+
+        public bool Focusable { get; set; } = true;
+
         /// <summary>
         /// Set directly only for a button without a condition or command.
         /// </summary>

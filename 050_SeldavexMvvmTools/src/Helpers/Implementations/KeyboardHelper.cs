@@ -18,6 +18,8 @@ namespace Seldavex.MvvmTools.Helpers.Implementations
 
         public static bool IsShiftDown => (Keyboard.Modifiers & ModifierKeys.Shift) != 0;
 
+        public static bool IsAltDown => (Keyboard.Modifiers & ModifierKeys.Alt) != 0;
+
         public static bool IsKeyDown(Key key)
         {
             return Keyboard.IsKeyDown(key);
