@@ -1233,7 +1233,7 @@ namespace Modules.VROAModule.ViewModels
             // A fixed 12.5 is added to every reported level before it is shown. Example: a raw −20
             // is displayed as −7.5.
             const double VU_ADJUST = 12.5;
-            // For Binaural1 only the selected microphone is shown, on the left meter.
+            // For the microphone only the selected one is shown, on the left meter.
             if (SignalType == SignalType.Microphone)
             {
                 if (SignalType.ToInputType(MicrophoneIndex) == inputType)

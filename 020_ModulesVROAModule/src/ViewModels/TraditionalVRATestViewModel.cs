@@ -730,12 +730,12 @@ namespace Modules.VROAModule.ViewModels
 
 			// Possibility to override actual earside selection... In case of frequency to softband + binaural option is choosed
 			Earside earside = Earside;
-			// Free-field output with ScoreAlwaysAsBinaural logs under Bilateral, whatever ear is
+			// Free-field output with ScoreAlwaysAsBinaural logs under Both, whatever ear is
 			// selected. StorePoint applies the same rule, so both land on the same curve.
 			if (SignalChannel.OutputChannel?.Transducer != null && SignalChannel.OutputChannel.Transducer.Type.IsFF() && VRACommonSettings.ScoreAlwaysAsBinaural)
 				earside = Earside.Both;
 
-			// When there is no transducer, A_D580 is recorded as the transducer type. IsNSTPlayed
+			// When there is no transducer, AC is recorded as the transducer type. IsNSTPlayed
 			// is read as false when unknown.
 			var newLogPoint = new LoggingPointViewModel(
 				earside, 
