@@ -177,6 +177,8 @@ namespace Modules.VROAModule.ViewModels
         /// </summary>
         protected virtual void StartVRA()
         {
+            if (IsVRAStarted)
+                return;
             m_rewardVideoViewModels.Clear();
             if (VRACommonSettings.IsLocalPresentation)
             {
@@ -203,11 +205,24 @@ namespace Modules.VROAModule.ViewModels
             IsVRAStarted = true;
         }
 
-        /// <summary>Stops the reward that plays; the windows are closed by the test that owns the session.</summary>
+        /// <summary>
+        /// Stops the reward that plays and closes the reward windows (or tells the remote display). The
+        /// test ends the session (IsVRAStarted) itself once its own stopping, which may still present
+        /// or silence signals, is done.
+        /// </summary>
         protected virtual void StopVRA()
         {
             StopVideo();
-            IsVRAStarted = false;
+            if (VRACommonSettings.IsLocalPresentation)
+            {
+                foreach (var rewardVideoViewModel in m_rewardVideoViewModels)
+                    rewardVideoViewModel.CloseVideo();
+                m_rewardVideoViewModels.Clear();
+            }
+            else
+            {
+                RemoteServer?.StopVRA();
+            }
         }
 
         #endregion

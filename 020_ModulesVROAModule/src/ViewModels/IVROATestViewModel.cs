@@ -606,6 +606,7 @@ namespace Modules.VROAModule.ViewModels
 
             m_signalTimer.IsActive = false;
             base.StopVRA();
+            IsVRAStarted = false;
 
             // Results are requested only while a controller is connected; without one nothing is
             // saved from it.
