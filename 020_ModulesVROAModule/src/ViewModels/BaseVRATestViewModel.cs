@@ -2,7 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using Common.Data.Aud.Audiometry;
 using Common.Data.VROA;
+using Common.SelviTixUiElements.Module.ViewModels.Aud.Audiometry;
+using Common.SelviTixUiElements.Module.ViewModels.Aud.Audiometry.Audiogram;
+using Common.SelviTixUiElements.Module.ViewModels.Common;
+using Seldavex.MvvmTools.Collections;
+using Seldavex.MvvmTools.Collections.Interfaces;
 using Modules.AudModule.ViewModels.Common;
 using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
@@ -20,8 +26,12 @@ namespace Modules.VROAModule.ViewModels
     /// windows on the local screens (or the remote display), playing and stopping rewards, the module's
     /// VRA settings and the overlays of earlier sessions.
     /// </summary>
-    public abstract class BaseVRATestViewModel : BaseToneTestViewModel
+    public abstract class BaseVRATestViewModel : BaseToneTestViewModel, IAudiometryDataViewModel
     {
+        /// <summary>The audiogram graph of each ear (left, right), made by the tests that show one.</summary>
+        protected readonly AudiogramGraphViewModel[] m_audiogramGraph = new AudiogramGraphViewModel[2];
+        private readonly ConverterObservableCollection<AudiometryCurveData, AudiogramCurveViewModel> m_audiogramCurveViewModels;
+
         protected readonly List<RewardVideoViewModel> m_rewardVideoViewModels = new List<RewardVideoViewModel>();
         protected ScreenSide[] m_remoteScreens;
         protected readonly VRASessionOverlayController m_vraSessionOverlayController;
@@ -37,6 +47,10 @@ namespace Modules.VROAModule.ViewModels
         {
             VROAViewModel = vroaViewModel;
             m_vraSessionOverlayController = new VRASessionOverlayController(testId, moduleController, ViewLog);
+            m_audiogramCurveViewModels = new ConverterObservableCollection<AudiometryCurveData, AudiogramCurveViewModel>(null,
+                curve => new AudiogramCurveViewModel(curve, AudSettings));
+            OverlayAudiogramCurveViewModels = new ConverterObservableCollection<ICurveViewModel, AudiogramCurveViewModel>(
+                m_vraSessionOverlayController.OverlayCurveViewModels, curve => curve as AudiogramCurveViewModel);
         }
 
         #region Settings and services of the module
@@ -64,8 +78,18 @@ namespace Modules.VROAModule.ViewModels
         public virtual VROADataSet DataSet
         {
             get => m_dataSet;
-            set => SetProperty(value, ref m_dataSet);
+            set
+            {
+                if (SetProperty(value, ref m_dataSet))
+                    m_audiogramCurveViewModels.BaseCollection = value?.Data;
+            }
         }
+
+        /// <summary>The test's audiogram curves as the graphs draw them.</summary>
+        public IObservableCollection<AudiogramCurveViewModel> AudiogramCurveViewModels => m_audiogramCurveViewModels;
+
+        /// <summary>The curves of the earlier sessions shown as overlays.</summary>
+        public IObservableCollection<AudiogramCurveViewModel> OverlayAudiogramCurveViewModels { get; }
 
         protected override IDataSet IDataSet => DataSet;
 

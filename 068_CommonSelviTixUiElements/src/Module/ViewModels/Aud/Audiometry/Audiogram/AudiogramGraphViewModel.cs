@@ -1,5 +1,6 @@
 using System.ComponentModel;
 using System.Windows;
+using System.Windows.Media;
 using Common.Interfaces.Enums;
 using Seldavex.MvvmTools.Collections;
 using Seldavex.MvvmTools.Collections.Interfaces;
@@ -36,6 +37,15 @@ namespace Common.SelviTixUiElements.Module.ViewModels.Aud.Audiometry.Audiogram
 
         /// <summary>A read-only graph stores and deletes no points.</summary>
         public bool IsReadOnly { get; }
+
+        private Brush m_signalIndicatorBrush;
+
+        /// <summary>Marks the graph while a signal is presented (null: no mark).</summary>
+        public Brush SignalIndicatorBrush
+        {
+            get => m_signalIndicatorBrush;
+            set => SetProperty(value, ref m_signalIndicatorBrush);
+        }
 
         /// <summary>The data view model's curves of this graph's ear (of either ear for both).</summary>
         public IObservableCollection<AudiogramCurveViewModel> Curves { get; }
