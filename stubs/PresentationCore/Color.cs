@@ -35,3 +35,11 @@ namespace System.Windows.Media
         public static Color Peru => Color.FromArgb(0xFF, 0xCD, 0x85, 0x3F);
     }
 }
+
+namespace System.Windows.Media
+{
+    /// <summary>Only the name: graph view models keep a brush field that the tests never paint with.</summary>
+    public abstract class Brush
+    {
+    }
+}

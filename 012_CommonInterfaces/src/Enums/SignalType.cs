@@ -76,5 +76,12 @@ namespace Common.Interfaces.Enums
         NoiseWarble,
         Test,
         NoCorrection,
+        SSM300,
+        SSM500,
+        SSM650,
+        SSM800,
+        Hoth,
+        Babble,
+        CocktailParty,
     }
 }

@@ -1,3 +1,4 @@
+using InputType = Common.Interfaces.Enums.InputType;
 using Common.Icons;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Enums;
@@ -14,7 +15,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using Modules.VROAModule.Views;
-using ToolsClr;
+using Tools;
 
 
 namespace Modules.VROAModule.ViewModels
@@ -39,10 +40,9 @@ namespace Modules.VROAModule.ViewModels
       m_buttons.Clear();
 
       m_buttons.Add(new DialogButton(ButtonType.Close) { HorizontalAlignment = HorizontalAlignment.Right });
-      m_buttons.Add(new DialogButton(ButtonType.UserButton31)
+      m_buttons.Add(new DialogButton(ButtonType.Setup, Resources.Setup)
       {
         Icon = new SettingsIcon(), 
-        Label = Resources.Setup,
         BorderThickness = new Thickness(0.75),
         MinWidth = 60,
         Padding = new Thickness(10, 2, 10, 2),
@@ -50,7 +50,7 @@ namespace Modules.VROAModule.ViewModels
         HorizontalAlignment = HorizontalAlignment.Left
       });
 
-      m_auxControl.InputVuMeter.RegisterCallback(InputType.Manual, (signal, level) =>
+      m_auxControl.InputVuMeter.RegisterCallback(InputType.Mic1, (signal, level) =>
       {
         InputVuValue = level;
       });
@@ -263,7 +263,7 @@ namespace Modules.VROAModule.ViewModels
 
     public double AuxBalanceNoise => AuxBalance;
 
-    public IList<AuxNoiseType> NoiseTypes => new List<AuxNoiseType> { AuxNoiseType.Noise, AuxNoiseType.Tones, AuxNoiseType.MultiTone };
+    public IList<AuxNoiseType> NoiseTypes => new List<AuxNoiseType> { AuxNoiseType.None, AuxNoiseType.SignalLength, AuxNoiseType.All };
 
     public AuxNoiseType NoiseType
     {
@@ -313,7 +313,7 @@ namespace Modules.VROAModule.ViewModels
 
     public override void Pressed(DialogButton button)
     {
-      if (button.ButtonType == ButtonType.UserButton31)
+      if (button.ButtonType == ButtonType.Setup)
       {
         Setup();
         return;

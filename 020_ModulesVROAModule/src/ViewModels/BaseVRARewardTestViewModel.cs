@@ -1,15 +1,13 @@
 #region Using directives
-using Common.Config.Enums;
+using InputType = Common.Interfaces.Enums.InputType;
 using Common.Config.Suite.Aud;
 using Common.Data.Aud.Audiometry;
 using Common.Data.Aud.Common;
-using Common.Data.Aud.Masking;
 using Common.Data.VROA;
 using Common.Icons;
 using Common.Interfaces.Core.Aud;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Data;
-using Common.Interfaces.Data.Aud;
 using Common.Interfaces.Enums;
 using Common.Interfaces.ModuleInterface;
 using Common.Interfaces.Playlists;
@@ -27,9 +25,7 @@ using Modules.BaseModule.ViewModels.Aud;
 using Modules.BaseModule.ViewModels.Common;
 using Modules.VROA.AUXControl;
 using Modules.VROAModule.Base;
-using Modules.VROAModule.Base.Enums;
 using Modules.VROAModule.Base.Remote;
-using Modules.VROAModule.ViewModels.Interfaces;
 using Modules.VROAModule.Views;
 using System;
 using System.Collections.Generic;
@@ -72,14 +68,14 @@ namespace Modules.VROAModule.ViewModels
 
             StorePointCommand = new GenericManualCommand<AudStatus>(StorePoint);
 
-            LevelContextMenuCommand = new Command(delegate { IsLevelContextMenuVisible = true; });
+            LevelContextMenuCommand = new Command(() => { IsLevelContextMenuVisible = true; });
             LevelUnitsCommand = new GenericCommand<int[]>(OnLevelUnits);
 
             PresentRewardCommand = new GenericCommand<ScreenSide>(delegate(ScreenSide screenSide)
             {
                 PlayReward(screenSide);
             });
-            StopRewardCommand = new Command(delegate
+            StopRewardCommand = new Command(()=>
             {
                 StopReward();
             });
@@ -95,7 +91,7 @@ namespace Modules.VROAModule.ViewModels
                                             }),
                                             new EditIconLight()));
 
-            CreateMaskingSignalsViewModel(CustomSignalType.Transducers);
+            CreateMaskingSignalsViewModel(CustomSignalType.ToneMasking);
 
             UpdateScreenButtons();
         }
@@ -154,7 +150,7 @@ namespace Modules.VROAModule.ViewModels
                                                    Margin = new Thickness(5, 0, 5, 0)
                                                }, null, new Binding("IsMonitoringEnabled") { Source = this }));
 
-            ToolControls = new AuxToolView(this, TestId == TestId.PureToneAudiometryBt);
+            Tools = new AuxToolView(this, TestId == TestId.PureToneAudiometryBt);
         }
 
         #region AUX Control
@@ -189,15 +185,14 @@ namespace Modules.VROAModule.ViewModels
 
         private void ActivateAux(bool activate)
         {
-            // Activation goes ahead only when the AUX control is not already active. Any other
-            // call, including activate=true on an active control, falls through to the deactivate
-            // branch.
+            // Activation goes ahead only when the AUX control is not already active; an active
+            // control is left as it is.
             if (activate && AuxControl?.IsActive != true)
             {
                 if (AuxControlViewModel == null)
                 {
                     // Создаем экземпляр AuxControlViewModel и обновляем список устройств и треков.
-                    m_vroaViewModel.CreateAuxControlViewModel();
+                    VROAViewModel.CreateAuxControlViewModel();
                     // Unsubscribing before subscribing keeps a single handler attached if this
                     // path runs more than once.
                     AuxControlViewModel.PropertyChanged -= OnAuxControlViewModelPropertyChanged;
@@ -210,13 +205,11 @@ namespace Modules.VROAModule.ViewModels
                 // Активируем AUX.
                 AuxControlViewModel.ActivateAux();
             }
-            else
+            else if (!activate)
             {
                 if (AuxControlViewModel != null)
                     AuxControlViewModel.PropertyChanged -= OnAuxControlViewModelPropertyChanged;
-                // This dereference does not repeat the null check above, so it needs
-                // AuxControlViewModel to be set on the deactivate path.
-                AuxControlViewModel.DeactivateAux();
+                AuxControlViewModel?.DeactivateAux();
             }
 
             OnPropertyChanged(nameof(IsAuxActive));
@@ -266,7 +259,7 @@ namespace Modules.VROAModule.ViewModels
 
                     // The device is forced to binaural before the configured test mode is applied,
                     // so every start begins from the same known mode.
-                    m_audiometer.AudioMode = AudioMode.Binaural;
+                    m_audiometer.AudioMode = AudioMode.Tone;
                     AudioMode = VRACommonSettings.TestAudioMode.ToAudioMode(OutputType);
 
                     SignalChannel.PropertyChanged += OnMainChannelPropertyChanged;
@@ -286,7 +279,7 @@ namespace Modules.VROAModule.ViewModels
                         MaskingChannel.InputChannel = m_signalChannelSide.Opposite().Index();
                         MaskingChannel.Frequency = m_frequency;
                         MaskingChannel.Level = m_level2;
-                        MaskingChannel.PulseType = PulseType.Plateau;
+                        MaskingChannel.PulseType = PulseType.Continuous;
                         MaskingChannel.IsSignalPresented = m_isMaskingPresented;
                     }
 
@@ -307,10 +300,10 @@ namespace Modules.VROAModule.ViewModels
                     // Callbacks are cleared first so that repeated activations do not register the
                     // same handler twice.
                     m_audiometer.VuMeter.UnRegisterCallbacks();
-                    m_audiometer.VuMeter.RegisterCallback(InputType.Noise, OnVuLevelChanged);
-                    m_audiometer.VuMeter.RegisterCallback(InputType.AuxNoise, OnVuLevelChanged);
-                    m_audiometer.VuMeter.RegisterCallback(InputType.LeftMic, OnVuLevelChanged);
-                    m_audiometer.VuMeter.RegisterCallback(InputType.RightMic, OnVuLevelChanged);
+                    m_audiometer.VuMeter.RegisterCallback(InputType.Usb1, OnVuLevelChanged);
+                    m_audiometer.VuMeter.RegisterCallback(InputType.Usb2, OnVuLevelChanged);
+                    m_audiometer.VuMeter.RegisterCallback(InputType.Mic1, OnVuLevelChanged);
+                    m_audiometer.VuMeter.RegisterCallback(InputType.Mic2, OnVuLevelChanged);
                     // The VU meter runs only for signal types that are metered; Deactivate and
                     // OnSignalTypeChanged keep this flag in step.
                     m_audiometer.VuMeter.IsActive = SignalType.IsVuMetered();
@@ -714,11 +707,11 @@ namespace Modules.VROAModule.ViewModels
                     // Each level change or onset while presenting stores a NOT_HEARD point, if
                     // auto-record is on; a later explicit store can overwrite it.
                     if (SignalChannel.IsSignalPresented && IsAutoRecordEnabled)
-                        StorePoint(AudStatus.NOT_HEARD);
+                        StorePoint(AudStatus.NotHeard);
                     break;
                 case nameof(ISignalChannel.IsSignalPresented):
                     if (SignalChannel.IsSignalPresented && IsAutoRecordEnabled)
-                        StorePoint(AudStatus.NOT_HEARD);
+                        StorePoint(AudStatus.NotHeard);
                     break;
                 case nameof(ISignalChannel.OutputChannel):
                     UpdateVROATransducerType();
@@ -755,15 +748,15 @@ namespace Modules.VROAModule.ViewModels
         {
             switch (e.PropertyName)
             {
-                case nameof(IVROASettings.FFBinaural):
+                case nameof(VRACommonSettings.FFBinaural):
                     // With free-field transducers and FFBinaural set, the ear side is forced to
                     // binaural.
                     if (SignalChannel?.OutputChannel?.Transducer != null && SignalChannel.OutputChannel.Transducer.Type.IsFF() && VRACommonSettings.FFBinaural)
-                        Earside = Earside.Binaural;
+                        Earside = Earside.Both;
                     break;
-                case nameof(IVROASettings.EnableNST):
-                case nameof(IVROASettings.NoSoundTrialsPercent):
-                case nameof(IVROASettings.IsDoubleBlind):
+                case nameof(VROASettings.EnableNST):
+                case nameof(VROASettings.NoSoundTrialsPercent):
+                case nameof(VROASettings.IsDoubleBlind):
                     OnPropertyChanged(nameof(IsDoubleBlind));
                     UpdateSoundMonitors();
                     break;
@@ -936,14 +929,14 @@ namespace Modules.VROAModule.ViewModels
 
                     // If still the same, then just try a next reward in sequence
                     if (VRAPlaylistManager.SelectedPath == next.RewardVideoPathUri)
-                        NextReward(VRARewardOrder.Sequential);
+                        NextReward(VRARewardOrder.Consecutive);
                     else
                     {
                         VRAPlaylistManager.LastReward = LastPlayedReward;
                         VRAPlaylistManager.SelectedReward = next;
                     }
                     break;
-                case VRARewardOrder.Sequential:
+                case VRARewardOrder.Consecutive:
                     var index = collection.IndexOf(collection.FirstOrDefault(x => object.Equals(x.RewardVideoPathUri, VRAPlaylistManager.SelectedPath)));
                     // IndexOf returns -1 when the current clip is not found, so selection wraps to
                     // the first clip. Example: with 3 clips, index 2 goes to 0.
@@ -1012,7 +1005,7 @@ namespace Modules.VROAModule.ViewModels
         private void UpdateVROATransducerType()
         {
             if (SignalChannel.OutputChannel?.Transducer != null && SignalChannel.OutputChannel.Transducer.Type.IsFF() && VRACommonSettings.FFBinaural)
-                Earside = Earside.Binaural;
+                Earside = Earside.Both;
         }
         protected virtual void StartRewardResponseTimer(bool start = true)
         {
@@ -1027,7 +1020,7 @@ namespace Modules.VROAModule.ViewModels
         {
             // The lookup uses the currently selected transducer, mode and aided state, so a curve
             // is found only for matching conditions.
-            var audiogram = m_dataSet.GetAudiogram(earside, OutputsViewModel.SelectedOutputViewModel.Transducer, AudioMode, ThresholdType.AC, m_isAided);
+            var audiogram = m_dataSet.GetAudiogram(earside, OutputsViewModel.SelectedOutputViewModel.Transducer, AudioMode, ThresholdType.Threshold, m_isAided);
 
             if (audiogram == null && create)
             {
@@ -1035,7 +1028,7 @@ namespace Modules.VROAModule.ViewModels
                 audiogram.AudioMode = m_audioMode;
                 audiogram.Signal = SignalChannel.SignalType;
                 audiogram.IsPulsed = SignalChannel.PulseType.IsPulsed();
-                audiogram.ThresholdType = ThresholdType.AC;
+                audiogram.ThresholdType = ThresholdType.Threshold;
                 audiogram.TransducerData = new TransducerData(OutputsViewModel.SelectedOutputViewModel.Transducer, earside);
                 audiogram.Earside = earside;
                 audiogram.IsAided = m_isAided;
@@ -1121,7 +1114,7 @@ namespace Modules.VROAModule.ViewModels
             // When ScoreAlwaysAsBinaural is set, free-field results are stored as binaural
             // regardless of the selected ear.
             if (SignalChannel.OutputChannel?.Transducer != null && SignalChannel.OutputChannel.Transducer.Type.IsFF() && VRACommonSettings.ScoreAlwaysAsBinaural)
-                earside = Earside.Binaural;
+                earside = Earside.Both;
 
             StorePoint(earside, SignalChannel.Frequency, ToIntLevel(SignalChannel.Level), status);
 
@@ -1168,13 +1161,13 @@ namespace Modules.VROAModule.ViewModels
 
             earside = Earside;
             if (SignalChannel.OutputChannel?.Transducer != null && SignalChannel.OutputChannel.Transducer.Type.IsFF() && VRACommonSettings.ScoreAlwaysAsBinaural)
-                earside = Earside.Binaural;
+                earside = Earside.Both;
 
             StorePoint(earside, frequency, level);
         }
 
         /// <inheritdoc />
-        protected AudiometryDataPoint StorePoint(Earside earside, int frequency, int level, AudStatus status = AudStatus.NOT_HEARD)
+        protected AudiometryDataPoint StorePoint(Earside earside, int frequency, int level, AudStatus status = AudStatus.NotHeard)
         {
             var audiogram = GetCurrentAudiogram(earside, true);
             // Read-only curves are never changed; callers get null.
@@ -1240,8 +1233,8 @@ namespace Modules.VROAModule.ViewModels
             // A fixed 12.5 is added to every reported level before it is shown. Example: a raw −20
             // is displayed as −7.5.
             const double VU_ADJUST = 12.5;
-            // For Binaural1 only the selected microphone is shown, on the left meter.
-            if (SignalType == SignalType.Binaural1)
+            // For the microphone only the selected one is shown, on the left meter.
+            if (SignalType == SignalType.Microphone)
             {
                 if (SignalType.ToInputType(MicrophoneIndex) == inputType)
                     m_vuMeterViewModel.VuMeterLevelLeft = level + VU_ADJUST;
@@ -1268,7 +1261,7 @@ namespace Modules.VROAModule.ViewModels
         /// CD tracks use the CD player; every other signal type uses the file player.
         /// </summary>
         protected MediaPlayerViewModel MediaPlayerViewModel =>
-            SignalType != SignalType.CdTrack
+            SignalType != SignalType.Cd
                 ? FilePlayerViewModel
                 : CdPlayerViewModel;
 
@@ -1301,7 +1294,7 @@ namespace Modules.VROAModule.ViewModels
                 SelectedEarside	        = Earside,
                 SelectedTransducer      = m_outputsViewModel.SelectedOutputViewModel.Transducer,
                 SelectedThresholdType   = m_thresholdType,
-                ShowHighFrequencies     = FrequencyRange != FrequencyRange.Standard,
+                ShowHighFrequencies     = FrequencyRange != FrequencyRange.Normal,
             };
 
             SuiteProps.Dialog.ShowDialog(dataEditorViewModel);
@@ -1312,7 +1305,7 @@ namespace Modules.VROAModule.ViewModels
             var srcCurveData = curveDataObject as AudiometryCurveData;
             // Air-conduction curves are matched by transducer; other threshold types ignore the
             // transducer.
-            var dstAudiogram = (srcCurveData.ThresholdType == ThresholdType.AC) ? m_dataSet.GetAudiogram(srcCurveData.Earside.Opposite(), srcCurveData.TransducerData.Transducer, srcCurveData.AudioMode, srcCurveData.ThresholdType, srcCurveData.IsAided)
+            var dstAudiogram = (srcCurveData.ThresholdType == ThresholdType.Threshold) ? m_dataSet.GetAudiogram(srcCurveData.Earside.Opposite(), srcCurveData.TransducerData.Transducer, srcCurveData.AudioMode, srcCurveData.ThresholdType, srcCurveData.IsAided)
                                                                                 : m_dataSet.GetAudiogram(srcCurveData.Earside.Opposite(), null, srcCurveData.AudioMode, srcCurveData.ThresholdType, srcCurveData.IsAided);
 
             if (dstAudiogram != null)
@@ -1381,39 +1374,39 @@ namespace Modules.VROAModule.ViewModels
                     DeleteCurve(GetCurrentAudiogram(m_audViewModel.Earside));
                     break;
 
-                case Commands.StorePointNotHeard:
-                    StorePointCommand.Execute(AudStatus.NOT_HEARD);
+                case Commands.StoreNotHeard:
+                    StorePointCommand.Execute(AudStatus.NotHeard);
                     break;
-                case Commands.StorePointHeard:
-                    StorePointCommand.Execute(AudStatus.HEARD);
+                case Commands.StoreHeard:
+                    StorePointCommand.Execute(AudStatus.Heard);
                     break;
                 case Commands.StorePointNoResponse:
-                    StorePointCommand.Execute(AudStatus.NO_RESPONSE);
+                    StorePointCommand.Execute(AudStatus.NoResponse);
                     break;
                 case Commands.StorePointUncertain:
-                    StorePointCommand.Execute(AudStatus.UNCERTAIN);
+                    StorePointCommand.Execute(AudStatus.Uncertain);
                     break;
-                case Commands.StorePointCouldNotTest:
-                    StorePointCommand.Execute(AudStatus.COULD_NOT_TEST);
+                case Commands.StoreCouldNotTest:
+                    StorePointCommand.Execute(AudStatus.CouldNotTest);
                     break;
-                case Commands.TogglePulseType:
+                case Commands.TogglePulse:
                     PulseType = PulseType.Toggle();
                     break;
 
-                case Commands.PresentAnyReward: // F5
+                case Commands.AllScreens: // F5
                     PlayReward(ScreenSide.All);
                     break;
-                case Commands.PresentRight: // F7
+                case Commands.RightScreen: // F7
                     PlayReward(ScreenSide.Right);
                     break;
-                case Commands.PresentLeft: // F6
+                case Commands.LeftScreen: // F6
                     PlayReward(ScreenSide.Left);
                     break;
-                case Commands.PresentCenter: // F8
+                case Commands.CenterScreen: // F8
                     PlayReward(ScreenSide.Center);
                     break;
 
-                case Commands.StopReward: // F9
+                case Commands.StopScreen: // F9
                     // This is bound to PlayReward(All), so F9 shows a reward on all screens.
                     PlayReward(ScreenSide.All);
                     break;
@@ -1423,17 +1416,17 @@ namespace Modules.VROAModule.ViewModels
                     break;
 
                 case Commands.RewardVideo: // 1
-                    SignalType = SignalType.Binaural1;
+                    SignalType = SignalType.Microphone;
                     break;
-                case Commands.StartStop: // Ctrl + S
+                case Commands.ToggleStartStop: // Ctrl + S
                     StartStop(true);
                     break;
 
-                case Commands.SwitchEarside: //ctrl + X, on page in db binaural/left/reversed/right order is used
+                case Commands.ToggleEarside: //ctrl + X, on page in db binaural/left/reversed/right order is used
                     SwitchEarsideCommand.Execute(null);
                     break;
 
-                case Commands.ToggleMasking: //Z
+                case Commands.ToggleIsMasking: //Z
                     ToggleIsMaskingCommand?.Execute(null);
                     break;
 

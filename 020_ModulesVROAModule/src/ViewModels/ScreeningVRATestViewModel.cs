@@ -1,3 +1,4 @@
+using Common.SelviTixUiElements.Module.ViewModels.Aud.Audiometry;
 using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
@@ -7,10 +8,8 @@ using Common.Interfaces.Setup;
 using Common.SelviTixUiElements.Module.ViewModels.Aud.Audiometry.Audiogram;
 using Common.SettingsUi;
 using Seldavex.MvvmTools.Converters;
-using Modules.AudBaseModule.Models.Data;
 using Modules.AudBaseModule.ViewModels;
 using Modules.VROAModule.ViewModels.Setup;
-using Modules.VROAModule.ViewModels.Signals;
 using Modules.VROAModule.Views;
 
 namespace Modules.VROAModule.ViewModels
@@ -25,9 +24,9 @@ namespace Modules.VROAModule.ViewModels
         #endregion
 
         public ScreeningVRATestViewModel(IModuleController moduleController, VROAViewModel vroaViewModel)
-            : base(TestId.ScreeningVRATest, moduleController, vroaViewModel)
+            : base(TestId.ScreeningVRA, moduleController, vroaViewModel)
         {
-            m_name = EnumLocalizationConverter.Convert(TestId.ScreeningVRATest, null);
+            m_name = EnumLocalizationConverter.Convert(TestId.ScreeningVRA, null);
         }
 
         #region Properties
@@ -69,7 +68,9 @@ namespace Modules.VROAModule.ViewModels
             // ScreeningControl. That way it does not create a control only to stop it.
             ScreeningControl?.Deactivate();
             // Both modes are cleared before the base deactivates, so the next activation starts
-            // with levels visible.
+            // with levels visible; through the control, which also shows the matrix cells again.
+            if (m_screeningControl != null)
+                m_screeningControl.IsDoubleBlind = false;
             IsDoubleBlind = false;
             IsFreehand = false;
             base.Deactivate(resetTest);
@@ -99,8 +100,9 @@ namespace Modules.VROAModule.ViewModels
         protected override void StopVRA()
         {
             base.StopVRA();
-            // Stopping the test ends double-blind mode, which makes the levels visible again.
-            IsDoubleBlind = false;
+            // Stopping the test ends double-blind mode, which makes the levels and the matrix cells
+            // visible again.
+            ScreeningControl.IsDoubleBlind = false;
         }
 
         protected override void Test(bool test)
@@ -113,7 +115,7 @@ namespace Modules.VROAModule.ViewModels
 
         protected override ISetup GenerateSetup()
         {
-            return new BaseSetupViewModel(ScreeningSettings, EnumLocalizationConverter.Convert(TestId.ScreeningVRATest, null), TestId.ScreeningVRATest);
+            return new BaseSetupViewModel(ScreeningSettings, EnumLocalizationConverter.Convert(TestId.ScreeningVRA, null), TestId.ScreeningVRA);
         }
 
         public override bool ShowLevel
@@ -167,9 +169,9 @@ namespace Modules.VROAModule.ViewModels
             }
         }
 
-        public override Action<bool, object> TestAction
+        public override Action<bool> TestAction
         {
-            get { return (b,o) => ScreeningControl.PresentSignal(b, o); }
+            get { return b => ScreeningControl.PresentSignal(b, null); }
         }
 
         #endregion

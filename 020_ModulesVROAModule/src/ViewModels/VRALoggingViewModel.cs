@@ -13,12 +13,9 @@ using Common.Interfaces.ModuleInterface;
 using Seldavex.MvvmTools.Collections;
 using System.Linq;
 using Common.Config.TestSettings;
-using Common.Data.VROA.TraditionalVRA;
 using Common.Data.Aud.Common;
-using Common.Services.Implementations;
 using Modules.VROAModule.ViewModels.Setup;
 using Modules.VROAModule.Views;
-using ToolsClr.Extensions;
 
 namespace Modules.VROAModule.ViewModels
 {
@@ -45,10 +42,10 @@ namespace Modules.VROAModule.ViewModels
         private IList<TransducerType> m_transducersFilter = new List<TransducerType>();
         #region Properties
 
-        private readonly ObservableCollection<LoggingTableViewModel> m_tables = new ObservableCollection<LoggingTableViewModel>();
+        private readonly AsyncObservableCollection<LoggingTableViewModel> m_tables = new AsyncObservableCollection<LoggingTableViewModel>();
 
-        private readonly ObservableCollection<LoggingNstViewModel> m_nstTable =
-            new ObservableCollection<LoggingNstViewModel>();
+        private readonly AsyncObservableCollection<LoggingNstViewModel> m_nstTable =
+            new AsyncObservableCollection<LoggingNstViewModel>();
         
         private bool m_showMinResults;
 
@@ -321,9 +318,9 @@ namespace Modules.VROAModule.ViewModels
         /// <value>
         /// The tables.
         /// </value>
-        public ObservableCollection<LoggingTableViewModel> LoggingTables => m_tables;
+        public AsyncObservableCollection<LoggingTableViewModel> LoggingTables => m_tables;
 
-        public ObservableCollection<LoggingNstViewModel> NstTable => m_nstTable;
+        public AsyncObservableCollection<LoggingNstViewModel> NstTable => m_nstTable;
 
         /// <summary>
         /// Gets a value indicating whether [show legend].
@@ -467,7 +464,7 @@ namespace Modules.VROAModule.ViewModels
                         allTransducers.Add(logData.TransducerType);
                         // Both may be added once per binaural curve. The Distinct below reduces it
                         // to one entry and keeps its position after Left and Right.
-                        if (logData.Earside.IsBinaural())
+                        if (logData.Earside.IsDualSide())
                         {
                             allEarsides.Add(Earside.Both);
                         }
@@ -537,7 +534,7 @@ namespace Modules.VROAModule.ViewModels
                     // A table whose only ear is Both keeps all its columns. Without this check,
                     // splitting by ear would drop the binaural table whenever no binaural data
                     // exists for a transducer.
-                    bool isOnlyBoth = (earsides.Count == 1 && earsides[0].IsBinaural());
+                    bool isOnlyBoth = (earsides.Count == 1 && earsides[0].IsDualSide());
                     // Let each column decide to be hidden, or not, When not hidden, use it.
                     var columns = frequencies.SelectMany(f =>
                         transducers.SelectMany(t => earsides,
@@ -558,7 +555,7 @@ namespace Modules.VROAModule.ViewModels
                 // computed here. Moving these lines after the loop would hide every binaural
                 // column that is not in an only-Both table.
                 haveBinAC = GetLogData(Earside.Both, TransducerType.AC)?.Points?.Any() ?? false;
-                haveBinBC = GetLogData(Earside.Both, TransducerType.BC)?.Points?.Any() ?? false;
+                haveBinBC = GetLogData(Earside.Both, TransducerType.Bone)?.Points?.Any() ?? false;
                 haveBinFF = GetLogData(Earside.Both, TransducerType.FF)?.Points?.Any() ?? false;
 
                 foreach (var tableFrequency in tableFrequencies)
@@ -643,7 +640,7 @@ namespace Modules.VROAModule.ViewModels
         public void DeleteLastNstPoint()
         {
             // Delete NST point
-            if (NstTable.NotAny())
+            if (!NstTable.Any())
             {
                 return;
             }
@@ -726,7 +723,7 @@ namespace Modules.VROAModule.ViewModels
 
         private void UpdateNSTResults()
         {
-            if (NstTable.NotAny())
+            if (!NstTable.Any())
             {
                 NstTotalX = 0;
                 NstXPct = 0;

@@ -1,18 +1,15 @@
+using Modules.BaseModule.ViewModels.Common;
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using Common.Config;
+using Common.Config.Suite;
 using Common.Config.TestSettings.Common;
 using Common.Interfaces.Core.Aud;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;
-using Common.Interfaces.Hardware.Monitors;
-using Common.Interfaces.Hardware.Output;
 using Common.Localization.Properties;
-using Common.LogManager;
-using Common.LogManager.Enums;
-using Common.Settings;
 using Common.SettingsUi.ViewModels;
 using Common.SuiteTools;
 using Modules.BaseModule;
@@ -25,13 +22,10 @@ using System.Linq;
 using System.Windows.Data;
 using Seldavex.MvvmTools.Commands;
 using Seldavex.MvvmTools.Helpers.Implementations;
-using Tools.SuiteTools;
 using Common.Icons;
 using Common.Interfaces.ModuleInterface;
 using Common.Interfaces.Setup;
-using Common.Interfaces.Telemetry;
 using Cores.AudCalibration.ViewModels;
-using Seldavex.AccessManager.Interfaces;
 
 using AccessLevel = Common.Interfaces.Enums.AccessLevel;
 using Task = System.Threading.Tasks.Task;
@@ -58,6 +52,7 @@ namespace Modules.VROAModule.ViewModels
         private VROASetupViewModel m_setupViewModel;
         private ManualCommand m_calibrateCommand;
         private AuxControlViewModel m_auxControlViewModel;
+        private readonly WindowsPositionSettings m_windowsPositionSettings;
 
         /// <summary>
         /// Settings are read before the test view models are built, since each test view model is
@@ -68,8 +63,9 @@ namespace Modules.VROAModule.ViewModels
         {
             VRACommonSettings = m_moduleController.SettingsManager.GetSetting<VRACommonSettings>();
             VROASettings = m_moduleController.SettingsManager.GetSetting<VROASettings>();
+            m_windowsPositionSettings = m_moduleController.SettingsManager.GetSetting<WindowsPositionSettings>();
 
-            SettingsViewModelFactory.Resources.Add(Localization.Properties.VRAResources.ResourceManager);
+            SettingsViewModelFactory.Resources.Add(VRAResources.ResourceManager);
 
             m_vraPlaylistManager = new VRAPlaylistManager(false);
             
@@ -343,7 +339,7 @@ namespace Modules.VROAModule.ViewModels
             {
                 // Passing the handler lets ClientCount changes on the server raise
                 // IsRemoteClientConnected.
-                SetProperty(value, ref  m_remoteServer, OnVRARemoteServerPropertyChanged);
+                ReplaceProperty(value, ref m_remoteServer, OnVRARemoteServerPropertyChanged);
             }
         }
 
@@ -457,7 +453,7 @@ namespace Modules.VROAModule.ViewModels
                 // When the base class does not allow calibration, only speaker and player-out
                 // transducers are offered; null allows all.
                 if (!base.CanCalibrate)
-                    allowedHeadphones = new List<OutputType> { OutputType.Speaker, OutputType.PlayerOut };
+                    allowedHeadphones = new List<OutputType> { OutputType.FF, OutputType.Playback };
 
                 TransducerSelectViewModel transducerSelectViewModel =
                     new TransducerSelectViewModel(m_hardware, m_moduleController.SettingsManager,

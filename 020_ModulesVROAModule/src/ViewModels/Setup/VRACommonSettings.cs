@@ -12,10 +12,10 @@ namespace Modules.VROAModule.ViewModels.Setup
     /// The common settings for VRA
     /// </summary>
     [UserSpecific]
-    [SettingFlags(ModuleId.VRA)]
+    [SettingFlags(ModuleId.VROA)]
     public class VRACommonSettings : RootSettings, IVRASettings
     {
-        private OutputType m_defaultOutputType = OutputType.HPL0;
+        private OutputType m_defaultOutputType = OutputType.AC1;
         private SignalType m_defaultSignalType = SignalType.SSM300;
         private PulseType m_defaultPulseType = PulseType.Gated;
         private TestAudioMode m_testAudioMode;
@@ -48,7 +48,7 @@ namespace Modules.VROAModule.ViewModels.Setup
 
         [Group("VROATestSettings")]
         [Label("dBWeighting")]
-        [AvailableValuesList(TestAudioMode.NormalHearing, TestAudioMode.HearingLevel)]
+        [AvailableValues(TestAudioMode.NormalHearing, TestAudioMode.HL)]
         [AccessLevel(Common.Interfaces.Enums.AccessLevel.Analyst, false)]
         public TestAudioMode TestAudioMode
         {
@@ -76,8 +76,8 @@ namespace Modules.VROAModule.ViewModels.Setup
         /// Unlike the screening settings, the common defaults also allow Speech.
         /// </summary>
         [Group("Default")]
-        [AvailableValuesList(SignalType.SSM300, SignalType.SSM500, SignalType.SSM650, SignalType.SSM800, SignalType.Speech)]
-        [View(ViewType.Normal)]
+        [AvailableValues(SignalType.SSM300, SignalType.SSM500, SignalType.SSM650, SignalType.SSM800, SignalType.Speech)]
+        [View(ViewType.ComboBox)]
         [Label("DefaultSignal_Desc")]
         public SignalType DefaultSignalType
         {
@@ -87,7 +87,7 @@ namespace Modules.VROAModule.ViewModels.Setup
 
         [Group("Default")]
         [Label("DefaultPulseType_Desc")]
-        [AvailableValuesList(PulseType.Gated, PulseType.Continuous)]
+        [AvailableValues(PulseType.Gated, PulseType.Continuous)]
         public PulseType DefaultPulseType
         {
             get { return m_defaultPulseType; }

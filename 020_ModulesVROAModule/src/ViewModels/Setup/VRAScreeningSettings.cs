@@ -10,7 +10,7 @@ namespace Modules.VROAModule.ViewModels.Setup
     /// The settings required for VRA Screening test
     /// </summary>
     [UserSpecific]
-    [SettingFlags(ModuleId.VRA)]
+    [SettingFlags(ModuleId.VROA)]
     public class VRAScreeningSettings : Settings, IVRASettings
     {
         /// <summary>
@@ -24,8 +24,8 @@ namespace Modules.VROAModule.ViewModels.Setup
         private int m_level4000 = 25;
 
         [Group("Default")]
-        [AvailableValuesList(SignalType.SSM300, SignalType.SSM500, SignalType.SSM650, SignalType.SSM800)]
-        [View(ViewType.Normal)]
+        [AvailableValues(SignalType.SSM300, SignalType.SSM500, SignalType.SSM650, SignalType.SSM800)]
+        [View(ViewType.ComboBox)]
         [Label("DefaultSignal_Desc")]
         public SignalType DefaultSignalType
         {
@@ -35,7 +35,7 @@ namespace Modules.VROAModule.ViewModels.Setup
 
         [Group("Default")]
         [Label("DefaultPulseType_Desc")]
-        [AvailableValuesList(PulseType.Gated, PulseType.Continuous)]
+        [AvailableValues(PulseType.Gated, PulseType.Continuous)]
         public PulseType DefaultPulseType
         {
             get { return m_defaultPulseType; }
@@ -46,7 +46,7 @@ namespace Modules.VROAModule.ViewModels.Setup
         /// Range 0 to 5 in steps of 1.
         /// </summary>
         [Label("VRASettingsStimulusLength")]
-        [View(ViewType.Range, 0, 5, 1, 1, false)]
+        [View(ViewType.Slider, 0, 5, 1, 1, false)]
         public int SignalLength
         {
             get { return m_signalLength; }
@@ -58,8 +58,8 @@ namespace Modules.VROAModule.ViewModels.Setup
         /// </summary>
         [AccessLevel(Common.Interfaces.Enums.AccessLevel.Developer, false)]
         [Label("Level for 1kHz")]
-        [View(ViewType.SpinBox)]
-        [AvailableValuesList(20, 25, 30, 35, 40, 45, 50)]
+        [View(ViewType.ComboBox)]
+        [AvailableValues(20, 25, 30, 35, 40, 45, 50)]
         public int Level1000
         {
             get { return m_level1000; }
@@ -68,8 +68,8 @@ namespace Modules.VROAModule.ViewModels.Setup
 
         [AccessLevel(Common.Interfaces.Enums.AccessLevel.Developer, false)]
         [Label("Level for 4kHz")]
-        [View(ViewType.SpinBox)]
-        [AvailableValuesList(20, 25, 30, 35, 40, 45, 50)]
+        [View(ViewType.ComboBox)]
+        [AvailableValues(20, 25, 30, 35, 40, 45, 50)]
         public int Level4000
         {
             get { return m_level4000; }

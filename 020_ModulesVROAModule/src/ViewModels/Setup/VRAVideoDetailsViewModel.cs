@@ -1,14 +1,11 @@
 using Common.Icons;
 using Common.Localization.Properties;
 using Common.SuiteTools;
-using Common.VROA.Remote;
-using Common.VROA.Views.Setup;
 using Seldavex.MvvmTools.Collections;
 using Seldavex.MvvmTools.Commands;
 using Seldavex.MvvmTools.Controls;
 using Seldavex.MvvmTools.Helpers.Interfaces;
 using Seldavex.MvvmTools.Interfaces;
-using Seldavex.MvvmTools.ViewModels;
 using Microsoft.Win32;
 using Modules.VROAModule.Base;
 using Modules.VROAModule.Base.Remote;
@@ -32,7 +29,7 @@ namespace Modules.VROAModule.ViewModels.Setup
         private RewardVideoDTO m_reward;
         private IList<RewardVideoDTO> m_allVideoRewards;
 
-        public VRAVideoDetailsViewModel(VRAPlaylistManager playlistManager, IList<RewardVideoDTO> allRewards, RewardVideoDTO editReward)
+        public VRAVideoDetailsViewModel(VRAPlaylistManager playlistManager, IList<RewardVideoDTO> allRewards = null, RewardVideoDTO editReward = null)
         {
             m_playlistManager = playlistManager;
             IsNew = editReward == null;
