@@ -173,6 +173,54 @@ namespace Common.Localization.Properties {
             }
         }
         
+        public static string HitMicrophoneCalibration {
+            get {
+                return ResourceManager.GetString("HitMicrophoneCalibration", resourceCulture);
+            }
+        }
+        
+        public static string HitModuleViewModel_HitModuleViewModel_Open_HitBox_Verification {
+            get {
+                return ResourceManager.GetString("HitModuleViewModel_HitModuleViewModel_Open_HitBox_Verification", resourceCulture);
+            }
+        }
+        
+        public static string HitModuleViewModel_HitModuleViewModel_Open_Tone_Sweep_calibration {
+            get {
+                return ResourceManager.GetString("HitModuleViewModel_HitModuleViewModel_Open_Tone_Sweep_calibration", resourceCulture);
+            }
+        }
+        
+        public static string HitModuleViewModel_HitModuleViewModel_Open_coupler_calibration {
+            get {
+                return ResourceManager.GetString("HitModuleViewModel_HitModuleViewModel_Open_coupler_calibration", resourceCulture);
+            }
+        }
+        
+        public static string HitModuleViewModel_HitModuleViewModel_Open_mic_corrections {
+            get {
+                return ResourceManager.GetString("HitModuleViewModel_HitModuleViewModel_Open_mic_corrections", resourceCulture);
+            }
+        }
+        
+        public static string HitModuleViewModel_HitModuleViewModel_Open_speaker_calibration {
+            get {
+                return ResourceManager.GetString("HitModuleViewModel_HitModuleViewModel_Open_speaker_calibration", resourceCulture);
+            }
+        }
+        
+        public static string ToneSweepCalibration {
+            get {
+                return ResourceManager.GetString("ToneSweepCalibration", resourceCulture);
+            }
+        }
+        
+        public static string UseTargetColors_Desc {
+            get {
+                return ResourceManager.GetString("UseTargetColors_Desc", resourceCulture);
+            }
+        }
+        
         public static string UseDualPlot_Desc {
             get {
                 return ResourceManager.GetString("UseDualPlot_Desc", resourceCulture);

@@ -29,7 +29,7 @@ namespace Modules.BaseModule.ViewModels {
         protected string m_helpFile;
         protected IList<IAction> m_actions = new List<IAction>();
         protected IList<IAction> m_extraActions = new List<IAction>();
-        private TestId m_testId;
+        protected TestId m_testId;
         private ISetup m_setup;
         private bool m_isShown = true;
         protected ISidePanel m_activeSidePanel;

@@ -15,6 +15,14 @@ namespace Common.Interfaces.Enums
         Spl = 4,
         EqSpl = 5,
         Io = 6,
-        Current = 7
+        Current = 7,
+        /// <summary>Coupler output of the fitting test, against the coupler SPL targets.</summary>
+        Normal = 8,
+        /// <summary>Coupler output against the MPO targets.</summary>
+        Mpo = 9,
+        /// <summary>Coupler output of the MPO test.</summary>
+        MpoNormal = 10,
+        /// <summary>Live probe against reference (gain) of the tone-sweep calibration.</summary>
+        RealtimeReferenceProbe = 11
     }
 }

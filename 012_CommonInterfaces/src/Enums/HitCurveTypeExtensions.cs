@@ -29,7 +29,12 @@ namespace Common.Interfaces.Enums
                     return Core.Common.ProbePoint.Type.Gain;
                 case HitCurveType.Io:
                 case HitCurveType.Current:
+                case HitCurveType.Normal:
+                case HitCurveType.Mpo:
+                case HitCurveType.MpoNormal:
                     return Core.Common.ProbePoint.Type.Output;
+                case HitCurveType.RealtimeReferenceProbe:
+                    return Core.Common.ProbePoint.Type.Gain;
             }
             return Core.Common.ProbePoint.Type.Input;
         }
@@ -40,7 +45,11 @@ namespace Common.Interfaces.Enums
             switch (type)
             {
                 case HitCurveType.Spl:
+                case HitCurveType.Normal:
                     return Targets.FittingCurveType.CouplerSpl;
+                case HitCurveType.Mpo:
+                case HitCurveType.MpoNormal:
+                    return Targets.FittingCurveType.MPO;
                 case HitCurveType.Gain:
                 case HitCurveType.EqSpl:
                     return Targets.FittingCurveType.CouplerGain;

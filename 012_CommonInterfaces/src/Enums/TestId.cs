@@ -287,6 +287,8 @@ namespace Common.Interfaces.Enums
 
         HintAidReceiver = 76,
         HintReceiver = 77,
-        PureToneAudiometryBt = 78
+        PureToneAudiometryBt = 78,
+        /// <summary>A calibration dialog of a module (its setup has no tabs).</summary>
+        Calibration = 79
     }
 }

@@ -10,6 +10,7 @@ using Common.SelviTixUiElements.Module.ViewModels.Hit;
 using Modules.BaseModule.ViewModels.Common;
 using Modules.HitModule.ViewModels.Common;
 using Modules.HitModule.ViewModels.Fitting;
+using Modules.HitModule.ViewModels.Tests;
 using Modules.HitModule.Views.Fitting;
 using Modules.RemModule.ViewModels.RemCommon;
 
@@ -112,11 +113,11 @@ namespace Modules.HitModule.ViewModels
         }
 
         /// <summary>
-        /// Signal options come from the REM signal settings held by the settings manager.
+        /// Signal options come from the fitting settings' signals of this test (MPO or fitting).
         /// </summary>
         protected override HitSignalsViewModel CreateSignalsViewModel()
         {
-            return new HitSignalsViewModel(TestId, m_moduleController.SettingsManager.GetSetting<RemSettings>().SignalRemSettings);
+            return new HitSignalsViewModel(TestId, TestId == TestId.HitMPO ? m_hitSettings.HitFittingSettings.MpoSignalSettings : m_hitSettings.HitFittingSettings.HitSignalSettings);
         }
 
         protected override ISetup GenerateSetup()

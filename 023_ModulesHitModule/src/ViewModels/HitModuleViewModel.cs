@@ -38,7 +38,6 @@ using Common.Localization.Properties;
 using Common.SelviTixUiElements.Module.ViewModels.Aud.Audiometry.Audiogram;
 using Common.SelviTixUiElements.Module.ViewModels.Common;
 using Common.SelviTixUiElements.Module.ViewModels.Hit;
-using Common.SelviTixUiElements.Module.ViewModels.Hit.FrequencyResponse;
 using Common.SelviTixUiElements.Module.ViewModels.Rem;
 using Common.SuiteTools;
 using Common.TargetCalculator;
@@ -49,6 +48,7 @@ using Modules.BaseModule.ViewModels.Common;
 using Modules.BaseModule.ViewModels.RemHit;
 using Modules.HitModule.ViewModels.Common;
 using Modules.HitModule.ViewModels.Fitting;
+using Modules.HitModule.ViewModels.Tests;
 using Modules.RemModule.ViewModels;
 using Modules.RemModule.ViewModels.RemCommon;
 using Modules.RemModule.ViewModels.Sampling;
@@ -107,7 +107,7 @@ namespace Modules.HitModule.ViewModels
             if (m_hearingAidManager == null)
             {
                 m_hearingAidManager = new HearingAidManager();
-                SuiteProps.Register(m_hearingAidManager);
+                SuiteProps.Register<HearingAidManager>(m_hearingAidManager);
             }
             m_hearingAidManager.PropertyChanged += OnHearingAidManagerPropertyChanged;
             m_hearingAidViewModel.PropertyChanged += OnHearingAidViewModelPropertyChanged;
@@ -451,7 +451,7 @@ namespace Modules.HitModule.ViewModels
             if (CanCalibrate && KeyboardHelper.IsCtrlDown == KeyboardHelper.IsShiftDown)
             {
                 SelectedTest?.Deactivate(true);
-                SuiteProps.Dialog.ShowDialog(new HitMicCalibrationViewModel(HitCore, HitCore.HitCalibration));
+                SuiteProps.Dialog.ShowDialog(new HitMicCalibrationViewModel(HitCore, (IRemHitCalibration)HitCore.HitCalibration));
                 SelectedTest?.Activate(true);
             }
             else
@@ -748,7 +748,7 @@ namespace Modules.HitModule.ViewModels
             {
                 switch (command)
                 {
-                    case Commands.ReferenceCurves:
+                    case Commands.ToggleShowReferenceCurve:
                         {
                             HitSettings.GeneralHitSettings.ShowReferenceCurve = !HitSettings.GeneralHitSettings.ShowReferenceCurve;
                             return true;
@@ -760,16 +760,11 @@ namespace Modules.HitModule.ViewModels
                             return true;
                         }
 
-                    case Commands.Sampling:
+                    case Commands.OpenSamplingModule:
                         {
-                            if (m_samplingTestViewModel == null)
-                            {
-                                m_samplingTestViewModel = new SamplingTestViewModel(this);
-                            }
-                            SelectedTest = m_samplingTestViewModel;
-                            // Unlike the other cases, Sampling falls through to the base handler
-                            // after selecting the test. The sampling test is created once and then
-                            // reused.
+                            // The sampling test (059) runs on the REM module's view model and its
+                            // REM settings, which this module lacks; the command goes on to the
+                            // base handler only.
                             break;
                         }
                 }

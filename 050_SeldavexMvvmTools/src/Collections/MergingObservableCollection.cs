@@ -42,6 +42,9 @@ namespace Seldavex.MvvmTools.Collections
             Update();
         }
 
+        /// <summary>The merged collection at the given position (e.g. an ear's index).</summary>
+        public IObservableCollection<T> GetCollection(int index) => m_collections[index];
+
         public bool RemoveCollection(IObservableCollection<T> collection)
         {
             if (collection == null || !m_collections.Remove(collection)) return false;

@@ -33,7 +33,6 @@ namespace Cores.Core.RemHit
             Cancelled
         }
 
-        private const double c_tolerance = 1.0;
         private const int c_maxIterations = 10;
 
         private readonly IRemHitCore m_core;
@@ -59,6 +58,9 @@ namespace Cores.Core.RemHit
 
         public event NewDataPointsDelegate OnImmediateData;
         public event NewDataPointsDelegate OnStableData;
+
+        /// <summary>Largest deviation [dB] of a point from flat that counts as calibrated.</summary>
+        public double ErrorTolerance { get; set; } = 1.0;
 
         public CalibratorMode Mode => m_mode;
         public SpeakerCalibration SpeakerCalibration { get; } = new SpeakerCalibration();
@@ -135,7 +137,7 @@ namespace Cores.Core.RemHit
             {
                 var eqPoint = EqualizerPoints[i];
                 double deviation = level - Nearest(points, eqPoint.Frequency).Output;
-                if (Math.Abs(deviation) > c_tolerance) withinTolerance = false;
+                if (Math.Abs(deviation) > ErrorTolerance) withinTolerance = false;
                 EqualizerPoints[i] = new EqPoint { Frequency = eqPoint.Frequency, Gain = eqPoint.Gain + deviation };
             }
             if (withinTolerance)

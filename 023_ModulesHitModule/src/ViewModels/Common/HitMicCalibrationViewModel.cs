@@ -8,7 +8,6 @@ using Common.Interfaces.Setup;
 using Common.Localization.Properties;
 using Seldavex.MvvmTools.Services;
 using Modules.HitModule.Views.Common;
-using Modules.RemModule.ViewModels.Common;
 using Modules.RemModule.ViewModels.RemCommon;
 
 namespace Modules.HitModule.ViewModels.Common
@@ -21,21 +20,21 @@ namespace Modules.HitModule.ViewModels.Common
         private readonly GeneralHitSettings m_hitSettings;
 
         /// <summary>
-        /// The list order sets the display order, with Microphone3 first; Microphone1 remains the
-        /// active default.
+        /// The list order sets the display order, with all microphones first; the coupler microphone
+        /// remains the active default.
         /// </summary>
         private readonly List<RemHitMics> m_hitMics = new List<RemHitMics>(3)
         {
-            RemHitMics.Microphone3,
-            RemHitMics.Microphone1,
-            RemHitMics.Microphone2,
+            RemHitMics.All,
+            RemHitMics.Coupler,
+            RemHitMics.Reference,
         };
 
         public HitMicCalibrationViewModel(IRemHitCore core, IRemHitCalibration calibration)
             : base(core, calibration)
         {
             m_hitSettings = SeldavexServiceProvider.Resolve<ISettingsManager>().GetSetting<HitSettings>().GeneralHitSettings;
-            m_activeMicrophones = RemHitMics.Microphone1;
+            m_activeMicrophones = RemHitMics.Coupler;
             Title = Resources.HitMicrophoneCalibration;
         }
 
@@ -54,7 +53,7 @@ namespace Modules.HitModule.ViewModels.Common
                 {
                     return;
                 }
-                SetProperty(value, TargetLevel, () => (m_hitSettings.CalibrationSignalLevel = value));
+                SetProperty(value, TargetLevel, () => m_hitSettings.CalibrationSignalLevel = value);
             }
         }
 

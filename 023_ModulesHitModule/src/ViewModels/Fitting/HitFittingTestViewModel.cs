@@ -348,7 +348,7 @@ namespace Modules.HitModule.ViewModels.Fitting
                     case TestId.HitFitting:
                         return m_curveType.FittingCurveType();
                     case TestId.HitMPO:
-                        return FittingCurveType.FittingMpo;
+                        return FittingCurveType.MPO;
                     default:
                         // Only the real-ear and MPO tests have a fitting curve type. Any other
                         // test id throws.
@@ -395,7 +395,7 @@ namespace Modules.HitModule.ViewModels.Fitting
                         continue;
 
                     if (m_targetCalculator != null)
-                        m_currentLevelTarget[ear] = new DelayedTargetCurveViewModel(FittingCurveType.FittingRealCurrentLevelTarget, m_targetCalculator, m_level, ear.ToEarside(), true, CurveType == HitCurveType.Mpo);
+                        m_currentLevelTarget[ear] = new DelayedTargetCurveViewModel(FittingCurveType, m_targetCalculator, m_level, ear.ToEarside(), true, CurveType == HitCurveType.Mpo);
                     // When no calculator exists the slot stays null, and null is added to the
                     // collection. Other loops skip null entries for this reason.
                     collection?.Add(m_currentLevelTarget[ear]);
@@ -404,7 +404,7 @@ namespace Modules.HitModule.ViewModels.Fitting
 
         protected override Color GetLiveCurveColor()
         {
-            if (TestId ==TestId.HitFitting && HitFittingSettings.UseTargetColors && FittingCurveType != FittingCurveType.FittingRealPureTone)
+            if (TestId ==TestId.HitFitting && HitFittingSettings.UseTargetColors && FittingCurveType != FittingCurveType.None)
                 return TargetCurveViewModel.GetColor(Level);
             return base.GetLiveCurveColor();
         }
@@ -412,7 +412,7 @@ namespace Modules.HitModule.ViewModels.Fitting
         private void UpdateLiveCurvesColor()
         {
             if (IsRunning && TestId == TestId.HitFitting)
-                if (HitFittingSettings.UseTargetColors && FittingCurveType != FittingCurveType.FittingRealPureTone)
+                if (HitFittingSettings.UseTargetColors && FittingCurveType != FittingCurveType.None)
                     foreach (var curveViewModel in LiveHitCurves)
                     {
                         m_liveColor = TargetCurveViewModel.GetColor(Level);
@@ -422,8 +422,8 @@ namespace Modules.HitModule.ViewModels.Fitting
 
         void OnTargetCalculatorTargetsUpdated(IList<FittingCurveType> fittingCurveTypes)
         {
-            // A change to the current-level target type rebuilds all targets, not just that curve.
-            if (fittingCurveTypes.Contains(FittingCurveType.FittingRealCurrentLevelTarget))
+            // A change to the test's target type rebuilds all targets, including the current-level one.
+            if (fittingCurveTypes.Contains(FittingCurveType))
                 UpdateTargets();
         }
 
@@ -457,7 +457,7 @@ namespace Modules.HitModule.ViewModels.Fitting
                 base.Level = value;
                 if (m_currentLevelTarget[Earside.Index()] is TargetCurveViewModel target)
                     target.InputLevel = value;
-                OnPropertyChanged(nameof(HitViewModel.Level));
+                OnPropertyChanged(nameof(Level));
             }
         }
 
@@ -619,13 +619,13 @@ namespace Modules.HitModule.ViewModels.Fitting
                 return false;
             switch (command)
             {
-                case Commands.UsePlotToggle:
+                case Commands.ToggleSingleDualPlot:
                     UseDualPlot = !UseDualPlot;
                     break;
-                case Commands.UsePlotSin:
+                case Commands.UseSinglePlot:
                     UseDualPlot = false;
                     break;
-                case Commands.UsePlotFitting:
+                case Commands.UseDualPlot:
                     UseDualPlot = true;
                     break;
                 default:

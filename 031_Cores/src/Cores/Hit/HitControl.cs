@@ -24,7 +24,8 @@ namespace Cores.Hit
                       {
                           new AttackReleaseTest(this),
                           new InputOutputTest(this),
-                          new ReferenceGainTest(this)
+                          new ReferenceGainTest(this),
+                          new FrequencyResponseTest(this)
                       };
             HitCoreInt = new HitCore(hitSettings.MeasurementSettings);
         }

@@ -310,7 +310,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
         return null;
     }
 
-    public double ToneLevel
+    public virtual double ToneLevel
     {
       get
       {
@@ -327,7 +327,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
     /// Maps the 0..100 tone slider onto the device range so that 100 equals MaxLevel. Example:
     /// MaxLevel 110 and tone 70 give 80.
     /// </summary>
-    public double ActualToneLevel => m_remCore.TestSignal.MaxLevel - (100.0 - m_toneLevel);
+    public double ActualToneLevel => m_remCore.TestSignal.MaxLevel - (100.0 - ToneLevel);
 
     public bool IsTonePlaying
     {

@@ -36,7 +36,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
             m_title = Resources.Microphone_Calibration;
             m_icon = new CalibrationIcon();
 
-            m_probeStateMonitor = remCore.ProbeStateMonitor;
+            m_probeStateMonitor = remCore?.ProbeStateMonitor;
         }
 
         /// <summary>

@@ -4,6 +4,7 @@ using Seldavex.MvvmTools.Collections;
 using Seldavex.MvvmTools.Collections.Interfaces;
 using Common.Config.Attributes;
 using Common.Config.TestSettings.Rem;
+using Common.Interfaces.Enums;
 
 namespace Common.Config.TestSettings.Hit
 {
@@ -16,6 +17,12 @@ namespace Common.Config.TestSettings.Hit
         #region --- Variables ---
 
         private bool m_showTargetForCurrentLevel;
+        private bool m_useDualPlot;
+        private bool m_useTargetColors;
+        private HitCurveType m_defaultCurveType = HitCurveType.Normal;
+        private HitCurveType m_defaultMpoCurveType = HitCurveType.MpoNormal;
+        private HitSignalSettings m_hitSignalSettings;
+        private HitSignalSettings m_mpoSignalSettings;
 
         private IObservableCollection<int> m_targetLevels = new ObservableCollection<int> { 50, 65, 80 };
 
@@ -33,7 +40,58 @@ namespace Common.Config.TestSettings.Hit
             set { SetProperty(value, ref m_showTargetForCurrentLevel); }
         }
 
+        [Group("View_Group")]
+        [Label("UseDualPlot_Desc")]
+        public bool UseDualPlot
+        {
+            get { return m_useDualPlot; }
+            set { SetProperty(value, ref m_useDualPlot); }
+        }
+
+        /// <summary>Live curves drawn in the colour of the target for the current level.</summary>
+        [Group("View_Group")]
+        [Label("UseTargetColors_Desc")]
+        public bool UseTargetColors
+        {
+            get { return m_useTargetColors; }
+            set { SetProperty(value, ref m_useTargetColors); }
+        }
+
+        [DoNotShow]
+        public HitCurveType DefaultCurveType
+        {
+            get { return m_defaultCurveType; }
+            set { SetProperty(value, ref m_defaultCurveType); }
+        }
+
+        [DoNotShow]
+        public HitCurveType DefaultMpoCurveType
+        {
+            get { return m_defaultMpoCurveType; }
+            set { SetProperty(value, ref m_defaultMpoCurveType); }
+        }
+
         #endregion //View Settings
+
+        #region Signal Settings
+
+        /// <summary>Signals of the coupler fitting test; created on first read.</summary>
+        [DoNotShow]
+        public HitSignalSettings HitSignalSettings
+        {
+            get { return m_hitSignalSettings ?? (m_hitSignalSettings = new HitSignalSettings()); }
+            set { m_hitSignalSettings = value; }
+        }
+
+        /// <summary>Signals of the coupler MPO test; created on first read.</summary>
+        [DoNotShow]
+        public HitSignalSettings MpoSignalSettings
+        {
+            get { return m_mpoSignalSettings ?? (m_mpoSignalSettings = new HitSignalSettings()); }
+            set { m_mpoSignalSettings = value; }
+        }
+
+        #endregion //Signal Settings
 
         #region Target Settings
 

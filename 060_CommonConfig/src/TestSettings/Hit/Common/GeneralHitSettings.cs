@@ -34,6 +34,8 @@ namespace Common.Config.TestSettings.Hit.Common
         /// </summary>
         private double m_calibrationSignalLevel = 94.0;
         private bool m_useInlineSpeakerCalibration;
+        private double m_calibrationToneLevel = 70.0;
+        private int m_maxCalibrationFrequency = 12500;
 
         #endregion //Advanced Settings
 
@@ -150,6 +152,22 @@ namespace Common.Config.TestSettings.Hit.Common
         {
             get { return m_calibrationSignalLevel; }
             set { SetProperty(value, ref m_calibrationSignalLevel); }
+        }
+
+        /// <summary>Tone level (0-100 % of the output's range) of the microphone calibration.</summary>
+        [DoNotShow]
+        public double CalibrationToneLevel
+        {
+            get { return m_calibrationToneLevel; }
+            set { SetProperty(value, ref m_calibrationToneLevel); }
+        }
+
+        /// <summary>Highest frequency [Hz] of the speaker, coupler and tone-sweep calibrations.</summary>
+        [DoNotShow]
+        public int MaxCalibrationFrequency
+        {
+            get { return m_maxCalibrationFrequency; }
+            set { SetProperty(value, ref m_maxCalibrationFrequency); }
         }
 
         [DoNotShow]
