@@ -136,4 +136,50 @@ public class HitTestsTests
         Assert.Equal(new[] { 1000, 2000, 4000 }, core.SweepCalibration.Select(p => p.Frequency));
         Assert.Equal(4, core.SweepCalibration.Last().Gain, 6);
     }
+
+    [Fact]
+    public void FrequencyResponseHandsOnLiveCurvesAndKeepsTheResultWithItsHfaAverage()
+    {
+        // The frequency response test is what the battery (frequency response, OSPL90, full-on
+        // gain) and the coupler fitting tests run, each at its own level.
+        double level = 0;
+        m_core.SetupSet(c => c.Level = It.IsAny<double>()).Callback<double>(l => level = l);
+        m_control.HearingAid.HfaFrequencies = new[] { 1000, 1600, 2500 };
+        var test = m_control.GetTest<IFrequencyResponseTest>();
+        ProbePoint[] live = null;
+        test.LiveDataReady += points => live = points;
+        test.Level = 90;
+        m_core.Setup(c => c.IsRunning).Returns(true);
+        test.Start();
+        Assert.Equal(90, level);
+
+        var measured = new[] { new ProbePoint(500, 90, 100), new ProbePoint(1000, 90, 110), new ProbePoint(1600, 90, 112), new ProbePoint(2500, 90, 108), new ProbePoint(4000, 90, 95) };
+        m_core.Raise(c => c.OnImmediateData += null, Earside.Left, measured.Take(3).ToArray());
+        Assert.Equal(3, live.Length);
+        Assert.Same(live, test.GetResult(out var min, out var max));
+        Assert.Equal(500, min);
+        Assert.Equal(1600, max);
+
+        // The core ends the measurement by itself with its result ready.
+        m_core.Setup(c => c.ResultData).Returns(Mock.Of<IRemHitCore.IResult>(r => r.Points == measured));
+        m_core.Setup(c => c.IsResultReady).Returns(true);
+        m_core.Setup(c => c.IsRunning).Returns(false);
+        m_core.Raise(c => c.PropertyChanged += null, new PropertyChangedEventArgs(nameof(IHitCore.IsRunning)));
+
+        Assert.False(test.IsRunning);
+        Assert.Equal(HitTestState.ResultReady, test.TestState);
+        Assert.Same(measured, test.ResultData);
+        Assert.Equal(110, test.ResultHfa.Value, 6);
+        test.GetResult(out min, out max);
+        Assert.Equal(4000, max);
+
+        // Without a result from the core the test ends stopped, with nothing to save.
+        m_core.Setup(c => c.ResultData).Returns((IRemHitCore.IResult)null);
+        m_core.Setup(c => c.IsRunning).Returns(true);
+        test.Start();
+        m_core.Setup(c => c.IsRunning).Returns(false);
+        m_core.Raise(c => c.PropertyChanged += null, new PropertyChangedEventArgs(nameof(IHitCore.IsRunning)));
+        Assert.Equal(HitTestState.Stopped, test.TestState);
+        Assert.Null(test.ResultHfa);
+    }
 }
