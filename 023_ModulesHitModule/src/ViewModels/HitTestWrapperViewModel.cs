@@ -11,8 +11,9 @@ using Modules.HitModule.Views.Common;
 namespace Modules.HitModule.ViewModels
 {
     /// <summary>
-    /// The HIT test battery: the frequency tests of the hearing aid in the coupler (frequency
-    /// response, OSPL90, full-on gain), of which the selected one is shown and run.
+    /// The HIT test battery of the hearing aid in the coupler: the frequency tests (frequency
+    /// response, OSPL90, full-on gain) and reference test gain, input/output and attack/release,
+    /// of which the selected one is shown and run.
     /// </summary>
     internal class HitTestWrapperViewModel : BaseHitTestWrapperViewModel, IHitTestViewModel
     {
@@ -21,6 +22,9 @@ namespace Modules.HitModule.ViewModels
             m_tests.Add(new FrequencyTestViewModel(hitModuleViewModel, this, TestId.FrequencyResponse));
             m_tests.Add(new FrequencyTestViewModel(hitModuleViewModel, this, TestId.Ospl90));
             m_tests.Add(new FrequencyTestViewModel(hitModuleViewModel, this, TestId.FullOnGain));
+            m_tests.Add(new HitResultTestViewModel(hitModuleViewModel, TestId.ReferenceTestGain));
+            m_tests.Add(new HitResultTestViewModel(hitModuleViewModel, TestId.InputOutput));
+            m_tests.Add(new HitResultTestViewModel(hitModuleViewModel, TestId.AttackRelease));
         }
 
         /// <summary>The device runs HIT only through its programming interface: no fitting tests.</summary>

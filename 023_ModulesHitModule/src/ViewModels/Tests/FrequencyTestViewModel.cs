@@ -172,18 +172,6 @@ namespace Modules.HitModule.ViewModels.Tests
 
         protected virtual Color GetLiveCurveColor() => Earside == Earside.Right ? Colors.Red : Colors.Blue;
 
-        private HitDataSet GetDataSet(Earside earside, bool create)
-        {
-            var session = m_hitModuleViewModel.Session[earside.Index()];
-            var dataSet = session?.FirstOrDefault(d => d.TestId == TestId) as HitDataSet;
-            if (dataSet == null && create && session != null)
-            {
-                dataSet = new HitDataSet(TestId);
-                session.Add(dataSet, false);
-            }
-            return dataSet;
-        }
-
         /// <summary>The stored curves of this test for the selected ear(s).</summary>
         protected void UpdateVisibleCurves()
         {
@@ -193,7 +181,7 @@ namespace Modules.HitModule.ViewModels.Tests
             for (int ear = 0; ear < 2; ear++)
             {
                 if (!Earside.Includes(ear)) continue;
-                var dataSet = GetDataSet(ear.ToEarside(), false);
+                var dataSet = m_hitModuleViewModel.GetHitDataSet(ear.ToEarside(), TestId, false);
                 if (dataSet == null) continue;
                 foreach (var curveData in dataSet.OfType<HitProbeCurveData>())
                     m_visibleHitCurves.Add(new HitCurveViewModel(curveData, m_curveType, ear.ToEarside(), settings.Interpolate, settings.SmoothIndex));
@@ -203,7 +191,7 @@ namespace Modules.HitModule.ViewModels.Tests
         /// <summary>Stores a measured curve of the selected ear with the test's conditions.</summary>
         protected void Save(HitProbeCurveData curveData)
         {
-            var dataSet = GetDataSet(Earside, true);
+            var dataSet = m_hitModuleViewModel.GetHitDataSet(Earside, TestId, true);
             if (dataSet == null || curveData?.Points == null) return;
             curveData.Conditions.Level = m_level;
             curveData.Conditions.HearingAidInfo = m_hitModuleViewModel.HearingAidInfo;

@@ -1,0 +1,152 @@
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using System.Windows;
+using Common.Config.TestSettings.Hit;
+using Common.Data.Hit.AttackRelease;
+using Common.Data.Hit.InputOutput;
+using Common.Interfaces.Core.Hit;
+using Common.Interfaces.Enums;
+using Common.Interfaces.Setup;
+using Modules.BaseModule.ViewModels;
+using Modules.HitModule.ViewModels.Common;
+using Modules.HitModule.Views.Common;
+using Seldavex.MvvmTools.Commands;
+
+namespace Modules.HitModule.ViewModels.Tests
+{
+    /// <summary>
+    /// A HIT test that gives results rather than a live curve: input/output and attack/release
+    /// (at the frequencies the test settings choose) and reference test gain. Its result goes
+    /// into the ear's session when the test ends with one.
+    /// </summary>
+    public class HitResultTestViewModel : BaseTestViewModel
+    {
+        private readonly HitModuleViewModel m_hitModuleViewModel;
+
+        public HitResultTestViewModel(HitModuleViewModel hitModuleViewModel, TestId testId)
+            : base(hitModuleViewModel.ModuleController, testId)
+        {
+            m_hitModuleViewModel = hitModuleViewModel;
+            StartCommand = new ManualCommand(Start, () => IsActive && !IsRunning && m_hitModuleViewModel.CanStartTest(Earside));
+            StopCommand = new ManualCommand(() => HitTest?.Stop(), () => IsRunning);
+        }
+
+        private HitTestSettings TestSettings => m_hitModuleViewModel.HitSettings.HitTestSettings;
+
+        private IHitHearingAid HearingAid => m_hitModuleViewModel.HitControl.HearingAid;
+
+        /// <summary>The HIT control's test this view model runs.</summary>
+        public IHitTest HitTest
+        {
+            get
+            {
+                var control = m_hitModuleViewModel.HitControl;
+                switch (TestId)
+                {
+                    case TestId.InputOutput: return control?.GetTest<IInputOutputTest>();
+                    case TestId.AttackRelease: return control?.GetTest<IAttackReleaseTest>();
+                    case TestId.ReferenceTestGain: return control?.GetTest<IReferenceGainTest>();
+                }
+                return null;
+            }
+        }
+
+        public bool IsRunning => HitTest?.IsRunning ?? false;
+
+        public HitTestState TestState => HitTest?.TestState ?? HitTestState.Undefined;
+
+        public double TestProgress => HitTest?.TestProgress ?? 0;
+
+        public ManualCommand StartCommand { get; }
+
+        public ManualCommand StopCommand { get; }
+
+        private IList<int> Frequencies(FrequencyToUse use, IEnumerable<int> custom) =>
+            (use == FrequencyToUse.Custom ? custom : use == FrequencyToUse.Hfa ? HearingAid.HfaFrequencies : HearingAid.AgcFrequencies)?.ToList();
+
+        public void Start()
+        {
+            switch (HitTest)
+            {
+                case IInputOutputTest inputOutput:
+                    inputOutput.Frequencies = Frequencies(TestSettings.InputOutputFrequencyToUse, TestSettings.InputOutputCustomFrequencies);
+                    inputOutput.LevelStart = TestSettings.InputOutputStartLevel;
+                    inputOutput.UseTrueRms = TestSettings.InputOutputUseTrueRMS;
+                    break;
+                case IAttackReleaseTest attackRelease:
+                    attackRelease.Frequencies = Frequencies(TestSettings.AttackReleaseFrequencyToUse, TestSettings.AttackReleaseCustomFrequencies);
+                    break;
+            }
+            HitTest?.Start();
+        }
+
+        /// <summary>Stores the result of the selected ear: a curve per frequency, or the gain found.</summary>
+        private void SaveTestResult()
+        {
+            var dataSet = m_hitModuleViewModel.GetHitDataSet(Earside, TestId, true);
+            if (dataSet == null) return;
+            switch (HitTest)
+            {
+                case IInputOutputTest inputOutput when inputOutput.ResultData != null:
+                    for (int i = 0; i < inputOutput.ResultData.Count; i++)
+                        dataSet.Add(new InputOutputCurveData { Frequency = inputOutput.Frequencies[i], Points = inputOutput.ResultData[i] });
+                    break;
+                case IAttackReleaseTest attackRelease when attackRelease.ResultAttackRelease != null:
+                    foreach (var result in attackRelease.ResultAttackRelease)
+                        dataSet.Add(new AttackReleaseCurveData
+                        {
+                            Frequency = result.Frequency,
+                            LevelStep = attackRelease.LevelStep,
+                            AttackPoints = result.Attack?.Points?.ToList(),
+                            ReleasePoints = result.Release?.Points?.ToList(),
+                            AttackTime = result.Attack?.Time ?? 0,
+                            AttackStartTime = result.Attack?.StartTime ?? 0,
+                            ReleaseTime = result.Release?.Time ?? 0,
+                            ReleaseStartTime = result.Release?.StartTime ?? 0
+                        });
+                    break;
+                case IReferenceGainTest referenceGain:
+                    dataSet.RTG = referenceGain.Gain;
+                    break;
+            }
+        }
+
+        private void OnHitTestPropertyChanged(object sender, PropertyChangedEventArgs args)
+        {
+            switch (args.PropertyName)
+            {
+                case nameof(IHitTest.IsRunning):
+                    if (!HitTest.IsRunning && (HitTest.TestState == HitTestState.ResultReady || HitTest is IReferenceGainTest)) SaveTestResult();
+                    OnPropertyChanged(nameof(IsRunning));
+                    StartCommand.Update();
+                    StopCommand.Update();
+                    break;
+                case nameof(IHitTest.TestState):
+                case nameof(IHitTest.TestProgress):
+                    OnPropertyChanged(args.PropertyName);
+                    break;
+            }
+        }
+
+        public override void Activate(bool resetTest = true)
+        {
+            if (IsActive) return;
+            base.Activate(resetTest);
+            if (HitTest != null) HitTest.PropertyChanged += OnHitTestPropertyChanged;
+            StartCommand.Update();
+        }
+
+        public override void Deactivate(bool resetTest = true)
+        {
+            if (!IsActive) return;
+            HitTest?.Stop();
+            if (HitTest != null) HitTest.PropertyChanged -= OnHitTestPropertyChanged;
+            base.Deactivate(resetTest);
+        }
+
+        protected override ISetup GenerateSetup() => new HitTestSetupViewModel(m_hitModuleViewModel, TestSettings, TestId);
+
+        protected override FrameworkElement GenerateView() => new HitResultTestView(this);
+    }
+}
