@@ -194,7 +194,7 @@ namespace Modules.HitModule.ViewModels.Tests
             var dataSet = m_hitModuleViewModel.GetHitDataSet(Earside, TestId, true);
             if (dataSet == null || curveData?.Points == null) return;
             curveData.Conditions.Level = m_level;
-            curveData.Conditions.HearingAidInfo = m_hitModuleViewModel.HearingAidInfo;
+            curveData.Conditions.HearingAidInfo = (HearingAidInfo)m_hitModuleViewModel.HearingAidInfo?.Clone();
             dataSet.Add(curveData);
             UpdateVisibleCurves();
         }
