@@ -64,6 +64,7 @@ namespace Hardware.ONEHardware
         internal AudiometerEpromStorage m_epromStorage;
         internal IAudHeadsetStateMonitor m_audHeadsetStateMonitor;
         internal IRemProbeStateMonitor m_remProbeStateMonitor;
+        internal IRemHitCalibration m_remCalibration;
         internal IList<OutputType> m_supportedOutputs;
         internal GainHintType m_probeGainHint;
         internal bool m_useProbeLeds = true;
@@ -106,7 +107,7 @@ namespace Hardware.ONEHardware
         }
 
         /// <summary>
-        /// The EEPROM calibration of the open device; the REM probe state monitor (which needs the
+        /// The EEPROM and REM calibrations of the open device; the REM probe state monitor (which needs the
         /// program's dispatcher) is created on first use.
         /// </summary>
         public override T GetInterface<T>()
@@ -114,6 +115,10 @@ namespace Hardware.ONEHardware
             if (typeof(T) == typeof(IAudiometerCalibrationStorage))
             {
                 return m_epromStorage as T;
+            }
+            if (typeof(T) == typeof(IRemHitCalibration))
+            {
+                return m_remCalibration as T;
             }
             if (typeof(T) == typeof(IRemProbeStateMonitor))
             {
@@ -123,8 +128,9 @@ namespace Hardware.ONEHardware
         }
 
         /// <summary>
-        /// Opens the device with the lines of its mixer and its EEPROM calibration (loaded) and
-        /// starts watching the Bluetooth headset; false without a session.
+        /// Opens the device with the lines of its mixer, its EEPROM calibration (loaded) and its REM
+        /// calibration (from its product data), and starts watching the Bluetooth headset; false
+        /// without a session.
         /// </summary>
         public override bool Open(bool quickOpen)
         {
@@ -148,6 +154,10 @@ namespace Hardware.ONEHardware
                 {
                     m_epromStorage = new AudiometerEpromStorage(m_hardware, m_modeSwitch, 0);
                     m_epromStorage.Load();
+                }
+                if (m_remCalibration == null)
+                {
+                    m_remCalibration = new RemCalibration(m_hardware, m_modeSwitch, 0);
                 }
                 if (m_audHeadsetStateMonitor == null)
                 {

@@ -1,6 +1,6 @@
 // Stand-in for the native Avant HID device layer that the hardware parts reach through pointers:
-// the device session (CModeSwitch) with the product signature, EEPROM and command registers of the
-// device, the EEPROM helpers (Toolset), the native product-data blocks and the Bluetooth I/O
+// the device session (CModeSwitch) with the product signature, EEPROM, product-data memory and command
+// registers of the device, the EEPROM helpers (Toolset), the native product-data blocks and the Bluetooth I/O
 // objects (CBtIo). No device is connected unless a test plugs one in (CModeSwitch.Plug); until then
 // a session exists but every read and write through it fails, and the layer lists no device.
 using System;
@@ -20,6 +20,8 @@ public unsafe struct CModeSwitch
 
         public readonly byte[] Signature = new byte[CProductSignature.Size];
         public readonly byte[] Eprom;
+        /// <summary>The product-data memory (REM probe data and the like), apart from the EEPROM</summary>
+        public readonly byte[] ProductData = new byte[1024];
         public readonly Dictionary<byte, byte[]> Registers = new Dictionary<byte, byte[]>();
         public readonly Dictionary<int, BtModule> BtModules = new Dictionary<int, BtModule>();
         public bool ProductionMode;
@@ -107,6 +109,16 @@ public unsafe struct CModeSwitch
         if (device == null)
             return false;
         Marshal.Copy(device.Signature, 0, (IntPtr)signature, CProductSignature.Size);
+        return true;
+    }
+
+    /// <summary>Reads the product-data memory from the address; false when no device is connected or it ends before</summary>
+    public bool ReadProductData(void* data, int size, int address)
+    {
+        Device device = Connected;
+        if (device == null || size < 0 || address < 0 || address + size > device.ProductData.Length)
+            return false;
+        Marshal.Copy(device.ProductData, address, (IntPtr)data, size);
         return true;
     }
 

@@ -43,6 +43,23 @@ public class AWRCTests
     }
 
     [Fact]
+    public void OpenedDeviceHandsOutTheRemCalibrationOfItsProductData()
+    {
+        var device = new CModeSwitch.Device(1024);
+        Encoding.ASCII.GetBytes("PL1").CopyTo(device.ProductData, 16); // left probe record
+        Encoding.ASCII.GetBytes("PR2").CopyTo(device.ProductData, 140 + 16); // right probe record
+        CModeSwitch.Plug("awrc-rem", device);
+        using (var awrc = new AWRC(new TestHardware("awrc-rem")))
+        {
+            Assert.Null(awrc.GetInterface<IRemHitCalibration>());
+            Assert.True(awrc.Open(false));
+            var calibration = awrc.GetInterface<IRemHitCalibration>();
+            Assert.Equal("PL1", calibration.GetDeviceSerial(Earside.Left));
+            Assert.Equal("PR2", calibration.GetDeviceSerial(Earside.Right));
+        }
+    }
+
+    [Fact]
     public void FeaturesAreAllowedOnlyByTheSignaturesFeatureAndLicensingBits()
     {
         var device = new CModeSwitch.Device(1024);

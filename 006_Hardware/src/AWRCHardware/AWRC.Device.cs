@@ -60,8 +60,9 @@ namespace Hardware.AWRCHardware
 		}
 
 		/// <summary>
-		/// Opens the device with the lines of its mixer, its EEPROM calibration (loaded) and its probe
-		/// monitor; false without a session or when no device answers.
+		/// Opens the device with the lines of its mixer, its EEPROM calibration (loaded), its probe
+		/// monitor and its REM calibration (from its product data); false without a session or when
+		/// no device answers.
 		/// </summary>
 		public override bool Open(bool quickOpen)
 		{
@@ -91,6 +92,10 @@ namespace Hardware.AWRCHardware
 				if (this.m_probeMonitor == null)
 				{
 					this.m_probeMonitor = new ProbeMonitor(this);
+				}
+				if (this.m_remCalibration == null)
+				{
+					this.m_remCalibration = new RemCalibration(this.m_hardware, modeSwitch, 0);
 				}
 				return true;
 			}

@@ -24,13 +24,15 @@ namespace Hardware.CommonHardware
 
         /// <summary>
         /// The REM calibration of a device: its native product data (a 140-byte record per probe,
-        /// the serial 16 bytes in) starts zeroed until the device that reads its product data
-        /// fills it; the serials of both sides are taken from it.
+        /// the serial 16 bytes in), read from the device's product-data memory at the offset; it
+        /// stays zeroed when the device gives none. The serials of both sides are taken from it.
         /// </summary>
-        public RemCalibration(IHardware hardware)
+        public RemCalibration(IHardware hardware, CModeSwitch* modeSwitch, int epromOffset)
         {
             m_hardware = hardware;
+            m_epromOffset = epromOffset;
             m_remProductData = (CRemProductData3*) NativeHeap.New(sizeof(CRemProductData3));
+            m_isValid = modeSwitch != null && modeSwitch->ReadProductData(m_remProductData, sizeof(CRemProductData3), epromOffset);
             for (int index = 0; index < 2; index++)
                 SetDeviceSerial((Earside)index, new string((sbyte*) ((byte*) m_remProductData + index*140 + 16)));
         }
