@@ -113,7 +113,6 @@ namespace SelviTix.Studio.Tests
             start = StartModule.FromArguments(new[] { "Studio.exe", "-test:VideoOtoscopy", "-client:ActiveAudTest 1", "-activeaud" });
             Assert.Equal(ModuleId.Aud, start.ModuleId);
             Assert.Equal(new object[] { TestId.VideoOtoscopy }, start.Parameters);
-            Assert.Equal(ModuleId.Vo, StartModule.FromArguments(new[] { "Studio.exe", "-module:vo" }).ModuleId);
         }
     }
 

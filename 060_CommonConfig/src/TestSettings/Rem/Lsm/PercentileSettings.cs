@@ -14,8 +14,6 @@ namespace Common.Config.TestSettings.Rem.Lsm
 
         private readonly IObservableCollection<int> m_percentiles = new ObservableCollection<int>();
 
-        [Group("View_Group")]
-        [Label("ShowLowestLevel_Desc")]
         private double m_testTime = 20;
         /// <summary>How long [s] the percentile analysis measures.</summary>
         public double TestTime
@@ -24,6 +22,8 @@ namespace Common.Config.TestSettings.Rem.Lsm
             set { SetProperty(value, ref m_testTime); }
         }
 
+        [Group("View_Group")]
+        [Label("ShowLowestLevel_Desc")]
         public bool ShowLowestLevel
         {
             get { return m_showLowestLevel; }

@@ -63,6 +63,14 @@ namespace Common.Config.TestSettings.Rem.Lsm
             }
         }
 
+        private bool m_resetMediaPlayer;
+        /// <summary>Whether a reset of the live speech map restarts a digital (file, CD) signal too.</summary>
+        public bool ResetMediaPlayer
+        {
+            get { return m_resetMediaPlayer; }
+            set { SetProperty(value, ref m_resetMediaPlayer); }
+        }
+
         /// <summary>
         ///     Specifies the signals, that is selected at test start
         /// </summary>
@@ -73,14 +81,6 @@ namespace Common.Config.TestSettings.Rem.Lsm
             SignalType.WordsSpeechweightedWhitenoise, SignalType.Passage, SignalType.PassageRight, SignalType.PassageLeft,
             SignalType.Harking, SignalType.HarkingRight, SignalType.Speech, SignalType.Microphone, SignalType.Cd)]
         [ExcludedValues("ExcludedSignals")]
-
-        private bool m_resetMediaPlayer;
-        /// <summary>Whether a reset of the live speech map restarts a digital (file, CD) signal too.</summary>
-        public bool ResetMediaPlayer
-        {
-            get { return m_resetMediaPlayer; }
-            set { SetProperty(value, ref m_resetMediaPlayer); }
-        }
 
         [View(ViewType.ComboBox)]
         public SignalType DefaultSignal
