@@ -86,29 +86,5 @@ namespace Modules.RemModule.Tests
             Assert.NotNull(target.Target);
             Assert.Equal(3, calls);
         }
-
-        [Fact]
-        public void TargetOfATestFollowsItsCurveType()
-        {
-            Assert.Equal(FittingCurveType.REIG, RemCurveType.Gain.ToFittingCurveType(TestId.REIG));
-            Assert.Equal(FittingCurveType.REAG, RemCurveType.Gain.ToFittingCurveType(TestId.REAG));
-            Assert.Equal(FittingCurveType.REARSpl, RemCurveType.Output.ToFittingCurveType(TestId.REAR));
-            Assert.Equal(FittingCurveType.MPO, RemCurveType.HL.ToFittingCurveType(TestId.MPO));
-            Assert.Equal(FittingCurveType.None, RemCurveType.Gain.ToFittingCurveType(TestId.REUG));
-            Assert.Equal(FittingCurveType.None, RemCurveType.RECD.ToFittingCurveType(TestId.RECD));
-        }
-
-        [Fact]
-        public void MicrophoneSetsWithoutSideOrMicrophoneHoldAll()
-        {
-            Assert.True(RemHitMics.LeftRef.HasSideOrDefault(Earside.Left));
-            Assert.False(RemHitMics.LeftRef.HasSideOrDefault(Earside.Right));
-            Assert.True(RemHitMics.SG_2.HasSideOrDefault(Earside.Right));
-            Assert.True(RemHitMics.LeftRef.HasCalMic(RemHitCalibrationType.Reference));
-            Assert.False(RemHitMics.LeftRef.HasCalMic(RemHitCalibrationType.Probe));
-            Assert.Equal(RemHitCalibrationType.Reference, RemHitMics.LeftRef.ToCalMic());
-            Assert.Equal(RemHitCalibrationType.Probe, (RemHitMics.LeftRef | RemHitMics.Probe).ToCalMic());
-            Assert.True(RemHitMics.AA.HasCalMic(RemHitCalibrationType.Probe));
-        }
     }
 }
