@@ -124,5 +124,53 @@ namespace Common.Localization.Properties {
                 return ResourceManager.GetString("YearsOldShort", resourceCulture);
             }
         }
+        
+        public static string ABLBGraphHeader {
+            get {
+                return ResourceManager.GetString("ABLBGraphHeader", resourceCulture);
+            }
+        }
+        
+        public static string ABLBLegendHeader {
+            get {
+                return ResourceManager.GetString("ABLBLegendHeader", resourceCulture);
+            }
+        }
+        
+        public static string AUDStengerHeader {
+            get {
+                return ResourceManager.GetString("AUDStengerHeader", resourceCulture);
+            }
+        }
+        
+        public static string LsmMpoGraphAndLegendHeader {
+            get {
+                return ResourceManager.GetString("LsmMpoGraphAndLegendHeader", resourceCulture);
+            }
+        }
+        
+        public static string REMDataTableHeader {
+            get {
+                return ResourceManager.GetString("REMDataTableHeader", resourceCulture);
+            }
+        }
+        
+        public static string REMLsmGraphAndLegendHeader {
+            get {
+                return ResourceManager.GetString("REMLsmGraphAndLegendHeader", resourceCulture);
+            }
+        }
+        
+        public static string RemMpoGraphAndLegendHeader {
+            get {
+                return ResourceManager.GetString("RemMpoGraphAndLegendHeader", resourceCulture);
+            }
+        }
+        
+        public static string REMGraphAndLegendHeader {
+            get {
+                return ResourceManager.GetString("REMGraphAndLegendHeader", resourceCulture);
+            }
+        }
     }
 }

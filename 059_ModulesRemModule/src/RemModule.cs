@@ -1,8 +1,10 @@
+using System;
 using System.Windows;
 using Common.Icons;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;
 using Common.Interfaces.ModuleInterface;
+using Common.Print.ViewModels.Rem;
 using Modules.BaseModule;
 using Modules.BaseModule.ViewModels;
 using Modules.RemModule.ViewModels;
@@ -27,6 +29,8 @@ namespace Modules.RemModule
         public override FrameworkElement Icon => m_icon ?? (m_icon = new RemIcon());
 
         public override bool IsAvailable => TryGetHardware() != null;
+
+        public override Type[] PrintElements => new[] { typeof(RemPrintElementViewModel), typeof(RemMpoPrintElementViewModel), typeof(RemTablePrintElementViewModel) };
 
         public override IHardware TryGetHardware() => m_moduleController.GetHardware(ModuleId.Rem);
 

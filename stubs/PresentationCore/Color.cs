@@ -33,6 +33,16 @@ namespace System.Windows.Media
         public static Color CornflowerBlue => Color.FromArgb(0xFF, 0x64, 0x95, 0xED);
         public static Color MediumTurquoise => Color.FromArgb(0xFF, 0x48, 0xD1, 0xCC);
         public static Color Peru => Color.FromArgb(0xFF, 0xCD, 0x85, 0x3F);
+        public static Color Black => Color.FromArgb(0xFF, 0x00, 0x00, 0x00);
+        public static Color Blue => Color.FromArgb(0xFF, 0x00, 0x00, 0xFF);
+        public static Color Green => Color.FromArgb(0xFF, 0x00, 0x80, 0x00);
+        public static Color DarkOrange => Color.FromArgb(0xFF, 0xFF, 0x8C, 0x00);
+        public static Color Purple => Color.FromArgb(0xFF, 0x80, 0x00, 0x80);
+        public static Color Teal => Color.FromArgb(0xFF, 0x00, 0x80, 0x80);
+        public static Color Brown => Color.FromArgb(0xFF, 0xA5, 0x2A, 0x2A);
+        public static Color Magenta => Color.FromArgb(0xFF, 0xFF, 0x00, 0xFF);
+        public static Color Olive => Color.FromArgb(0xFF, 0x80, 0x80, 0x00);
+        public static Color SteelBlue => Color.FromArgb(0xFF, 0x46, 0x82, 0xB4);
     }
 }
 

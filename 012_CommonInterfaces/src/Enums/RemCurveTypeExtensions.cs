@@ -10,6 +10,9 @@ namespace Common.Interfaces.Enums
 
         public static bool IsGain(this RemCurveType type) => type == RemCurveType.Gain || type == RemCurveType.GainDiff;
 
+        /// <summary>Curves drawn as absolute levels in dB SPL: neither relative (gain) nor in dB HL.</summary>
+        public static bool IsLikeSpl(this RemCurveType type) => !type.IsLikeGain() && type != RemCurveType.HL;
+
         /// <summary>The curve type the unaided curve (REUR/REUG) is shown in beside a curve of this type.</summary>
         public static RemCurveType ToREUG(this RemCurveType type) => type.IsLikeGain() ? RemCurveType.Gain : RemCurveType.Output;
 

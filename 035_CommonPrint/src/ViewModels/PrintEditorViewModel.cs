@@ -96,6 +96,7 @@ namespace Common.Print.ViewModels
                 Height = Math.Min(element.DefaultHeight ?? area.Height, area.Height)
             };
             page.Cells.Add(cell);
+            element.OnDropped(cell);
             element.Load(false);
             SelectedCell = cell;
         }

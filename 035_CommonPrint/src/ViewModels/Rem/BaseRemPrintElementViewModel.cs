@@ -5,8 +5,7 @@ using Common.Localization.Properties;
 using Common.SelviTixUiElements.Module.ViewModels.Common;
 using Common.SelviTixUiElements.Module.ViewModels.Rem;
 using Common.Print.Views.Rem;
-using Common.Settings.Interfaces.Aud;
-using Common.Settings.Interfaces.Rem;
+using Common.Config.TestSettings.Rem;
 using Seldavex.MvvmTools.Collections;
 using Seldavex.MvvmTools.Extensions;
 using Seldavex.MvvmTools.Helpers.Implementations;
@@ -86,9 +85,9 @@ namespace Common.Print.ViewModels.Rem
                 {
                     // Only the first audiometry session and the first measurement session per ear
                     // are used; any further matching sessions are ignored.
-                    m_audSession = Sessions.FirstOrDefault(n => n.ModuleId == ModuleId.AudiometryModule);
-                    m_remSession[(int)Earside.Left] = Sessions.FirstOrDefault(n => n.ModuleId == ModuleId.RemModule && n.Earside == Earside.Left);
-                    m_remSession[(int)Earside.Right] = Sessions.FirstOrDefault(n => n.ModuleId == ModuleId.RemModule && n.Earside == Earside.Right);
+                    m_audSession = Sessions.FirstOrDefault(n => n.ModuleId == ModuleId.Aud);
+                    m_remSession[(int)Earside.Left] = Sessions.FirstOrDefault(n => n.ModuleId == ModuleId.Rem && n.Earside == Earside.Left);
+                    m_remSession[(int)Earside.Right] = Sessions.FirstOrDefault(n => n.ModuleId == ModuleId.Rem && n.Earside == Earside.Right);
                 }
                 UpdateCurves();
             }

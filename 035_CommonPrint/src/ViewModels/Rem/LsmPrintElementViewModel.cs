@@ -1,7 +1,6 @@
 using Common.Interfaces.Enums;
 using Common.Localization.Properties;
 using Common.SelviTixUiElements.Module.ViewModels.Rem;
-using Common.SelviTixUiElements.Module.Views.Rem;
 using Common.Print.Views;
 using Common.Print.Views.Rem;
 using Newtonsoft.Json;
@@ -19,7 +18,7 @@ namespace Common.Print.ViewModels.Rem
         public LsmPrintElementViewModel() : base(true)
         {
             Name = PrintModuleResources.REMLsmGraphAndLegendHeader;
-            m_testId = TestId.RemLongTermSynthMonitor;
+            m_testId = TestId.LiveSpeechMap;
             UseShowMpo = true;
         }
 

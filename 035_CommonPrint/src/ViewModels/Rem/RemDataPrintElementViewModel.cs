@@ -21,13 +21,12 @@ using Common.SelviTixUiElements.Module.ViewModels.Aud.Audiometry.Audiogram;
 using Common.SelviTixUiElements.Module.ViewModels.Common;
 using Common.SelviTixUiElements.Module.ViewModels.Rem;
 using Common.Print.Data.Enums;
-using Common.Print.ViewModels.Rem.Lsm;
 using Common.Print.ViewModels.Standard;
 using Common.TargetCalculator;
-using Common.Utility;
 using Seldavex.MvvmTools.Collections;
 using Seldavex.MvvmTools.Collections.Interfaces;
 using Seldavex.MvvmTools.Commands;
+using Seldavex.MvvmTools.Converters;
 using Seldavex.MvvmTools.Extensions;
 using Seldavex.MvvmTools.Helpers.Implementations;
 using Newtonsoft.Json;
@@ -91,21 +90,20 @@ namespace Common.Print.ViewModels.Rem
         {
             m_remTestIds = new List<TestId>(10)
             {
-                TestId.RemREUR,
-                TestId.RemREUG,
-                TestId.RemREIG,
-                TestId.RemREAR,
-                TestId.RemREAG,
-                TestId.RemREOR,
-                TestId.RemREOG,
-                TestId.RemRESR,
-                TestId.RemReCD,
-                TestId.RemToneMPO
+                TestId.REUR,
+                TestId.REUG,
+                TestId.REIG,
+                TestId.REAR,
+                TestId.REAG,
+                TestId.REOR,
+                TestId.REOG,
+                TestId.RECD,
+                TestId.MPO
             };
-            m_remCurveType = RemCurveType.Rear;
-            m_lsmCurveType = LsmCurveType.LSThreeSecRmsL65;
-            RemCurveTypes = new ObservableCollection<RemCurveType> { RemCurveType.Reig };
-            LsmCurveTypes = new ObservableCollection<LsmCurveType> { LsmCurveType.LSThreeSecRms, LsmCurveType.LSThreeSecRmsL65 };
+            m_remCurveType = RemCurveType.Output;
+            m_lsmCurveType = LsmCurveType.Spectrum;
+            RemCurveTypes = new ObservableCollection<RemCurveType> { RemCurveType.Gain };
+            LsmCurveTypes = new ObservableCollection<LsmCurveType> { LsmCurveType.Ltas, LsmCurveType.Spectrum };
             DefaultLevelStart = 20;
             DefaultLevelRange = 120;
             GroupId = PrintElementGroupId.Rem;
@@ -113,16 +111,16 @@ namespace Common.Print.ViewModels.Rem
             m_supportLsm = supportLsm;
             if (m_supportLsm == false)
             {
-                m_testId = TestId.RemREAR;
+                m_testId = TestId.REAR;
                 m_testIds = m_remTestIds;
             }
 
             if (m_supportLsm == true)
             {
-                m_testId = TestId.RemREARLsm;
+                m_testId = TestId.LiveSpeechMap;
                 m_testIds = new List<TestId>(1)
                 {
-                    TestId.RemREARLsm
+                    TestId.LiveSpeechMap
                 };
             }
 
@@ -130,9 +128,9 @@ namespace Common.Print.ViewModels.Rem
             {
                 m_testIds = m_remTestIds;
                 // m_testIds is the same list instance as m_remTestIds, so this Add also appends
-                // the LSM test to m_remTestIds; both then hold eleven entries.
-                m_testIds.Add(TestId.RemREARLsm);
-                m_testId = TestId.RemREAR;
+                // the LSM test to m_remTestIds; both then hold ten entries.
+                m_testIds.Add(TestId.LiveSpeechMap);
+                m_testId = TestId.REAR;
             }
 
             m_earside = Earside.Left;
@@ -222,9 +220,9 @@ namespace Common.Print.ViewModels.Rem
                 {
                     // Tone MPO curves keep their own SPL curve type and are not switched with the
                     // selected REM type.
-                    if (curve is ReXrCurveViewModel viewModel && viewModel.TestId != TestId.RemToneMPO)
+                    if (curve is ReXrCurveViewModel viewModel && viewModel.TestId != TestId.MPO)
                     {
-                        ((RemCurveViewModel)viewModel).CurveType = m_remCurveType;
+                        viewModel.CurveType = m_remCurveType;
                     }
                 }
 
@@ -348,7 +346,7 @@ namespace Common.Print.ViewModels.Rem
         {
             get
             {
-                return m_audSession?.FirstOrDefault(n => n.TestId == TestId.AudAudiometry) as AudiometryDataSet;
+                return m_audSession?.FirstOrDefault(n => n.TestId == TestId.Audiometry) as AudiometryDataSet;
             }
         }
 
@@ -379,8 +377,8 @@ namespace Common.Print.ViewModels.Rem
                     for (int j = 0; j < 2; j++)
                     {
                         tc.SetReug(j.ToEarside(), 
-                            ((ReXrDataSet)m_remSession[j]?.FirstOrDefault(n => n.TestId == TestId.RemREUR))?.FirstOrDefault()?.Points.Select(p => new GainPoint(p.Frequency, p.Gain)).ToList(), 
-                            PredictionType.Rear);
+                            ((ReXrDataSet)m_remSession[j]?.FirstOrDefault(n => n.TestId == TestId.REUR))?.FirstOrDefault()?.Points.Select(p => new GainPoint(p.Frequency, p.Gain)).ToList(), 
+                            PredictionType.Undefined);
                     }
                 }
 
@@ -404,12 +402,12 @@ namespace Common.Print.ViewModels.Rem
             }
             else
             {
-                LsmCurveTypes.Add(LsmCurveType.LSThreeSecRms);
-                LsmCurveTypes.Add(LsmCurveType.LSThreeSecRmsL65);
+                LsmCurveTypes.Add(LsmCurveType.Ltas);
+                LsmCurveTypes.Add(LsmCurveType.Spectrum);
 
                 if (!LsmCurveTypes.Contains(LsmCurveType))
                 {
-                    LsmCurveType = LsmCurveType.LSThreeSecRmsL65;
+                    LsmCurveType = LsmCurveType.Spectrum;
                 }
 
                 OnPropertyChanged("LsmCurveType");
@@ -425,34 +423,33 @@ namespace Common.Print.ViewModels.Rem
             RemCurveType defaultValue;
             switch (TestId)
             {
-                case TestId.RemREUR:
-                case TestId.RemREAR:
-                case TestId.RemREOR:
-                case TestId.RemRESR:
-                    RemCurveTypes.Add(RemCurveType.Rear);
-                    RemCurveTypes.Add(RemCurveType.ReSPL);
-                    defaultValue = RemCurveType.Rear;
+                case TestId.REUR:
+                case TestId.REAR:
+                case TestId.REOR:
+                    RemCurveTypes.Add(RemCurveType.Output);
+                    RemCurveTypes.Add(RemCurveType.Spl);
+                    defaultValue = RemCurveType.Output;
                     break;
-                case TestId.RemREOG:
-                    RemCurveTypes.Add(RemCurveType.Reig);
-                    defaultValue = RemCurveType.Reig;
+                case TestId.REOG:
+                    RemCurveTypes.Add(RemCurveType.Gain);
+                    defaultValue = RemCurveType.Gain;
                     break;
-                case TestId.RemREUG:
-                    RemCurveTypes.Add(RemCurveType.Reig);
-                    defaultValue = RemCurveType.Reig;
+                case TestId.REUG:
+                    RemCurveTypes.Add(RemCurveType.Gain);
+                    defaultValue = RemCurveType.Gain;
                     break;
-                case TestId.RemREAG:
-                    RemCurveTypes.Add(RemCurveType.Reig);
-                    defaultValue = RemCurveType.Reig;
+                case TestId.REAG:
+                    RemCurveTypes.Add(RemCurveType.Gain);
+                    defaultValue = RemCurveType.Gain;
                     break;
-                case TestId.RemREIG:
-                case TestId.RemReCD:
-                    RemCurveTypes.Add(RemCurveType.ReRETSPL);
-                    defaultValue = RemCurveType.ReRETSPL;
+                case TestId.REIG:
+                case TestId.RECD:
+                    RemCurveTypes.Add(RemCurveType.Gain);
+                    defaultValue = RemCurveType.Gain;
                     break;
-                case TestId.RemToneMPO:
-                    RemCurveTypes.Add(RemCurveType.ReSPL);
-                    defaultValue = RemCurveType.ReSPL;
+                case TestId.MPO:
+                    RemCurveTypes.Add(RemCurveType.Spl);
+                    defaultValue = RemCurveType.Spl;
                     break;
                 // Only REM test ids reach this switch because LSM tests leave through the IsRem
                 // check above.
@@ -468,7 +465,7 @@ namespace Common.Print.ViewModels.Rem
             }
 
             // The MPO toggle is offered only for aided response shown in an SPL-like scale.
-            UseShowMpo = TestId == TestId.RemREAR && RemCurveType.IsLikeSpl();
+            UseShowMpo = TestId == TestId.REAR && RemCurveType.IsLikeSpl();
         }
 
         protected bool ShowReur
@@ -477,11 +474,11 @@ namespace Common.Print.ViewModels.Rem
             {
                 switch (TestId)
                 {
-                    case TestId.RemREIG:
+                    case TestId.REIG:
                         return RemSettings.ReigSettings.ShowReur;
 
-                    case TestId.RemREOR:
-                    case TestId.RemREOG:
+                    case TestId.REOR:
+                    case TestId.REOG:
                         return RemSettings.ReorSettings.ShowReur;
                 }
 
@@ -525,7 +522,7 @@ namespace Common.Print.ViewModels.Rem
         /// Insertion-gain tests use their own target settings; every other REM test uses the
         /// aided-response ones.
         /// </summary>
-        protected IRemTargetOverlaySettings TargetOverlaySettings => IsRem ? TestId == TestId.RemREIG ? (IRemTargetOverlaySettings)RemSettings.ReigSettings : RemSettings.RearSettings : LsmSettings.LiveSpeechMapSettings;
+        protected IRemTargetOverlaySettings TargetOverlaySettings => IsRem ? TestId == TestId.REIG ? (IRemTargetOverlaySettings)RemSettings.ReigSettings : RemSettings.RearSettings : LsmSettings.LiveSpeechMapSettings;
 
         protected IRemMpoOverlaySettings MpoOverlaySettings => IsRem ? RemSettings.RearSettings : RemSettings.RearSettings;
 
@@ -557,7 +554,7 @@ namespace Common.Print.ViewModels.Rem
 
             // The target calculator is built lazily, only when none exists yet and the audiometry
             // data set holds at least one curve.
-            if (m_audSession?.FirstOrDefault(n => n.TestId == TestId.AudAudiometry) is AudiometryDataSet audiometryDataSet)
+            if (m_audSession?.FirstOrDefault(n => n.TestId == TestId.Audiometry) is AudiometryDataSet audiometryDataSet)
             {
                 if (m_targetCalculator == null)
                 {
@@ -569,10 +566,10 @@ namespace Common.Print.ViewModels.Rem
             }
 
             // Audiogram curves.
-            if (m_audSession?.FirstOrDefault(n => n.TestId == TestId.AudAudiometry) is AudiometryDataSet audiometryData)
+            if (m_audSession?.FirstOrDefault(n => n.TestId == TestId.Audiometry) is AudiometryDataSet audiometryData)
             {
-                UpdateAudiometryCurves(audiometryData, AudSettings, ThresholdType.Ht, ThresholdOverlaySettings.ShowThreshold, m_earside);
-                UpdateAudiometryCurves(audiometryData, AudSettings, ThresholdType.Ucl, ThresholdOverlaySettings.ShowUcl, m_earside);
+                UpdateAudiometryCurves(audiometryData, AudSettings, ThresholdType.Threshold, ThresholdOverlaySettings.ShowThreshold, m_earside);
+                UpdateAudiometryCurves(audiometryData, AudSettings, ThresholdType.UCL, ThresholdOverlaySettings.ShowUcl, m_earside);
             }
 
             // Clearing and resetting the pool together means colours are handed out again from the
@@ -590,7 +587,7 @@ namespace Common.Print.ViewModels.Rem
                     // The unaided (REUR) curve is looked up only when it is shown or the test
                     // needs it as a base; otherwise reug stays null.
                     var reug = (ShowReur || TestId.RequireReur()) ? (
-                        (m_remSession[i])?.FirstOrDefault(n => n.TestId == TestId.RemREUR)
+                        (m_remSession[i])?.FirstOrDefault(n => n.TestId == TestId.REUR)
                         is ReXrDataSet reugDataSet ? reugDataSet?.FirstOrDefault() : null) : null;
 
                     // Assigning the levels makes the converter build one target curve per input
@@ -601,7 +598,7 @@ namespace Common.Print.ViewModels.Rem
                     {
                         if (reug != null)
                         {
-                            m_visibleRemCurves.Add(CreateRemCurveViewModel(TestId.RemREUR, reug, curEarside));
+                            m_visibleRemCurves.Add(CreateRemCurveViewModel(TestId.REUR, reug, curEarside));
                         }
                     }
 
@@ -610,7 +607,7 @@ namespace Common.Print.ViewModels.Rem
                     if (!TestId.RequireReur() || reug != null)
                     {
                         // Curve on current tab.
-                        var dataSet = (m_remSession[i])?.FirstOrDefault(n => n.TestId == m_testId.BaseRemTestId());
+                        var dataSet = (m_remSession[i])?.FirstOrDefault(n => n.TestId == m_testId.ToDataSetId());
 
                         if (dataSet != null)
                         {
@@ -638,7 +635,7 @@ namespace Common.Print.ViewModels.Rem
                         }
 
                         // MPO curves are overlaid only on aided-response tests.
-                        if (TestId == TestId.RemREAR || TestId == TestId.RemREARLsm)
+                        if (TestId == TestId.REAR || TestId == TestId.LiveSpeechMap)
                         {
                             UpdateMpoCurves(curEarside);
                         }
@@ -661,7 +658,7 @@ namespace Common.Print.ViewModels.Rem
 
             // For both ears the method recurses per ear and merges the lists; the result is null
             // when neither ear has MPO curves.
-            if (earside.IsBinaural())
+            if (earside.IsLikeDualSide())
             {
                 for (var i = 0; i < 2; i++)
                 {
@@ -680,13 +677,13 @@ namespace Common.Print.ViewModels.Rem
                 return viewModels;
             }
 
-            var dataSet = (m_remSession[earside.Index()])?.FirstOrDefault(n => n.TestId == TestId.RemToneMPO);
+            var dataSet = (m_remSession[earside.Index()])?.FirstOrDefault(n => n.TestId == TestId.MPO);
 
             if (dataSet is IEnumerable enumerable)
             {
                 foreach (BaseRemCurveData curveData in enumerable)
                 {
-                    var vm = CreateRemCurveViewModel(TestId.RemToneMPO, curveData, earside);
+                    var vm = CreateRemCurveViewModel(TestId.MPO, curveData, earside);
 
                     if (vm != null)
                     {
@@ -723,20 +720,20 @@ namespace Common.Print.ViewModels.Rem
         /// <param name="earside">Earside.</param>
         /// <param name="baseGain">Base of the calculation.</param>
         /// <returns>RemCurveViewModel, null if could not create.</returns>
-        protected RemCurveViewModel CreateRemCurveViewModel(TestId testId, BaseRemCurveData curveData, Earside earside, RemCurveData baseGain = null)
+        protected BaseRemCurveViewModel CreateRemCurveViewModel(TestId testId, BaseRemCurveData curveData, Earside earside, RemCurveData baseGain = null)
         {
-            if (testId == TestId.RemToneMPO)
+            if (testId == TestId.MPO)
             {
                 // MPO curves are coloured by their signal level, using 90 when the curve has no
                 // conditions.
-                return new ReXrCurveViewModel(curveData as RemCurveData, RemCurveType.ReSPL, earside, testId.ToShortString())
+                return new ReXrCurveViewModel(curveData as RemCurveData, RemCurveType.Spl, earside, testId.Convert("short"))
                 {
                     ShowDots = true,
                     Color = MpoCurveData.GetMpoColor(curveData.Conditions?.SignalLevel ?? 90d)
                 };
             }
 
-            if (testId == TestId.RemReCD)
+            if (testId == TestId.RECD)
             {
                 if (curveData is RecdCurveData recdCurveData)
                 {
@@ -750,9 +747,9 @@ namespace Common.Print.ViewModels.Rem
 
                 // Unaided curves use the unaided form of the selected type, and the test id
                 // follows whether that form is a gain or a response.
-                if (testId == TestId.RemREUR || testId == TestId.RemREUG)
+                if (testId == TestId.REUR || testId == TestId.REUG)
                 {
-                    var viewModel = new ReXrCurveViewModel(remCurveData, RemCurveType.ToREUG(), earside, RemCurveType.ToREUG().IsGain() ? TestId.RemREUG : TestId.RemREUR, GeneralRemSettings.InterpolationMethod, RemSettings.GeneralRemSettings.SmoothIndex);
+                    var viewModel = new ReXrCurveViewModel(remCurveData, RemCurveType.ToREUG(), earside, RemCurveType.ToREUG().IsGain() ? TestId.REUG : TestId.REUR, GeneralRemSettings.InterpolationMethod, RemSettings.GeneralRemSettings.SmoothIndex);
                     // A colour already set on the curve is kept; otherwise the pool picks one
                     // keyed by the curve's creation time.
                     viewModel.Color = viewModel.Color ?? m_colorPool.GetColor(curveData.CreateTime);
@@ -799,24 +796,24 @@ namespace Common.Print.ViewModels.Rem
 
                         // With a DSL prescription the measured audiogram is converted from HL to
                         // SPL; a missing UCL is predicted from the threshold instead.
-                        if (FittingSettings.GetPrescriptionType(m_testId) == FittingPrescriptionType.DSL)
+                        if (FittingSettings.GetPrescriptionType(m_testId) == FittingPrescriptionType.Dsl)
                         {
                             curveData = audiometryDataSet?.GetCommonAudiogram(curEarside, null, thresholdType);
 
                             if (curveData != null)
                             {
-                                curveData = curveData.HL2SPL();
+                                curveData = HL2SPLCalculator.HL2SPL(curveData);
                             }
-                            else if (thresholdType == ThresholdType.Ucl)
+                            else if (thresholdType == ThresholdType.UCL)
                             {
                                 // Unlike the DSL branch above, nothing here checks that a
                                 // threshold curve exists before predicting the UCL.
-                                curveData = audiometryDataSet?.GetCommonAudiogram(curEarside, null, ThresholdType.Ht).CalcPredictedUCL();
+                                curveData = PredictedUCL.CalcPredictedUCL(audiometryDataSet?.GetCommonAudiogram(curEarside, null, ThresholdType.Threshold));
                             }
                         }
                         else
                         {
-                            var fittingCurveType = thresholdType == ThresholdType.Ht ? FittingCurveType.Threshold : FittingCurveType.UCL;
+                            var fittingCurveType = thresholdType == ThresholdType.Threshold ? FittingCurveType.AcInSpl : FittingCurveType.UclInSpl;
                             var points = TargetCalculator?.CalculateTarget(curEarside, fittingCurveType)?.Target;
 
                             if (points != null && points.Count > 0)
@@ -826,18 +823,18 @@ namespace Common.Print.ViewModels.Rem
                                 {
                                     // Target gains are rounded to whole dB away from zero, e.g.
                                     // 62.5 becomes 63 and -2.5 becomes -3.
-                                    curveData.Add(new AudiometryDataPoint { Frequency = fittingPoint.Frequency, Level = (int)Math.Round(fittingPoint.Gain, MidpointRounding.AwayFromZero), Status = AudStatus.Calculated });
+                                    curveData.Add(new AudiometryDataPoint { Frequency = fittingPoint.Frequency, Level = (int)Math.Round(fittingPoint.Gain, MidpointRounding.AwayFromZero), Status = AudStatus.Estimated });
                                 }
                             }
-                            else if (thresholdType == ThresholdType.Ucl)
+                            else if (thresholdType == ThresholdType.UCL)
                             {
-                                curveData = audiometryDataSet?.GetCommonAudiogram(curEarside, null, ThresholdType.Ht).CalcPredictedUCL();
+                                curveData = PredictedUCL.CalcPredictedUCL(audiometryDataSet?.GetCommonAudiogram(curEarside, null, ThresholdType.Threshold));
                             }
                         }
 
                         // Audiogram curves are added only for aided-response tests; for other
                         // tests the old ones are still removed above.
-                        if (m_testId == TestId.RemREAR || m_testId == TestId.RemREARLsm)
+                        if (m_testId == TestId.REAR || m_testId == TestId.LiveSpeechMap)
                         {
                             if (curveData != null)
                             {
@@ -952,7 +949,7 @@ namespace Common.Print.ViewModels.Rem
         {
             get
             {
-                if (IsLsm && LsmCurveType == LsmCurveType.LSThreeSecRmsL65)
+                if (IsLsm && LsmCurveType == LsmCurveType.Spectrum)
                 {
                     // The L65 curve type moves the speech area 10 dB down; all other types use no
                     // offset.
@@ -974,11 +971,11 @@ namespace Common.Print.ViewModels.Rem
         protected virtual bool UpdateSpeechBanana(bool recalculate = false)
         {
             var shouldShowSpeechBanana = false;
-            if (TestId == TestId.RemREAR || TestId == TestId.RemREARLsm)
+            if (TestId == TestId.REAR || TestId == TestId.LiveSpeechMap)
             {
                 // The speech area is drawn only for aided-response tests with a DSL prescription
                 // and a non-gain curve type.
-                if (FittingSettings.GetPrescriptionType(m_testId) == FittingPrescriptionType.DSL && !IsGainCurveType)
+                if (FittingSettings.GetPrescriptionType(m_testId) == FittingPrescriptionType.Dsl && !IsGainCurveType)
                 {
                     shouldShowSpeechBanana = true;
                 }

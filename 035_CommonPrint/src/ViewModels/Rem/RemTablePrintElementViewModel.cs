@@ -2,13 +2,12 @@ using Common.Data.Rem.Common;
 using Common.Data.Rem.Recd;
 using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
-using Common.Interfaces.Rem.RemCurve;
 using Common.Localization.Properties;
 using Common.SelviTixUiElements.Module.ViewModels.Aud.Audiometry.Audiogram;
 using Common.SelviTixUiElements.Module.ViewModels.Rem;
-using Common.SelviTixUiElements.Module.Views.Rem;
 using Common.Print.ViewModels.Structure;
 using Common.Print.Views.Rem;
+using Seldavex.MvvmTools.Collections;
 using Seldavex.MvvmTools.Extensions;
 using Newtonsoft.Json;
 using System;
@@ -28,7 +27,7 @@ namespace Common.Print.ViewModels.Rem
         public RemTablePrintElementViewModel() : base(null)
         {
             Name = PrintModuleResources.REMDataTableHeader;
-            m_testId = TestId.RemAidedAided;
+            m_testId = TestId.REAR;
         }
 
         public override double? DefaultHeight => 205;
@@ -56,11 +55,11 @@ namespace Common.Print.ViewModels.Rem
                 // aided test.
                 if (cellVm.ParentPage.Cells.Any(c => (c.PrintElementVM is BaseRemPrintElementViewModel bvm) && bvm.IsLsm))
                 {
-                    TestId = TestId.RemLongTermSynthMonitor;
+                    TestId = TestId.LiveSpeechMap;
                     return;
                 }
             }
-            TestId = TestId.RemAidedAided;
+            TestId = TestId.REAR;
         }
 
         public override bool Load(bool printing)
@@ -107,9 +106,9 @@ namespace Common.Print.ViewModels.Rem
 
             // Ear-canal correction rows are skipped when the table already shows that correction
             // test, so they are not listed twice.
-            var recdCurves = TestId == TestId.RemRecdCurve ? null : CreateRecdCurves();
+            var recdCurves = TestId == TestId.RECD ? null : CreateRecdCurves();
 
-            if (TestId != TestId.RemUnknown)
+            if (TestId != TestId.None)
             {
                 if (ShowMpo == true)
                 {
@@ -146,7 +145,7 @@ namespace Common.Print.ViewModels.Rem
             for (int i = (int)Earside.Left; i <= (int)Earside.Right; i++)
             {
                 var earside = i.ToEarside();
-                var data = m_remSession[i]?.FirstOrDefault(n => n.TestId == TestId.RemRecdCurve);
+                var data = m_remSession[i]?.FirstOrDefault(n => n.TestId == TestId.RECD);
                 if (data == null) continue;
                 // The session entry is enumerated as a sequence of curve items; an entry that is
                 // not enumerable contributes nothing.
@@ -156,7 +155,7 @@ namespace Common.Print.ViewModels.Rem
                     {
                         if (item is RecdCurveData recdItem && recdItem.HaveRecd)
                         {
-                            var rvm = CreateRemCurveViewModel(TestId.RemRecdCurve, (BaseRemCurveData)item, earside, null);
+                            var rvm = CreateRemCurveViewModel(TestId.RECD, (BaseRemCurveData)item, earside, null);
                             if (rvm != null)
                             {
                                 if (list == null)

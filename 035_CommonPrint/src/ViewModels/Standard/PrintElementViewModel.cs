@@ -154,6 +154,11 @@ namespace Common.Print.ViewModels.Standard
             return ParentTemplate?.GetGroupIds();
         }
 
+        /// <summary>Called when the editor places the element in a cell of a page</summary>
+        public virtual void OnDropped(PrintCellVM cellVm)
+        {
+        }
+
         public virtual object Clone()
         {
             var clone = (PrintElementViewModel)Activator.CreateInstance(GetType());

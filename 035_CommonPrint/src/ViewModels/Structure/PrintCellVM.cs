@@ -18,6 +18,9 @@ namespace Common.Print.ViewModels.Structure
         [JsonProperty]
         public PrintElementViewModel PrintElementVM { get; set; }
 
+        /// <summary>The page holding the cell</summary>
+        public PrintPageLayoutVM ParentPage { get; set; }
+
         [JsonProperty]
         public double Cell_X
         {

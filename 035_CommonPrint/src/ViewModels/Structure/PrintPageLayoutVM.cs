@@ -75,6 +75,7 @@ namespace Common.Print.ViewModels.Structure
             {
                 foreach (PrintCellVM cell in e.NewItems)
                 {
+                    cell.ParentPage = this;
                     if (cell.PrintElementVM != null)
                     {
                         cell.PrintElementVM.ParentTemplate = m_parentTemplate;

@@ -11,7 +11,7 @@ namespace Common.Config.TestSettings.Rem.ReXr
     /// Unlike ReigSettings, TargetLevels here is not recreated on read; a null list is only
     /// repaired after loading.
     /// </summary>
-    public class RearSettings : Settings, IRemTargetOverlaySettings, INotifyPropertyChanged, IRemThresholdOverlaySettings
+    public class RearSettings : Settings, IRemTargetOverlaySettings, INotifyPropertyChanged, IRemThresholdOverlaySettings, IRemMpoOverlaySettings
     {
         [Group("View_Group")]
         [Label("ShowTarget_Desc")]
@@ -48,6 +48,13 @@ namespace Common.Config.TestSettings.Rem.ReXr
         public bool ShowTargetForCurrentLevel { get { return m_showTargetForCurrentLevel; } set { SetProperty(value, ref m_showTargetForCurrentLevel); } }
 
         private bool m_showTargetForCurrentLevel;
+
+        private bool m_showMpo;
+        public bool ShowMpo
+        {
+            get { return m_showMpo; }
+            set { SetProperty(value, ref m_showMpo); }
+        }
 
         [Group("View_Group")]
         [Label("DefaultUnit_Desc")]

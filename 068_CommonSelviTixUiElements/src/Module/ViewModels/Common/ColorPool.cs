@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.Windows.Media;
 
 namespace Common.SelviTixUiElements.Module.ViewModels.Common
@@ -17,6 +19,7 @@ namespace Common.SelviTixUiElements.Module.ViewModels.Common
 
         private readonly int m_reserved;
         private int m_next;
+        private readonly Dictionary<DateTime, Color> m_byTime = new Dictionary<DateTime, Color>();
 
         public ColorPool(int reserved = 0)
         {
@@ -32,6 +35,18 @@ namespace Common.SelviTixUiElements.Module.ViewModels.Common
             return color;
         }
 
-        public void Reset() => m_next = m_reserved % s_colors.Length;
+        /// <summary>The colour of the curve stored at that time: the next colour the first time it is asked for, the same one after</summary>
+        public Color GetColor(DateTime time)
+        {
+            if (!m_byTime.TryGetValue(time, out var color))
+                m_byTime[time] = color = Next();
+            return color;
+        }
+
+        public void Reset()
+        {
+            m_next = m_reserved % s_colors.Length;
+            m_byTime.Clear();
+        }
     }
 }

@@ -55,7 +55,7 @@ namespace Common.SelviTixUiElements.Module.ViewModels.Rem
         public AudSettings AudSettings { get; }
 
         /// <summary>Drawn for a report rather than on screen.</summary>
-        public bool IsPrinting { get; }
+        public bool IsPrinting { get; set; }
 
         /// <summary>The units of the Y axis.</summary>
         public RemCurveType CurveTypeUnits

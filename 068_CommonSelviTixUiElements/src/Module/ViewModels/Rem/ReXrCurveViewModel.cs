@@ -27,8 +27,9 @@ namespace Common.SelviTixUiElements.Module.ViewModels.Rem
         }
 
         public ReXrCurveViewModel(RemCurveData curveData, RemCurveType curveType, Earside earside, TestId testId,
-                                  InterpolationMethod interpolation = InterpolationMethod.Linear, int smoothIndex = Interfaces.Enums.SmoothIndex.None)
-            : this(curveData, curveType, earside, testId.ToString(), interpolation, smoothIndex)
+                                  InterpolationMethod interpolation = InterpolationMethod.Linear, int smoothIndex = Interfaces.Enums.SmoothIndex.None,
+                                  RemCurveData reur = null)
+            : this(curveData, curveType, earside, testId.ToString(), interpolation, smoothIndex, reur)
         {
             m_testId = testId;
         }
