@@ -1,9 +1,13 @@
+using System;
 using System.Windows;
 
 using Common.Icons;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;
 using Common.Interfaces.ModuleInterface;
+using Common.Print.ViewModels.Aud.Ablb;
+using Common.Print.ViewModels.Aud.Stenger;
+using Common.Print.ViewModels.Aud.ToneDecay;
 
 using Cores.Compliance;
 
@@ -31,6 +35,11 @@ namespace Modules.AudModule
         public override FrameworkElement Icon => m_icon ?? (m_icon = new AudIcon());
 
         public override bool IsAvailable => true;
+
+        public override Type[] PrintElements => new[]
+        {
+            typeof(PrintAblbViewModel), typeof(PrintAblbLegendViewModel), typeof(PrintStengerViewModel), typeof(PrintToneDecayTableViewModel)
+        };
 
         public override IHardware TryGetHardware() => m_moduleController.GetHardware(ModuleId.Aud);
 

@@ -43,7 +43,7 @@ namespace Common.Print.ViewModels.Aud.Ablb
         {
             m_canSwapEarsides = false;
 
-            m_earside = Earside.Bi;
+            m_earside = Earside.Both;
 
             Name = Localization.Properties.PrintModuleResources.ABLBGraphHeader;
             GroupId = Data.Enums.PrintElementGroupId.Aud;
@@ -140,9 +140,9 @@ namespace Common.Print.ViewModels.Aud.Ablb
         }
         
         /// <summary>
-        /// With Bi selected every curve qualifies; otherwise only curves of the chosen ear.
+        /// With Both selected every curve qualifies; otherwise only curves of the chosen ear.
         /// </summary>
-        private bool DoesCurveQualify(AudiometryCurveData n) => n.Earside == m_earside || m_earside == Earside.Bi;
+        private bool DoesCurveQualify(AudiometryCurveData n) => n.Earside == m_earside || m_earside == Earside.Both;
         
     }
 }

@@ -216,20 +216,20 @@ namespace Common.Print.ViewModels.Aud.Audiometry
                 }
             }
 
-            // In Mono every curve is shown; otherwise only curves for the current ear. OrderBy
+            // With Both every curve is shown; otherwise only curves for the current ear. OrderBy
             // keeps lines in earside order regardless of data set order.
-            foreach (var curve in audiometryDataSet.Where(n => n.Earside == m_earside || m_earside == Earside.Mono)
+            foreach (var curve in audiometryDataSet.Where(n => n.Earside == m_earside || m_earside == Earside.Both)
                 .OrderBy(n => n.Earside))
             {
                 // The earside flag passed tells the line whether several ears share the table; the
                 // last argument selects unmasked (false) or masked (true) values.
                 m_tableLines.Add(new PrintAudiometryTableLineViewModel(curve, m_frequencies,
-                    m_earside == Earside.Mono, false));
+                    m_earside == Earside.Both, false));
 
                 if (curve.HaveMasked)
                 {
                     m_tableLines.Add(new PrintAudiometryTableLineViewModel(curve, m_frequencies,
-                        m_earside == Earside.Mono, true));
+                        m_earside == Earside.Both, true));
                 }
             }
         }

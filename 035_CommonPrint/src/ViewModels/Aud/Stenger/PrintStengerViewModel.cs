@@ -13,7 +13,6 @@ using Common.Print.ViewModels.Standard;
 using Common.Print.Views.Standard;
 using Seldavex.MvvmTools.Collections;
 using Seldavex.MvvmTools.Collections.Interfaces;
-using Seldavex.MvvmTools.Commands.Interfaces;
 using Seldavex.MvvmTools.Helpers.Implementations;
 using Newtonsoft.Json;
 using System.Collections.Generic;
@@ -116,7 +115,7 @@ namespace Common.Print.ViewModels.Aud.Stenger
         {
             // The result is read straight from the session on each access rather than from
             // StengerCurveData, and is null when no session or Stenger data set exists.
-            get { return (m_audSession?.FirstOrDefault(n => n.TestId == TestId.AudStenger) as StengerDataSet)?.GetStengerResult(); }
+            get { return (m_audSession?.FirstOrDefault(n => n.TestId == TestId.Stenger) as StengerDataSet)?.GetStengerResult(); }
         }
 
         public StengerCurveData StengerCurveData
@@ -163,7 +162,7 @@ namespace Common.Print.ViewModels.Aud.Stenger
             if (Content == null || m_audSession == null)
                 return;
 
-            AudiometryDataSet dataSet = m_audSession.FirstOrDefault(n => n.TestId == TestId.AudTonePulsed) as AudiometryDataSet;
+            AudiometryDataSet dataSet = m_audSession.FirstOrDefault(n => n.TestId == TestId.Audiometry) as AudiometryDataSet;
             // Without pulsed tone audiometry data the Stenger curve is not updated either, so an
             // earlier value stays in place.
             if (dataSet == null)
@@ -172,9 +171,9 @@ namespace Common.Print.ViewModels.Aud.Stenger
             // With Both selected every ear's curves are added; otherwise only the curves of the
             // selected ear.
             foreach (var curveData in dataSet.Where(n => n.Earside == m_earside || m_earside == Earside.Both))
-                m_audiogramCurveViewModels.Add(new AudiogramCurveViewModel(curveData, m_audSettings, null));
+                m_audiogramCurveViewModels.Add(new AudiogramCurveViewModel(curveData, m_audSettings));
 
-            StengerDataSet stengerDataSet = m_audSession.FirstOrDefault(n => n.TestId == TestId.AudStenger) as StengerDataSet;
+            StengerDataSet stengerDataSet = m_audSession.FirstOrDefault(n => n.TestId == TestId.Stenger) as StengerDataSet;
             // Only the first Stenger curve in the data set is shown; null is passed on when the
             // session has none.
             StengerCurveData = stengerDataSet?.FirstOrDefault();

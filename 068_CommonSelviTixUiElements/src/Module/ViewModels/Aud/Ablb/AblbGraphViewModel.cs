@@ -1,5 +1,4 @@
 using Common.Interfaces.Enums;
-using Seldavex.MvvmTools.Helpers.Implementations;
 
 namespace Common.SelviTixUiElements.Module.ViewModels.Aud.Ablb
 {
@@ -7,29 +6,11 @@ namespace Common.SelviTixUiElements.Module.ViewModels.Aud.Ablb
     /// The ABLB graph: the balance curve of the data view model and, while testing, the levels of
     /// the running test. A printed graph has no test view model.
     /// </summary>
-    public class AblbGraphViewModel : PropertyChangeHelper
+    public class AblbGraphViewModel : DualToneGraphViewModel<IAblbDataViewModel, IAblbTestViewModel>
     {
-        private Earside m_earside;
-
         public AblbGraphViewModel(Earside earside, IAblbDataViewModel dataViewModel, IAblbTestViewModel testViewModel)
+            : base(earside, dataViewModel, testViewModel)
         {
-            m_earside = earside;
-            DataViewModel = dataViewModel;
-            TestViewModel = testViewModel;
         }
-
-        public Earside Earside
-        {
-            get => m_earside;
-            set => SetProperty(value, ref m_earside);
-        }
-
-        public IAblbDataViewModel DataViewModel { get; }
-
-        public IAblbTestViewModel TestViewModel { get; }
-
-        public bool IsPrinting { get; set; }
-
-        public bool AsIcon { get; set; }
     }
 }
