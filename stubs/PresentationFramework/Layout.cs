@@ -5,6 +5,11 @@ namespace System.Windows
 {
     public struct Thickness
     {
+        public Thickness(double uniformLength) : this()
+        {
+            Left = Top = Right = Bottom = uniformLength;
+        }
+
         public double Left { get; set; }
         public double Top { get; set; }
         public double Right { get; set; }

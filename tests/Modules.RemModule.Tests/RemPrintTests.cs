@@ -14,7 +14,10 @@ using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
 using Common.Interfaces.ModuleInterface;
 using Common.Interfaces.Setup;
+using Common.Config.Suite;
+using Common.Print.ViewModels;
 using Common.Print.ViewModels.Rem;
+using Common.Print.ViewModels.Standard;
 using Common.SelviTixUiElements.Module.ViewModels.Rem;
 using Common.SuiteTools;
 using Moq;
@@ -99,6 +102,21 @@ namespace Modules.RemModule.Tests
 
             element.Sessions = new List<ISession> { Session(Earside.Left, aided, (TestId.REUR, new[] { Curve(0, (500, 65, 70), (1000, 65, 75)) })) };
             Assert.Equal("500:15 1000:20", Values(element.VisibleRemCurves.OfType<ReXrCurveViewModel>().Single(c => c.TestId == TestId.REIG)));
+        }
+
+        // The data table shows the LSM test where it stands on a page beside an LSM graph (the LSM
+        // module's print), else the aided response (the REM module's).
+        [Fact]
+        public void DataTableFollowsAnLsmGraphOnItsPage()
+        {
+            var controller = new Mock<IModuleController>().Object;
+            var printing = new PrintingViewModel(new PrintSettings(), controller);
+
+            TestId TableTest(Common.Interfaces.ModuleInterface.IModule module) =>
+                printing.GetTemplate(module).FindAll<PrintElementViewModel>().OfType<RemTablePrintElementViewModel>().Single().TestId;
+
+            Assert.Equal(TestId.LiveSpeechMap, TableTest(new LsmModule.LsmModule(controller)));
+            Assert.Equal(TestId.REAR, TableTest(new RemModule(controller)));
         }
     }
 }

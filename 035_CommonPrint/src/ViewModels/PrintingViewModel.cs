@@ -80,7 +80,7 @@ namespace Common.Print.ViewModels
         /// <summary>
         /// A new template on the default paper and margins, with one element of each type, placed in
         /// rows at their default sizes within the pages' work area; a page is added where the next
-        /// one doesn't fit.
+        /// one doesn't fit. Each element is told the cell it was placed in, as the editor does.
         /// </summary>
         public PrintTemplateVM CreateTemplate(string name, IEnumerable<Type> elementTypes)
         {
@@ -118,7 +118,9 @@ namespace Common.Print.ViewModels
                     x = y = rowHeight = 0;
                 }
 
-                page.Cells.Add(new PrintCellVM { PrintElementVM = element, Cell_X = x, Cell_Y = y, Width = width, Height = height });
+                var cell = new PrintCellVM { PrintElementVM = element, Cell_X = x, Cell_Y = y, Width = width, Height = height };
+                page.Cells.Add(cell);
+                element.OnDropped(cell);
                 x += width;
                 rowHeight = Math.Max(rowHeight, height);
             }
