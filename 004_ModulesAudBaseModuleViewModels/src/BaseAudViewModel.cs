@@ -16,6 +16,7 @@ using Common.Config.Suite;
 using Common.Config.Suite.Aud;
 using Common.Config.TestSettings.Aud;
 using Common.Config.TestSettings.Aud.Common;
+using Common.Config.TestSettings.Common;
 using Common.Config.TestSettings;
 using Common.Icons;
 using Common.Interfaces.Core.Aud;
@@ -46,7 +47,7 @@ namespace Modules.AudBaseModule.ViewModels
             m_calibrationSettings = ModuleController.SettingsManager.GetSetting<CalibrationSettings>();
             m_inputCalibrationSettings = new InputCalibrationSettings();
             EarsideController.MakeDefaultEarside();
-            m_playlistManager = new PlaylistManager("Audiometry");
+            m_playlistManager = new PlaylistManager(PlaylistManagerKey);
             // The players are built eagerly but have no media player yet. The Hardware setter
             // attaches the wave and CD players once a device is known.
             m_filePlayerViewModel = new MediaPlayerViewModel(
@@ -205,7 +206,7 @@ namespace Modules.AudBaseModule.ViewModels
                     m_filePlayerViewModel = new MediaPlayerViewModel(
                         ModuleController.DialogHelper,
                         m_playlistManager,
-                        m_audSettings.GeneralSpeechSettings.SpeechMaterialSettings,
+                        SpeechMaterialSettings,
                         PlaylistType.SpeechFile)
                     {
                         ShowChannelSide = true,
@@ -234,13 +235,34 @@ namespace Modules.AudBaseModule.ViewModels
 
         public AudSettings AudSettings => m_audSettings;
 
+        /// <summary>
+        /// The key the module's playlists are kept under.
+        /// </summary>
+        protected virtual string PlaylistManagerKey => "Audiometry";
+
+        /// <summary>
+        /// The speech material the file player offers; a player rebuilt on first use takes it.
+        /// </summary>
+        public virtual SpeechMaterialSettings SpeechMaterialSettings => m_audSettings.GeneralSpeechSettings.SpeechMaterialSettings;
+
+        /// <summary>
+        /// Set after the calibration dialog closed with OK, so the tests read their level ranges anew.
+        /// </summary>
+        public bool IsRecalibrated
+        {
+            get => m_isRecalibrated;
+            set => SetProperty(value, ref m_isRecalibrated);
+        }
+
+        public MonitorsViewModel MonitorsViewModel => m_monitorsViewModel;
+
         public CalibrationSettings CalibrationSettings => m_calibrationSettings;
 
         #endregion
 
         #region Events
 
-        public void ShowTalkForward()
+        public virtual void ShowTalkForward()
         {
             // Created once and then reused. Each call toggles the dialog: it shows it if hidden
             // and hides it if shown.
@@ -384,11 +406,16 @@ namespace Modules.AudBaseModule.ViewModels
 
         public bool HaveMonitors => m_monitorsViewModel?.Monitor != null;
 
-        protected void ShowMonitors()
+        public void ShowMonitors()
         {
             if (HaveMonitors)
                 m_moduleController.DialogHelper.ShowDialog(m_monitorsViewModel);
         }
+
+        /// <summary>
+        /// Whether the user may calibrate (else calibration information is shown).
+        /// </summary>
+        protected virtual bool CanCalibrate => m_accessManager.HighestAccessLevel.CanCalibrate();
 
         internal void Calibrate()
         {
@@ -399,8 +426,8 @@ namespace Modules.AudBaseModule.ViewModels
             SelectedTest.Deactivate(false);
             // Users with calibration rights can pick a transducer to calibrate. Everyone else gets
             // an information dialog.
-            if (m_accessManager.HighestAccessLevel.CanCalibrate())
-                SuiteProps.Dialog.ShowDialog(new TransducerSelectViewModel(m_hardware, ModuleController.SettingsManager, OutputsViewModel?.Transducer));
+            if (CanCalibrate)
+                IsRecalibrated = SuiteProps.Dialog.ShowDialog(new TransducerSelectViewModel(m_hardware, ModuleController.SettingsManager, OutputsViewModel?.Transducer)).IsOK();
             else
                 SuiteProps.Dialog.ShowDialog(new CalibrationInfoViewModel(m_calibrationSettings));
             SelectedTest.Activate(false);
@@ -507,6 +534,7 @@ namespace Modules.AudBaseModule.ViewModels
 
         private ManualCommand m_calibrateCommand;
         private IList<AudSummary> m_audSummary;
+        private bool m_isRecalibrated;
 
         #endregion
     }

@@ -458,6 +458,10 @@ namespace Modules.AudBaseModule.ViewModels {
         }
 
         SignalChannel.PropertyChanged += OnMainChannelPropertyChanged;
+        PatientResponse = m_audiometer.PatientResponse;
+        if ( PatientResponse is not null ) {
+          PatientResponse.PropertyChanged += OnPatientResponsePropertyChanged;
+        }
         if ( IsMaskingSupported ) {
           // When not binaural, masking output is capped at 115 SPL. The cap is removed for
           // binaural level use and again on Deactivate.
@@ -518,6 +522,9 @@ namespace Modules.AudBaseModule.ViewModels {
         SignalChannel.PropertyChanged -= OnMainChannelPropertyChanged;
         if ( HaveMaskingChannel ) {
           MaskingChannel.PropertyChanged -= OnMaskingChannelPropertyChanged;
+        }
+        if ( PatientResponse is not null ) {
+          PatientResponse.PropertyChanged -= OnPatientResponsePropertyChanged;
         }
 
         if ( OutputsViewModel is not null ) {
@@ -742,6 +749,8 @@ namespace Modules.AudBaseModule.ViewModels {
             }
           }
           OnPropertyChanged( "SignalType" ) ;
+          OnSignalTypeChanged();
+          UpdateMediaPlayer();
         }
       }
 
@@ -811,10 +820,7 @@ namespace Modules.AudBaseModule.ViewModels {
           if ( value == m_isSignalPresented ) {
             return;
           }
-          SignalChannel.IsSignalPresented = value;
-          if ( IsLevelBinaural ) {
-            MaskingChannel.IsSignalPresented = value;
-          }
+          PresentSignal( value );
 
           // This reads the field before the channel's change event has updated it. The field is
           // refreshed by OnMainChannelPropertyChanged, not by this setter.
@@ -827,9 +833,39 @@ namespace Modules.AudBaseModule.ViewModels {
       }
 
       /// <summary>
+      ///   Sends the signal to the channels (channel 2 too while it carries the binaural signal).
+      /// </summary>
+      protected virtual void PresentSignal( bool value ) {
+        SignalChannel.IsSignalPresented = value;
+        if ( IsLevelBinaural ) {
+          MaskingChannel.IsSignalPresented = value;
+        }
+      }
+
+      /// <summary>
+      ///   Is called after the signal type changed.
+      /// </summary>
+      protected virtual void OnSignalTypeChanged() { }
+
+      /// <summary>
+      ///   Prepares the media player the signal type plays through.
+      /// </summary>
+      protected virtual void UpdateMediaPlayer() { }
+
+      /// <summary>
+      ///   Is called after the level of the signal channel changed.
+      /// </summary>
+      protected virtual void OnLevelChanged() { }
+
+      /// <summary>
+      ///   Is called when the patient presses or releases the response button.
+      /// </summary>
+      protected virtual void OnPatientResponse( bool isPushed ) { }
+
+      /// <summary>
       ///   Gets a value indicating whether the tone can be heard or not.
       /// </summary>
-      public bool IsSoundAudible => m_audiometer is not null && SignalChannel.IsSoundAudible;
+      public virtual bool IsSoundAudible => m_audiometer is not null && SignalChannel.IsSoundAudible;
 
       /// <summary>
       ///   Gets or sets a value indicating whether the masking is presented.
@@ -863,6 +899,7 @@ namespace Modules.AudBaseModule.ViewModels {
           LevelDownCommand.Update();
           TestLevelUpCommand.Update();
           TestLevelDownCommand.Update();
+          OnLevelChanged();
         }
         OnPropertyChanged( "IsWarningLevel" ) ;
       }
@@ -1260,7 +1297,7 @@ namespace Modules.AudBaseModule.ViewModels {
         }
       }
 
-      private void OnMainChannelPropertyChanged( object sender , PropertyChangedEventArgs agrs ) {
+      protected virtual void OnMainChannelPropertyChanged( object sender , PropertyChangedEventArgs agrs ) {
         switch ( agrs.PropertyName ) {
           case "Level":
             if ( m_level != SignalChannel.Level ) {
@@ -1284,6 +1321,8 @@ namespace Modules.AudBaseModule.ViewModels {
             if ( m_signalType != SignalChannel.SignalType ) {
               m_signalType = SignalChannel.SignalType;
               OnPropertyChanged( "SignalType" ) ;
+              OnSignalTypeChanged();
+              UpdateMediaPlayer();
             }
             break;
           case "OutputChannel":
@@ -1314,7 +1353,7 @@ namespace Modules.AudBaseModule.ViewModels {
         }
       }
 
-      private void OnMaskingChannelPropertyChanged( object sender , PropertyChangedEventArgs agrs ) {
+      protected virtual void OnMaskingChannelPropertyChanged( object sender , PropertyChangedEventArgs agrs ) {
         switch ( agrs.PropertyName ) {
           case "Level":
             if ( m_level2 != MaskingChannel.Level ) {
@@ -1535,6 +1574,26 @@ namespace Modules.AudBaseModule.ViewModels {
       /// </summary>
       public override void ClearData() {
         IDataSet?.Clear();
+      }
+
+      private void OnPatientResponsePropertyChanged( object sender , PropertyChangedEventArgs args ) {
+        if ( args.PropertyName == nameof( IPatientResponse.IsPushed ) ) {
+          OnPatientResponse( PatientResponse.IsPushed );
+        }
+      }
+
+      /// <summary>
+      ///   Follows the points of a curve: added points are watched for level and frequency changes,
+      ///   removed ones no longer.
+      /// </summary>
+      protected void OnAudiometryCurveDataCollectionChanged( object sender , NotifyCollectionChangedEventArgs args ) {
+        foreach ( var point in args.OldItems?.OfType<INotifyPropertyChanged>() ?? Enumerable.Empty<INotifyPropertyChanged>() ) {
+          point.PropertyChanged -= OnAudiometryDataPointPropertyChanged;
+        }
+        foreach ( var point in args.NewItems?.OfType<INotifyPropertyChanged>() ?? Enumerable.Empty<INotifyPropertyChanged>() ) {
+          point.PropertyChanged += OnAudiometryDataPointPropertyChanged;
+        }
+        DeletePointCommand.Update();
       }
 
       private void OnAudiometryDataPointPropertyChanged( object sender , PropertyChangedEventArgs args ) {

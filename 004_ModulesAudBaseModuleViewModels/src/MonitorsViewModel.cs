@@ -23,6 +23,9 @@ namespace Modules.AudBaseModule.ViewModels
         [SuppressMessage("ReSharper", "UnusedMember.Global")]
         private readonly MonitorSettings m_settings;
         private IHardwareMonitor m_monitor;
+        private bool m_isActive;
+        private bool m_disableSignals;
+        private bool m_disableTalkBack;
 
         public MonitorsViewModel(MonitorSettings settings, IHardwareMonitor monitor = null)
         {
@@ -48,23 +51,76 @@ namespace Modules.AudBaseModule.ViewModels
                 // Assigning the same monitor again does not re-push the settings.
                 if (value == m_monitor) return;
                 m_monitor = value;
-                if (m_monitor != null)
-                {
-                    // All six values are pushed as one suspended update so the device does not
-                    // apply a partial configuration.
-                    using (new SuspendUpdate(m_monitor))
-                    {
-                        m_monitor.IsSignalEnabled = Settings.IsMonitoringSignal;
-                        m_monitor.SignalLevel = m_settings.SignalLevel;
-                        m_monitor.IsMaskingEnabled = Settings.IsMonitoringMasking;
-                        m_monitor.MaskingLevel = m_settings.MaskingLevel;
-                        m_monitor.IsTalkBackEnabled = Settings.IsMonitoringTalkBack;
-                        m_monitor.TalkBackLevel = m_settings.TalkBackLevel;
-                    }
-                }
+                ApplySettings();
                 OnPropertyChanged("Monitor");
             }
         }
+
+        private void ApplySettings()
+        {
+            if (m_monitor != null)
+            {
+                // All six values are pushed as one suspended update so the device does not
+                // apply a partial configuration.
+                using (new SuspendUpdate(m_monitor))
+                {
+                    m_monitor.IsSignalEnabled = IsSignalMonitored;
+                    m_monitor.SignalLevel = m_settings.SignalLevel;
+                    m_monitor.IsMaskingEnabled = IsMaskingMonitored;
+                    m_monitor.MaskingLevel = m_settings.MaskingLevel;
+                    m_monitor.IsTalkBackEnabled = IsTalkBackMonitored;
+                    m_monitor.TalkBackLevel = m_settings.TalkBackLevel;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Set while a dialog that works with the monitor is open; activation gives the monitor the
+        /// settings again, since another module may have changed it meanwhile.
+        /// </summary>
+        public bool IsActive
+        {
+            get => m_isActive;
+            set
+            {
+                if (SetProperty(value, ref m_isActive) && value)
+                    ApplySettings();
+            }
+        }
+
+        /// <summary>
+        /// Keeps the signal and masking monitors off whatever the settings say (the tester must not
+        /// hear whether a signal is presented).
+        /// </summary>
+        public bool DisableSignals
+        {
+            get => m_disableSignals;
+            set
+            {
+                if (SetProperty(value, ref m_disableSignals) && m_monitor != null)
+                {
+                    m_monitor.IsSignalEnabled = IsSignalMonitored;
+                    m_monitor.IsMaskingEnabled = IsMaskingMonitored;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Keeps the talk-back monitor off whatever the settings say.
+        /// </summary>
+        public bool DisableTalkBack
+        {
+            get => m_disableTalkBack;
+            set
+            {
+                if (SetProperty(value, ref m_disableTalkBack) && m_monitor != null)
+                    m_monitor.IsTalkBackEnabled = IsTalkBackMonitored;
+            }
+        }
+
+        private bool IsSignalMonitored => Settings.IsMonitoringSignal && !m_disableSignals;
+        private bool IsMaskingMonitored => Settings.IsMonitoringMasking && !m_disableSignals;
+        private bool IsTalkBackMonitored => Settings.IsMonitoringTalkBack && !m_disableTalkBack;
 
         [SuppressMessage("ReSharper", "ConvertSwitchToExpression")]
         private void OnSettingsPropertyChanged(object sender, PropertyChangedEventArgs args)
@@ -75,14 +131,14 @@ namespace Modules.AudBaseModule.ViewModels
             switch (args.PropertyName)
             {
                 case nameof(MonitorSettings.IsMonitoringSignal):
-                    m_monitor.IsSignalEnabled = Settings.IsMonitoringSignal;
+                    m_monitor.IsSignalEnabled = IsSignalMonitored;
                     // Without linked levels, masking monitoring cannot stay on once signal
                     // monitoring is off. Setting it here raises another settings change that is
                     // handled by the masking case.
                     if (!HaveLinkedLevels && !Settings.IsMonitoringSignal) Settings.IsMonitoringMasking = false;
                     break;
                 case nameof(MonitorSettings.IsMonitoringMasking):
-                    m_monitor.IsMaskingEnabled = Settings.IsMonitoringMasking;
+                    m_monitor.IsMaskingEnabled = IsMaskingMonitored;
                     break;
                 case nameof(MonitorSettings.SignalLevel):
                     // Moving a level implies the operator wants to hear that source, so its
@@ -96,7 +152,7 @@ namespace Modules.AudBaseModule.ViewModels
                     m_monitor.MaskingLevel = m_settings.MaskingLevel;
                     break;
                 case nameof(MonitorSettings.IsMonitoringTalkBack):
-                    m_monitor.IsTalkBackEnabled = Settings.IsMonitoringTalkBack;
+                    m_monitor.IsTalkBackEnabled = IsTalkBackMonitored;
                     break;
                 case nameof(MonitorSettings.TalkBackLevel):
                     if (!HaveLinkedLevels) Settings.IsMonitoringTalkBack = true;

@@ -262,7 +262,6 @@ namespace Modules.VROAModule.ViewModels
                     m_audiometer.AudioMode = AudioMode.Tone;
                     AudioMode = VRACommonSettings.TestAudioMode.ToAudioMode(OutputType);
 
-                    SignalChannel.PropertyChanged += OnMainChannelPropertyChanged;
                     SignalChannel.IsSignalPresented = m_isSignalPresented;
                     SignalChannel.PulseType = m_pulseType;
                     SignalChannel.OutputChannel = m_outputsViewModel.CreateOutputChannel(m_audViewModel.Earside);
@@ -273,7 +272,6 @@ namespace Modules.VROAModule.ViewModels
 
                     if (IsMaskingSupported)
                     {
-                        MaskingChannel.PropertyChanged += OnMaskingChannelPropertyChanged;
                         MaskingChannel.SignalType = m_maskingSignalType;
                         // Masking always goes on the input opposite the signal side.
                         MaskingChannel.InputChannel = m_signalChannelSide.Opposite().Index();
@@ -289,7 +287,7 @@ namespace Modules.VROAModule.ViewModels
 
                     m_audiometer.WarbleModulationFrequency = AudiometryGeneralSettings.WarbleModulationFrequency;
                     m_audiometer.WarbleDeviationPercent = AudiometryGeneralSettings.WarbleDeviationPercent;
-                    UpdateHighFrequencySupport();
+                    UpdateSupportsHighFrequency();
 
                     VuMeterViewModel.Update();
                 }
@@ -364,12 +362,6 @@ namespace Modules.VROAModule.ViewModels
 
             if (PatientResponse != null)
                 PatientResponse.IsEnabled = false;
-
-            if (m_audiometer != null)
-            {
-                SignalChannel.PropertyChanged -= OnMainChannelPropertyChanged;
-                MaskingChannel.PropertyChanged -= OnMaskingChannelPropertyChanged;
-            }
 
             ActivateAux(false);
 

@@ -148,7 +148,6 @@ namespace Modules.VROAModule.ViewModels
 
                 AudioMode = VRACommonSettings.TestAudioMode.ToAudioMode(OutputType);
 
-                SignalChannel.PropertyChanged += OnMainChannelPropertyChanged;
                 SignalChannel.IsSignalPresented = m_isSignalPresented;
                 SignalChannel.PulseType = m_pulseType;
                 SignalChannel.OutputChannel = m_outputsViewModel.CreateOutputChannel(m_audViewModel.Earside);
@@ -202,12 +201,6 @@ namespace Modules.VROAModule.ViewModels
             IsSignalPresented = false;
             IsMaskingPresented = false;
             m_signalTimer.IsActive = false;
-
-            if (m_audiometer != null)
-            {
-                SignalChannel.PropertyChanged -= OnMainChannelPropertyChanged;
-                MaskingChannel.PropertyChanged -= OnMaskingChannelPropertyChanged;
-            }
         }
 
         public bool IsDeviceConnected

@@ -22,6 +22,7 @@ using System.Linq;
 using System.Windows.Data;
 using Seldavex.MvvmTools.Commands;
 using Seldavex.MvvmTools.Helpers.Implementations;
+using Seldavex.MvvmTools.Interfaces;
 using Common.Icons;
 using Common.Interfaces.ModuleInterface;
 using Common.Interfaces.Setup;
@@ -153,9 +154,9 @@ namespace Modules.VROAModule.ViewModels
             }
         }
 
-        protected override void ActivateHardware(bool suspended)
+        protected override void ActivateHardware()
         {
-            base.ActivateHardware(suspended);
+            base.ActivateHardware();
         }
 
         protected override void OnTestSelected(ITest oldTest, ITest newTest)

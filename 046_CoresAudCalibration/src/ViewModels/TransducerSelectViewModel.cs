@@ -1,14 +1,15 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using Cores.AudCalibration.Views;
 using Common.Config.Suite;
 using Common.Icons;
 using Common.Interfaces.Core.Aud;
+using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;
 using Common.Interfaces.Setup;
 using Common.Localization.Properties;
 using Common.SuiteTools;
-using Seldavex.MvvmTools.Collections.Interfaces;
 using Seldavex.MvvmTools.Interfaces;
 using Seldavex.MvvmTools.Services;
 
@@ -17,7 +18,7 @@ namespace Cores.AudCalibration.ViewModels
     /// <summary>
     /// Dialog for a user with calibration rights: picks the transducer of the device to calibrate
     /// (the one in use preselected) and opens the calibrations as calibrator, where they are loaded
-    /// and deleted.
+    /// and deleted. Given allowed outputs, only the transducers of those outputs' types are offered.
     /// </summary>
     public class TransducerSelectViewModel : BaseDialogViewModel
     {
@@ -25,11 +26,15 @@ namespace Cores.AudCalibration.ViewModels
         private readonly ISettingsManager m_settingsManager;
         private ITransducer m_selectedTransducer;
 
-        public TransducerSelectViewModel(IHardware hardware, ISettingsManager settingsManager, ITransducer transducer)
+        public TransducerSelectViewModel(IHardware hardware, ISettingsManager settingsManager, ITransducer transducer,
+            IList<OutputType> allowedOutputs = null)
         {
             m_hardware = hardware;
             m_settingsManager = settingsManager;
-            Transducers = SeldavexServiceProvider.Resolve<IAudCore>().TransducerManager?.Transducers;
+            IEnumerable<ITransducer> transducers = SeldavexServiceProvider.Resolve<IAudCore>().TransducerManager?.Transducers;
+            if (allowedOutputs != null)
+                transducers = transducers?.Where(t => allowedOutputs.Any(o => o.TransducerType() == t.Type));
+            Transducers = transducers?.ToList();
             m_selectedTransducer = transducer ?? Transducers?.FirstOrDefault();
             m_title = Resources.Calibration;
             m_icon = new CalibrationIcon();
@@ -37,7 +42,7 @@ namespace Cores.AudCalibration.ViewModels
             m_buttons.Add(new DialogButton(ButtonType.Cancel));
         }
 
-        public IObservableCollection<ITransducer> Transducers { get; }
+        public IList<ITransducer> Transducers { get; }
 
         public ITransducer SelectedTransducer
         {

@@ -34,6 +34,9 @@ namespace Modules.AudModule.ViewModels.Common
         /// <summary>Frequency-range.</summary>
         protected FrequencyRange m_frequencyRange = FrequencyRange.Normal;
 
+        /// <summary>The threshold type the test measures.</summary>
+        protected ThresholdType m_thresholdType = ThresholdType.Threshold;
+
         /// <summary>
         /// Initializes a new instance of the <see cref="BaseToneTestViewModel" /> class.
         /// </summary>
@@ -241,7 +244,7 @@ namespace Modules.AudModule.ViewModels.Common
 
                 // The handler is attached before the frequency is set, so the initial assignment
                 // already runs the frequency-change handling.
-                this.SignalChannel.PropertyChanged += this.OnMainChannelPropertyChanged;
+                this.SignalChannel.PropertyChanged += this.OnToneChannelPropertyChanged;
                 this.SignalChannel.Frequency = m_frequency;
                 this.MaskingChannel.Frequency = m_frequency;
             }
@@ -258,7 +261,7 @@ namespace Modules.AudModule.ViewModels.Common
             // only when one exists.
             if (m_audiometer != null)
             {
-                this.SignalChannel.PropertyChanged -= this.OnMainChannelPropertyChanged;
+                this.SignalChannel.PropertyChanged -= this.OnToneChannelPropertyChanged;
             }
         }
 
@@ -278,7 +281,7 @@ namespace Modules.AudModule.ViewModels.Common
         /// <summary>
         /// Updates the frequency.
         /// </summary>
-        protected void UpdateFrequency(int frequency)
+        protected virtual void UpdateFrequency(int frequency)
         {
             using (new SuspendUpdate(m_audiometer))
             {
@@ -362,6 +365,25 @@ namespace Modules.AudModule.ViewModels.Common
         }
 
         /// <summary>
+        /// Gets the microphone the microphone signal is taken from.
+        /// </summary>
+        public int MicrophoneIndex => m_audSettings.GeneralSpeechSettings.MicrophoneIndex;
+
+        /// <summary>
+        /// Gets the input side the signal channel reads (the chosen signal side).
+        /// </summary>
+        protected Earside EffectiveSignalChannelSide => m_signalChannelSide;
+
+        /// <summary>
+        /// Gives the audiometer the pulse on and off times of the settings.
+        /// </summary>
+        protected void SetPulseTiming()
+        {
+            m_audiometer.PulseOnTime = AudiometryGeneralSettings.PulseOnTime;
+            m_audiometer.PulseOffTime = AudiometryGeneralSettings.PulseOffTime;
+        }
+
+        /// <summary>
         /// Is being called after the frequency changed.
         /// </summary>
         protected virtual void OnFrequencyChanged()
@@ -369,7 +391,7 @@ namespace Modules.AudModule.ViewModels.Common
         }
 
 
-        private void OnMainChannelPropertyChanged(object sender, PropertyChangedEventArgs agrs)
+        private void OnToneChannelPropertyChanged(object sender, PropertyChangedEventArgs agrs)
         {
             switch (agrs.PropertyName)
             {
@@ -397,7 +419,7 @@ namespace Modules.AudModule.ViewModels.Common
             }
         }
 
-        private void UpdateSupportsHighFrequency()
+        protected void UpdateSupportsHighFrequency()
         {
             var frequencies = m_audiometer.Channels[0].OutputChannel?.Transducer.Calibration?.GetCalibratedFrequencies(this.Earside, m_signalType);
             // High-frequency support means at least one calibrated frequency above 8000 Hz for
