@@ -1,0 +1,87 @@
+using System.Collections.Generic;
+using System.Linq;
+using Common.Config.TestSettings;
+using Common.Data.Aud.Audiometry;
+using Common.Data.Aud.Common;
+using Common.Data.VROA;
+using Common.Interfaces.Enums;
+using Common.Interfaces.ModuleInterface;
+using Common.Interfaces.Setup;
+using Modules.VROAModule.ViewModels;
+using Modules.VROAModule.ViewModels.Setup;
+using Moq;
+using Xunit;
+
+namespace Modules.VROAModule.Tests
+{
+    /// <summary>The traditional VRA test: its log of trials and the places of its no-sound trials.</summary>
+    public class TraditionalVraTests
+    {
+        private static VRAPoint Point(long time, int frequency, double level, VRAResult result, bool isNst = false) =>
+            new VRAPoint { CreatedTime = time, Frequency = frequency, Level = level, Result = result, IsNst = isNst };
+
+        [Fact]
+        public void TheLogTabulatesTheTrialsOfEachEarAndFrequencyAndScoresTheNoSoundTrials()
+        {
+            var settings = new Mock<ISettingsManager>();
+            settings.Setup(s => s.GetSetting<VROASettings>()).Returns(new VROASettings());
+            settings.Setup(s => s.GetSetting<VRACommonSettings>()).Returns(new VRACommonSettings());
+            settings.Setup(s => s.GetSetting<GeneralSettings>()).Returns(new GeneralSettings());
+            var controller = new Mock<IModuleController>();
+            controller.Setup(c => c.SettingsManager).Returns(settings.Object);
+
+            var dataSet = new VROADataSet(TestId.TraditionalVRA);
+            dataSet.Add(new AudiometryCurveData
+            {
+                Earside = Earside.Left,
+                TransducerData = new TransducerData { Type = TransducerType.AC },
+                ExtraData = new VRALogData
+                {
+                    Points = new List<VRAPoint>
+                    {
+                        Point(1, 750, 40, VRAResult.Present),
+                        Point(2, 750, 30, VRAResult.Absent),
+                        Point(3, 750, 40, VRAResult.Present),
+                        Point(5, 1000, 40, VRAResult.Absent, true),
+                        Point(4, 1000, 40, VRAResult.Present, true),
+                    }
+                }
+            });
+
+            var log = new VRALoggingViewModel(controller.Object, true) { HideEmptyCells = true, DataSet = dataSet };
+
+            // The four standard frequencies and the one logged; no-sound trials make no column.
+            var table = Assert.Single(log.LoggingTables);
+            Assert.Equal(new[] { 500, 750, 1000, 2000, 4000 }, table.Frequencies);
+            var column = table.Columns.Single(c => c.Equals(750, Earside.Left, TransducerType.AC));
+            // A response and a lower level without one share a row; a response after no response opens the next.
+            Assert.Equal(new[] { 30.0, 40.0 }, column.Cells.Select(c => c.Level));
+            Assert.Equal(new[] { VRAResult.Absent, VRAResult.Undefined }, column.Cells[0].VRAResults.Select(r => r.Result).ToArray());
+            Assert.Equal(new[] { VRAResult.Present, VRAResult.Present }, column.Cells[1].VRAResults.Select(r => r.Result).ToArray());
+            Assert.Equal(40, column.MinimumResult);
+
+            // No-sound trials are numbered in the order they were given; half drew a response.
+            Assert.Equal(new[] { VRAResult.Present, VRAResult.Absent }, log.NstTable.Select(n => n.Result).ToArray());
+            Assert.Equal(new[] { 1, 2 }, log.NstTable.Select(n => n.Index));
+            Assert.Equal(50.0, log.NstXPct);
+
+            log.DeleteLastNstPoint();
+            Assert.Equal(100.0, log.NstXPct);
+            Assert.Equal(4, ((VRALogData)dataSet.Single().ExtraData).Points.Count);
+        }
+
+        [Fact]
+        public void OneTrialOfEachBlockIsSilentAtThePercentGivenAndNoneWhenTheyAreOff()
+        {
+            var settings = new VROASettings { EnableNST = true, NoSoundTrialsPercent = 25 };
+            var sequencer = new NSTSequencer(settings);
+
+            var trials = Enumerable.Range(0, 12).Select(_ => sequencer.Next()).ToList();
+            for (int block = 0; block < 3; block++)
+                Assert.Single(trials.Skip(block * 4).Take(4), silent => silent);
+
+            settings.EnableNST = false;
+            Assert.DoesNotContain(true, Enumerable.Range(0, 8).Select(_ => sequencer.Next()));
+        }
+    }
+}
