@@ -1,9 +1,11 @@
+using System;
 using System.Windows;
 using Common.Icons;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;
 using Common.Interfaces.ModuleInterface;
 using Modules.BaseModule;
+using Modules.VROAModule.Print.ViewModels;
 using Modules.VROAModule.ViewModels;
 
 namespace Modules.VROAModule
@@ -25,6 +27,12 @@ namespace Modules.VROAModule
         public override FrameworkElement Icon => m_icon ?? (m_icon = new VroaIcon());
 
         public override bool IsAvailable => true;
+
+        /// <summary>The report elements of the VRA log: results, no-sound trials and their legend.</summary>
+        public override Type[] PrintElements => new[]
+        {
+            typeof(PrintLoggingResultViewModel), typeof(PrintLoggingNoSoundTrialViewModel), typeof(PrintLoggingLegendViewModel)
+        };
 
         public override IHardware TryGetHardware() => m_moduleController.GetHardware(ModuleId.VROA);
 

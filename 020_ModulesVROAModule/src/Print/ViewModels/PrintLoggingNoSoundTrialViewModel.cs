@@ -6,7 +6,6 @@ using Newtonsoft.Json;
 using Common.Data.VROA;
 using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
-using Common.Logger;
 using Common.Print;
 using Common.Print.ViewModels;
 using Common.Print.Data.Enums;

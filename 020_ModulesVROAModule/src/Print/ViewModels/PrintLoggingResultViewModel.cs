@@ -1,6 +1,3 @@
-using Common;
-using Common.Base;
-using Common.Base.Test;
 using Common.Data.Aud.Audiometry;
 using Common.Data.Aud.Common;
 using Common.Data.VROA;
@@ -8,19 +5,13 @@ using Common.Interfaces;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
-using Common.Interfaces.General;
 using Common.Print.Data.Enums;
-using Common.Print.ViewModels.AvailableDataTree;
 using Common.Print.ViewModels.Standard;
-using Common.Print.ViewModels.Standard.SettingsViews;
-using DataStorage;
 using Seldavex.MvvmTools;
 using Seldavex.MvvmTools.Commands;
 using Seldavex.MvvmTools.Helpers.Implementations;
 using Seldavex.MvvmTools.Interfaces;
 using Seldavex.MvvmTools.Services;
-using Modules.VROAModule.Ipc;
-using Modules.VROAModule.Models;
 using Modules.VROAModule.Print.Views;
 using Modules.VROAModule.ViewModels;
 using Modules.VROAModule.Views;
@@ -148,7 +139,7 @@ namespace Modules.VROAModule.Print.ViewModels {
 
     private List<TransducerType> m_transducersFilter = new List<TransducerType>();
 
-    private readonly TransducerType[] allTransducers = new TransducerType[] { TransducerType.Bone, TransducerType.HyperSonicSound, TransducerType.Supraaural };
+    private readonly TransducerType[] allTransducers = new TransducerType[] { TransducerType.Bone, TransducerType.FF, TransducerType.AC };
 
     private IList<SelectedTransducer> m_vraPrintAvailableTransducers;
 
@@ -313,10 +304,10 @@ namespace Modules.VROAModule.Print.ViewModels {
         var updateData = false;
         UpdateSelectedFrequencies();
 
-        // A null list means no layout was restored; a None entry means the saved transducer data
+        // A null list means no layout was restored; an Undefined entry means the saved transducer data
         // could not be read. Either way the list is rebuilt from all transducers and the defaults
         // below are applied.
-        if ( m_vraPrintAvailableTransducers == null || m_vraPrintAvailableTransducers.Any( t => t.TransducerType == TransducerType.None ) ) {
+        if ( m_vraPrintAvailableTransducers == null || m_vraPrintAvailableTransducers.Any( t => t.TransducerType == TransducerType.Undefined ) ) {
           updateData = true;
           UpdateAvailableTransducers();
         }
@@ -375,7 +366,7 @@ namespace Modules.VROAModule.Print.ViewModels {
     /// With a binaural ear side only bone conduction is shown, whatever transducers are ticked.
     /// </summary>
     private List<TransducerType> EnabledTransducers() {
-      if ( VRAPrintSelectedEarside.IsBinaural() ) {
+      if ( VRAPrintSelectedEarside.IsDualSide() ) {
         return new List<TransducerType> { TransducerType.Bone };
       }
       else {
@@ -440,15 +431,15 @@ namespace Modules.VROAModule.Print.ViewModels {
 
     /// <summary>
     /// Rebuilds the list from the given entries and keeps each one's selection by matching on
-    /// transducer name. With null, with no sessions or with any None entry, all transducers are
+    /// transducer name. With null, with no sessions or with any Undefined entry, all transducers are
     /// offered and none are selected.
     /// </summary>
     private void UpdateAvailableTransducers( IList<SelectedTransducer> selectedTransducerIds = null ) {
       m_vraPrintAvailableTransducers = new List<SelectedTransducer>();
 
       var transducers = selectedTransducerIds?.Select( t => t.TransducerType ).ToArray();
-      // A None entry means the saved data is unusable, so the full transducer set is used.
-      var printTypes = (Sessions?.Count == 0 || selectedTransducerIds == null || selectedTransducerIds.Any( t => t.TransducerType == TransducerType.None ))
+      // An Undefined entry means the saved data is unusable, so the full transducer set is used.
+      var printTypes = (Sessions?.Count == 0 || selectedTransducerIds == null || selectedTransducerIds.Any( t => t.TransducerType == TransducerType.Undefined ))
         ? allTransducers
         : transducers;
 
