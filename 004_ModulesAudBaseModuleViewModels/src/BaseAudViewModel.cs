@@ -251,7 +251,12 @@ namespace Modules.AudBaseModule.ViewModels
         public bool IsRecalibrated
         {
             get => m_isRecalibrated;
-            set => SetProperty(value, ref m_isRecalibrated);
+            set
+            {
+                // Raised on every calibration, so the tests read the ranges after each one.
+                m_isRecalibrated = value;
+                OnPropertyChanged();
+            }
         }
 
         public MonitorsViewModel MonitorsViewModel => m_monitorsViewModel;

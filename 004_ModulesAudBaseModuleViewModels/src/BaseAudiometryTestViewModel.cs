@@ -820,11 +820,15 @@ namespace Modules.AudBaseModule.ViewModels {
           if ( value == m_isSignalPresented ) {
             return;
           }
+          // The field takes the request before the signal is sent, so a test whose presentation
+          // stops the test again (PresentSignal) finds it already stopped; the channel's change
+          // event confirms it in OnMainChannelPropertyChanged.
+          var wasPresented = m_isSignalPresented;
+          m_isSignalPresented = value;
           PresentSignal( value );
 
-          // This reads the field before the channel's change event has updated it. The field is
-          // refreshed by OnMainChannelPropertyChanged, not by this setter.
-          if ( m_isSignalPresented is false && m_delayedTestTimer is not null ) {
+          // This reads the state from before the request.
+          if ( wasPresented is false && m_delayedTestTimer is not null ) {
             m_delayedTestTimer.Tag = false;
           }
 
