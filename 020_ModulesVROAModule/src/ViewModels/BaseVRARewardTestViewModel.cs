@@ -1245,9 +1245,9 @@ namespace Modules.VROAModule.ViewModels
         #endregion
         #region MediaPlayer
 
-        protected MediaPlayerViewModel FilePlayerViewModel => AudViewModel.FilePlayerViewModel;
+        protected MediaPlayerViewModel FilePlayerViewModel => m_audViewModel.FilePlayerViewModel;
 
-        protected MediaPlayerViewModel CdPlayerViewModel => AudViewModel.CdPlayerViewModel;
+        protected MediaPlayerViewModel CdPlayerViewModel => m_audViewModel.CdPlayerViewModel;
 
         /// <summary>
         /// CD tracks use the CD player; every other signal type uses the file player.
@@ -1269,11 +1269,11 @@ namespace Modules.VROAModule.ViewModels
                     m_audViewModel.FilePlayerViewModel.Activate();
             }
 
-            AudViewModel.FilePlayerViewModel.ShowControls = false;
-            AudViewModel.FilePlayerViewModel.ShowRepeat   = false;
+            m_audViewModel.FilePlayerViewModel.ShowControls = false;
+            m_audViewModel.FilePlayerViewModel.ShowRepeat   = false;
             // The file player runs hidden and on repeat, so a file signal keeps playing for as
             // long as it is presented.
-            AudViewModel.FilePlayerViewModel.Repeat       = true;
+            m_audViewModel.FilePlayerViewModel.Repeat       = true;
         }
 
         #endregion
