@@ -15,8 +15,10 @@ public class AWRCTests
         var device = new CModeSwitch.Device(1024);
         Encoding.ASCII.GetBytes("AW1234").CopyTo(device.Signature, 26);
         CModeSwitch.Plug("awrc", device);
-        using (var awrc = new AWRC(new TestHardware("awrc")))
+        var hardware = new TestHardware("awrc");
+        using (var awrc = new AWRC(hardware))
         {
+            hardware.Device = awrc;
             Assert.True(awrc.Open(false));
             Assert.Equal("AW1234", awrc.GetInterface<IProductInfo>().Serial);
 
@@ -43,19 +45,22 @@ public class AWRCTests
     }
 
     [Fact]
-    public void OpenedDeviceHandsOutTheRemCalibrationOfItsProductData()
+    public void OpenedDeviceHandsOutItsRemAndHitCalibrations()
     {
         var device = new CModeSwitch.Device(1024);
         Encoding.ASCII.GetBytes("PL1").CopyTo(device.ProductData, 16); // left probe record
         Encoding.ASCII.GetBytes("PR2").CopyTo(device.ProductData, 140 + 16); // right probe record
         CModeSwitch.Plug("awrc-rem", device);
-        using (var awrc = new AWRC(new TestHardware("awrc-rem")))
+        var hardware = new TestHardware("awrc-rem");
+        using (var awrc = new AWRC(hardware))
         {
+            hardware.Device = awrc;
             Assert.Null(awrc.GetInterface<IRemHitCalibration>());
             Assert.True(awrc.Open(false));
             var calibration = awrc.GetInterface<IRemHitCalibration>();
             Assert.Equal("PL1", calibration.GetDeviceSerial(Earside.Left));
             Assert.Equal("PR2", calibration.GetDeviceSerial(Earside.Right));
+            Assert.NotNull(awrc.GetInterface<IHitCalibration>()); // the HIT core's calibration
         }
     }
 
@@ -84,7 +89,7 @@ public class AWRCTests
         public string HardwareId => Id;
         public IList<string> HardwareIds => null;
         public IDictionary<string, string> Options { get; } = new Dictionary<string, string>();
-        public IHardwareDevice Device => null;
+        public IHardwareDevice Device { get; set; }
         public string Name => Id;
     }
 }

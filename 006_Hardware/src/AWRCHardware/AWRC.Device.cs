@@ -97,6 +97,10 @@ namespace Hardware.AWRCHardware
 				{
 					this.m_remCalibration = new RemCalibration(this.m_hardware, modeSwitch, 0);
 				}
+				if (this.m_hitCalibration == null)
+				{
+					this.m_hitCalibration = new HitCalibration(this.m_hardware, 0, 0);
+				}
 				return true;
 			}
 		}
@@ -194,6 +198,10 @@ namespace Hardware.AWRCHardware
 			if (typeof(T) == typeof(IRemHitCalibration))
 			{
 				return this.m_remCalibration as T;
+			}
+			if (typeof(T) == typeof(IHitCalibration))
+			{
+				return this.m_hitCalibration as T;
 			}
 			if (typeof(T) == typeof(IRemProbeStateMonitor))
 			{

@@ -73,6 +73,8 @@ namespace Hardware.AWRCHardware
 
 		internal IRemHitCalibration m_remCalibration;
 
+		internal IHitCalibration m_hitCalibration;
+
 		internal IHardwarePowerMonitor m_hardwarePowerMonitor;
 
 		internal AWRCSoundMonitor m_monitor;
