@@ -44,7 +44,7 @@ namespace SelviTix.Studio.ViewModels
     /// database, the logged-in user, the selected client, the test modules found beside the
     /// program, the journal, the setup pages and the program's services.
     /// </summary>
-    public class MainViewModel : BaseViewModel, IModuleController
+    public class MainViewModel : BaseViewModel, IModuleController, INotifyHardwareChanged
     {
         private readonly ConfigurationNS.Configuration m_configuration;
         private readonly AccessManager m_accessManager;
@@ -70,6 +70,7 @@ namespace SelviTix.Studio.ViewModels
             m_configuration = configuration;
 
             SuiteProps.Register<IModuleController>(this);
+            SuiteProps.Register<INotifyHardwareChanged>(this);
             SuiteProps.Register<IKeyboardOverrider>(m_keyboardOverrider);
             SuiteProps.Register<IKeyboardModifierSource>(new KeyboardModifierSource());
             SuiteProps.Register<KeyMapSettings>(new KeyMapSettings());
@@ -487,6 +488,15 @@ namespace SelviTix.Studio.ViewModels
             if (hardware != null)
                 (SuiteProps.Resolve<HBIControl>() as StudioHBIControl)?.CacheHardware(moduleId, hardware);
             return hardware;
+        }
+
+        public event Action<object, HardwareChangedEventArgs> HardwareChanged;
+
+        /// <summary>A module reports a device of its own (an impedance instrument); HearingBI keeps its data.</summary>
+        public void OnHardwareChanged(object sender, HardwareChangedEventArgs args)
+        {
+            (SuiteProps.Resolve<HBIControl>() as StudioHBIControl)?.CacheHardware(args.ModuleId, args.Id, args.Name, args.Serial);
+            HardwareChanged?.Invoke(sender, args);
         }
 
         /// <summary>Opens or closes the journal editor window.</summary>
