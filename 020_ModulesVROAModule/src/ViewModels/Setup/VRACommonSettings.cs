@@ -39,7 +39,7 @@ namespace Modules.VROAModule.ViewModels.Setup
 
         [Group("Default")]
         [Label("DefaultOutput_Desc")]
-        [AvailableValuesResolver("AvailableOutputs", "Common.Config.TestSettings.Common.AvailableOutputsHelper", "Settings.dll")]
+        [AvailableValuesResolver("Common.Config.TestSettings.Common.AvailableOutputsHelper", "AvailableOutputs", "Settings.dll")]
         public OutputType DefaultOutputType
         {
             get { return m_defaultOutputType; }
