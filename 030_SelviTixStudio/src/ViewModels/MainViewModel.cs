@@ -529,7 +529,7 @@ namespace SelviTix.Studio.ViewModels
         {
             if (!DatabaseManager.CanSave)
                 return false;
-            if (ask && !SuiteProps.QuestionMessageBox(Resources.Save_Session + "?", Resources.Save))
+            if (ask && SuiteProps.ShowDialog(new SaveSessionDialogViewModel(true, false)) != ButtonType.YesOkAndNew)
                 return false;
             SuiteProps.StartWaitCursor();
             // HearingBI uploads what is saved.
