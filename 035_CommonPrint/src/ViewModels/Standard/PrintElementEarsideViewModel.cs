@@ -27,6 +27,9 @@ namespace Common.Print.ViewModels.Standard
             }
         }
 
+        /// <summary>False where the element shows one ear only by its nature (ABLB, Stenger).</summary>
+        public bool CanSwapEarsides => m_canSwapEarsides;
+
         public override Earside GroupSide => m_earside;
 
         protected virtual void OnEarsideChanged()
