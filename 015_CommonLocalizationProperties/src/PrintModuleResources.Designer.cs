@@ -172,5 +172,17 @@ namespace Common.Localization.Properties {
                 return ResourceManager.GetString("REMGraphAndLegendHeader", resourceCulture);
             }
         }
+        
+        public static string HITAttackReleaseGraphHeader {
+            get {
+                return ResourceManager.GetString("HITAttackReleaseGraphHeader", resourceCulture);
+            }
+        }
+        
+        public static string HITInputOutputGraphHeader {
+            get {
+                return ResourceManager.GetString("HITInputOutputGraphHeader", resourceCulture);
+            }
+        }
     }
 }

@@ -1,7 +1,9 @@
+using System;
 using System.Windows;
 using Common.Icons;
 using Common.Interfaces.Enums;
 using Common.Interfaces.ModuleInterface;
+using Common.Print.ViewModels.Hit;
 using Modules.BaseModule;
 using Modules.BaseModule.ViewModels;
 using Modules.HitModule.ViewModels;
@@ -28,6 +30,8 @@ namespace Modules.HitModule
         public override FrameworkElement View => m_viewModel?.View;
 
         public override bool IsAvailable => true;
+
+        public override Type[] PrintElements => new[] { typeof(HitInputOutputGraphPrintElementViewModel), typeof(HitAttackReleaseGraphPrintElementViewModel) };
 
         public override void Activate()
         {

@@ -33,7 +33,7 @@ namespace Common.Print.ViewModels.Hit
 
         private ObservableCollection<LegendItemViewModel> m_hitPrintGraphLegendViewModels;
 
-        private readonly TestId m_testId = TestId.HitAttackRelease;
+        private readonly TestId m_testId = TestId.AttackRelease;
 
         /// <summary>
         /// Index 0 holds the left-ear HIT session and index 1 the right-ear session, matching the

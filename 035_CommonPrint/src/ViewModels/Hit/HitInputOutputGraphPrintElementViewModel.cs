@@ -13,7 +13,6 @@ using Common.Print.Views.Hit;
 using Common.Print.Views.Standard;
 using Seldavex.MvvmTools.Collections;
 using Seldavex.MvvmTools.Collections.Interfaces;
-using Seldavex.MvvmTools.Commands.Interfaces;
 using Seldavex.MvvmTools.Helpers.Implementations;
 using Newtonsoft.Json;
 using System;
@@ -44,7 +43,7 @@ namespace Common.Print.ViewModels.Hit
         /// <summary>
         /// Supports test id
         /// </summary>
-        private readonly TestId m_testId = TestId.HitInputOutput;
+        private readonly TestId m_testId = TestId.InputOutput;
 
         /// <summary>
         /// Hit Sessions
@@ -180,7 +179,7 @@ namespace Common.Print.ViewModels.Hit
             m_colorPool.Reset();
             HitPrintGraphLegendViewModels.Clear();
             // Create the curve view models
-            for (int earIndex = 0; earIndex < (int)Earside.NumberOfEarsides; ++earIndex)
+            for (int earIndex = 0; earIndex < 2; ++earIndex)
             {
                 // Only the ears selected by the current earside get curves; the other side's
                 // session is left untouched.
@@ -199,7 +198,7 @@ namespace Common.Print.ViewModels.Hit
                     foreach (InputOutputCurveData curveData in dataSet)
                     {
                         // Without an interpolation setting the curves fall back to PolyFitTTNC.
-                        m_hitCurveViewModels.Add(new InputOutputCurveViewModel(curveData, earside, HitSettings.GeneralHitSettings?.Interpolate ?? InterpolationMethod.PolyFitTTNC));
+                        m_hitCurveViewModels.Add(new InputOutputCurveViewModel(curveData, earside, HitSettings.GeneralHitSettings?.Interpolate ?? InterpolationMethod.Linear));
 
                     }
                 }

@@ -1,3 +1,4 @@
+using System.Windows.Media;
 using Seldavex.MvvmTools.Helpers.Implementations;
 
 namespace Common.SelviTixUiElements.Module.ViewModels.Common
@@ -15,6 +16,27 @@ namespace Common.SelviTixUiElements.Module.ViewModels.Common
         public ICurveViewModel CurveViewModel { get; }
 
         private object m_toolTip;
+        private string m_description;
+        private Color m_lineColor;
+        private string m_comment;
+
+        public string Description
+        {
+            get => m_description;
+            set => SetProperty(value, ref m_description);
+        }
+
+        public Color LineColor
+        {
+            get => m_lineColor;
+            set => SetProperty(value, ref m_lineColor);
+        }
+
+        public string Comment
+        {
+            get => m_comment;
+            set => SetProperty(value, ref m_comment);
+        }
 
         public object ToolTip
         {

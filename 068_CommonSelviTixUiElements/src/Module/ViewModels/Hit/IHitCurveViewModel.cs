@@ -17,5 +17,13 @@ namespace Common.SelviTixUiElements.Module.ViewModels.Hit
         int SmoothIndex { get; }
 
         bool IsShown { get; set; }
+
+        double[] X { get; }
+
+        double[] Y { get; }
+
+        string Description { get; }
+
+        string Comment { get; }
     }
 }
