@@ -35,6 +35,7 @@ namespace System.Windows.Media
         public static Color Peru => Color.FromArgb(0xFF, 0xCD, 0x85, 0x3F);
         public static Color Black => Color.FromArgb(0xFF, 0x00, 0x00, 0x00);
         public static Color Blue => Color.FromArgb(0xFF, 0x00, 0x00, 0xFF);
+        public static Color Red => Color.FromArgb(0xFF, 0xFF, 0x00, 0x00);
         public static Color Green => Color.FromArgb(0xFF, 0x00, 0x80, 0x00);
         public static Color DarkOrange => Color.FromArgb(0xFF, 0xFF, 0x8C, 0x00);
         public static Color Purple => Color.FromArgb(0xFF, 0x80, 0x00, 0x80);

@@ -18,5 +18,10 @@ namespace System.Windows
         }
 
         private static Reflection.Assembly s_resourceAssembly;
+
+        /// <summary>Outside a WPF program there is no XAML to load into a view: it stays as its code made it.</summary>
+        public static void LoadComponent(object component, Uri resourceLocator)
+        {
+        }
     }
 }
