@@ -78,6 +78,8 @@ namespace SelviTix.Studio.ViewModels
             m_hardwareManager.WatchDeviceChanges();
             SuiteProps.Register<IHardwareManager>(m_hardwareManager);
             SplMeterManagerResolver.Resolve();
+            // The audiometry core is one for the program: Noah's data and IMC read its transducers before any module opens.
+            Cores.Core.Aud.AudCore.Register();
             m_accessManager = new AccessManager(configuration);
             SuiteProps.Register<IAccessManager>(m_accessManager);
             m_accessManager.PropertyChanged += OnAccessManagerPropertyChanged;
