@@ -17,6 +17,7 @@ namespace Seldavex.WpfGraph
     {
         private readonly bool m_dynamicCurve;
         private IList<T> m_graphPoints;
+        private double m_screenOffsetY;
 
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -43,6 +44,19 @@ namespace Seldavex.WpfGraph
 
                 Redraw();
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(GraphPoints)));
+            }
+        }
+
+        /// <summary>
+        /// Shift of the drawn curve along Y, in data units; the points stay as they are.
+        /// </summary>
+        public double ScreenOffsetY
+        {
+            get => m_screenOffsetY;
+            set
+            {
+                m_screenOffsetY = value;
+                Redraw();
             }
         }
 
@@ -76,7 +90,11 @@ namespace Seldavex.WpfGraph
         /// <summary>
         /// Inside a GraphCanvas the points are in the data coordinates of its Graph.
         /// </summary>
-        private Point ToPixel(Point point) => VisualParent is GraphCanvas canvas ? canvas.ToPixel(point) : point;
+        private Point ToPixel(Point point)
+        {
+            point.Y += m_screenOffsetY;
+            return VisualParent is GraphCanvas canvas ? canvas.ToPixel(point) : point;
+        }
 
         private void OnGraphPointsCollectionChanged(object sender, NotifyCollectionChangedEventArgs args)
         {

@@ -1,8 +1,8 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 using Newtonsoft.Json;
-using Common.Config.Aud;
 using Common.Interfaces.Core.Common;
+using Common.Interfaces.Core.RemHit;
 using Common.Interfaces.Enums;
 
 #nullable enable

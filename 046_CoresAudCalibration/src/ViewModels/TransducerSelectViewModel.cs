@@ -17,8 +17,7 @@ namespace Cores.AudCalibration.ViewModels
 {
     /// <summary>
     /// Dialog for a user with calibration rights: picks the transducer of the device to calibrate
-    /// (the one in use preselected) and opens the calibrations as calibrator, where they are loaded
-    /// and deleted. Given allowed outputs, only the transducers of those outputs' types are offered.
+    /// (the one in use preselected) and opens its calibration wizard. Given allowed outputs, only the transducers of those outputs' types are offered.
     /// </summary>
     public class TransducerSelectViewModel : BaseDialogViewModel
     {
@@ -50,16 +49,18 @@ namespace Cores.AudCalibration.ViewModels
             set => SetProperty(value, ref m_selectedTransducer);
         }
 
+        /// <summary>
+        /// Select opens the calibration wizard of the chosen transducer; the dialog ends with Select only
+        /// when the wizard ends with OK.
+        /// </summary>
         public override void Close(ButtonType buttonType)
         {
-            base.Close(buttonType);
             if (buttonType == ButtonType.Select && m_selectedTransducer != null && m_hardware != null)
             {
-                SuiteProps.Dialog.ShowDialog(new CalibrationInfoViewModel(m_settingsManager.GetSetting<CalibrationSettings>())
-                {
-                    IsCalibrator = true
-                });
+                var wizard = new CalibrationViewModel(m_hardware, m_selectedTransducer, m_settingsManager.GetSetting<CalibrationSettings>());
+                buttonType = SuiteProps.Dialog.ShowDialog(wizard).IsOK() ? ButtonType.Select : ButtonType.Cancel;
             }
+            base.Close(buttonType);
         }
 
         protected override FrameworkElement GenerateView() => new TransducerSelectView { DataContext = this };

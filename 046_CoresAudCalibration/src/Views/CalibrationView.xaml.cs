@@ -32,8 +32,8 @@ namespace Cores.AudCalibration.Views
       if (vm == null)
         return;
 
-      // Keys pass through untouched unless a calibration is running in a mode other than None.
-      if (!vm.IsCalibrating || vm.CalibrationMode == CalibrationMode.None)
+      // Keys pass through untouched unless a calibration is running in a mode other than Undefined.
+      if (!vm.IsCalibrating || vm.CalibrationMode == CalibrationMode.Undefined)
         return;
 
       int xOffset = 0, yOffset = 0;

@@ -12,6 +12,17 @@ namespace Common.Interfaces.Core.RemHit
         LowShelf,
         HighShelf,
         Notch,
-        Bandpass
+        Bandpass,
+        /// <summary>Low pass of the order kept in the point's Q.</summary>
+        HighOrderLowPass,
+        /// <summary>High pass of the order kept in the point's Q.</summary>
+        HighOrderHighPass
+    }
+
+    public static class FilterTypeExtensions
+    {
+        /// <summary>True for the filters described by their order rather than Q or bandwidth.</summary>
+        public static bool IsHighOrder(this FilterType filter) =>
+            filter == FilterType.HighOrderLowPass || filter == FilterType.HighOrderHighPass;
     }
 }

@@ -23,6 +23,8 @@ namespace Seldavex.MvvmTools.Helpers.Implementations
 
         public static bool IsAltDown => (Keyboard.Modifiers & ModifierKeys.Alt) != 0;
 
+        public static bool IsAltShiftDown => (Keyboard.Modifiers & (ModifierKeys.Alt | ModifierKeys.Shift)) == (ModifierKeys.Alt | ModifierKeys.Shift);
+
         public static bool IsKeyDown(Key key)
         {
             return Keyboard.IsKeyDown(key);
