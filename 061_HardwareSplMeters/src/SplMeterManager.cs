@@ -24,6 +24,8 @@ namespace Hardware.SplMeters
         
         private readonly List<string> m_splMeterNames = new List<string>();
 
+        private SplMeterViewModel m_splMeterViewModel;
+
         public SplMeterManager(IConfiguration configuration)
         {       
             // Plug-ins are searched only in the folder of the application's main assembly, not in
@@ -57,6 +59,8 @@ namespace Hardware.SplMeters
             // Custom sits at index 0, ahead of the meter names in load order.
             m_splMeterNames.Insert(0, Resources.Custom);
         }
+
+        public ISplMeterViewModel SplMeterViewModel => m_splMeterViewModel ??= new SplMeterViewModel(m_settings, m_splMeters, () => SplMeter);
 
         public ISettings Settings
         {

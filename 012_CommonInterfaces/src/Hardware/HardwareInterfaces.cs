@@ -70,6 +70,23 @@ namespace Common.Interfaces.Hardware
 
         /// <summary>The manager's settings (the selected meter).</summary>
         Common.Interfaces.Setup.ISettings Settings { get; }
+
+        /// <summary>The choice of the meter as a setup shows it.</summary>
+        ISplMeterViewModel SplMeterViewModel { get; }
+    }
+
+    /// <summary>
+    /// The choice of the sound level meter: the meters offered (those the filter lets through, all
+    /// without one; "Custom" too with UseCustom) and the selected one. Asking to read the meter's
+    /// information raises ReadSplMeterInformation for whoever shows it.
+    /// </summary>
+    public interface ISplMeterViewModel : System.ComponentModel.INotifyPropertyChanged
+    {
+        System.Func<ISplMeter, bool> Filter { get; set; }
+
+        bool UseCustom { get; set; }
+
+        event System.Action ReadSplMeterInformation;
     }
 
     /// <summary>What a monitor can do.</summary>

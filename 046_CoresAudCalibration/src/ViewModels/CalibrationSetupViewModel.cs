@@ -57,11 +57,10 @@ namespace Cores.AudCalibration.ViewModels
             }
             m_envSensorManager = SeldavexServiceProvider.ResolveOrDefault<IEnvSensorManager>();
             Icon = new CalibrationIcon();
-            Title = SuiteProps.ResourceString(ResTitle: "Calibration", rm: null);
-            HideSeparator = true;
+            Title = SuiteProps.ResourceString("Calibration", null);
             Buttons.Clear();
-            AddButton(ButtonType.Ok);
-            AddButton(ButtonType.Cancel);
+            Buttons.Add(new DialogButton(ButtonType.OK));
+            Buttons.Add(new DialogButton(ButtonType.Cancel));
         }
 
         /// <inheritdoc />
@@ -183,8 +182,17 @@ namespace Cores.AudCalibration.ViewModels
             return true;
         }
 
-        /// <inheritdoc />
-        protected override void OnCancel()
+        /// <summary>
+        /// A close with any button but OK cancels.
+        /// </summary>
+        public override void Close(ButtonType buttonType)
+        {
+            base.Close(buttonType);
+            if (!IsShown && !Result.IsOK())
+                OnCancel();
+        }
+
+        private void OnCancel()
         {
             // Restore the settings
             foreach (var data in m_savedData!)
@@ -192,13 +200,13 @@ namespace Cores.AudCalibration.ViewModels
                 // Matching uses the exact runtime type, so each snapshot is copied back only into
                 // the live object of that type; a subclass would not match.
                 if (data.GetType() == typeof(CalibrationSettings))
-                    data.Copy(m_calibrationSettings);
+                    CloneHelper.CloneObject(data, m_calibrationSettings);
                 else if (data.GetType() == typeof(EnvironmentSettings))
-                    data.Copy(m_environmentSettings);
+                    CloneHelper.CloneObject(data, m_environmentSettings);
                 else if (m_splMeterManager != null && data.GetType() == m_splMeterManager.Settings.GetType())
-                    data.Copy(m_splMeterManager.Settings);
+                    CloneHelper.CloneObject(data, m_splMeterManager.Settings);
                 else if (m_envSensorManager != null && data.GetType() == m_envSensorManager.Settings.GetType())
-                    data.Copy(m_envSensorManager.Settings);
+                    CloneHelper.CloneObject(data, m_envSensorManager.Settings);
             }
             // The handler is detached here too, because cancel may not pass through Deactivate.
             if (m_splMeterManager != null)
