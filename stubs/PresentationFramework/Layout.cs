@@ -1,6 +1,6 @@
 // Stand-in for WPF's layout names under Mono, for the unit tests only (see Application.cs): print
 // templates and elements keep their margins, orientation and alignment in these types and their views
-// in a Control, so they load only when the names exist. Only the members reached are declared.
+// in a Control (icons are UserControls), so they load only when the names exist. Only the members reached are declared.
 namespace System.Windows
 {
     public struct Thickness
@@ -34,6 +34,10 @@ namespace System.Windows.Controls
     }
 
     public class Control : FrameworkElement
+    {
+    }
+
+    public class UserControl : Control
     {
     }
 }

@@ -214,6 +214,6 @@ namespace Cores.AudCalibration.ViewModels
             m_channel?.CalibrationChanged();
         }
 
-        protected override FrameworkElement GenerateView() => new CalibrationView(this);
+        protected override FrameworkElement GenerateView() => new CalibrationView { DataContext = this };
     }
 }
