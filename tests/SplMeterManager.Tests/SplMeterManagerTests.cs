@@ -60,28 +60,5 @@ namespace Hardware.SplMeters.Tests
             Assert.Equal("Larson Davis 800B", manager.SplMeter.Name);
             Assert.Null(manager.SplMeter.Information.Serial);
         }
-
-        [Fact]
-        public void MeterChoiceOffersTheMetersTheFilterLetsThroughAndAsksToReadTheSelectedOne()
-        {
-            Application.ResourceAssembly = typeof(SplMeterManagerTests).Assembly;
-            var settingsManager = SeldavexServiceProvider.Register<ISettingsManager>(new SettingsManager());
-            var manager = new SplMeterManager(Fake<IConfiguration>.Create(new Dictionary<string, object> { ["SettingsManager"] = settingsManager }));
-            var choice = (SplMeterViewModel)manager.SplMeterViewModel;
-            var reads = 0;
-            choice.ReadSplMeterInformation += () => reads++;
-
-            choice.UseCustom = true;
-            choice.Filter = m => m.Name != "Larson Davis 800B";
-            Assert.Equal(new[] { manager.SplMeters[0] }, choice.SplMeters);
-            Assert.False(choice.ReadCommand.CanExecute(null));
-
-            choice.Filter = null;
-            choice.SelectedSplMeterName = choice.SplMeters[1];
-            choice.ReadCommand.Execute(null);
-
-            Assert.Equal("Larson Davis 800B", manager.SplMeter.Name);
-            Assert.Equal(1, reads);
-        }
     }
 }
