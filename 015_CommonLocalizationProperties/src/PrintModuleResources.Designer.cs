@@ -184,5 +184,17 @@ namespace Common.Localization.Properties {
                 return ResourceManager.GetString("HITInputOutputGraphHeader", resourceCulture);
             }
         }
+        
+        public static string HITGraphHeader {
+            get {
+                return ResourceManager.GetString("HITGraphHeader", resourceCulture);
+            }
+        }
+        
+        public static string HITDataTableHeader {
+            get {
+                return ResourceManager.GetString("HITDataTableHeader", resourceCulture);
+            }
+        }
     }
 }

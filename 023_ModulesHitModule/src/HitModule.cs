@@ -31,7 +31,7 @@ namespace Modules.HitModule
 
         public override bool IsAvailable => true;
 
-        public override Type[] PrintElements => new[] { typeof(HitInputOutputGraphPrintElementViewModel), typeof(HitAttackReleaseGraphPrintElementViewModel) };
+        public override Type[] PrintElements => new[] { typeof(HitGraphPrintElementViewModel), typeof(HitTablePrintElementViewModel), typeof(HitInputOutputGraphPrintElementViewModel), typeof(HitAttackReleaseGraphPrintElementViewModel) };
 
         public override void Activate()
         {

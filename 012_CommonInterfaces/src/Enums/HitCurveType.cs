@@ -23,6 +23,12 @@ namespace Common.Interfaces.Enums
         /// <summary>Coupler output of the MPO test.</summary>
         MpoNormal = 10,
         /// <summary>Live probe against reference (gain) of the tone-sweep calibration.</summary>
-        RealtimeReferenceProbe = 11
+        RealtimeReferenceProbe = 11,
+        /// <summary>Output measured in the HA-1 coupler.</summary>
+        HA1Coupler = 12,
+        /// <summary>Output measured in the HA-2 coupler.</summary>
+        HA2Coupler = 13,
+        /// <summary>Output in the ear canal.</summary>
+        EarCanal = 14
     }
 }

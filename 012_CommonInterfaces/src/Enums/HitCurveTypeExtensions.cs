@@ -32,6 +32,9 @@ namespace Common.Interfaces.Enums
                 case HitCurveType.Normal:
                 case HitCurveType.Mpo:
                 case HitCurveType.MpoNormal:
+                case HitCurveType.HA1Coupler:
+                case HitCurveType.HA2Coupler:
+                case HitCurveType.EarCanal:
                     return Core.Common.ProbePoint.Type.Output;
                 case HitCurveType.RealtimeReferenceProbe:
                     return Core.Common.ProbePoint.Type.Gain;
@@ -41,12 +44,16 @@ namespace Common.Interfaces.Enums
 
         public static FittingCurveType FittingCurveType(this HitCurveType type)
         {
-            // Only Spl and the two gain types have a coupler curve; all others give None.
+            // Spl and the couplers have a coupler curve, the ear canal its REAR; all others give None.
             switch (type)
             {
                 case HitCurveType.Spl:
                 case HitCurveType.Normal:
+                case HitCurveType.HA1Coupler:
+                case HitCurveType.HA2Coupler:
                     return Targets.FittingCurveType.CouplerSpl;
+                case HitCurveType.EarCanal:
+                    return Targets.FittingCurveType.REARSpl;
                 case HitCurveType.Mpo:
                 case HitCurveType.MpoNormal:
                     return Targets.FittingCurveType.MPO;

@@ -10,6 +10,8 @@ namespace Common.Interfaces.Enums
         Cosine,
         Cubic,
         Linear,
-        CatmullRom
+        CatmullRom,
+        Akima,
+        Console
     }
 }

@@ -289,6 +289,14 @@ namespace Common.Interfaces.Enums
         HintReceiver = 77,
         PureToneAudiometryBt = 78,
         /// <summary>A calibration dialog of a module (its setup has no tabs).</summary>
-        Calibration = 79
+        Calibration = 79,
+
+        //// HIT tests of the print elements
+        ReferenceEarBefore = 80,
+        ReferenceEarAfter = 81,
+        HITProbe = 82,
+        HearingInNoise = 83,
+        HitProbeMic = 84,
+        HitPeakOutput = 85
     }
 }

@@ -139,5 +139,10 @@ namespace Common.Interfaces.Targets
         /// </summary>
         AudiogramLeft,
         AudiogramRight,
+
+        /// <summary>
+        /// Peak output target of an experienced hearing aid user.
+        /// </summary>
+        Experiencedpeak,
     }
 }

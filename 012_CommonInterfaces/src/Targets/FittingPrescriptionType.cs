@@ -79,5 +79,10 @@ namespace Common.Interfaces.Targets
         TwoCc,
         TwoCcEq,
         Noah3,
+
+        /// <summary>
+        /// The measured audiogram itself, taken to SPL, in place of a prescription.
+        /// </summary>
+        Real,
     }
 }

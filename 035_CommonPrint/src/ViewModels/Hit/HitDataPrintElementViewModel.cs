@@ -43,7 +43,7 @@ namespace Common.Print.ViewModels.Hit
     protected readonly ObservableCollection<IHitCurveViewModel> m_visibleHitCurves = new ObservableCollection<IHitCurveViewModel>();
     protected ITargetCalculator m_targetCalculator;
     protected TestId m_testId;
-    protected HitCurveType m_hitCurveType = HitCurveType.Intensity;
+    protected HitCurveType m_hitCurveType = HitCurveType.Output;
     protected ISession[] m_hitSession = new ISession[2];
     private bool m_showMpo;
     private bool m_useShowMpo;
@@ -108,7 +108,7 @@ namespace Common.Print.ViewModels.Hit
         this.CurveType = this.m_hitCurveType;
         // Maximum-output curves exist only in the output (intensity) view; leaving the gain view
         // also clears ShowMpo so a hidden option cannot stay switched on.
-        this.UseShowMpo = this.CurveType == HitCurveType.Intensity;
+        this.UseShowMpo = this.CurveType == HitCurveType.Output;
         if (!this.UseShowMpo)
           this.ShowMpo = false;
         this.UpdateCurves();
@@ -145,7 +145,7 @@ namespace Common.Print.ViewModels.Hit
         {
           // The first matching session wins when there are duplicates; HIT sessions are looked up
           // by ear so index 0 is left and 1 is right.
-          this.m_audSession = this.Sessions.FirstOrDefault<ISession>((Func<ISession, bool>) (n => n.ModuleId == ModuleId.Audiometry));
+          this.m_audSession = this.Sessions.FirstOrDefault<ISession>((Func<ISession, bool>) (n => n.ModuleId == ModuleId.Aud));
           this.m_hitSession[0] = this.Sessions.FirstOrDefault<ISession>((Func<ISession, bool>) (n => n.ModuleId == ModuleId.Hit && n.Earside == Earside.Left));
           this.m_hitSession[1] = this.Sessions.FirstOrDefault<ISession>((Func<ISession, bool>) (n => n.ModuleId == ModuleId.Hit && n.Earside == Earside.Right));
         }
@@ -254,7 +254,7 @@ namespace Common.Print.ViewModels.Hit
       // A pool color keyed on the curve's creation time is used only when the curve has no color
       // of its own.
       if (!hitCurveViewModel.Color.HasValue)
-        hitCurveViewModel.Color = new Color?(this.m_colorPool.GetColor(new DateTime?(curveData.CreateTime)));
+        hitCurveViewModel.Color = new Color?(this.m_colorPool.GetColor(curveData.CreateTime));
       return hitCurveViewModel;
     }
 
@@ -263,7 +263,7 @@ namespace Common.Print.ViewModels.Hit
       IList<IHitCurveViewModel> mpoCurves = (IList<IHitCurveViewModel>) null;
       // For both ears, each side is built on its own and the results are joined; the method still
       // returns null when neither ear yields a curve.
-      if (earside.IsBinaural())
+      if (earside.IsDualSide())
       {
         for (int i = 0; i < 2; ++i)
         {
@@ -318,7 +318,7 @@ namespace Common.Print.ViewModels.Hit
       Earside earside,
       int inputLevel)
     {
-      return new TargetCurveViewModel(curveType, this.m_targetCalculator, inputLevel, earside, false, this.HitCurveType == HitCurveType.Intensity);
+      return new TargetCurveViewModel(curveType, this.m_targetCalculator, inputLevel, earside, false, this.HitCurveType == HitCurveType.Output);
     }
 
     protected override void OnEarsideChanged()
@@ -335,7 +335,7 @@ namespace Common.Print.ViewModels.Hit
       AudiometryDataSet audiometryDataSet,
       Config.TestSettings.Aud.AudSettings audSettings,
       ThresholdType thresholdType,
-      Earside showEarside = Earside.Binaural)
+      Earside showEarside = Earside.Both)
     {
       // Only curves of this threshold type on the shown ears are removed, so threshold and UCL
       // curves can be refreshed separately.
@@ -361,7 +361,7 @@ namespace Common.Print.ViewModels.Hit
               {
                 Frequency = point.Frequency,
                 Level = (double) (int) Math.Round(point.Gain, MidpointRounding.AwayFromZero),
-                Status = AudStatus.Measured
+                Status = AudStatus.Heard
               });
           }
           else if (thresholdType == ThresholdType.UCL)
@@ -470,7 +470,7 @@ namespace Common.Print.ViewModels.Hit
 
     private void UpdateHitCurveType()
     {
-      this.UseShowMpo = this.CurveType == HitCurveType.Intensity;
+      this.UseShowMpo = this.CurveType == HitCurveType.Output;
       if (!this.UseShowMpo)
         this.ShowMpo = false;
       // Going through the HitCurveType setter reruns UpdateCurves when the type differs; when it
@@ -489,10 +489,10 @@ namespace Common.Print.ViewModels.Hit
 
     public IList<HitCurveType> CurveTypes { get; set; } = (IList<HitCurveType>) new List<HitCurveType>()
     {
-      HitCurveType.Intensity,
+      HitCurveType.Output,
       HitCurveType.Gain
     };
 
-    public HitCurveType CurveType { get; set; } = HitCurveType.Intensity;
+    public HitCurveType CurveType { get; set; } = HitCurveType.Output;
   }
 }

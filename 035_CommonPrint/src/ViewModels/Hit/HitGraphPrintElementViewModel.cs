@@ -23,6 +23,7 @@ using Common.SelviTixUiElements.Module.ViewModels.Hit.FrequencyResponse;
 using Common.SelviTixUiElements.Module.ViewModels.Hit.HarmonicDistortion;
 using Common.SelviTixUiElements.Module.ViewModels.Rem;
 using Common.Print.Data.Enums;
+using Common.Print.ViewModels.Standard;
 using Common.Print.Views.Hit;
 using Seldavex.MvvmTools.Collections;
 using Seldavex.MvvmTools.Collections.Interfaces;
@@ -197,7 +198,7 @@ namespace Common.Print.ViewModels.Hit
         /// Returns the Aud DataSet
         /// </summary>
         /// <returns>Aud Dataset</returns>
-        public AudiometryDataSet AudDataSet => m_audSession?.FirstOrDefault(n => n.TestId == TestId.PureTone) as AudiometryDataSet;
+        public AudiometryDataSet AudDataSet => m_audSession?.FirstOrDefault(n => n.TestId == TestId.Audiometry) as AudiometryDataSet;
         protected void UpdateAudiometryCurves(AudiometryDataSet audiometryDataSet, Config.TestSettings.Aud.AudSettings audSettings, 
             Common.Interfaces.Enums.ThresholdType thresholdType, bool show, Earside showEarside = Earside.Both)
         {
@@ -226,11 +227,11 @@ namespace Common.Print.ViewModels.Hit
                             curveData = audiometryDataSet?.GetCommonAudiogram(earside, null, thresholdType);
                             if (curveData != null)
                             {
-                                curveData = curveData.HL2SPL();
+                                curveData = HL2SPLCalculator.HL2SPL(curveData);
                             }
-                            else if (thresholdType == ThresholdType.Ucl)
+                            else if (thresholdType == ThresholdType.UCL)
                             {
-                                curveData = PredictedUCL.CalcPredictedUCL(audiometryDataSet?.GetCommonAudiogram(earside, null, ThresholdType.Hearing));
+                                curveData = PredictedUCL.CalcPredictedUCL(audiometryDataSet?.GetCommonAudiogram(earside, null, ThresholdType.Threshold));
                             }
                         }
                         else
@@ -239,7 +240,7 @@ namespace Common.Print.ViewModels.Hit
                             // threshold or UCL. Gains are rounded half away from zero to whole
                             // levels, so 12.5 becomes 13 and -12.5 becomes -13. Every point is
                             // marked as no response.
-                            var fittingCurveType = (thresholdType == ThresholdType.Hearing ? FittingCurveType.PredictedThreshold : FittingCurveType.PredictedUcl);
+                            var fittingCurveType = (thresholdType == ThresholdType.Threshold ? FittingCurveType.AcInSpl : FittingCurveType.UclInSpl);
                             var targetResults = TargetCalculator?.CalculateTarget(earside, fittingCurveType);
                             IList<FittingPoint> target = targetResults?.Target;
                             if (target != null && target.Count != 0)
@@ -255,13 +256,13 @@ namespace Common.Print.ViewModels.Hit
                                     {
                                         Frequency = point.Frequency,
                                         Level = (int)Math.Round(point.Gain, MidpointRounding.AwayFromZero),
-                                        Status = AudStatus.NORESPONSE
+                                        Status = AudStatus.NoResponse
                                     });
                                 }
                             }
                         }
 
-                        if (m_testId == TestId.Rear && curveData != null)
+                        if (m_testId == TestId.REAR && curveData != null)
                         {
                             m_audiogramCurveViewModels.Add(new AudiogramCurveViewModel(curveData, audSettings));
                         }
@@ -310,7 +311,7 @@ namespace Common.Print.ViewModels.Hit
                 graphViewModel.MaxFrequency = measurementSettings.MaxFrequency;
             }
 
-            if (m_audSession?.FirstOrDefault(n => n.TestId == TestId.PureTone) is AudiometryDataSet audiometryDataSet)
+            if (m_audSession?.FirstOrDefault(n => n.TestId == TestId.Audiometry) is AudiometryDataSet audiometryDataSet)
             {
                 // A calculator is only created lazily once the audiogram holds at least one curve.
                 // One that already exists is kept.
@@ -319,14 +320,14 @@ namespace Common.Print.ViewModels.Hit
                     UpdateTargetCalculator();
                 }
             }
-            var aud = m_audSession?.FirstOrDefault(n => n.TestId == TestId.PureTone) as AudiometryDataSet;
+            var aud = m_audSession?.FirstOrDefault(n => n.TestId == TestId.Audiometry) as AudiometryDataSet;
             // Audiogram curves are only considered for the fitting test. The earside restricts
             // which ears are replaced.
             if (aud != null && TestId == TestId.HitFitting)
             {
                 var audSettings = SettingsManager.GetSetting<Config.TestSettings.Aud.AudSettings>();
-                UpdateAudiometryCurves(aud, audSettings, Interfaces.Enums.ThresholdType.Hearing, RemSettings.RearSettings.ShowThreshold, m_earside);
-                UpdateAudiometryCurves(aud, audSettings, Interfaces.Enums.ThresholdType.Ucl, RemSettings.RearSettings.ShowUcl, m_earside);
+                UpdateAudiometryCurves(aud, audSettings, Interfaces.Enums.ThresholdType.Threshold, RemSettings.RearSettings.ShowThreshold, m_earside);
+                UpdateAudiometryCurves(aud, audSettings, Interfaces.Enums.ThresholdType.UCL, RemSettings.RearSettings.ShowUcl, m_earside);
             }
 
             // The curves and legend are rebuilt from scratch each time, so repeated calls never

@@ -9,7 +9,6 @@ using Common.SelviTixUiElements.Module.ViewModels.Common;
 using Common.SelviTixUiElements.Module.ViewModels.Hit;
 using Common.SelviTixUiElements.Module.ViewModels.Hit.FrequencyResponse;
 using Common.SelviTixUiElements.Module.ViewModels.Rem;
-using Common.Print.Data.Structure;
 using Common.Print.ViewModels.Structure;
 using Common.Print.Views.Hit;
 using Control = System.Windows.Controls.Control;
@@ -145,7 +144,7 @@ namespace Common.Print.ViewModels.Hit
             // Comments are shown only for the binaural table, where curves of both ears share one
             // table.
             return new RemDataTableViewModel(testId, curves2, targets, audiogram, curvesEx2,
-                showComments: Earside == Earside.Binaural);
+                showComments: Earside == Earside.Both);
         }
         /// <summary>
         /// This adapter lets HIT probe curves be used where the data table expects REM curves.

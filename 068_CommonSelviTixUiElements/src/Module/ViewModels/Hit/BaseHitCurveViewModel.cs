@@ -40,7 +40,14 @@ namespace Common.SelviTixUiElements.Module.ViewModels.Hit
 
         public string Description => CurveData?.Description;
 
-        public string Comment => CurveData?.Comment;
+        private string m_comment;
+
+        /// <summary>The measurement's comment unless one is given to the curve.</summary>
+        public string Comment
+        {
+            get => m_comment ?? CurveData?.Comment;
+            set => m_comment = value;
+        }
 
         /// <summary>The curve's own colour where the measurement has none: blue left, red right.</summary>
         protected Color EarColor => CurveData?.Color ?? (Earside == Earside.Right ? Colors.Red : Colors.Blue);

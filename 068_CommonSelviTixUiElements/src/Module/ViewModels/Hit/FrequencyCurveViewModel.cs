@@ -1,4 +1,5 @@
 using System.Linq;
+using Common.Config.TestSettings.Common;
 using Common.Data.Hit.Common;
 using Common.Interfaces.Enums;
 
@@ -24,6 +25,9 @@ namespace Common.SelviTixUiElements.Module.ViewModels.Hit
         public HitProbeCurveData HitCurveData { get; }
 
         public TestId TestId { get; }
+
+        /// <summary>The hearing aid the curve was measured on.</summary>
+        public HearingAidSettings HearingAidSettings { get; set; }
 
         public HitCurveType CurveType
         {

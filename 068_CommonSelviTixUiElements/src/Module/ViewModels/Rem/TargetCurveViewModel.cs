@@ -120,6 +120,8 @@ namespace Common.SelviTixUiElements.Module.ViewModels.Rem
 
         public bool IsCalculated => Target != null;
 
+        public IEnumerable<double> Frequencies => Target?.Select(p => (double)p.Frequency);
+
         public IEnumerable<double> Levels => Target?.Select(p => p.Gain);
 
         /// <summary>Lower and upper edges [dB] of the speech-o-gram band at each target point.</summary>
