@@ -26,7 +26,8 @@ namespace Modules.HitModule.Tests
     {
         // The module's print: its template (one element of each kind the module hands out), filled
         // with the sessions and loaded for printing, draws the input/output and attack/release
-        // curves of the ear's HIT session, each with its legend line in the ear's colour.
+        // curves of the ear's HIT session, each with its legend line in the ear's colour, and the
+        // HIT graph the coupler output of its test over a level range of at least 100 dB.
         [Fact]
         public void PrintElementsAreFilledFromTheHitSession()
         {
@@ -42,8 +43,11 @@ namespace Modules.HitModule.Tests
             inputOutput.Add(new InputOutputCurveData { Frequency = 2000, Points = new[] { new ProbePoint(2000, 50, 85), new ProbePoint(2000, 90, 112) } });
             var attackRelease = new HitDataSet(TestId.AttackRelease);
             attackRelease.Add(new AttackReleaseCurveData { Frequency = 2000, AttackPoints = new[] { new AttackReleasePoint(0, 80), new AttackReleasePoint(5, 103) } });
+            var probe = new HitDataSet(TestId.ReferenceEarBefore);
+            probe.Add(new HitProbeCurveData(new[] { new ProbePoint(500, 60, 87), new ProbePoint(1000, 60, 104) }));
             session.Add(inputOutput);
             session.Add(attackRelease);
+            session.Add(probe);
             printing.Fill(template, new List<ISession> { new SimpleSession(ModuleId.Hit, Earside.Right), session });
             var elements = template.FindAll<PrintElementViewModel>().ToList();
             Assert.All(elements, e => Assert.True(e.Load(true)));
@@ -59,6 +63,10 @@ namespace Modules.HitModule.Tests
             Assert.Equal(new[] { 80d, 103d }, ar.AttackReleaseCurveViewModels.Single().AttackPoints.Select(p => p.Y));
             Assert.Equal(60, ar.GraphViewModel.RangeY);
             Assert.Single(ar.HitPrintGraphLegendViewModels);
+
+            var graph = elements.OfType<HitGraphPrintElementViewModel>().Single();
+            Assert.Equal(new[] { 87d, 104d }, graph.VisibleHitCurves.Single().Y);
+            Assert.Equal((80, 100), (graph.GraphViewModel.StartY, graph.GraphViewModel.RangeY));
         }
     }
 }
