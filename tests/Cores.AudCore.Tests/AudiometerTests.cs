@@ -40,6 +40,17 @@ public class AudiometerTests
 
     private bool Unmuted(int timeout = 10000) => SpinWait.SpinUntil(() => m_device.Invocations.Any(i => i.Method.Name == "MuteOutputs" && i.Arguments[0] == null && !(bool)i.Arguments[1]), timeout);
 
+    /// <summary>Waits until the device is called no more: the unmutes that level updates scheduled have run.</summary>
+    private void Settle()
+    {
+        int count;
+        do
+        {
+            count = m_device.Invocations.Count;
+            Thread.Sleep(300);
+        } while (count != m_device.Invocations.Count);
+    }
+
     [Fact]
     public void LevelGoesToTheRoutedOutputWithTheTransducerOffsetWithinTheMaximum()
     {
@@ -85,6 +96,7 @@ public class AudiometerTests
         m_audiometer.Activate();
         m_audiometer.Channels[0].OutputChannel = Output(Earside.Both);
         Assert.True(Unmuted());
+        Settle();
 
         m_audiometer.MuteOutputs(true);
         m_device.Invocations.Clear();
