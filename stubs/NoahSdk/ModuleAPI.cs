@@ -76,7 +76,7 @@ namespace Himsa.Noah.Modules
             action.Id = ++m_patient.LastActionId;
             action.CreateDate = DateTime.Now;
             // Noah stamps an action with the module that stored it.
-            action.ModuleId = ModuleAPI.ConnectedModule.ModuleId;
+            action.ModuleId = ModuleAPI.ConnectedModuleId;
             m_actions.Add(action);
             return action.Id;
         }
@@ -142,12 +142,12 @@ namespace Himsa.Noah.Modules
         {
             IsConnected = Installation?.RegisteredModules.ContainsKey((manufacturerId, moduleId)) == true;
             if (IsConnected)
-                ConnectedModule = (manufacturerId, moduleId);
+                ConnectedModuleId = moduleId;
             return IsConnected;
         }
 
         /// <summary>The module connected last, which stores the actions</summary>
-        internal static (short ManufacturerId, short ModuleId) ConnectedModule { get; private set; }
+        internal static short ConnectedModuleId { get; private set; }
 
         public bool IsConnected { get; private set; }
 

@@ -62,12 +62,19 @@ namespace SelviTix.Studio.Services
         public static bool IsUsingImc => (Configuration?.IsLaunchedByNoah ?? false) && (NoahHelper?.IsLauchedWithImc ?? false);
 
         /// <summary>
-        /// Serves Noah's IMC link with the IMC server of Common.Imc.dll beside the program, loaded by
-        /// name; false when none starts.
+        /// Registers the IMC creator of Common.Imc.dll beside the program, loaded by name.
+        /// </summary>
+        public static IImcCreator RegisterImcCreator()
+        {
+            return SuiteProps.Register<IImcCreator>(Activator.CreateInstance(Assembly.Load("Common.Imc").GetType("Common.Imc.ImcCreator", true)));
+        }
+
+        /// <summary>
+        /// Serves Noah's IMC link with the IMC server of Common.Imc.dll; false when none starts.
         /// </summary>
         public static bool StartImc(IModuleController moduleController)
         {
-            SuiteProps.Register<IImcCreator>(Activator.CreateInstance(Assembly.Load("Common.Imc").GetType("Common.Imc.ImcCreator", true)));
+            RegisterImcCreator();
             return NoahHelper.CreateImcServerWrapper(moduleController);
         }
 

@@ -241,12 +241,7 @@ namespace SelviTix.Studio.ViewModels
             if (NoahControl.IsUsingImc)
                 NoahControl.StartImc(this);
             else if (App.IsLocalImc)
-            {
-                // The IMC server comes from Common.Imc.dll beside the program, loaded by name.
-                var imcCreator = (IImcCreator)Activator.CreateInstance(Assembly.Load("Common.Imc").GetType("Common.Imc.ImcCreator", true));
-                SuiteProps.Register<IImcCreator>(imcCreator);
-                m_imcServer = imcCreator.CreateStandaloneImcServerWrapper(this);
-            }
+                m_imcServer = NoahControl.RegisterImcCreator().CreateStandaloneImcServerWrapper(this);
 
             // -autoload: the sessions of the file are opened, made for the modules that have none open.
             if (App.AutoLoadPath != null)
