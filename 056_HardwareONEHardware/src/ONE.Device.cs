@@ -65,6 +65,7 @@ namespace Hardware.ONEHardware
         internal IAudHeadsetStateMonitor m_audHeadsetStateMonitor;
         internal IRemProbeStateMonitor m_remProbeStateMonitor;
         internal IRemHitCalibration m_remCalibration;
+        internal IAudiometer m_audiometer;
         internal IList<OutputType> m_supportedOutputs;
         internal GainHintType m_probeGainHint;
         internal bool m_useProbeLeds = true;
@@ -107,11 +108,15 @@ namespace Hardware.ONEHardware
         }
 
         /// <summary>
-        /// The EEPROM and REM calibrations of the open device; the REM probe state monitor (which needs the
-        /// program's dispatcher) is created on first use.
+        /// The EEPROM and REM calibrations of the open device; the audiometer and the REM probe state
+        /// monitor (which needs the program's dispatcher) are created on first use.
         /// </summary>
         public override T GetInterface<T>()
         {
+            if (typeof(T) == typeof(IAudiometer))
+            {
+                return (T)(m_audiometer ?? (m_audiometer = new Cores.Core.Aud.Audiometer(m_hardware, IntPtr.Zero)));
+            }
             if (typeof(T) == typeof(IAudiometerCalibrationStorage))
             {
                 return m_epromStorage as T;
@@ -130,14 +135,15 @@ namespace Hardware.ONEHardware
         /// <summary>
         /// Opens the device with the lines of its mixer, its EEPROM calibration (loaded) and its REM
         /// calibration (from its product data), and starts watching the Bluetooth headset; false
-        /// without a session.
+        /// without a session or when no device answers.
         /// </summary>
         public override bool Open(bool quickOpen)
         {
             lock (this)
             {
                 base.Open(quickOpen);
-                if (ModeSwitch == null)
+                CProductSignature signature;
+                if (ModeSwitch == null || !m_modeSwitch->ReadSignature(&signature))
                 {
                     return false;
                 }

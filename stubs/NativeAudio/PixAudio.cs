@@ -1,7 +1,10 @@
 // Stand-in for the PixAudio engine: its context, the sound devices of the system and the audio
-// output of one device. The system has no sound device here, so nothing is enumerated, no
-// device is selected and nothing is played.
+// output of one device. The system has no sound device unless a run or test plugs one in
+// (CPixAudioDevices.Plug: render or capture, name, device id, hardware id): only plugged devices
+// are listed and selected, the first plugged render device is the default output, and a device
+// plays only while it is connected.
 using System;
+using System.Collections.Generic;
 
 /// <summary>Process-wide state of the engine.</summary>
 public unsafe struct CPixContext
@@ -32,30 +35,80 @@ public unsafe struct CPixAudioDevice
     public bool IsConnected;
 }
 
-/// <summary>The endpoints of one direction (capture or render) and the selected one.</summary>
+/// <summary>
+/// The endpoints of one direction (capture or render) as listed when created, and the selected
+/// one. The listed endpoints follow the object in the same block of memory.
+/// </summary>
 public unsafe partial struct CPixAudioDevices
 {
+    /// <summary>The endpoints plugged in: render or capture, name, device id, hardware id.</summary>
+    private static readonly List<(bool isCapture, string name, string deviceId, string hardwareId)> s_plugged = new List<(bool, string, string, string)>();
+
     public CPixAudioDevice Device;
     public int Count;
     public bool IsCapture;
 
+    public static void Plug(bool isCapture, string name, string deviceId, string hardwareId)
+    {
+        lock (s_plugged)
+            s_plugged.Add((isCapture, name, deviceId, hardwareId));
+    }
+
+    public static void Unplug(string hardwareId)
+    {
+        lock (s_plugged)
+            s_plugged.RemoveAll(endpoint => endpoint.hardwareId == hardwareId);
+    }
+
     public static CPixAudioDevices* Create(CPixContext* context, bool isCapture)
     {
-        CPixAudioDevices* devices = (CPixAudioDevices*)NativeHeap.New(sizeof(CPixAudioDevices));
-        devices->IsCapture = isCapture;
-        devices->Count = 0;
-        return devices;
+        lock (s_plugged)
+        {
+            var endpoints = s_plugged.FindAll(endpoint => endpoint.isCapture == isCapture);
+            CPixAudioDevices* devices = (CPixAudioDevices*)NativeHeap.New(sizeof(CPixAudioDevices) + endpoints.Count * sizeof(CPixAudioDevice));
+            devices->IsCapture = isCapture;
+            devices->Count = endpoints.Count;
+            CPixAudioDevice* list = (CPixAudioDevice*)(devices + 1);
+            for (int i = 0; i < endpoints.Count; i++)
+            {
+                Copy(endpoints[i].name, list[i].Device.Name);
+                Copy(endpoints[i].deviceId, list[i].Device.MMDeviceId);
+                Copy(endpoints[i].hardwareId, list[i].Device.HardwareId);
+                list[i].IsConnected = true;
+            }
+            if (!isCapture && endpoints.Count > 0)
+                devices->DefOut = list[0];
+            return devices;
+        }
+    }
+
+    private static void Copy(string text, char* target)
+    {
+        for (int i = 0; text != null && i < text.Length && i < 127; i++)
+            target[i] = text[i];
     }
 
     public CPixAudioDevice* GetDevice(int index)
     {
-        throw new ArgumentOutOfRangeException(nameof(index));
+        if (index < 0 || index >= Count)
+            throw new ArgumentOutOfRangeException(nameof(index));
+        fixed (CPixAudioDevices* devices = &this)
+            return (CPixAudioDevice*)(devices + 1) + index;
     }
 
     /// <summary>Selects the endpoint of the hardware id into Device; false when there is none.</summary>
     public bool Select(string hardwareId)
     {
         Device.IsConnected = false;
+        for (int i = 0; i < Count; i++)
+        {
+            CPixAudioDevice* device = GetDevice(i);
+            if (hardwareId != null && string.Equals(new string(device->Device.HardwareId), hardwareId, StringComparison.OrdinalIgnoreCase))
+            {
+                Device = *device;
+                return true;
+            }
+        }
         return false;
     }
 }

@@ -1,16 +1,32 @@
 // Stand-in for the native sound level meter driver that the SPL-meter plug-in reaches through
-// pointers: CSPLMeter, and CSPLMeterDevice for the meter on a serial port. No meter is connected:
-// Connect fails and the meter tells no serial and no calibration; the device keeps the settings
-// it is given. A derived meter starts with its base, as in the native layout.
+// pointers: CSPLMeter, and CSPLMeterDevice for the meter on a serial port. No meter is connected
+// unless a run or test plugs one in (CSPLMeter.Plug: serial, calibration time): Connect finds the
+// plugged meter, which then tells its serial and calibration time; without one Connect fails and
+// the meter tells nothing. The device keeps the settings it is given. A derived meter starts with
+// its base, as in the native layout.
 using System;
 
 public unsafe struct CSPLMeter
 {
+    /// <summary>The meter plugged in: serial and calibration time; null when none is.</summary>
+    private static Tuple<string, DateTime> s_plugged;
+
     public bool IsConnected;
 
-    /// <summary>Opens the meter; false, as none is connected.</summary>
+    public static void Plug(string serial, DateTime calibrationTime)
+    {
+        s_plugged = Tuple.Create(serial, calibrationTime);
+    }
+
+    public static void Unplug()
+    {
+        s_plugged = null;
+    }
+
+    /// <summary>Opens the meter; false when none is plugged in.</summary>
     public bool Connect()
     {
+        IsConnected = s_plugged != null;
         return IsConnected;
     }
 
@@ -22,13 +38,15 @@ public unsafe struct CSPLMeter
     /// <summary>Serial number read from the meter; null while none is connected.</summary>
     public string GetSerialNumber()
     {
-        return null;
+        var meter = s_plugged;
+        return IsConnected && meter != null ? meter.Item1 : null;
     }
 
     /// <summary>Date of the meter's last calibration; null while none is connected.</summary>
     public DateTime? GetCalibrationTime()
     {
-        return null;
+        var meter = s_plugged;
+        return IsConnected && meter != null ? meter.Item2 : (DateTime?)null;
     }
 }
 

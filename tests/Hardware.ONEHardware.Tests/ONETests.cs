@@ -59,6 +59,16 @@ public class ONETests
         }
     }
 
+    [Fact]
+    public void OpenFailsWithoutAConnectedDevice()
+    {
+        using (var one = new ONE(new TestHardware("one-absent")))
+        {
+            Assert.False(one.Open(false));
+            Assert.False(one.IsOpen);
+        }
+    }
+
     private class TestHardware : IHardware
     {
         public TestHardware(string id) { Id = id; }

@@ -7,6 +7,7 @@ using Common.Interfaces.Hardware;
 using Common.Interfaces.Setup;
 using Hardware.AWRCHardware;
 using Hardware.ONEHardware;
+using Hardware.WinHardware;
 using Moq;
 using Xunit;
 
@@ -23,10 +24,10 @@ namespace SelviTix.Studio.Tests
         }
 
         [Fact]
-        public void PluggedDevicesAreFoundWithTheirDriverAndHandedToTheModules()
+        public void EachModuleGetsOnlyADeviceThatServesItAndItsDefaultByTheDevicesId()
         {
-            Plug("hm-awrc", "AWRC", "AW1");
             Plug("hm-one", "ONE", "ON1");
+            CPixAudioDevices.Plug(false, "Speakers", "{0.0.0.00000000}.{hm-card}", @"HDAUDIO\FUNC_01&VEN_10EC&DEV_0887");
             try
             {
                 var settings = new HardwareSettings();
@@ -36,28 +37,42 @@ namespace SelviTix.Studio.Tests
                 configuration.SetupGet(c => c.SettingsManager).Returns(settingsManager.Object);
                 var manager = new Hardware.HardwareManager.HardwareManager(configuration.Object);
 
-                var awrc = manager.AvailableDevices.Single(h => h.Id == "hm-awrc");
                 var one = manager.AvailableDevices.Single(h => h.Id == "hm-one");
-                Assert.IsType<AWRC>(awrc.Device);
                 Assert.IsType<ONE>(one.Device);
                 Assert.Equal("ON1", one.Device.GetInterface<IProductInfo>().Serial);
+                var card = manager.AvailableDevices.Single(h => h.Device is WinDevice);
+                Assert.Equal("Speakers", card.Name);
 
-                // The REM module gets the settings' default device; without one, any device found.
-                settings.DefaultRemHardware = one;
-                Assert.Same(one, manager.GetHardware(ModuleId.Rem, true));
-                settings.DefaultRemHardware = null;
-                Assert.NotNull(manager.GetHardware(ModuleId.Rem, true));
+                // The ONE is an audiometer and REM hardware, no HIT device; the sound card serves none of them.
+                Assert.Same(one, manager.GetHardware(ModuleId.VROA, true));
+                Assert.Same(one, manager.GetHardware(ModuleId.Lsm, true));
+                Assert.Null(manager.GetHardware(ModuleId.Hit, true));
+                Assert.Equal(new[] { one }, manager.SelectedDevices); // the sound card stays free for the VRA AUX
 
-                // A removed device reports it and is dropped.
-                CModeSwitch.Unplug("hm-one");
+                // A removal report lists the devices again: the AWRC plugged in serves HIT.
+                Plug("hm-awrc", "AWRC", "AW1");
                 one.Device.InvokeDeviceError(1167, null);
-                Assert.DoesNotContain(one, manager.AvailableDevices);
-                Assert.Contains(awrc, manager.AvailableDevices);
+                var awrc = manager.AvailableDevices.Single(h => h.Id == "hm-awrc");
+                Assert.IsType<AWRC>(awrc.Device);
+                Assert.Same(awrc, manager.GetHardware(ModuleId.Hit, true));
+
+                // The REM default, removed, gives way to a device that serves REM; plugged in again, it is found by its id.
+                settings.DefaultRemHardware = awrc;
+                CModeSwitch.Unplug("hm-awrc");
+                awrc.Device.InvokeDeviceError(1167, null);
+                Assert.DoesNotContain(awrc, manager.AvailableDevices);
+                Assert.Same(one, manager.GetHardware(ModuleId.Rem, true));
+                Plug("hm-awrc", "AWRC", "AW1");
+                one.Device.InvokeDeviceError(1167, null);
+                var replugged = manager.AvailableDevices.Single(h => h.Id == "hm-awrc");
+                Assert.NotSame(awrc, replugged);
+                Assert.Same(replugged, manager.GetHardware(ModuleId.Rem, true));
             }
             finally
             {
                 CModeSwitch.Unplug("hm-awrc");
                 CModeSwitch.Unplug("hm-one");
+                CPixAudioDevices.Unplug(@"HDAUDIO\FUNC_01&VEN_10EC&DEV_0887");
             }
         }
     }

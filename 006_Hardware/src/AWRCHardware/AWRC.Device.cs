@@ -60,9 +60,9 @@ namespace Hardware.AWRCHardware
 		}
 
 		/// <summary>
-		/// Opens the device with the lines of its mixer, its EEPROM calibration (loaded), its probe
-		/// monitor and its REM calibration (from its product data); false without a session or when
-		/// no device answers.
+		/// Opens the device with the lines of its mixer, its EEPROM calibration (loaded) and its REM
+		/// calibration (from its product data); false without a session or when no device answers.
+		/// It gets no probe monitor: its mixer has no line for one (MON3 and its feeds).
 		/// </summary>
 		public override bool Open(bool quickOpen)
 		{
@@ -88,10 +88,6 @@ namespace Hardware.AWRCHardware
 				{
 					this.m_epromStorage = new AudiometerEpromStorage(this.m_hardware, modeSwitch, 0);
 					this.m_epromStorage.Load();
-				}
-				if (this.m_probeMonitor == null)
-				{
-					this.m_probeMonitor = new ProbeMonitor(this);
 				}
 				if (this.m_remCalibration == null)
 				{

@@ -5,6 +5,9 @@ namespace Common.Interfaces.Hardware
     /// <summary>Finds the devices and holds the ones chosen for use.</summary>
     public interface IHardwareManager
     {
+        /// <summary>The devices found</summary>
+        IList<IHardware> AvailableDevices { get; }
+
         /// <summary>The devices chosen for use</summary>
         IList<IHardware> SelectedDevices { get; }
 

@@ -17,7 +17,7 @@ namespace Common.Interfaces.JsonConverters
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
             var id = reader.Value as string;
-            return id == null ? null : SeldavexServiceProvider.ResolveOrDefault<IHardwareManager>()?.SelectedDevices?.FirstOrDefault(h => h.Id == id);
+            return id == null ? null : SeldavexServiceProvider.ResolveOrDefault<IHardwareManager>()?.AvailableDevices?.FirstOrDefault(h => h.Id == id);
         }
 
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)

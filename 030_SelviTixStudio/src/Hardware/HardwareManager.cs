@@ -9,6 +9,7 @@ using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;
 using Cores.CoreEx;
 using Hardware.AWRCHardware;
+using Hardware.CommonHardware;
 using Hardware.ONEHardware;
 using Hardware.WinHardware;
 using Tools;
@@ -17,10 +18,10 @@ namespace Hardware.HardwareManager
 {
     /// <summary>
     /// The devices the program finds and the ones chosen for each module (the hardware settings'
-    /// defaults, else any found device when automatic assignment is on). The Avant devices that the
-    /// device layer lists get their driver by model (AWRC, ONE); each other sound card of the
-    /// system is a Windows sound card. The list follows devices plugged in or removed once
-    /// <see cref="WatchDeviceChanges"/> has started.
+    /// defaults, else a found device that serves the module when automatic assignment is on). The
+    /// Avant devices that the device layer lists get their driver by model (AWRC, ONE); each other
+    /// sound card of the system is a Windows sound card. The list follows devices plugged in or
+    /// removed once <see cref="WatchDeviceChanges"/> has started.
     /// </summary>
     public class HardwareManager : IHardwareManager
     {
@@ -33,6 +34,8 @@ namespace Hardware.HardwareManager
                 { "AWRC", hardware => new AWRC(hardware) },
                 { "ONE", hardware => new ONE(hardware) },
             };
+
+        private static readonly ModuleId[] s_deviceModules = { ModuleId.Aud, ModuleId.Rem, ModuleId.Hit };
 
         private readonly IConfiguration m_configuration;
         private readonly List<IHardware> m_availableDevices = new List<IHardware>();
@@ -49,20 +52,46 @@ namespace Hardware.HardwareManager
 
         private HardwareSettings Settings => m_configuration.SettingsManager?.GetSetting<HardwareSettings>();
 
-        /// <summary>The devices in use: those found, which the settings may name.</summary>
-        public IList<IHardware> SelectedDevices => m_availableDevices;
+        /// <summary>The devices in use: those the modules with a device of their own (AUD, REM, HIT) get.</summary>
+        public IList<IHardware> SelectedDevices => s_deviceModules.Select(m => GetHardware(m, true)).Where(h => h != null).Distinct().ToList();
 
         public IHardware GetActiveHardware() => GetHardware(ModuleId.Aud, true);
 
+        /// <summary>
+        /// The settings' default device of the module, found by its id; else, when asked and allowed,
+        /// the first found device that serves the module (see <see cref="Serves"/>).
+        /// </summary>
         public IHardware GetHardware(ModuleId moduleId, bool anyIfNone)
         {
             var settings = Settings;
             var hardware = settings?.GetDefaultHardware(moduleId.HardwareNeeded());
             lock (m_availableDevices)
             {
-                if (hardware != null && m_availableDevices.Contains(hardware))
-                    return hardware;
-                return anyIfNone && (settings?.AutoAssignHardware ?? true) ? m_availableDevices.FirstOrDefault() : null;
+                var found = hardware != null ? Find(hardware.Id) : null;
+                if (found != null)
+                    return found;
+                return anyIfNone && (settings?.AutoAssignHardware ?? true) ? m_availableDevices.FirstOrDefault(h => Serves(h, moduleId)) : null;
+            }
+        }
+
+        /// <summary>
+        /// True when the device serves the module, by the products its driver names: an audiometer
+        /// serves AUD (and the modules on its device), REM hardware REM and LSM, a HIT device HIT;
+        /// any device serves the other modules.
+        /// </summary>
+        private static bool Serves(IHardware hardware, ModuleId moduleId)
+        {
+            var productTypes = (hardware.Device as AvantHardwareDevice)?.ProductTypes;
+            switch (moduleId.HardwareNeeded())
+            {
+                case ModuleId.Aud:
+                    return productTypes?.Contains(ProductType.AUD) == true;
+                case ModuleId.Rem:
+                    return productTypes?.Contains(ProductType.REM) == true;
+                case ModuleId.Hit:
+                    return productTypes?.Contains(ProductType.HIT) == true;
+                default:
+                    return true;
             }
         }
 

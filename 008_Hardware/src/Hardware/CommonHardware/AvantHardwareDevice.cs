@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using Common.Interfaces.Hardware;
 using Common.Interfaces.Core.Common;
@@ -89,6 +90,9 @@ namespace Hardware.CommonHardware
 		#region Public methods
 
 		public override HardwareCaps Capabilities => HardwareCaps.CanReadDeviceData;
+
+		/// <summary>The products the device serves (its driver names them)</summary>
+		public IList<ProductType> ProductTypes => m_productTypes;
 
 	    public virtual Common.Interfaces.Hardware.AudioFormat DefaultAudioFormat => null;
 
