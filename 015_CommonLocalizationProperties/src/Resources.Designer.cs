@@ -862,5 +862,11 @@ namespace Common.Localization.Properties {
                 return ResourceManager.GetString("VideoSource", resourceCulture);
             }
         }
+        
+        public static string User_AutoLogin {
+            get {
+                return ResourceManager.GetString("User_AutoLogin", resourceCulture);
+            }
+        }
     }
 }

@@ -75,6 +75,14 @@ namespace Common.Config
 			if (m_user == user)
 				return;
 
+			// The user's own settings are kept for the user before and read again for the new one.
+			var userSettings = m_settings.Where(s => s.Value.GetType().IsDefined(typeof(UserSpecificAttribute))).ToList();
+			foreach (var setting in userSettings)
+			{
+				SaveSetting(setting.Value, setting.Key);
+				m_settings.Remove(setting.Key);
+			}
+
 			m_user = user;
 			if (m_user == null)
 				return;
@@ -92,6 +100,15 @@ namespace Common.Config
 
 				if (File.Exists(Path.Combine(path, DefaultSettingsDatesFile)))
 					LoadJson(Path.Combine(path, DefaultSettingsDatesFile), m_userDefaultSettingsDates, user.DecryptorTransform);
+			}
+
+			// Each object keeps its holders: it is set back to its fresh values, then the new user's file is read into it.
+			foreach (var setting in userSettings)
+			{
+				var converters = (setting.Value as Settings)?.Converters;
+				var fresh = JsonConvert.SerializeObject(Activator.CreateInstance(setting.Value.GetType()), new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Auto, Converters = m_converters.Concat(converters ?? new JsonConverter[0]).ToList() });
+				LoadJsonFromText(fresh, setting.Value, converters);
+				LoadSetting(setting.Value);
 			}
 		}
 

@@ -1,7 +1,7 @@
 // Stand-in for the HearingBI analytics client (the in-house library that talks to the HearingBI
 // server). It reaches no server: opening needs a server path in the settings, but login and entity
-// registration find no server and fail, so no data is ever accepted or uploaded. The packets a
-// program builds (CreateDataPackets) are what a sync would send. Only the members the project calls.
+// registration find no server and fail, so the data kept while offline are never uploaded. The packets
+// a program builds (CreateDataPackets) are what a sync would send. Only the members the project calls.
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -32,13 +32,16 @@ namespace HearingBI
 
         public bool IsLoggedIn { get; private set; }
 
+        /// <summary>The entities the server offers after a login; the stand-in reaches no server, so none.</summary>
+        public IList<HBIEntity> Entities { get; } = new List<HBIEntity>();
+
         public HBIEntity SelectedEntity { get; set; }
 
         /// <summary>Registered when the settings name the entity this program is registered with.</summary>
         public bool IsRegistered => (Settings?.EntityID ?? 0) > 0;
 
-        /// <summary>Data are taken only while logged in, registered and syncing.</summary>
-        public bool CanAcceptData => IsLoggedIn && IsRegistered && (Settings?.SyncActive ?? false);
+        /// <summary>Data are taken while open, registered and syncing; while offline they wait for a login's sync.</summary>
+        public bool CanAcceptData => IsOpen && IsRegistered && (Settings?.SyncActive ?? false);
 
         /// <summary>Opens the connection; false without a server path in the settings.</summary>
         public virtual bool Open()

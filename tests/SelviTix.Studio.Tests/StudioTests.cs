@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.CodeDom.Compiler;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -332,6 +333,24 @@ namespace SelviTix.Studio.Tests
             Assert.Contains(creators, c => c.GetType().FullName == "Modules.VoModule.ModuleCreator");
             Assert.All(creators, c => Assert.IsAssignableFrom<IModuleCreator>(c));
             Assert.Empty(PluginLoader.FindModuleCreators(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "none")));
+        }
+
+        [Fact]
+        public void ATypeThatFailsToLoadLeavesTheOtherCreatorsOfItsAssembly()
+        {
+            var dir = Path.Combine(Path.GetTempPath(), "plugins-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            var compiler = new Microsoft.CSharp.CSharpCodeProvider();
+            var gone = Path.Combine(dir, "Gone.dll");
+            compiler.CompileAssemblyFromSource(new CompilerParameters(new string[0], gone), "public class Gone { }");
+            const string creator = " : Common.Interfaces.ModuleInterface.IModuleCreator { public Common.Interfaces.ModuleInterface.IModule CreateModule(Common.Interfaces.ModuleInterface.IModuleController c) => null; }";
+            var module = compiler.CompileAssemblyFromSource(new CompilerParameters(new[] { gone, typeof(IModuleCreator).Assembly.Location }, Path.Combine(dir, "TestModule.dll")),
+                "public class A" + creator.Replace("{", "{ public Gone G = new Gone();") + " public class B" + creator + " public class C" + creator);
+            Assert.Empty(module.Errors);
+            File.Delete(gone);
+
+            // A's creation needs the missing assembly.
+            Assert.Equal(new[] { "B", "C" }, PluginLoader.FindModuleCreators(dir).Select(c => c.GetType().Name).OrderBy(n => n));
         }
     }
 

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Common.Config;
+using Common.Config.TestSettings;
 using Common.Config.TestSettings.Impedance;
 using Common.Config.TestSettings.Vo;
 using Common.Interfaces.Access;
@@ -41,6 +42,35 @@ namespace Settings.Tests
             var reloaded = new SettingsManager(Config("a"));
             reloaded.Load(m_user);
             Assert.Equal("GSI 39", reloaded.GetSetting<ImpSettings>().Device);
+        }
+
+        [Fact]
+        public void UserSettingsAreThoseOfTheLoggedInUser_AcrossASwitchOfUser()
+        {
+            var other = Mock.Of<IUser>(u => u.Guid == new Guid("6d1f2e3a-0c4b-4e55-8f1a-2b3c4d5e6f70"));
+            var first = new SettingsManager(Config("a"));
+            first.Load(m_user);
+            first.GetSetting<GeneralSettings>().DefaultEarside = Earside.Left;
+            first.Save();
+
+            // The program reads the general settings before anyone logs in.
+            var manager = new SettingsManager(Config("a"));
+            var general = manager.GetSetting<GeneralSettings>();
+            manager.Load(m_user);
+            Assert.Equal(Earside.Left, general.DefaultEarside);
+
+            manager.Load(other);
+            Assert.Same(general, manager.GetSetting<GeneralSettings>());
+            Assert.Equal(Earside.Right, general.DefaultEarside);
+            general.HelpTopmost = false;
+
+            manager.Load(m_user);
+            Assert.Equal(Earside.Left, general.DefaultEarside);
+            Assert.True(general.HelpTopmost);
+            manager.Save();
+            manager.Load(other);
+            Assert.False(general.HelpTopmost);
+            Assert.Equal(Earside.Right, general.DefaultEarside);
         }
 
         [Fact]

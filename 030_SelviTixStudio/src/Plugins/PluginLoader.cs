@@ -25,18 +25,29 @@ namespace SelviTix.Studio.Plugins
 
             foreach (var file in Directory.GetFiles(directory, ModulePattern).OrderBy(f => f, StringComparer.OrdinalIgnoreCase))
             {
+                IEnumerable<Type> types;
                 try
                 {
-                    foreach (var type in GetTypes(Assembly.LoadFrom(file)))
+                    types = GetTypes(Assembly.LoadFrom(file));
+                }
+                catch (Exception e)
+                {
+                    // A file that is no .NET assembly is left out.
+                    ErrorLogger.Log("PluginLoader", e, file);
+                    continue;
+                }
+                foreach (var type in types)
+                {
+                    try
                     {
                         if (type.IsClass && !type.IsAbstract && typeof(IModuleCreator).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null)
                             creators.Add((IModuleCreator)Activator.CreateInstance(type));
                     }
-                }
-                catch (Exception e)
-                {
-                    // A file that is no .NET assembly, or a module that fails, is left out.
-                    ErrorLogger.Log("PluginLoader", e, file);
+                    catch (Exception e)
+                    {
+                        // A type that fails to load or create is left out, the others of its file stay.
+                        ErrorLogger.Log("PluginLoader", e, file);
+                    }
                 }
             }
             return creators;

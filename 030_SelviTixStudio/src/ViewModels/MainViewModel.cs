@@ -83,6 +83,8 @@ namespace SelviTix.Studio.ViewModels
             m_accessManager = new AccessManager(configuration);
             SuiteProps.Register<IAccessManager>(m_accessManager);
             m_accessManager.PropertyChanged += OnAccessManagerPropertyChanged;
+            // The help window stays on top as the logged-in user's general settings say.
+            SettingsManager.GetSetting<GeneralSettings>().PropertyChanged += (s, e) => HelpManager.TopmostWindow = ((GeneralSettings)s).HelpTopmost;
 
             SelectModuleCommand = new Command(p => SelectModule(p as IModule, null));
             SelectClientCommand = new Command(() => ShowClientSelector());
@@ -90,7 +92,7 @@ namespace SelviTix.Studio.ViewModels
             ShowJournalCommand = new Command(() => IsShowingJournalEditor = !IsShowingJournalEditor);
             SaveCommand = new Command(() => SaveSessions(false));
             SwitchUserCommand = new Command(() => DialogHelper.ShowDialog(new UserLoginViewModel(LoginViewMode.SwitchUser, m_accessManager)));
-            HelpCommand = new Command(() => ShowHelp(SelectedModule?.ModuleId.ToString() ?? "Studio"));
+            HelpCommand = new Command(() => ShowHelp(m_isSetupShown ? Setup.HelpFile : SelectedModule?.ModuleId.ToString() ?? "Studio"));
             UpdateCommand = new Command(() => m_updateManager?.StartUpdate());
             ExportSettingsCommand = new Command(() => DialogHelper.ShowDialog(new SaveLoadSettingsDialogViewModel(true)));
             ImportSettingsCommand = new Command(() => DialogHelper.ShowDialog(new SaveLoadSettingsDialogViewModel(false)));
@@ -228,6 +230,7 @@ namespace SelviTix.Studio.ViewModels
                 CloseApplication();
                 return;
             }
+            m_earsideController.MakeDefaultEarside();
 
             if (Database.SelectedClient == null && !m_configuration.IsUiHidden)
                 ShowClientSelector();
@@ -409,6 +412,10 @@ namespace SelviTix.Studio.ViewModels
             module.Parameters = parameters;
             if (module == m_selectedModule)
             {
+                // A test named for the module already open is selected in it.
+                var viewModel = (module as Modules.BaseModule.Module)?.ViewModel;
+                if (parameters?.OfType<TestId>().Select(id => viewModel?.Tests.FirstOrDefault(t => t.TestId == id)).LastOrDefault(t => t != null) is ITest test)
+                    viewModel.SelectedTest = test;
                 IsSetupShown = false;
                 return;
             }
@@ -563,6 +570,8 @@ namespace SelviTix.Studio.ViewModels
             SuiteProps.Resolve<BackupHelper>()?.Close(true);
             m_accessManager.Save();
             SettingsManager.Save();
+            // Telemetry closes the run event, saves its data and flushes the channel.
+            TelemetryControl?.Dispose();
             Application.Current?.Shutdown(0);
         }
 
@@ -583,9 +592,9 @@ namespace SelviTix.Studio.ViewModels
         #region HearingBI
 
         /// <summary>
-        /// Opens the HearingBI connection of the database settings (it needs a server path) and
-        /// registers it as HBIControl; <paramref name="autoSyncOfflineData"/> uploads the stored
-        /// data after each login.
+        /// Opens the HearingBI connection of the database settings (it needs a server path),
+        /// registers it as HBIControl and logs in; <paramref name="autoSyncOfflineData"/> uploads
+        /// the stored data after each login.
         /// </summary>
         public void ActivateHearingBI(bool autoSyncOfflineData)
         {
@@ -599,7 +608,10 @@ namespace SelviTix.Studio.ViewModels
                 CreateReport = (moduleId, sessions) => m_sessionFile.ToBytes(sessions.Where(s => s.ModuleId == moduleId).ToList())
             };
             if (control.Open())
+            {
                 SuiteProps.Register<HBIControl>(control);
+                control.Login();
+            }
         }
 
         #endregion
