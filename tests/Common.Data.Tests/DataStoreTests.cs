@@ -168,6 +168,26 @@ namespace Common.Data.Tests
         }
 
         [Fact]
+        public void AJournalOnlyEditEnablesSaveAndIsStored()
+        {
+            var database = OpenWithClient(out var client);
+            var journal = DatabaseManager.Journal;
+            journal.TextData = new byte[] { 4, 5 };
+            journal.SelectModule(ModuleId.Aud);
+            Assert.False(DatabaseManager.CanSave);
+            var raised = new List<string>();
+            DatabaseManager.DatabaseManagerPropertyChanged += (s, e) => raised.Add(e.PropertyName);
+
+            journal.TextChanged(); // the editor's text box reports the edit
+            Assert.Contains(nameof(DatabaseManager.HasNewData), raised);
+            Assert.True(DatabaseManager.CanSave);
+            Assert.True(DatabaseManager.Save(false));
+            Assert.False(DatabaseManager.HasNewData);
+
+            Assert.Equal(journal.Guid, Open().Single().Journals.Single().Guid);
+        }
+
+        [Fact]
         public void CrashBackupRestoresTheUnsavedSessionsAsNewData()
         {
             var configuration = Fake<IConfiguration>.Create(new Dictionary<string, object>

@@ -132,6 +132,7 @@ namespace Modules.BaseModule.ViewModels
                 SetSession(session.Earside, session);
                 session.PropertyChanged += OnCurrentSessionPropertyChanged;
             }
+            CreateSessions();
 
             m_visibleTests = new FilteredObservableCollection<ITest>(m_tests, test => test.IsShown);
             m_testCollectionObserver = new CollectionElementPropertyObserver<ITest>(m_tests, OnTestsCollectionPropertyChanged);
@@ -290,6 +291,20 @@ namespace Modules.BaseModule.ViewModels
             {
                 test.OnDataUpdated();
             }
+        }
+
+        /// <summary>
+        /// Opens a session of the selected client for each side this module stores into (one for both
+        /// ears where the module keeps them together), made by the store where none is open yet.
+        /// </summary>
+        private void CreateSessions()
+        {
+            var moduleId = m_module.ModuleId.DataSaveIn();
+            if (m_moduleController.Database?.SelectedClient == null)
+                return;
+            var earsides = moduleId.IsSingleSessionPerEarside() ? new[] { Earside.Both } : new[] { Earside.Left, Earside.Right };
+            foreach (var earside in earsides.Where(e => !ModuleController.Sessions.Any(s => s.ModuleId == moduleId && s.Earside == e)))
+                ModuleController.Sessions.Add(m_moduleController.Database.CreateSession(moduleId, earside));
         }
 
         protected virtual void OnClientChanged()
@@ -572,6 +587,7 @@ namespace Modules.BaseModule.ViewModels
             switch (args.PropertyName)
             {
                 case nameof(DatabaseManager.SelectedClient):
+                    CreateSessions();
                     OnClientChanged();
                     break;
 

@@ -115,6 +115,13 @@ namespace SelviTix.Studio.Services
             }
         }
 
+        /// <summary>
+        /// True when the connection check failed only for want of the catalog: the server answers
+        /// with the SQL state 3D000 (invalid catalog name), read by name as the driver isn't referenced.
+        /// </summary>
+        public static bool IsCatalogMissing(Exception exception) =>
+            exception?.GetType().GetProperty("SqlState")?.GetValue(exception) as string == "3D000";
+
         // Initialize database
         public static void InitializeDatabaseAsync()
         {

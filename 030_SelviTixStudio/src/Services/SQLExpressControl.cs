@@ -115,6 +115,12 @@ namespace SelviTix.Studio.Services
             }
         }
 
+        /// <summary>
+        /// True when the connection check failed only for want of the catalog: the store reports
+        /// that with the SQL state 3D000 (invalid catalog name) as the error's HResult.
+        /// </summary>
+        public static bool IsCatalogMissing(Exception exception) => exception?.HResult == 0x3D000;
+
         // Initialize database
         public static void InitializeDatabase()
         {

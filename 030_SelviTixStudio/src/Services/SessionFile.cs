@@ -39,7 +39,8 @@ namespace SelviTix.Studio.Services
             return text == null ? null : Encoding.UTF8.GetBytes(text);
         }
 
-        private static string ToText(IList<ISession> sessions)
+        /// <summary>The file's text for the sessions (the OtoAccess report of a module); null when none holds data.</summary>
+        public static string ToText(IList<ISession> sessions)
         {
             var entries = new JArray();
             foreach (var session in sessions.Where(s => s != null && s.HasData))

@@ -36,9 +36,9 @@ namespace SelviTix.Studio.ViewModels
             m_database = database;
             m_mainViewModel = mainViewModel;
             m_selectedClient = m_database.SelectedClient;
-            // Only a store of the program's own (not Noah's or OtoAccess's) creates and edits clients.
+            // Only a store of the program's own (not Noah's or OtoAccess's) creates, deletes and edits clients.
             CreateClientCommand = new ManualCommand(CreateClient, () => m_database is ILocalDatabase);
-            DeleteClientCommand = new ManualCommand(DeleteClient, () => SelectedClient != null);
+            DeleteClientCommand = new ManualCommand(DeleteClient, () => SelectedClient != null && m_database is ILocalDatabase);
             EditClientCommand = new ManualCommand(() => EditClient(), () => SelectedClient != null && m_database is ILocalDatabase);
             DeleteSessionCommand = new GenericManualCommand<ISession>(DeleteSession);
             OpenSessionCommand = new GenericManualCommand<ISession>(s => OpenSession(s));

@@ -154,6 +154,9 @@ namespace SelviTix.Studio.ViewModels
                         break;
                     case DatabaseType.OtoAccess:
                         database = OtoAccessControl.ConnectToOtoAccess(databaseSettings);
+                        // A stored session's report is its module's sessions in the program's session file, as HearingBI's.
+                        if (database != null)
+                            OtoAccessControl.OtoAccessHelper.CreateReport = (moduleId, sessions) => SessionFile.ToText((sessions ?? DatabaseManager.Sessions).Where(s => s.ModuleId == moduleId).ToList());
                         break;
                     default:
                         // One server back end a process: their EF6 configurations exclude each other.
@@ -161,9 +164,9 @@ namespace SelviTix.Studio.ViewModels
                         bool postgreSQLNamed = !string.IsNullOrWhiteSpace(databaseSettings?.PostgreSQLSettings?.ConnectAddress) &&
                                                string.IsNullOrWhiteSpace(databaseSettings.SqlConnectAddress);
                         if (!postgreSQLNamed && SQLExpressControl.IsServiceAvailable(m_configuration))
-                            database = ConnectServer(SQLExpressControl.ValidateConnection, SQLExpressControl.InitializeDatabase, SQLExpressControl.Connect);
+                            database = ConnectServer(DatabaseType.SQLExpress, SQLExpressControl.ValidateConnection, SQLExpressControl.IsCatalogMissing, SQLExpressControl.InitializeDatabase, SQLExpressControl.Connect);
                         else if (PostgreSQLControl.IsServiceAvailable(m_configuration))
-                            database = ConnectServer(PostgreSQLControl.ValidateConnection, PostgreSQLControl.InitializeDatabaseAsync, PostgreSQLControl.Connect);
+                            database = ConnectServer(DatabaseType.PostgreSQL, PostgreSQLControl.ValidateConnection, PostgreSQLControl.IsCatalogMissing, PostgreSQLControl.InitializeDatabaseAsync, PostgreSQLControl.Connect);
                         if (database == null)
                             database = ConnectSQLite();
                         break;
@@ -178,7 +181,7 @@ namespace SelviTix.Studio.ViewModels
             if (database == null)
             {
                 // The main window is not shown yet, so the plain system message box is used.
-                SuiteProps.WinMessageBox("Cannot connect to the database (" + databaseType + ").", null, MessageBoxButton.OK, MessageBoxImage.Error);
+                SuiteProps.WinMessageBox(string.Format(SuiteProps.ResourceString("Database_CannotConnect"), Seldavex.MvvmTools.Converters.EnumLocalizationConverter.Convert(databaseType)), null, MessageBoxButton.OK, MessageBoxImage.Error);
                 return null;
             }
 
@@ -189,23 +192,30 @@ namespace SelviTix.Studio.ViewModels
         }
 
         /// <summary>
-        /// A SQL server store: when the connection can't be validated (a fresh server has no catalog
-        /// yet) the catalog is created first. Null when it can't be created or connected.
+        /// A SQL server store: when the connection check finds the catalog missing (a fresh server)
+        /// it is created first. Null, after telling the user, when the server can't be used.
         /// </summary>
-        private static IDatabase ConnectServer(Func<System.Threading.Tasks.Task<Exception>> validate, Action initializeDatabase, Func<IDatabase> connect)
+        private static IDatabase ConnectServer(DatabaseType databaseType, Func<System.Threading.Tasks.Task<Exception>> validate, Func<Exception, bool> isCatalogMissing, Action initializeDatabase, Func<IDatabase> connect)
         {
-            if (System.Threading.Tasks.Task.Run(validate).GetAwaiter().GetResult() != null)
+            var error = System.Threading.Tasks.Task.Run(validate).GetAwaiter().GetResult();
+            IDatabase database = null;
+            try
             {
-                try
+                if (error == null || isCatalogMissing(error))
                 {
-                    initializeDatabase();
-                }
-                catch (Exception)
-                {
-                    return null; // logged by the control
+                    if (error != null)
+                        initializeDatabase();
+                    database = connect();
                 }
             }
-            return connect();
+            catch (Exception)
+            {
+                // logged by the control
+            }
+            // The main window is not shown yet, so the plain system message box is used.
+            if (database == null)
+                SuiteProps.WinMessageBox(string.Format(SuiteProps.ResourceString("Database_ServerNotUsed"), Seldavex.MvvmTools.Converters.EnumLocalizationConverter.Convert(databaseType)), null, MessageBoxButton.OK, MessageBoxImage.Warning);
+            return database;
         }
 
         /// <summary>The local store (016, Common.Data.Common.dll) in the data folder, loaded by name.</summary>

@@ -208,9 +208,10 @@ namespace Noah.Common
 
                 // Try to update the existing action in place; if populating it throws, _try sets
                 // asNew so the block below writes a fresh action instead. An action that could not
-                // be filled is not saved.
+                // be filled is not saved, and the user is told.
                 if (m_noahAction != null && !asNew && !_try() && !asNew)
                 {
+                    SuiteProps.ErrorMessageBox(SuiteProps.ResourceString("Noah_ActionNotFilled"));
                     return false;
                 }
 
@@ -237,6 +238,7 @@ namespace Noah.Common
                     if (!NoahActionConverter.PopulateAction(this, m_noahAction))
                     {
                         m_noahAction = previousAction;
+                        SuiteProps.ErrorMessageBox(SuiteProps.ResourceString("Noah_ActionNotFilled"));
                         return false;
                     }
 

@@ -62,7 +62,7 @@ public class CollectionDataSet<T> : DataSet<AsyncObservableDataCollection<T>>, I
     [JsonIgnore]
     public override bool HasNewData
     {
-        get => base.HasNewData;
+        get => base.HasNewData || (HasData && m_data.HasNewData);
         set
         {
             // The collection is updated first, then the base flag.

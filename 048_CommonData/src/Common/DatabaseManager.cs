@@ -76,8 +76,17 @@ namespace Common.Data.Common
                 {
                     return;
                 }
+                if (s_journal != null)
+                {
+                    s_journal.PropertyChanged -= OnSessionPropertyChanged;
+                }
                 s_journal = value;
+                if (s_journal != null)
+                {
+                    s_journal.PropertyChanged += OnSessionPropertyChanged;
+                }
                 OnPropertyChanged(nameof(Journal));
+                OnPropertyChanged(nameof(HasNewData));
             }
         }
 
@@ -112,7 +121,11 @@ namespace Common.Data.Common
 
         public static bool HasData => Sessions.Any(s => s.HasData);
 
-        public static bool HasNewData => Sessions.Any(s => s.HasNewData);
+        /// <summary>
+        /// True when <see cref="Save"/> has something to store: a session with unsaved data or an
+        /// edited journal.
+        /// </summary>
+        public static bool HasNewData => Sessions.Any(IsUnsaved) || IsJournalUnsaved;
 
         public static bool CanSave => SupportDataSave && SelectedClient != null && HasNewData;
 
@@ -123,7 +136,7 @@ namespace Common.Data.Common
         public static bool Save(bool asNew)
         {
             bool success = true;
-            foreach (var session in Sessions.Where(s => s.HasData && (asNew || s.HasNewData || s.IsModified)).ToList())
+            foreach (var session in Sessions.Where(s => asNew ? s.HasData : IsUnsaved(s)).ToList())
             {
                 if (session.Client == null)
                 {
@@ -143,7 +156,7 @@ namespace Common.Data.Common
                     success = false;
                 }
             }
-            if (Journal != null && Journal.HasNewData && !Journal.IsReadOnly)
+            if (IsJournalUnsaved)
             {
                 if (Journal.Client == null)
                 {
@@ -154,6 +167,10 @@ namespace Common.Data.Common
             OnPropertyChanged(nameof(HasNewData));
             return success;
         }
+
+        private static bool IsUnsaved(ISession session) => session.HasData && (session.HasNewData || session.IsModified);
+
+        private static bool IsJournalUnsaved => Journal != null && Journal.HasNewData && !Journal.IsReadOnly;
 
         public static bool SelectClient(IClient client) => SelectClient(client, null, true);
 
@@ -240,6 +257,10 @@ namespace Common.Data.Common
             if (args.PropertyName == nameof(ISession.HasData) || args.PropertyName == nameof(ISession.HasNewData))
             {
                 OnPropertyChanged(args.PropertyName);
+            }
+            else if (args.PropertyName == nameof(ISession.IsModified))
+            {
+                OnPropertyChanged(nameof(HasNewData));
             }
         }
 
