@@ -172,6 +172,7 @@ namespace SelviTix.Studio.Tests
 
             // Only the chosen modules are written, and only with new data unless forced.
             Assert.False(file.AutoSave(new[] { hit }, paths, new[] { ModuleId.Rem }, false));
+            Assert.True(file.AutoSave(new[] { hit }, paths, null, false));
             hit.HasNewData = false;
             Assert.False(file.AutoSave(new[] { hit }, paths, null, false));
             Assert.True(file.AutoSave(new[] { hit }, paths, new[] { ModuleId.Hit }, true));
@@ -183,6 +184,24 @@ namespace SelviTix.Studio.Tests
             var curve = (FrequencyResponseCurveData)((HitDataSet)opened.Single().Single()).Single();
             Assert.Equal(92, curve.Points.Single().Output);
             Assert.Equal(Earside.Left, opened.Single().Earside);
+        }
+    }
+
+    public class ClientSelectorTests
+    {
+        // Noah's and OtoAccess's stores throw on Remove: like New and Edit, Delete is offered only for the program's own.
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void DeleteIsOfferedOnlyForTheProgramsOwnStore(bool local)
+        {
+            var database = local ? new Mock<ILocalDatabase>().As<IDatabase>() : new Mock<IDatabase>();
+            database.As<System.Collections.Specialized.INotifyCollectionChanged>();
+            database.Setup(d => d.GetEnumerator()).Returns(() => Enumerable.Empty<IClient>().GetEnumerator());
+            var selector = new SelviTix.Studio.ViewModels.ClientSelectorViewModel(database.Object, null) { SelectedClient = Mock.Of<IClient>() };
+
+            Assert.Equal(local, selector.DeleteClientCommand.CanExecute(null));
+            Assert.Equal(local, selector.EditClientCommand.CanExecute(null));
         }
     }
 
