@@ -215,7 +215,12 @@ namespace Common.Data.Common
         private static void OnClientChanged()
         {
             LaunchSession = null;
-            Sessions.Clear();
+            // Removed one by one: a reset would make the tests that follow it (ABLB) look up their
+            // module's session before the modules open the new client's sessions.
+            foreach (var session in Sessions.ToList())
+            {
+                Sessions.Remove(session);
+            }
             var client = SelectedClient;
             Journal = client != null && IsJournalSupported
                 ? client.Journals?.FirstOrDefault(j => !j.IsReadOnly) ?? Database.CreateJournal()
