@@ -34,7 +34,7 @@ namespace Modules.AudModule
 
         public override FrameworkElement Icon => m_icon ?? (m_icon = new AudIcon());
 
-        public override bool IsAvailable => true;
+        public override bool IsAvailable => TryGetHardware() != null;
 
         public override Type[] PrintElements => new[]
         {

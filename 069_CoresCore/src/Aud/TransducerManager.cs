@@ -28,7 +28,11 @@ namespace Cores.Core.Aud
 
         public IHardware Hardware { get; set; }
 
-        public IList<ICoupler> Couplers { get; } = new List<ICoupler>();
+        private IList<ICoupler> m_couplers;
+        private AudStandard m_standard;
+
+        /// <summary>The couplers of the transducer data file.</summary>
+        public IList<ICoupler> Couplers => m_couplers ??= TransducerModel.Couplers.Cast<ICoupler>().ToList();
 
         public ITransducer GetTransducer(OutputType output)
         {
@@ -40,16 +44,31 @@ namespace Cores.Core.Aud
 
         public ITransducer GetTransducer(TransducerType output) => Transducers.FirstOrDefault(t => t.Type == output);
 
-        public AudStandard Standard { get; set; }
+        /// <summary>The standard, which every transducer takes on.</summary>
+        public AudStandard Standard
+        {
+            get => m_standard;
+            set
+            {
+                m_standard = value;
+                foreach (var transducer in Transducers)
+                    transducer.Standard = value;
+            }
+        }
 
         public IAudiometerCalibrationStorage CalibrationStorage => Hardware?.Device?.GetInterface<IAudiometerCalibrationStorage>();
 
         /// <summary>
-        /// The transducer models (their reference levels per standard and coupler) are in no file of
-        /// the tree, so none can be made.
+        /// The transducer of the id, created (with its model of the transducer data file) and
+        /// listed when there is none yet.
         /// </summary>
-        public ITransducer CreateTransducer(string id, TransducerType type, TransducerSubType subType, TransducerFlags flags = TransducerFlags.None) =>
-            throw new NotSupportedException("No transducer model is known for " + id);
+        public ITransducer CreateTransducer(string id, TransducerType type, TransducerSubType subType, TransducerFlags flags = TransducerFlags.None)
+        {
+            var transducer = FindTransducer(id);
+            if (transducer == null)
+                Transducers.Add(transducer = new Transducer(this, id, type, subType, flags));
+            return transducer;
+        }
 
         /// <summary>
         /// Reads a calibration file (asked for without a path) into the device's storage and hands it

@@ -51,6 +51,10 @@ namespace Cores.AudCore
                 m_channels.Add(new SignalChannel(this, i));
             m_patientResponse = new PatientResponse(m_device);
             m_rmsReader = new AudiometerRmsReader(this);
+            m_wavePlayer = new WavePlayer();
+            m_wavePlayer.PropertyChanged += OnPlayerPropertyChanged;
+            m_cdPlayer = new CDPlayer();
+            m_cdPlayer.PropertyChanged += OnPlayerPropertyChanged;
         }
 
         /// <summary>
@@ -84,17 +88,6 @@ namespace Cores.AudCore
             m_pixAudioDevices = CPixAudioDevices.Create(context, false);
             m_deviceFound = m_pixAudioDevices->Select(m_hardware.HardwareId);
             ValidateDevices();
-
-            if (m_wavePlayer == null)
-            {
-                m_wavePlayer = new WavePlayer();
-                m_wavePlayer.PropertyChanged += OnPlayerPropertyChanged;
-            }
-            if (m_cdPlayer == null)
-            {
-                m_cdPlayer = new CDPlayer();
-                m_cdPlayer.PropertyChanged += OnPlayerPropertyChanged;
-            }
 
             if (m_deviceFound)
             {
