@@ -862,5 +862,23 @@ namespace Common.Localization.Properties {
                 return ResourceManager.GetString("VideoSource", resourceCulture);
             }
         }
+        
+        public static string FrequencyDown {
+            get {
+                return ResourceManager.GetString("FrequencyDown", resourceCulture);
+            }
+        }
+        
+        public static string FrequencyUp {
+            get {
+                return ResourceManager.GetString("FrequencyUp", resourceCulture);
+            }
+        }
+        
+        public static string Store {
+            get {
+                return ResourceManager.GetString("Store", resourceCulture);
+            }
+        }
     }
 }
