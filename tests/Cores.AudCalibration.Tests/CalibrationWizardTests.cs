@@ -20,16 +20,14 @@ namespace Cores.AudCalibration.Tests
         [Fact]
         public void The_wizard_presents_the_chosen_signal_and_saves_its_level_in_the_device_on_OK()
         {
-            var transducer = new Mock<ITransducer>();
-            transducer.SetupGet(t => t.Id).Returns("TDH39");
-            transducer.SetupGet(t => t.Frequencies).Returns(new List<int> { 1000, 2000 });
-            transducer.SetupProperty(t => t.Calibration);
+            var core = SeldavexServiceProvider.Register<IAudCore>(new Cores.Core.Aud.AudCore());
+            var transducer = core.TransducerManager.CreateTransducer("TDH39", TransducerType.AC, TransducerSubType.SupraAural);
             var outputs = new List<IOutputChannel>();
             foreach (var earside in new[] { Earside.Left, Earside.Right })
             {
                 var output = new Mock<IOutputChannel>();
                 output.SetupGet(o => o.Earside).Returns(earside);
-                output.SetupGet(o => o.Transducer).Returns(transducer.Object);
+                output.SetupGet(o => o.Transducer).Returns(transducer);
                 outputs.Add(output.Object);
             }
             var channel = new Mock<ISignalChannel>();
@@ -44,16 +42,17 @@ namespace Cores.AudCalibration.Tests
             device.Setup(d => d.GetInterface<IAudiometerCalibrationStorage>()).Returns(storage.Object);
             var hardware = new Mock<IHardware>();
             hardware.SetupGet(h => h.Device).Returns(device.Object);
-            SeldavexServiceProvider.Register<IAudCore>(new Cores.Core.Aud.AudCore { Hardware = hardware.Object });
+            core.Hardware = hardware.Object;
+            Assert.Equal(new[] { transducer }, new TransducerSelectViewModel(hardware.Object, null, null).Transducers);
 
-            var wizard = new CalibrationViewModel(hardware.Object, transducer.Object,
+            var wizard = new CalibrationViewModel(hardware.Object, transducer,
                 new CalibrationSettings { PreferredToneSignal = SignalType.Tone, PreferredMode = CalibrationMode.Direct });
             wizard.IsShown = true;
             wizard.IsCalibrating = true;
             wizard.SelectNextSignal(1);
             wizard.ActiveSignalCalibrationLevel = 1.5;
 
-            Assert.Equal(2000, channel.Object.Frequency);
+            Assert.Equal(250, channel.Object.Frequency);
             Assert.Same(outputs[0], channel.Object.OutputChannel);
             Assert.True(channel.Object.IsSignalPresented);
 
@@ -61,7 +60,7 @@ namespace Cores.AudCalibration.Tests
 
             Assert.False(channel.Object.IsSignalPresented);
             storage.Verify(s => s.Add(It.Is<ITransducerCalibration>(c =>
-                c.TransducerId == "TDH39" && c.GetLevel(Earside.Left, SignalType.Tone, 2000, false) == 1.5)));
+                c.TransducerId == "TDH39" && c.GetLevel(Earside.Left, SignalType.Tone, 250, false) == 1.5)));
             storage.Verify(s => s.Save());
         }
     }

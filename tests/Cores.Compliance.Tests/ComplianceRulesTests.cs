@@ -44,7 +44,7 @@ namespace Cores.Compliance.Tests
         }
 
         private static TransducerData Transducer(TransducerType type) =>
-            new TransducerData(Mock.Of<ITransducer>(t => t.Type == type && t.SubType == TransducerSubType.SupraAural && t.Id == type.ToString()));
+            new TransducerData(new Cores.Core.Aud.TransducerManager().CreateTransducer(type.ToString(), type, TransducerSubType.SupraAural));
 
         /// <summary>A curve of (frequency, level[, masking level][, status]) points, added to the set.</summary>
         private static AudiometryCurveData Curve(AudiometryDataSet set, Earside ear, TransducerType type, params (int f, double level, double? mask, AudStatus status)[] points)
