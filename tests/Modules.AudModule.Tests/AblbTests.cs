@@ -43,8 +43,8 @@ namespace Modules.AudModule.Tests
             }
             Assert.True(calibration.Save(storage));
 
-            // The device as the program meets it: its storage read afresh, its audiometer.
-            AudCore.Register();
+            // The device as the program meets it: its storage read afresh (which makes its
+            // transducers in the program's transducer manager), its audiometer.
             storage = new AudiometerEpromStorage(hardware.Object, CModeSwitch.Create("aud", IntPtr.Zero, IntPtr.Zero), 0);
             Assert.True(storage.Load());
             device.Setup(d => d.GetInterface<IAudiometerCalibrationStorage>()).Returns(storage);

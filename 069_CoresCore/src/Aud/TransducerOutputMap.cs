@@ -6,15 +6,14 @@ using System.Text;
 using Common.Interfaces.Core.Aud;
 using Common.Interfaces.Enums;
 using Newtonsoft.Json;
-using Seldavex.MvvmTools.Services;
 
 namespace Cores.Core.Aud
 {
     /// <summary>
     /// Which transducer each output of a device has, stored in the device's calibration storage:
     /// per output the id, type, subtype and flags of its transducer (JSON, file and binary form
-    /// alike). Reading it creates the transducers through the transducer manager of the registered
-    /// audiometry core.
+    /// alike). Reading it creates the transducers through the transducer manager of the program's
+    /// audiometry core (registered then if no one has yet).
     /// </summary>
     public class TransducerOutputMap : ITransducerOutputMap
     {
@@ -27,9 +26,7 @@ namespace Cores.Core.Aud
 
         public bool FromBinary(byte[] data)
         {
-            var manager = SeldavexServiceProvider.ResolveOrDefault<IAudCore>()?.TransducerManager;
-            if (manager == null)
-                return false;
+            var manager = AudCore.Register().TransducerManager;
             List<Entry> entries;
             try
             {
