@@ -3496,5 +3496,29 @@ namespace Common.Localization.Properties {
                 return ResourceManager.GetString("short_Common_Interfaces_Enums_TransducerType_FF", resourceCulture);
             }
         }
+        
+        public static string Common_Interfaces_Enums_VRAResult_Present {
+            get {
+                return ResourceManager.GetString("Common_Interfaces_Enums_VRAResult_Present", resourceCulture);
+            }
+        }
+        
+        public static string Common_Interfaces_Enums_VRAResult_Absent {
+            get {
+                return ResourceManager.GetString("Common_Interfaces_Enums_VRAResult_Absent", resourceCulture);
+            }
+        }
+        
+        public static string Common_Interfaces_Enums_VRAResult_Uncertain {
+            get {
+                return ResourceManager.GetString("Common_Interfaces_Enums_VRAResult_Uncertain", resourceCulture);
+            }
+        }
+        
+        public static string Common_Interfaces_Enums_VRAResult_Prune {
+            get {
+                return ResourceManager.GetString("Common_Interfaces_Enums_VRAResult_Prune", resourceCulture);
+            }
+        }
     }
 }

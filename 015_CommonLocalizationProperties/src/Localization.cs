@@ -1241,5 +1241,47 @@ namespace Common.Localization.Properties {
                 return ResourceManager.GetString("VROATestSettings", resourceCulture);
             }
         }
+        
+        public static string StopReward {
+            get {
+                return ResourceManager.GetString("StopReward", resourceCulture);
+            }
+        }
+        
+        public static string NewSequence {
+            get {
+                return ResourceManager.GetString("NewSequence", resourceCulture);
+            }
+        }
+        
+        public static string VRADoubleBlind {
+            get {
+                return ResourceManager.GetString("VRADoubleBlind", resourceCulture);
+            }
+        }
+        
+        public static string VRAFreehand {
+            get {
+                return ResourceManager.GetString("VRAFreehand", resourceCulture);
+            }
+        }
+        
+        public static string VRAClearLog {
+            get {
+                return ResourceManager.GetString("VRAClearLog", resourceCulture);
+            }
+        }
+        
+        public static string VRAAuxNoise {
+            get {
+                return ResourceManager.GetString("VRAAuxNoise", resourceCulture);
+            }
+        }
+        
+        public static string VRARefreshDevices {
+            get {
+                return ResourceManager.GetString("VRARefreshDevices", resourceCulture);
+            }
+        }
     }
 }

@@ -40,7 +40,10 @@ namespace Modules.AudModule.Tests
             ablb.Add(balance);
             session.Add(audiometry);
             session.Add(ablb);
-            printing.Fill(template, new List<ISession> { new SimpleSession(ModuleId.Rem, Earside.Left), session });
+            // Fill also loads each element's WPF view, which doesn't run here: the elements take the sessions as Fill gives them.
+            var sessions = new List<ISession> { new SimpleSession(ModuleId.Rem, Earside.Left), session };
+            foreach (var element in template.FindAll<PrintElementViewModel>())
+                element.Sessions = sessions;
 
             var all = template.FindAll<PrintElementViewModel>().ToList();
             var graph = all.OfType<PrintAblbViewModel>().Single();

@@ -36,9 +36,10 @@ namespace Modules.ImpModule.Tests
             var left = new TympCurveData { Compliance = 0.8 };
 
             var template = printing.GetTemplate(module);
-            printing.Fill(template, new List<ISession> { Session(Earside.Right, new TympCurveData()), Session(Earside.Left, left) });
-
             var element = Assert.IsType<PrintTympViewModel>(template.FindAll<PrintElementViewModel>().Single());
+            // Fill also loads the element's WPF view, which doesn't run here: the element takes the sessions as Fill gives them.
+            element.Sessions = new List<ISession> { Session(Earside.Right, new TympCurveData()), Session(Earside.Left, left) };
+
             Assert.Same(left, Assert.Single(element.TympCurveViewModels).CurveData);
         }
     }

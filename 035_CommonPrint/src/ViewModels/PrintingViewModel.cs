@@ -130,9 +130,9 @@ namespace Common.Print.ViewModels
         }
 
         /// <summary>
-        /// Gives every element of the template the sessions (the module controller's when null),
-        /// the selected client and the logged-in user, then switches it to printing, which fills
-        /// in the text elements' placeholders.
+        /// Loads every element of the template for printing (its settings), then gives it the
+        /// sessions (the module controller's when null), the selected client and the logged-in
+        /// user, and switches it to printing, which fills in the text elements' placeholders.
         /// </summary>
         public void Fill(PrintTemplateVM template, IList<ISession> sessions)
         {
@@ -141,6 +141,7 @@ namespace Common.Print.ViewModels
             var user = SeldavexServiceProvider.ResolveOrDefault<IAccessManager>()?.CurrentUser;
             foreach (var element in template.FindAll<PrintElementViewModel>())
             {
+                element.Load(true);
                 element.Sessions = sessions;
                 element.Client = client;
                 element.User = user;

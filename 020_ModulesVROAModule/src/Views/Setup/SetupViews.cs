@@ -1,45 +1,57 @@
 using System.Windows.Controls;
 
-// The setup dialogs' views in their plainest form: each shows the dialog's view model it is given.
+// The setup dialogs' views; each one's XAML shows the dialog's view model it is given.
 namespace Modules.VROAModule.Views.Setup
 {
-    public class VROASetupView : UserControl
+    public partial class VROASetupView : UserControl
     {
         public VROASetupView(object context)
         {
             DataContext = context;
+            InitializeComponent();
         }
     }
 
-    public class VRAPlaylistSetupView : UserControl
+    public partial class VRAPlaylistSetupView : UserControl
     {
         public VRAPlaylistSetupView(object context)
         {
             DataContext = context;
+            InitializeComponent();
         }
     }
 
-    public class VRAPlaylistView : UserControl
+    public partial class VRAPlaylistView : UserControl
     {
+        public VRAPlaylistView()
+        {
+            InitializeComponent();
+        }
     }
 
-    public class VRARewardVideoSelectorView : UserControl
+    public partial class VRARewardVideoSelectorView : UserControl
     {
+        public VRARewardVideoSelectorView()
+        {
+            InitializeComponent();
+        }
     }
 
-    public class VRAVideoDetailsView : UserControl
+    public partial class VRAVideoDetailsView : UserControl
     {
         public VRAVideoDetailsView(object context)
         {
             DataContext = context;
+            InitializeComponent();
         }
     }
 
-    public class VRAVideoSetupView : UserControl
+    public partial class VRAVideoSetupView : UserControl
     {
         public VRAVideoSetupView(object context)
         {
             DataContext = context;
+            InitializeComponent();
         }
     }
 }

@@ -1,0 +1,61 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using Common.Config.Suite;
+using Common.Config.TestSettings;
+using Common.Data.Aud.Audiometry;
+using Common.Data.Aud.Common;
+using Common.Data.Common;
+using Common.Data.VROA;
+using Common.Interfaces.Data;
+using Common.Interfaces.Enums;
+using Common.Interfaces.ModuleInterface;
+using Common.Interfaces.Setup;
+using Common.Print.ViewModels;
+using Common.Print.ViewModels.Standard;
+using Common.SuiteTools;
+using Modules.VROAModule.Print.ViewModels;
+using Modules.VROAModule.ViewModels;
+using Modules.VROAModule.ViewModels.Setup;
+using Moq;
+using Xunit;
+
+namespace Modules.VROAModule.Tests
+{
+    public class VroaPrintTests
+    {
+        // The module's print: its logging result element, filled from a VROA session, tabulates the
+        // session's logged trials (binaural bone conduction at first, its default choice).
+        [Fact]
+        public void TheLoggingResultElementTabulatesTheSessionsLog()
+        {
+            var settings = new Mock<ISettingsManager>();
+            settings.Setup(s => s.GetSetting<VROASettings>()).Returns(new VROASettings());
+            settings.Setup(s => s.GetSetting<VRACommonSettings>()).Returns(new VRACommonSettings());
+            settings.Setup(s => s.GetSetting<GeneralSettings>()).Returns(new GeneralSettings());
+            var controller = new Mock<IModuleController>();
+            controller.Setup(c => c.SettingsManager).Returns(settings.Object);
+            SuiteProps.Register<IModuleController>(controller.Object);
+
+            var dataSet = new VROADataSet(TestId.TraditionalVRA);
+            dataSet.Add(new AudiometryCurveData
+            {
+                Earside = Earside.Both,
+                TransducerData = new TransducerData { Type = TransducerType.Bone },
+                ExtraData = new VRALogData { Points = new List<VRAPoint> { new VRAPoint { CreatedTime = 1, Frequency = 1000, Level = 30, Result = VRAResult.Present } } }
+            });
+            var session = new SimpleSession(ModuleId.VROA, Earside.Both);
+            session.Add(dataSet);
+
+            var printing = new PrintingViewModel(new PrintSettings(), controller.Object);
+            var template = printing.CreateTemplate("VROA", new VROAModule(controller.Object).PrintElements);
+            printing.Fill(template, new List<ISession> { new SimpleSession(ModuleId.Aud, Earside.Both), session });
+
+            var element = template.FindAll<PrintElementViewModel>().OfType<PrintLoggingResultViewModel>().Single();
+            var log = (VRALoggingViewModel)((FrameworkElement)element.Content).DataContext;
+            var column = log.LoggingTables.Single().Columns.Single(c => c.HasAny);
+            Assert.True(column.Equals(1000, Earside.Both, TransducerType.Bone));
+            Assert.Equal(30, column.MinimumResult);
+        }
+    }
+}
