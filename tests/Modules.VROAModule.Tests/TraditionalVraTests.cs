@@ -20,8 +20,8 @@ namespace Modules.VROAModule.Tests
         private static VRAPoint Point(long time, int frequency, double level, VRAResult result, bool isNst = false) =>
             new VRAPoint { CreatedTime = time, Frequency = frequency, Level = level, Result = result, IsNst = isNst };
 
-        [Fact]
-        public void TheLogTabulatesTheTrialsOfEachEarAndFrequencyAndScoresTheNoSoundTrials()
+        /// <summary>A module controller with the settings the VRA log reads (their defaults).</summary>
+        internal static Mock<IModuleController> Controller()
         {
             var settings = new Mock<ISettingsManager>();
             settings.Setup(s => s.GetSetting<VROASettings>()).Returns(new VROASettings());
@@ -29,6 +29,13 @@ namespace Modules.VROAModule.Tests
             settings.Setup(s => s.GetSetting<GeneralSettings>()).Returns(new GeneralSettings());
             var controller = new Mock<IModuleController>();
             controller.Setup(c => c.SettingsManager).Returns(settings.Object);
+            return controller;
+        }
+
+        [Fact]
+        public void TheLogTabulatesTheTrialsOfEachEarAndFrequencyAndScoresTheNoSoundTrials()
+        {
+            var controller = Controller();
 
             var dataSet = new VROADataSet(TestId.TraditionalVRA);
             dataSet.Add(new AudiometryCurveData

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using Common.Config.Suite;
-using Common.Config.TestSettings;
 using Common.Data.Aud.Audiometry;
 using Common.Data.Aud.Common;
 using Common.Data.Common;
@@ -10,14 +9,11 @@ using Common.Data.VROA;
 using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
 using Common.Interfaces.ModuleInterface;
-using Common.Interfaces.Setup;
 using Common.Print.ViewModels;
 using Common.Print.ViewModels.Standard;
 using Common.SuiteTools;
 using Modules.VROAModule.Print.ViewModels;
 using Modules.VROAModule.ViewModels;
-using Modules.VROAModule.ViewModels.Setup;
-using Moq;
 using Xunit;
 
 namespace Modules.VROAModule.Tests
@@ -29,12 +25,7 @@ namespace Modules.VROAModule.Tests
         [Fact]
         public void TheLoggingResultElementTabulatesTheSessionsLog()
         {
-            var settings = new Mock<ISettingsManager>();
-            settings.Setup(s => s.GetSetting<VROASettings>()).Returns(new VROASettings());
-            settings.Setup(s => s.GetSetting<VRACommonSettings>()).Returns(new VRACommonSettings());
-            settings.Setup(s => s.GetSetting<GeneralSettings>()).Returns(new GeneralSettings());
-            var controller = new Mock<IModuleController>();
-            controller.Setup(c => c.SettingsManager).Returns(settings.Object);
+            var controller = TraditionalVraTests.Controller();
             SuiteProps.Register<IModuleController>(controller.Object);
 
             var dataSet = new VROADataSet(TestId.TraditionalVRA);
