@@ -886,5 +886,11 @@ namespace Common.Localization.Properties {
                 return ResourceManager.GetString("Store", resourceCulture);
             }
         }
+        
+        public static string Microphone {
+            get {
+                return ResourceManager.GetString("Microphone", resourceCulture);
+            }
+        }
     }
 }
