@@ -281,16 +281,17 @@ namespace Common.TargetCalculator
         }
 
         /// <summary>
-        /// Types with no built-in calculator give null; any type not listed throws.
+        /// Types with no built-in calculator give null; any type not listed throws. A static type
+        /// takes the calculator of its formula.
         /// </summary>
         public static ITargetCalculator CreateTargetCalculator(FittingPrescriptionType prescriptionType)
         {
             return prescriptionType switch
             {
-                FittingPrescriptionType.Dsl => new DslTargetCalculator(),
-                FittingPrescriptionType.NalNl1 => new NalNl1TargetCalculator(),
-                FittingPrescriptionType.NalNl2 => new NalNl2TargetCalculator(),
-                FittingPrescriptionType.NalNl3 => new NalNl3TargetCalculator(),
+                FittingPrescriptionType.Dsl or FittingPrescriptionType.DslAdultStatic or FittingPrescriptionType.DslChildStatic => new DslTargetCalculator(),
+                FittingPrescriptionType.NalNl1 or FittingPrescriptionType.NalNl1Static => new NalNl1TargetCalculator(),
+                FittingPrescriptionType.NalNl2 or FittingPrescriptionType.NalNl2Static => new NalNl2TargetCalculator(),
+                FittingPrescriptionType.NalNl3 or FittingPrescriptionType.NalNl3Static => new NalNl3TargetCalculator(),
                 FittingPrescriptionType.NalRp => new NalRpTargetCalculator(),
                 FittingPrescriptionType.NalR => new NalRTargetCalculator(),
                 FittingPrescriptionType.Pogo1 => new Pogo1TargetCalculator(),
@@ -298,7 +299,8 @@ namespace Common.TargetCalculator
                 FittingPrescriptionType.Berger => new BergerTargetCalculator(),
                 FittingPrescriptionType.HalfGain => new HalfGainTargetCalculator(),
                 FittingPrescriptionType.ThirdGain => new ThirdGainTargetCalculator(),
-                FittingPrescriptionType.None or FittingPrescriptionType.CustomStatic or FittingPrescriptionType.CustomDynamic => null,
+                FittingPrescriptionType.None or FittingPrescriptionType.CustomStatic or FittingPrescriptionType.CustomDynamic
+                    or FittingPrescriptionType.MSS or FittingPrescriptionType.MdAdultStatic or FittingPrescriptionType.MdChildStatic => null,
                 _ => throw new ArgumentOutOfRangeException($"Invalid FittingPrescriptionType: {prescriptionType}"),
             };
         }

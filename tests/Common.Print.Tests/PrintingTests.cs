@@ -26,6 +26,11 @@ namespace Common.Print.Tests
     {
     }
 
+    public class LeftEarElement : PrintElementEarsideViewModel
+    {
+        public LeftEarElement() => m_earside = Earside.Left;
+    }
+
     public class PrintingTests : IDisposable
     {
         private readonly string m_dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
@@ -60,6 +65,15 @@ namespace Common.Print.Tests
             Assert.Equal(250, template.Pages[0].Cells[3].Height);
             Assert.Equal((0.0, 0.0), (template.Pages[1].Cells[0].Cell_X, template.Pages[1].Cells[0].Cell_Y));
             Assert.All(template.FindAll<PrintElementViewModel>(), e => Assert.True(e.IsPrinting && e.Sessions == sessions));
+        }
+
+        // An element showing one ear is placed with its twin for the other ear, so both ears print.
+        [Fact]
+        public void GeneratedTemplatePlacesEarElementsForBothEars()
+        {
+            var template = new PrintingViewModel(new PrintSettings(), null).CreateTemplate("M", new[] { typeof(LeftEarElement), typeof(SizelessElement) });
+
+            Assert.Equal("Left Right", string.Join(" ", template.FindAll<PrintElementViewModel>().OfType<LeftEarElement>().Select(e => e.Earside)));
         }
 
         // The user's template of that name comes first; a name no folder holds gives none.

@@ -64,7 +64,7 @@ namespace Modules.HitModule.Tests
             Assert.Equal(60, ar.GraphViewModel.RangeY);
             Assert.Single(ar.HitPrintGraphLegendViewModels);
 
-            var graph = elements.OfType<HitGraphPrintElementViewModel>().Single();
+            var graph = elements.OfType<HitGraphPrintElementViewModel>().Single(e => e.Earside == Earside.Left);
             Assert.Equal(new[] { 87d, 104d }, graph.VisibleHitCurves.Single().Y);
             Assert.Equal((80, 100), (graph.GraphViewModel.StartY, graph.GraphViewModel.RangeY));
         }

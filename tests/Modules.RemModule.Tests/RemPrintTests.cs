@@ -113,7 +113,7 @@ namespace Modules.RemModule.Tests
             var printing = new PrintingViewModel(new PrintSettings(), controller);
 
             TestId TableTest(Common.Interfaces.ModuleInterface.IModule module) =>
-                printing.GetTemplate(module).FindAll<PrintElementViewModel>().OfType<RemTablePrintElementViewModel>().Single().TestId;
+                printing.GetTemplate(module).FindAll<PrintElementViewModel>().OfType<RemTablePrintElementViewModel>().Select(e => e.TestId).Distinct().Single();
 
             Assert.Equal(TestId.LiveSpeechMap, TableTest(new LsmModule.LsmModule(controller)));
             Assert.Equal(TestId.REAR, TableTest(new RemModule(controller)));

@@ -42,8 +42,10 @@ namespace Common.Interfaces.Targets
         public static bool IsStatic(this FittingPrescriptionType type)
         {
             // CustomStatic counts as static; MdAdultStatic and MdChildStatic are static only and
-            // are not reported by IsDynamic.
-            return (type == FittingPrescriptionType.NalNl1Static ||
+            // are not reported by IsDynamic. The insertion gain formulas (NAL-RP, NAL-R, Berger,
+            // POGO, 1/2 and 1/3 gain) are static too.
+            return (type >= FittingPrescriptionType.NalRp && type <= FittingPrescriptionType.ThirdGain ||
+                    type == FittingPrescriptionType.NalNl1Static ||
                     type == FittingPrescriptionType.NalNl2Static ||
                     type == FittingPrescriptionType.NalNl3Static ||
                     type == FittingPrescriptionType.DslAdultStatic ||

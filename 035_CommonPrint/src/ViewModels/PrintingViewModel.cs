@@ -9,6 +9,7 @@ using System.Windows.Markup;
 using Common.Config.Suite;
 using Common.Interfaces.Access;
 using Common.Interfaces.Data;
+using Common.Interfaces.Enums;
 using Common.Interfaces.ModuleInterface;
 using Common.Print.Data.Enums;
 using Common.Print.ViewModels.Standard;
@@ -78,9 +79,10 @@ namespace Common.Print.ViewModels
         }
 
         /// <summary>
-        /// A new template on the default paper and margins, with one element of each type, placed in
-        /// rows at their default sizes within the pages' work area; a page is added where the next
-        /// one doesn't fit. Each element is told the cell it was placed in, as the editor does.
+        /// A new template on the default paper and margins, with one element of each type (an
+        /// element showing one ear beside its twin for the other ear),
+        /// placed in rows at their default sizes within the pages' work area; a page is added where
+        /// the next one doesn't fit. Each element is told the cell it was placed in, as the editor does.
         /// </summary>
         public PrintTemplateVM CreateTemplate(string name, IEnumerable<Type> elementTypes)
         {
@@ -99,9 +101,21 @@ namespace Common.Print.ViewModels
             var area = template.PageData.GetWorkAreaSize();
             PrintPageLayoutVM page = null;
             double x = 0, y = 0, rowHeight = 0;
+            var elements = new List<PrintElementViewModel>();
             foreach (var type in elementTypes ?? Enumerable.Empty<Type>())
             {
                 var element = (PrintElementViewModel)Activator.CreateInstance(type);
+                elements.Add(element);
+                if (element is PrintElementEarsideViewModel { CanSwapEarsides: true } earElement && earElement.Earside.IsSingleSide())
+                {
+                    var other = (PrintElementEarsideViewModel)Activator.CreateInstance(type);
+                    other.Earside = earElement.Earside.Opposite();
+                    elements.Add(other);
+                }
+            }
+
+            foreach (var element in elements)
+            {
                 var width = Math.Min(element.DefaultWidth ?? area.Width, area.Width);
                 var height = Math.Min(element.DefaultHeight ?? DefaultElementHeight, area.Height);
                 if (x > 0 && x + width > area.Width)

@@ -28,7 +28,7 @@ namespace Modules.RemModule.ViewModels
             bool isConstructed = m_audTestViewModel != null;
             base.Construct();
             if (isConstructed) return;
-            foreach (var testId in s_reXrTests) Tests.Add(new ReXrTestViewModel(this, testId));
+            foreach (var testId in s_reXrTests) Tests.Add(new ReXrTestViewModel(this, testId) { RequireReur = testId.RequireReur() });
             Tests.Add(new RecdTestViewModel(this));
             Tests.Add(new MpoTestViewModel(this));
         }

@@ -9,9 +9,10 @@ using Common.Interfaces.Enums;
 namespace Cores.Core.Rem
 {
     /// <summary>
-    /// MPO measurement of the REM core: runs the core <c>runCount</c> times with the MPO signal and
-    /// keeps, per ear and frequency, the highest output measured. <see cref="MakeMpo"/> gives that
-    /// maximum curve; <see cref="Finished"/> tells whether all runs were done.
+    /// MPO measurement of the REM core: while the test runs the core once, it counts
+    /// <c>runCount</c> plays of the MPO signal and keeps, per ear and frequency, the highest output
+    /// measured. <see cref="MakeMpo"/> gives that maximum curve; <see cref="Finished"/> tells
+    /// whether all runs were done (false when the core stopped before).
     /// </summary>
     public class MpoControl : IMpoControl
     {
@@ -36,30 +37,33 @@ namespace Cores.Core.Rem
         {
             Clear();
             m_runsLeft = runCount;
-            m_core.OnStableData -= OnStableData;
+            Unsubscribe();
             m_core.OnStableData += OnStableData;
-            m_core.PropertyChanged -= OnCorePropertyChanged;
             m_core.PropertyChanged += OnCorePropertyChanged;
-            NextRun();
+            m_core.TestSignal.FileHasEndedEvent += OnRunEnded;
         }
 
-        private void NextRun()
+        private void OnRunEnded()
         {
-            if (m_runsLeft <= 0 || !m_core.Start(out _, true, m_core.ActiveEarside)) End(m_runsLeft <= 0);
+            if (--m_runsLeft <= 0) End(true);
         }
 
         private void OnCorePropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
-            if (e.PropertyName != nameof(IRemHitCore.IsRunning) || m_core.IsRunning) return;
-            m_runsLeft--;
-            NextRun();
+            if (e.PropertyName == nameof(IRemHitCore.IsRunning) && !m_core.IsRunning) End(false);
         }
 
         private void End(bool completed)
         {
+            Unsubscribe();
+            Finished?.Invoke(completed);
+        }
+
+        private void Unsubscribe()
+        {
             m_core.OnStableData -= OnStableData;
             m_core.PropertyChanged -= OnCorePropertyChanged;
-            Finished?.Invoke(completed);
+            m_core.TestSignal.FileHasEndedEvent -= OnRunEnded;
         }
 
         private void OnStableData(Earside earside, ProbePoint[] points)

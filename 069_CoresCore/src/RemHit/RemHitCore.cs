@@ -282,9 +282,10 @@ namespace Cores.Core.RemHit
         public double TestProgress =>
             m_isRunning && MeasurementTime > 0 ? Math.Min(1.0, (DateTime.Now - m_startTime).TotalSeconds / MeasurementTime.Value) : 0.0;
 
+        /// <summary>Clears the results (a running measurement goes on and starts its time again).</summary>
         public void Reset(bool fullReset = false)
         {
-            Stop();
+            m_startTime = DateTime.Now;
             Array.Clear(m_results, 0, m_results.Length);
             Array.Clear(m_sampleCounts, 0, m_sampleCounts.Length);
             if (fullReset)

@@ -7,6 +7,7 @@ using System.Windows.Media;
 using Common.Config.TestSettings.Common;
 using Common.Config.TestSettings.Hit;
 using Common.Data.Hit.Common;
+using Common.Data.Hit.FrequencyResponse;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Core.Hit;
 using Common.Interfaces.Data;
@@ -206,7 +207,10 @@ namespace Modules.HitModule.ViewModels.Tests
         protected virtual void SaveTestResult()
         {
             if (!(HitTest is IHitTestProbePointsResult result)) return;
-            var curveData = new HitProbeCurveData(result.ResultData);
+            // The frequency response is kept as such, with its span, as its graph prints it.
+            var curveData = TestId == TestId.FrequencyResponse && HitTest is IFrequencyResponseTest frequencyResponse
+                ? new FrequencyResponseCurveData(frequencyResponse.GetResult(out int? min, out int? max), min, max)
+                : new HitProbeCurveData(result.ResultData);
             Save(curveData);
             var hfa = m_hitModuleViewModel.HitControl.HearingAid?.HfaFrequencies;
             if (TestId == TestId.Ospl90) m_hitModuleViewModel.HitControl.Ospl90Hfa = curveData.CalculateHfa(hfa, ProbePoint.Type.Output);

@@ -202,9 +202,9 @@ namespace Modules.RemModule.ViewModels.ReXr
             
             // Finds this test's data set in the ear's session, or adds an empty one when none is
             // present; returns null only when the ear has no session.
-            if (!(session.FirstOrDefault(n => n.TestId == TestId) is ReXrDataSet dataSet))
+            if (!(session.FirstOrDefault(n => n.TestId == TestId.ToDataSetId()) is ReXrDataSet dataSet))
             {
-                dataSet = new ReXrDataSet(TestId);
+                dataSet = new ReXrDataSet(TestId.ToDataSetId());
                 session.Add(dataSet, false);
             }
             return dataSet;

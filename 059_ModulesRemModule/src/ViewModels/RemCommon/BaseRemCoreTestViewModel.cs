@@ -281,7 +281,6 @@ namespace Modules.RemModule.ViewModels.RemCommon
         {
             if (IsRunning || RemCore == null) return false;
             if (!PreStart(earside)) return false;
-            OnCreateCurveData();
             SubscribeDataEvents();
             RemCore.Level = m_level;
             m_autoStop = autoStop;
@@ -293,6 +292,8 @@ namespace Modules.RemModule.ViewModels.RemCommon
                 if (exception != null) SuiteProps.WarningMessageBox(exception.Message);
                 return false;
             }
+            // The curve data is made for the ears the core now runs on.
+            OnCreateCurveData();
             TestState = TestState.Measuring;
             Progress = 0;
             OnPropertyChanged(nameof(IsRunning));
