@@ -182,4 +182,54 @@ public class HitTestsTests
         Assert.Equal(HitTestState.Stopped, test.TestState);
         Assert.Null(test.ResultHfa);
     }
+
+    /// <summary>The core ends its measurement by itself with these points as its result.</summary>
+    private void CoreEnds(params ProbePoint[] points)
+    {
+        m_core.Setup(c => c.ResultData).Returns(Mock.Of<IRemHitCore.IResult>(r => r.Points == points));
+        m_core.Setup(c => c.IsResultReady).Returns(true);
+        m_core.Raise(c => c.PropertyChanged += null, new PropertyChangedEventArgs(nameof(IHitCore.IsRunning)));
+    }
+
+    [Fact]
+    public void HarmonicDistortionMeasuresEachToneAndRelatesItsHarmonicsToIt()
+    {
+        var test = m_control.GetTest<IHarmonicDistortionTest>();
+        test.Frequencies = new[] { 500, 800 };
+        test.Start();
+        m_signal.VerifySet(s => s.Frequency = 500);
+
+        // 20 and 30 dB below the tone: sqrt(1 % + 0.1 %) of its power.
+        CoreEnds(new ProbePoint(500, 70, 90), new ProbePoint(1000, 70, 70), new ProbePoint(1500, 70, 60));
+        Assert.True(test.IsRunning);
+        m_signal.VerifySet(s => s.Frequency = 800);
+        m_core.Verify(c => c.Start(true, Earside.Both), Times.Exactly(2));
+        CoreEnds(new ProbePoint(800, 70, 100), new ProbePoint(1600, 70, 60), new ProbePoint(2400, 70, 60));
+
+        Assert.False(test.IsRunning);
+        Assert.Equal(HitTestState.ResultReady, test.TestState);
+        Assert.Equal(new[] { 500, 800 }, test.ResultThd.Select(r => r.Frequency));
+        Assert.Equal(10.488, test.ResultThd[0].Thd, 3);
+        Assert.Equal(new[] { 90.0, 70, 60 }, test.ResultThd[0].Points.Select(p => p.Output));
+        Assert.Equal(70, test.ResultThd[1].Level);
+    }
+
+    [Fact]
+    public void EquivalentInputNoiseIsTheNoiseWithTheSignalOffLessTheGainAt50dB()
+    {
+        m_control.HearingAid.HfaFrequencies = new[] { 1000, 2000 };
+        var test = m_control.GetTest<IEquivalentInputNoiseTest>();
+        test.Start();
+        m_core.VerifySet(c => c.Level = 50);
+
+        CoreEnds(new ProbePoint(1000, 40, 70), new ProbePoint(2000, 40, 80));
+        Assert.True(test.IsRunning);
+        m_signal.VerifySet(s => s.SignalType = SignalType.Silent);
+        CoreEnds(new ProbePoint(1000, 0, 45), new ProbePoint(2000, 0, 55));
+
+        Assert.Equal(HitTestState.ResultReady, test.TestState);
+        Assert.Equal(35, test.ResultHfa50);
+        Assert.Equal(50, test.ResultHfa);
+        Assert.Equal(15, test.ResultEin);
+    }
 }

@@ -25,7 +25,9 @@ namespace Cores.Hit
                           new AttackReleaseTest(this),
                           new InputOutputTest(this),
                           new ReferenceGainTest(this),
-                          new FrequencyResponseTest(this)
+                          new FrequencyResponseTest(this),
+                          new HarmonicDistortionTest(this),
+                          new EquivalentInputNoiseTest(this)
                       };
             HitCoreInt = new HitCore(hitSettings.MeasurementSettings);
         }

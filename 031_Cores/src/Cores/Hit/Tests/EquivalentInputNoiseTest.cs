@@ -1,0 +1,66 @@
+using Common.Interfaces.Core.Common;
+using Common.Interfaces.Core.Hit;
+using Common.Interfaces.Enums;
+
+namespace Cores.Hit.Tests
+{
+    /// <summary>
+    /// Equivalent input noise of the hearing aid: the core measures the aid's HFA gain with a
+    /// broadband signal at 50 dB, then its output with the signal off; the noise's HFA level less
+    /// that gain is the noise referred to the input.
+    /// </summary>
+    internal class EquivalentInputNoiseTest : BaseFrequencyTest, IEquivalentInputNoiseTest
+    {
+        const int c_Level = 50;
+
+        double? m_hfa50;
+        double? m_noiseHfa;
+        double? m_ein;
+
+        public EquivalentInputNoiseTest(HitControl hitControl) : base(hitControl)
+        {
+        }
+
+        public double? ResultEin => m_ein;
+
+        public double? ResultHfa50 => m_hfa50;
+
+        /// <summary>The HFA level of the aid's output with the signal off.</summary>
+        public double? ResultHfa => m_noiseHfa;
+
+        protected override double? DefaultLevel => c_Level;
+
+        protected override HitSignalType? DefaultSignalType => HitSignalType.BbnAnsi;
+
+        protected override void Start(bool autoStop)
+        {
+            if (IsRunning) return;
+            m_hfa50 = m_noiseHfa = m_ein = null;
+            base.Start(true);
+        }
+
+        /// <summary>The gain measurement ended: the signal is turned off and the noise measured.</summary>
+        protected override void Stop(bool saveResult)
+        {
+            if (saveResult && IsRunning && m_hfa50 == null)
+            {
+                m_hfa50 = CalcHfa(ResultData, ProbePoint.Type.Gain);
+                if (m_hfa50 != null)
+                {
+                    HitCore.TestSignal.SignalType = Common.Interfaces.Enums.SignalType.Silent;
+                    TestProgress = 0.5;
+                    HitCore.Start(true);
+                    return;
+                }
+            }
+            base.Stop(saveResult);
+        }
+
+        protected override bool ProcessResult()
+        {
+            m_noiseHfa = m_hfa50 == null ? null : CalcHfa(ResultData);
+            m_ein = m_noiseHfa - m_hfa50;
+            return m_ein != null;
+        }
+    }
+}
