@@ -99,6 +99,23 @@ namespace Common.TargetCalculator.Tests
             Assert.Null(m_manager.CreateCalculator("Unknown name"));
         }
 
+        // The fitting panel offers the insertion gain formulas for REIG; every prescription a test
+        // offers gives its calculator (a static type its formula's) or none, never an error.
+        [Fact]
+        public void OfferedPrescriptionsGiveTheirCalculatorOrNone()
+        {
+            var insertionGain = new[] { FittingPrescriptionType.NalRp, FittingPrescriptionType.NalR, FittingPrescriptionType.Berger, FittingPrescriptionType.Pogo1,
+                FittingPrescriptionType.Pogo2, FittingPrescriptionType.HalfGain, FittingPrescriptionType.ThirdGain };
+            Assert.Empty(insertionGain.Except(TestId.REIG.GetPrescriptionTypes()));
+            Assert.Empty(insertionGain.Intersect(TestId.REAR.GetPrescriptionTypes()));
+
+            var offered = new[] { TestId.REIG, TestId.REAR, TestId.LiveSpeechMap, TestId.HitFitting }.SelectMany(t => t.GetPrescriptionTypes()).Distinct();
+            Assert.All(offered, t => TargetCalculatorManager.CreateTargetCalculator(t));
+            Assert.Equal(FittingPrescriptionType.Dsl, TargetCalculatorManager.CreateTargetCalculator(FittingPrescriptionType.DslChildStatic).FittingType);
+            m_manager.SelectPrescription(TestId.REAR, "MSS");
+            Assert.Null(m_manager.CreateCalculator(TestId.REAR));
+        }
+
         [Fact]
         public void DslTargetWithoutRecdDoesNotFail()
         {
