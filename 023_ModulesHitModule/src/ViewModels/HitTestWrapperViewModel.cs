@@ -12,8 +12,8 @@ namespace Modules.HitModule.ViewModels
 {
     /// <summary>
     /// The HIT test battery of the hearing aid in the coupler: the frequency tests (frequency
-    /// response, OSPL90, full-on gain) and reference test gain, input/output and attack/release,
-    /// of which the selected one is shown and run.
+    /// response, OSPL90, full-on gain) and reference test gain, input/output, attack/release,
+    /// harmonic distortion and equivalent input noise, of which the selected one is shown and run.
     /// </summary>
     internal class HitTestWrapperViewModel : BaseHitTestWrapperViewModel, IHitTestViewModel
     {
@@ -25,6 +25,8 @@ namespace Modules.HitModule.ViewModels
             m_tests.Add(new HitResultTestViewModel(hitModuleViewModel, TestId.ReferenceTestGain));
             m_tests.Add(new HitResultTestViewModel(hitModuleViewModel, TestId.InputOutput));
             m_tests.Add(new HitResultTestViewModel(hitModuleViewModel, TestId.AttackRelease));
+            m_tests.Add(new HitResultTestViewModel(hitModuleViewModel, TestId.HarmonicDistortion));
+            m_tests.Add(new HitResultTestViewModel(hitModuleViewModel, TestId.EquivalentInputNoise));
         }
 
         /// <summary>The device runs HIT only through its programming interface: no fitting tests.</summary>

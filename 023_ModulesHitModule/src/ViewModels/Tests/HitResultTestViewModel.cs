@@ -4,6 +4,8 @@ using System.Linq;
 using System.Windows;
 using Common.Config.TestSettings.Hit;
 using Common.Data.Hit.AttackRelease;
+using Common.Data.Hit.EquivInputNoise;
+using Common.Data.Hit.HarmonicDistortion;
 using Common.Data.Hit.InputOutput;
 using Common.Interfaces.Core.Hit;
 using Common.Interfaces.Enums;
@@ -16,9 +18,9 @@ using Seldavex.MvvmTools.Commands;
 namespace Modules.HitModule.ViewModels.Tests
 {
     /// <summary>
-    /// A HIT test that gives results rather than a live curve: input/output and attack/release
-    /// (at the frequencies the test settings choose) and reference test gain. Its result goes
-    /// into the ear's session when the test ends with one.
+    /// A HIT test that gives results rather than a live curve: input/output, attack/release and
+    /// harmonic distortion (at the frequencies the test settings choose), reference test gain and
+    /// equivalent input noise. Its result goes into the ear's session when the test ends with one.
     /// </summary>
     public class HitResultTestViewModel : BaseTestViewModel
     {
@@ -47,6 +49,8 @@ namespace Modules.HitModule.ViewModels.Tests
                     case TestId.InputOutput: return control?.GetTest<IInputOutputTest>();
                     case TestId.AttackRelease: return control?.GetTest<IAttackReleaseTest>();
                     case TestId.ReferenceTestGain: return control?.GetTest<IReferenceGainTest>();
+                    case TestId.HarmonicDistortion: return control?.GetTest<IHarmonicDistortionTest>();
+                    case TestId.EquivalentInputNoise: return control?.GetTest<IEquivalentInputNoiseTest>();
                 }
                 return null;
             }
@@ -76,6 +80,10 @@ namespace Modules.HitModule.ViewModels.Tests
                     break;
                 case IAttackReleaseTest attackRelease:
                     attackRelease.Frequencies = Frequencies(TestSettings.AttackReleaseFrequencyToUse, TestSettings.AttackReleaseCustomFrequencies);
+                    break;
+                case IHarmonicDistortionTest harmonicDistortion:
+                    harmonicDistortion.Frequencies = Frequencies(TestSettings.HarmonicDistortionFrequencyToUse, TestSettings.HarmonicDistortionCustomFrequencies);
+                    harmonicDistortion.HarmonicNumber = TestSettings.HarmonicDistortionNumber;
                     break;
             }
             HitTest?.Start();
@@ -108,6 +116,13 @@ namespace Modules.HitModule.ViewModels.Tests
                     break;
                 case IReferenceGainTest referenceGain:
                     dataSet.RTG = referenceGain.Gain;
+                    break;
+                case IHarmonicDistortionTest harmonicDistortion when harmonicDistortion.ResultThd != null:
+                    foreach (var result in harmonicDistortion.ResultThd)
+                        dataSet.Add(new HarmonicDistortionCurveData(result.Frequency, result.Level, result.Points?.ToArray(), result.Thd));
+                    break;
+                case IEquivalentInputNoiseTest noise when noise.ResultEin != null:
+                    dataSet.Add(new EquivInputNoiseCurveData(noise.ResultData, noise.ResultEin.Value, noise.ResultHfa50 ?? 0));
                     break;
             }
         }
