@@ -65,6 +65,8 @@ namespace Hardware.ONEHardware
         internal IAudHeadsetStateMonitor m_audHeadsetStateMonitor;
         internal IRemProbeStateMonitor m_remProbeStateMonitor;
         internal IRemHitCalibration m_remCalibration;
+
+        internal Common.Interfaces.Core.RemHit.IFftControl m_fftControl;
         internal IList<OutputType> m_supportedOutputs;
         internal GainHintType m_probeGainHint;
         internal bool m_useProbeLeds = true;
@@ -107,7 +109,7 @@ namespace Hardware.ONEHardware
         }
 
         /// <summary>
-        /// The EEPROM and REM calibrations of the open device; the REM probe state monitor (which needs the
+        /// The EEPROM and REM calibrations and the FFT pipeline of the open device; the REM probe state monitor (which needs the
         /// program's dispatcher) is created on first use.
         /// </summary>
         public override T GetInterface<T>()
@@ -120,6 +122,10 @@ namespace Hardware.ONEHardware
             {
                 return m_remCalibration as T;
             }
+            if (typeof(T) == typeof(Common.Interfaces.Core.RemHit.IFftControl))
+            {
+                return m_fftControl as T;
+            }
             if (typeof(T) == typeof(IRemProbeStateMonitor))
             {
                 return (T)(m_remProbeStateMonitor ?? (m_remProbeStateMonitor = new BaseRemProbeStateMonitor()));
@@ -128,8 +134,8 @@ namespace Hardware.ONEHardware
         }
 
         /// <summary>
-        /// Opens the device with the lines of its mixer, its EEPROM calibration (loaded) and its REM
-        /// calibration (from its product data), and starts watching the Bluetooth headset; false
+        /// Opens the device with the lines of its mixer, its EEPROM calibration (loaded), its REM
+        /// calibration (from its product data) and its FFT pipeline, and starts watching the Bluetooth headset; false
         /// without a session.
         /// </summary>
         public override bool Open(bool quickOpen)
@@ -158,6 +164,10 @@ namespace Hardware.ONEHardware
                 if (m_remCalibration == null)
                 {
                     m_remCalibration = new RemCalibration(m_hardware, m_modeSwitch, 0);
+                }
+                if (m_fftControl == null)
+                {
+                    m_fftControl = new Cores.RemHit.FftControl(0, this);
                 }
                 if (m_audHeadsetStateMonitor == null)
                 {

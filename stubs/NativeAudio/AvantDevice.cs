@@ -27,6 +27,21 @@ public unsafe struct CModeSwitch
         public bool ProductionMode;
         /// <summary>Model the device layer reports the device as (e.g. "AWRC", "ONE")</summary>
         public string Model;
+        /// <summary>What the device's microphones pick up; null: nothing (silence)</summary>
+        public MicrophoneFeed Microphones;
+    }
+
+    /// <summary>
+    /// Samples [Pa] that a microphone of the device picks up next: side 0 left, 1 right; input 0 the
+    /// reference, 1 the probe microphone.
+    /// </summary>
+    public delegate double[] MicrophoneFeed(int side, int input, int sampleRate, int count);
+
+    /// <summary>The device plugged in under the id; null when none is</summary>
+    public static Device Find(string deviceId)
+    {
+        lock (s_devices)
+            return deviceId != null && s_devices.TryGetValue(deviceId, out Device device) ? device : null;
     }
 
     /// <summary>A Bluetooth module of the device: status word and data pages by (sector, page).</summary>

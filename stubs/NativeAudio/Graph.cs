@@ -1,6 +1,7 @@
 // Stand-in for the PixAudio engine's audio graph: generated sounds, mux, filtered producers and
 // filters. The objects keep the settings they are given; with no sound device nothing is
-// computed or played, and no analysis ever reports data.
+// played. The multi filter analyses what the microphones of a plugged Avant device pick up
+// (CModeSwitch.Device.Microphones).
 using System;
 
 /// <summary>Tone, warble or noise generator.</summary>
@@ -97,6 +98,8 @@ public unsafe struct ExternalAudioStreamWrapperRoot
 public unsafe struct CPixAudioFilter
 {
     public bool Enabled;
+    /// <summary>The input whose recording the filter analyses; null when it analyses none</summary>
+    public CPixAudio* Source;
     public fixed double Decibels[2];
 
     public void SetDecibels(double decibels, int channel)
@@ -192,9 +195,19 @@ public unsafe struct CPixEqualizer
     }
 }
 
-/// <summary>FFT, RMS and sample-stream analysis of an input, reporting through a callback.</summary>
+/// <summary>
+/// FFT, RMS and sample-stream analysis of an input, reporting through a callback. While running it
+/// takes, TransformsPerSecond times a second, the next block that the microphones of its source's
+/// device pick up (reference on channel 0, probe on 1; its Channel is the side), raised by the gain
+/// of each channel, and reports new RMS values (1) and new spectra (0). Without a source or a feed
+/// it reports nothing.
+/// </summary>
 public unsafe struct CPixMultiFilter
 {
+    public const int SampleRate = 44100;
+    public const int BlockLength = 8192;
+    private const double c_referencePressure = 20e-6;
+
     public CPixAudioFilter Base;
     public int Channel;
     public int TransformsPerSecond;
@@ -203,6 +216,30 @@ public unsafe struct CPixMultiFilter
     public bool IsRunning;
     public double Latency;
 
+    /// <summary>The engine thread and the last block of a running filter, by filter.</summary>
+    private sealed class Analysis
+    {
+        public volatile bool Running;
+        public System.Threading.Thread Thread;
+        public DateTime Start;
+        /// <summary>Power [Pa^2] per FFT bin of the reference (0) and probe (1) block</summary>
+        public readonly double[][] Power = new double[2][];
+        /// <summary>Time [ms], reference and probe RMS [dB SPL] of the blocks not read yet</summary>
+        public readonly System.Collections.Generic.List<RmsPoint> Rms = new System.Collections.Generic.List<RmsPoint>();
+    }
+
+    private struct RmsPoint
+    {
+        public int Time;
+        public double ReferenceRms;
+        public double ProbeRms;
+    }
+
+    [System.Runtime.InteropServices.UnmanagedFunctionPointer(System.Runtime.InteropServices.CallingConvention.Cdecl)]
+    private delegate void DataReadyCallback(int kind);
+
+    private static readonly System.Collections.Generic.Dictionary<IntPtr, Analysis> s_analyses = new System.Collections.Generic.Dictionary<IntPtr, Analysis>();
+
     public static CPixMultiFilter* Create(CPixContext* context, int channel, int transformsPerSecond, int bufferLength, IntPtr dataReady)
     {
         CPixMultiFilter* filter = (CPixMultiFilter*)NativeHeap.New(sizeof(CPixMultiFilter));
@@ -210,17 +247,88 @@ public unsafe struct CPixMultiFilter
         filter->TransformsPerSecond = transformsPerSecond;
         filter->BufferLength = bufferLength;
         filter->DataReady = dataReady;
+        filter->Latency = (double)BlockLength / SampleRate * 1000.0;
         return filter;
+    }
+
+    private IntPtr Self
+    {
+        get
+        {
+            fixed (CPixMultiFilter* self = &this)
+                return (IntPtr)self;
+        }
+    }
+
+    private Analysis Current
+    {
+        get
+        {
+            lock (s_analyses)
+                return s_analyses.TryGetValue(Self, out Analysis analysis) ? analysis : null;
+        }
     }
 
     public void Start()
     {
+        if (IsRunning)
+            return;
         IsRunning = true;
+        CModeSwitch.Device device = null;
+        if (Base.Source != null && Base.Source->AudioDevice != null && Base.Source->AudioDevice->IsConnected)
+            device = CModeSwitch.Find(new string(Base.Source->AudioDevice->Device.HardwareId));
+        if (device == null || DataReady == IntPtr.Zero)
+            return;
+        var analysis = new Analysis { Running = true, Start = DateTime.Now };
+        // The engine calls back the delegate behind the pointer (Mono hands back the managed delegate itself).
+        Delegate callback = System.Runtime.InteropServices.Marshal.GetDelegateForFunctionPointer(DataReady, typeof(DataReadyCallback));
+        CPixMultiFilter* self = (CPixMultiFilter*)Self;
+        int side = Channel == 1 ? 1 : 0;
+        int period = 1000 / Math.Max(1, TransformsPerSecond);
+        analysis.Thread = new System.Threading.Thread(() =>
+        {
+            while (analysis.Running)
+            {
+                System.Threading.Thread.Sleep(period);
+                CModeSwitch.MicrophoneFeed feed = device.Microphones;
+                if (!analysis.Running || feed == null)
+                    continue;
+                var rms = new RmsPoint { Time = (int)(DateTime.Now - analysis.Start).TotalMilliseconds };
+                for (int input = 0; input < 2; input++)
+                {
+                    double[] samples = feed(side, input, SampleRate, BlockLength) ?? new double[BlockLength];
+                    double gain = Math.Pow(10, self->Base.Decibels[input] / 20);
+                    double level = Analyse(samples, gain, out analysis.Power[input]);
+                    if (input == 0) rms.ReferenceRms = level; else rms.ProbeRms = level;
+                }
+                lock (analysis.Rms)
+                    analysis.Rms.Add(rms);
+                if (!analysis.Running)
+                    break;
+                callback.DynamicInvoke(1);
+                if (analysis.Running)
+                    callback.DynamicInvoke(0);
+            }
+        }) { IsBackground = true, Name = "PixAudio multi filter" };
+        lock (s_analyses)
+            s_analyses[Self] = analysis;
+        analysis.Thread.Start();
     }
 
+    /// <summary>Stops the analysis; called from outside its thread it waits for the thread to end.</summary>
     public void Stop()
     {
         IsRunning = false;
+        Analysis analysis;
+        lock (s_analyses)
+        {
+            if (!s_analyses.TryGetValue(Self, out analysis))
+                return;
+            s_analyses.Remove(Self);
+        }
+        analysis.Running = false;
+        if (analysis.Thread != System.Threading.Thread.CurrentThread)
+            analysis.Thread.Join();
     }
 
     public void SetGain(int channel, double decibels)
@@ -228,20 +336,124 @@ public unsafe struct CPixMultiFilter
         Base.SetDecibels(decibels, channel);
     }
 
-    /// <summary>Fractional-octave bands of a channel; none without input.</summary>
+    /// <summary>
+    /// Fractional-octave bands (centres 1000 Hz * 2^(k / octaveDivider)) of a channel's last block:
+    /// the level [dB SPL] of the FFT bins in each band; a band without a bin takes its nearest bin
+    /// when empty bins are filled, else it is left out. None before the first block.
+    /// </summary>
     public int GetBands(int channel, int minFrequency, int maxFrequency, int octaveDivider, bool fillEmptyBins, int* frequencies, double* levels, int capacity)
     {
-        return 0;
+        double[] power = Current?.Power[channel];
+        if (power == null || octaveDivider <= 0)
+            return 0;
+        double binWidth = (double)SampleRate / BlockLength;
+        int count = 0;
+        int first = (int)Math.Ceiling(octaveDivider * Math.Log(minFrequency / 1000.0, 2) - 1e-9);
+        for (int k = first; count < capacity; k++)
+        {
+            double centre = 1000.0 * Math.Pow(2, (double)k / octaveDivider);
+            if (centre > maxFrequency * (1 + 1e-9))
+                break;
+            double half = Math.Pow(2, 0.5 / octaveDivider);
+            int low = (int)Math.Ceiling(centre / half / binWidth);
+            int high = Math.Min(power.Length - 1, (int)Math.Floor(centre * half / binWidth));
+            double sum = 0;
+            for (int bin = low; bin <= high; bin++)
+                sum += power[bin];
+            if (low > high)
+            {
+                if (!fillEmptyBins)
+                    continue;
+                sum = power[Math.Min(power.Length - 1, (int)Math.Round(centre / binWidth))];
+            }
+            frequencies[count] = (int)Math.Round(centre);
+            levels[count] = ToLevel(sum);
+            count++;
+        }
+        return count;
     }
 
+    /// <summary>The RMS values [dB SPL] of the blocks since the last read: time [ms], reference, probe.</summary>
     public int ReadRms(void* points, int capacity)
     {
-        return 0;
+        Analysis analysis = Current;
+        if (analysis == null)
+            return 0;
+        lock (analysis.Rms)
+        {
+            int count = Math.Min(capacity, analysis.Rms.Count);
+            for (int i = 0; i < count; i++)
+                ((RmsPoint*)points)[i] = analysis.Rms[i];
+            analysis.Rms.RemoveRange(0, count);
+            return count;
+        }
     }
 
     public int ReadSamples(void* points, int capacity)
     {
         return 0;
+    }
+
+    /// <summary>Power per bin of the Hann-windowed block (scaled so that the bins add up to the mean square) and its RMS level.</summary>
+    private static double Analyse(double[] samples, double gain, out double[] power)
+    {
+        int n = BlockLength;
+        var re = new double[n];
+        var im = new double[n];
+        double window = 0, square = 0;
+        for (int i = 0; i < n; i++)
+        {
+            double x = i < samples.Length ? samples[i] * gain : 0;
+            double w = 0.5 - 0.5 * Math.Cos(2 * Math.PI * i / n);
+            re[i] = x * w;
+            window += w * w;
+            square += x * x;
+        }
+        Fft(re, im);
+        power = new double[n / 2];
+        for (int i = 0; i < n / 2; i++)
+            power[i] = (re[i] * re[i] + im[i] * im[i]) * (i == 0 ? 1 : 2) / (n * window);
+        return ToLevel(square / n);
+    }
+
+    private static double ToLevel(double meanSquare)
+    {
+        return 10 * Math.Log10(Math.Max(meanSquare, 1e-30) / (c_referencePressure * c_referencePressure));
+    }
+
+    /// <summary>In-place radix-2 FFT.</summary>
+    private static void Fft(double[] re, double[] im)
+    {
+        int n = re.Length;
+        for (int i = 1, j = 0; i < n; i++)
+        {
+            int bit = n >> 1;
+            for (; (j & bit) != 0; bit >>= 1)
+                j ^= bit;
+            j |= bit;
+            if (i < j)
+            {
+                (re[i], re[j]) = (re[j], re[i]);
+                (im[i], im[j]) = (im[j], im[i]);
+            }
+        }
+        for (int length = 2; length <= n; length <<= 1)
+        {
+            double angle = -2 * Math.PI / length;
+            for (int i = 0; i < n; i += length)
+            {
+                for (int k = 0; k < length / 2; k++)
+                {
+                    double wr = Math.Cos(angle * k), wi = Math.Sin(angle * k);
+                    int a = i + k, b = a + length / 2;
+                    double tr = re[b] * wr - im[b] * wi, ti = re[b] * wi + im[b] * wr;
+                    re[b] = re[a] - tr;
+                    im[b] = im[a] - ti;
+                    re[a] += tr;
+                    im[a] += ti;
+                }
+            }
+        }
     }
 }
 

@@ -14,8 +14,10 @@ public static unsafe partial class Module1
         return filter != null ? filter->AverageLevel[channel] : 0.0;
     }
 
+    /// <summary>The filter analyses what the audio (an input) records.</summary>
     public static void pix_Audio_AddFilter(CPixAudio* audio, CPixAudioFilter* filter, bool first)
     {
+        filter->Source = audio;
     }
 }
 

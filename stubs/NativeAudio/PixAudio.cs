@@ -56,7 +56,17 @@ public unsafe partial struct CPixAudioDevices
     public bool Select(string hardwareId)
     {
         Device.IsConnected = false;
-        return false;
+        // A plugged Avant device records through its microphones: its capture endpoint carries its id.
+        if (!IsCapture || CModeSwitch.Find(hardwareId) == null || hardwareId.Length >= 128)
+            return false;
+        fixed (char* id = Device.Device.HardwareId)
+        {
+            for (int i = 0; i < hardwareId.Length; i++)
+                id[i] = hardwareId[i];
+            id[hardwareId.Length] = '\0';
+        }
+        Device.IsConnected = true;
+        return true;
     }
 }
 

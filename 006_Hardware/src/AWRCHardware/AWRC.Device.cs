@@ -61,8 +61,8 @@ namespace Hardware.AWRCHardware
 
 		/// <summary>
 		/// Opens the device with the lines of its mixer, its EEPROM calibration (loaded), its probe
-		/// monitor and its REM calibration (from its product data); false without a session or when
-		/// no device answers.
+		/// monitor, its REM calibration (from its product data) and its FFT pipeline; false without a
+		/// session or when no device answers.
 		/// </summary>
 		public override bool Open(bool quickOpen)
 		{
@@ -100,6 +100,14 @@ namespace Hardware.AWRCHardware
 				if (this.m_hitCalibration == null)
 				{
 					this.m_hitCalibration = new HitCalibration(this.m_hardware, 0, 0);
+				}
+				if (this.m_fftControl == null)
+				{
+					// Both probes come in one recording: the right reader starts and stops with the left.
+					AWRCFftReader[] readers = new AWRCFftReader[2];
+					this.m_fftControl = new Cores.RemHit.FftControl(0, this, (core, fft) => readers[core] = new AWRCFftReader(core, fft, this, null));
+					readers[1].SetMaster(readers[0]);
+					readers[0].SetSlave(readers[1]);
 				}
 				return true;
 			}
@@ -202,6 +210,10 @@ namespace Hardware.AWRCHardware
 			if (typeof(T) == typeof(IHitCalibration))
 			{
 				return this.m_hitCalibration as T;
+			}
+			if (typeof(T) == typeof(Common.Interfaces.Core.RemHit.IFftControl))
+			{
+				return this.m_fftControl as T;
 			}
 			if (typeof(T) == typeof(IRemProbeStateMonitor))
 			{

@@ -23,7 +23,7 @@ namespace Cores.Core.RemHit
     public class RemHitCore : PropertyChangeHelper, IRemHitCore
     {
         private readonly int m_coreNumber;
-        private readonly MeasurementSettings m_measurementSettings;
+        private MeasurementSettings m_measurementSettings;
         private readonly GeneralRemSettings m_generalRemSettings;
         private readonly IPlaylistManager m_playlistManager;
         private readonly RemMeasurement[] m_measurements = { new RemMeasurement(), new RemMeasurement() };
@@ -57,6 +57,8 @@ namespace Cores.Core.RemHit
             m_generalRemSettings = generalRemSettings;
             m_playlistManager = playlistManager;
             TestSignal = new TestSignal(playlistManager);
+            // The regulator of a derived core is made before this constructor runs.
+            if (LevelRegulator is PassiveLevelRegulator regulator) regulator.Core = this;
         }
 
         #region Hardware
@@ -80,6 +82,13 @@ namespace Cores.Core.RemHit
         public virtual int ProbeNumber => 1;
         public IRemHitCalibration ProbeCalibration => m_hardware?.Device?.GetInterface<IRemHitCalibration>();
         public IFftControl FftControl => m_fftControl;
+
+        /// <summary>Settling and measuring times of an auto-stopped run (REM settings, or the HIT test's).</summary>
+        public MeasurementSettings MeasurementSettings
+        {
+            get => m_measurementSettings;
+            set => m_measurementSettings = value;
+        }
         public IProbeResponseCalibrator ProbeResponseCalibrator => m_hardware?.Device?.GetInterface<IProbeResponseCalibrator>();
         public virtual IOpenFitControl OpenFitControl => null;
         public virtual ILevelRegulator LevelRegulator => null;
@@ -87,9 +96,12 @@ namespace Cores.Core.RemHit
         public IPlaylistManager PlaylistManager => m_playlistManager;
         public Dispatcher Dispatcher { get; set; }
 
+        /// <summary>Opens the device if it is closed (as the audiometer does) and takes its FFT pipeline.</summary>
         public void Activate()
         {
             if (m_isActive) return;
+            var device = m_hardware?.Device;
+            if (device != null && !device.IsOpen) device.Open(false);
             m_isActive = true;
             AttachFftControl();
             OnPropertyChanged(nameof(IsActive));
@@ -113,6 +125,7 @@ namespace Cores.Core.RemHit
             DetachFftControl();
             m_fftControl = m_hardware?.Device?.GetInterface<IFftControl>();
             if (m_fftControl == null) return;
+            if (Dispatcher != null) m_fftControl.Dispatcher = Dispatcher;
             m_fftControl.Activate();
             foreach (var measurement in m_fftControl.Measurement ?? new IMeasurement[0])
                 measurement.NewDataAvailable += OnNewFftData;
@@ -237,6 +250,7 @@ namespace Cores.Core.RemHit
                 }
                 m_fftControl.MaxFrequency = MaxFrequency ?? m_measurementSettings?.MaxFrequency ?? m_fftControl.MaxFrequency;
                 m_fftControl.OctaveDivider = OctaveBands ?? m_measurementSettings?.OctaveBands ?? m_fftControl.OctaveDivider;
+                if (ProbeGainControlMode != null) m_fftControl.ProbeGainControlMode = ProbeGainControlMode.Value;
                 m_fftControl.Start(m_activeRunningEarside);
                 TestSignal.IsPlaying = true;
             }
@@ -280,7 +294,24 @@ namespace Cores.Core.RemHit
         public int GetTotalSampleCount(Earside earside) => Sides(earside).Sum(ear => m_sampleCounts[ear.Index()]);
 
         public double TestProgress =>
-            m_isRunning && MeasurementTime > 0 ? Math.Min(1.0, (DateTime.Now - m_startTime).TotalSeconds / MeasurementTime.Value) : 0.0;
+            m_isRunning && RunTime > 0 ? Math.Min(1.0, (DateTime.Now - m_startTime).TotalSeconds / RunTime.Value) : 0.0;
+
+        /// <summary>
+        /// Length [s] of a run: its measurement time, else the settling and measuring time of the
+        /// measurement settings (those for speech with a speech signal); null without either.
+        /// </summary>
+        private double? RunTime
+        {
+            get
+            {
+                if (MeasurementTime != null || m_measurementSettings == null) return MeasurementTime;
+                var type = TestSignal.SignalType;
+                bool speech = type.ToString().Contains("Speech") || type == SignalType.Ists || type == SignalType.IstsMpo || type == SignalType.Icra;
+                return speech
+                    ? m_measurementSettings.SpeechSettlingPeriod + m_measurementSettings.SpeechMeasuringPeriod
+                    : m_measurementSettings.NoiseSettlingPeriod + m_measurementSettings.NoiseMeasuringPeriod;
+            }
+        }
 
         public void Reset(bool fullReset = false)
         {
@@ -333,7 +364,7 @@ namespace Cores.Core.RemHit
         /// <summary>
         /// New FFT points of one ear: applies the probe calibration offset, checks the probe level
         /// limits, hands the points on and keeps them as the ear's result. A measurement with an
-        /// auto stop ends when its measurement time has passed.
+        /// auto stop ends when its run time has passed.
         /// </summary>
         private void OnNewFftData(Earside earside, ProbePoint[] points)
         {
@@ -359,7 +390,7 @@ namespace Cores.Core.RemHit
             OnPeakData?.Invoke(earside, calibrated);
             if (ProcessStableData != false) OnStableData?.Invoke(earside, calibrated);
             OnPropertyChanged(nameof(TestProgress));
-            if (IsAutoStop && MeasurementTime > 0 && (DateTime.Now - m_startTime).TotalSeconds >= MeasurementTime.Value) Stop();
+            if (IsAutoStop && RunTime > 0 && (DateTime.Now - m_startTime).TotalSeconds >= RunTime.Value) Stop();
         }
 
         /// <summary>

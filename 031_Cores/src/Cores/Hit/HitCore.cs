@@ -26,7 +26,6 @@ namespace Cores.Hit
         public HitCore(MeasurementSettings measurementSettings)
             : base(0, measurementSettings, null, null)
         {
-            MeasurementSettings = measurementSettings;
             CalibratorMeasurement = new[] { new CalibratorMeasurement(), new CalibratorMeasurement() };
             PropertyChanged += OnCorePropertyChanged;
             OnStableData += OnSweepData;
@@ -40,8 +39,6 @@ namespace Cores.Hit
 
         public int? StartSweepFrequency { get; set; }
 
-        public MeasurementSettings MeasurementSettings { get; set; }
-
         public event RmsStreamDataDelegate OnRmsStreamData;
 
         /// <summary>
@@ -49,9 +46,9 @@ namespace Cores.Hit
         /// </summary>
         public CalibratorMeasurement[] CalibratorMeasurement { get; }
 
-        public new ILevelRegulator LevelRegulator { get; } = new PassiveLevelRegulator();
+        public override ILevelRegulator LevelRegulator { get; } = new PassiveLevelRegulator();
 
-        public new IOpenFitControl OpenFitControl { get; } = new InactiveOpenFitControl();
+        public override IOpenFitControl OpenFitControl { get; } = new InactiveOpenFitControl();
 
         public IList<GainPoint> SweepCalibration => m_sweepCalibration;
 

@@ -1,0 +1,119 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using Common.Config.TestSettings.Common;
+using Common.Config.TestSettings.Hit;
+using Common.Config.TestSettings.Rem.Common;
+using Common.Interfaces.Core.Hit;
+using Common.Interfaces.Core.RemHit;
+using Common.Interfaces.Enums;
+using Common.Interfaces.Hardware;
+using Cores.Core.Rem;
+using Cores.Hit;
+using Hardware.AWRCHardware;
+using Xunit;
+
+/// <summary>
+/// REM and HIT runs on a plugged AWRC whose microphones pick up the output signal looped back at
+/// the level the run sets: white noise at the core's level at the reference microphone, raised by
+/// the ear's (or aid's) gain at the probe.
+/// </summary>
+public class RemHitMeasurementTests
+{
+    private static IHardware Plug(string id, Func<double> referenceLevel, double probeGain)
+    {
+        var device = new CModeSwitch.Device(1024);
+        var random = new[] { new Random(1), new Random(2) };
+        var played = new double[2][];
+        device.Microphones = (side, input, rate, count) =>
+        {
+            // Both microphones of a side hear the block the speaker plays (read reference first).
+            if (input == 0)
+                played[side] = Enumerable.Range(0, count).Select(_ => Math.Sqrt(-2 * Math.Log(1 - random[side].NextDouble())) * Math.Cos(2 * Math.PI * random[side].NextDouble())).ToArray();
+            double rms = 20e-6 * Math.Pow(10, (referenceLevel() + (input == 1 ? probeGain : 0)) / 20);
+            return played[side].Select(x => x * rms).ToArray();
+        };
+        CModeSwitch.Plug(id, device);
+        var hardware = new TestHardware(id);
+        hardware.Device = new AWRC(hardware);
+        return hardware;
+    }
+
+    private static void WaitWhile(Func<bool> condition)
+    {
+        for (int i = 0; i < 100 && condition(); i++) Thread.Sleep(100);
+    }
+
+    [Fact]
+    public void ReurIsMeasuredFromTheMicrophonesAndEndsByItself()
+    {
+        var settings = new MeasurementSettings { OctaveBands = 3, NoiseSettlingPeriod = 0, NoiseMeasuringPeriod = 0.5 };
+        var core = new RemCore(2, settings, new GeneralRemSettings(), null);
+        RemCore probeCore = core;
+        probeCore.Hardware = Plug("awrc-reur", () => probeCore.Level, 10);
+        core.TestSignal.SignalType = SignalType.WhiteNoise;
+        core.Level = 65;
+        Assert.False(core.CanStart);
+
+        core.Activate();
+        Assert.True(core.Hardware.Device.IsOpen);
+        core.Start(true, Earside.Left);
+        WaitWhile(() => core.IsRunning);
+
+        Assert.False(core.IsRunning);
+        var points = core.GetResult(Earside.Left).Points;
+        Assert.Contains(points, p => p.Frequency == 1000);
+        Assert.All(points, p => Assert.InRange(p.Output - p.Input, 9, 11));
+        Assert.Null(core.GetResult(Earside.Right));
+    }
+
+    [Fact]
+    public void HitFrequencyResponseEndsByItselfWithItsResult()
+    {
+        var settings = new HitSettings();
+        settings.MeasurementSettings.NoiseSettlingPeriod = 0;
+        settings.MeasurementSettings.NoiseMeasuringPeriod = 0.5;
+        var control = new HitControl(settings);
+        control.Hardware = Plug("awrc-hit", () => control.HitCore.Level, 20);
+        control.Activate();
+        var test = control.GetTest<IFrequencyResponseTest>();
+        test.Start();
+        Assert.True(test.IsRunning);
+        WaitWhile(() => test.IsRunning);
+
+        Assert.False(test.IsRunning);
+        Assert.Equal(HitTestState.ResultReady, test.TestState);
+        Assert.All(test.ResultData, p => Assert.InRange(p.Output - p.Input, 19, 21));
+    }
+
+    [Fact]
+    public void RegulatorMovesTheSignalUntilTheReferenceReachesTheTarget()
+    {
+        var core = new RemCore(2, new MeasurementSettings(), new GeneralRemSettings(), null);
+        RemCore regulated = core;
+        // The speaker reaches the reference microphone 8 dB down.
+        core.Hardware = Plug("awrc-regulate", () => regulated.Level - 8, 0);
+        core.Level = 60;
+        core.LevelRegulator.TargetLevel = 70;
+        core.LevelRegulator.Mode = LevelRegulatorMode.Regulate;
+        core.Activate();
+        core.Start(false, Earside.Left);
+        WaitWhile(() => !core.LevelRegulator.IsLevelReached);
+        core.Stop();
+
+        Assert.True(core.LevelRegulator.IsLevelReached);
+        Assert.InRange(core.Level, 77, 79);
+    }
+
+    private class TestHardware : IHardware
+    {
+        public TestHardware(string id) { Id = id; }
+        public string Id { get; }
+        public string HardwareId => Id;
+        public IList<string> HardwareIds => null;
+        public IDictionary<string, string> Options { get; } = new Dictionary<string, string>();
+        public IHardwareDevice Device { get; set; }
+        public string Name => Id;
+    }
+}
