@@ -862,5 +862,11 @@ namespace Common.Localization.Properties {
                 return ResourceManager.GetString("VideoSource", resourceCulture);
             }
         }
+        
+        public static string RemCoreCannotStart {
+            get {
+                return ResourceManager.GetString("RemCoreCannotStart", resourceCulture);
+            }
+        }
     }
 }

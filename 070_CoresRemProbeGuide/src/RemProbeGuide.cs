@@ -94,7 +94,7 @@ namespace Cores.RemProbeGuide
             m_remCore.TestSignal.SignalType = SignalType.PinkNoise;
             m_remCore.ProcessImmediateData = true;
             if (!m_remCore.Start(out var exception, false, earside))
-                throw exception ?? new InvalidOperationException("The REM core did not start");
+                throw exception ?? new InvalidOperationException(Common.Localization.Properties.Resources.RemCoreCannotStart);
             IsRunning = true;
         }
 

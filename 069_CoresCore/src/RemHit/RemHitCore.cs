@@ -229,7 +229,7 @@ namespace Cores.Core.RemHit
             exception = null;
             if (!CanStart)
             {
-                exception = new InvalidOperationException(m_fftControl == null ? "No REM hardware is connected." : "The REM core cannot start.");
+                exception = new InvalidOperationException(m_fftControl == null ? Common.Localization.Properties.Resources.NoHardwareFound : Common.Localization.Properties.Resources.RemCoreCannotStart);
                 return false;
             }
             m_activeRunningEarside = ValidateEarside(earside);

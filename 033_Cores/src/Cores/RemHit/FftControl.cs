@@ -119,7 +119,7 @@ namespace Cores.RemHit
         public void Start(Earside earside = Earside.Both)
         {
             if (!m_isActive)
-                throw new InvalidOperationException("The FFT measurement is not active.");
+                throw new InvalidOperationException(Common.Localization.Properties.Resources.RemCoreCannotStart);
             if (earside == Earside.Both || earside == Earside.Left)
                 m_readers[0].Start();
             if (earside == Earside.Both || earside == Earside.Right)
