@@ -137,6 +137,16 @@ public unsafe struct CModeSwitch
         return true;
     }
 
+    /// <summary>Writes the product-data memory from the address; false when no device is connected or it ends before</summary>
+    public bool WriteProductData(void* data, int size, int address)
+    {
+        Device device = Connected;
+        if (device == null || size < 0 || address < 0 || address + size > device.ProductData.Length)
+            return false;
+        Marshal.Copy((IntPtr)data, device.ProductData, address, size);
+        return true;
+    }
+
     /// <summary>Production mode allows one write of the signature.</summary>
     public bool EnterProdMode(CProductSignature* signature)
     {

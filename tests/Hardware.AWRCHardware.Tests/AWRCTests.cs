@@ -65,6 +65,31 @@ public class AWRCTests
     }
 
     [Fact]
+    public void SavedRemCalibrationIsReadBackWhenTheDeviceOpensAgain()
+    {
+        CModeSwitch.Plug("awrc-remcal", new CModeSwitch.Device(1024));
+        var hardware = new TestHardware("awrc-remcal");
+        using (var awrc = new AWRC(hardware))
+        {
+            hardware.Device = awrc;
+            awrc.Open(false);
+            var calibration = awrc.GetInterface<IRemHitCalibration>();
+            calibration.SetCalValue(Earside.Right, RemHitCalibrationType.Reference, -2.3);
+            calibration.SetCalValue(Earside.Right, RemHitCalibrationType.Probe, 4.5);
+            Assert.True(calibration.Save(Earside.Right));
+        }
+        using (var awrc = new AWRC(hardware))
+        {
+            hardware.Device = awrc;
+            awrc.Open(false);
+            var calibration = awrc.GetInterface<IRemHitCalibration>();
+            Assert.Equal(-2.3, calibration.GetCalValue(Earside.Right, RemHitCalibrationType.Reference), 6);
+            Assert.Equal(4.5, calibration.GetCalValue(Earside.Right, RemHitCalibrationType.Probe), 6);
+            Assert.False(calibration.IsValid(Earside.Left));
+        }
+    }
+
+    [Fact]
     public void FeaturesAreAllowedOnlyByTheSignaturesFeatureAndLicensingBits()
     {
         var device = new CModeSwitch.Device(1024);

@@ -18,6 +18,7 @@ namespace Hardware.CommonHardware
         private bool m_isValid;
         private int m_epromOffset;
         private CRemProductData3* m_remProductData;
+        private CModeSwitch* m_modeSwitch;
         static GainPoint[] m_defaultReferenceCurve;
 
         #endregion
@@ -32,9 +33,41 @@ namespace Hardware.CommonHardware
             m_hardware = hardware;
             m_epromOffset = epromOffset;
             m_remProductData = (CRemProductData3*) NativeHeap.New(sizeof(CRemProductData3));
+            m_modeSwitch = modeSwitch;
             m_isValid = modeSwitch != null && modeSwitch->ReadProductData(m_remProductData, sizeof(CRemProductData3), epromOffset);
             for (int index = 0; index < 2; index++)
+            {
                 SetDeviceSerial((Earside)index, new string((sbyte*) ((byte*) m_remProductData + index*140 + 16)));
+                byte* record = (byte*) m_remProductData + index*140;
+                double time = *(double*) record;
+                if (!m_isValid || time == 0)
+                    continue;
+                base.SetCalValue((Earside)index, RemHitCalibrationType.Probe, *(short*) (record + 8)/10.0);
+                base.SetCalValue((Earside)index, RemHitCalibrationType.Reference, *(short*) (record + 10)/10.0);
+                SetCalibrationTime((Earside)index, RemHitCalibrationType.Probe, DateTime.FromOADate(time));
+                SetCalibrationTime((Earside)index, RemHitCalibrationType.Reference, DateTime.FromOADate(time));
+            }
+        }
+
+        /// <summary>
+        /// Writes the probe and reference values of each side (tenths of a dB at offsets 8 and 10 of
+        /// the side's 140-byte record, the time at 0, as the HIT product data keeps them) to the
+        /// device; false when the device takes no write.
+        /// </summary>
+        public override bool? Save(Earside earside)
+        {
+            bool saved = m_modeSwitch != null;
+            for (int index = 0; index < 2 && saved; index++)
+            {
+                if (earside != Earside.Both && earside != (Earside)index)
+                    continue;
+                byte* record = (byte*) m_remProductData + index*140;
+                *(double*) record = (GetCalibrationTime((Earside)index, RemHitCalibrationType.Reference) ?? DateTime.Now).ToOADate();
+                *(short*) (record + 8) = (short) Module1.froundi(GetCalValue((Earside)index, RemHitCalibrationType.Probe)*10.0);
+                *(short*) (record + 10) = (short) Module1.froundi(GetCalValue((Earside)index, RemHitCalibrationType.Reference)*10.0);
+                saved = m_modeSwitch->WriteProductData(record, 140, m_epromOffset + index*140);
+            }
+            return saved;
         }
 
         #region IDisposable Members
