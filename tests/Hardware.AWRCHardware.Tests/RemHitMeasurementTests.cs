@@ -5,6 +5,7 @@ using System.Threading;
 using Common.Config.TestSettings.Common;
 using Common.Config.TestSettings.Hit;
 using Common.Config.TestSettings.Rem.Common;
+using Common.Interfaces.Core.Common;
 using Common.Interfaces.Core.Hit;
 using Common.Interfaces.Core.RemHit;
 using Common.Interfaces.Enums;
@@ -16,13 +17,14 @@ using Xunit;
 
 /// <summary>
 /// REM and HIT runs on a plugged AWRC whose microphones pick up the output signal looped back at
-/// the level the run sets: white noise at the core's level at the reference microphone, raised by
-/// the ear's (or aid's) gain at the probe.
+/// the level the run sets on the device's playback control: white noise at that level (less the
+/// speaker's loss) at the reference microphone, raised by the ear's (or aid's) gain at the probe.
 /// </summary>
 public class RemHitMeasurementTests
 {
-    private static IHardware Plug(string id, Func<double> referenceLevel, double probeGain)
+    private static IHardware Plug(string id, double probeGain, double speakerLoss = 0)
     {
+        var hardware = new TestHardware(id);
         var device = new CModeSwitch.Device(1024);
         var random = new[] { new Random(1), new Random(2) };
         var played = new double[2][];
@@ -31,11 +33,12 @@ public class RemHitMeasurementTests
             // Both microphones of a side hear the block the speaker plays (read reference first).
             if (input == 0)
                 played[side] = Enumerable.Range(0, count).Select(_ => Math.Sqrt(-2 * Math.Log(1 - random[side].NextDouble())) * Math.Cos(2 * Math.PI * random[side].NextDouble())).ToArray();
-            double rms = 20e-6 * Math.Pow(10, (referenceLevel() + (input == 1 ? probeGain : 0)) / 20);
+            var playback = hardware.Device.GetInterface<IPlaybackControl>();
+            double level = playback.IsPlaying ? playback.Level - speakerLoss : 0;
+            double rms = 20e-6 * Math.Pow(10, (level + (input == 1 ? probeGain : 0)) / 20);
             return played[side].Select(x => x * rms).ToArray();
         };
         CModeSwitch.Plug(id, device);
-        var hardware = new TestHardware(id);
         hardware.Device = new AWRC(hardware);
         return hardware;
     }
@@ -50,20 +53,21 @@ public class RemHitMeasurementTests
     {
         var settings = new MeasurementSettings { OctaveBands = 3, NoiseSettlingPeriod = 0, NoiseMeasuringPeriod = 0.5 };
         var core = new RemCore(2, settings, new GeneralRemSettings(), null);
-        RemCore probeCore = core;
-        probeCore.Hardware = Plug("awrc-reur", () => probeCore.Level, 10);
+        core.Hardware = Plug("awrc-reur", 10);
         core.TestSignal.SignalType = SignalType.WhiteNoise;
         core.Level = 65;
         Assert.False(core.CanStart);
 
         core.Activate();
+        core.TestSignal.Activate();
         Assert.True(core.Hardware.Device.IsOpen);
         core.Start(true, Earside.Left);
         WaitWhile(() => core.IsRunning);
 
         Assert.False(core.IsRunning);
         var points = core.GetResult(Earside.Left).Points;
-        Assert.Contains(points, p => p.Frequency == 1000);
+        // 65 dB of white noise (to 22 kHz) puts 45 dB in the third octave at 1 kHz.
+        Assert.InRange(points.Single(p => p.Frequency == 1000).Input, 43.5, 47);
         Assert.All(points, p => Assert.InRange(p.Output - p.Input, 9, 11));
         Assert.Null(core.GetResult(Earside.Right));
     }
@@ -75,7 +79,7 @@ public class RemHitMeasurementTests
         settings.MeasurementSettings.NoiseSettlingPeriod = 0;
         settings.MeasurementSettings.NoiseMeasuringPeriod = 0.5;
         var control = new HitControl(settings);
-        control.Hardware = Plug("awrc-hit", () => control.HitCore.Level, 20);
+        control.Hardware = Plug("awrc-hit", 20);
         control.Activate();
         var test = control.GetTest<IFrequencyResponseTest>();
         test.Start();
@@ -91,13 +95,13 @@ public class RemHitMeasurementTests
     public void RegulatorMovesTheSignalUntilTheReferenceReachesTheTarget()
     {
         var core = new RemCore(2, new MeasurementSettings(), new GeneralRemSettings(), null);
-        RemCore regulated = core;
         // The speaker reaches the reference microphone 8 dB down.
-        core.Hardware = Plug("awrc-regulate", () => regulated.Level - 8, 0);
+        core.Hardware = Plug("awrc-regulate", 0, 8);
         core.Level = 60;
         core.LevelRegulator.TargetLevel = 70;
         core.LevelRegulator.Mode = LevelRegulatorMode.Regulate;
         core.Activate();
+        core.TestSignal.Activate();
         core.Start(false, Earside.Left);
         WaitWhile(() => !core.LevelRegulator.IsLevelReached);
         core.Stop();

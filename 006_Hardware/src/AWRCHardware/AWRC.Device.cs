@@ -61,7 +61,8 @@ namespace Hardware.AWRCHardware
 
 		/// <summary>
 		/// Opens the device with the lines of its mixer, its EEPROM calibration (loaded), its probe
-		/// monitor, its REM calibration (from its product data) and its FFT pipeline; false without a
+		/// monitor, its REM calibration (from its product data), its FFT pipeline and its playback
+		/// control (the signals of the REM/HIT tests); false without a
 		/// session or when no device answers.
 		/// </summary>
 		public override bool Open(bool quickOpen)
@@ -108,6 +109,10 @@ namespace Hardware.AWRCHardware
 					this.m_fftControl = new Cores.RemHit.FftControl(0, this, (core, fft) => readers[core] = new AWRCFftReader(core, fft, this, null));
 					readers[1].SetMaster(readers[0]);
 					readers[0].SetSlave(readers[1]);
+				}
+				if (this.m_playbackControl == null)
+				{
+					this.m_playbackControl = new Cores.CoreEx.PlaybackControl((IRoutedHardwareDevice)this, IntPtr.Zero, false);
 				}
 				return true;
 			}
@@ -210,6 +215,10 @@ namespace Hardware.AWRCHardware
 			if (typeof(T) == typeof(IHitCalibration))
 			{
 				return this.m_hitCalibration as T;
+			}
+			if (typeof(T) == typeof(Common.Interfaces.Core.Common.IPlaybackControl))
+			{
+				return this.m_playbackControl as T;
 			}
 			if (typeof(T) == typeof(Common.Interfaces.Core.RemHit.IFftControl))
 			{

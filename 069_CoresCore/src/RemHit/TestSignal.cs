@@ -14,8 +14,9 @@ namespace Cores.Core.RemHit
 {
     /// <summary>
     /// Test signal of the REM/HIT core: signal type, frequency and level of the output, set on the routed
-    /// output of the hardware device when the signal is playing. Playlist signals list the playlist's
-    /// tracks as sub-signals.
+    /// output of the hardware device when the signal is playing. The device's playback control makes
+    /// the signal (its producer: tone or noise, or the wave player on the playlist's track). Playlist
+    /// signals list the playlist's tracks as sub-signals.
     /// </summary>
     public class TestSignal : PropertyChangeHelper, ITestSignal
     {
@@ -41,6 +42,9 @@ namespace Cores.Core.RemHit
 
         private IRoutedHardwareDevice Device => m_hardware?.Device as IRoutedHardwareDevice;
 
+        /// <summary>The device's signal maker; null when it has none.</summary>
+        private IPlaybackControl Playback => m_hardware?.Device?.GetInterface<IPlaybackControl>();
+
         public IHardware Hardware { get => m_hardware; set { if (SetProperty(value, ref m_hardware)) Update(); } }
         public OutputType OutputType { get => m_outputType; set { if (SetProperty(value, ref m_outputType)) Update(); } }
         public SignalType SignalType { get => m_signalType; set { if (SetProperty(value, ref m_signalType)) Update(); } }
@@ -49,7 +53,7 @@ namespace Cores.Core.RemHit
         public double MinLevel => 0.0;
         public int Frequency { get => m_frequency; set { if (SetProperty(value, ref m_frequency)) Update(); } }
         public IObservableCollection<string> SubSignals => m_subSignals;
-        public int SubSignalIndex { get => m_subSignalIndex; set => SetProperty(value, ref m_subSignalIndex); }
+        public int SubSignalIndex { get => m_subSignalIndex; set { if (SetProperty(value, ref m_subSignalIndex)) Update(); } }
 
         public IPlaylist Playlist
         {
@@ -63,8 +67,8 @@ namespace Cores.Core.RemHit
             }
         }
 
-        public IMediaPlayer CdPlayer => null;
-        public IMediaPlayer WavePlayer => null;
+        public IMediaPlayer CdPlayer => Playback?.CdPlayer;
+        public IMediaPlayer WavePlayer => Playback?.WavePlayer;
         public IDictionary<SignalType, IPlaylist> Playlists { get; } = new Dictionary<SignalType, IPlaylist>();
         public event Action FileHasEndedEvent;
         public bool IsPlaying { get => m_isPlaying; set { if (SetProperty(value, ref m_isPlaying)) Update(); } }
@@ -80,6 +84,7 @@ namespace Cores.Core.RemHit
 
         public void Activate()
         {
+            Playback?.Activate();
             m_isActive = true;
             OnPropertyChanged(nameof(IsActive));
             Update();
@@ -88,6 +93,7 @@ namespace Cores.Core.RemHit
         public void Deactivate()
         {
             IsPlaying = false;
+            Playback?.Deactivate();
             m_isActive = false;
             OnPropertyChanged(nameof(IsActive));
         }
@@ -113,7 +119,29 @@ namespace Cores.Core.RemHit
             return true;
         }
 
-        public void Beep(int frequency, int number = 2, int period = 125, double gain = -12.0) { }
+        /// <summary>
+        /// Plays <paramref name="number"/> tone bursts of the frequency, each on and off for the period [ms],
+        /// <paramref name="gain"/> dB from the level; then the signal is as before.
+        /// </summary>
+        public void Beep(int frequency, int number = 2, int period = 125, double gain = -12.0)
+        {
+            var playback = Playback;
+            if (playback == null || !m_isActive) return;
+            System.Threading.Tasks.Task.Run(async () =>
+            {
+                playback.SignalType = SignalType.Tone;
+                playback.Frequency = frequency;
+                playback.Level = m_level + gain;
+                for (int i = 0; i < number; i++)
+                {
+                    playback.IsPlaying = true;
+                    await System.Threading.Tasks.Task.Delay(period);
+                    playback.IsPlaying = false;
+                    await System.Threading.Tasks.Task.Delay(period);
+                }
+                Update();
+            });
+        }
         public IInlineSpeakerCalibrator InlineSpeakerCalibrator => null;
 
         public bool IsUpdateSuspended => m_suspendCount > 0;
@@ -126,14 +154,39 @@ namespace Cores.Core.RemHit
             if (doUpdate) Update();
         }
 
-        /// <summary>Sets the output level on the routed device (muted while not playing).</summary>
+        /// <summary>
+        /// Sets the signal on the device's playback control and the output level on the routed
+        /// device (muted while not playing). A playlist signal plays the track of the sub-signal.
+        /// </summary>
         private void Update()
         {
             var device = Device;
             if (device == null || !m_isActive || m_suspendCount > 0) return;
-            var outputs = new List<OutputType> { m_outputType };
-            device.MuteOutputs(outputs, !m_isPlaying, false);
-            if (m_isPlaying) device.SetLevel(m_outputType, m_level + Math.Max(m_outputGain[0], m_outputGain[1]));
+            double level = m_level + Math.Max(m_outputGain[0], m_outputGain[1]);
+            var playback = Playback;
+            if (playback != null)
+            {
+                var track = (Playlists.TryGetValue(m_signalType, out var playlist) ? playlist : m_playlist)?.AudioTracks?.ElementAtOrDefault(m_subSignalIndex);
+                playback.SuspendUpdate();
+                playback.OutputType = m_outputType;
+                playback.SignalType = track != null ? SignalType.Wave : m_signalType;
+                playback.Frequency = m_frequency;
+                playback.Level = level;
+                playback.IsPlaying = m_isPlaying;
+                playback.ResumeUpdate(true);
+                var player = playback.WavePlayer;
+                if (track != null && player != null)
+                {
+                    if (player.Path != track.FileName) player.Path = track.FileName;
+                    if (m_isPlaying && !player.IsPlaying) player.Play();
+                    else if (!m_isPlaying && player.IsPlaying) player.Stop();
+                }
+            }
+            else if (m_isPlaying)
+            {
+                device.SetLevel(m_outputType, level);
+            }
+            device.MuteOutputs(new List<OutputType> { m_outputType }, !m_isPlaying, false);
             device.Apply();
         }
     }

@@ -70,13 +70,16 @@ namespace Cores.Hit
             set => m_hitCore.Dispatcher = value;
         }
 
+        /// <summary>The core and its test signal, as the REM module activates its own.</summary>
         public void Activate()
         {
             m_hitCore.Activate();
+            m_hitCore.TestSignal.Activate();
         }
 
         public void Deactivate()
         {
+            m_hitCore.TestSignal.Deactivate();
             m_hitCore.Deactivate();
         }
 
