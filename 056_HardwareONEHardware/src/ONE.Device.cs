@@ -67,6 +67,8 @@ namespace Hardware.ONEHardware
         internal IRemHitCalibration m_remCalibration;
 
         internal Common.Interfaces.Core.RemHit.IFftControl m_fftControl;
+
+        private Common.Interfaces.Core.RemHit.IProbeResponseCalibrator m_probeResponseCalibrator;
         internal IList<OutputType> m_supportedOutputs;
         internal GainHintType m_probeGainHint;
         internal bool m_useProbeLeds = true;
@@ -125,6 +127,10 @@ namespace Hardware.ONEHardware
             if (typeof(T) == typeof(Common.Interfaces.Core.RemHit.IFftControl))
             {
                 return m_fftControl as T;
+            }
+            if (typeof(T) == typeof(Common.Interfaces.Core.RemHit.IProbeResponseCalibrator) && m_fftControl != null)
+            {
+                return (T)(m_probeResponseCalibrator ?? (m_probeResponseCalibrator = new Cores.RemHit.ProbeResponseCalibrator(m_fftControl, null)));
             }
             if (typeof(T) == typeof(IRemProbeStateMonitor))
             {

@@ -110,6 +110,30 @@ public class RemHitMeasurementTests
         Assert.InRange(core.Level, 77, 79);
     }
 
+    [Fact]
+    public void TubeCalibrationGivesTheTubesResponseAndFailsOnABlockedTube()
+    {
+        // Each tube hears the pink noise 3 dB above the reference microphone.
+        var hardware = Plug("awrc-tube", 3);
+        hardware.Device.Open(false);
+        hardware.Device.GetInterface<IPlaybackControl>().Level = 70;
+        var calibrator = new RemCore(2, new MeasurementSettings(), new GeneralRemSettings(), null) { Hardware = hardware }.ProbeResponseCalibrator;
+        calibrator.TargetLevel = 20;
+        calibrator.Activate();
+        calibrator.Start(Earside.Both);
+        WaitWhile(() => calibrator.State == TubeCalibratorState.Calibrating);
+
+        Assert.Equal(TubeCalibratorState.Success, calibrator.State);
+        Assert.All(calibrator.RightCalibration.Points, p => Assert.InRange(p.Gain, 2.5, 3.5));
+
+        hardware.Device.GetInterface<IPlaybackControl>().Level = 0; // nothing reaches the probes
+        calibrator.Start(Earside.Left);
+        WaitWhile(() => calibrator.State == TubeCalibratorState.Calibrating);
+        Assert.Equal(TubeCalibratorState.Failure, calibrator.State);
+        Assert.Equal(Earside.Left, calibrator.InvalidCalibration);
+        Assert.Null(calibrator.LeftCalibration);
+    }
+
     private class TestHardware : IHardware
     {
         public TestHardware(string id) { Id = id; }

@@ -35,6 +35,8 @@ namespace Hardware.AWRCHardware
 		private const byte PowerCommand = 0x47;
 		private const byte BtSwitchesCommand = 0x48;
 
+		private Common.Interfaces.Core.RemHit.IProbeResponseCalibrator m_probeResponseCalibrator;
+
 		/// <summary>
 		/// The inputs of every mixer line.
 		/// </summary>
@@ -223,6 +225,10 @@ namespace Hardware.AWRCHardware
 			if (typeof(T) == typeof(Common.Interfaces.Core.RemHit.IFftControl))
 			{
 				return this.m_fftControl as T;
+			}
+			if (typeof(T) == typeof(Common.Interfaces.Core.RemHit.IProbeResponseCalibrator) && this.m_fftControl != null)
+			{
+				return (T)(this.m_probeResponseCalibrator ?? (this.m_probeResponseCalibrator = new Cores.RemHit.ProbeResponseCalibrator(this.m_fftControl, this.m_playbackControl)));
 			}
 			if (typeof(T) == typeof(IRemProbeStateMonitor))
 			{
