@@ -37,6 +37,8 @@ namespace Hardware.AWRCHardware
 
 		private Common.Interfaces.Core.RemHit.IProbeResponseCalibrator m_probeResponseCalibrator;
 
+		private Common.Interfaces.Core.RemHit.ISpeakerCalibrationManager m_speakerCalibrationManager;
+
 		/// <summary>
 		/// The inputs of every mixer line.
 		/// </summary>
@@ -225,6 +227,13 @@ namespace Hardware.AWRCHardware
 			if (typeof(T) == typeof(Common.Interfaces.Core.RemHit.IFftControl))
 			{
 				return this.m_fftControl as T;
+			}
+			if (typeof(T) == typeof(Common.Interfaces.Core.RemHit.ISpeakerCalibrationManager))
+			{
+				// Kept beside the PC copy of the REM microphone calibration (DataPath/Calibration/Rem).
+				string dataPath = Common.SuiteTools.SuiteProps.Configuration?.DataPath;
+				return (T)(this.m_speakerCalibrationManager ?? (this.m_speakerCalibrationManager = new Cores.Core.RemHit.SpeakerCalibrationManager(
+					dataPath == null ? null : System.IO.Path.Combine(dataPath, "Calibration", "Rem", "RemSpeaker.remcal"))));
 			}
 			if (typeof(T) == typeof(Common.Interfaces.Core.RemHit.IProbeResponseCalibrator) && this.m_fftControl != null)
 			{
