@@ -69,6 +69,8 @@ namespace Hardware.ONEHardware
         internal Common.Interfaces.Core.RemHit.IFftControl m_fftControl;
 
         private Common.Interfaces.Core.RemHit.IProbeResponseCalibrator m_probeResponseCalibrator;
+
+        private Common.Interfaces.Core.Common.IPlaybackControl m_playbackControl;
         internal IList<OutputType> m_supportedOutputs;
         internal GainHintType m_probeGainHint;
         internal bool m_useProbeLeds = true;
@@ -130,7 +132,11 @@ namespace Hardware.ONEHardware
             }
             if (typeof(T) == typeof(Common.Interfaces.Core.RemHit.IProbeResponseCalibrator) && m_fftControl != null)
             {
-                return (T)(m_probeResponseCalibrator ?? (m_probeResponseCalibrator = new Cores.RemHit.ProbeResponseCalibrator(m_fftControl, null)));
+                return (T)(m_probeResponseCalibrator ?? (m_probeResponseCalibrator = new Cores.RemHit.ProbeResponseCalibrator(m_fftControl, m_playbackControl)));
+            }
+            if (typeof(T) == typeof(Common.Interfaces.Core.Common.IPlaybackControl))
+            {
+                return m_playbackControl as T;
             }
             if (typeof(T) == typeof(IRemProbeStateMonitor))
             {
@@ -141,7 +147,7 @@ namespace Hardware.ONEHardware
 
         /// <summary>
         /// Opens the device with the lines of its mixer, its EEPROM calibration (loaded), its REM
-        /// calibration (from its product data) and its FFT pipeline, and starts watching the Bluetooth headset; false
+        /// calibration (from its product data), its FFT pipeline and its playback control, and starts watching the Bluetooth headset; false
         /// without a session.
         /// </summary>
         public override bool Open(bool quickOpen)
@@ -174,6 +180,10 @@ namespace Hardware.ONEHardware
                 if (m_fftControl == null)
                 {
                     m_fftControl = new Cores.RemHit.FftControl(0, this);
+                }
+                if (m_playbackControl == null)
+                {
+                    m_playbackControl = new Cores.CoreEx.PlaybackControl(this, IntPtr.Zero, false);
                 }
                 if (m_audHeadsetStateMonitor == null)
                 {

@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
+using Common.Interfaces.Core.Common;
+using Common.Interfaces.Core.RemHit;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;
 using Hardware.ONEHardware;
@@ -34,6 +37,29 @@ public class ONETests
             Assert.Equal(0x01, BitConverter.ToInt16(device.Registers[0x33], 0)); // left earphone switch
             Assert.Equal(1, BitConverter.ToInt16(device.Registers[0x30], 0)); // only the envelope with a signal opens
             Assert.Equal(0x50, device.Registers[0x48][0]); // BT headphone playback
+        }
+    }
+
+    [Fact]
+    public void OpenedOneMeasuresTheSpectrumOfWhatItsProbeMicrophonePicksUp()
+    {
+        // A 1 kHz tone of 1 Pa (94 dB) at the right probe, nothing at the reference.
+        var device = new CModeSwitch.Device(1024);
+        device.Microphones = (side, input, rate, count) => new double[count].Select((_, i) => side == 1 && input == 1 ? Math.Sqrt(2) * Math.Sin(2 * Math.PI * 1000 * i / rate) : 0).ToArray();
+        using (ONE one = OpenRouted("one-fft", device))
+        {
+            var fft = one.GetInterface<IFftControl>();
+            var measured = new System.Collections.Concurrent.BlockingCollection<(Earside, ProbePoint[])>();
+            fft.Measurement[1].NewDataAvailable += (earside, points) => measured.Add((earside, points));
+            fft.OctaveDivider = 3;
+            Assert.True(fft.Activate());
+            fft.Start(Earside.Right);
+            Assert.True(measured.TryTake(out var data, 5000));
+            fft.Stop();
+
+            Assert.Equal(Earside.Right, data.Item1);
+            Assert.Equal(94, data.Item2.Single(p => p.Frequency == 1000).Output, 0);
+            Assert.True(data.Item2.Single(p => p.Frequency == 2000).Output < 40);
         }
     }
 
