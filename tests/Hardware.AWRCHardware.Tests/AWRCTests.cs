@@ -107,7 +107,7 @@ public class AWRCTests
         }
     }
 
-    private class TestHardware : IHardware
+    internal class TestHardware : IHardware
     {
         public TestHardware(string id) { Id = id; }
         public string Id { get; }

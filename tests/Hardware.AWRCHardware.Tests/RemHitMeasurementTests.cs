@@ -24,7 +24,7 @@ public class RemHitMeasurementTests
 {
     private static IHardware Plug(string id, double probeGain, double speakerLoss = 0)
     {
-        var hardware = new TestHardware(id);
+        var hardware = new AWRCTests.TestHardware(id);
         var device = new CModeSwitch.Device(1024);
         var random = new[] { new Random(1), new Random(2) };
         var played = new double[2][];
@@ -132,16 +132,5 @@ public class RemHitMeasurementTests
         Assert.Equal(TubeCalibratorState.Failure, calibrator.State);
         Assert.Equal(Earside.Left, calibrator.InvalidCalibration);
         Assert.Null(calibrator.LeftCalibration);
-    }
-
-    private class TestHardware : IHardware
-    {
-        public TestHardware(string id) { Id = id; }
-        public string Id { get; }
-        public string HardwareId => Id;
-        public IList<string> HardwareIds => null;
-        public IDictionary<string, string> Options { get; } = new Dictionary<string, string>();
-        public IHardwareDevice Device { get; set; }
-        public string Name => Id;
     }
 }
