@@ -65,14 +65,11 @@ namespace Hardware.ONEHardware
         internal IAudHeadsetStateMonitor m_audHeadsetStateMonitor;
         internal IRemProbeStateMonitor m_remProbeStateMonitor;
         internal IRemHitCalibration m_remCalibration;
-
-        internal Common.Interfaces.Core.RemHit.IFftControl m_fftControl;
-
-        private Common.Interfaces.Core.RemHit.IProbeResponseCalibrator m_probeResponseCalibrator;
-
-        private Common.Interfaces.Core.Common.IPlaybackControl m_playbackControl;
         internal IList<OutputType> m_supportedOutputs;
         internal GainHintType m_probeGainHint;
+        internal Common.Interfaces.Core.RemHit.IFftControl m_fftControl;
+        private Common.Interfaces.Core.RemHit.IProbeResponseCalibrator m_probeResponseCalibrator;
+        private Common.Interfaces.Core.Common.IPlaybackControl m_playbackControl;
         internal bool m_useProbeLeds = true;
 
         internal int m_envelopes;
@@ -113,7 +110,7 @@ namespace Hardware.ONEHardware
         }
 
         /// <summary>
-        /// The EEPROM and REM calibrations and the FFT pipeline of the open device; the REM probe state monitor (which needs the
+        /// The EEPROM and REM calibrations of the open device; the REM probe state monitor (which needs the
         /// program's dispatcher) is created on first use.
         /// </summary>
         public override T GetInterface<T>()
@@ -146,8 +143,8 @@ namespace Hardware.ONEHardware
         }
 
         /// <summary>
-        /// Opens the device with the lines of its mixer, its EEPROM calibration (loaded), its REM
-        /// calibration (from its product data), its FFT pipeline and its playback control, and starts watching the Bluetooth headset; false
+        /// Opens the device with the lines of its mixer, its EEPROM calibration (loaded) and its REM
+        /// calibration (from its product data), and starts watching the Bluetooth headset; false
         /// without a session.
         /// </summary>
         public override bool Open(bool quickOpen)
@@ -177,6 +174,7 @@ namespace Hardware.ONEHardware
                 {
                     m_remCalibration = new RemCalibration(m_hardware, m_modeSwitch, 0);
                 }
+                // The FFT pipeline and the playback control (the signals) of the REM/HIT tests.
                 if (m_fftControl == null)
                 {
                     m_fftControl = new Cores.RemHit.FftControl(0, this);

@@ -65,9 +65,8 @@ namespace Hardware.AWRCHardware
 
 		/// <summary>
 		/// Opens the device with the lines of its mixer, its EEPROM calibration (loaded), its probe
-		/// monitor, its REM calibration (from its product data), its FFT pipeline and its playback
-		/// control (the signals of the REM/HIT tests); false without a
-		/// session or when no device answers.
+		/// monitor and its REM calibration (from its product data); false without a session or when
+		/// no device answers.
 		/// </summary>
 		public override bool Open(bool quickOpen)
 		{
@@ -106,6 +105,7 @@ namespace Hardware.AWRCHardware
 				{
 					this.m_hitCalibration = new HitCalibration(this.m_hardware, 0, 0);
 				}
+				// The FFT pipeline and the playback control (the signals) of the REM/HIT tests.
 				if (this.m_fftControl == null)
 				{
 					// Both probes come in one recording: the right reader starts and stops with the left.
