@@ -111,6 +111,25 @@ public class RemHitMeasurementTests
     }
 
     [Fact]
+    public void ReferenceTestGainRegulatesToTheReferenceLevelAndEndsAtTheTargetGain()
+    {
+        // The box's speaker reaches the reference microphone 5 dB down; the aid gives 20 dB.
+        var control = new HitControl(new HitSettings());
+        control.Hardware = Plug("awrc-refgain", 20, 5);
+        control.Activate();
+        control.HearingAid.HfaFrequencies = new[] { 1000, 1600, 2500 };
+        control.Ospl90Hfa = 97; // target gain 20
+        var test = control.GetTest<IReferenceGainTest>();
+        test.AutoStop = true;
+        test.Start();
+        WaitWhile(() => test.IsRunning);
+
+        Assert.False(test.IsRunning);
+        Assert.InRange(test.Gain.Value, 19, 21);
+        Assert.InRange(control.HitCore.Level, 64, 66);
+    }
+
+    [Fact]
     public void TubeCalibrationGivesTheTubesResponseAndFailsOnABlockedTube()
     {
         // Each tube hears the pink noise 3 dB above the reference microphone.
