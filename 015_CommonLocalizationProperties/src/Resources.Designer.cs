@@ -892,5 +892,11 @@ namespace Common.Localization.Properties {
                 return ResourceManager.GetString("Microphone", resourceCulture);
             }
         }
+        
+        public static string RemCoreCannotStart {
+            get {
+                return ResourceManager.GetString("RemCoreCannotStart", resourceCulture);
+            }
+        }
     }
 }

@@ -68,6 +68,9 @@ namespace Hardware.ONEHardware
         internal IAudiometer m_audiometer;
         internal IList<OutputType> m_supportedOutputs;
         internal GainHintType m_probeGainHint;
+        internal Common.Interfaces.Core.RemHit.IFftControl m_fftControl;
+        private Common.Interfaces.Core.RemHit.IProbeResponseCalibrator m_probeResponseCalibrator;
+        private Common.Interfaces.Core.Common.IPlaybackControl m_playbackControl;
         internal bool m_useProbeLeds = true;
 
         internal int m_envelopes;
@@ -125,6 +128,18 @@ namespace Hardware.ONEHardware
             {
                 return m_remCalibration as T;
             }
+            if (typeof(T) == typeof(Common.Interfaces.Core.RemHit.IFftControl))
+            {
+                return m_fftControl as T;
+            }
+            if (typeof(T) == typeof(Common.Interfaces.Core.RemHit.IProbeResponseCalibrator) && m_fftControl != null)
+            {
+                return (T)(m_probeResponseCalibrator ?? (m_probeResponseCalibrator = new Cores.RemHit.ProbeResponseCalibrator(m_fftControl, m_playbackControl)));
+            }
+            if (typeof(T) == typeof(Common.Interfaces.Core.Common.IPlaybackControl))
+            {
+                return m_playbackControl as T;
+            }
             if (typeof(T) == typeof(IRemProbeStateMonitor))
             {
                 return (T)(m_remProbeStateMonitor ?? (m_remProbeStateMonitor = new BaseRemProbeStateMonitor()));
@@ -164,6 +179,15 @@ namespace Hardware.ONEHardware
                 if (m_remCalibration == null)
                 {
                     m_remCalibration = new RemCalibration(m_hardware, m_modeSwitch, 0);
+                }
+                // The FFT pipeline and the playback control (the signals) of the REM/HIT tests.
+                if (m_fftControl == null)
+                {
+                    m_fftControl = new Cores.RemHit.FftControl(0, this);
+                }
+                if (m_playbackControl == null)
+                {
+                    m_playbackControl = new Cores.CoreEx.PlaybackControl(this, IntPtr.Zero, false);
                 }
                 if (m_audHeadsetStateMonitor == null)
                 {

@@ -27,6 +27,21 @@ public unsafe struct CModeSwitch
         public bool ProductionMode;
         /// <summary>Model the device layer reports the device as (e.g. "AWRC", "ONE")</summary>
         public string Model;
+        /// <summary>What the device's microphones pick up; null: nothing (silence)</summary>
+        public MicrophoneFeed Microphones;
+    }
+
+    /// <summary>
+    /// Samples [Pa] that a microphone of the device picks up next: side 0 left, 1 right; input 0 the
+    /// reference, 1 the probe microphone.
+    /// </summary>
+    public delegate double[] MicrophoneFeed(int side, int input, int sampleRate, int count);
+
+    /// <summary>The device plugged in under the id; null when none is</summary>
+    public static Device Find(string deviceId)
+    {
+        lock (s_devices)
+            return deviceId != null && s_devices.TryGetValue(deviceId, out Device device) ? device : null;
     }
 
     /// <summary>A Bluetooth module of the device: status word and data pages by (sector, page).</summary>
@@ -119,6 +134,16 @@ public unsafe struct CModeSwitch
         if (device == null || size < 0 || address < 0 || address + size > device.ProductData.Length)
             return false;
         Marshal.Copy(device.ProductData, address, (IntPtr)data, size);
+        return true;
+    }
+
+    /// <summary>Writes the product-data memory from the address; false when no device is connected or it ends before</summary>
+    public bool WriteProductData(void* data, int size, int address)
+    {
+        Device device = Connected;
+        if (device == null || size < 0 || address < 0 || address + size > device.ProductData.Length)
+            return false;
+        Marshal.Copy((IntPtr)data, device.ProductData, address, size);
         return true;
     }
 

@@ -109,7 +109,17 @@ public unsafe partial struct CPixAudioDevices
                 return true;
             }
         }
-        return false;
+        // A plugged Avant device records through its microphones: its capture endpoint carries its id.
+        if (!IsCapture || hardwareId == null || CModeSwitch.Find(hardwareId) == null || hardwareId.Length >= 128)
+            return false;
+        fixed (char* id = Device.Device.HardwareId)
+        {
+            for (int i = 0; i < hardwareId.Length; i++)
+                id[i] = hardwareId[i];
+            id[hardwareId.Length] = '\0';
+        }
+        Device.IsConnected = true;
+        return true;
     }
 }
 

@@ -35,6 +35,10 @@ namespace Hardware.AWRCHardware
 		private const byte PowerCommand = 0x47;
 		private const byte BtSwitchesCommand = 0x48;
 
+		private Common.Interfaces.Core.RemHit.IProbeResponseCalibrator m_probeResponseCalibrator;
+
+		private Common.Interfaces.Core.RemHit.ISpeakerCalibrationManager m_speakerCalibrationManager;
+
 		/// <summary>
 		/// The inputs of every mixer line.
 		/// </summary>
@@ -96,6 +100,19 @@ namespace Hardware.AWRCHardware
 				if (this.m_hitCalibration == null)
 				{
 					this.m_hitCalibration = new HitCalibration(this.m_hardware, 0, 0);
+				}
+				// The FFT pipeline and the playback control (the signals) of the REM/HIT tests.
+				if (this.m_fftControl == null)
+				{
+					// Both probes come in one recording: the right reader starts and stops with the left.
+					AWRCFftReader[] readers = new AWRCFftReader[2];
+					this.m_fftControl = new Cores.RemHit.FftControl(0, this, (core, fft) => readers[core] = new AWRCFftReader(core, fft, this, null));
+					readers[1].SetMaster(readers[0]);
+					readers[0].SetSlave(readers[1]);
+				}
+				if (this.m_playbackControl == null)
+				{
+					this.m_playbackControl = new Cores.CoreEx.PlaybackControl((IRoutedHardwareDevice)this, IntPtr.Zero, false);
 				}
 				return true;
 			}
@@ -198,6 +215,25 @@ namespace Hardware.AWRCHardware
 			if (typeof(T) == typeof(IHitCalibration))
 			{
 				return this.m_hitCalibration as T;
+			}
+			if (typeof(T) == typeof(Common.Interfaces.Core.Common.IPlaybackControl))
+			{
+				return this.m_playbackControl as T;
+			}
+			if (typeof(T) == typeof(Common.Interfaces.Core.RemHit.IFftControl))
+			{
+				return this.m_fftControl as T;
+			}
+			if (typeof(T) == typeof(Common.Interfaces.Core.RemHit.ISpeakerCalibrationManager))
+			{
+				// Kept beside the PC copy of the REM microphone calibration (DataPath/Calibration/Rem).
+				string dataPath = Common.SuiteTools.SuiteProps.Configuration?.DataPath;
+				return (T)(this.m_speakerCalibrationManager ?? (this.m_speakerCalibrationManager = new Cores.Core.RemHit.SpeakerCalibrationManager(
+					dataPath == null ? null : System.IO.Path.Combine(dataPath, "Calibration", "Rem", "RemSpeaker.remcal"))));
+			}
+			if (typeof(T) == typeof(Common.Interfaces.Core.RemHit.IProbeResponseCalibrator) && this.m_fftControl != null)
+			{
+				return (T)(this.m_probeResponseCalibrator ?? (this.m_probeResponseCalibrator = new Cores.RemHit.ProbeResponseCalibrator(this.m_fftControl, this.m_playbackControl)));
 			}
 			if (typeof(T) == typeof(IRemProbeStateMonitor))
 			{

@@ -1,0 +1,155 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using Common.Config.TestSettings.Common;
+using Common.Config.TestSettings.Hit;
+using Common.Config.TestSettings.Rem.Common;
+using Common.Interfaces.Core.Common;
+using Common.Interfaces.Core.Hit;
+using Common.Interfaces.Core.RemHit;
+using Common.Interfaces.Enums;
+using Common.Interfaces.Hardware;
+using Cores.Core.Rem;
+using Cores.Hit;
+using Hardware.AWRCHardware;
+using Xunit;
+
+/// <summary>
+/// REM and HIT runs on a plugged AWRC whose microphones pick up the output signal looped back at
+/// the level the run sets on the device's playback control: white noise at that level (less the
+/// speaker's loss) at the reference microphone, raised by the ear's (or aid's) gain at the probe.
+/// </summary>
+public class RemHitMeasurementTests
+{
+    private static IHardware Plug(string id, double probeGain, double speakerLoss = 0)
+    {
+        var hardware = new AWRCTests.TestHardware(id);
+        var device = new CModeSwitch.Device(1024);
+        var random = new[] { new Random(1), new Random(2) };
+        var played = new double[2][];
+        device.Microphones = (side, input, rate, count) =>
+        {
+            // Both microphones of a side hear the block the speaker plays (read reference first).
+            if (input == 0)
+                played[side] = Enumerable.Range(0, count).Select(_ => Math.Sqrt(-2 * Math.Log(1 - random[side].NextDouble())) * Math.Cos(2 * Math.PI * random[side].NextDouble())).ToArray();
+            var playback = hardware.Device.GetInterface<IPlaybackControl>();
+            double level = playback.IsPlaying ? playback.Level - speakerLoss : 0;
+            double rms = 20e-6 * Math.Pow(10, (level + (input == 1 ? probeGain : 0)) / 20);
+            return played[side].Select(x => x * rms).ToArray();
+        };
+        CModeSwitch.Plug(id, device);
+        hardware.Device = new AWRC(hardware);
+        return hardware;
+    }
+
+    private static void WaitWhile(Func<bool> condition)
+    {
+        for (int i = 0; i < 100 && condition(); i++) Thread.Sleep(100);
+    }
+
+    [Fact]
+    public void ReurIsMeasuredFromTheMicrophonesAndEndsByItself()
+    {
+        var settings = new MeasurementSettings { OctaveBands = 3, NoiseSettlingPeriod = 0, NoiseMeasuringPeriod = 0.5 };
+        var core = new RemCore(2, settings, new GeneralRemSettings(), null);
+        core.Hardware = Plug("awrc-reur", 10);
+        core.TestSignal.SignalType = SignalType.WhiteNoise;
+        core.Level = 65;
+        Assert.False(core.CanStart);
+
+        core.Activate();
+        core.TestSignal.Activate();
+        Assert.True(core.Hardware.Device.IsOpen);
+        core.Start(true, Earside.Left);
+        WaitWhile(() => core.IsRunning);
+
+        Assert.False(core.IsRunning);
+        var points = core.GetResult(Earside.Left).Points;
+        // 65 dB of white noise (to 22 kHz) puts 45 dB in the third octave at 1 kHz.
+        Assert.InRange(points.Single(p => p.Frequency == 1000).Input, 43.5, 47);
+        Assert.All(points, p => Assert.InRange(p.Output - p.Input, 9, 11));
+        Assert.Null(core.GetResult(Earside.Right));
+    }
+
+    [Fact]
+    public void HitFrequencyResponseEndsByItselfWithItsResult()
+    {
+        var settings = new HitSettings();
+        settings.MeasurementSettings.NoiseSettlingPeriod = 0;
+        settings.MeasurementSettings.NoiseMeasuringPeriod = 0.5;
+        var control = new HitControl(settings);
+        control.Hardware = Plug("awrc-hit", 20);
+        control.Activate();
+        var test = control.GetTest<IFrequencyResponseTest>();
+        test.Start();
+        Assert.True(test.IsRunning);
+        WaitWhile(() => test.IsRunning);
+
+        Assert.False(test.IsRunning);
+        Assert.Equal(HitTestState.ResultReady, test.TestState);
+        Assert.All(test.ResultData, p => Assert.InRange(p.Output - p.Input, 19, 21));
+    }
+
+    [Fact]
+    public void RegulatorMovesTheSignalUntilTheReferenceReachesTheTarget()
+    {
+        var core = new RemCore(2, new MeasurementSettings(), new GeneralRemSettings(), null);
+        // The speaker reaches the reference microphone 8 dB down.
+        core.Hardware = Plug("awrc-regulate", 0, 8);
+        core.Level = 60;
+        core.LevelRegulator.TargetLevel = 70;
+        core.LevelRegulator.Mode = LevelRegulatorMode.Regulate;
+        core.Activate();
+        core.TestSignal.Activate();
+        core.Start(false, Earside.Left);
+        WaitWhile(() => !core.LevelRegulator.IsLevelReached);
+        core.Stop();
+
+        Assert.True(core.LevelRegulator.IsLevelReached);
+        Assert.InRange(core.Level, 77, 79);
+    }
+
+    [Fact]
+    public void ReferenceTestGainRegulatesToTheReferenceLevelAndEndsAtTheTargetGain()
+    {
+        // The box's speaker reaches the reference microphone 5 dB down; the aid gives 20 dB.
+        var control = new HitControl(new HitSettings());
+        control.Hardware = Plug("awrc-refgain", 20, 5);
+        control.Activate();
+        control.HearingAid.HfaFrequencies = new[] { 1000, 1600, 2500 };
+        control.Ospl90Hfa = 97; // target gain 20
+        var test = control.GetTest<IReferenceGainTest>();
+        test.AutoStop = true;
+        test.Start();
+        WaitWhile(() => test.IsRunning);
+
+        Assert.False(test.IsRunning);
+        Assert.InRange(test.Gain.Value, 19, 21);
+        Assert.InRange(control.HitCore.Level, 64, 66);
+    }
+
+    [Fact]
+    public void TubeCalibrationGivesTheTubesResponseAndFailsOnABlockedTube()
+    {
+        // Each tube hears the pink noise 3 dB above the reference microphone.
+        var hardware = Plug("awrc-tube", 3);
+        hardware.Device.Open(false);
+        hardware.Device.GetInterface<IPlaybackControl>().Level = 70;
+        var calibrator = new RemCore(2, new MeasurementSettings(), new GeneralRemSettings(), null) { Hardware = hardware }.ProbeResponseCalibrator;
+        calibrator.TargetLevel = 20;
+        calibrator.Activate();
+        calibrator.Start(Earside.Both);
+        WaitWhile(() => calibrator.State == TubeCalibratorState.Calibrating);
+
+        Assert.Equal(TubeCalibratorState.Success, calibrator.State);
+        Assert.All(calibrator.RightCalibration.Points, p => Assert.InRange(p.Gain, 2.5, 3.5));
+
+        hardware.Device.GetInterface<IPlaybackControl>().Level = 0; // nothing reaches the probes
+        calibrator.Start(Earside.Left);
+        WaitWhile(() => calibrator.State == TubeCalibratorState.Calibrating);
+        Assert.Equal(TubeCalibratorState.Failure, calibrator.State);
+        Assert.Equal(Earside.Left, calibrator.InvalidCalibration);
+        Assert.Null(calibrator.LeftCalibration);
+    }
+}
