@@ -43,8 +43,8 @@ namespace Common.Print.Tests
             }
         }
 
-        // A module's Print with no default template: its elements are placed in rows on Letter pages
-        // (816 x 1056) and each gets the sessions to print.
+        // A module's Print with no default template: the client's header, then its elements, are placed
+        // in rows on Letter pages (816 x 1056) and each gets the sessions to print.
         [Fact]
         public void ModulePrintPlacesItsElementsOnPagesAndFillsThem()
         {
@@ -56,24 +56,30 @@ namespace Common.Print.Tests
             var printing = new PrintingViewModel(new PrintSettings(), null);
 
             var template = printing.GetTemplate(module);
-            var sessions = new List<ISession> { Fake<ISession>.Create(new Dictionary<string, object>()) };
-            printing.Fill(template, sessions);
 
             Assert.Equal(2, template.Pages.Count);
-            Assert.Equal(new[] { (0.0, 0.0, 400.0), (400, 0, 400), (0, 400, 400), (0, 800, 816) },
+            Assert.IsType<PrintHeaderClientElementViewModel>(template.Pages[0].Cells[0].PrintElementVM);
+            Assert.Equal(new[] { (0.0, 0.0, 370.0), (370, 0, 400), (0, 400, 400), (400, 400, 400), (0, 800, 816) },
                 template.Pages[0].Cells.Select(c => (c.Cell_X, c.Cell_Y, c.Width)));
-            Assert.Equal(250, template.Pages[0].Cells[3].Height);
+            Assert.Equal(250, template.Pages[0].Cells[4].Height);
             Assert.Equal((0.0, 0.0), (template.Pages[1].Cells[0].Cell_X, template.Pages[1].Cells[0].Cell_Y));
+
+            // The header's rich text views are WPF's, which don't load here: the module's elements are filled.
+            template.Pages[0].Cells.RemoveAt(0);
+            var sessions = new List<ISession> { Fake<ISession>.Create(new Dictionary<string, object>()) };
+            printing.Fill(template, sessions);
             Assert.All(template.FindAll<PrintElementViewModel>(), e => Assert.True(e.IsPrinting && e.Sessions == sessions));
         }
 
-        // An element showing one ear is placed with its twin for the other ear, so both ears print.
+        // An element showing one ear is placed with its twin for the other ear, so both ears print; a
+        // module with no elements gets no template page (nothing to print).
         [Fact]
         public void GeneratedTemplatePlacesEarElementsForBothEars()
         {
             var template = new PrintingViewModel(new PrintSettings(), null).CreateTemplate("M", new[] { typeof(LeftEarElement), typeof(SizelessElement) });
 
             Assert.Equal("Left Right", string.Join(" ", template.FindAll<PrintElementViewModel>().OfType<LeftEarElement>().Select(e => e.Earside)));
+            Assert.Empty(new PrintingViewModel(new PrintSettings(), null).CreateTemplate("M", null).Pages);
         }
 
         // The user's template of that name comes first; a name no folder holds gives none.

@@ -37,6 +37,8 @@ namespace Modules.HitModule.Tests
             var controller = new Mock<IModuleController>().Object;
             var printing = new PrintingViewModel(new PrintSettings(), controller);
             var template = printing.GetTemplate(new HitModule(controller));
+            // The client's header placed first has rich text views of WPF, which don't load here.
+            template.Pages[0].Cells.RemoveAt(0);
 
             var session = new SimpleSession(ModuleId.Hit, Earside.Left);
             var inputOutput = new HitDataSet(TestId.InputOutput);

@@ -7,6 +7,7 @@ using Common.Config.TestSettings.Rem;
 using Common.Config.TestSettings.Rem.Fitting;
 using Common.Data.Common;
 using Common.Data.Rem.Common;
+using Common.Data.Rem.Recd;
 using Common.Data.Rem.ReXr;
 using Common.Interfaces.Configuration;
 using Common.Interfaces.Core.Common;
@@ -102,6 +103,30 @@ namespace Modules.RemModule.Tests
 
             element.Sessions = new List<ISession> { Session(Earside.Left, aided, (TestId.REUR, new[] { Curve(0, (500, 65, 70), (1000, 65, 75)) })) };
             Assert.Equal("500:15 1000:20", Values(element.VisibleRemCurves.OfType<ReXrCurveViewModel>().Single(c => c.TestId == TestId.REIG)));
+        }
+
+        // The module's print of a REM session holding a RECD: Fill gives the data tables their settings
+        // before the sessions, so the ear's table lists its (predicted) RECD below its aided curve. (The module's graphs and the client's header have WPF views that don't load here.)
+        [Fact]
+        public void ModulePrintListsTheRecdOfTheRemSession()
+        {
+            var controller = new Mock<IModuleController>().Object;
+            var printing = new PrintingViewModel(new PrintSettings(), controller);
+            var template = printing.GetTemplate(new RemModule(controller));
+            foreach (var page in template.Pages)
+                foreach (var cell in page.Cells.Where(c => !(c.PrintElementVM is RemTablePrintElementViewModel)).ToList())
+                    page.Cells.Remove(cell);
+            var session = Session(Earside.Left, (TestId.REAR, new[] { Curve(1, (500, 65, 85), (1000, 65, 95)) }));
+            var recd = new RecdCurveData();
+            recd.SetPredictedRecd(new[] { new GainPoint(500, 5), new GainPoint(1000, 8) });
+            var recdSet = new RecdDataSet();
+            recdSet.Add(recd);
+            session.Add(recdSet);
+
+            printing.Fill(template, new List<ISession> { session });
+
+            var table = template.FindAll<PrintElementViewModel>().OfType<RemTablePrintElementViewModel>().Single(e => e.Earside == Earside.Left);
+            Assert.Equal(new[] { "85-95", "5-8" }, table.RemDataContainers.Select(c => $"{c.Values.First(v => v != null)}-{c.Values.Last(v => v != null)}"));
         }
 
         // The data table shows the LSM test where it stands on a page beside an LSM graph (the LSM

@@ -40,6 +40,8 @@ namespace Modules.VROAModule.Tests
 
             var printing = new PrintingViewModel(new PrintSettings(), controller.Object);
             var template = printing.CreateTemplate("VROA", new VROAModule(controller.Object).PrintElements);
+            // The client's header placed first has rich text views of WPF, which don't load here.
+            template.Pages[0].Cells.RemoveAt(0);
             printing.Fill(template, new List<ISession> { new SimpleSession(ModuleId.Aud, Earside.Both), session });
 
             var element = template.FindAll<PrintElementViewModel>().OfType<PrintLoggingResultViewModel>().Single();

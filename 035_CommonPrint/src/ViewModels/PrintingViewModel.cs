@@ -79,8 +79,8 @@ namespace Common.Print.ViewModels
         }
 
         /// <summary>
-        /// A new template on the default paper and margins, with one element of each type (an
-        /// element showing one ear beside its twin for the other ear),
+        /// A new template on the default paper and margins, with the client's header first and one
+        /// element of each type (an element showing one ear beside its twin for the other ear),
         /// placed in rows at their default sizes within the pages' work area; a page is added where
         /// the next one doesn't fit. Each element is told the cell it was placed in, as the editor does.
         /// </summary>
@@ -112,6 +112,11 @@ namespace Common.Print.ViewModels
                     other.Earside = earElement.Earside.Opposite();
                     elements.Add(other);
                 }
+            }
+
+            if (elements.Any())
+            {
+                elements.Insert(0, new PrintHeaderClientElementViewModel());
             }
 
             foreach (var element in elements)
