@@ -64,6 +64,8 @@ namespace Hardware.ONEHardware
         internal AudiometerEpromStorage m_epromStorage;
         internal IAudHeadsetStateMonitor m_audHeadsetStateMonitor;
         internal IRemProbeStateMonitor m_remProbeStateMonitor;
+
+        private Common.Interfaces.Core.RemHit.ISpeakerCalibrationManager m_speakerCalibrationManager;
         internal IRemHitCalibration m_remCalibration;
         internal IAudiometer m_audiometer;
         internal IList<OutputType> m_supportedOutputs;
@@ -139,6 +141,10 @@ namespace Hardware.ONEHardware
             if (typeof(T) == typeof(Common.Interfaces.Core.Common.IPlaybackControl))
             {
                 return m_playbackControl as T;
+            }
+            if (typeof(T) == typeof(Common.Interfaces.Core.RemHit.ISpeakerCalibrationManager))
+            {
+                return (T)(m_speakerCalibrationManager ?? (m_speakerCalibrationManager = new Cores.Core.RemHit.SpeakerCalibrationManager(Cores.Core.RemHit.SpeakerCalibrationManager.DefaultPath)));
             }
             if (typeof(T) == typeof(IRemProbeStateMonitor))
             {

@@ -226,10 +226,7 @@ namespace Hardware.AWRCHardware
 			}
 			if (typeof(T) == typeof(Common.Interfaces.Core.RemHit.ISpeakerCalibrationManager))
 			{
-				// Kept beside the PC copy of the REM microphone calibration (DataPath/Calibration/Rem).
-				string dataPath = Common.SuiteTools.SuiteProps.Configuration?.DataPath;
-				return (T)(this.m_speakerCalibrationManager ?? (this.m_speakerCalibrationManager = new Cores.Core.RemHit.SpeakerCalibrationManager(
-					dataPath == null ? null : System.IO.Path.Combine(dataPath, "Calibration", "Rem", "RemSpeaker.remcal"))));
+				return (T)(this.m_speakerCalibrationManager ?? (this.m_speakerCalibrationManager = new Cores.Core.RemHit.SpeakerCalibrationManager(Cores.Core.RemHit.SpeakerCalibrationManager.DefaultPath)));
 			}
 			if (typeof(T) == typeof(Common.Interfaces.Core.RemHit.IProbeResponseCalibrator) && this.m_fftControl != null)
 			{

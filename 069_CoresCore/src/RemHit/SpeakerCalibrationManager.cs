@@ -17,6 +17,16 @@ namespace Cores.Core.RemHit
         private static readonly JsonSerializerSettings s_settings = new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Auto };
         private readonly string m_path;
 
+        /// <summary>The PC file of the REM speaker calibrations, beside the PC copy of the REM microphone calibration (DataPath/Calibration/Rem).</summary>
+        public static string DefaultPath
+        {
+            get
+            {
+                string dataPath = Common.SuiteTools.SuiteProps.Configuration?.DataPath;
+                return dataPath == null ? null : Path.Combine(dataPath, "Calibration", "Rem", "RemSpeaker.remcal");
+            }
+        }
+
         public SpeakerCalibrationManager(string path)
         {
             m_path = path;
