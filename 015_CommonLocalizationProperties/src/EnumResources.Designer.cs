@@ -2045,6 +2045,24 @@ namespace Common.Localization.Properties {
             }
         }
         
+        public static string Common_Interfaces_Enums_SignalType_Hoth {
+            get {
+                return ResourceManager.GetString("Common_Interfaces_Enums_SignalType_Hoth", resourceCulture);
+            }
+        }
+        
+        public static string Common_Interfaces_Enums_SignalType_Babble {
+            get {
+                return ResourceManager.GetString("Common_Interfaces_Enums_SignalType_Babble", resourceCulture);
+            }
+        }
+        
+        public static string Common_Interfaces_Enums_SignalType_CocktailParty {
+            get {
+                return ResourceManager.GetString("Common_Interfaces_Enums_SignalType_CocktailParty", resourceCulture);
+            }
+        }
+        
         public static string Common_Interfaces_Enums_SimulationMode_Aggressive {
             get {
                 return ResourceManager.GetString("Common_Interfaces_Enums_SimulationMode_Aggressive", resourceCulture);
@@ -3518,6 +3536,24 @@ namespace Common.Localization.Properties {
         public static string Common_Interfaces_Enums_VRAResult_Prune {
             get {
                 return ResourceManager.GetString("Common_Interfaces_Enums_VRAResult_Prune", resourceCulture);
+            }
+        }
+        
+        public static string Modules_VROA_AUXControl_AuxNoiseType_None {
+            get {
+                return ResourceManager.GetString("Modules_VROA_AUXControl_AuxNoiseType_None", resourceCulture);
+            }
+        }
+        
+        public static string Modules_VROA_AUXControl_AuxNoiseType_SignalLength {
+            get {
+                return ResourceManager.GetString("Modules_VROA_AUXControl_AuxNoiseType_SignalLength", resourceCulture);
+            }
+        }
+        
+        public static string Modules_VROA_AUXControl_AuxNoiseType_All {
+            get {
+                return ResourceManager.GetString("Modules_VROA_AUXControl_AuxNoiseType_All", resourceCulture);
             }
         }
     }

@@ -1283,5 +1283,41 @@ namespace Common.Localization.Properties {
                 return ResourceManager.GetString("VRARefreshDevices", resourceCulture);
             }
         }
+        
+        public static string AuxInputGain {
+            get {
+                return ResourceManager.GetString("AuxInputGain", resourceCulture);
+            }
+        }
+        
+        public static string AuxOutputLevel {
+            get {
+                return ResourceManager.GetString("AuxOutputLevel", resourceCulture);
+            }
+        }
+        
+        public static string AuxBalance {
+            get {
+                return ResourceManager.GetString("AuxBalance", resourceCulture);
+            }
+        }
+        
+        public static string AuxNoiseType {
+            get {
+                return ResourceManager.GetString("AuxNoiseType", resourceCulture);
+            }
+        }
+        
+        public static string AuxOutputDevice {
+            get {
+                return ResourceManager.GetString("AuxOutputDevice", resourceCulture);
+            }
+        }
+        
+        public static string AuxInputDevice {
+            get {
+                return ResourceManager.GetString("AuxInputDevice", resourceCulture);
+            }
+        }
     }
 }
