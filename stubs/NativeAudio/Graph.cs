@@ -206,6 +206,8 @@ public unsafe struct CPixMultiFilter
 {
     public const int SampleRate = 44100;
     public const int BlockLength = 8192;
+    /// <summary>Samples of the RMS of a streamed point (about 5.8 ms)</summary>
+    public const int StreamWindow = 256;
     private const double c_referencePressure = 20e-6;
 
     public CPixAudioFilter Base;
@@ -215,6 +217,8 @@ public unsafe struct CPixMultiFilter
     public IntPtr DataReady;
     public bool IsRunning;
     public double Latency;
+    /// <summary>Streams the RMS: the blocks follow on each other and give a point each millisecond</summary>
+    public bool RmsStreaming;
 
     /// <summary>The engine thread and the last block of a running filter, by filter.</summary>
     private sealed class Analysis
@@ -226,6 +230,44 @@ public unsafe struct CPixMultiFilter
         public readonly double[][] Power = new double[2][];
         /// <summary>Time [ms], reference and probe RMS [dB SPL] of the blocks not read yet</summary>
         public readonly System.Collections.Generic.List<RmsPoint> Rms = new System.Collections.Generic.List<RmsPoint>();
+        /// <summary>Samples streamed so far and the last ones of each input (the RMS window)</summary>
+        private long m_streamed;
+        private readonly double[][] m_tail = { new double[StreamWindow], new double[StreamWindow] };
+        private int[] m_ends;
+        private long m_first;
+
+        /// <summary>Takes the next block into the stream: one point per millisecond ending in it.</summary>
+        public int Stream(int count)
+        {
+            long first = m_streamed * 1000 / SampleRate + 1, last = (m_streamed + count) * 1000 / SampleRate;
+            m_first = first;
+            m_ends = new int[Math.Max(0, last - first + 1)];
+            for (int i = 0; i < m_ends.Length; i++)
+                m_ends[i] = (int)((first + i) * SampleRate / 1000 - m_streamed);
+            m_streamed += count;
+            return m_ends.Length;
+        }
+
+        /// <summary>The RMS [dB SPL] of the StreamWindow samples up to each millisecond of the block.</summary>
+        public void StreamRms(int input, double[] samples, double gain, RmsPoint[] points)
+        {
+            double[] tail = m_tail[input];
+            var square = new double[StreamWindow + samples.Length + 1];
+            for (int i = 0; i < square.Length - 1; i++)
+            {
+                double x = i < StreamWindow ? tail[i] : samples[i - StreamWindow] * gain;
+                square[i + 1] = square[i] + x * x;
+            }
+            for (int i = 0; i < points.Length; i++)
+            {
+                int end = StreamWindow + m_ends[i];
+                double level = ToLevel((square[end] - square[end - StreamWindow]) / StreamWindow);
+                points[i].Time = (int)(m_first + i);
+                if (input == 0) points[i].ReferenceRms = level; else points[i].ProbeRms = level;
+            }
+            for (int i = 0; i < StreamWindow; i++)
+                tail[i] = i + samples.Length < StreamWindow ? tail[i + samples.Length] : samples[samples.Length - StreamWindow + i] * gain;
+        }
     }
 
     private struct RmsPoint
@@ -294,15 +336,25 @@ public unsafe struct CPixMultiFilter
                 if (!analysis.Running || feed == null)
                     continue;
                 var rms = new RmsPoint { Time = (int)(DateTime.Now - analysis.Start).TotalMilliseconds };
+                bool streaming = self->RmsStreaming;
+                var stream = new RmsPoint[streaming ? analysis.Stream(BlockLength) : 0];
                 for (int input = 0; input < 2; input++)
                 {
                     double[] samples = feed(side, input, SampleRate, BlockLength) ?? new double[BlockLength];
+                    CIIRFilter.Apply(self->Base.Source, input, samples);
                     double gain = Math.Pow(10, self->Base.Decibels[input] / 20);
                     double level = Analyse(samples, gain, out analysis.Power[input]);
                     if (input == 0) rms.ReferenceRms = level; else rms.ProbeRms = level;
+                    if (streaming)
+                        analysis.StreamRms(input, samples, gain, stream);
                 }
                 lock (analysis.Rms)
-                    analysis.Rms.Add(rms);
+                {
+                    if (streaming)
+                        analysis.Rms.AddRange(stream);
+                    else
+                        analysis.Rms.Add(rms);
+                }
                 if (!analysis.Running)
                     break;
                 callback.DynamicInvoke(1);
@@ -334,6 +386,11 @@ public unsafe struct CPixMultiFilter
     public void SetGain(int channel, double decibels)
     {
         Base.SetDecibels(decibels, channel);
+    }
+
+    public void SetRmsStreaming(bool streaming)
+    {
+        RmsStreaming = streaming;
     }
 
     /// <summary>
@@ -462,11 +519,6 @@ public unsafe struct CGainControlFilter
 {
     public CPixAudioFilter Base;
     public fixed double AverageLevel[2];
-}
-
-public unsafe struct CIIRFilter
-{
-    public CPixAudioFilter Base;
 }
 
 /// <summary>Helper calls of the audio core on engine objects.</summary>

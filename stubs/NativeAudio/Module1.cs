@@ -3,9 +3,17 @@ using System;
 // members of <Module>.
 public static unsafe partial class Module1
 {
-    /// <summary>Clears the history of an IIR filter.</summary>
+    /// <summary>Removes the sections of an IIR filter and their history.</summary>
     public static void pix_IIR_Release(CIIRFilter* filter)
     {
+        if (filter != null)
+            CIIRFilter.Release(filter);
+    }
+
+    /// <summary>Adds a section (its type as in the filter types of the FFT control) to an IIR filter.</summary>
+    public static void pix_IIR_AddFilter(CIIRFilter* filter, int type, int frequency, double gain, double bandwidthOrQ, bool isQ)
+    {
+        CIIRFilter.AddSection(filter, type, frequency, gain, bandwidthOrQ, isQ, CPixMultiFilter.SampleRate);
     }
 
     /// <summary>Average input level of a channel as a fraction of full scale; 0 without input.</summary>

@@ -43,6 +43,42 @@ public class RemHitMeasurementTests
         return hardware;
     }
 
+    /// <summary>
+    /// Plugs an AWRC whose reference microphone hears the played tone at once, and whose probe hears
+    /// the aid's output (the played level plus its gain) move to a new level with the attack or
+    /// release time constant [ms].
+    /// </summary>
+    private static IHardware PlugAid(string id, double gain, double attack, double release)
+    {
+        var hardware = new AWRCTests.TestHardware(id);
+        var device = new CModeSwitch.Device(1024);
+        var block = new double[2][][];
+        var output = new[] { double.NaN, double.NaN };
+        var phase = new double[2];
+        device.Microphones = (side, input, rate, count) =>
+        {
+            if (input == 0)
+            {
+                var playback = hardware.Device.GetInterface<IPlaybackControl>();
+                double level = playback.IsPlaying ? playback.Level : 0;
+                block[side] = new[] { new double[count], new double[count] };
+                for (int i = 0; i < count; i++)
+                {
+                    double target = level + gain;
+                    output[side] = double.IsNaN(output[side]) ? target
+                        : target + (output[side] - target) * Math.Exp(-1000.0 / rate / (target > output[side] ? attack : release));
+                    double tone = Math.Sqrt(2) * 20e-6 * Math.Sin(phase[side] += 2 * Math.PI * playback.Frequency / rate);
+                    block[side][0][i] = tone * Math.Pow(10, level / 20);
+                    block[side][1][i] = tone * Math.Pow(10, output[side] / 20);
+                }
+            }
+            return block[side][input];
+        };
+        CModeSwitch.Plug(id, device);
+        hardware.Device = new AWRC(hardware);
+        return hardware;
+    }
+
     private static void WaitWhile(Func<bool> condition)
     {
         for (int i = 0; i < 100 && condition(); i++) Thread.Sleep(100);
@@ -127,6 +163,28 @@ public class RemHitMeasurementTests
         Assert.False(test.IsRunning);
         Assert.InRange(test.Gain.Value, 19, 21);
         Assert.InRange(control.HitCore.Level, 64, 66);
+    }
+
+    [Fact]
+    public void AttackReleaseEndsByItselfWithTheTimesOfTheAidsOutput()
+    {
+        // The aid's output follows a level step with 10 ms (attack) and 40 ms (release) time constants.
+        var control = new HitControl(new HitSettings());
+        control.Hardware = PlugAid("awrc-attack", 10, 10, 40);
+        control.Activate();
+        control.HearingAid.AgcFrequencies = new[] { 2000 };
+        var test = control.GetTest<IAttackReleaseTest>();
+        test.Start();
+        WaitWhile(() => test.IsRunning);
+
+        Assert.False(test.IsRunning);
+        Assert.Equal(HitTestState.ResultReady, test.TestState);
+        var result = test.ResultAttackRelease.Single();
+        Assert.Equal(2000, result.Frequency);
+        // Within 3 dB of a 35 dB step: 10 ms * ln(35 / 3) less the first 10 ms * ln(35 / 32).
+        Assert.InRange(result.Attack.Time.Value, 18, 30);
+        // Within 4 dB: 40 ms * (ln(35 / 4) - ln(35 / 31)).
+        Assert.InRange(result.Release.Time.Value, 65, 92);
     }
 
     [Fact]

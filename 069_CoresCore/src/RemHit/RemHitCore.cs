@@ -396,15 +396,14 @@ namespace Cores.Core.RemHit
 
         /// <summary>
         /// New RMS values of one ear (reference and probe microphone, calibration offsets applied),
-        /// handed on while the RMS is processed.
+        /// handed on while the RMS is processed; a streamed packet gives the RMS of its points.
         /// </summary>
         private void OnNewRmsData(Earside earside, StreamRmsPoint[] points)
         {
             if (ProcessRms == false || points == null || points.Length == 0) return;
             int index = earside.Index();
-            var last = points[points.Length - 1];
-            double referenceRms = last.ReferenceRms + m_referenceCalOffsets[index];
-            double probeRms = last.ProbeRms + m_probeCalOffsets[index];
+            double referenceRms = 10 * Math.Log10(points.Average(p => Math.Pow(10, p.ReferenceRms / 10))) + m_referenceCalOffsets[index];
+            double probeRms = 10 * Math.Log10(points.Average(p => Math.Pow(10, p.ProbeRms / 10))) + m_probeCalOffsets[index];
             m_rmsMeasurements[index].Raise(earside, referenceRms, probeRms);
             OnReferenceRms?.Invoke(earside, referenceRms);
             OnRms?.Invoke(earside, referenceRms, probeRms);

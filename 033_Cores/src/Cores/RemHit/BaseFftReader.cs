@@ -76,6 +76,15 @@ namespace Cores.RemHit
             GC.KeepAlive(this);
         }
 
+        /// <summary>Adds a section to the IIR filter in front of the analysis (released on Stop).</summary>
+        public void AddFilter(Common.Interfaces.Core.RemHit.FilterType filter, int frequency, double gain, double bandwidthOrQ, bool isQ)
+        {
+            if(m_iirFilter == null) {
+                m_iirFilter = CIIRFilter.Create(GetContext());
+            }
+            pix_IIR_AddFilter(m_iirFilter, (int)filter, frequency, gain, bandwidthOrQ, isQ);
+        }
+
         #region FFTReader ... Properties
 
         public virtual double ProbeGain {

@@ -154,6 +154,8 @@ namespace Cores.RemHit
 
         public void AddFilter(FilterType filter, int frequency, double gain, double bandwidthOrQ = 1.0, bool isQ = false)
         {
+            foreach (var reader in m_readers)
+                reader.AddFilter(filter, frequency, gain, bandwidthOrQ, isQ);
         }
 
         public void Dispose()

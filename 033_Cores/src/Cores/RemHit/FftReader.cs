@@ -89,9 +89,14 @@ namespace Cores.RemHit
         protected override void AddFilters(CPixMultiFilter* filters)
         {
             if(m_pixAudioReader != null) {
+                // The IIR filter (of AddFilter) runs in front of the analysis.
+                if(m_iirFilter != null) {
+                    pix_Audio_AddFilter(m_pixAudioReader, (CPixAudioFilter*)m_iirFilter, true);
+                }
                 // The multi-filter is handed over as one audio filter.
                 pix_Audio_AddFilter(m_pixAudioReader, (CPixAudioFilter*)filters, false);
             }
+            filters->SetRmsStreaming(((int)m_fft.ProbeGainControlMode & (int)Common.Interfaces.Core.RemHit.GainControlMode.RmsStreaming) != 0);
 
             // Keeps this object reachable until the native call returns, so finalization cannot
             // release the reader during it.
