@@ -143,7 +143,7 @@ public class RemHitMeasurementTests
         core.Stop();
 
         Assert.True(core.LevelRegulator.IsLevelReached);
-        Assert.InRange(core.Level, 77, 79);
+        Assert.InRange(core.TestSignal.Level, 77, 79);
     }
 
     [Fact]
@@ -162,7 +162,7 @@ public class RemHitMeasurementTests
 
         Assert.False(test.IsRunning);
         Assert.InRange(test.Gain.Value, 19, 21);
-        Assert.InRange(control.HitCore.Level, 64, 66);
+        Assert.InRange(control.HitCore.TestSignal.Level, 64, 66);
     }
 
     [Fact]
@@ -185,6 +185,27 @@ public class RemHitMeasurementTests
         Assert.InRange(result.Attack.Time.Value, 18, 30);
         // Within 4 dB: 40 ms * (ln(35 / 4) - ln(35 / 31)).
         Assert.InRange(result.Release.Time.Value, 65, 92);
+    }
+
+    [Fact]
+    public void InputOutputStepsTheLevelAndEndsByItselfWithItsCurve()
+    {
+        // The regulator is left once the level is reached: the level steps ride on the regulated signal.
+        var control = new HitControl(new HitSettings());
+        control.Hardware = PlugAid("awrc-io", 15, 5, 5);
+        control.Activate();
+        control.HearingAid.AgcFrequencies = new[] { 2000 };
+        var test = control.GetTest<IInputOutputTest>();
+        test.UseTrueRms = true;
+        test.Start();
+        WaitWhile(() => test.IsRunning);
+
+        Assert.False(test.IsRunning);
+        Assert.Equal(HitTestState.ResultReady, test.TestState);
+        // Regulated at 70 dB, the input steps from 50 to 90 dB; the aid gives 15 dB.
+        var curve = test.ResultData.Single();
+        Assert.Equal(Enumerable.Range(0, 9).Select(i => 50.0 + 5 * i), curve.Select(p => Math.Round(p.Input)));
+        Assert.All(curve, p => Assert.InRange(p.Output - p.Input, 14, 16));
     }
 
     [Fact]

@@ -9,13 +9,13 @@ namespace Cores.Core.RemHit
 {
     /// <summary>
     /// Level regulator of the REM and HIT cores: from each new RMS value of the core (the reference
-    /// microphone, or the probe with <see cref="UseProbeReference"/>) it moves the core's signal
-    /// level until the measured level is within <see cref="Tolerance"/> of the target
-    /// (<see cref="TargetLevel"/> when set, else the signal level the run started with), then
+    /// microphone, or the probe with <see cref="UseProbeReference"/>) it moves the level of the core's
+    /// test signal until the measured level is within <see cref="Tolerance"/> of the target
+    /// (<see cref="TargetLevel"/> when set, else the core's level when the run started), then
     /// reports <see cref="RegulationState.LevelReached"/>. It reports an error when the level cannot
     /// rise further (at the output's maximum), when a rise of the signal leaves the measured level
     /// where it was, and when the probe exceeds <see cref="ProbeLimit"/>. In the measure and passive
-    /// modes it only reports whether the level is reached; inactive it stops.
+    /// modes it only reports whether the level is reached; inactive (or disabled by the core) it stops.
     /// </summary>
     public class PassiveLevelRegulator : PropertyChangeHelper, ILevelRegulator
     {
@@ -141,7 +141,7 @@ namespace Cores.Core.RemHit
         /// <summary>One RMS value of the running core: the level is compared and, regulating, the signal moved.</summary>
         private void OnRms(Earside earside, double referenceRms, double probeRms)
         {
-            if (m_core == null || !m_core.IsRunning || m_mode == LevelRegulatorMode.Inactive || m_mode == LevelRegulatorMode.Undefined || m_mode == LevelRegulatorMode.Idle)
+            if (m_core == null || !m_core.IsRunning || m_core.IsLevelRegulatorDisabled == true || m_mode == LevelRegulatorMode.Inactive || m_mode == LevelRegulatorMode.Undefined || m_mode == LevelRegulatorMode.Idle)
                 return;
             // Both ears report the same reference: the first ear of the run is taken.
             if (earside != (m_core.ActiveRunningEarside == Earside.Right ? Earside.Right : Earside.Left))
@@ -179,7 +179,7 @@ namespace Cores.Core.RemHit
                 Fail(RegulationErrorState.NotIncreasing);
                 return;
             }
-            double level = m_core.Level;
+            double level = m_core.TestSignal.Level;
             double next = Math.Max(m_core.TestSignal.MinLevel, Math.Min(m_core.TestSignal.MaxLevel, level + error));
             if (error > 0 && next <= level)
             {
@@ -188,7 +188,7 @@ namespace Cores.Core.RemHit
             }
             m_lastRise = next - level;
             m_lastMeasured = measured;
-            m_core.Level = next;
+            m_core.TestSignal.Level = next;
             State = RegulationState.Regulating;
             // The next value may still be of the old level.
             m_skipCycles = 1;

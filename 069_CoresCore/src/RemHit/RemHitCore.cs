@@ -49,6 +49,7 @@ namespace Cores.Core.RemHit
         private bool m_isActive;
         private bool m_isRunning;
         private DateTime m_startTime;
+        private double m_level;
 
         public RemHitCore(int coreNumber, MeasurementSettings measurementSettings, GeneralRemSettings generalRemSettings, IPlaylistManager playlistManager)
         {
@@ -177,12 +178,17 @@ namespace Cores.Core.RemHit
         public WeightingType? RmsWeightingType { get; set; }
         public int SamplesPerSecond { get; set; } = 10;
         public double? MeasurementTime { get; set; }
+        /// <summary>
+        /// The stimulus level; the signal is set to it (the regulator then moves the signal) unless
+        /// the regulator is disabled, when the level only names the regulated signal's step.
+        /// </summary>
         public double Level
         {
-            get => TestSignal.Level;
+            get => m_level;
             set
             {
-                TestSignal.Level = value;
+                m_level = value;
+                if (IsLevelRegulatorDisabled != true) TestSignal.Level = value;
                 OnPropertyChanged();
             }
         }
