@@ -165,21 +165,30 @@ public class RemHitMeasurementTests
         Assert.InRange(control.HitCore.TestSignal.Level, 64, 66);
     }
 
-    [Fact]
-    public void AttackReleaseEndsByItselfWithTheTimesOfTheAidsOutput()
+    /// <summary>Runs a HIT test at 2 kHz (the aid's AGC frequency) on an aid as <see cref="PlugAid"/> makes it, until it ends with its result.</summary>
+    private static T RunOnAid<T>(string id, double gain, double attack, double release) where T : IHitTest
     {
-        // The aid's output follows a level step with 10 ms (attack) and 40 ms (release) time constants.
         var control = new HitControl(new HitSettings());
-        control.Hardware = PlugAid("awrc-attack", 10, 10, 40);
+        control.Hardware = PlugAid(id, gain, attack, release);
         control.Activate();
         control.HearingAid.AgcFrequencies = new[] { 2000 };
-        var test = control.GetTest<IAttackReleaseTest>();
+        // One side: without a dispatcher the data of both would come on two threads at once.
+        control.HitCore.UseMicrophone = Earside.Left;
+        var test = control.GetTest<T>();
         test.Start();
         WaitWhile(() => test.IsRunning);
 
         Assert.False(test.IsRunning);
         Assert.Equal(HitTestState.ResultReady, test.TestState);
-        var result = test.ResultAttackRelease.Single();
+        return test;
+    }
+
+    [Fact]
+    public void AttackReleaseEndsByItselfWithTheTimesOfTheAidsOutput()
+    {
+        // The aid's output follows a level step with 10 ms (attack) and 40 ms (release) time constants.
+        var result = RunOnAid<IAttackReleaseTest>("awrc-attack", 10, 10, 40).ResultAttackRelease.Single();
+
         Assert.Equal(2000, result.Frequency);
         // Within 3 dB of a 35 dB step: 10 ms * ln(35 / 3) less the first 10 ms * ln(35 / 32).
         Assert.InRange(result.Attack.Time.Value, 18, 30);
@@ -190,21 +199,11 @@ public class RemHitMeasurementTests
     [Fact]
     public void InputOutputStepsTheLevelAndEndsByItselfWithItsCurve()
     {
-        // The regulator is left once the level is reached: the level steps ride on the regulated signal.
-        var control = new HitControl(new HitSettings());
-        control.Hardware = PlugAid("awrc-io", 15, 5, 5);
-        control.Activate();
-        control.HearingAid.AgcFrequencies = new[] { 2000 };
-        var test = control.GetTest<IInputOutputTest>();
-        test.UseTrueRms = true;
-        test.Start();
-        WaitWhile(() => test.IsRunning);
+        // Regulated at 70 dB, the regulator is left and the input steps from 50 to 90 dB on the
+        // regulated signal; the aid gives 15 dB.
+        var curve = RunOnAid<IInputOutputTest>("awrc-io", 15, 5, 5).ResultData.Single();
 
-        Assert.False(test.IsRunning);
-        Assert.Equal(HitTestState.ResultReady, test.TestState);
-        // Regulated at 70 dB, the input steps from 50 to 90 dB; the aid gives 15 dB.
-        var curve = test.ResultData.Single();
-        Assert.Equal(Enumerable.Range(0, 9).Select(i => 50.0 + 5 * i), curve.Select(p => Math.Round(p.Input)));
+        Assert.Equal(Enumerable.Range(0, 9).Select(i => 50.0 + 5 * i), curve.Select(p => p.Input));
         Assert.All(curve, p => Assert.InRange(p.Output - p.Input, 14, 16));
     }
 
