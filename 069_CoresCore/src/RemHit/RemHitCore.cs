@@ -390,7 +390,7 @@ namespace Cores.Core.RemHit
                 }
             }
             m_sampleCounts[index]++;
-            m_results[index] = new Result(calibrated, ReferenceLevel, null, Level);
+            m_results[index] = new Result(calibrated, ReferenceLevel, null, TestSignal.Level);
             OnProcessData?.Invoke(earside, calibrated);
             m_measurements[index].Raise(earside, calibrated);
             if (ProcessImmediateData != false) OnImmediateData?.Invoke(earside, calibrated);
