@@ -132,6 +132,8 @@ namespace Cores.Hit.Tests
             {
                 HitCore.MeasurementSettings = MeasurementSettings;
                 SubscribeEvents(true);
+                // A test starts regulating, whatever an earlier test left (attack/release and I/O disable it).
+                HitCore.IsLevelRegulatorDisabled = null;
                 HitCore.LevelRegulator.Mode = LevelRegulatorMode.Regulate;
                 HitCore.TestSignal.OutputType = (OutputType)OutputType;
                 HitCore.TestSignal.SignalType = (SignalType)SignalType;
