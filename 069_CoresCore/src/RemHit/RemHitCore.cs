@@ -49,6 +49,7 @@ namespace Cores.Core.RemHit
         private bool m_isActive;
         private bool m_isRunning;
         private DateTime m_startTime;
+        private double m_level;
 
         public RemHitCore(int coreNumber, MeasurementSettings measurementSettings, GeneralRemSettings generalRemSettings, IPlaylistManager playlistManager)
         {
@@ -177,12 +178,17 @@ namespace Cores.Core.RemHit
         public WeightingType? RmsWeightingType { get; set; }
         public int SamplesPerSecond { get; set; } = 10;
         public double? MeasurementTime { get; set; }
+        /// <summary>
+        /// The stimulus level; the signal is set to it (the regulator then moves the signal) unless
+        /// the regulator is disabled, when the level only names the regulated signal's step.
+        /// </summary>
         public double Level
         {
-            get => TestSignal.Level;
+            get => m_level;
             set
             {
-                TestSignal.Level = value;
+                m_level = value;
+                if (IsLevelRegulatorDisabled != true) TestSignal.Level = value;
                 OnPropertyChanged();
             }
         }
@@ -384,7 +390,7 @@ namespace Cores.Core.RemHit
                 }
             }
             m_sampleCounts[index]++;
-            m_results[index] = new Result(calibrated, ReferenceLevel, null, Level);
+            m_results[index] = new Result(calibrated, ReferenceLevel, null, TestSignal.Level);
             OnProcessData?.Invoke(earside, calibrated);
             m_measurements[index].Raise(earside, calibrated);
             if (ProcessImmediateData != false) OnImmediateData?.Invoke(earside, calibrated);
@@ -396,15 +402,14 @@ namespace Cores.Core.RemHit
 
         /// <summary>
         /// New RMS values of one ear (reference and probe microphone, calibration offsets applied),
-        /// handed on while the RMS is processed.
+        /// handed on while the RMS is processed; a streamed packet gives the RMS of its points.
         /// </summary>
         private void OnNewRmsData(Earside earside, StreamRmsPoint[] points)
         {
             if (ProcessRms == false || points == null || points.Length == 0) return;
             int index = earside.Index();
-            var last = points[points.Length - 1];
-            double referenceRms = last.ReferenceRms + m_referenceCalOffsets[index];
-            double probeRms = last.ProbeRms + m_probeCalOffsets[index];
+            double referenceRms = 10 * Math.Log10(points.Average(p => Math.Pow(10, p.ReferenceRms / 10))) + m_referenceCalOffsets[index];
+            double probeRms = 10 * Math.Log10(points.Average(p => Math.Pow(10, p.ProbeRms / 10))) + m_probeCalOffsets[index];
             m_rmsMeasurements[index].Raise(earside, referenceRms, probeRms);
             OnReferenceRms?.Invoke(earside, referenceRms);
             OnRms?.Invoke(earside, referenceRms, probeRms);
