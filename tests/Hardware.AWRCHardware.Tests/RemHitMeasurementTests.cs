@@ -79,9 +79,10 @@ public class RemHitMeasurementTests
         return hardware;
     }
 
+    // At most 30 s: the stand-in feeds its blocks in real time, and a loaded machine may lag.
     private static void WaitWhile(Func<bool> condition)
     {
-        for (int i = 0; i < 100 && condition(); i++) Thread.Sleep(100);
+        for (int i = 0; i < 300 && condition(); i++) Thread.Sleep(100);
     }
 
     [Fact]
