@@ -898,5 +898,59 @@ namespace Common.Localization.Properties {
                 return ResourceManager.GetString("RemCoreCannotStart", resourceCulture);
             }
         }
+        
+        public static string Address_Desc {
+            get {
+                return ResourceManager.GetString("Address_Desc", resourceCulture);
+            }
+        }
+        
+        public static string PhoneNumber_Desc {
+            get {
+                return ResourceManager.GetString("PhoneNumber_Desc", resourceCulture);
+            }
+        }
+        
+        public static string Homepage_Desc {
+            get {
+                return ResourceManager.GetString("Homepage_Desc", resourceCulture);
+            }
+        }
+        
+        public static string Monitor_Signal {
+            get {
+                return ResourceManager.GetString("Monitor_Signal", resourceCulture);
+            }
+        }
+        
+        public static string Monitor_Masking {
+            get {
+                return ResourceManager.GetString("Monitor_Masking", resourceCulture);
+            }
+        }
+        
+        public static string Monitor_TalkBack {
+            get {
+                return ResourceManager.GetString("Monitor_TalkBack", resourceCulture);
+            }
+        }
+        
+        public static string TalkForward_Level {
+            get {
+                return ResourceManager.GetString("TalkForward_Level", resourceCulture);
+            }
+        }
+        
+        public static string TalkForward_SaveDefaultLevel {
+            get {
+                return ResourceManager.GetString("TalkForward_SaveDefaultLevel", resourceCulture);
+            }
+        }
+        
+        public static string TalkForward_InputGain {
+            get {
+                return ResourceManager.GetString("TalkForward_InputGain", resourceCulture);
+            }
+        }
     }
 }
