@@ -28,6 +28,8 @@ namespace Cores.RemHit
         private readonly GainPoint[][] m_probePoints = new GainPoint[2][];
         private TubeCalibratorState m_state;
         private bool m_isActive;
+        /// <summary>1 while a run is being ended: both sides' threads may finish it at once.</summary>
+        private int m_ending;
 
         /// <param name="playback">Plays the calibration signal; null when the device plays none.</param>
         public ProbeResponseCalibrator(IFftControl fft, IPlaybackControl playback)
@@ -78,6 +80,7 @@ namespace Cores.RemHit
             m_fft.OctaveDivider = OctaveBands;
             foreach (var measurement in m_fft.Measurement)
                 measurement.NewDataAvailable += OnNewData;
+            m_ending = 0;
             State = TubeCalibratorState.Calibrating;
             m_fft.Start(earside);
             if (m_playback != null)
@@ -97,6 +100,8 @@ namespace Cores.RemHit
 
         private void End(TubeCalibratorState state)
         {
+            // The first caller ends the run; stopping joins the other side's thread, which must not wait here.
+            if (System.Threading.Interlocked.Exchange(ref m_ending, 1) == 1) return;
             foreach (var measurement in m_fft.Measurement)
                 measurement.NewDataAvailable -= OnNewData;
             if (m_playback != null) m_playback.IsPlaying = false;
