@@ -118,6 +118,8 @@ public class RemHitMeasurementTests
         var control = new HitControl(settings);
         control.Hardware = Plug("awrc-hit", 20);
         control.Activate();
+        // One side: without a dispatcher the data of both would come on two threads at once.
+        control.HitCore.UseMicrophone = Earside.Left;
         var test = control.GetTest<IFrequencyResponseTest>();
         test.Start();
         Assert.True(test.IsRunning);
@@ -154,6 +156,7 @@ public class RemHitMeasurementTests
         var control = new HitControl(new HitSettings());
         control.Hardware = Plug("awrc-refgain", 20, 5);
         control.Activate();
+        control.HitCore.UseMicrophone = Earside.Left;
         control.HearingAid.HfaFrequencies = new[] { 1000, 1600, 2500 };
         control.Ospl90Hfa = 97; // target gain 20
         var test = control.GetTest<IReferenceGainTest>();
