@@ -61,18 +61,10 @@ namespace Hardware.ONEHardware
         internal Dictionary<OutputPinType, ONEMixerLine> m_mixerLines = new Dictionary<OutputPinType, ONEMixerLine>();
         internal Dictionary<OutputPinType, double> m_levels = new Dictionary<OutputPinType, double>();
         internal Dictionary<InputPinType, double> m_vuLevels;
-        internal AudiometerEpromStorage m_epromStorage;
         internal IAudHeadsetStateMonitor m_audHeadsetStateMonitor;
-        internal IRemProbeStateMonitor m_remProbeStateMonitor;
-
-        private Common.Interfaces.Core.RemHit.ISpeakerCalibrationManager m_speakerCalibrationManager;
-        internal IRemHitCalibration m_remCalibration;
         internal IAudiometer m_audiometer;
         internal IList<OutputType> m_supportedOutputs;
         internal GainHintType m_probeGainHint;
-        internal Common.Interfaces.Core.RemHit.IFftControl m_fftControl;
-        private Common.Interfaces.Core.RemHit.IProbeResponseCalibrator m_probeResponseCalibrator;
-        private Common.Interfaces.Core.Common.IPlaybackControl m_playbackControl;
         internal bool m_useProbeLeds = true;
 
         internal int m_envelopes;
@@ -122,33 +114,9 @@ namespace Hardware.ONEHardware
             {
                 return (T)(m_audiometer ?? (m_audiometer = new Cores.Core.Aud.Audiometer(m_hardware, IntPtr.Zero)));
             }
-            if (typeof(T) == typeof(IAudiometerCalibrationStorage))
+            if (TryGetRemHitInterface(out T remHitInterface))
             {
-                return m_epromStorage as T;
-            }
-            if (typeof(T) == typeof(IRemHitCalibration))
-            {
-                return m_remCalibration as T;
-            }
-            if (typeof(T) == typeof(Common.Interfaces.Core.RemHit.IFftControl))
-            {
-                return m_fftControl as T;
-            }
-            if (typeof(T) == typeof(Common.Interfaces.Core.RemHit.IProbeResponseCalibrator) && m_fftControl != null)
-            {
-                return (T)(m_probeResponseCalibrator ?? (m_probeResponseCalibrator = new Cores.RemHit.ProbeResponseCalibrator(m_fftControl, m_playbackControl)));
-            }
-            if (typeof(T) == typeof(Common.Interfaces.Core.Common.IPlaybackControl))
-            {
-                return m_playbackControl as T;
-            }
-            if (typeof(T) == typeof(Common.Interfaces.Core.RemHit.ISpeakerCalibrationManager))
-            {
-                return (T)(m_speakerCalibrationManager ?? (m_speakerCalibrationManager = new Cores.Core.RemHit.SpeakerCalibrationManager(Cores.Core.RemHit.SpeakerCalibrationManager.DefaultPath)));
-            }
-            if (typeof(T) == typeof(IRemProbeStateMonitor))
-            {
-                return (T)(m_remProbeStateMonitor ?? (m_remProbeStateMonitor = new BaseRemProbeStateMonitor()));
+                return remHitInterface;
             }
             return base.GetInterface<T>();
         }
@@ -177,24 +145,7 @@ namespace Hardware.ONEHardware
                     }
                 }
                 IsOpen = true;
-                if (m_epromStorage == null)
-                {
-                    m_epromStorage = new AudiometerEpromStorage(m_hardware, m_modeSwitch, 0);
-                    m_epromStorage.Load();
-                }
-                if (m_remCalibration == null)
-                {
-                    m_remCalibration = new RemCalibration(m_hardware, m_modeSwitch, 0);
-                }
-                // The FFT pipeline and the playback control (the signals) of the REM/HIT tests.
-                if (m_fftControl == null)
-                {
-                    m_fftControl = new Cores.RemHit.FftControl(0, this);
-                }
-                if (m_playbackControl == null)
-                {
-                    m_playbackControl = new Cores.CoreEx.PlaybackControl(this, IntPtr.Zero, false);
-                }
+                OpenRemHit(m_modeSwitch, () => new Cores.RemHit.FftControl(0, this));
                 if (m_audHeadsetStateMonitor == null)
                 {
                     m_audHeadsetStateMonitor = new ONEAudHeadsetStateMonitor(this);

@@ -35,10 +35,6 @@ namespace Hardware.AWRCHardware
 		private const byte PowerCommand = 0x47;
 		private const byte BtSwitchesCommand = 0x48;
 
-		private Common.Interfaces.Core.RemHit.IProbeResponseCalibrator m_probeResponseCalibrator;
-
-		private Common.Interfaces.Core.RemHit.ISpeakerCalibrationManager m_speakerCalibrationManager;
-
 		/// <summary>
 		/// The inputs of every mixer line.
 		/// </summary>
@@ -88,31 +84,18 @@ namespace Hardware.AWRCHardware
 					}
 				}
 				this.IsOpen = true;
-				if (this.m_epromStorage == null)
-				{
-					this.m_epromStorage = new AudiometerEpromStorage(this.m_hardware, modeSwitch, 0);
-					this.m_epromStorage.Load();
-				}
-				if (this.m_remCalibration == null)
-				{
-					this.m_remCalibration = new RemCalibration(this.m_hardware, modeSwitch, 0);
-				}
-				if (this.m_hitCalibration == null)
-				{
-					this.m_hitCalibration = new HitCalibration(this.m_hardware, 0, 0);
-				}
-				// The FFT pipeline and the playback control (the signals) of the REM/HIT tests.
-				if (this.m_fftControl == null)
+				this.OpenRemHit(modeSwitch, () =>
 				{
 					// Both probes come in one recording: the right reader starts and stops with the left.
 					AWRCFftReader[] readers = new AWRCFftReader[2];
-					this.m_fftControl = new Cores.RemHit.FftControl(0, this, (core, fft) => readers[core] = new AWRCFftReader(core, fft, this, null));
+					var fftControl = new Cores.RemHit.FftControl(0, this, (core, fft) => readers[core] = new AWRCFftReader(core, fft, this, null));
 					readers[1].SetMaster(readers[0]);
 					readers[0].SetSlave(readers[1]);
-				}
-				if (this.m_playbackControl == null)
+					return fftControl;
+				});
+				if (this.m_hitCalibration == null)
 				{
-					this.m_playbackControl = new Cores.CoreEx.PlaybackControl((IRoutedHardwareDevice)this, IntPtr.Zero, false);
+					this.m_hitCalibration = new HitCalibration(this.m_hardware, 0, 0);
 				}
 				return true;
 			}
@@ -200,41 +183,17 @@ namespace Hardware.AWRCHardware
 			{
 				return (T)(this.m_audiomter ?? (this.m_audiomter = new Cores.Core.Aud.Audiometer(this.m_hardware, IntPtr.Zero)));
 			}
-			if (typeof(T) == typeof(IAudiometerCalibrationStorage))
-			{
-				return this.m_epromStorage as T;
-			}
 			if (typeof(T) == typeof(IProbeMonitor))
 			{
 				return this.m_probeMonitor as T;
-			}
-			if (typeof(T) == typeof(IRemHitCalibration))
-			{
-				return this.m_remCalibration as T;
 			}
 			if (typeof(T) == typeof(IHitCalibration))
 			{
 				return this.m_hitCalibration as T;
 			}
-			if (typeof(T) == typeof(Common.Interfaces.Core.Common.IPlaybackControl))
+			if (this.TryGetRemHitInterface(out T remHitInterface))
 			{
-				return this.m_playbackControl as T;
-			}
-			if (typeof(T) == typeof(Common.Interfaces.Core.RemHit.IFftControl))
-			{
-				return this.m_fftControl as T;
-			}
-			if (typeof(T) == typeof(Common.Interfaces.Core.RemHit.ISpeakerCalibrationManager))
-			{
-				return (T)(this.m_speakerCalibrationManager ?? (this.m_speakerCalibrationManager = new Cores.Core.RemHit.SpeakerCalibrationManager(Cores.Core.RemHit.SpeakerCalibrationManager.DefaultPath)));
-			}
-			if (typeof(T) == typeof(Common.Interfaces.Core.RemHit.IProbeResponseCalibrator) && this.m_fftControl != null)
-			{
-				return (T)(this.m_probeResponseCalibrator ?? (this.m_probeResponseCalibrator = new Cores.RemHit.ProbeResponseCalibrator(this.m_fftControl, this.m_playbackControl)));
-			}
-			if (typeof(T) == typeof(IRemProbeStateMonitor))
-			{
-				return (T)(this.m_remProbeStateMonitor ?? (this.m_remProbeStateMonitor = new BaseRemProbeStateMonitor()));
+				return remHitInterface;
 			}
 			return base.GetInterface<T>();
 		}

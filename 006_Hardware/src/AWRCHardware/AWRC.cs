@@ -69,17 +69,11 @@ namespace Hardware.AWRCHardware
 
 		internal double[] m_power;
 
-		internal AudiometerEpromStorage m_epromStorage;
-
-		internal IRemHitCalibration m_remCalibration;
-
 		internal IHitCalibration m_hitCalibration;
 
 		internal IHardwarePowerMonitor m_hardwarePowerMonitor;
 
 		internal AWRCSoundMonitor m_monitor;
-
-		internal IRemProbeStateMonitor m_remProbeStateMonitor;
 
 		internal IProbeMonitor m_probeMonitor;
 
@@ -88,10 +82,6 @@ namespace Hardware.AWRCHardware
 		internal IList<OutputType> m_supportedOutputs;
 
 		internal IOutputControl m_outputControl;
-
-		internal IPlaybackControl m_playbackControl;
-
-		internal IFftControl m_fftControl;
 
 		internal bool m_useProbeLeds;
 
