@@ -40,7 +40,7 @@ namespace Modules.VROAModule.Base
         [JsonIgnore]
         public Screen Screen => Screen.AllScreens.FirstOrDefault(s => s.DeviceName == DeviceName);
 
-        public bool IsAssigned() => ScreenSide != ScreenSide.Undefined;
+        public bool IsAssigned() => ScreenSide.IsAssigned();
 
         public override string ToString() => $"{DeviceName}: {ScreenSide}";
     }
