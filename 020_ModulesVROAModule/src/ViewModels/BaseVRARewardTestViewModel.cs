@@ -412,17 +412,6 @@ namespace Modules.VROAModule.ViewModels
             // Set explicitly after PlaySignal(false), because that call is skipped while
             // IsTestActionEnabled still requires a started session.
             IsVRAStarted = false;
-
-            if (VRACommonSettings.IsLocalPresentation)
-            {
-                // Entries may be null; only the windows that exist are closed.
-                foreach (var entry in m_rewardVideoViewModels)
-                    entry?.RewardVideo.Close();
-            }
-            else
-            {
-                RemoteServer?.StopVRA();
-            }
         }
 
         /// <inheritdoc />
