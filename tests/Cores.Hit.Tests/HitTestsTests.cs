@@ -161,10 +161,8 @@ public class HitTestsTests
         Assert.Equal(1600, max);
 
         // The core ends the measurement by itself with its result ready.
-        m_core.Setup(c => c.ResultData).Returns(Mock.Of<IRemHitCore.IResult>(r => r.Points == measured));
-        m_core.Setup(c => c.IsResultReady).Returns(true);
         m_core.Setup(c => c.IsRunning).Returns(false);
-        m_core.Raise(c => c.PropertyChanged += null, new PropertyChangedEventArgs(nameof(IHitCore.IsRunning)));
+        CoreEnds(measured);
 
         Assert.False(test.IsRunning);
         Assert.Equal(HitTestState.ResultReady, test.TestState);
