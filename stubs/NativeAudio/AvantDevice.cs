@@ -109,14 +109,7 @@ public unsafe struct CModeSwitch
     public string DeviceId => (string)GCHandle.FromIntPtr(m_deviceId).Target;
 
     /// <summary>The device plugged in under the id of this session; null when none is</summary>
-    public Device Connected
-    {
-        get
-        {
-            lock (s_devices)
-                return s_devices.TryGetValue(DeviceId, out Device device) ? device : null;
-        }
-    }
+    public Device Connected => Find(DeviceId);
 
     public bool ReadSignature(CProductSignature* signature)
     {
