@@ -51,7 +51,6 @@ using Modules.HitModule.ViewModels.Fitting;
 using Modules.HitModule.ViewModels.Tests;
 using Modules.RemModule.ViewModels;
 using Modules.RemModule.ViewModels.RemCommon;
-using Modules.RemModule.ViewModels.Sampling;
 
 namespace Modules.HitModule.ViewModels
 {
@@ -80,8 +79,6 @@ namespace Modules.HitModule.ViewModels
         private SimpleAudTestViewModel m_audTestViewModel;
         private HitTestWrapperViewModel m_hitTestViewModel;
         private bool m_hasBeenInited;
-
-        protected SamplingTestViewModel m_samplingTestViewModel;
 
         #endregion Fields
 
