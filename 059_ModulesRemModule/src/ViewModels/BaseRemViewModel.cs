@@ -680,7 +680,15 @@ namespace Modules.RemModule.ViewModels
             // search fall back to the first stored REM session for that ear that contains one.
             var curveData = (Session[earside.Index()]?.FirstOrDefault(d => d.TestId == TestId.REUR.ToDataSetId()) as ReXrDataSet)?.FirstOrDefault();
             if (curveData != null) return curveData;
-            return (ModuleController.Sessions?
+            return FindStoredReurCurveData(ModuleController, earside);
+        }
+
+        /// <summary>
+        /// The REUR of the ear in the first stored REM session that holds one; null when none does.
+        /// </summary>
+        public static RemCurveData FindStoredReurCurveData(IModuleController moduleController, Earside earside)
+        {
+            return (moduleController.Sessions?
                     .FirstOrDefault(s => s.ModuleId == ModuleId.Rem && s.Earside == earside &&
                                          s.Any(d => d.TestId == TestId.REUR.ToDataSetId()))?
                     .FirstOrDefault(d => d.TestId == TestId.REUR.ToDataSetId()) as ReXrDataSet)?.FirstOrDefault();

@@ -1,8 +1,7 @@
-using System.Linq;
 using Common.Data.Rem.Common;
-using Common.Data.Rem.ReXr;
 using Common.Interfaces.Enums;
 using Modules.HitModule.ViewModels.Tests;
+using Modules.RemModule.ViewModels;
 
 namespace Modules.HitModule.ViewModels.Fitting
 {
@@ -15,10 +14,7 @@ namespace Modules.HitModule.ViewModels.Fitting
         public RemCurveData GetReurCurveData(Earside earside)
         {
             var earsideIndex = earside.Index();
-            return m_reurCurveData[earsideIndex] ??= (m_moduleController.Sessions?
-                    .FirstOrDefault(s => s.ModuleId == ModuleId.Rem && s.Earside == earside &&
-                                         s.Any(d => d.TestId == TestId.REUR.ToDataSetId()))?
-                    .FirstOrDefault(d => d.TestId == TestId.REUR.ToDataSetId()) as ReXrDataSet)?.FirstOrDefault();
+            return m_reurCurveData[earsideIndex] ??= BaseRemViewModel.FindStoredReurCurveData(m_moduleController, earside);
         }
     }
 }
