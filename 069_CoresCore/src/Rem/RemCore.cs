@@ -27,10 +27,6 @@ namespace Cores.Core.Rem
         /// <summary>The REM hardware has two probes, left and right.</summary>
         public override int ProbeNumber => 2;
 
-        public override ILevelRegulator LevelRegulator { get; } = new PassiveLevelRegulator();
-
-        public override IOpenFitControl OpenFitControl { get; } = new InactiveOpenFitControl();
-
         public IHardware OutputHardware { get; set; }
         public IMpoControl MpoControl { get; }
         public IRemProbeStateMonitor ProbeStateMonitor => Hardware?.Device?.GetInterface<IRemProbeStateMonitor>();

@@ -50,6 +50,7 @@ namespace Cores.Core.RemHit
         private bool m_isRunning;
         private DateTime m_startTime;
         private double m_level;
+        private readonly PassiveLevelRegulator m_levelRegulator = new PassiveLevelRegulator();
 
         public RemHitCore(int coreNumber, MeasurementSettings measurementSettings, GeneralRemSettings generalRemSettings, IPlaylistManager playlistManager)
         {
@@ -58,8 +59,7 @@ namespace Cores.Core.RemHit
             m_generalRemSettings = generalRemSettings;
             m_playlistManager = playlistManager;
             TestSignal = new TestSignal(playlistManager);
-            // The regulator of a derived core is made before this constructor runs.
-            if (LevelRegulator is PassiveLevelRegulator regulator) regulator.Core = this;
+            m_levelRegulator.Core = this;
         }
 
         #region Hardware
@@ -91,8 +91,8 @@ namespace Cores.Core.RemHit
             set => m_measurementSettings = value;
         }
         public IProbeResponseCalibrator ProbeResponseCalibrator => m_hardware?.Device?.GetInterface<IProbeResponseCalibrator>();
-        public virtual IOpenFitControl OpenFitControl => null;
-        public virtual ILevelRegulator LevelRegulator => null;
+        public IOpenFitControl OpenFitControl { get; } = new InactiveOpenFitControl();
+        public ILevelRegulator LevelRegulator => m_levelRegulator;
         public ITestSignal TestSignal { get; }
         public IPlaylistManager PlaylistManager => m_playlistManager;
         public Dispatcher Dispatcher { get; set; }

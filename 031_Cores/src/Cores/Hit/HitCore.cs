@@ -46,10 +46,6 @@ namespace Cores.Hit
         /// </summary>
         public CalibratorMeasurement[] CalibratorMeasurement { get; }
 
-        public override ILevelRegulator LevelRegulator { get; } = new PassiveLevelRegulator();
-
-        public override IOpenFitControl OpenFitControl { get; } = new InactiveOpenFitControl();
-
         public IList<GainPoint> SweepCalibration => m_sweepCalibration;
 
         /// <summary>
