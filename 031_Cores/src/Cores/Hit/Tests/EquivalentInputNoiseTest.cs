@@ -15,13 +15,12 @@ namespace Cores.Hit.Tests
 
         double? m_hfa50;
         double? m_noiseHfa;
-        double? m_ein;
 
         public EquivalentInputNoiseTest(HitControl hitControl) : base(hitControl)
         {
         }
 
-        public double? ResultEin => m_ein;
+        public double? ResultEin => m_noiseHfa - m_hfa50;
 
         public double? ResultHfa50 => m_hfa50;
 
@@ -35,7 +34,7 @@ namespace Cores.Hit.Tests
         protected override void Start(bool autoStop)
         {
             if (IsRunning) return;
-            m_hfa50 = m_noiseHfa = m_ein = null;
+            m_hfa50 = m_noiseHfa = null;
             base.Start(true);
         }
 
@@ -59,8 +58,7 @@ namespace Cores.Hit.Tests
         protected override bool ProcessResult()
         {
             m_noiseHfa = m_hfa50 == null ? null : CalcHfa(ResultData);
-            m_ein = m_noiseHfa - m_hfa50;
-            return m_ein != null;
+            return ResultEin != null;
         }
     }
 }
