@@ -20,6 +20,9 @@ namespace Cores.Hit.Tests
         private const double c_defaultLevel = 60;
         private const HitSignalType c_DefaultSignalType = HitSignalType.Tone;
 
+        /// <summary>Band [octaves] around a tone that its output is read from: a sixth of an octave.</summary>
+        protected const double c_toneRmsBandwidth = 10.0 / 60;
+
         protected HitControl m_hitControl;
         protected IHitCore m_hitCore;
         protected bool m_isRunning;

@@ -16,7 +16,6 @@ namespace Cores.Hit.Tests
     {
         const int c_Level = 70;
         const int c_HarmonicNumber = 3;
-        const double c_toneRmsBandwidth = 10.0 / 60;
 
         int m_fIndex;
         List<IHarmonicDistortionResult> m_results;

@@ -21,7 +21,6 @@ namespace Cores.Hit.Tests
         const int c_StartLevel = 50;
         const int c_StopLevel = 90;
         const int c_LevelStep = 5;
-        const double c_toneRmsBandwidth = 10.0 / 60;
 
         int[] m_freqs;
         int m_fIndex;
