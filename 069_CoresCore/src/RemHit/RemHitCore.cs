@@ -91,8 +91,8 @@ namespace Cores.Core.RemHit
             set => m_measurementSettings = value;
         }
         public IProbeResponseCalibrator ProbeResponseCalibrator => m_hardware?.Device?.GetInterface<IProbeResponseCalibrator>();
-        public IOpenFitControl OpenFitControl { get; } = new InactiveOpenFitControl();
-        public ILevelRegulator LevelRegulator => m_levelRegulator;
+        public virtual IOpenFitControl OpenFitControl { get; } = new InactiveOpenFitControl();
+        public virtual ILevelRegulator LevelRegulator => m_levelRegulator;
         public ITestSignal TestSignal { get; }
         public IPlaylistManager PlaylistManager => m_playlistManager;
         public Dispatcher Dispatcher { get; set; }
