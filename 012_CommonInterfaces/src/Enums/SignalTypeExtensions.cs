@@ -45,7 +45,6 @@ namespace Common.Interfaces.Enums
                    || (signalType >= SignalType.CustomSpeech1 && signalType <= SignalType.CustomSpeechLast);
         }
 
-        /// <summary>True for the one-channel signals, the same for either ear: all but media and line inputs</summary>
         /// <summary>
         /// Signals played from a file (wave and speech files), not from a disc or a live input.
         /// </summary>
@@ -62,6 +61,7 @@ namespace Common.Interfaces.Enums
             return signalType.IsMicrophone() || !signalType.IsMono();
         }
 
+        /// <summary>True for the one-channel signals, the same for either ear: all but media and line inputs</summary>
         public static bool IsMono(this SignalType signalType)
         {
             return !signalType.IsMedia() && signalType != SignalType.Aux && signalType != SignalType.External;

@@ -22,16 +22,16 @@ namespace Common.Interfaces.Enums
             return testId;
         }
 
-        /// <summary>
-        /// The module a test belongs to, from the ranges of <see cref="TestId"/>; None for an
-        /// unassigned id.
-        /// </summary>
         /// <summary>A test whose curves are taken relative to the unaided curve (REUR), so that it shows none without one: the insertion gain.</summary>
         public static bool RequireReur(this TestId testId) => testId == TestId.REIG;
 
         /// <summary>A test of the REM or LSM module.</summary>
         public static bool IsRemLsm(this TestId testId) => testId.ToModuleId() is ModuleId.Rem or ModuleId.Lsm;
 
+        /// <summary>
+        /// The module a test belongs to, from the ranges of <see cref="TestId"/>; None for an
+        /// unassigned id.
+        /// </summary>
         public static ModuleId ToModuleId(this TestId testId)
         {
             switch (testId)
