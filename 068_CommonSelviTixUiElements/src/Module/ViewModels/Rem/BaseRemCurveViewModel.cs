@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Media;
+using Common.Data.Helpers.Calc;
 using Common.Data.Rem.Common;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Enums;
@@ -173,8 +174,8 @@ namespace Common.SelviTixUiElements.Module.ViewModels.Rem
                     if (i == 0) return null;
                     // Between two points the value goes linearly over the logarithm of the frequency.
                     Point before = points[i - 1], after = points[i];
-                    if (before.X <= 0) return before.Y + (after.Y - before.Y) * (frequency - before.X) / (after.X - before.X);
-                    return before.Y + (after.Y - before.Y) * Math.Log(frequency / before.X) / Math.Log(after.X / before.X);
+                    if (before.X <= 0) return Calc.Interpolate(frequency, before.X, before.Y, after.X, after.Y);
+                    return Calc.LogInterpolate(frequency, before.X, before.Y, after.X, after.Y);
                 }
             }
             return null;
