@@ -46,11 +46,12 @@ namespace Common.SelviTixUiElements.Module.ViewModels.Rem
             foreach (var curve in (curves ?? Enumerable.Empty<IRemCurveViewModel>()).Concat(addedCurves ?? Enumerable.Empty<IRemCurveViewModel>()))
             {
                 if (curve == null || !curve.IsShown) continue;
+                var points = Points(curve);
                 containers.Add(new RemDataContainer
                 {
                     Name = curve.ToDescription(), Earside = curve.Earside, Color = curve.Color,
                     Comment = showComments ? (curve.BaseRemCurveData as BaseRemCurveData)?.Comment : null,
-                    Values = Frequencies.Select(f => BaseRemCurveViewModel.ValueAt(Points(curve), f)).ToArray()
+                    Values = Frequencies.Select(f => BaseRemCurveViewModel.ValueAt(points, f)).ToArray()
                 });
             }
             foreach (var target in targets ?? Enumerable.Empty<ITargetCurveViewModel>())
