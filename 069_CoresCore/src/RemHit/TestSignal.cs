@@ -34,6 +34,8 @@ namespace Cores.Core.RemHit
         private bool m_isActive;
         private int m_suspendCount;
         private readonly double[] m_outputGain = new double[2];
+        /// <summary>The wave player of the track the signal plays, whose end is handed on.</summary>
+        private IMediaPlayer m_trackPlayer;
 
         public TestSignal(IPlaylistManager playlistManager)
         {
@@ -177,6 +179,12 @@ namespace Cores.Core.RemHit
                 var player = playback.WavePlayer;
                 if (track != null && player != null)
                 {
+                    if (m_trackPlayer != player)
+                    {
+                        if (m_trackPlayer != null) m_trackPlayer.PropertyChanged -= OnTrackPlayerPropertyChanged;
+                        m_trackPlayer = player;
+                        player.PropertyChanged += OnTrackPlayerPropertyChanged;
+                    }
                     if (player.Path != track.FileName) player.Path = track.FileName;
                     if (m_isPlaying && !player.IsPlaying) player.Play();
                     else if (!m_isPlaying && player.IsPlaying) player.Stop();
@@ -188,6 +196,14 @@ namespace Cores.Core.RemHit
             }
             device.MuteOutputs(new List<OutputType> { m_outputType }, !m_isPlaying, false);
             device.Apply();
+        }
+
+        /// <summary>The track stopped while the signal is on: the file has ended, and it plays again.</summary>
+        private void OnTrackPlayerPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName != nameof(m_trackPlayer.IsPlaying) || !m_isPlaying || m_trackPlayer.IsPlaying) return;
+            FileHasEndedEvent?.Invoke();
+            Update();
         }
     }
 }
