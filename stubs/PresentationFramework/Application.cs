@@ -10,6 +10,10 @@ namespace System.Windows
 
         public object TryFindResource(object resourceKey) => null;
 
+        public void Shutdown(int exitCode)
+        {
+        }
+
         /// <summary>The assembly whose folder the program's files lie in: as in WPF, the entry assembly unless set.</summary>
         public static Reflection.Assembly ResourceAssembly
         {

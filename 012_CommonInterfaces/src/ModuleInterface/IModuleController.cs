@@ -59,7 +59,7 @@ namespace Common.Interfaces.ModuleInterface
 
         bool IsShowingJournalEditor { get; set; }
 
-        /// <summary>Saves the current sessions; false when nothing was saved.</summary>
+        /// <summary>Saves the current sessions; false only when the user cancels or the save fails.</summary>
         bool SaveSessions(bool ask);
 
         void Print(bool direct);
@@ -67,7 +67,8 @@ namespace Common.Interfaces.ModuleInterface
         /// <summary>Leaves the module for the screen before it.</summary>
         void Back();
 
-        void CloseApplication();
+        /// <summary>Ends the program after saving; false when the user cancels (the program stays open).</summary>
+        bool CloseApplication();
 
         /// <summary>Brings the program's window up; false when it can't be shown.</summary>
         bool ShowUI();

@@ -174,11 +174,11 @@ namespace SelviTix.Studio.ViewModels
         {
             SuiteProps.StartWaitCursor();
 
-            // Closing follows the outcome; when opening fails, the session is still set on its
-            // own.
+            // Closing follows the outcome; when opening fails, a session of the selected client is
+            // still set on its own (not another client's: the switch to it was refused).
             var success = DatabaseManager.SelectClient(m_selectedClient, session, false);
             CloseWindow(success);
-            if (!success && (session != null))
+            if (!success && (session != null) && Equals(session.Client, DatabaseManager.SelectedClient))
             {
                 DatabaseManager.SetSession(session);
             }

@@ -189,6 +189,8 @@ namespace SelviTix.Studio.ViewModels
 
             if (database is ILocalDatabase localDatabase)
                 localDatabase.SelectClientAction = ShowClientSelector;
+            // Another client is taken only once the unsaved data is saved or let go, as on closing.
+            database.CanSwitchClientFunc += AskToSave;
             DatabaseManager.Database = database;
             return database;
         }
@@ -538,13 +540,21 @@ namespace SelviTix.Studio.ViewModels
             }
         }
 
-        /// <summary>Saves the sessions with new data (after asking when <paramref name="ask"/>); false when nothing was saved.</summary>
+        /// <summary>
+        /// Saves the sessions with new data (after asking when <paramref name="ask"/>: No saves
+        /// nothing); false only when the user cancels or the save fails (also when unsaved data
+        /// can't be saved).
+        /// </summary>
         public bool SaveSessions(bool ask)
         {
             if (!DatabaseManager.CanSave)
-                return false;
-            if (ask && SuiteProps.ShowDialog(new SaveSessionDialogViewModel(true, false)) != ButtonType.YesOkAndNew)
-                return false;
+                return !DatabaseManager.HasNewData;
+            if (ask)
+            {
+                var answer = SuiteProps.ShowDialog(new SaveSessionDialogViewModel(true, false));
+                if (answer != ButtonType.YesOkAndNew)
+                    return answer == ButtonType.OkNo;
+            }
             SuiteProps.StartWaitCursor();
             // HearingBI uploads what is saved.
             if (SuiteProps.Resolve<HBIControl>() is StudioHBIControl hbiControl)
@@ -559,11 +569,17 @@ namespace SelviTix.Studio.ViewModels
             new PrintingViewModel(SuiteProps.GetSetting<PrintSettings>(), this).Print(direct);
         }
 
-        /// <summary>Saves (after asking) and ends the program.</summary>
-        public void CloseApplication()
+        /// <summary>
+        /// Before the client's work is left (closing, another client): data that can be saved is
+        /// saved after asking; false when the user cancels or the save fails.
+        /// </summary>
+        internal bool AskToSave() => !DatabaseManager.CanSave || SaveSessions(true);
+
+        /// <summary>Saves (after asking) and ends the program; false when the user cancels (the program stays open).</summary>
+        public bool CloseApplication()
         {
             if (m_isClosing)
-                return;
+                return true;
             m_isClosing = true;
             // -autosave: the sessions (of -autosavemodules) go to the files, with new data or when forced.
             try
@@ -574,8 +590,11 @@ namespace SelviTix.Studio.ViewModels
             {
                 ErrorLogger.Log("AutoSave", e);
             }
-            if (DatabaseManager.HasNewData)
-                SaveSessions(true);
+            if (!AskToSave())
+            {
+                m_isClosing = false;
+                return false;
+            }
             m_selectedModule?.Deactivate();
             SuiteProps.Resolve<BackupHelper>()?.Close(true);
             m_accessManager.Save();
@@ -583,6 +602,7 @@ namespace SelviTix.Studio.ViewModels
             // Telemetry closes the run event, saves its data and flushes the channel.
             TelemetryControl?.Dispose();
             Application.Current?.Shutdown(0);
+            return true;
         }
 
         /// <summary>Brings the main window up.</summary>

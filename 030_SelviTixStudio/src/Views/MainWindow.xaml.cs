@@ -22,12 +22,12 @@ namespace SelviTix.Studio.Views
             InitializeComponent();
         }
 
-        /// <summary>Closing the window ends the program (which saves first, after asking).</summary>
+        /// <summary>Closing the window ends the program (which saves first, after asking); cancelling the question keeps it open.</summary>
         protected override void OnClosing(CancelEventArgs e)
         {
             base.OnClosing(e);
             if (!e.Cancel && DataContext is MainViewModel viewModel)
-                viewModel.CloseApplication();
+                e.Cancel = !viewModel.CloseApplication();
         }
     }
 }

@@ -1,0 +1,79 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
+using Common.Data.Common;
+using Common.Data.Hit.Common;
+using Common.Data.Hit.FrequencyResponse;
+using Common.Data.SQLite;
+using Common.Interfaces.Core.Common;
+using Common.Interfaces.Data;
+using Common.Interfaces.Enums;
+using Common.SuiteTools;
+using Moq;
+using Seldavex.MvvmTools.Interfaces;
+using SelviTix.Studio.Services;
+using SelviTix.Studio.ViewModels;
+using Xunit;
+
+namespace SelviTix.Studio.Tests
+{
+    public class UnsavedDataTests : IDisposable
+    {
+        private readonly string m_dir = Path.Combine(Path.GetTempPath(), "StudioUnsaved_" + Guid.NewGuid().ToString("N"));
+
+        public void Dispose()
+        {
+            SuiteProps.UnRegister<IDialogHelper>();
+            (DatabaseManager.Database as SQLiteDatabase)?.Disconnect();
+            DatabaseManager.Database = null;
+            Directory.Delete(m_dir, true);
+        }
+
+        [Fact]
+        public void CancellingTheSaveQuestionKeepsTheProgramOpenAndTheClient_WithTheUnsavedResults()
+        {
+            Directory.CreateDirectory(m_dir);
+            var database = new SQLiteDatabase(Path.Combine(m_dir, "Studio.db"));
+            Assert.Equal(ConnectionResult.Success, database.Connect());
+            var client = database.CreateClient();
+            var other = database.CreateClient();
+            Assert.True(client.Save() && other.Save());
+            Assert.True(DatabaseManager.SelectClient(client));
+            var session = database.CreateSession(ModuleId.Hit, Earside.Left);
+            var dataSet = new HitDataSet(TestId.FrequencyResponse);
+            dataSet.Add(new FrequencyResponseCurveData(new[] { new ProbePoint(4000, 60, 95.5) }, 200, 5000));
+            session.Add(dataSet);
+            DatabaseManager.SetSession(session);
+
+            // The user's answer to the save question.
+            var answer = ButtonType.CancelClose;
+            var dialog = new Mock<IDialogHelper>();
+            dialog.Setup(d => d.ShowDialog(It.IsAny<IDialogViewModel>())).Returns(() => answer);
+            SuiteProps.Register<IDialogHelper>(dialog.Object);
+
+            // The main view model builds its WPF window, which doesn't run here: it is taken without
+            // its constructor, with the session file it makes, and asked by the store as it connects it.
+            var host = (MainViewModel)FormatterServices.GetUninitializedObject(typeof(MainViewModel));
+            typeof(MainViewModel).GetField("m_sessionFile", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(host, new SessionFile());
+            database.CanSwitchClientFunc += host.AskToSave;
+
+            Assert.False(DatabaseManager.SelectClient(other));
+            Assert.False(host.CloseApplication());
+            Assert.False(host.CloseApplication());
+            dialog.Verify(d => d.ShowDialog(It.IsAny<IDialogViewModel>()), Times.Exactly(3));
+            Assert.Same(client, DatabaseManager.SelectedClient);
+            Assert.Same(session, DatabaseManager.Sessions.Single());
+            Assert.True(session.HasNewData);
+            Assert.Empty(client.Sessions);
+
+            // Yes saves, then the other client is taken; with all saved, Save & Exit goes on.
+            answer = ButtonType.YesOkAndNew;
+            Assert.True(DatabaseManager.SelectClient(other));
+            Assert.Same(other, DatabaseManager.SelectedClient);
+            Assert.Equal(4000, ((FrequencyResponseCurveData)((HitDataSet)client.Sessions.Single().Single()).Single()).Points.Single().Frequency);
+            Assert.True(host.SaveSessions(false));
+        }
+    }
+}
