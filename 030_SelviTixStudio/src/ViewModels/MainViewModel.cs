@@ -92,7 +92,14 @@ namespace SelviTix.Studio.ViewModels
             ShowJournalCommand = new Command(() => IsShowingJournalEditor = !IsShowingJournalEditor);
             SaveCommand = new Command(() => SaveSessions(false));
             SwitchUserCommand = new Command(() => DialogHelper.ShowDialog(new UserLoginViewModel(LoginViewMode.SwitchUser, m_accessManager)));
-            HelpCommand = new Command(() => ShowHelp(m_isSetupShown ? Setup.HelpFile : SelectedModule?.ModuleId.ToString() ?? "Studio"));
+            // The shown module shows its own help: its test's or setup page's.
+            HelpCommand = new Command(() =>
+            {
+                if (!m_isSetupShown && (SelectedModule as Modules.BaseModule.Module)?.ViewModel is { } module)
+                    module.ShowHelp();
+                else
+                    ShowHelp(m_isSetupShown ? Setup.HelpFile : SelectedModule?.ModuleId.ToString() ?? "Studio");
+            });
             UpdateCommand = new Command(() => m_updateManager?.StartUpdate());
             ExportSettingsCommand = new Command(() => DialogHelper.ShowDialog(new SaveLoadSettingsDialogViewModel(true)));
             ImportSettingsCommand = new Command(() => DialogHelper.ShowDialog(new SaveLoadSettingsDialogViewModel(false)));
@@ -424,10 +431,7 @@ namespace SelviTix.Studio.ViewModels
             module.Parameters = parameters;
             if (module == m_selectedModule)
             {
-                // A test named for the module already open is selected in it.
-                var viewModel = (module as Modules.BaseModule.Module)?.ViewModel;
-                if (parameters?.OfType<TestId>().Select(id => viewModel?.Tests.FirstOrDefault(t => t.TestId == id)).LastOrDefault(t => t != null) is ITest test)
-                    viewModel.SelectedTest = test;
+                SelectTest(module, parameters);
                 IsSetupShown = false;
                 return;
             }
@@ -436,10 +440,22 @@ namespace SelviTix.Studio.ViewModels
             m_previousModule = m_selectedModule;
             m_selectedModule = module;
             module.Activate();
+            SelectTest(module, parameters);
             ModuleTitle = module.Name;
             IsSetupShown = false;
             OnPropertyChanged(nameof(SelectedModule));
             OnPropertyChanged(nameof(Content));
+        }
+
+        /// <summary>
+        /// A test named in <paramref name="parameters"/> is selected in the module: also in one
+        /// open already, or opened before on another test.
+        /// </summary>
+        private static void SelectTest(IModule module, IList<object> parameters)
+        {
+            var viewModel = (module as Modules.BaseModule.Module)?.ViewModel;
+            if (parameters?.OfType<TestId>().Select(id => viewModel?.Tests.FirstOrDefault(t => t.TestId == id)).LastOrDefault(t => t != null) is ITest test)
+                viewModel.SelectedTest = test;
         }
 
         public IModule SelectedModule
