@@ -15,6 +15,7 @@ using Seldavex.MvvmTools.Services;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Linq;
+using Newtonsoft.Json.Serialization;
 
 namespace Common.Config
 {
@@ -102,7 +103,7 @@ namespace Common.Config
 					LoadJson(Path.Combine(path, DefaultSettingsDatesFile), m_userDefaultSettingsDates, user.DecryptorTransform);
 			}
 
-			// Each object keeps its holders: it is set back to its fresh values, then the new user's file is read into it.
+			// Each object and its child settings keep their holders: they are set back to their fresh values, then the new user's file is read into them.
 			foreach (var setting in userSettings)
 			{
 				var converters = (setting.Value as Settings)?.Converters;
@@ -344,7 +345,7 @@ namespace Common.Config
 			{
 				TypeNameHandling = TypeNameHandling.Auto,
 				TypeNameAssemblyFormatHandling = TypeNameAssemblyFormatHandling.Simple,
-				ObjectCreationHandling = ObjectCreationHandling.Replace,
+				ContractResolver = ChildSettingsResolver.Instance,
 				Converters = new List<JsonConverter>(m_converters)
 			};
 			if (converters != null)
@@ -354,6 +355,24 @@ namespace Common.Config
 			}
 
 			JsonConvert.PopulateObject(text, obj, jsonSerializerSettings);
+		}
+
+		/// <summary>
+		/// Child settings objects are read into in place, so whoever holds one (an open module) sees
+		/// what is loaded, also after a switch of user; every other value (lists among them, which
+		/// reading into would add to) is replaced.
+		/// </summary>
+		private class ChildSettingsResolver : DefaultContractResolver
+		{
+			public static readonly ChildSettingsResolver Instance = new ChildSettingsResolver();
+
+			protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
+			{
+				var property = base.CreateProperty(member, memberSerialization);
+				if (!typeof(Settings).IsAssignableFrom(property.PropertyType))
+					property.ObjectCreationHandling = ObjectCreationHandling.Replace;
+				return property;
+			}
 		}
 
 		private void SaveJson(string path, object obj, JsonConverter[] converters = null)

@@ -3,6 +3,7 @@ using System.IO;
 using Common.Config;
 using Common.Config.TestSettings;
 using Common.Config.TestSettings.Impedance;
+using Common.Config.TestSettings.Rem;
 using Common.Config.TestSettings.Vo;
 using Common.Interfaces.Access;
 using Common.Interfaces.Configuration;
@@ -71,6 +72,32 @@ namespace Settings.Tests
             manager.Load(other);
             Assert.False(general.HelpTopmost);
             Assert.Equal(Earside.Right, general.DefaultEarside);
+        }
+
+        [Fact]
+        public void AChildSettingsObjectAnOpenModuleHolds_ShowsTheSettingsOfTheUserSwitchedTo()
+        {
+            var other = Mock.Of<IUser>(u => u.Guid == new Guid("6d1f2e3a-0c4b-4e55-8f1a-2b3c4d5e6f70"));
+            var first = new SettingsManager(Config("a"));
+            first.Load(m_user);
+            first.GetSetting<RemSettings>().MpoSettings.RunCount = 4;
+            first.Save();
+
+            // The MPO test keeps the MPO settings of the REM settings it was made with.
+            var manager = new SettingsManager(Config("a"));
+            manager.Load(other);
+            var mpo = manager.GetSetting<RemSettings>().MpoSettings;
+            Assert.Equal(2, mpo.RunCount);
+
+            manager.Load(m_user);
+            Assert.Equal(4, mpo.RunCount);
+            mpo.ShowUcl = false;
+            manager.Load(other);
+            Assert.Equal(2, mpo.RunCount);
+            Assert.True(mpo.ShowUcl);
+            manager.Load(m_user);
+            Assert.False(mpo.ShowUcl);
+            Assert.Same(mpo, manager.GetSetting<RemSettings>().MpoSettings);
         }
 
         [Fact]
