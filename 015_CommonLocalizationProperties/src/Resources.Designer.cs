@@ -952,5 +952,59 @@ namespace Common.Localization.Properties {
                 return ResourceManager.GetString("TalkForward_InputGain", resourceCulture);
             }
         }
+        
+        public static string Module_Unknown {
+            get {
+                return ResourceManager.GetString("Module_Unknown", resourceCulture);
+            }
+        }
+        
+        public static string Reflex_Frequency {
+            get {
+                return ResourceManager.GetString("Reflex_Frequency", resourceCulture);
+            }
+        }
+        
+        public static string Reflex_Output {
+            get {
+                return ResourceManager.GetString("Reflex_Output", resourceCulture);
+            }
+        }
+        
+        public static string Reflex_Signal {
+            get {
+                return ResourceManager.GetString("Reflex_Signal", resourceCulture);
+            }
+        }
+        
+        public static string Reflex_ProbeFrequency {
+            get {
+                return ResourceManager.GetString("Reflex_ProbeFrequency", resourceCulture);
+            }
+        }
+        
+        public static string Reflex_Pressure {
+            get {
+                return ResourceManager.GetString("Reflex_Pressure", resourceCulture);
+            }
+        }
+        
+        public static string Reflex_Volume {
+            get {
+                return ResourceManager.GetString("Reflex_Volume", resourceCulture);
+            }
+        }
+        
+        public static string Reflex_Level {
+            get {
+                return ResourceManager.GetString("Reflex_Level", resourceCulture);
+            }
+        }
+        
+        public static string Reflex_Status {
+            get {
+                return ResourceManager.GetString("Reflex_Status", resourceCulture);
+            }
+        }
     }
 }

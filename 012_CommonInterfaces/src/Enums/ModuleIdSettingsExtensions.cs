@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Common.Localization.Properties;
 
 namespace Common.Interfaces.Enums
 {
@@ -28,7 +29,7 @@ namespace Common.Interfaces.Enums
                         modules.Add(moduleId);
                 }
                 else if (throwOnError)
-                    throw new FormatException("Unknown module: " + name);
+                    throw new FormatException(string.Format(Resources.Module_Unknown, name));
             }
             return modules;
         }
