@@ -92,7 +92,14 @@ namespace SelviTix.Studio.ViewModels
             ShowJournalCommand = new Command(() => IsShowingJournalEditor = !IsShowingJournalEditor);
             SaveCommand = new Command(() => SaveSessions(false));
             SwitchUserCommand = new Command(() => DialogHelper.ShowDialog(new UserLoginViewModel(LoginViewMode.SwitchUser, m_accessManager)));
-            HelpCommand = new Command(() => ShowHelp(m_isSetupShown ? Setup.HelpFile : SelectedModule?.ModuleId.ToString() ?? "Studio"));
+            // The shown module shows its own help: its test's or setup page's.
+            HelpCommand = new Command(() =>
+            {
+                if (!m_isSetupShown && (SelectedModule as Modules.BaseModule.Module)?.ViewModel is { } module)
+                    module.ShowHelp();
+                else
+                    ShowHelp(m_isSetupShown ? Setup.HelpFile : SelectedModule?.ModuleId.ToString() ?? "Studio");
+            });
             UpdateCommand = new Command(() => m_updateManager?.StartUpdate());
             ExportSettingsCommand = new Command(() => DialogHelper.ShowDialog(new SaveLoadSettingsDialogViewModel(true)));
             ImportSettingsCommand = new Command(() => DialogHelper.ShowDialog(new SaveLoadSettingsDialogViewModel(false)));
@@ -189,6 +196,8 @@ namespace SelviTix.Studio.ViewModels
 
             if (database is ILocalDatabase localDatabase)
                 localDatabase.SelectClientAction = ShowClientSelector;
+            // Another client is taken only once the unsaved data is saved or let go, as on closing.
+            database.CanSwitchClientFunc += AskToSave;
             DatabaseManager.Database = database;
             return database;
         }
@@ -422,10 +431,7 @@ namespace SelviTix.Studio.ViewModels
             module.Parameters = parameters;
             if (module == m_selectedModule)
             {
-                // A test named for the module already open is selected in it.
-                var viewModel = (module as Modules.BaseModule.Module)?.ViewModel;
-                if (parameters?.OfType<TestId>().Select(id => viewModel?.Tests.FirstOrDefault(t => t.TestId == id)).LastOrDefault(t => t != null) is ITest test)
-                    viewModel.SelectedTest = test;
+                SelectTest(module, parameters);
                 IsSetupShown = false;
                 return;
             }
@@ -434,10 +440,22 @@ namespace SelviTix.Studio.ViewModels
             m_previousModule = m_selectedModule;
             m_selectedModule = module;
             module.Activate();
+            SelectTest(module, parameters);
             ModuleTitle = module.Name;
             IsSetupShown = false;
             OnPropertyChanged(nameof(SelectedModule));
             OnPropertyChanged(nameof(Content));
+        }
+
+        /// <summary>
+        /// A test named in <paramref name="parameters"/> is selected in the module: also in one
+        /// open already, or opened before on another test.
+        /// </summary>
+        private static void SelectTest(IModule module, IList<object> parameters)
+        {
+            var viewModel = (module as Modules.BaseModule.Module)?.ViewModel;
+            if (parameters?.OfType<TestId>().Select(id => viewModel?.Tests.FirstOrDefault(t => t.TestId == id)).LastOrDefault(t => t != null) is ITest test)
+                viewModel.SelectedTest = test;
         }
 
         public IModule SelectedModule
@@ -538,13 +556,21 @@ namespace SelviTix.Studio.ViewModels
             }
         }
 
-        /// <summary>Saves the sessions with new data (after asking when <paramref name="ask"/>); false when nothing was saved.</summary>
+        /// <summary>
+        /// Saves the sessions with new data (after asking when <paramref name="ask"/>: No saves
+        /// nothing); false only when the user cancels or the save fails (also when unsaved data
+        /// can't be saved).
+        /// </summary>
         public bool SaveSessions(bool ask)
         {
             if (!DatabaseManager.CanSave)
-                return false;
-            if (ask && SuiteProps.ShowDialog(new SaveSessionDialogViewModel(true, false)) != ButtonType.YesOkAndNew)
-                return false;
+                return !DatabaseManager.HasNewData;
+            if (ask)
+            {
+                var answer = SuiteProps.ShowDialog(new SaveSessionDialogViewModel(true, false));
+                if (answer != ButtonType.YesOkAndNew)
+                    return answer == ButtonType.OkNo;
+            }
             SuiteProps.StartWaitCursor();
             // HearingBI uploads what is saved.
             if (SuiteProps.Resolve<HBIControl>() is StudioHBIControl hbiControl)
@@ -559,11 +585,17 @@ namespace SelviTix.Studio.ViewModels
             new PrintingViewModel(SuiteProps.GetSetting<PrintSettings>(), this).Print(direct);
         }
 
-        /// <summary>Saves (after asking) and ends the program.</summary>
-        public void CloseApplication()
+        /// <summary>
+        /// Before the client's work is left (closing, another client): data that can be saved is
+        /// saved after asking; false when the user cancels or the save fails.
+        /// </summary>
+        internal bool AskToSave() => !DatabaseManager.CanSave || SaveSessions(true);
+
+        /// <summary>Saves (after asking) and ends the program; false when the user cancels (the program stays open).</summary>
+        public bool CloseApplication()
         {
             if (m_isClosing)
-                return;
+                return true;
             m_isClosing = true;
             // -autosave: the sessions (of -autosavemodules) go to the files, with new data or when forced.
             try
@@ -574,8 +606,11 @@ namespace SelviTix.Studio.ViewModels
             {
                 ErrorLogger.Log("AutoSave", e);
             }
-            if (DatabaseManager.HasNewData)
-                SaveSessions(true);
+            if (!AskToSave())
+            {
+                m_isClosing = false;
+                return false;
+            }
             m_selectedModule?.Deactivate();
             SuiteProps.Resolve<BackupHelper>()?.Close(true);
             m_accessManager.Save();
@@ -583,6 +618,7 @@ namespace SelviTix.Studio.ViewModels
             // Telemetry closes the run event, saves its data and flushes the channel.
             TelemetryControl?.Dispose();
             Application.Current?.Shutdown(0);
+            return true;
         }
 
         /// <summary>Brings the main window up.</summary>
