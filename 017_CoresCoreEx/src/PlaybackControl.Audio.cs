@@ -23,15 +23,20 @@ namespace Cores.CoreEx
     #region Activation
 
     /// <summary>
-    /// Creates the players and, when the sound device of the hardware is there, the audio graph;
-    /// every stored setting is then applied. Without the device the control is active but
-    /// IsAudioActive stays false.
+    /// Opens the device if it is closed (as the audiometer does), creates the players and, when
+    /// the sound device of the hardware is there, the audio graph; every stored setting is then
+    /// applied. Without the device the control is active but IsAudioActive stays false.
     /// </summary>
     public virtual unsafe void Activate()
     {
       if (m_isActive)
       {
         return;
+      }
+
+      if (!m_device.IsOpen)
+      {
+        m_device.Open(false);
       }
 
       if (m_wavePlayer == null)

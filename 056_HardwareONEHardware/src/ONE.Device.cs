@@ -105,8 +105,7 @@ namespace Hardware.ONEHardware
         }
 
         /// <summary>
-        /// The EEPROM and REM calibrations of the open device; the audiometer and the REM probe state
-        /// monitor (which needs the program's dispatcher) are created on first use.
+        /// The EEPROM and REM calibrations of the open device; the audiometer is created on first use.
         /// </summary>
         public override T GetInterface<T>()
         {

@@ -7,8 +7,10 @@ using Common.Config.TestSettings.Simulators.Mha;
 using Common.Data.Aud.Audiometry;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Enums;
+using Common.Interfaces.Hardware;
 using Common.Interfaces.ModuleInterface;
 using Common.Interfaces.Setup;
+using Hardware.ONEHardware;
 using Modules.HlsMhaModule.ViewModels.Hls;
 using Modules.HlsMhaModule.ViewModels.Mha;
 using Moq;
@@ -70,6 +72,36 @@ namespace Modules.HlsMhaModule.Tests
 
             calculator.IsSimulating = false;
             Assert.Null(applied[Earside.Left]);
+        }
+
+        [Fact]
+        public void OnAFreshStartTheModuleGetsTheDeviceWhosePlaybackOpensItWhenActivated()
+        {
+            CModeSwitch.Plug("hls-one", new CModeSwitch.Device(1024));
+            try
+            {
+                var hardware = new Mock<IHardware>();
+                hardware.SetupGet(h => h.Id).Returns("hls-one");
+                var one = new ONE(hardware.Object);
+                hardware.SetupGet(h => h.Device).Returns(one);
+                var settingsManager = new Mock<ISettingsManager>();
+                settingsManager.Setup(s => s.GetSetting<SimSettings>()).Returns(new SimSettings());
+                var controller = new Mock<IModuleController>();
+                controller.Setup(c => c.SettingsManager).Returns(settingsManager.Object);
+                controller.Setup(c => c.GetHardware(ModuleId.Aud)).Returns(hardware.Object);
+                var module = new HlsMhaModule(controller.Object);
+
+                // Nothing opened the device before: the module takes it for its playback control,
+                // whose activation (as the module's view model activates it) opens the device.
+                Assert.Same(hardware.Object, module.TryGetHardware());
+                Assert.False(one.IsOpen);
+                one.GetInterface<IPlaybackControl>().Activate();
+                Assert.True(one.IsOpen);
+            }
+            finally
+            {
+                CModeSwitch.Unplug("hls-one");
+            }
         }
 
         [Fact]

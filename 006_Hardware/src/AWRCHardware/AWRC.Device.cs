@@ -170,8 +170,7 @@ namespace Hardware.AWRCHardware
 		}
 
 		/// <summary>
-		/// The monitor of the device is its sound monitor; its audiometer and its REM probe state
-		/// monitor (which needs the program's dispatcher) are created on first use.
+		/// The monitor of the device is its sound monitor; its audiometer is created on first use.
 		/// </summary>
 		public override T GetInterface<T>()
 		{

@@ -28,8 +28,8 @@ namespace Hardware.CommonHardware
 
 		/// <summary>
 		/// Makes, each once, the EEPROM calibration (loaded), the REM calibration (from the device's
-		/// product data), the FFT pipeline (<paramref name="createFftControl"/>) and the playback
-		/// control (the signals) of the REM/HIT tests of the opened device.
+		/// product data) and the FFT pipeline (<paramref name="createFftControl"/>) of the REM/HIT
+		/// tests of the opened device.
 		/// </summary>
 		protected unsafe void OpenRemHit(CModeSwitch* modeSwitch, Func<IFftControl> createFftControl)
 		{
@@ -46,17 +46,15 @@ namespace Hardware.CommonHardware
 			{
 				m_fftControl = createFftControl();
 			}
-			if (m_playbackControl == null)
-			{
-				m_playbackControl = new Cores.CoreEx.PlaybackControl((IRoutedHardwareDevice)this, IntPtr.Zero, false);
-			}
 		}
 
+		private IPlaybackControl PlaybackControl => m_playbackControl ?? (m_playbackControl = new Cores.CoreEx.PlaybackControl((IRoutedHardwareDevice)this, IntPtr.Zero, false));
+
 		/// <summary>
-		/// The pieces of <see cref="OpenRemHit"/> (null before the device opened); the speaker
-		/// calibrations, the probe response calibrator (once there is an FFT pipeline) and the REM
-		/// probe state monitor (which needs the program's dispatcher) are made on first use. False
-		/// for any other interface.
+		/// The pieces of <see cref="OpenRemHit"/> (null before the device opened); the playback
+		/// control (the signals, which opens the device when activated), the speaker calibrations and
+		/// the probe response calibrator (once there is an FFT pipeline) are made on first use. No REM
+		/// probe state monitor: the tree has no link to the probes. False for any other interface.
 		/// </summary>
 		protected bool TryGetRemHitInterface<T>(out T result) where T : class
 		{
@@ -71,7 +69,7 @@ namespace Hardware.CommonHardware
 			}
 			else if (typeof(T) == typeof(IPlaybackControl))
 			{
-				value = m_playbackControl;
+				value = PlaybackControl;
 			}
 			else if (typeof(T) == typeof(IFftControl))
 			{
@@ -83,11 +81,11 @@ namespace Hardware.CommonHardware
 			}
 			else if (typeof(T) == typeof(IProbeResponseCalibrator) && m_fftControl != null)
 			{
-				value = m_probeResponseCalibrator ?? (m_probeResponseCalibrator = new Cores.RemHit.ProbeResponseCalibrator(m_fftControl, m_playbackControl));
+				value = m_probeResponseCalibrator ?? (m_probeResponseCalibrator = new Cores.RemHit.ProbeResponseCalibrator(m_fftControl, PlaybackControl));
 			}
 			else if (typeof(T) == typeof(IRemProbeStateMonitor))
 			{
-				value = m_remProbeStateMonitor ?? (m_remProbeStateMonitor = new BaseRemProbeStateMonitor());
+				value = m_remProbeStateMonitor;
 			}
 			else
 			{
