@@ -9,6 +9,8 @@ using Hardware.AWRCHardware;
 using Hardware.ONEHardware;
 using Hardware.WinHardware;
 using Moq;
+using Newtonsoft.Json;
+using Seldavex.MvvmTools.Services;
 using Xunit;
 
 namespace SelviTix.Studio.Tests
@@ -31,11 +33,7 @@ namespace SelviTix.Studio.Tests
             try
             {
                 var settings = new HardwareSettings();
-                var settingsManager = new Mock<ISettingsManager>();
-                settingsManager.Setup(s => s.GetSetting<HardwareSettings>()).Returns(settings);
-                var configuration = new Mock<IConfiguration>();
-                configuration.SetupGet(c => c.SettingsManager).Returns(settingsManager.Object);
-                var manager = new Hardware.HardwareManager.HardwareManager(configuration.Object);
+                var manager = Manager(settings);
 
                 var one = manager.AvailableDevices.Single(h => h.Id == "hm-one");
                 Assert.IsType<ONE>(one.Device);
@@ -67,12 +65,76 @@ namespace SelviTix.Studio.Tests
                 var replugged = manager.AvailableDevices.Single(h => h.Id == "hm-awrc");
                 Assert.NotSame(awrc, replugged);
                 Assert.Same(replugged, manager.GetHardware(ModuleId.Rem, true));
+
+                // A default that doesn't serve its module gives way to one that does.
+                settings.DefaultHitHardware = one;
+                Assert.Same(replugged, manager.GetHardware(ModuleId.Hit, true));
             }
             finally
             {
                 CModeSwitch.Unplug("hm-awrc");
                 CModeSwitch.Unplug("hm-one");
                 CPixAudioDevices.Unplug(@"HDAUDIO\FUNC_01&VEN_10EC&DEV_0887");
+            }
+        }
+
+        private static Hardware.HardwareManager.HardwareManager Manager(HardwareSettings settings)
+        {
+            var settingsManager = new Mock<ISettingsManager>();
+            settingsManager.Setup(s => s.GetSetting<HardwareSettings>()).Returns(settings);
+            var configuration = new Mock<IConfiguration>();
+            configuration.SetupGet(c => c.SettingsManager).Returns(settingsManager.Object);
+            return new Hardware.HardwareManager.HardwareManager(configuration.Object);
+        }
+
+        [Fact]
+        public void ADefaultUnpluggedAtTheStartIsKeptAndUsedWhenItsDeviceIsBack()
+        {
+            Plug("hd-one", "ONE", "ON2");
+            try
+            {
+                var settings = new HardwareSettings();
+                var manager = Manager(settings);
+                SeldavexServiceProvider.Register<IHardwareManager>(manager);
+                var one = manager.AvailableDevices.Single(h => h.Id == "hd-one");
+
+                // The saved REM default, an AWRC, is unplugged at this start; closing saves it as it was.
+                var converters = new JsonSerializerSettings { Converters = settings.Converters };
+                JsonConvert.PopulateObject("{ 'DefaultHardware': { 'Rem': 'hd-awrc' } }", settings, converters);
+                Assert.Same(one, manager.GetHardware(ModuleId.Rem, true));
+                Assert.Contains("\"Rem\":\"hd-awrc\"", JsonConvert.SerializeObject(settings.DefaultHardware, converters));
+
+                Plug("hd-awrc", "AWRC", "AW2");
+                one.Device.InvokeDeviceError(1167, null);
+                Assert.Same(manager.AvailableDevices.Single(h => h.Id == "hd-awrc"), manager.GetHardware(ModuleId.Rem, true));
+            }
+            finally
+            {
+                SeldavexServiceProvider.UnRegister<IHardwareManager>();
+                CModeSwitch.Unplug("hd-awrc");
+                CModeSwitch.Unplug("hd-one");
+            }
+        }
+
+        [Fact]
+        public void ADeviceWhoseSoundCardWasListedFirstGetsItsDriverWhenTheDeviceLayerListsIt()
+        {
+            Plug("hk-awrc", "AWRC", "AW3");
+            CPixAudioDevices.Plug(false, "ONE", "{0.0.0.00000000}.{hk-one}", "hk-one");
+            try
+            {
+                var manager = Manager(new HardwareSettings());
+                Assert.IsType<WinDevice>(manager.AvailableDevices.Single(h => h.Id == "hk-one").Device);
+
+                Plug("hk-one", "ONE", "ON3");
+                manager.AvailableDevices.Single(h => h.Id == "hk-awrc").Device.InvokeDeviceError(1167, null);
+                Assert.IsType<ONE>(manager.AvailableDevices.Single(h => h.Id == "hk-one").Device);
+            }
+            finally
+            {
+                CModeSwitch.Unplug("hk-awrc");
+                CModeSwitch.Unplug("hk-one");
+                CPixAudioDevices.Unplug("hk-one");
             }
         }
     }

@@ -58,8 +58,9 @@ namespace Hardware.HardwareManager
         public IHardware GetActiveHardware() => GetHardware(ModuleId.Aud, true);
 
         /// <summary>
-        /// The settings' default device of the module, found by its id; else, when asked and allowed,
-        /// the first found device that serves the module (see <see cref="Serves"/>).
+        /// The settings' default device of the module, found by its id, where it serves the module;
+        /// else, when asked and allowed, the first found device that serves the module (see
+        /// <see cref="Serves"/>).
         /// </summary>
         public IHardware GetHardware(ModuleId moduleId, bool anyIfNone)
         {
@@ -67,8 +68,8 @@ namespace Hardware.HardwareManager
             var hardware = settings?.GetDefaultHardware(moduleId.HardwareNeeded());
             lock (m_availableDevices)
             {
-                var found = hardware != null ? Find(hardware.Id) : null;
-                if (found != null)
+                var found = hardware != null ? Find<IHardware>(hardware.Id) : null;
+                if (found != null && Serves(found, moduleId))
                     return found;
                 return anyIfNone && (settings?.AutoAssignHardware ?? true) ? m_availableDevices.FirstOrDefault(h => Serves(h, moduleId)) : null;
             }
@@ -127,12 +128,12 @@ namespace Hardware.HardwareManager
             foreach (var device in CModeSwitch.EnumerateDevices())
             {
                 if (device.Value != null && s_drivers.TryGetValue(device.Value, out var driver))
-                    found.Add(Find(device.Key) ?? new AvantHardware(device.Key, device.Value, driver, OnDeviceError));
+                    found.Add(Find<AvantHardware>(device.Key) ?? new AvantHardware(device.Key, device.Value, driver, OnDeviceError));
             }
             foreach (var deviceInfo in StreamingDeviceInformation.Enumerate(false))
             {
                 if (!found.Any(h => h.HardwareIds().Any(id => StreamingDeviceInformation.Match(deviceInfo.HardwareId, id))))
-                    found.Add(Find(deviceInfo.HardwareId) ?? new WinDevice(deviceInfo));
+                    found.Add(Find<WinDevice>(deviceInfo.HardwareId) ?? new WinDevice(deviceInfo));
             }
 
             lock (m_availableDevices)
@@ -146,10 +147,11 @@ namespace Hardware.HardwareManager
             }
         }
 
-        private IHardware Find(string id)
+        /// <summary>The entry of the device with the id, of the kind T (a sound card's entry is no Avant device's).</summary>
+        private T Find<T>(string id) where T : class, IHardware
         {
             lock (m_availableDevices)
-                return m_availableDevices.FirstOrDefault(h => string.Equals(h.Id, id, StringComparison.OrdinalIgnoreCase));
+                return m_availableDevices.OfType<T>().FirstOrDefault(h => string.Equals(h.Id, id, StringComparison.OrdinalIgnoreCase));
         }
 
         private void OnDeviceError(uint code, string message)
