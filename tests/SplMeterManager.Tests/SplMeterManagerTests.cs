@@ -59,6 +59,18 @@ namespace Hardware.SplMeters.Tests
             Assert.Equal(new[] { nameof(SplMeterManager.SplMeter) }, changed);
             Assert.Equal("Larson Davis 800B", manager.SplMeter.Name);
             Assert.Null(manager.SplMeter.Information.Serial);
+
+            // A meter plugged in is connected when its serial and calibration time are read.
+            CSPLMeter.Plug("LD123", new DateTime(2024, 5, 1));
+            try
+            {
+                Assert.Equal("LD123", manager.SplMeter.Information.Serial);
+                Assert.Equal(new DateTime(2024, 5, 1), manager.SplMeter.Information.CalibrationTime);
+            }
+            finally
+            {
+                CSPLMeter.Unplug();
+            }
         }
     }
 }

@@ -9,7 +9,7 @@ namespace Hardware.SplMeters
         public unsafe SplMeter()
         {
             m_splMeter = (CSPLMeterDevice*)NativeHeap.New(sizeof(CSPLMeterDevice));
-            m_information = new SplMeterInformation(GetSplMeter());
+            m_information = new SplMeterInformation(GetSplMeter()) { Connect = Connect };
             m_streaming = new SplMeterStreaming(GetSplMeter());
         }
 
