@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Threading;
 using Common.Config.TestSettings.Rem;
 using Common.Config.TestSettings.Rem.Fitting;
@@ -10,9 +11,11 @@ using Common.Interfaces.Configuration;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Core.Rem;
 using Common.Interfaces.Enums;
+using Common.Interfaces.Hardware;
 using Common.Interfaces.ModuleInterface;
 using Common.Interfaces.Setup;
 using Common.Interfaces.Targets;
+using Hardware.ONEHardware;
 using Himsa.IMC2.DataDefinitions;
 using Moq;
 using Newtonsoft.Json.Linq;
@@ -43,6 +46,11 @@ namespace Common.Imc.Tests
         public List<JObject> Sent { get; } = new List<JObject>();
     }
 
+    /// <summary>
+    /// The last IMC server made is the one the program's requests reach (ImcControl.Current): the
+    /// tests that make one run one after the other.
+    /// </summary>
+    [Collection("IMC server")]
     public class ImcTests : IClassFixture<ImcFixture>
     {
         private readonly ImcFixture m_imc;
@@ -177,5 +185,63 @@ namespace Common.Imc.Tests
 
         private static string Points(TargetData target) =>
             string.Join(" ", target.Target.Select(p => FormattableString.Invariant($"{p.Frequency}:{p.Gain}")));
+    }
+
+    [Collection("IMC server")]
+    public class ImcMeasurementTests
+    {
+        [Fact]
+        public void AMeasurementPlaysAtTheLevelAskedAndReportsIt()
+        {
+            // A ONE whose microphones hear the white noise it plays, at the level of its playback control.
+            var hardware = new Mock<IHardware>();
+            hardware.SetupGet(h => h.Id).Returns("imc-one");
+            hardware.SetupGet(h => h.HardwareId).Returns("imc-one");
+            var one = new ONE(hardware.Object);
+            hardware.SetupGet(h => h.Device).Returns(one);
+            var random = new Random(1);
+            var device = new CModeSwitch.Device(1024);
+            device.Microphones = (side, input, rate, count) =>
+            {
+                var playback = one.GetInterface<IPlaybackControl>();
+                double rms = playback.IsPlaying ? 20e-6 * Math.Pow(10, playback.Level / 20) : 0;
+                return Enumerable.Range(0, count).Select(_ => rms * Math.Sqrt(3) * (2 * random.NextDouble() - 1)).ToArray();
+            };
+            CModeSwitch.Plug("imc-one", device);
+
+            var configuration = SeldavexServiceProvider.Register<IConfiguration>(Mock.Of<IConfiguration>(c => c.DataPath == Path.GetTempPath() && c.ProgramKey == "Test"));
+            var settings = Mock.Of<ISettingsManager>(m => m.GetSetting<RemSettings>() == new RemSettings());
+            // No dispatcher (Mono's runs no delegates): the core hands its data on at once.
+            var controller = Mock.Of<IModuleController>(m => m.SettingsManager == settings && m.Configuration == configuration
+                && m.CheckAccess() == true && m.GetHardware(ModuleId.Rem) == hardware.Object);
+            var control = new ImcControl(controller) { IsUiMode = false };
+            try
+            {
+                var curves = new List<(IEnumerable<MeasurementPoint> Points, MeasurementConditions Conditions)>();
+                control.NewCurveReady += (points, conditions, text) => curves.Add((points, conditions));
+                var ended = new ManualResetEventSlim();
+                control.MeasurementEnded += text => ended.Set();
+
+                var mc = new MeasurementConditions
+                {
+                    Side = TSide.Left, MeasurementIdentification = TMeasurementIdentification.RealEar, SignalType = TSignalType.WhiteNoise,
+                    SignalLevel = 65, SignalDuration = 0.5, MeasurementResolution = TMeasurementResolution._13_of_Octave, AveragingTime = -1,
+                };
+                Assert.Equal(IMC2RetParam.OK, control.SetMeasurementConditions(ref mc));
+                Assert.Equal(IMC2RetParam.OK, control.StartMeasurement(0));
+                Assert.True(ended.Wait(30000));
+
+                var curve = curves.Last();
+                Assert.Equal(65, curve.Conditions.SignalLevel);
+                // 65 dB of white noise (to 22 kHz) puts 45 dB in the third octave at 1 kHz.
+                Assert.InRange((double)curve.Points.Single(p => p.Frequency == 1000).Input, 43.5, 47);
+            }
+            finally
+            {
+                // Left to the finalizer, its shutdown would end whichever server is the current one then.
+                GC.SuppressFinalize(control);
+                CModeSwitch.Unplug("imc-one");
+            }
+        }
     }
 }

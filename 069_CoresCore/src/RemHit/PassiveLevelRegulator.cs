@@ -66,8 +66,11 @@ namespace Cores.Core.RemHit
             }
         }
 
-        /// <summary>The level to reach [dB SPL]; NaN (unset) regulates to the level the run started with.</summary>
-        public double TargetLevel { get => m_targetLevel; set => m_targetLevel = value; }
+        /// <summary>
+        /// The level to reach [dB SPL], which a level set makes the core's level (the signal starts at
+        /// it); NaN (unset) regulates to the level the run started with.
+        /// </summary>
+        public double TargetLevel { get => m_targetLevel; set { m_targetLevel = value; if (m_core != null && !double.IsNaN(value)) m_core.Level = value; } }
         public double Tolerance { get; set; } = 1.0;
         public bool AutoStop { get; set; }
         public double SignalLevel { get; set; }

@@ -97,7 +97,7 @@ namespace Cores.Core.RemHit
         public IPlaylistManager PlaylistManager => m_playlistManager;
         public Dispatcher Dispatcher { get; set; }
 
-        /// <summary>Opens the device if it is closed (as the audiometer does) and takes its FFT pipeline.</summary>
+        /// <summary>Opens the device if it is closed (as the audiometer does) and takes its FFT pipeline and test signal.</summary>
         public void Activate()
         {
             if (m_isActive) return;
@@ -105,6 +105,7 @@ namespace Cores.Core.RemHit
             if (device != null && !device.IsOpen) device.Open(false);
             m_isActive = true;
             AttachFftControl();
+            TestSignal.Activate();
             OnPropertyChanged(nameof(IsActive));
             OnPropertyChanged(nameof(CanStart));
         }
@@ -113,6 +114,7 @@ namespace Cores.Core.RemHit
         {
             if (!m_isActive) return;
             if (m_isRunning) Stop();
+            TestSignal.Deactivate();
             DetachFftControl();
             m_isActive = false;
             OnPropertyChanged(nameof(IsActive));
