@@ -29,7 +29,7 @@ namespace Common.Interfaces.Enums
         /// <summary>Returns true if <paramref name="earside"/> covers the ear with the index <paramref name="index"/> (0 = left, 1 = right)</summary>
         public static bool Includes(this Earside earside, int index)
         {
-            return earside.Includes((Earside)index);
+            return (index == 0 || index == 1) && earside.Includes((Earside)index);
         }
 
         /// <summary>Joins the ears of both sides: Left with Right gives Both, None with Left gives Left</summary>

@@ -216,10 +216,13 @@ namespace Modules.RemModule.ViewModels.RemCommon
         /// <summary>The ears a start measures: the selected ear, or both in dual plot.</summary>
         protected Earside MeasuredEarside => UseDualPlot && !IsSingleEarside ? Earside.Both : Earside;
 
-        public bool IsEarsideEnabled(Earside earside) =>
-            (IsRunning ? RemCore?.ActiveRunningEarside ?? MeasuredEarside : MeasuredEarside).Includes(earside);
+        /// <summary>The ears measured now: those the core runs on, else those a start measures.</summary>
+        private Earside EnabledEarside => IsRunning ? RemCore?.ActiveRunningEarside ?? MeasuredEarside : MeasuredEarside;
 
-        public bool IsEarsideEnabled(int side) => IsEarsideEnabled(side.ToEarside());
+        public bool IsEarsideEnabled(Earside earside) => EnabledEarside.Includes(earside);
+
+        /// <summary>Whether the ear of the index (0 = left, 1 = right) is measured; false for any other index.</summary>
+        public bool IsEarsideEnabled(int side) => EnabledEarside.Includes(side);
 
         #endregion
 
