@@ -231,6 +231,9 @@ namespace Modules.RemModule.ViewModels.RemCommon
         public override void Activate(bool resetTest = true)
         {
             if (IsActive) return;
+            // The signal picked in the side panel is set on the core's test signal while the test is active.
+            RemSignalsViewModel.TestSignal = TestSignal;
+            RemSignalsViewModel.IsActive = true;
             base.Activate(resetTest);
             if (RemCore != null)
             {
@@ -248,6 +251,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
             if (IsRunning) Stop(false);
             if (RemCore != null) RemCore.PropertyChanged -= OnRemCorePropertyChanged;
             m_remViewModel.PropertyChanged -= OnRemViewModelCanStartChanged;
+            RemSignalsViewModel.IsActive = false;
             base.Deactivate(resetTest);
         }
 
