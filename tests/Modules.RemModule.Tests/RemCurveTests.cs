@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Common.Config.TestSettings.Rem.Common;
 using Common.Data.Rem.Common;
 using Common.Data.Rem.Recd;
 using Common.Interfaces.Core.Common;
@@ -36,12 +37,19 @@ namespace Modules.RemModule.Tests
             Assert.Equal("500:75 4000:90", Values(reig.Points));
         }
 
+        // The settings' smoothing is the width of the window a point is averaged over (fewer points
+        // at the ends): by default 5, so a third-octave REUG keeps most of its 15 dB peak (over 11
+        // points it showed 7).
         [Fact]
-        public void SmoothingAveragesEachPointWithItsNeighbours_FewerAtTheEnds()
+        public void DefaultSmoothingAveragesEachPointOverFivePoints_KeepingMostOfAReugPeak()
         {
-            var data = new RemCurveData { Points = new[] { new ProbePoint(250, 0, 10), new ProbePoint(500, 0, 20), new ProbePoint(1000, 0, 60) } };
-            var curve = new ReXrCurveViewModel(data, RemCurveType.Output, Earside.Right, "REAR", InterpolationMethod.Linear, 1);
-            Assert.Equal("250:15 500:30 1000:40", Values(curve.Points));
+            var frequencies = new[] { 250, 315, 400, 500, 630, 800, 1000, 1250, 1600, 2000, 2500, 3150, 4000, 5000, 6300, 8000 };
+            var reug = new[] { 0.5, 0.6, 0.8, 1.1, 1.5, 2, 2.6, 3.3, 5.5, 9.5, 14.5, 15, 11.5, 6, 3, 1 };
+            var data = new RemCurveData { Points = reug.Select((gain, i) => new ProbePoint(frequencies[i], 65, 65 + gain)).ToArray() };
+            var curve = new ReXrCurveViewModel(data, RemCurveType.Gain, Earside.Right, "REUG", InterpolationMethod.Linear, new GeneralRemSettings().SmoothIndex);
+
+            Assert.Equal((9.5 + 14.5 + 15 + 11.5 + 6) / 5, curve.Points[11].Y, 6);
+            Assert.Equal((0.5 + 0.6 + 0.8) / 3, curve.Points[0].Y, 6);
         }
 
         [Fact]

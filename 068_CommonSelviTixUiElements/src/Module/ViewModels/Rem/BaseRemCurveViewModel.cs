@@ -134,16 +134,17 @@ namespace Common.SelviTixUiElements.Module.ViewModels.Rem
         }
 
         /// <summary>
-        /// Averages every point with up to <paramref name="smoothIndex"/> neighbours on each side
-        /// (fewer at the ends); 0 leaves the points as they are.
+        /// Averages every point over a window of <paramref name="smoothIndex"/> points centred on it
+        /// (half of it on each side, fewer at the ends); below 2 leaves the points as they are.
         /// </summary>
         public static IList<Point> Smooth(IList<Point> points, int smoothIndex)
         {
-            if (points == null || smoothIndex <= 0) return points;
+            int half = smoothIndex / 2;
+            if (points == null || half <= 0) return points;
             var result = new List<Point>(points.Count);
             for (int i = 0; i < points.Count; i++)
             {
-                int from = Math.Max(0, i - smoothIndex), to = Math.Min(points.Count - 1, i + smoothIndex);
+                int from = Math.Max(0, i - half), to = Math.Min(points.Count - 1, i + half);
                 double sum = 0;
                 for (int j = from; j <= to; j++) sum += points[j].Y;
                 result.Add(new Point(points[i].X, sum / (to - from + 1)));
