@@ -44,8 +44,9 @@ public class AWRCTests
         }
     }
 
+    // The REM module takes the REM calibration before it opens the device (for its microphone and tube dialogs).
     [Fact]
-    public void OpenedDeviceHandsOutItsRemAndHitCalibrations()
+    public void DeviceHandsOutItsRemCalibrationBeforeItOpens_AndItsHitCalibrationOnceOpen()
     {
         var device = new CModeSwitch.Device(1024);
         Encoding.ASCII.GetBytes("PL1").CopyTo(device.ProductData, 16); // left probe record
@@ -55,11 +56,12 @@ public class AWRCTests
         using (var awrc = new AWRC(hardware))
         {
             hardware.Device = awrc;
-            Assert.Null(awrc.GetInterface<IRemHitCalibration>());
-            Assert.True(awrc.Open(false));
             var calibration = awrc.GetInterface<IRemHitCalibration>();
+            Assert.False(awrc.IsOpen);
             Assert.Equal("PL1", calibration.GetDeviceSerial(Earside.Left));
             Assert.Equal("PR2", calibration.GetDeviceSerial(Earside.Right));
+            Assert.True(awrc.Open(false));
+            Assert.Same(calibration, awrc.GetInterface<IRemHitCalibration>());
             Assert.NotNull(awrc.GetInterface<IHitCalibration>()); // the HIT core's calibration
         }
     }
@@ -76,6 +78,9 @@ public class AWRCTests
             var calibration = awrc.GetInterface<IRemHitCalibration>();
             calibration.SetCalValue(Earside.Right, RemHitCalibrationType.Reference, -2.3);
             calibration.SetCalValue(Earside.Right, RemHitCalibrationType.Probe, 4.5);
+            // What the manual entry dialog sets beside the reference value.
+            calibration.SetCalValue(Earside.Right, RemHitCalibrationType.Tube, 1.7);
+            calibration.SetSerial(Earside.Right, RemHitCalibrationType.Reference, "REF-77");
             Assert.True(calibration.Save(Earside.Right));
         }
         using (var awrc = new AWRC(hardware))
@@ -85,6 +90,8 @@ public class AWRCTests
             var calibration = awrc.GetInterface<IRemHitCalibration>();
             Assert.Equal(-2.3, calibration.GetCalValue(Earside.Right, RemHitCalibrationType.Reference), 6);
             Assert.Equal(4.5, calibration.GetCalValue(Earside.Right, RemHitCalibrationType.Probe), 6);
+            Assert.Equal(1.7, calibration.GetCalValue(Earside.Right, RemHitCalibrationType.Tube), 6);
+            Assert.Equal("REF-77", calibration.GetSerial(Earside.Right, RemHitCalibrationType.Reference));
             Assert.False(calibration.IsValid(Earside.Left));
         }
     }

@@ -53,12 +53,13 @@ namespace Hardware.CommonHardware
 		}
 
 		/// <summary>
-		/// The pieces of <see cref="OpenRemHit"/> (null before the device opened); the speaker
-		/// calibrations, the probe response calibrator (once there is an FFT pipeline) and the REM
-		/// probe state monitor (which needs the program's dispatcher) are made on first use. False
+		/// The pieces of <see cref="OpenRemHit"/> (null before the device opened); the REM calibration
+		/// (read through the device's session, so a module has it before it opens the device), the
+		/// speaker calibrations, the probe response calibrator (once there is an FFT pipeline) and the
+		/// REM probe state monitor (which needs the program's dispatcher) are made on first use. False
 		/// for any other interface.
 		/// </summary>
-		protected bool TryGetRemHitInterface<T>(out T result) where T : class
+		protected unsafe bool TryGetRemHitInterface<T>(out T result) where T : class
 		{
 			object value;
 			if (typeof(T) == typeof(IAudiometerCalibrationStorage))
@@ -67,7 +68,7 @@ namespace Hardware.CommonHardware
 			}
 			else if (typeof(T) == typeof(IRemHitCalibration))
 			{
-				value = m_remCalibration;
+				value = m_remCalibration ?? (m_remCalibration = new RemCalibration(m_hardware, ModeSwitch, 0));
 			}
 			else if (typeof(T) == typeof(IPlaybackControl))
 			{

@@ -8,7 +8,8 @@ namespace Hardware.CommonHardware
 {
     /// <summary>
     /// Native product data holds per-side records 140 bytes apart, and the serial string starts 16
-    /// bytes into each record.
+    /// bytes into each record; the reference microphone's serial (31 characters at most) starts 48
+    /// bytes in.
     /// </summary>
     public unsafe class RemCalibration : BaseRemHitCalibration, IRemCalibration, IRemHitCalibration, IDisposable
     {
@@ -20,6 +21,8 @@ namespace Hardware.CommonHardware
         private CRemProductData3* m_remProductData;
         private CModeSwitch* m_modeSwitch;
         static GainPoint[] m_defaultReferenceCurve;
+        private const int c_referenceSerialOffset = 48;
+        private const int c_referenceSerialLength = 32;
 
         #endregion
 
@@ -44,15 +47,19 @@ namespace Hardware.CommonHardware
                     continue;
                 base.SetCalValue((Earside)index, RemHitCalibrationType.Probe, *(short*) (record + 8)/10.0);
                 base.SetCalValue((Earside)index, RemHitCalibrationType.Reference, *(short*) (record + 10)/10.0);
+                base.SetCalValue((Earside)index, RemHitCalibrationType.Tube, *(short*) (record + 12)/10.0);
+                SetSerial((Earside)index, RemHitCalibrationType.Reference, new string((sbyte*) (record + c_referenceSerialOffset)));
                 SetCalibrationTime((Earside)index, RemHitCalibrationType.Probe, DateTime.FromOADate(time));
                 SetCalibrationTime((Earside)index, RemHitCalibrationType.Reference, DateTime.FromOADate(time));
+                SetCalibrationTime((Earside)index, RemHitCalibrationType.Tube, DateTime.FromOADate(time));
             }
         }
 
         /// <summary>
         /// Writes the probe and reference values of each side (tenths of a dB at offsets 8 and 10 of
-        /// the side's 140-byte record, the time at 0, as the HIT product data keeps them) to the
-        /// device; false when the device takes no write.
+        /// the side's 140-byte record, as the HIT product data keeps them), its tube value (at 12),
+        /// the time (at 0) and its reference microphone's serial to the device; false when the
+        /// device takes no write.
         /// </summary>
         public override bool? Save(Earside earside)
         {
@@ -65,6 +72,10 @@ namespace Hardware.CommonHardware
                 *(double*) record = (GetCalibrationTime((Earside)index, RemHitCalibrationType.Reference) ?? DateTime.Now).ToOADate();
                 *(short*) (record + 8) = (short) Module1.froundi(GetCalValue((Earside)index, RemHitCalibrationType.Probe)*10.0);
                 *(short*) (record + 10) = (short) Module1.froundi(GetCalValue((Earside)index, RemHitCalibrationType.Reference)*10.0);
+                *(short*) (record + 12) = (short) Module1.froundi(GetCalValue((Earside)index, RemHitCalibrationType.Tube)*10.0);
+                byte[] serial = System.Text.Encoding.ASCII.GetBytes(GetSerial((Earside)index, RemHitCalibrationType.Reference) ?? string.Empty);
+                for (int i = 0; i < c_referenceSerialLength; i++)
+                    record[c_referenceSerialOffset + i] = i < serial.Length && i < c_referenceSerialLength - 1 ? serial[i] : (byte) 0;
                 saved = m_modeSwitch->WriteProductData(record, 140, m_epromOffset + index*140);
             }
             return saved;
