@@ -16,4 +16,6 @@ namespace Common.Icons
     public class TransducerIcon : UserControl { }
 
     public class OverlaysIcon : UserControl { }
+
+    public class EarIcon : UserControl { }
 }
