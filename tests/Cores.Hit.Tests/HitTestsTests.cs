@@ -109,76 +109,88 @@ public class HitTestsTests
         m_signal.VerifySet(s => s.Frequency = 2500, Times.Exactly(2));
     }
 
+    /// <summary>
+    /// What the coupler hears of a played tone (one measurement late after a step): the tone raised
+    /// by the aid's gain at its frequency, and its second harmonic 20 dB down.
+    /// </summary>
+    private static ProbePoint[] Heard(int tone, double level, System.Func<int, double> gain) =>
+        new[] { new ProbePoint(tone, level, level + gain(tone)), new ProbePoint(tone * 2, level - 20, level + gain(tone) - 20) };
+
     [Fact]
-    public void ToneSweepCalibrationGathersTheToneGainAndStopsAtTheMaxFrequency()
+    public void ToneSweepCalibrationStepsTheToneAndReadsTheGainInItsBand_StoppingAtTheMaxFrequency()
     {
-        var core = (IHitCore)new HitControl(new HitSettings()).HitCore;
+        var settings = new HitSettings();
+        settings.MeasurementSettings.OctaveBands = 1;
+        var core = (IHitCore)new HitControl(settings).HitCore;
         var measurement = new Mock<IMeasurement>();
         var fft = new Mock<IFftControl> { DefaultValue = DefaultValue.Mock };
         fft.Setup(f => f.Measurement).Returns(new[] { measurement.Object });
         var device = new Mock<Common.Interfaces.Hardware.IHardwareDevice>();
         device.Setup(d => d.GetInterface<IFftControl>()).Returns(fft.Object);
         core.Hardware = Mock.Of<Common.Interfaces.Hardware.IHardware>(h => h.Device == device.Object);
+        core.StartSweepFrequency = 1000;
         Assert.NotNull(core.LevelRegulator);
         Assert.Throws<System.InvalidOperationException>(() => core.StartSweepCalibration(4000));
 
         core.Activate();
         core.StartSweepCalibration(4000);
         Assert.True(core.IsRunning);
-        Assert.Equal(SignalType.ToneSweep, core.TestSignal.SignalType);
-        foreach (var tone in new[] { 1000, 2000, 4000 })
+        Assert.Equal(SignalType.Tone, core.TestSignal.SignalType);
+        int heard = core.TestSignal.Frequency;
+        for (int i = 0; i < 10 && core.IsRunning; i++)
         {
-            var points = new[] { new ProbePoint(tone / 2, 40, 45), new ProbePoint(tone, 70, tone / 1000.0 + 70) };
-            measurement.Raise(m => m.NewDataAvailable += null, Earside.Left, points);
+            int playing = core.TestSignal.Frequency;
+            measurement.Raise(m => m.NewDataAvailable += null, Earside.Left, Heard(heard, 70, f => f / 1000.0));
+            heard = playing;
         }
 
         Assert.False(core.IsRunning);
         Assert.Equal(new[] { 1000, 2000, 4000 }, core.SweepCalibration.Select(p => p.Frequency));
-        Assert.Equal(4, core.SweepCalibration.Last().Gain, 6);
+        Assert.Equal(new[] { 1.0, 2, 4 }, core.SweepCalibration.Select(p => System.Math.Round(p.Gain, 6)));
     }
 
     [Fact]
-    public void FrequencyResponseHandsOnLiveCurvesAndKeepsTheResultWithItsHfaAverage()
+    public void FrequencyResponseStepsTheToneOnceTheLevelIsReached_KeepingEachTonesBandWithItsHfaAverage()
     {
         // The frequency response test is what the battery (frequency response, OSPL90, full-on
         // gain) and the coupler fitting tests run, each at its own level.
+        m_control.HitSettings.MeasurementSettings.OctaveBands = 1;
+        m_control.HitSettings.MeasurementSettings.MaxFrequency = 4000;
+        m_control.HitSettings.GeneralHitSettings.ToneSweepStartFrequency = 1000;
+        m_control.HearingAid.HfaFrequencies = new[] { 1000, 2000, 4000 };
         double level = 0;
+        int tone = 0;
         m_core.SetupSet(c => c.Level = It.IsAny<double>()).Callback<double>(l => level = l);
-        m_control.HearingAid.HfaFrequencies = new[] { 1000, 1600, 2500 };
+        m_signal.SetupSet(s => s.Frequency = It.IsAny<int>()).Callback<int>(f => tone = f);
         var test = m_control.GetTest<IFrequencyResponseTest>();
         ProbePoint[] live = null;
         test.LiveDataReady += points => live = points;
         test.Level = 90;
-        m_core.Setup(c => c.IsRunning).Returns(true);
         test.Start();
         Assert.Equal(90, level);
+        m_core.Verify(c => c.Start(false, Earside.Both));
 
-        var measured = new[] { new ProbePoint(500, 90, 100), new ProbePoint(1000, 90, 110), new ProbePoint(1600, 90, 112), new ProbePoint(2500, 90, 108), new ProbePoint(4000, 90, 95) };
-        m_core.Raise(c => c.OnImmediateData += null, Earside.Left, measured.Take(3).ToArray());
-        Assert.Equal(3, live.Length);
-        Assert.Same(live, test.GetResult(out var min, out var max));
-        Assert.Equal(500, min);
-        Assert.Equal(1600, max);
-
-        // The core ends the measurement by itself with its result ready.
-        m_core.Setup(c => c.IsRunning).Returns(false);
-        CoreEnds(measured);
+        // The aid gives 20 dB at 1 kHz, 25 dB at 2 kHz and 15 dB at 4 kHz; nothing counts before the level is reached.
+        double Gain(int frequency) => frequency == 1000 ? 20 : frequency == 2000 ? 25 : 15;
+        m_regulator.Setup(r => r.IsLevelReached).Returns(false);
+        m_core.Raise(c => c.OnStableData += null, Earside.Left, Heard(tone, 90, _ => 0));
+        m_regulator.Setup(r => r.IsLevelReached).Returns(true);
+        int heard = tone;
+        for (int i = 0; i < 10 && test.IsRunning; i++)
+        {
+            int playing = tone;
+            m_core.Raise(c => c.OnStableData += null, Earside.Left, Heard(heard, 90, Gain));
+            heard = playing;
+        }
 
         Assert.False(test.IsRunning);
         Assert.Equal(HitTestState.ResultReady, test.TestState);
-        Assert.Same(measured, test.ResultData);
+        Assert.Same(live, test.ResultData);
+        Assert.Equal(new[] { 1000, 2000, 4000 }, test.ResultData.Select(p => p.Frequency));
+        Assert.Equal(new[] { 20.0, 25, 15 }, test.ResultData.Select(p => System.Math.Round(p.Gain, 6)));
         Assert.Equal(110, test.ResultHfa.Value, 6);
-        test.GetResult(out min, out max);
-        Assert.Equal(4000, max);
-
-        // Without a result from the core the test ends stopped, with nothing to save.
-        m_core.Setup(c => c.ResultData).Returns((IRemHitCore.IResult)null);
-        m_core.Setup(c => c.IsRunning).Returns(true);
-        test.Start();
-        m_core.Setup(c => c.IsRunning).Returns(false);
-        m_core.Raise(c => c.PropertyChanged += null, new PropertyChangedEventArgs(nameof(IHitCore.IsRunning)));
-        Assert.Equal(HitTestState.Stopped, test.TestState);
-        Assert.Null(test.ResultHfa);
+        test.GetResult(out var min, out var max);
+        Assert.Equal((1000, 4000), (min, max));
     }
 
     /// <summary>The core ends its measurement by itself with these points as its result.</summary>

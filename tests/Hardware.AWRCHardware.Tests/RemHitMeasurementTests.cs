@@ -45,10 +45,10 @@ public class RemHitMeasurementTests
 
     /// <summary>
     /// Plugs an AWRC whose reference microphone hears the played tone at once, and whose probe hears
-    /// the aid's output (the played level plus its gain) move to a new level with the attack or
-    /// release time constant [ms].
+    /// the aid's output (the played level plus its gain at the tone's frequency) move to a new level
+    /// with the attack or release time constant [ms].
     /// </summary>
-    private static IHardware PlugAid(string id, double gain, double attack, double release)
+    private static IHardware PlugAid(string id, Func<int, double> gain, double attack, double release)
     {
         var hardware = new AWRCTests.TestHardware(id);
         var device = new CModeSwitch.Device(1024);
@@ -64,7 +64,7 @@ public class RemHitMeasurementTests
                 block[side] = new[] { new double[count], new double[count] };
                 for (int i = 0; i < count; i++)
                 {
-                    double target = level + gain;
+                    double target = level + gain(playback.Frequency);
                     output[side] = double.IsNaN(output[side]) ? target
                         : target + (output[side] - target) * Math.Exp(-1000.0 / rate / (target > output[side] ? attack : release));
                     double tone = Math.Sqrt(2) * 20e-6 * Math.Sin(phase[side] += 2 * Math.PI * playback.Frequency / rate);
@@ -110,13 +110,16 @@ public class RemHitMeasurementTests
     }
 
     [Fact]
-    public void HitFrequencyResponseEndsByItselfWithItsResult()
+    public void HitFrequencyResponseStepsTheToneOverTheFrequenciesAndEndsWithTheAidsGainAtEach()
     {
+        // Third-octave tones from 500 Hz to 4 kHz; the aid's gain rises 5 dB an octave from 15 dB at 500 Hz.
         var settings = new HitSettings();
-        settings.MeasurementSettings.NoiseSettlingPeriod = 0;
-        settings.MeasurementSettings.NoiseMeasuringPeriod = 0.5;
+        settings.MeasurementSettings.OctaveBands = 3;
+        settings.MeasurementSettings.MaxFrequency = 4000;
+        settings.GeneralHitSettings.ToneSweepStartFrequency = 500;
         var control = new HitControl(settings);
-        control.Hardware = Plug("awrc-hit", 20);
+        double Gain(int frequency) => 15 + 5 * Math.Log(frequency / 500.0, 2);
+        control.Hardware = PlugAid("awrc-hit", Gain, 1, 1);
         control.Activate();
         // One side: without a dispatcher the data of both would come on two threads at once.
         control.HitCore.UseMicrophone = Earside.Left;
@@ -127,7 +130,9 @@ public class RemHitMeasurementTests
 
         Assert.False(test.IsRunning);
         Assert.Equal(HitTestState.ResultReady, test.TestState);
-        Assert.All(test.ResultData, p => Assert.InRange(p.Output - p.Input, 19, 21));
+        Assert.Equal(new[] { 500, 630, 794, 1000, 1260, 1587, 2000, 2520, 3175, 4000 }, test.ResultData.Select(p => p.Frequency));
+        Assert.All(test.ResultData, p => Assert.InRange(p.Input, 59, 61));
+        Assert.All(test.ResultData, p => Assert.InRange(p.Gain, Gain(p.Frequency) - 1, Gain(p.Frequency) + 1));
     }
 
     [Fact]
@@ -173,7 +178,7 @@ public class RemHitMeasurementTests
     private static T RunOnAid<T>(string id, double gain, double attack, double release) where T : IHitTest
     {
         var control = new HitControl(new HitSettings());
-        control.Hardware = PlugAid(id, gain, attack, release);
+        control.Hardware = PlugAid(id, _ => gain, attack, release);
         control.Activate();
         control.HearingAid.AgcFrequencies = new[] { 2000 };
         // One side: without a dispatcher the data of both would come on two threads at once.

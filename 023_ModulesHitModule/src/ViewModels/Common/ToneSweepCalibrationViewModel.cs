@@ -109,6 +109,7 @@ namespace Modules.HitModule.ViewModels.Common
         {
             // The sweep is started before the curves are cleared, so old points are not shown for
             // the new run.
+            HitCore.StartSweepFrequency = m_hitControl.HitSettings.GeneralHitSettings.ToneSweepStartFrequency;
             HitCore.StartSweepCalibration(MaxFrequency);
             m_calCurveData.Points = null;
             m_curveData.Points = null;

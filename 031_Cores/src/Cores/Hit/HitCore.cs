@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using Common.Config.TestSettings.Common;
+using Common.Data.Helpers.Calc;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Core.RemHit;
 using Common.Interfaces.Enums;
@@ -22,6 +23,8 @@ namespace Cores.Hit
         private readonly List<GainPoint> m_sweepCalibration = new List<GainPoint>();
         private IRmsStreamMeasurement[] m_rmsStreams = new IRmsStreamMeasurement[0];
         private bool m_isSweeping;
+        private bool m_skipSweepData;
+        private IList<int> m_sweepFrequencies;
 
         public HitCore(MeasurementSettings measurementSettings)
             : base(0, measurementSettings, null, null)
@@ -49,33 +52,51 @@ namespace Cores.Hit
         public IList<GainPoint> SweepCalibration => m_sweepCalibration;
 
         /// <summary>
-        /// Plays a tone sweep from StartSweepFrequency up to maxFrequency; each stable measurement
-        /// adds the gain at the tone's frequency, and the sweep stops once it reaches maxFrequency.
+        /// Steps a tone from StartSweepFrequency up to maxFrequency, a 1/OctaveBands octave a step;
+        /// the stable measurement after each step adds the gain in the tone's band, and the sweep
+        /// stops after maxFrequency.
         /// </summary>
         public void StartSweepCalibration(int maxFrequency = 12500)
         {
             m_sweepCalibration.Clear();
             MaxFrequency = maxFrequency;
-            TestSignal.SignalType = SignalType.ToneSweep;
-            TestSignal.Frequency = StartSweepFrequency ?? TestSignal.Frequency;
+            m_sweepFrequencies = ToneFrequencies(StartSweepFrequency ?? TestSignal.Frequency, maxFrequency, OctaveBands ?? MeasurementSettings.OctaveBands);
+            TestSignal.SignalType = SignalType.Tone;
+            TestSignal.Frequency = m_sweepFrequencies[0];
             Start(true, Earside.Both);
             m_isSweeping = true;
+            m_skipSweepData = true;
         }
+
+        /// <summary>The tones of a sweep: from start, 1/octaveBands octave apart, the last one max.</summary>
+        internal static IList<int> ToneFrequencies(int start, int max, int octaveBands) =>
+            Enumerable.Range(0, Calc.NumberOfFrequencies(start, max, octaveBands))
+                      .Select(i => Calc.RoundI(Calc.Index2Frequency(i, octaveBands, start)))
+                      .Where(f => f < max).Append(max).ToList();
 
         private void OnSweepData(Earside earside, ProbePoint[] points)
         {
-            if (!m_isSweeping || points.Length == 0)
+            if (!m_isSweeping || points.Length == 0 || earside != (ActiveRunningEarside == Earside.Right ? Earside.Right : Earside.Left))
             {
                 return;
             }
-            // The tone is where the reference microphone hears the most.
-            ProbePoint tone = points.OrderByDescending(p => p.Input).First();
-            m_sweepCalibration.RemoveAll(p => p.Frequency == tone.Frequency);
-            m_sweepCalibration.Add(new GainPoint(ref tone));
-            if (tone.Frequency >= MaxFrequency)
+            // The first measurement after a step may still hold the tone before it.
+            if (m_skipSweepData)
+            {
+                m_skipSweepData = false;
+                return;
+            }
+            int frequency = m_sweepFrequencies[m_sweepCalibration.Count];
+            Calc.RmsBandwidth(points, out double input, out double output, frequency, Tests.BaseHitTest.c_toneRmsBandwidth);
+            m_sweepCalibration.Add(new GainPoint(frequency, output - input));
+            if (m_sweepCalibration.Count == m_sweepFrequencies.Count)
             {
                 Stop(Earside.Both);
+                return;
             }
+            TestSignal.Frequency = m_sweepFrequencies[m_sweepCalibration.Count];
+            m_skipSweepData = true;
+            Reset();
         }
 
         private void OnCorePropertyChanged(object sender, PropertyChangedEventArgs e)

@@ -21,7 +21,7 @@ namespace Cores.Hit.Tests
         private const HitSignalType c_DefaultSignalType = HitSignalType.Tone;
 
         /// <summary>Band [octaves] around a tone that its output is read from: a sixth of an octave.</summary>
-        protected const double c_toneRmsBandwidth = 10.0 / 60;
+        internal const double c_toneRmsBandwidth = 10.0 / 60;
 
         protected HitControl m_hitControl;
         protected IHitCore m_hitCore;
@@ -193,7 +193,7 @@ namespace Cores.Hit.Tests
             protected set => SetProperty(value, ref m_isRunning);
         }
 
-        public ProbePoint[] ResultData => HitCore.ResultData?.Points;
+        public virtual ProbePoint[] ResultData => HitCore.ResultData?.Points;
 
         public event Action<ProbePoint[]> LiveDataReady;
 

@@ -1,48 +1,96 @@
+using System.Collections.Generic;
 using System.Linq;
+using Common.Data.Helpers.Calc;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Core.Hit;
+using Common.Interfaces.Enums;
 
 namespace Cores.Hit.Tests
 {
     /// <summary>
     /// Frequency response of the hearing aid (also OSPL90 and full-on gain, at their levels): the
-    /// core measures probe and reference over frequency, live points go out while running and
-    /// the stable result is kept with its HFA average.
+    /// tone steps from the tone sweep's start frequency up to the measurement's highest frequency,
+    /// a 1/OctaveBands octave a step, and the output in the tone's band is read once the level is
+    /// reached; the points measured so far go out while running and the whole response is kept
+    /// with its HFA average.
     /// </summary>
     internal class FrequencyResponseTest : BaseFrequencyTest, IFrequencyResponseTest
     {
+        private IList<int> m_frequencies;
         private ProbePoint[] m_live;
         private double? m_resultHfa;
+        private bool m_skipData;
 
         public FrequencyResponseTest(HitControl hitControl) : base(hitControl)
         {
         }
 
+        protected override void Start(bool autoStop)
+        {
+            if (IsRunning) return;
+            m_frequencies = Hit.HitCore.ToneFrequencies(HitControl.HitSettings.GeneralHitSettings.ToneSweepStartFrequency, MeasurementSettings.MaxFrequency, MeasurementSettings.OctaveBands);
+            Frequency = m_frequencies[0];
+            base.Start(false);
+        }
+
         protected override void OnStart()
         {
-            m_live = null;
-            base.OnStart();
+            m_live = new ProbePoint[0];
+            m_skipData = true;
+            HitCore.OnStableData -= OnToneData;
+            HitCore.OnStableData += OnToneData;
         }
 
-        protected override void ProcessLiveData(ProbePoint[] points)
+        protected override void OnStop()
         {
-            m_live = points;
-            base.ProcessLiveData(points);
+            HitCore.OnStableData -= OnToneData;
         }
 
-        /// <summary>The core's result is kept as the test's result; none (no points) means none saved.</summary>
+        /// <summary>
+        /// A stable measurement at the level: the tone's band is kept (not the first measurement after
+        /// a step, which may still hold the tone before) and the tone steps on; after the last tone
+        /// the test ends with the response.
+        /// </summary>
+        private void OnToneData(Earside earside, ProbePoint[] points)
+        {
+            if (earside != (HitCore.ActiveRunningEarside == Earside.Right ? Earside.Right : Earside.Left) || !HitCore.LevelRegulator.IsLevelReached) return;
+            if (m_skipData)
+            {
+                m_skipData = false;
+                return;
+            }
+            int frequency = m_frequencies[m_live.Length];
+            Calc.RmsBandwidth(points, out double input, out double output, frequency, c_toneRmsBandwidth);
+            m_live = m_live.Append(new ProbePoint(frequency, input, output)).ToArray();
+            ProcessLiveData(m_live);
+            if (m_live.Length == m_frequencies.Count)
+            {
+                Stop(true);
+                return;
+            }
+            Frequency = m_frequencies[m_live.Length];
+            TestProgress = (double)m_live.Length / m_frequencies.Count;
+            m_skipData = true;
+            HitCore.Reset();
+            HitCore.LevelRegulator.Reset();
+            HitCore.LevelRegulator.SkipCycle(1);
+        }
+
+        /// <summary>The measured tones are the test's result; none means none saved.</summary>
         protected override bool ProcessResult()
         {
             m_resultHfa = CalcHfa(ResultData);
             return ResultData?.Length > 0;
         }
 
+        public override ProbePoint[] ResultData => m_live;
+
         public double? ResultHfa => m_resultHfa;
 
-        /// <summary>The latest live points (the result once stopped) and the frequency span they cover.</summary>
+        /// <summary>The tones measured so far (all of them once ended) and the frequency span they cover.</summary>
         public ProbePoint[] GetResult(out int? minFrequency, out int? maxFrequency)
         {
-            var points = IsRunning ? m_live : ResultData ?? m_live;
+            var points = m_live;
             minFrequency = points?.Length > 0 ? points.Min(p => p.Frequency) : (int?)null;
             maxFrequency = points?.Length > 0 ? points.Max(p => p.Frequency) : (int?)null;
             return points;
