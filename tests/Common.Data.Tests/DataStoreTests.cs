@@ -132,6 +132,25 @@ namespace Common.Data.Tests
             Assert.Equal(80.25, storedCurve.Points.Single().Output);
         }
 
+        // The reference test gain keeps only its gain in the ear's data set: that is data to save.
+        [Fact]
+        public void AReferenceTestGainAloneEnablesSaveAndIsStored()
+        {
+            var database = OpenWithClient(out _);
+            var hit = database.CreateSession(ModuleId.Hit, Earside.Right);
+            var rtg = new HitDataSet(TestId.ReferenceTestGain);
+            hit.Add(rtg);
+            DatabaseManager.SetSession(hit);
+            Assert.False(DatabaseManager.CanSave);
+
+            rtg.RTG = 33.2;
+            Assert.True(DatabaseManager.CanSave);
+            Assert.True(DatabaseManager.Save(false));
+
+            var stored = (HitDataSet)Open().Single().Sessions.Single().Single();
+            Assert.Equal((TestId.ReferenceTestGain, 33.2), (stored.TestId, stored.RTG));
+        }
+
         [Fact]
         public void SavedNewSessionIsListedUnderItsClientAtOnce()
         {

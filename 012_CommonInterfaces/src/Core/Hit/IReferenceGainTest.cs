@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.ComponentModel;
 
 namespace Common.Interfaces.Core.Hit
@@ -14,5 +15,9 @@ namespace Common.Interfaces.Core.Hit
         /// When AutoStop is true, the test stops on its own.
         /// </summary>
         bool AutoStop { get; set; }
+        /// <summary>
+        /// The frequencies the gain is measured at; null takes the aid's HFA frequencies.
+        /// </summary>
+        IList<int> Frequencies { get; set; }
     }
 }

@@ -10,9 +10,14 @@ using Common.Data.Hit.InputOutput;
 using Common.Interfaces.Core.Hit;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Setup;
+using Common.SelviTixUiElements.Module.ViewModels.Hit;
+using Common.SelviTixUiElements.Module.ViewModels.Hit.AttackRelease;
+using Common.SelviTixUiElements.Module.ViewModels.Hit.InputOutput;
 using Modules.BaseModule.ViewModels;
 using Modules.HitModule.ViewModels.Common;
 using Modules.HitModule.Views.Common;
+using Seldavex.MvvmTools.Collections;
+using Seldavex.MvvmTools.Collections.Interfaces;
 using Seldavex.MvvmTools.Commands;
 
 namespace Modules.HitModule.ViewModels.Tests
@@ -20,11 +25,14 @@ namespace Modules.HitModule.ViewModels.Tests
     /// <summary>
     /// A HIT test that gives results rather than a live curve: input/output, attack/release and
     /// harmonic distortion (at the frequencies the test settings choose), reference test gain and
-    /// equivalent input noise. Its result goes into the ear's session when the test ends with one.
+    /// equivalent input noise. Its result goes into the ear's session when the test ends with one;
+    /// the input/output and attack/release curves stored for the ear are shown in their graph.
     /// </summary>
-    public class HitResultTestViewModel : BaseTestViewModel
+    public class HitResultTestViewModel : BaseTestViewModel, IHitDataViewModel, IAttackReleaseDataViewModel
     {
         private readonly HitModuleViewModel m_hitModuleViewModel;
+        private readonly IObservableCollection<IHitCurveViewModel> m_visibleHitCurves = new ObservableCollection<IHitCurveViewModel>();
+        private readonly IObservableCollection<AttackReleaseCurveViewModel> m_attackReleaseCurves = new ObservableCollection<AttackReleaseCurveViewModel>();
 
         public HitResultTestViewModel(HitModuleViewModel hitModuleViewModel, TestId testId)
             : base(hitModuleViewModel.ModuleController, testId)
@@ -32,6 +40,8 @@ namespace Modules.HitModule.ViewModels.Tests
             m_hitModuleViewModel = hitModuleViewModel;
             StartCommand = new ManualCommand(Start, () => IsActive && !IsRunning && m_hitModuleViewModel.CanStartTest(Earside));
             StopCommand = new ManualCommand(() => HitTest?.Stop(), () => IsRunning);
+            GraphViewModel = testId == TestId.InputOutput ? new InputOutputGraphViewModel(Earside, this, false)
+                : testId == TestId.AttackRelease ? new AttackReleaseGraphViewModel(Earside, this, false) : (BaseHitGraphViewModel)null;
         }
 
         private HitTestSettings TestSettings => m_hitModuleViewModel.HitSettings.HitTestSettings;
@@ -85,6 +95,10 @@ namespace Modules.HitModule.ViewModels.Tests
                     harmonicDistortion.Frequencies = Frequencies(TestSettings.HarmonicDistortionFrequencyToUse, TestSettings.HarmonicDistortionCustomFrequencies);
                     harmonicDistortion.HarmonicNumber = TestSettings.HarmonicDistortionNumber;
                     break;
+                case IReferenceGainTest referenceGain:
+                    referenceGain.Frequencies = Frequencies(TestSettings.RefTestGainFrequencyToUse, TestSettings.RefTestGainCustomFrequencies);
+                    referenceGain.AutoStop = true;
+                    break;
             }
             HitTest?.Start();
         }
@@ -125,7 +139,48 @@ namespace Modules.HitModule.ViewModels.Tests
                     dataSet.Add(new EquivInputNoiseCurveData(noise.ResultData, noise.ResultEin.Value, noise.ResultHfa50 ?? 0));
                     break;
             }
+            UpdateCurves();
         }
+
+        #region Graph
+
+        /// <summary>The graph of the input/output or attack/release curves; none for the other tests.</summary>
+        public BaseHitGraphViewModel GraphViewModel { get; }
+
+        public IObservableCollection<IHitCurveViewModel> VisibleHitCurves => m_visibleHitCurves;
+
+        public IObservableCollection<IHitCurveViewModel> LiveHitCurves { get; } = new ObservableCollection<IHitCurveViewModel>();
+
+        public HitCurveType CurveType { get; set; } = HitCurveType.Input;
+
+        public IList<HitCurveType> CurveTypes { get; } = new List<HitCurveType> { HitCurveType.Input };
+
+        public void ToggleCurveType()
+        {
+        }
+
+        public IObservableCollection<AttackReleaseCurveViewModel> AttackReleaseCurveViewModels => m_attackReleaseCurves;
+
+        /// <summary>The input/output and attack/release curves stored for the selected ear.</summary>
+        private void UpdateCurves()
+        {
+            foreach (var curve in m_visibleHitCurves) curve.Dispose();
+            foreach (var curve in m_attackReleaseCurves) curve.Dispose();
+            m_visibleHitCurves.Clear();
+            m_attackReleaseCurves.Clear();
+            var dataSet = m_hitModuleViewModel.GetHitDataSet(Earside, TestId, false);
+            foreach (var curveData in dataSet?.OfType<InputOutputCurveData>() ?? Enumerable.Empty<InputOutputCurveData>())
+                m_visibleHitCurves.Add(new InputOutputCurveViewModel(curveData, Earside, m_hitModuleViewModel.HitSettings.GeneralHitSettings.Interpolate));
+            foreach (var curveData in dataSet?.OfType<AttackReleaseCurveData>() ?? Enumerable.Empty<AttackReleaseCurveData>())
+                m_attackReleaseCurves.Add(new AttackReleaseCurveViewModel(curveData, Earside, ArCurveType.Attack));
+            if (GraphViewModel != null) GraphViewModel.Earside = Earside;
+        }
+
+        protected override void OnEarsideChanged() => UpdateCurves();
+
+        public override void OnDataUpdated() => UpdateCurves();
+
+        #endregion
 
         private void OnHitTestPropertyChanged(object sender, PropertyChangedEventArgs args)
         {
@@ -133,6 +188,8 @@ namespace Modules.HitModule.ViewModels.Tests
             {
                 case nameof(IHitTest.IsRunning):
                     if (!HitTest.IsRunning && (HitTest.TestState == HitTestState.ResultReady || HitTest is IReferenceGainTest)) SaveTestResult();
+                    // The results the test holds are shown again.
+                    OnPropertyChanged(nameof(HitTest));
                     OnPropertyChanged(nameof(IsRunning));
                     StartCommand.Update();
                     StopCommand.Update();
@@ -149,6 +206,7 @@ namespace Modules.HitModule.ViewModels.Tests
             if (IsActive) return;
             base.Activate(resetTest);
             if (HitTest != null) HitTest.PropertyChanged += OnHitTestPropertyChanged;
+            UpdateCurves();
             StartCommand.Update();
         }
 

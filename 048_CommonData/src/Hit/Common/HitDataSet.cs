@@ -8,6 +8,7 @@ using Common.Interfaces.Enums;
 using Common.Interfaces.JsonConverters;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
+using Seldavex.MvvmTools.Helpers.Implementations;
 
 namespace Common.Data.Hit.Common
 {
@@ -45,8 +46,18 @@ namespace Common.Data.Hit.Common
         public double? RTG
         {
             get { return m_rangeToGround; }
-            set { SetProperty(value, ref m_rangeToGround, "RTG"); }
+            set
+            {
+                if (SetProperty(value, ref m_rangeToGround, "RTG")) OnPropertyChanged(nameof(HasData));
+            }
         }
+
+        /// <summary>
+        /// A set that holds only a reference test gain still counts as having data.
+        /// </summary>
+        [JsonIgnore]
+        [CloneIgnore]
+        public override bool HasData => base.HasData || RTG != null;
 
         /// <summary>
         /// Clear also resets RTG, so a cleared set keeps no range-to-ground value from earlier

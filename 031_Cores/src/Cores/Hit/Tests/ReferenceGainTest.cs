@@ -4,13 +4,14 @@ using Common.Interfaces.Core.RemHit;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;
 using System;
+using System.Collections.Generic;
 using System.Linq;
 
 namespace Cores.Hit.Tests
 {
     /// <summary>
-    /// Cycles through the HFA frequencies and sets Gain to the mean probe level minus the 60
-    /// reference level.
+    /// Cycles through its frequencies (the HFA ones unless given) and sets Gain to the mean probe
+    /// level minus the 60 reference level.
     /// </summary>
     internal class ReferenceGainTest : BaseHitTest, IReferenceGainTest
     {
@@ -39,7 +40,7 @@ namespace Cores.Hit.Tests
 
         protected override void Start(bool autoStop)
         {
-            m_freqs = HitControl.HearingAid.HfaFrequencies.ToArray();
+            m_freqs = (Frequencies ?? HitControl.HearingAid.HfaFrequencies).ToArray();
             m_gains = new double[m_freqs.Length];
             m_levels = new double?[m_freqs.Length];
             m_index = 0;
@@ -108,6 +109,8 @@ namespace Cores.Hit.Tests
             (HitControl.FogHfa != null) && (TargetGain != null) && ((double)HitControl.FogHfa >= (double)TargetGain);
 
         public bool AutoStop { get; set; }
+
+        public IList<int> Frequencies { get; set; }
 
         public double? Gain
         {
