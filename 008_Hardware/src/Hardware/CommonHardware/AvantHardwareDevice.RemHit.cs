@@ -51,12 +51,14 @@ namespace Hardware.CommonHardware
 		private IPlaybackControl PlaybackControl => m_playbackControl ?? (m_playbackControl = new Cores.CoreEx.PlaybackControl((IRoutedHardwareDevice)this, IntPtr.Zero, false));
 
 		/// <summary>
-		/// The pieces of <see cref="OpenRemHit"/> (null before the device opened); the playback
-		/// control (the signals, which opens the device when activated), the speaker calibrations and
-		/// the probe response calibrator (once there is an FFT pipeline) are made on first use. No REM
-		/// probe state monitor: the tree has no link to the probes. False for any other interface.
+		/// The pieces of <see cref="OpenRemHit"/> (null before the device opened); the REM calibration
+		/// (read through the device's session, so a module has it before it opens the device), the
+		/// playback control (the signals, which opens the device when activated), the speaker
+		/// calibrations and the probe response calibrator (once there is an FFT pipeline) are made on
+		/// first use. No REM probe state monitor: the tree has no link to the probes. False for any
+		/// other interface.
 		/// </summary>
-		protected bool TryGetRemHitInterface<T>(out T result) where T : class
+		protected unsafe bool TryGetRemHitInterface<T>(out T result) where T : class
 		{
 			object value;
 			if (typeof(T) == typeof(IAudiometerCalibrationStorage))
@@ -65,7 +67,7 @@ namespace Hardware.CommonHardware
 			}
 			else if (typeof(T) == typeof(IRemHitCalibration))
 			{
-				value = m_remCalibration;
+				value = m_remCalibration ?? (m_remCalibration = new RemCalibration(m_hardware, ModeSwitch, 0));
 			}
 			else if (typeof(T) == typeof(IPlaybackControl))
 			{
