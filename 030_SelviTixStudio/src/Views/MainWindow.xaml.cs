@@ -1,5 +1,7 @@
 using System.ComponentModel;
 using System.Windows;
+using System.Windows.Input;
+using Common.Interfaces.ModuleInterface;
 using Common.SybeVel.Controls;
 using SelviTix.Studio.ViewModels;
 
@@ -20,7 +22,16 @@ namespace SelviTix.Studio.Views
         {
             DataContext = context;
             InitializeComponent();
+            // The keys go to the shown module, in the preview and the normal pass, with the modifiers held.
+            KeyPreviewDownHandler = (key, repeat) => ModuleKeyboardHandler?.HandlePreviewKeyDown(new KeyEvent(key, Keyboard.Modifiers), repeat);
+            KeyDownHandler = (key, repeat) => ModuleKeyboardHandler?.HandleKeyDown(new KeyEvent(key, Keyboard.Modifiers), repeat);
+            KeyPreviewUpHandler = key => ModuleKeyboardHandler?.HandlePreviewKeyUp(new KeyEvent(key, Keyboard.Modifiers));
+            KeyUpHandler = key => ModuleKeyboardHandler?.HandleKeyUp(new KeyEvent(key, Keyboard.Modifiers));
         }
+
+        /// <summary>The keyboard handler of the module shown; none while the setup is.</summary>
+        private IKeyboardHandler ModuleKeyboardHandler =>
+            DataContext is MainViewModel viewModel && !viewModel.IsSetupShown ? viewModel.SelectedModule?.KeyboardHandler : null;
 
         /// <summary>Closing the window ends the program (which saves first, after asking).</summary>
         protected override void OnClosing(CancelEventArgs e)
