@@ -1402,7 +1402,7 @@ namespace Modules.AudBaseModule.ViewModels {
         switch ( agrs.Action ) {
           case NotifyCollectionChangedAction.Add:
           case NotifyCollectionChangedAction.Replace:
-            if ( agrs.NewItems[ 0 ] is ISession session && session.ModuleId == ModuleId.Aud ) {
+            if ( agrs.NewItems[ 0 ] is ISession session && session.ModuleId == m_audViewModel.ModuleId.DataSaveIn() ) {
               UpdateDataSet( session );
             }
             break;

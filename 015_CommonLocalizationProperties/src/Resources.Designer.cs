@@ -839,6 +839,18 @@ namespace Common.Localization.Properties {
             }
         }
         
+        public static string Transducers {
+            get {
+                return ResourceManager.GetString("Transducers", resourceCulture);
+            }
+        }
+        
+        public static string Unknown {
+            get {
+                return ResourceManager.GetString("Unknown", resourceCulture);
+            }
+        }
+        
         public static string Unused {
             get {
                 return ResourceManager.GetString("Unused", resourceCulture);

@@ -26,7 +26,7 @@ namespace Modules.VROAModule
 
         public override FrameworkElement Icon => m_icon ?? (m_icon = new VroaIcon());
 
-        public override bool IsAvailable => true;
+        public override bool IsAvailable => TryGetHardware() != null;
 
         /// <summary>The report elements of the VRA log: results, no-sound trials and their legend.</summary>
         public override Type[] PrintElements => new[]

@@ -125,6 +125,9 @@ namespace Modules.VROAModule.Base
         /// </summary>
         public bool ValidateReward(RewardVideoDTO reward, IEnumerable<RewardVideoDTO> allRewards)
         {
+            // The details dialog's Select file sets the reward's Uri: the file picked is its path.
+            if (reward.RewardVideoPathUri != null)
+                reward.RewardVideoPath = reward.RewardVideoPathUri.LocalPath;
             if (string.IsNullOrWhiteSpace(reward.RewardVideoName) || string.IsNullOrWhiteSpace(reward.RewardVideoPath))
             {
                 SuiteProps.ErrorMessageBox(VRAResources.VRAVideoNamePathEmptyError);

@@ -171,13 +171,16 @@ namespace Modules.VROAModule.ViewModels
     protected override void Activate()
     {
       m_auxControl.InputVuMeter.IsActive = true;
-      m_monitorsViewModel.IsActive = true;
+      // A device without monitors (the ONE) hands out no monitors view model.
+      if (m_monitorsViewModel != null)
+        m_monitorsViewModel.IsActive = true;
     }
 
 
     protected override void Deactivate()
     {
-      m_monitorsViewModel.IsActive = false;
+      if (m_monitorsViewModel != null)
+        m_monitorsViewModel.IsActive = false;
       m_auxControl.InputVuMeter.IsActive = false;
     }
 

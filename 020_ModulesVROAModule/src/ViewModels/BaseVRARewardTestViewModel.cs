@@ -150,7 +150,7 @@ namespace Modules.VROAModule.ViewModels
                                                    Margin = new Thickness(5, 0, 5, 0)
                                                }, null, new Binding("IsMonitoringEnabled") { Source = this }));
 
-            Tools = new AuxToolView(this, TestId == TestId.PureToneAudiometryBt);
+            ToolControls = new AuxToolView(this, TestId == TestId.PureToneAudiometryBt);
         }
 
         #region AUX Control
@@ -279,10 +279,10 @@ namespace Modules.VROAModule.ViewModels
                         MaskingChannel.Level = m_level2;
                         MaskingChannel.PulseType = PulseType.Continuous;
                         MaskingChannel.IsSignalPresented = m_isMaskingPresented;
+                        UpdateMaskingEarside();
                     }
 
                     m_audiometer.MicrophoneIndex = MicrophoneIndex;
-                    UpdateMaskingEarside();
                     SetPulseTiming();
 
                     m_audiometer.WarbleModulationFrequency = AudiometryGeneralSettings.WarbleModulationFrequency;

@@ -360,7 +360,7 @@ namespace Modules.VROAModule.ViewModels
                     AddTestLog($"{VRAResources.VRATestModeMessage}: {TestMode}");
                     break;
                 case VROAEventType.UNKNOWN:
-                    SuiteProps.WarningMessageBox("Resources.Unknown", null);
+                    SuiteProps.WarningMessageBox(Resources.Unknown, null);
                     break;
             }
 

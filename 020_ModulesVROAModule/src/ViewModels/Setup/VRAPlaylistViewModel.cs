@@ -101,7 +101,7 @@ namespace Modules.VROAModule.ViewModels.Setup
 
         protected override FrameworkElement GenerateView()
         {
-            return new VRAPlaylistView();
+            return new VRAPlaylistView(this);
         }
     }
 }

@@ -109,7 +109,7 @@ namespace Modules.VROAModule.ViewModels.Setup
 
         protected override FrameworkElement GenerateView()
         {
-            return new VRARewardVideoSelectorView();
+            return new VRARewardVideoSelectorView(this);
         }
     }
 }

@@ -75,7 +75,7 @@ namespace Modules.VROAModule.ViewModels.Setup
             // The general tab goes in at index 0 first, so the transducer tab inserted at index 1
             // lands right after it.
             CreateTestSetupTabs();
-            m_setupTabs.Insert(1, new TransducerSetupTabViewModel(vroaViewModel.AudSettings.GeneralAudSettings.TransducerSettings, vroaViewModel.Audiometer, null, name:"Transducers"));
+            m_setupTabs.Insert(1, new TransducerSetupTabViewModel(vroaViewModel.AudSettings.GeneralAudSettings.TransducerSettings, vroaViewModel.Audiometer, null, name:Resources.Transducers));
 
             m_setupTabs.Add(new ShownTestsViewModel(m_vroaSettings.ShownTestSettings, m_vroaViewModel.Tests.Select(test => test.TestId), true));
 

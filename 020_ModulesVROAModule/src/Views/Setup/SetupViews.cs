@@ -23,16 +23,18 @@ namespace Modules.VROAModule.Views.Setup
 
     public partial class VRAPlaylistView : UserControl
     {
-        public VRAPlaylistView()
+        public VRAPlaylistView(object context)
         {
+            DataContext = context;
             InitializeComponent();
         }
     }
 
     public partial class VRARewardVideoSelectorView : UserControl
     {
-        public VRARewardVideoSelectorView()
+        public VRARewardVideoSelectorView(object context)
         {
+            DataContext = context;
             InitializeComponent();
         }
     }
