@@ -6,5 +6,9 @@ namespace System.Windows
     public class FrameworkElement
     {
         public object DataContext { get; set; }
+
+        public Style Style { get; set; }
+
+        public Thickness Margin { get; set; }
     }
 }

@@ -2,68 +2,176 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Windows.Input;
+using Common.Config;
+using Common.Config.Suite;
 using Common.Data.Aud.Audiometry;
-using Common.Data.Aud.Common;
 using Common.Data.Common;
+using Common.Data.SQLite;
 using Common.Data.VROA;
+using Common.Interfaces.Access;
+using Common.Interfaces.Configuration;
+using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
-using Modules.VROAModule.Base;
+using Common.Interfaces.Hardware;
+using Common.Interfaces.ModuleInterface;
+using Common.SuiteTools;
+using Cores.Core.Aud;
+using Hardware.CommonHardware;
+using Hardware.ONEHardware;
+using Modules.BaseModule.ViewModels.Common;
 using Modules.VROAModule.ViewModels;
+using Modules.VROAModule.ViewModels.Setup;
+using Modules.VROAModule.Views;
+using Moq;
 using Xunit;
 
 namespace Modules.VROAModule.Tests
 {
     /// <summary>
-    /// One trial of the traditional VRA test, through the pieces its view model calls in the order it calls
-    /// them: LogPoint (TraditionalVRATestViewModel.cs:718) logs the response on the ear's curve and scores it
-    /// (StorePoint, BaseVRARewardTestViewModel.cs:1162), the log window adds it, the reward is the selected
-    /// playlist's (PlayReward), the session's data set is stored and read back. The view model itself can't
-    /// be built under Mono: its module's view model takes its help icon from the running WPF application
-    /// (007 BaseModuleViewModel.cs:109), and its reward goes through that application's dispatcher
-    /// (BaseVRARewardTestViewModel.cs:845).
+    /// The VROA module as the program opens it, on a ONE whose storage maps insert earphones, with the local
+    /// store: the traditional VRA test on the tester's keys and commands. Under Mono the tests run with the
+    /// remote display (the local one lists the screens through X) and with the program started to calibrate
+    /// (the calibration check is queued through a dispatcher call Mono lacks).
     /// </summary>
-    public class VraTrialTests
+    public class VraTrialTests : IDisposable
     {
-        [Fact]
-        public void AResponseIsLoggedScoredRewardedAndItsLogReadBackFromTheStoredSession()
+        private readonly string m_dir = Path.Combine(Path.GetTempPath(), "vra-" + Guid.NewGuid().ToString("N"));
+        private readonly Mock<IModuleController> m_controller = new Mock<IModuleController>();
+        private VROAModule m_module;
+        private OneHardware m_hardware;
+
+        public void Dispose()
         {
-            var controller = TraditionalVraTests.Controller();
-            var dataSet = new VROADataSet(TestId.TraditionalVRA);
-            var session = new SimpleSession(ModuleId.VROA, Earside.Left);
-            session.Add(dataSet);
-            var window = new VRALoggingViewModel(controller.Object) { DataSet = dataSet };
+            m_module?.Deactivate();
+            (m_hardware?.Device as IDisposable)?.Dispose();
+            SuiteProps.Configuration = null;
+            (DatabaseManager.Database as SQLiteDatabase)?.Disconnect();
+            DatabaseManager.Database = null;
+            CModeSwitch.Unplug("vra");
+            Directory.Delete(m_dir, true);
+        }
 
-            // LogPointCommand (Present) at the channel's 1 kHz, 40 dB on the left insert earphone.
-            var point = new LoggingPointViewModel(Earside.Left, TransducerType.AC, 1000, 40, VRAResult.Present, false);
-            var curve = new AudiometryCurveData { Earside = Earside.Left, TransducerData = new TransducerData { Type = TransducerType.AC } };
-            dataSet.Add(curve);
-            curve.ExtraData = new VRALogData(Earside.Left, curve.TransducerType) { Points = new List<VRAPoint>() };
-            ((VRALogData)curve.ExtraData).Points.Add(point.VRAPoint);
-            Assert.True(point.Result.CanScore() && point.Result.IsResponse());
-            curve.Add(new AudiometryDataPoint { Frequency = point.Frequency, Level = (int)point.Level, Status = point.Result.ToAudStatus() });
-            window.AddLogPoint(point);
-            Assert.Equal(40, window.LoggingTables.Single().Columns.Single(c => c.HasAny).MinimumResult);
+        private class OneHardware : IHardware
+        {
+            public OneHardware() { Device = new ONE(this); }
+            public string Id => "vra";
+            public string HardwareId => Id;
+            public IList<string> HardwareIds => null;
+            public IDictionary<string, string> Options { get; } = new Dictionary<string, string>();
+            public IHardwareDevice Device { get; }
+            public string Name => "ONE";
+        }
 
-            // The reward: the selected playlist's video, whose file name the remote display is given.
-            var playlists = new VRAPlaylistManager(false);
-            var playlist = new VRAPlaylist { PlaylistName = "toys" };
-            playlist.RewardVideos.Add(new RewardVideoDTO { RewardVideoName = "train", RewardVideoPath = "/videos/train.mp4", RewardVideoPathUri = new Uri("file:///videos/train.mp4") });
-            playlists.Playlists.Add(playlist);
-            playlists.SelectedPlaylist = playlist;
-            Assert.Equal("train.mp4", Path.GetFileName(playlists.SelectedPath.LocalPath));
+        /// <summary>Opens the module at the traditional VRA test for a client of the store.</summary>
+        private unsafe TraditionalVRATestViewModel Open(SQLiteDatabase database)
+        {
+            Directory.CreateDirectory(m_dir);
+            if (System.Windows.Application.Current == null)
+                new System.Windows.Application();
+            CModeSwitch.Plug("vra", new CModeSwitch.Device(4096) { Model = "ONE" });
+            var hardware = m_hardware = new OneHardware();
+            var storage = new AudiometerEpromStorage(hardware, CModeSwitch.Create("vra", IntPtr.Zero, IntPtr.Zero), 0);
+            var map = new TransducerOutputMap();
+            map.OutputMap[OutputType.AC1] = new TransducerManager().CreateTransducer("EARTONE3A", TransducerType.AC, TransducerSubType.Inserts);
+            storage.OutputMap = map;
+            var calibration = new TransducerCalibration { TransducerId = "EARTONE3A" };
+            foreach (var frequency in new[] { 500, 1000, 2000, 4000 })
+                calibration.SetLevel(Earside.Left, SignalType.Tone, frequency, 0);
+            Assert.True(calibration.Save(storage));
 
-            // The session's data set as the database stores it and reads it back (032 SQLExpressSession.cs:120, 349):
-            // its curve keeps the threshold and the log.
-            var stored = new VROADataSet(TestId.TraditionalVRA);
-            Assert.True(BaseSession.FromBinary(stored, BaseSession.ToBinary(dataSet)));
-            var readBack = stored.Cast<AudiometryCurveData>().Single();
-            Assert.Equal(AudStatus.Heard, readBack.Single(p => p.Frequency == 1000 && p.Level == 40).Status);
-            var log = Assert.IsType<VRALogData>(readBack.ExtraData);
-            Assert.Equal(VRAResult.Present, log.Points.Single().Result);
+            // The program's folders: its settings in the data folder, the key map it ships beside it.
+            var configuration = new Mock<IConfiguration>();
+            configuration.SetupGet(c => c.DataPath).Returns(m_dir);
+            configuration.SetupGet(c => c.CommonSettingsPath).Returns(m_dir);
+            configuration.SetupGet(c => c.ProtectedSettingsPath).Returns(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "Settings"));
+            var settings = new SettingsManager(configuration.Object);
+            configuration.SetupGet(c => c.SettingsManager).Returns(settings);
+            SuiteProps.Configuration = configuration.Object;
+            var keyboard = new Mock<IKeyboardOverrider>();
+            keyboard.SetupAllProperties();
+            SuiteProps.Register<IKeyboardOverrider>(keyboard.Object);
+            SuiteProps.Register<KeyMapSettings>(new KeyMapSettings());
+            SuiteProps.Register<IAccessManager>(Mock.Of<IAccessManager>());
 
-            var column = new VRALoggingViewModel(controller.Object) { DataSet = stored }.LoggingTables.Single().Columns.Single(c => c.HasAny);
-            Assert.True(column.Equals(1000, Earside.Left, TransducerType.AC));
-            Assert.Equal(40, column.MinimumResult);
+            Assert.Equal(ConnectionResult.Success, database.Connect());
+            var client = database.CreateClient();
+            Assert.True(client.Save());
+            Assert.True(DatabaseManager.SelectClient(client));
+            m_controller.Setup(c => c.Sessions).Returns(DatabaseManager.Sessions);
+            m_controller.Setup(c => c.Database).Returns(database);
+            m_controller.Setup(c => c.SettingsManager).Returns(settings);
+            m_controller.Setup(c => c.Configuration).Returns(configuration.Object);
+            m_controller.Setup(c => c.EarsideController).Returns(new EarsideController());
+            m_controller.Setup(c => c.KeyboardOverrider).Returns(keyboard.Object);
+            settings.GetSetting<VROASettings>().EnableLogging = true;
+            settings.GetSetting<VROASettings>().EnableNST = false;
+            settings.GetSetting<VRACommonSettings>().IsLocalPresentation = false;
+            settings.GetSetting<VRACommonSettings>().EnableIPBroadcast = false;
+
+            // Offered only with the audiometer's device; the host selects it, then activates it.
+            m_module = new VROAModule(m_controller.Object) { Parameters = new List<object> { TestId.TraditionalVRA, "calibrate VROA" } };
+            Assert.False(m_module.IsAvailable);
+            m_controller.Setup(c => c.GetHardware(It.IsIn(ModuleId.VROA, ModuleId.Aud))).Returns(hardware);
+            Assert.True(m_module.IsAvailable);
+            m_controller.Setup(c => c.SelectedModule).Returns(m_module);
+            m_module.Activate();
+
+            var vra = (VROAViewModel)m_module.ViewModel;
+            // The module's tool bar (talk forward opens the AUX control) and the test's AUX tools.
+            Assert.IsType<ToolbarView>(vra.Tools);
+            Assert.IsType<AuxToolView>(vra.ToolControls);
+            vra.Earside = Earside.Left;
+            var test = Assert.IsType<TraditionalVRATestViewModel>(vra.SelectedTest);
+            test.SignalType = SignalType.Tone;
+            return test;
+        }
+
+        // A trial after the client changed: the tone at 1 kHz draws a response, logged and scored; at 2 kHz
+        // none, stored as not heard; the new client's session keeps both with their log.
+        [Fact]
+        public void ATrialIsLoggedScoredAndSavedForTheClientSelected()
+        {
+            var database = new SQLiteDatabase(Path.Combine(m_dir, "vra.db"));
+            var test = Open(database);
+            var client = database.CreateClient();
+            Assert.True(client.Save());
+            Assert.True(DatabaseManager.SelectClient(client));
+
+            Assert.True(test.CommandExecuter(Commands.ToggleStartStop));
+            test.Frequency = 1000;
+            test.Level = 40;
+            Assert.True(test.CommandExecuter(Commands.ToggleActualSignal));
+            Assert.True(test.IsActualSignalPresented);
+            test.LogPointCommand.Execute(VRAResult.Present);
+            test.Frequency = 2000;
+            test.Level = 50;
+            Assert.True(test.CommandExecuter(Commands.ToggleActualSignal));
+            Assert.True(test.CommandExecuter(Commands.StoreNotHeard));
+            Assert.True(test.CommandExecuter(Commands.ToggleStartStop));
+            Assert.False(test.IsVRAStarted);
+
+            // The module's save is the host's SaveSessions.
+            Assert.True(DatabaseManager.Save(false));
+            database.Disconnect();
+            Assert.Equal(ConnectionResult.Success, database.Connect());
+            var session = database.Single(c => Equals(c.DatabaseKey, client.DatabaseKey)).Sessions.Single(s => s.ModuleId == ModuleId.VROA);
+            var curve = ((VROADataSet)session.Single()).Cast<AudiometryCurveData>().Single();
+            Assert.Equal(new[] { (1000, 40, AudStatus.Heard), (2000, 50, AudStatus.NotHeard) }, curve.Select(p => (p.Frequency, (int)p.Level, p.Status)).ToArray());
+            Assert.Equal(new[] { VRAResult.Present, VRAResult.Absent }, ((VRALogData)curve.ExtraData).Points.Select(p => p.Result).ToArray());
+        }
+
+        // The keys the program ships: Ctrl+S (the VROA map) starts the test, Esc (every module's) goes back.
+        [Fact]
+        public void AKeyPressRunsTheCommandTheShippedKeyMapGivesIt()
+        {
+            var test = Open(new SQLiteDatabase(Path.Combine(m_dir, "keys.db")));
+            var keys = m_module.KeyboardHandler;
+
+            Assert.True(keys.HandlePreviewKeyDown(new KeyEvent(Key.S, ModifierKeys.Control), false));
+            Assert.True(test.IsVRAStarted);
+            Assert.True(keys.HandlePreviewKeyDown(new KeyEvent(Key.Escape), false));
+            m_controller.Verify(c => c.Back());
         }
     }
 }

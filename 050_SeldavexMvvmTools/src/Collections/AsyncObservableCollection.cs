@@ -15,6 +15,7 @@ namespace Seldavex.MvvmTools.Collections
     public class AsyncObservableCollection<T> : ObservableCollection<T>, ISuppressableNotifications
     {
         private readonly SynchronizationContext m_context = SynchronizationContext.Current;
+        private readonly Dispatcher m_dispatcher;
         private int m_suppressed;
 
         public AsyncObservableCollection()
@@ -30,8 +31,7 @@ namespace Seldavex.MvvmTools.Collections
         /// </summary>
         public AsyncObservableCollection(Dispatcher dispatcher)
         {
-            if (dispatcher != null)
-                m_context = new DispatcherSynchronizationContext(dispatcher);
+            m_dispatcher = dispatcher;
         }
 
         /// <summary>
@@ -57,18 +57,26 @@ namespace Seldavex.MvvmTools.Collections
         {
             if (m_suppressed > 0)
                 return;
-            if (m_context == null || SynchronizationContext.Current == m_context)
-                base.OnCollectionChanged(e);
-            else
-                m_context.Send(_ => base.OnCollectionChanged(e), null);
+            Raise(() => base.OnCollectionChanged(e));
         }
 
         protected override void OnPropertyChanged(PropertyChangedEventArgs e)
         {
-            if (m_context == null || SynchronizationContext.Current == m_context)
-                base.OnPropertyChanged(e);
+            Raise(() => base.OnPropertyChanged(e));
+        }
+
+        /// <summary>
+        /// On the dispatcher's thread (as 048's AsyncObservableDataCollection marshals its changes),
+        /// else in the synchronization context the collection was made in.
+        /// </summary>
+        private void Raise(System.Action raise)
+        {
+            if (m_dispatcher != null ? m_dispatcher.CheckAccess() : m_context == null || SynchronizationContext.Current == m_context)
+                raise();
+            else if (m_dispatcher != null)
+                m_dispatcher.Invoke(DispatcherPriority.Send, raise);
             else
-                m_context.Send(_ => base.OnPropertyChanged(e), null);
+                m_context.Send(_ => raise(), null);
         }
 
         /// <summary>
