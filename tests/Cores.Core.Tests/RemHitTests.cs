@@ -1,5 +1,6 @@
 using System.ComponentModel;
 using System.Linq;
+using System.Threading;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Core.RemHit;
 using Common.Interfaces.Enums;
@@ -14,17 +15,26 @@ public class RemHitTests
 {
     private static ProbePoint[] Points(params (int Frequency, double Output)[] points) => points.Select(p => new ProbePoint(p.Frequency, 65, p.Output)).ToArray();
 
+    /// <summary>A core on a device whose FFT pipeline gives the measurement's spectra and the RMS stream's values.</summary>
+    private static RemHitCore Core(Mock<IMeasurement> measurement, Mock<IRmsStreamMeasurement> rms = null, double latency = 0)
+    {
+        var fft = new Mock<IFftControl> { DefaultValue = DefaultValue.Mock };
+        fft.Setup(f => f.Measurement).Returns(new[] { measurement.Object });
+        fft.Setup(f => f.RmsStreamMeasurement).Returns(new[] { (rms ?? new Mock<IRmsStreamMeasurement>()).Object });
+        fft.Setup(f => f.Latency).Returns(latency);
+        var device = new Mock<IHardwareDevice>();
+        device.Setup(d => d.GetInterface<IFftControl>()).Returns(fft.Object);
+        var core = new RemHitCore(0, null, null, null) { Hardware = Mock.Of<IHardware>(h => h.Device == device.Object) };
+        core.Activate();
+        return core;
+    }
+
     // The LSM and percentile tests reset the core while it runs: the results go, the run goes on.
     [Fact]
     public void ResetClearsTheResultsWhileTheMeasurementRuns()
     {
         var measurement = new Mock<IMeasurement>();
-        var fft = new Mock<IFftControl> { DefaultValue = DefaultValue.Mock };
-        fft.Setup(f => f.Measurement).Returns(new[] { measurement.Object });
-        var device = new Mock<IHardwareDevice>();
-        device.Setup(d => d.GetInterface<IFftControl>()).Returns(fft.Object);
-        var core = new RemHitCore(0, null, null, null) { Hardware = Mock.Of<IHardware>(h => h.Device == device.Object) };
-        core.Activate();
+        var core = Core(measurement);
         Assert.True(core.Start(out _, false, Earside.Left));
         measurement.Raise(m => m.NewDataAvailable += null, Earside.Left, Points((1000, 80)));
 
@@ -34,6 +44,75 @@ public class RemHitTests
         Assert.Null(core.GetResult(Earside.Left));
         measurement.Raise(m => m.NewDataAvailable += null, Earside.Left, Points((1000, 82)));
         Assert.Equal(82, core.GetResult(Earside.Left).Points.Single().Output);
+    }
+
+    [Fact]
+    public void ResultIsThePowerMeanOfTheRunsFrames_OrTheirExponentialMeanInDb()
+    {
+        var measurement = new Mock<IMeasurement>();
+        var core = Core(measurement);
+        core.Start(out _, false, Earside.Left);
+        foreach (var output in new[] { 80.0, 86 })
+            measurement.Raise(m => m.NewDataAvailable += null, Earside.Left, Points((1000, output)));
+        Assert.Equal(83.963, core.GetResult(Earside.Left).Points.Single().Output, 3);
+
+        core.AveragingMode = AveragingMode.Exponential;
+        core.Reset();
+        foreach (var output in new[] { 80.0, 86, 86 })
+            measurement.Raise(m => m.NewDataAvailable += null, Earside.Left, Points((1000, output)));
+        Assert.Equal(84.5, core.GetResult(Earside.Left).Points.Single().Output, 6);
+    }
+
+    [Fact]
+    public void RegulatorWaitsOutThePipelinesLatencyBeforeJudgingARise()
+    {
+        var rms = new Mock<IRmsStreamMeasurement>();
+        var core = Core(new Mock<IMeasurement>(), rms, 300);
+        void Reference(double level) => rms.Raise(m => m.NewRmsDataAvailable += null, Earside.Left, new[] { new StreamRmsPoint { ReferenceRms = level } });
+        core.Level = 50;
+        core.LevelRegulator.TargetLevel = 70;
+        core.LevelRegulator.Mode = LevelRegulatorMode.Regulate;
+        core.Start(out _, false, Earside.Left);
+
+        Reference(50);
+        Assert.Equal(70, core.TestSignal.Level);
+        // The pipeline still gives the old level for two readings, within its 300 ms.
+        Reference(50);
+        Reference(50);
+        Assert.Equal(RegulationState.Regulating, core.LevelRegulator.State);
+        Thread.Sleep(400);
+        Reference(70);
+
+        Assert.Equal(RegulationState.LevelReached, core.LevelRegulator.State);
+    }
+
+    // The IMC calibrates the open fit with the aid off; later runs take the reference from that
+    // calibration, as the aid's own sound reaches the reference microphone.
+    [Fact]
+    public void OpenFitCalibrationRunGivesTheInputOfLaterRunsAtTheSignalsLevel()
+    {
+        var measurement = new Mock<IMeasurement>();
+        var core = Core(measurement);
+        var openFit = core.OpenFitControl;
+        core.Level = 60;
+        openFit.IsActive = true;
+        Assert.False(openFit.SetSignalLevel());
+        core.Start(out _, false, Earside.Left);
+        Assert.True(openFit.IsCalibrating);
+        measurement.Raise(m => m.NewDataAvailable += null, Earside.Left, new[] { new ProbePoint(1000, 58, 70) });
+        core.Stop();
+        Assert.False(openFit.IsCalibrating);
+        Assert.True(openFit.IsEarsideCalibrated(Earside.Left));
+        Assert.False(openFit.IsEarsideCalibrated(Earside.Right));
+
+        core.LevelRegulator.TargetLevel = 70;
+        Assert.True(openFit.SetSignalLevel());
+        Assert.Equal(70, core.TestSignal.Level);
+        core.Start(out _, false, Earside.Left);
+        Assert.False(openFit.IsCalibrating);
+        measurement.Raise(m => m.NewDataAvailable += null, Earside.Left, new[] { new ProbePoint(1000, 75, 90) });
+
+        Assert.Equal(new ProbePoint(1000, 68, 90), core.GetResult(Earside.Left).Points.Single());
     }
 
     // The MPO test runs the core once: the control counts the plays of the MPO signal's file (the

@@ -181,6 +181,21 @@ public class HitTestsTests
         Assert.Null(test.ResultHfa);
     }
 
+    [Fact]
+    public void RegulatorErrorEndsTheTestInItsErrorState()
+    {
+        var test = m_control.GetTest<IFrequencyResponseTest>();
+        test.Start();
+        m_regulator.Setup(r => r.ErrorState).Returns(RegulationErrorState.CannotReachLevel);
+        m_regulator.Raise(r => r.PropertyChanged += null, new PropertyChangedEventArgs(nameof(ILevelRegulator.ErrorState)));
+        m_regulator.Setup(r => r.State).Returns(RegulationState.Error);
+        m_regulator.Raise(r => r.PropertyChanged += null, new PropertyChangedEventArgs(nameof(ILevelRegulator.State)));
+
+        Assert.False(test.IsRunning);
+        Assert.Equal(HitTestState.CannotReachLevel, test.TestState);
+        m_core.Verify(c => c.Stop(Earside.Both));
+    }
+
     /// <summary>The core ends its measurement by itself with these points as its result.</summary>
     private void CoreEnds(params ProbePoint[] points)
     {

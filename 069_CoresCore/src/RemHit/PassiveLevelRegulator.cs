@@ -14,7 +14,7 @@ namespace Cores.Core.RemHit
     /// (<see cref="TargetLevel"/> when set, else the core's level when the run started), then
     /// reports <see cref="RegulationState.LevelReached"/>. It reports an error when the level cannot
     /// rise further (at the output's maximum), when a rise of the signal leaves the measured level
-    /// where it was, and when the probe exceeds <see cref="ProbeLimit"/>. In the measure and passive
+    /// where it was once the core's latency has passed, and when the probe exceeds <see cref="ProbeLimit"/>. In the measure and passive
     /// modes it only reports whether the level is reached; inactive (or disabled by the core) it stops.
     /// </summary>
     public class PassiveLevelRegulator : PropertyChangeHelper, ILevelRegulator
@@ -33,6 +33,8 @@ namespace Cores.Core.RemHit
         private double? m_lastMeasured;
         private double m_lastRise;
         private int m_skipCycles;
+        /// <summary>Until when readings may still be of the signal before its last move: the core's latency after it.</summary>
+        private DateTime m_waitUntil;
 
         /// <summary>The core whose RMS values are regulated and whose signal level is moved.</summary>
         internal IRemHitCore Core
@@ -130,6 +132,7 @@ namespace Cores.Core.RemHit
         {
             m_startTarget = null;
             m_skipCycles = 0;
+            m_waitUntil = DateTime.MinValue;
             Reset();
         }
 
@@ -153,6 +156,8 @@ namespace Cores.Core.RemHit
                 m_skipCycles--;
                 return;
             }
+            if (DateTime.Now < m_waitUntil)
+                return;
             if (ProbeLimit != null && probeRms > ProbeLimit.Value)
             {
                 Fail(RegulationErrorState.ProbeLimitOverload);
@@ -190,8 +195,9 @@ namespace Cores.Core.RemHit
             m_lastMeasured = measured;
             m_core.TestSignal.Level = next;
             State = RegulationState.Regulating;
-            // The next value may still be of the old level.
+            // The next value, and those measured within the pipeline's latency, may still be of the old level.
             m_skipCycles = 1;
+            m_waitUntil = DateTime.Now.AddMilliseconds(m_core.TotalLatency);
         }
 
         private void Fail(RegulationErrorState errorState)
@@ -203,40 +209,6 @@ namespace Cores.Core.RemHit
         public void Dispose()
         {
             Core = null;
-        }
-    }
-
-    /// <summary>
-    /// Open-fit precalibration that stays inactive and never calibrated: the HIT box measures in a
-    /// closed coupler, and the REM core has no open-fit calibrator of its own.
-    /// </summary>
-    public class InactiveOpenFitControl : PropertyChangeHelper, IOpenFitControl
-    {
-        public ILevelRegulator LevelRegulator { private get; set; }
-        public ITestSignal TestSignal { private get; set; }
-
-        public void Calibrate(Earside earside, ProbePoint[] points)
-        {
-        }
-
-        public void Process(Earside earside, ProbePoint[] points)
-        {
-        }
-
-        public bool SetSignalLevel() => false;
-        public bool IsActive { get; set; }
-        public bool IsCalibrated => false;
-        public bool IsEarsideCalibrated(Earside? earside) => false;
-
-        public void ClearCalibration()
-        {
-        }
-
-        public bool IsCalibrating => false;
-        public bool Recalibrate { get; set; }
-
-        public void ClearAll()
-        {
         }
     }
 }

@@ -10,15 +10,16 @@ using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;
 using Common.Interfaces.Playlists;
 using Seldavex.MvvmTools.Helpers.Implementations;
+using Averaging = Common.Interfaces.Core.RemHit.AveragingMode;
 
 namespace Cores.Core.RemHit
 {
     /// <summary>
     /// The REM/HIT measurement core over the probe hardware. It keeps the measurement settings,
     /// starts and stops the FFT pipeline of the hardware (<see cref="FftControl"/>), hands its data on
-    /// per ear (immediate, stable, peak) and keeps the last result per ear. The probe calibration
-    /// comes from the hardware device. Without an FFT pipeline (no probe hardware connected) the
-    /// core cannot start.
+    /// per ear (immediate, stable, peak) and keeps the result per ear, averaged over the measuring
+    /// time. The microphone calibration comes from the hardware device. Without an FFT pipeline (no
+    /// probe hardware connected) the core cannot start.
     /// </summary>
     public class RemHitCore : PropertyChangeHelper, IRemHitCore
     {
@@ -42,6 +43,8 @@ namespace Cores.Core.RemHit
         private readonly IProbeResponseCalibration[] m_probeResponseCalibrations = new IProbeResponseCalibration[2];
         private readonly GainPoint[][] m_recd = new GainPoint[2][];
         private readonly int[] m_sampleCounts = new int[2];
+        /// <summary>Per ear the frames the result averages (the running average in the exponential modes).</summary>
+        private readonly List<(DateTime Time, ProbePoint[] Points)>[] m_frames = { new List<(DateTime, ProbePoint[])>(), new List<(DateTime, ProbePoint[])>() };
         private IHardware m_hardware;
         private IFftControl m_fftControl;
         private Earside m_activeEarside = Earside.Both;
@@ -51,6 +54,7 @@ namespace Cores.Core.RemHit
         private DateTime m_startTime;
         private double m_level;
         private readonly PassiveLevelRegulator m_levelRegulator = new PassiveLevelRegulator();
+        private readonly OpenFitControl m_openFitControl;
 
         public RemHitCore(int coreNumber, MeasurementSettings measurementSettings, GeneralRemSettings generalRemSettings, IPlaylistManager playlistManager)
         {
@@ -60,6 +64,7 @@ namespace Cores.Core.RemHit
             m_playlistManager = playlistManager;
             TestSignal = new TestSignal(playlistManager);
             m_levelRegulator.Core = this;
+            m_openFitControl = new OpenFitControl(this) { LevelRegulator = m_levelRegulator, TestSignal = TestSignal };
         }
 
         #region Hardware
@@ -91,7 +96,7 @@ namespace Cores.Core.RemHit
             set => m_measurementSettings = value;
         }
         public IProbeResponseCalibrator ProbeResponseCalibrator => m_hardware?.Device?.GetInterface<IProbeResponseCalibrator>();
-        public virtual IOpenFitControl OpenFitControl { get; } = new InactiveOpenFitControl();
+        public virtual IOpenFitControl OpenFitControl => m_openFitControl;
         public virtual ILevelRegulator LevelRegulator => m_levelRegulator;
         public ITestSignal TestSignal { get; }
         public IPlaylistManager PlaylistManager => m_playlistManager;
@@ -243,6 +248,7 @@ namespace Cores.Core.RemHit
             {
                 m_results[ear.Index()] = null;
                 m_sampleCounts[ear.Index()] = 0;
+                m_frames[ear.Index()].Clear();
             }
             IsAutoStop = autoStop;
             m_startTime = DateTime.Now;
@@ -266,6 +272,7 @@ namespace Cores.Core.RemHit
                 exception = e;
                 return false;
             }
+            m_openFitControl.OnStarted();
             OnRunningChanged();
             return true;
         }
@@ -284,6 +291,7 @@ namespace Cores.Core.RemHit
             }
             OnRunningChanged();
             OnPropertyChanged(nameof(IsResultReady));
+            m_openFitControl.OnStopped();
         }
 
         private void OnRunningChanged()
@@ -311,13 +319,28 @@ namespace Cores.Core.RemHit
             get
             {
                 if (MeasurementTime != null || m_measurementSettings == null) return MeasurementTime;
-                var type = TestSignal.SignalType;
-                bool speech = type.ToString().Contains("Speech") || type == SignalType.Ists || type == SignalType.IstsMpo || type == SignalType.Icra;
-                return speech
+                return IsSpeech
                     ? m_measurementSettings.SpeechSettlingPeriod + m_measurementSettings.SpeechMeasuringPeriod
                     : m_measurementSettings.NoiseSettlingPeriod + m_measurementSettings.NoiseMeasuringPeriod;
             }
         }
+
+        private bool IsSpeech
+        {
+            get
+            {
+                var type = TestSignal.SignalType;
+                return type.ToString().Contains("Speech") || type == SignalType.Ists || type == SignalType.IstsMpo || type == SignalType.Icra;
+            }
+        }
+
+        /// <summary>
+        /// Seconds from the start (or reset) in which the result is the last frame alone: the settling
+        /// period of a run timed by the measurement settings.
+        /// </summary>
+        private double SettlingTime =>
+            MeasurementTime != null || m_measurementSettings == null ? 0.0
+            : IsSpeech ? m_measurementSettings.SpeechSettlingPeriod : m_measurementSettings.NoiseSettlingPeriod;
 
         /// <summary>Clears the results (a running measurement goes on and starts its time again).</summary>
         public void Reset(bool fullReset = false)
@@ -325,6 +348,7 @@ namespace Cores.Core.RemHit
             m_startTime = DateTime.Now;
             Array.Clear(m_results, 0, m_results.Length);
             Array.Clear(m_sampleCounts, 0, m_sampleCounts.Length);
+            foreach (var frames in m_frames) frames.Clear();
             if (fullReset)
             {
                 AveragingMode = null;
@@ -369,16 +393,20 @@ namespace Cores.Core.RemHit
         public event SampleStreamDataDelegate OnSampleStreamData;
 
         /// <summary>
-        /// New FFT points of one ear: applies the probe calibration offset, checks the probe level
-        /// limits, hands the points on and keeps them as the ear's result. A measurement with an
-        /// auto stop ends when its run time has passed.
+        /// New FFT points of one ear: applies the microphones' calibration (and, calibrated, the open
+        /// fit's), checks the probe level limits, hands the points on and averages them into the ear's
+        /// result. A measurement with an auto stop ends when its run time has passed.
         /// </summary>
         private void OnNewFftData(Earside earside, ProbePoint[] points)
         {
             if (!m_isRunning || points == null || !m_activeRunningEarside.Includes(earside)) return;
             int index = earside.Index();
-            double offset = m_probeCalOffsets[index];
-            var calibrated = points.Select(p => { var q = p; q.Output += offset; return q; }).ToArray();
+            double reference = MicCalibration(earside, RemHitCalibrationType.Reference) + m_referenceCalOffsets[index];
+            double probe = MicCalibration(earside, RemHitCalibrationType.Probe) + m_probeCalOffsets[index];
+            var tube = m_probeResponseCalibrations[index]?.Points ?? new GainPoint[0];
+            var calibrated = points.Select(p => new ProbePoint(p.Frequency, p.Input + reference,
+                p.Output + probe - Nearest(tube, t => t.Frequency, p.Frequency).Gain)).ToArray();
+            if (m_openFitControl.IsActive && !m_openFitControl.IsCalibrating) OpenFitControl.Process(earside, calibrated);
             var limits = m_probeLevelLimits[index];
             if (limits != null)
             {
@@ -390,7 +418,7 @@ namespace Cores.Core.RemHit
                 }
             }
             m_sampleCounts[index]++;
-            m_results[index] = new Result(calibrated, ReferenceLevel, null, TestSignal.Level);
+            m_results[index] = new Result(Average(index, calibrated), ReferenceLevel, null, TestSignal.Level);
             OnProcessData?.Invoke(earside, calibrated);
             m_measurements[index].Raise(earside, calibrated);
             if (ProcessImmediateData != false) OnImmediateData?.Invoke(earside, calibrated);
@@ -401,18 +429,60 @@ namespace Cores.Core.RemHit
         }
 
         /// <summary>
-        /// New RMS values of one ear (reference and probe microphone, calibration offsets applied),
-        /// handed on while the RMS is processed; a streamed packet gives the RMS of its points.
+        /// New RMS values of one ear (reference and probe microphone, their calibration and offsets
+        /// applied), handed on while the RMS is processed; a streamed packet gives the RMS of its points.
         /// </summary>
         private void OnNewRmsData(Earside earside, StreamRmsPoint[] points)
         {
             if (ProcessRms == false || points == null || points.Length == 0) return;
             int index = earside.Index();
-            double referenceRms = 10 * Math.Log10(points.Average(p => Math.Pow(10, p.ReferenceRms / 10))) + m_referenceCalOffsets[index];
-            double probeRms = 10 * Math.Log10(points.Average(p => Math.Pow(10, p.ProbeRms / 10))) + m_probeCalOffsets[index];
+            double referenceRms = 10 * Math.Log10(points.Average(p => Math.Pow(10, p.ReferenceRms / 10))) + MicCalibration(earside, RemHitCalibrationType.Reference) + m_referenceCalOffsets[index];
+            double probeRms = 10 * Math.Log10(points.Average(p => Math.Pow(10, p.ProbeRms / 10))) + MicCalibration(earside, RemHitCalibrationType.Probe) + m_probeCalOffsets[index];
             m_rmsMeasurements[index].Raise(earside, referenceRms, probeRms);
             OnReferenceRms?.Invoke(earside, referenceRms);
             OnRms?.Invoke(earside, referenceRms, probeRms);
+        }
+
+        /// <summary>The device's calibration value [dB] of a microphone of the ear; 0 without one.</summary>
+        private double MicCalibration(Earside earside, RemHitCalibrationType type) => ProbeCalibration?.GetCalValue(earside, type) ?? 0.0;
+
+        /// <summary>The point nearest to the frequency on a log scale; the default one when there is none.</summary>
+        internal static T Nearest<T>(IEnumerable<T> points, Func<T, int> frequency, int at) =>
+            points.OrderBy(p => Math.Abs(Math.Log((double)Math.Max(frequency(p), 1) / Math.Max(at, 1)))).FirstOrDefault();
+
+        /// <summary>
+        /// The ear's result with a new frame: the frame itself while the run settles; then the frames
+        /// since, averaged as AveragingMode says: None the last frame; Exponential (in dB) or
+        /// ExponentialLinear (in power) the new frame weighing half; SevenPassPointWise each point over
+        /// the last seven frames (in power); Ltas (in dB) or LtasLinear (in power, the default) over the
+        /// last AveragingTime seconds, or the whole measuring time when it is unset.
+        /// </summary>
+        private ProbePoint[] Average(int index, ProbePoint[] frame)
+        {
+            var frames = m_frames[index];
+            var now = DateTime.Now;
+            var mode = AveragingMode ?? Averaging.LtasLinear;
+            if ((now - m_startTime).TotalSeconds < SettlingTime || mode == Averaging.None)
+            {
+                frames.Clear();
+                return frame;
+            }
+            bool exponential = mode == Averaging.Exponential || mode == Averaging.ExponentialLinear;
+            frames.Add((now, frame));
+            frames.RemoveAll(f => f.Points.Length != frame.Length);
+            if (mode == Averaging.SevenPassPointWise && frames.Count > 7) frames.RemoveAt(0);
+            if (!exponential && AveragingTime > 0) frames.RemoveAll(f => (now - f.Time).TotalSeconds > AveragingTime);
+            bool inDb = mode == Averaging.Ltas || mode == Averaging.Exponential;
+            double Mean(int i, Func<ProbePoint, double> value) => inDb
+                ? frames.Average(f => value(f.Points[i]))
+                : 10 * Math.Log10(frames.Average(f => Math.Pow(10, value(f.Points[i]) / 10)));
+            var average = frame.Select((p, i) => new ProbePoint(p.Frequency, Mean(i, q => q.Input), Mean(i, q => q.Output))).ToArray();
+            if (exponential)
+            {
+                frames.Clear();
+                frames.Add((now, average));
+            }
+            return average;
         }
 
         private static IEnumerable<Earside> Sides(Earside earside)

@@ -10,11 +10,12 @@ namespace Cores.Core.RemHit
 {
     /// <summary>
     /// Calibrates a free-field speaker with the core's probe microphone: plays the test signal at the
-    /// core's level and, on each stable measurement of the probe side, adds the deviation from that
-    /// level to the equalizer points (1/n octave bands between the minimum and maximum frequency)
-    /// until all are within the tolerance. In SpeakerResponse mode the first stable measurement is
-    /// kept as the speaker's response, without equalizing. The result goes to the speaker side's data
-    /// in <see cref="SpeakerCalibration"/>.
+    /// core's level and, on each stable measurement of the probe side made with the equalizer last
+    /// applied (once the core's latency has passed), adds each band's deviation from its target, the
+    /// bands' mean (a flat response), to the equalizer points (1/n octave bands between the minimum
+    /// and maximum frequency) until all are within the tolerance. In SpeakerResponse mode the first
+    /// stable measurement is kept as the speaker's response, without equalizing. The result goes to
+    /// the speaker side's data in <see cref="SpeakerCalibration"/>.
     /// </summary>
     public class SpeakerCalibrator : PropertyChangeHelper
     {
@@ -46,6 +47,7 @@ namespace Cores.Core.RemHit
         private bool m_isCalibrated;
         private bool m_isActive;
         private int m_iteration;
+        private DateTime m_appliedAt;
 
         public SpeakerCalibrator(IRemHitCore core, CalibratorMode mode, int minFrequency, int maxFrequency, int octaveBands)
         {
@@ -124,6 +126,7 @@ namespace Cores.Core.RemHit
         {
             if (m_state != CalibratorState.Calibrating || earside != m_probeSide || points == null || points.Length == 0) return;
             OnStableData?.Invoke(earside, points);
+            if ((DateTime.Now - m_appliedAt).TotalMilliseconds < m_core.TotalLatency) return;
             double level = m_core.Level;
             var data = GetSideData();
             data.ResultPoints = points.Select(p => new GainPoint(p.Frequency, p.Output - level)).ToArray();
@@ -132,11 +135,13 @@ namespace Cores.Core.RemHit
                 Finish(true);
                 return;
             }
+            var bands = EqualizerPoints.Select(e => RemHitCore.Nearest(points, p => p.Frequency, e.Frequency).Output).ToArray();
+            double target = bands.Average();
             bool withinTolerance = true;
             for (int i = 0; i < EqualizerPoints.Count; i++)
             {
                 var eqPoint = EqualizerPoints[i];
-                double deviation = level - Nearest(points, eqPoint.Frequency).Output;
+                double deviation = target - bands[i];
                 if (Math.Abs(deviation) > ErrorTolerance) withinTolerance = false;
                 EqualizerPoints[i] = new EqPoint { Frequency = eqPoint.Frequency, Gain = eqPoint.Gain + deviation };
             }
@@ -172,9 +177,7 @@ namespace Cores.Core.RemHit
         {
             GetSideData().CalibrationPoints = EqualizerPoints.Select(p => new EqPoint { Frequency = p.Frequency, Gain = p.Gain }).ToArray();
             m_core.TestSignal?.SetSpeakerCalibration(SpeakerCalibration);
+            m_appliedAt = DateTime.Now;
         }
-
-        private static ProbePoint Nearest(ProbePoint[] points, int frequency) =>
-            points.OrderBy(p => Math.Abs(Math.Log((double)Math.Max(p.Frequency, 1) / frequency))).First();
     }
 }

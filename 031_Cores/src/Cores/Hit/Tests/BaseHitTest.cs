@@ -314,6 +314,14 @@ namespace Cores.Hit.Tests
                             TestState = HitTestState.Stopping;
                             OnLevelReached();
                             break;
+
+                        case RegulationState.Error:
+                            // A regulator error ends the test in the error's state (Error for one
+                            // that names none).
+                            var errorState = TestState == HitTestState.CannotReachLevel || TestState == HitTestState.OutputError ? TestState : HitTestState.Error;
+                            Stop(false);
+                            TestState = errorState;
+                            break;
                     }
 
                     break;
