@@ -358,13 +358,19 @@ namespace Cores.CoreEx
     }
 
     /// <summary>
-    /// The engine's sound type for a tone or noise signal; false for a signal that has none.
+    /// The engine's sound type for a tone or noise signal; false for a signal that has none. The
+    /// tone sweep and the microphone calibration tone (with or without correction) are tones; the
+    /// RECD's noise warble is white noise; REUR's pulse pink and its dynamic signal speech noise, as
+    /// are the ANSI and Byrne noises.
     /// </summary>
     public static bool TryGetSoundType(SignalType signal, out CPixAudioProducer.SoundType soundType)
     {
       switch (signal)
       {
         case SignalType.Tone:
+        case SignalType.ToneSweep:
+        case SignalType.Test:
+        case SignalType.NoCorrection:
           soundType = CPixAudioProducer.SoundType.eSoundTone;
           break;
         case SignalType.Warble:
@@ -377,14 +383,21 @@ namespace Cores.CoreEx
         case SignalType.WhiteNoise:
         case SignalType.BbnWhite:
         case SignalType.PrnWhite:
+        case SignalType.NoiseWarble:
           soundType = CPixAudioProducer.SoundType.eSoundWhiteNoise;
           break;
         case SignalType.PinkNoise:
         case SignalType.BbnPink:
         case SignalType.PrnPink:
+        case SignalType.Pulse:
           soundType = CPixAudioProducer.SoundType.eSoundPinkNoise;
           break;
         case SignalType.SpeechNoise:
+        case SignalType.Dynamic:
+        case SignalType.BbnAnsi:
+        case SignalType.BbnByrne:
+        case SignalType.PrnAnsi:
+        case SignalType.PrnByrne:
           soundType = CPixAudioProducer.SoundType.eSoundSpeechNoise;
           break;
         default:

@@ -226,13 +226,6 @@ public unsafe struct CBiQuadIIR
 
 public unsafe partial struct CPixSoundProducer
 {
-    /// <summary>Signal type number (the audiometer's) of the sound.</summary>
-    public int SignalType;
-    public int WarbleFrequency;
-    public int WarbleDeviation;
-    public CPixSoundCompressor Compressor;
-    public CBiQuadIIR IIR;
-
     public void SetWarbleParms(int modulationFrequency, int deviationPercent)
     {
         WarbleFrequency = modulationFrequency;

@@ -4,12 +4,18 @@
 // (CModeSwitch.Device.Microphones).
 using System;
 
-/// <summary>Tone, warble or noise generator.</summary>
+/// <summary>Tone, warble or noise generator; all its fields stand here, so that it starts with its base.</summary>
 public unsafe partial struct CPixSoundProducer
 {
     public CPixAudioProducer Base;
     public CPixAudioProducer.SoundType Type;
     public int Frequency;
+    /// <summary>Signal type number (the audiometer's) of the sound.</summary>
+    public int SignalType;
+    public int WarbleFrequency;
+    public int WarbleDeviation;
+    public CPixSoundCompressor Compressor;
+    public CBiQuadIIR IIR;
 
     public static CPixSoundProducer* Create(CPixContext* context, CPixAudioProducer.SoundType type)
     {
@@ -478,8 +484,8 @@ public unsafe struct CPixMultiFilter
         return 10 * Math.Log10(Math.Max(meanSquare, 1e-30) / (c_referencePressure * c_referencePressure));
     }
 
-    /// <summary>In-place radix-2 FFT.</summary>
-    private static void Fft(double[] re, double[] im)
+    /// <summary>In-place radix-2 FFT (the tests make the sound of their speakers with it too).</summary>
+    public static void Fft(double[] re, double[] im)
     {
         int n = re.Length;
         for (int i = 1, j = 0; i < n; i++)

@@ -2,7 +2,7 @@
 // output of one device. The system has no sound device unless a run or test plugs one in
 // (CPixAudioDevices.Plug: render or capture, name, device id, hardware id): only plugged devices
 // are listed and selected, the first plugged render device is the default output, and a device
-// plays only while it is connected.
+// plays only while it is connected. A plugged Avant device (CModeSwitch.Plug) has both endpoints.
 using System;
 using System.Collections.Generic;
 
@@ -109,8 +109,9 @@ public unsafe partial struct CPixAudioDevices
                 return true;
             }
         }
-        // A plugged Avant device records through its microphones: its capture endpoint carries its id.
-        if (!IsCapture || hardwareId == null || CModeSwitch.Find(hardwareId) == null || hardwareId.Length >= 128)
+        // A plugged Avant device plays through its speakers and records through its microphones:
+        // both its endpoints carry its id.
+        if (hardwareId == null || CModeSwitch.Find(hardwareId) == null || hardwareId.Length >= 128)
             return false;
         fixed (char* id = Device.Device.HardwareId)
         {

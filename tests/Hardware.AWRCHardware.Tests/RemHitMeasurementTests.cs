@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using Common.Config.TestSettings.Common;
@@ -9,39 +10,122 @@ using Common.Interfaces.Core.Common;
 using Common.Interfaces.Core.Hit;
 using Common.Interfaces.Core.RemHit;
 using Common.Interfaces.Enums;
+using Common.Interfaces.Configuration;
 using Common.Interfaces.Hardware;
+using Common.Playlists;
 using Cores.Core.Rem;
+using Cores.Core.RemHit;
+using Cores.CoreEx;
 using Cores.Hit;
 using Hardware.AWRCHardware;
+using Moq;
+using Seldavex.MvvmTools.Services;
 using Xunit;
 
 /// <summary>
-/// REM and HIT runs on a plugged AWRC whose microphones pick up the output signal looped back at
-/// the level the run sets on the device's playback control: white noise at that level (less the
-/// speaker's loss) at the reference microphone, raised by the ear's (or aid's) gain at the probe.
+/// REM and HIT runs on a plugged AWRC whose microphones pick up what its playback makes (see
+/// <see cref="Sound"/>): at the reference microphone as the speaker plays it, at the probe raised by
+/// the ear's (or aid's) gain.
 /// </summary>
 public class RemHitMeasurementTests
 {
-    private static IHardware Plug(string id, double probeGain, double speakerLoss = 0)
+    /// <summary>
+    /// What the playback makes on a side's output: the producer on the main input of its mux (the
+    /// engine's tone or noise, of a type and frequency; the wave player's producer while it plays
+    /// its file, which the stand-in decodes not: white noise here), its level [dB SPL] and the
+    /// side's equalization [dB] at a frequency (the output equalizers are the third and fourth
+    /// filters of the producer the device plays); null while the side is muted or nothing plays.
+    /// </summary>
+    private static unsafe (CPixAudioProducer.SoundType Type, int Frequency, double Level, Func<double, double> Equalization)? Sound(IHardware hardware, int side)
+    {
+        var playback = (PlaybackControl)hardware.Device.GetInterface<IPlaybackControl>();
+        var mixer = playback.GetAudioMixer();
+        var producer = mixer == null || mixer->OutputLine.Muted[side] ? null : (CPixAudioProducer*)playback.GetOutputMux()->Inputs[(int)PlaybackControl.MuxId.MUX_ID_MAIN];
+        bool file = producer != null && producer->SoundTypeId == 0;
+        if (producer == null || file && !((CPixMediaFileProducer*)producer)->IsPlaying) return null;
+        var filters = (CPixFilteredProducer*)mixer->Audio->Producer;
+        var equalizers = new[] { filters->Filters[2], filters->Filters[3] };
+        return (file ? CPixAudioProducer.SoundType.eSoundWhiteNoise : producer->GetSoundType(), file ? 0 : ((CPixSoundProducer*)producer)->Frequency,
+            playback.Level, f => equalizers.Sum(e => Equalized((CPixEqualizer*)e, side, f)));
+    }
+
+    /// <summary>The gain [dB] of an equalizer's channel at a frequency: linear in log frequency between its points.</summary>
+    private static unsafe double Equalized(CPixEqualizer* equalizer, int channel, double frequency)
+    {
+        var data = (CPixEqualizer.CEqData*)equalizer->Data[channel];
+        if (data == null || data->Count == 0) return 0;
+        int i = 1;
+        while (i < data->Count - 1 && data->Frequencies[i] < frequency) i++;
+        double x = data->Count == 1 ? 0 : Math.Log(frequency / data->Frequencies[i - 1]) / Math.Log(data->Frequencies[i] / data->Frequencies[i - 1]);
+        x = Math.Max(0, Math.Min(1, x));
+        return data->InputGain + data->OutputGain + data->Gains[i - 1] + x * (data->Count == 1 ? 0 : data->Gains[i] - data->Gains[i - 1]);
+    }
+
+    /// <summary>
+    /// Plugs an AWRC whose speakers play what the playback makes, each with the response [dB] by
+    /// frequency: a tone, or a noise of its spectrum (white; pink; speech noise, made up here as
+    /// white below 500 Hz and pink above; narrow band, a third of an octave) as pseudo-random noise
+    /// repeating every block (its neighbouring bins a quarter period apart, so that each band reads
+    /// its spectrum). Both microphones of a side hear the speaker; the probe the gain [dB] more.
+    /// </summary>
+    private static IHardware Plug(string id, double probeGain, Func<double, double> speaker)
     {
         var hardware = new AWRCTests.TestHardware(id);
         var device = new CModeSwitch.Device(1024);
-        var random = new[] { new Random(1), new Random(2) };
+        var random = new Random(1);
+        var phases = new double[2][];
+        var tonePhases = new double[2];
         var played = new double[2][];
         device.Microphones = (side, input, rate, count) =>
         {
             // Both microphones of a side hear the block the speaker plays (read reference first).
             if (input == 0)
-                played[side] = Enumerable.Range(0, count).Select(_ => Math.Sqrt(-2 * Math.Log(1 - random[side].NextDouble())) * Math.Cos(2 * Math.PI * random[side].NextDouble())).ToArray();
-            var playback = hardware.Device.GetInterface<IPlaybackControl>();
-            double level = playback.IsPlaying ? playback.Level - speakerLoss : 0;
-            double rms = 20e-6 * Math.Pow(10, (level + (input == 1 ? probeGain : 0)) / 20);
-            return played[side].Select(x => x * rms).ToArray();
+            {
+                var sound = Sound(hardware, side);
+                played[side] = new double[count];
+                double Gain(double f) => sound.Value.Equalization(f) + speaker(f);
+                double rms = sound == null ? 0 : 20e-6 * Math.Pow(10, sound.Value.Level / 20);
+                if (sound?.Type == CPixAudioProducer.SoundType.eSoundTone || sound?.Type == CPixAudioProducer.SoundType.eSoundWarble)
+                {
+                    double amplitude = Math.Sqrt(2) * rms * Math.Pow(10, Gain(sound.Value.Frequency) / 20);
+                    for (int i = 0; i < count; i++)
+                        played[side][i] = amplitude * Math.Sin(tonePhases[side] += 2 * Math.PI * sound.Value.Frequency / rate);
+                }
+                else if (sound != null)
+                {
+                    if (phases[side]?.Length != count)
+                    {
+                        phases[side] = new double[count];
+                        for (int k = 1; k < count; k++) phases[side][k] = phases[side][k - 1] + (random.Next(2) == 0 ? 0.5 : -0.5) * Math.PI;
+                    }
+                    // Each bin's line: x[n] = sum a cos(2 pi k n / N + phase), the real part of the FFT of a e^(-i phase).
+                    var re = new double[count];
+                    var im = new double[count];
+                    double total = 0;
+                    for (int k = 1; k < count / 2; k++)
+                    {
+                        double f = (double)k * rate / count;
+                        double power = sound.Value.Type == CPixAudioProducer.SoundType.eSoundPinkNoise ? 1 / f
+                            : sound.Value.Type == CPixAudioProducer.SoundType.eSoundSpeechNoise ? 1 / Math.Max(f, 500)
+                            : sound.Value.Type == CPixAudioProducer.SoundType.eSoundNarrowBand ? (Math.Abs(Math.Log(f / sound.Value.Frequency, 2)) <= 1.0 / 6 ? 1 : 0) : 1;
+                        total += power;
+                        double amplitude = Math.Sqrt(power) * Math.Pow(10, Gain(f) / 20);
+                        re[k] = amplitude * Math.Cos(phases[side][k]);
+                        im[k] = -amplitude * Math.Sin(phases[side][k]);
+                    }
+                    CPixMultiFilter.Fft(re, im);
+                    // The noise without the gains has the level's RMS: its mean square is half the lines' powers.
+                    for (int i = 0; i < count; i++) played[side][i] = re[i] * rms / Math.Sqrt(total / 2);
+                }
+            }
+            return played[side].Select(x => x * Math.Pow(10, (input == 1 ? probeGain : 0) / 20)).ToArray();
         };
         CModeSwitch.Plug(id, device);
         hardware.Device = new AWRC(hardware);
         return hardware;
     }
+
+    private static IHardware Plug(string id, double probeGain, double speakerLoss = 0) => Plug(id, probeGain, f => -speakerLoss);
 
     /// <summary>
     /// Plugs an AWRC whose reference microphone hears the played tone at once, and whose probe hears
@@ -59,17 +143,17 @@ public class RemHitMeasurementTests
         {
             if (input == 0)
             {
-                var playback = hardware.Device.GetInterface<IPlaybackControl>();
-                double level = playback.IsPlaying ? playback.Level : 0;
+                var tone = Sound(hardware, side);
+                double level = tone?.Level ?? 0;
                 block[side] = new[] { new double[count], new double[count] };
                 for (int i = 0; i < count; i++)
                 {
                     double target = level + gain;
                     output[side] = double.IsNaN(output[side]) ? target
                         : target + (output[side] - target) * Math.Exp(-1000.0 / rate / (target > output[side] ? attack : release));
-                    double tone = Math.Sqrt(2) * 20e-6 * Math.Sin(phase[side] += 2 * Math.PI * playback.Frequency / rate);
-                    block[side][0][i] = tone * Math.Pow(10, level / 20);
-                    block[side][1][i] = tone * Math.Pow(10, output[side] / 20);
+                    double sine = tone == null ? 0 : Math.Sqrt(2) * 20e-6 * Math.Sin(phase[side] += 2 * Math.PI * tone.Value.Frequency / rate);
+                    block[side][0][i] = sine * Math.Pow(10, level / 20);
+                    block[side][1][i] = sine * Math.Pow(10, output[side] / 20);
                 }
             }
             return block[side][input];
@@ -85,16 +169,11 @@ public class RemHitMeasurementTests
         for (int i = 0; i < 300 && condition(); i++) Thread.Sleep(100);
     }
 
-    [Fact]
-    public void ReurIsMeasuredFromTheMicrophonesAndEndsByItself()
+    /// <summary>Runs the REM core on the left ear with the signal at the level until it ends by itself; its left result.</summary>
+    private static ProbePoint[] RunRem(RemCore core, SignalType signal, double level)
     {
-        var settings = new MeasurementSettings { OctaveBands = 3, NoiseSettlingPeriod = 0, NoiseMeasuringPeriod = 0.5 };
-        var core = new RemCore(2, settings, new GeneralRemSettings(), null);
-        core.Hardware = Plug("awrc-reur", 10);
-        core.TestSignal.SignalType = SignalType.WhiteNoise;
-        core.Level = 65;
-        Assert.False(core.CanStart);
-
+        core.TestSignal.SignalType = signal;
+        core.Level = level;
         core.Activate();
         core.TestSignal.Activate();
         Assert.True(core.Hardware.Device.IsOpen);
@@ -102,11 +181,111 @@ public class RemHitMeasurementTests
         WaitWhile(() => core.IsRunning);
 
         Assert.False(core.IsRunning);
-        var points = core.GetResult(Earside.Left).Points;
-        // 65 dB of white noise (to 22 kHz) puts 45 dB in the third octave at 1 kHz.
-        Assert.InRange(points.Single(p => p.Frequency == 1000).Input, 43.5, 47);
-        Assert.All(points, p => Assert.InRange(p.Output - p.Input, 9, 11));
         Assert.Null(core.GetResult(Earside.Right));
+        return core.GetResult(Earside.Left).Points;
+    }
+
+    private static MeasurementSettings ShortRun => new MeasurementSettings
+    {
+        OctaveBands = 3, NoiseSettlingPeriod = 0, NoiseMeasuringPeriod = 0.5, SpeechSettlingPeriod = 0, SpeechMeasuringPeriod = 0.5
+    };
+
+    [Fact]
+    public void ReurPlaysItsDynamicNoiseIsMeasuredFromTheMicrophonesAndEndsByItself()
+    {
+        var core = new RemCore(2, ShortRun, new GeneralRemSettings(), null) { Hardware = Plug("awrc-reur", 10) };
+        Assert.False(core.CanStart);
+
+        var points = RunRem(core, SignalType.Dynamic, 65);
+
+        // 65 dB of speech noise (white to 500 Hz, pink on to 22 kHz) puts 51.8 dB in the third octave at 1 kHz.
+        Assert.InRange(points.Single(p => p.Frequency == 1000).Input, 51, 52.5);
+        Assert.All(points, p => Assert.InRange(p.Output - p.Input, 9.5, 10.5));
+    }
+
+    [Fact]
+    public void MicrophoneCalibrationTonePlaysAtItsFrequency()
+    {
+        var core = new RemCore(2, ShortRun, new GeneralRemSettings(), null) { Hardware = Plug("awrc-tone", 0) };
+
+        var points = RunRem(core, SignalType.Test, 70);
+
+        Assert.InRange(points.Single(p => p.Frequency == 1000).Input, 69.5, 70.5);
+        Assert.True(points.Single(p => p.Frequency == 2000).Input < 20);
+    }
+
+    [Fact]
+    public void SpeechSignalPlaysTheTrackOfTheModulesPlaylistNamedAsIt()
+    {
+        var folder = Path.Combine(Path.GetTempPath(), "awrc-speech-" + Guid.NewGuid());
+        Directory.CreateDirectory(folder);
+        File.WriteAllText(Path.Combine(folder, "Speech_In_Quiet.playlist"), "[Tracks]\nspeech.wav\n");
+        File.WriteAllBytes(Path.Combine(folder, "speech.wav"), new byte[0]);
+        SeldavexServiceProvider.Register<IConfiguration>(Mock.Of<IConfiguration>(c => c.AudioTracksPath == folder));
+        try
+        {
+            var core = new RemCore(2, ShortRun, new GeneralRemSettings(), new PlaylistManager("REM")) { Hardware = Plug("awrc-speech", 10) };
+
+            var points = RunRem(core, SignalType.Speech_In_Quiet, 65);
+
+            // The file plays (white noise here): 65 dB put 45.2 dB in the third octave at 1 kHz.
+            Assert.InRange(points.Single(p => p.Frequency == 1000).Input, 44.5, 46);
+            Assert.All(points, p => Assert.InRange(p.Output - p.Input, 9.5, 10.5));
+        }
+        finally
+        {
+            SeldavexServiceProvider.UnRegister<IConfiguration>();
+            Directory.Delete(folder, true);
+        }
+    }
+
+    [Fact]
+    public void ReadingTakesTheDevicesMicrophoneCalibrationAndTheStoredTubeResponse()
+    {
+        // Each tube hears 3 dB above the reference microphone; the tube calibration measures it.
+        var hardware = Plug("awrc-calibrated", 3);
+        hardware.Device.Open(false);
+        hardware.Device.GetInterface<IPlaybackControl>().Level = 70;
+        var core = new RemCore(2, ShortRun, new GeneralRemSettings(), null) { Hardware = hardware };
+        var tube = core.ProbeResponseCalibrator;
+        tube.TargetLevel = 20;
+        tube.Activate();
+        tube.Start(Earside.Left);
+        WaitWhile(() => tube.State == TubeCalibratorState.Calibrating);
+        Assert.Equal(TubeCalibratorState.Success, tube.State);
+        core.SetProbeResponseCalibration(Earside.Left, tube.LeftCalibration);
+        core.ProbeCalibration.SetCalValue(Earside.Left, RemHitCalibrationType.Probe, 6);
+        core.ProbeCalibration.SetCalValue(Earside.Left, RemHitCalibrationType.Reference, 1);
+
+        var points = RunRem(core, SignalType.WhiteNoise, 65);
+
+        // 45.2 dB in the third octave at 1 kHz, 1 dB up; the probe 3 dB up at the tube, 6 dB up, 3 dB down.
+        Assert.InRange(points.Single(p => p.Frequency == 1000).Input, 45.5, 47);
+        Assert.All(points, p => Assert.InRange(p.Output - p.Input, 4.5, 5.5));
+    }
+
+    [Fact]
+    public void SpeakerCalibrationEqualizesTheSpeakersResponseUntilFlat()
+    {
+        // The speaker falls 4 dB an octave from 125 Hz and has a dip of 6 dB at 2 kHz.
+        double Speaker(double f) => -4 * Math.Log(f / 125, 2) - 6 * Math.Exp(-4 * Math.Pow(Math.Log(f / 2000, 2), 2));
+        var core = new RemCore(2, ShortRun, new GeneralRemSettings(), null) { Hardware = Plug("awrc-speaker", 0, Speaker) };
+        core.TestSignal.SignalType = SignalType.PinkNoise;
+        core.Level = 70;
+        // The regulator keeps the reference microphone at the level meanwhile.
+        core.LevelRegulator.Mode = LevelRegulatorMode.Regulate;
+        core.Activate();
+        core.TestSignal.Activate();
+        var calibrator = new SpeakerCalibrator(core, SpeakerCalibrator.CalibratorMode.Standard, 125, 8000, 3);
+        calibrator.Activate();
+        calibrator.Start();
+        WaitWhile(() => calibrator.IsCalibrating);
+
+        Assert.Equal(SpeakerCalibrator.CalibratorState.Success, calibrator.State);
+        // The equalizer makes up for the speaker: with it the speaker plays alike at every frequency.
+        var flat = calibrator.EqualizerPoints.Select(p => p.Gain + Speaker(p.Frequency)).ToArray();
+        Assert.InRange(flat.Max() - flat.Min(), 0, 3);
+        Assert.Equal(calibrator.EqualizerPoints.Select(p => p.Gain), calibrator.SpeakerCalibration.LeftCalibration.CalibrationPoints.Select(p => p.Gain));
     }
 
     [Fact]
@@ -121,6 +300,7 @@ public class RemHitMeasurementTests
         // One side: without a dispatcher the data of both would come on two threads at once.
         control.HitCore.UseMicrophone = Earside.Left;
         var test = control.GetTest<IFrequencyResponseTest>();
+        test.SignalType = HitSignalType.BbnWhite;
         test.Start();
         Assert.True(test.IsRunning);
         WaitWhile(() => test.IsRunning);
@@ -136,6 +316,7 @@ public class RemHitMeasurementTests
         var core = new RemCore(2, new MeasurementSettings(), new GeneralRemSettings(), null);
         // The speaker reaches the reference microphone 8 dB down.
         core.Hardware = Plug("awrc-regulate", 0, 8);
+        core.TestSignal.SignalType = SignalType.WhiteNoise;
         core.Level = 60;
         core.LevelRegulator.TargetLevel = 70;
         core.LevelRegulator.Mode = LevelRegulatorMode.Regulate;

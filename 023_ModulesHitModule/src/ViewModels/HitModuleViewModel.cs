@@ -33,6 +33,7 @@ using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;
 using Common.Interfaces.ModuleInterface;
 using Common.Interfaces.Playlists;
+using Common.Playlists;
 using Common.Interfaces.Setup;
 using Common.Localization.Properties;
 using Common.SelviTixUiElements.Module.ViewModels.Aud.Audiometry.Audiogram;
@@ -115,7 +116,8 @@ namespace Modules.HitModule.ViewModels
             // End Hearing aids
 
             // Hit
-            m_hitControl = new HitControl(m_hitSettings)
+            PlaylistManager = new PlaylistManager("HIT");
+            m_hitControl = new HitControl(m_hitSettings, PlaylistManager)
             {
                 Dispatcher = Application.Current?.Dispatcher
             };

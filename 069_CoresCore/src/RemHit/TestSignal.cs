@@ -15,8 +15,9 @@ namespace Cores.Core.RemHit
     /// <summary>
     /// Test signal of the REM/HIT core: signal type, frequency and level of the output, set on the routed
     /// output of the hardware device when the signal is playing. The device's playback control makes
-    /// the signal (its producer: tone or noise, or the wave player on the playlist's track). Playlist
-    /// signals list the playlist's tracks as sub-signals.
+    /// the signal (its producer: tone or noise, or the wave player on the playlist's track) through
+    /// the equalizer and the speaker calibration. Playlist signals list the playlist's tracks as
+    /// sub-signals.
     /// </summary>
     public class TestSignal : PropertyChangeHelper, ITestSignal
     {
@@ -112,14 +113,44 @@ namespace Cores.Core.RemHit
 
         public double Latency => Device?.LevelLatency ?? 0.0;
         public IEqualization Equalization { get; private set; }
-        public void SetEqualizer(IEqualization eq) => Equalization = eq;
+        public void SetEqualizer(IEqualization eq)
+        {
+            Equalization = eq;
+            Update();
+        }
+
         public ISpeakerCalibration SpeakerCalibration { get; private set; }
 
         public bool SetSpeakerCalibration(ISpeakerCalibration calibration)
         {
             SpeakerCalibration = calibration;
+            Update();
             return true;
         }
+
+        /// <summary>
+        /// The equalization of one side's output: the equalizer points of the side's speaker
+        /// calibration (none for the signal without correction), each raised by the equalizer's gain
+        /// at its nearest point; else the equalizer alone.
+        /// </summary>
+        private IEqualization OutputEqualization(Earside earside)
+        {
+            var points = m_signalType == SignalType.NoCorrection ? null : SpeakerCalibration?.Get(earside)?.CalibrationPoints;
+            if (points == null) return Equalization;
+            var equalizer = Equalization?.EqualizationPoints ?? new EqPoint[0];
+            return new Equalization(points.Select(p => new EqPoint(p)
+            {
+                Gain = p.Gain + (RemHitCore.Nearest(equalizer, e => e.Frequency, p.Frequency)?.Gain ?? 0.0)
+            }).ToArray()) { InputGain = Equalization?.InputGain ?? 0.0, OutputGain = Equalization?.OutputGain ?? 0.0 };
+        }
+
+        /// <summary>
+        /// The playlist the signal plays: the one given for its type, else the module's playlist
+        /// whose id is the signal's name (the speech and ISTS signals), else for a file the chosen one.
+        /// </summary>
+        private IPlaylist SignalPlaylist =>
+            Playlists.TryGetValue(m_signalType, out var playlist) ? playlist
+            : m_playlistManager?.Playlists?.FirstOrDefault(p => p.Id == m_signalType.ToString()) ?? (m_signalType == SignalType.Wave ? m_playlist : null);
 
         /// <summary>
         /// Plays <paramref name="number"/> tone bursts of the frequency, each on and off for the period [ms],
@@ -157,8 +188,9 @@ namespace Cores.Core.RemHit
         }
 
         /// <summary>
-        /// Sets the signal on the device's playback control and the output level on the routed
-        /// device (muted while not playing). A playlist signal plays the track of the sub-signal.
+        /// Sets the signal and each side's equalization on the device's playback control and the output
+        /// level on the routed device (muted while not playing). A playlist signal plays the track of
+        /// the sub-signal.
         /// </summary>
         private void Update()
         {
@@ -168,12 +200,15 @@ namespace Cores.Core.RemHit
             var playback = Playback;
             if (playback != null)
             {
-                var track = (Playlists.TryGetValue(m_signalType, out var playlist) ? playlist : m_playlist)?.AudioTracks?.ElementAtOrDefault(m_subSignalIndex);
+                var tracks = SignalPlaylist?.AudioTracks;
+                var track = tracks?.ElementAtOrDefault(m_subSignalIndex);
                 playback.SuspendUpdate();
                 playback.OutputType = m_outputType;
                 playback.SignalType = track != null ? SignalType.Wave : m_signalType;
                 playback.Frequency = m_frequency;
                 playback.Level = level;
+                playback.SetOutputEqualization(OutputEqualization(Earside.Left), Earside.Left);
+                playback.SetOutputEqualization(OutputEqualization(Earside.Right), Earside.Right);
                 playback.IsPlaying = m_isPlaying;
                 playback.ResumeUpdate(true);
                 var player = playback.WavePlayer;
@@ -185,7 +220,9 @@ namespace Cores.Core.RemHit
                         m_trackPlayer = player;
                         player.PropertyChanged += OnTrackPlayerPropertyChanged;
                     }
-                    if (player.Path != track.FileName) player.Path = track.FileName;
+                    var files = tracks.Select(t => t.FileName).ToList();
+                    if (player.Tracks == null || !player.Tracks.SequenceEqual(files)) player.Tracks = files;
+                    player.Index = m_subSignalIndex;
                     if (m_isPlaying && !player.IsPlaying) player.Play();
                     else if (!m_isPlaying && player.IsPlaying) player.Stop();
                 }

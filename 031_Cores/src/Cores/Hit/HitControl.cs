@@ -4,6 +4,7 @@ using System.Windows.Threading;
 using Common.Config.TestSettings.Hit;
 using Common.Interfaces.Core.Hit;
 using Common.Interfaces.Hardware;
+using Common.Interfaces.Playlists;
 using Cores.Hit.Tests;
 
 namespace Cores.Hit
@@ -16,7 +17,7 @@ namespace Cores.Hit
         private readonly List<BaseHitTest> m_tests;
         private IHitCore m_hitCore;
 
-        public HitControl(HitSettings hitSettings)
+        public HitControl(HitSettings hitSettings, IPlaylistManager playlistManager = null)
         {
             HitSettings = hitSettings;
             HearingAid = new HitHearingAid();
@@ -29,7 +30,7 @@ namespace Cores.Hit
                           new HarmonicDistortionTest(this),
                           new EquivalentInputNoiseTest(this)
                       };
-            HitCoreInt = new HitCore(hitSettings.MeasurementSettings);
+            HitCoreInt = new HitCore(hitSettings.MeasurementSettings, playlistManager);
         }
 
         public HitSettings HitSettings { get; }

@@ -7,6 +7,7 @@ using Common.Interfaces.Core.Common;
 using Common.Interfaces.Core.RemHit;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;
+using Common.Interfaces.Playlists;
 using Cores.Core.RemHit;
 using Seldavex.MvvmTools.Helpers.Implementations;
 
@@ -23,8 +24,9 @@ namespace Cores.Hit
         private IRmsStreamMeasurement[] m_rmsStreams = new IRmsStreamMeasurement[0];
         private bool m_isSweeping;
 
-        public HitCore(MeasurementSettings measurementSettings)
-            : base(0, measurementSettings, null, null)
+        /// <param name="playlistManager">The module's playlists, which the speech and ISTS signals play.</param>
+        public HitCore(MeasurementSettings measurementSettings, IPlaylistManager playlistManager = null)
+            : base(0, measurementSettings, null, playlistManager)
         {
             CalibratorMeasurement = new[] { new CalibratorMeasurement(), new CalibratorMeasurement() };
             PropertyChanged += OnCorePropertyChanged;

@@ -191,11 +191,19 @@ namespace Cores.RemHit
             Deliver(m_newDataAvailable, points);
         }
 
+        /// <summary>
+        /// Reads the RMS values of reference and probe, less their gains.
+        /// </summary>
         protected virtual void OnNewRmsData()
         {
             StreamRmsPoint[] points = new StreamRmsPoint[c_capacity];
             fixed (StreamRmsPoint* p = points)
                 Array.Resize(ref points, m_multiFilter->ReadRms(p, c_capacity));
+            for (int i = 0; i < points.Length; i++)
+            {
+                points[i].ReferenceRms -= m_gain[0];
+                points[i].ProbeRms -= m_gain[1];
+            }
 
             Deliver(m_newRmsDataAvailable, points);
         }
