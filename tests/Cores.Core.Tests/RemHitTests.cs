@@ -69,8 +69,8 @@ public class RemHitTests
         var rms = new Mock<IRmsStreamMeasurement>();
         var core = Core(new Mock<IMeasurement>(), rms, 300);
         void Reference(double level) => rms.Raise(m => m.NewRmsDataAvailable += null, Earside.Left, new[] { new StreamRmsPoint { ReferenceRms = level } });
-        core.Level = 50;
         core.LevelRegulator.TargetLevel = 70;
+        core.Level = 50;
         core.LevelRegulator.Mode = LevelRegulatorMode.Regulate;
         core.Start(out _, false, Earside.Left);
 

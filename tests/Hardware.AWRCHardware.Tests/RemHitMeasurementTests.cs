@@ -148,7 +148,7 @@ public class RemHitMeasurementTests
                 block[side] = new[] { new double[count], new double[count] };
                 for (int i = 0; i < count; i++)
                 {
-                    double target = level + gain(playback.Frequency);
+                    double target = level + gain(tone?.Frequency ?? 0);
                     output[side] = double.IsNaN(output[side]) ? target
                         : target + (output[side] - target) * Math.Exp(-1000.0 / rate / (target > output[side] ? attack : release));
                     double sine = tone == null ? 0 : Math.Sqrt(2) * 20e-6 * Math.Sin(phase[side] += 2 * Math.PI * tone.Value.Frequency / rate);
@@ -303,7 +303,6 @@ public class RemHitMeasurementTests
         // One side: without a dispatcher the data of both would come on two threads at once.
         control.HitCore.UseMicrophone = Earside.Left;
         var test = control.GetTest<IFrequencyResponseTest>();
-        test.SignalType = HitSignalType.BbnWhite;
         test.Start();
         Assert.True(test.IsRunning);
         WaitWhile(() => test.IsRunning);
