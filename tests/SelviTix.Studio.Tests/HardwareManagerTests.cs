@@ -75,5 +75,28 @@ namespace SelviTix.Studio.Tests
                 CPixAudioDevices.Unplug(@"HDAUDIO\FUNC_01&VEN_10EC&DEV_0887");
             }
         }
+
+        // The AWRC is an audiometer by its products, but a REM/HIT box: its outputs hold no
+        // transducer, so AUD gets the ONE plugged in beside it.
+        [Fact]
+        public void AudGetsOnlyADeviceWithATransducerOutput()
+        {
+            Plug("hm-aud-awrc", "AWRC", "AW2");
+            try
+            {
+                var manager = new Hardware.HardwareManager.HardwareManager(new Mock<IConfiguration>().Object);
+                var awrc = manager.AvailableDevices.Single(h => h.Id == "hm-aud-awrc");
+                Assert.Null(manager.GetHardware(ModuleId.Aud, true));
+
+                Plug("hm-aud-one", "ONE", "ON2");
+                awrc.Device.InvokeDeviceError(1167, null);
+                Assert.Same(manager.AvailableDevices.Single(h => h.Id == "hm-aud-one"), manager.GetHardware(ModuleId.Aud, true));
+            }
+            finally
+            {
+                CModeSwitch.Unplug("hm-aud-awrc");
+                CModeSwitch.Unplug("hm-aud-one");
+            }
+        }
     }
 }

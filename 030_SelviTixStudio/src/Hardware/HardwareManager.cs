@@ -76,7 +76,7 @@ namespace Hardware.HardwareManager
 
         /// <summary>
         /// True when the device serves the module, by the products its driver names: an audiometer
-        /// serves AUD (and the modules on its device), REM hardware REM and LSM, a HIT device HIT;
+        /// with a transducer output serves AUD (and the modules on its device), REM hardware REM and LSM, a HIT device HIT;
         /// any device serves the other modules.
         /// </summary>
         private static bool Serves(IHardware hardware, ModuleId moduleId)
@@ -85,7 +85,7 @@ namespace Hardware.HardwareManager
             switch (moduleId.HardwareNeeded())
             {
                 case ModuleId.Aud:
-                    return productTypes?.Contains(ProductType.AUD) == true;
+                    return productTypes?.Contains(ProductType.AUD) == true && hardware.Device.Outputs.Any(o => o.IsTransducer());
                 case ModuleId.Rem:
                     return productTypes?.Contains(ProductType.REM) == true;
                 case ModuleId.Hit:
