@@ -50,6 +50,26 @@ public class AudTests
         m_device.Verify(d => d.SetRoutingValue(It.IsAny<OutputType>(), It.IsAny<InputType>(), It.IsAny<double>()), Times.Never);
     }
 
+    // The calibration stored for the transducer holds a delta for the right ear at 1 kHz: only the
+    // right output is put out that much over the reference level (TDH39: 7 dB).
+    [Fact]
+    public void ACalibrationDeltaOfAnEarRaisesThatEarsOutputLevel()
+    {
+        var transducer = new TransducerManager().CreateTransducer("TDH39", TransducerType.AC, TransducerSubType.SupraAural);
+        transducer.Calibration = new TransducerCalibration { TransducerId = "TDH39" };
+        transducer.Calibration.SetLevel(Earside.Right, SignalType.Tone, 1000, 2.5);
+        m_audiometer.Activate(false);
+        foreach (var earside in new[] { Earside.Left, Earside.Right })
+        {
+            var channel = m_audiometer.Channels[earside.Index()];
+            channel.OutputChannel = new OutputChannel(OutputType.AC1, transducer, earside);
+            channel.Frequency = 1000;
+            channel.Level = 40;
+        }
+        m_device.Verify(d => d.SetLevel(OutputType.AC1Left, 47.0));
+        m_device.Verify(d => d.SetLevel(OutputType.AC1Right, 49.5));
+    }
+
     [Fact]
     public void TalkForwardPutsTheMicrophoneOnTheChannelsWithinItsRangesAndPutsBackTheTone()
     {

@@ -230,7 +230,8 @@ namespace Cores.AudCore
         /// <summary>
         /// Calculates the offset that turns a channel level into the target output level: the
         /// RETSPL of the transducer for the signal and frequency (of the standard, when one is
-        /// set). SPL and absolute levels are put out as they are.
+        /// set) with the delta its calibration holds for the earside there (none: 0). SPL and
+        /// absolute levels are put out as they are.
         /// </summary>
         public virtual double CalculateTargetOffset(ISignalChannel channel, Earside earsdie, ITransducer transducer, int? frequency, SignalType? signalType, AudioMode? audioMode)
         {
@@ -239,9 +240,10 @@ namespace Cores.AudCore
                 return 0.0;
             var signal = signalType ?? channel.ProxySignalType ?? channel.SignalType;
             var f = frequency ?? channel.Frequency;
-            return m_standard == AudStandard.Undefined
+            var delta = transducer.Calibration?.TryGetLevel(earsdie, signal, f) ?? 0.0;
+            return delta + (m_standard == AudStandard.Undefined
                 ? transducer.GetRETSPL(signal, f)
-                : transducer.GetRETSPL(m_standard, transducer.Coupler?.Id, signal, f);
+                : transducer.GetRETSPL(m_standard, transducer.Coupler?.Id, signal, f));
         }
 
         /// <summary>
