@@ -1,67 +1,67 @@
 using System;
-using System.Collections.Generic;
+using System.Linq;
 using Common.Config.Suite;
 using Common.Interfaces.Core.Aud;
 using Common.Interfaces.Enums;
-using Common.Interfaces.Hardware;
 using Cores.AudCalibration.ViewModels;
 using Cores.Core.Aud;
-using Moq;
+using Hardware.ONEHardware;
 using Seldavex.MvvmTools.Interfaces;
 using Seldavex.MvvmTools.Services;
+using Tests.Shared;
 using Xunit;
 
 namespace Cores.AudCalibration.Tests
 {
     public class CalibrationWizardTests : IDisposable
     {
-        public void Dispose() => SeldavexServiceProvider.UnRegister<IAudCore>();
+        private readonly OneHardware m_hardware = new OneHardware("cal-one");
 
-        [Fact]
-        public void The_wizard_presents_the_chosen_signal_and_saves_its_level_in_the_device_on_OK()
+        public void Dispose()
         {
-            var core = SeldavexServiceProvider.Register<IAudCore>(new Cores.Core.Aud.AudCore());
-            var transducer = core.TransducerManager.CreateTransducer("TDH39", TransducerType.AC, TransducerSubType.SupraAural);
-            var outputs = new List<IOutputChannel>();
-            foreach (var earside in new[] { Earside.Left, Earside.Right })
-            {
-                var output = new Mock<IOutputChannel>();
-                output.SetupGet(o => o.Earside).Returns(earside);
-                output.SetupGet(o => o.Transducer).Returns(transducer);
-                outputs.Add(output.Object);
-            }
-            var channel = new Mock<ISignalChannel>();
-            channel.SetupAllProperties();
-            channel.SetupGet(c => c.OutputChannels).Returns(outputs);
-            var audiometer = new Mock<IAudiometer>();
-            audiometer.SetupGet(a => a.Channels).Returns(new List<ISignalChannel> { channel.Object });
-            var storage = new Mock<IAudiometerCalibrationStorage>();
-            storage.Setup(s => s.Save()).Returns(true);
-            var device = new Mock<IHardwareDevice>();
-            device.Setup(d => d.GetInterface<IAudiometer>()).Returns(audiometer.Object);
-            device.Setup(d => d.GetInterface<IAudiometerCalibrationStorage>()).Returns(storage.Object);
-            var hardware = new Mock<IHardware>();
-            hardware.SetupGet(h => h.Device).Returns(device.Object);
-            core.Hardware = hardware.Object;
-            Assert.Equal(new[] { transducer }, new TransducerSelectViewModel(hardware.Object, null, null).Transducers);
+            ((ONE)m_hardware.Device).Dispose();
+            SeldavexServiceProvider.UnRegister<IAudCore>();
+            CModeSwitch.Unplug("cal-one");
+        }
 
-            var wizard = new CalibrationViewModel(hardware.Object, transducer,
+        // The bone conductor of a ONE's output map is calibrated on both ears of its output, whatever
+        // the audiometer's channel was routed to; the level set goes into the device on OK.
+        [Fact]
+        public void The_wizard_presents_each_ear_of_the_transducers_outputs_and_saves_its_level_in_the_device_on_OK()
+        {
+            CModeSwitch.Plug("cal-one", new CModeSwitch.Device(4096));
+            var one = (ONE)m_hardware.Device;
+            Assert.True(one.Open(false));
+            var core = Cores.Core.Aud.AudCore.Register();
+            core.Hardware = m_hardware;
+            var storage = one.GetInterface<IAudiometerCalibrationStorage>();
+            var map = new TransducerOutputMap();
+            map.OutputMap[OutputType.AC1] = core.TransducerManager.CreateTransducer("TDH39", TransducerType.AC, TransducerSubType.SupraAural);
+            var bone = map.OutputMap[OutputType.BC] = core.TransducerManager.CreateTransducer("BC71", TransducerType.Bone, TransducerSubType.Undefined);
+            storage.OutputMap = map;
+            var audiometer = one.GetInterface<IAudiometer>();
+            audiometer.Activate();
+            var channel = audiometer.Channels[0];
+            channel.OutputChannel = new OutputChannel(OutputType.AC1, map.OutputMap[OutputType.AC1], Earside.Left);
+
+            var wizard = new CalibrationViewModel(m_hardware, bone,
                 new CalibrationSettings { PreferredToneSignal = SignalType.Tone, PreferredMode = CalibrationMode.Direct });
+            Assert.Equal(new[] { (OutputType.BC, Earside.Left), (OutputType.BC, Earside.Right) },
+                wizard.Signals.Select(s => (s.Output.OutputType, s.Earside)).Distinct());
             wizard.IsShown = true;
             wizard.IsCalibrating = true;
             wizard.SelectNextSignal(1);
             wizard.ActiveSignalCalibrationLevel = 1.5;
 
-            Assert.Equal(250, channel.Object.Frequency);
-            Assert.Same(outputs[0], channel.Object.OutputChannel);
-            Assert.True(channel.Object.IsSignalPresented);
+            Assert.Equal(500, channel.Frequency);
+            Assert.Equal(new OutputChannel(OutputType.BC, bone, Earside.Left), channel.OutputChannel);
+            Assert.True(channel.IsSignalPresented);
 
             wizard.Close(ButtonType.OK);
 
-            Assert.False(channel.Object.IsSignalPresented);
-            storage.Verify(s => s.Add(It.Is<ITransducerCalibration>(c =>
-                c.TransducerId == "TDH39" && c.GetLevel(Earside.Left, SignalType.Tone, 250, false) == 1.5)));
-            storage.Verify(s => s.Save());
+            Assert.False(channel.IsSignalPresented);
+            Assert.True(storage.Load());
+            Assert.Equal(1.5, storage.Calibrations.Single(c => c.TransducerId == "BC71").GetLevel(Earside.Left, SignalType.Tone, 500, false));
         }
     }
 }

@@ -21,8 +21,8 @@ using Seldavex.MvvmTools.Services;
 namespace Cores.AudCalibration.ViewModels
 {
     /// <summary>
-    /// The calibration wizard of one transducer. It lists the signals to calibrate: each output of the
-    /// audiometer's first channel that leads to the transducer, with each calibrated signal type (at least
+    /// The calibration wizard of one transducer. It lists the signals to calibrate: each ear of each output
+    /// that the device's output map gives the transducer, with each calibrated signal type (at least
     /// the preferred tone) and each frequency of the transducer. While calibrating, the channel presents the
     /// active signal, whose calibration level [dB] is moved by hand until the calibrator's meter reads the
     /// reference. The transducer plays with the edited calibration while the wizard is open; OK saves it in
@@ -55,11 +55,12 @@ namespace Cores.AudCalibration.ViewModels
             m_calibrationMode = settings.PreferredMode;
             var signalTypes = m_calibration.Calibrations.Values.SelectMany(s => s.Keys)
                 .Union(new[] { settings.PreferredToneSignal }).ToList();
-            var outputs = m_channel?.OutputChannels?.Where(o => o.Transducer?.Id == transducer.Id) ?? new IOutputChannel[0];
+            var outputs = m_transducerManager.OutputMap?.OutputMap.Where(o => o.Value?.Id == transducer.Id).Select(o => o.Key) ?? new OutputType[0];
             Signals = (from output in outputs
+                       from earside in new[] { Earside.Left, Earside.Right }
                        from signalType in signalTypes
                        from frequency in transducer.Frequencies ?? new int[0]
-                       select new CalibrationSignal(output, signalType, frequency)).ToList();
+                       select new CalibrationSignal(new OutputChannel(output, transducer, earside), signalType, frequency)).ToList();
             m_activeSignal = Signals.FirstOrDefault();
             CalibrateEqualizerCommand = new Command(CalibrateEqualizer, () => Equalization != null && m_activeSignal != null);
             CalibrationInfoCommand = new Command(() => SuiteProps.Dialog.ShowDialog(new CalibrationInfoViewModel(m_settings) { IsCalibrator = true }));
