@@ -6,8 +6,8 @@ using Modules.AudModule.ViewModels.Ablb;
 namespace Modules.AudModule.Views.Ablb
 {
     /// <summary>
-    /// View of the ABLB test: the levels of both ears, the frequency steps, start, stop and store,
-    /// over the test's ABLB graph.
+    /// View of the ABLB test: the levels of both ears, the frequency steps, start, stop, store and
+    /// the output, over the test's ABLB graph.
     /// </summary>
     internal partial class AblbView
     {
