@@ -295,7 +295,7 @@ namespace Modules.AudBaseModule.ViewModels
                 // without any.
                 audiometer.Channels[0].SetEqualization(null);
                 audiometer.Channels[1].SetEqualization(null);
-                audiometer.Activate();
+                ((Audiometer)audiometer).Activate(true);
             }
             if (m_outputsViewModel == null)
             {

@@ -6,5 +6,11 @@ namespace System.Windows
     public class FrameworkElement
     {
         public object DataContext { get; set; }
+
+        public Style Style { get; set; }
+    }
+
+    public class Style
+    {
     }
 }

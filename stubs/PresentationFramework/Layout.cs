@@ -36,4 +36,9 @@ namespace System.Windows.Controls
     public class Control : FrameworkElement
     {
     }
+
+    public class ContentControl : Control
+    {
+        public object Content { get; set; }
+    }
 }

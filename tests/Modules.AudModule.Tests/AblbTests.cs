@@ -1,92 +1,122 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using Common.Config;
+using Common.Data.Aud.Ablb;
+using Common.Data.Common;
+using Common.Data.SQLite;
+using Common.Interfaces.Access;
+using Common.Interfaces.Configuration;
 using Common.Interfaces.Core.Aud;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;
 using Common.Interfaces.ModuleInterface;
+using Common.Interfaces.Setup;
+using Common.SuiteTools;
 using Cores.Core.Aud;
-using Hardware.CommonHardware;
+using Hardware.ONEHardware;
+using Modules.AudModule.ViewModels.Ablb;
+using Modules.BaseModule.ViewModels.Common;
 using Moq;
+using Seldavex.MvvmTools.Interfaces;
 using Seldavex.MvvmTools.Services;
+using Tests.Shared;
 using Xunit;
 
 namespace Modules.AudModule.Tests
 {
     public class AblbTests : IDisposable
     {
+        private readonly string m_dir = Path.Combine(Path.GetTempPath(), "aud-" + Guid.NewGuid().ToString("N"));
+        private readonly OneHardware m_hardware = new OneHardware("aud-one");
+
         public void Dispose()
         {
+            ((ONE)m_hardware.Device).Dispose();
             SeldavexServiceProvider.UnRegister<IAudCore>();
-            CModeSwitch.Unplug("aud");
+            SeldavexServiceProvider.UnRegister<IAccessManager>();
+            SeldavexServiceProvider.UnRegister<IKeyboardOverrider>();
+            SeldavexServiceProvider.UnRegister<IModuleController>();
+            SeldavexServiceProvider.UnRegister<ISettingsManager>();
+            DatabaseManager.Sessions.Clear();
+            CModeSwitch.Unplug("aud-one");
+            try { Directory.Delete(m_dir, true); } catch (IOException) { }
         }
 
-        // A device whose storage holds the output map (TDH39 on AC1) and its calibration: the AUD
-        // module is available on it, and the ABLB channels put out the tone on both ears at the
-        // levels set over the transducer's reference levels, through a frequency step.
+        /// <summary>The level the ONE puts out on a line of its mixer: the earphone's maximum, damped as the line's row says.</summary>
+        private static double Level(CModeSwitch.Device device, int line) =>
+            134.3 + 20 * Math.Log10(Enumerable.Range(0, 8).Max(input => BitConverter.ToInt16(device.Registers[0x34], (line * 8 + input) * 2)) / 32767.0);
+
+        // A ONE whose storage maps TDH39 to its earphone output and holds its calibration: the AUD
+        // module opens it on activation, and ABLB presents the tone on both ears at the levels set
+        // over the earphone's reference levels, through a frequency step, and stores the pair.
         [Fact]
-        public unsafe void AblbChannelsPresentTheToneOnBothEarsOverTheMappedTransducersReference()
+        public void AblbPresentsTheToneOnBothEarsOverTheMappedTransducersReference()
         {
-            CModeSwitch.Plug("aud", new CModeSwitch.Device(4096));
-            var device = new Mock<IRoutedHardwareDevice>();
-            var hardware = new Mock<IHardware>();
-            hardware.Setup(h => h.Device).Returns(device.Object);
-            var storage = new AudiometerEpromStorage(hardware.Object, CModeSwitch.Create("aud", IntPtr.Zero, IntPtr.Zero), 0);
-            var map = new TransducerOutputMap();
-            map.OutputMap[OutputType.AC1] = new TransducerManager().CreateTransducer("TDH39", TransducerType.AC, TransducerSubType.SupraAural);
-            storage.OutputMap = map;
-            var calibration = new TransducerCalibration { TransducerId = "TDH39" };
-            foreach (var frequency in new[] { 500, 1000, 2000 })
+            var device = new CModeSwitch.Device(4096) { Model = "ONE" };
+            CModeSwitch.Plug("aud-one", device);
+            using (var one = (ONE)new OneHardware("aud-one").Device)
             {
-                calibration.SetLevel(Earside.Left, SignalType.Tone, frequency, 0);
-                calibration.SetLevel(Earside.Right, SignalType.Tone, frequency, 0);
+                Assert.True(one.Open(false));
+                var storage = one.GetInterface<IAudiometerCalibrationStorage>();
+                var map = new TransducerOutputMap();
+                map.OutputMap[OutputType.AC1] = new TransducerManager().CreateTransducer("TDH39", TransducerType.AC, TransducerSubType.SupraAural);
+                storage.OutputMap = map;
+                var calibration = new TransducerCalibration { TransducerId = "TDH39" };
+                foreach (var frequency in new[] { 500, 1000, 2000 })
+                {
+                    calibration.SetLevel(Earside.Left, SignalType.Tone, frequency, 0);
+                    calibration.SetLevel(Earside.Right, SignalType.Tone, frequency, 0);
+                }
+                Assert.True(calibration.Save(storage));
             }
-            Assert.True(calibration.Save(storage));
+            SeldavexServiceProvider.UnRegister<IAudCore>();
 
-            // The device as the program meets it: its storage read afresh (which makes its
-            // transducers in the program's transducer manager), its audiometer.
-            storage = new AudiometerEpromStorage(hardware.Object, CModeSwitch.Create("aud", IntPtr.Zero, IntPtr.Zero), 0);
-            Assert.True(storage.Load());
-            device.Setup(d => d.GetInterface<IAudiometerCalibrationStorage>()).Returns(storage);
-            device.Setup(d => d.Outputs).Returns(new List<OutputType> { OutputType.AC1 });
-            device.Setup(d => d.GetMaxLevel(It.IsAny<OutputType>(), It.IsAny<SignalType>(), It.IsAny<int?>())).Returns(120.0);
-            var audiometer = new Audiometer(hardware.Object, IntPtr.Zero);
-            device.Setup(d => d.GetInterface<IAudiometer>()).Returns(audiometer);
-            // The module hands the players to its player views before it activates the audiometer.
-            Assert.NotNull(audiometer.WavePlayer);
-            Assert.NotNull(audiometer.CdPlayer);
-
+            // The program's start: a fresh device, the settings, the module.
+            Directory.CreateDirectory(m_dir);
+            var values = new Dictionary<string, object> { ["CommonSettingsPath"] = m_dir, ["DataPath"] = m_dir, ["DefaultSettingsPath"] = m_dir, ["CompanyDataPath"] = m_dir };
+            SuiteProps.Configuration = Fake<IConfiguration>.Create(values);
+            var settings = new SettingsManager(SuiteProps.Configuration);
+            values["SettingsManager"] = settings;
+            var database = new SQLiteDatabase(Path.Combine(m_dir, "aud.db"));
             var controller = new Mock<IModuleController>();
+            controller.Setup(c => c.GetHardware(ModuleId.Aud)).Returns(m_hardware);
+            controller.Setup(c => c.SettingsManager).Returns(settings);
+            controller.Setup(c => c.Configuration).Returns(SuiteProps.Configuration);
+            controller.Setup(c => c.Sessions).Returns(DatabaseManager.Sessions);
+            controller.Setup(c => c.Database).Returns(database);
+            controller.Setup(c => c.DialogHelper).Returns(new Mock<IDialogHelper>().Object);
+            controller.Setup(c => c.EarsideController).Returns(new EarsideController());
+            SeldavexServiceProvider.Register<IAccessManager>(new Mock<IAccessManager>().Object);
+            SeldavexServiceProvider.Register<IKeyboardOverrider>(new Mock<IKeyboardOverrider>().Object);
+            SeldavexServiceProvider.Register<IModuleController>(controller.Object);
             var module = new AudModule(controller.Object);
-            Assert.False(module.IsAvailable);
-            controller.Setup(c => c.GetHardware(ModuleId.Aud)).Returns(hardware.Object);
-            Assert.True(module.IsAvailable);
+            controller.Setup(c => c.SelectedModule).Returns(module);
+            // Started on ABLB (-test Ablb -calibrate): no calibration check is queued.
+            module.Parameters = new List<object> { TestId.Ablb, "calibrate" };
+            module.Activate();
 
-            // Past this point the module's view models need a WPF application: what the ABLB test
-            // does on activation follows, with the outputs the module's outputs view model hands out.
-            var core = SeldavexServiceProvider.Resolve<IAudCore>();
-            core.Hardware = hardware.Object;
-            var transducer = core.TransducerManager.GetTransducer(OutputType.AC1);
-            Assert.Equal("TDH39", transducer.Id);
-            var frequencies = transducer.Calibration.GetCalibratedFrequencies(Earside.Left, SignalType.Tone);
-            audiometer.Activate();
-            var left = audiometer.Channels[0];
-            var right = audiometer.Channels[1];
-            left.OutputChannel = new OutputChannel(OutputType.AC1, transducer, Earside.Left);
-            right.OutputChannel = new OutputChannel(OutputType.AC1, transducer, Earside.Right);
-            left.Frequency = right.Frequency = 1000;
-            left.Level = 50;
-            right.Level = 60;
-            left.IsSignalPresented = true;
-            right.IsSignalPresented = true;
+            var ablb = Assert.IsType<AblbTestViewModel>(module.ViewModel.SelectedTest);
+            ablb.LeftLevel = 90;
+            ablb.RightLevel = 100;
+            ablb.CommandExecuter(Commands.AblbStart);
+            Assert.True(ablb.Audiometer.Channels[0].IsSignalPresented);
             // TDH39 on its NBS 9-A coupler: 7 dB at 1 kHz, 9 dB at 2 kHz.
-            device.Verify(d => d.SetLevel(OutputType.AC1Left, 57.0));
-            device.Verify(d => d.SetLevel(OutputType.AC1Right, 67.0));
+            Assert.Equal(97, Level(device, 0), 1);
+            Assert.Equal(107, Level(device, 1), 1);
 
-            left.Frequency = right.Frequency = frequencies.First(f => f > 1000);
-            right.Level = 65;
-            device.Verify(d => d.SetLevel(OutputType.AC1Left, 59.0));
-            device.Verify(d => d.SetLevel(OutputType.AC1Right, 74.0));
+            ablb.FrequencyUpCommand.Execute(null);
+            Assert.Equal(2000, ablb.Frequency);
+            Assert.Equal(99, Level(device, 0), 1);
+            Assert.Equal(109, Level(device, 1), 1);
+
+            // Without a client the pair goes into the module's session, which saving gives the client.
+            ablb.StoreCommand.Execute(null);
+            var session = DatabaseManager.Sessions.Single(s => s.ModuleId == ModuleId.Aud);
+            var point = session.OfType<AblbDataSet>().Single().Single().Single();
+            Assert.Equal((2000, 90, 100), (point.Frequency, point.LevelLeft, point.LevelRight));
+            module.Deactivate();
         }
     }
 }

@@ -294,13 +294,13 @@ namespace Modules.BaseModule.ViewModels
         }
 
         /// <summary>
-        /// Opens a session of the selected client for each side this module stores into (one for both
-        /// ears where the module keeps them together), made by the store where none is open yet.
+        /// Opens a session for each side this module stores into (one for both ears where the module
+        /// keeps them together), made by the store where none is open yet; saving gives it the client.
         /// </summary>
         private void CreateSessions()
         {
             var moduleId = m_module.ModuleId.DataSaveIn();
-            if (m_moduleController.Database?.SelectedClient == null)
+            if (m_moduleController.Database == null)
                 return;
             var earsides = moduleId.IsSingleSessionPerEarside() ? new[] { Earside.Both } : new[] { Earside.Left, Earside.Right };
             foreach (var earside in earsides.Where(e => !ModuleController.Sessions.Any(s => s.ModuleId == moduleId && s.Earside == e)))
