@@ -24,6 +24,7 @@ using Modules.VROAModule.ViewModels;
 using Modules.VROAModule.ViewModels.Setup;
 using Modules.VROAModule.Views;
 using Moq;
+using Tests.Shared;
 using Xunit;
 
 namespace Modules.VROAModule.Tests
@@ -52,25 +53,12 @@ namespace Modules.VROAModule.Tests
             Directory.Delete(m_dir, true);
         }
 
-        private class OneHardware : IHardware
-        {
-            public OneHardware() { Device = new ONE(this); }
-            public string Id => "vra";
-            public string HardwareId => Id;
-            public IList<string> HardwareIds => null;
-            public IDictionary<string, string> Options { get; } = new Dictionary<string, string>();
-            public IHardwareDevice Device { get; }
-            public string Name => "ONE";
-        }
-
         /// <summary>Opens the module at the traditional VRA test for a client of the store.</summary>
         private unsafe TraditionalVRATestViewModel Open(SQLiteDatabase database)
         {
             Directory.CreateDirectory(m_dir);
-            if (System.Windows.Application.Current == null)
-                new System.Windows.Application();
             CModeSwitch.Plug("vra", new CModeSwitch.Device(4096) { Model = "ONE" });
-            var hardware = m_hardware = new OneHardware();
+            var hardware = m_hardware = new OneHardware("vra");
             var storage = new AudiometerEpromStorage(hardware, CModeSwitch.Create("vra", IntPtr.Zero, IntPtr.Zero), 0);
             var map = new TransducerOutputMap();
             map.OutputMap[OutputType.AC1] = new TransducerManager().CreateTransducer("EARTONE3A", TransducerType.AC, TransducerSubType.Inserts);
