@@ -1,6 +1,7 @@
 // Stand-in for the PixAudio engine's producers (the sources of its audio graph). No sound is
-// made and no callback is ever called, as with no sound device: a producer only keeps the state
-// that it is given. A derived producer starts with its base, as in the native layout.
+// made, as with no sound device: a producer only keeps the state that it is given, and only a file
+// producer calls back, at the end a test gives. A derived producer starts with its base, as in the
+// native layout.
 using System;
 using System.IO;
 
@@ -52,7 +53,10 @@ public unsafe struct CPixNullAudioFileProducer
     }
 }
 
-/// <summary>Plays a wave, mp3 or flac file.</summary>
+/// <summary>
+/// Plays a wave, mp3 or flac file. The file isn't decoded, so it plays until a test ends it
+/// (<see cref="EndFiles"/>), when the engine tells the player through its playing callback.
+/// </summary>
 public unsafe struct CPixMediaFileProducer
 {
     public CPixAudioFileProducer Base;
@@ -60,11 +64,26 @@ public unsafe struct CPixMediaFileProducer
     public bool IsAtEnd;
     public bool IsPlaying;
     private double m_position;
+    private IntPtr m_isPlayingCallback;
+
+    /// <summary>The producers playing a file.</summary>
+    private static readonly System.Collections.Generic.HashSet<IntPtr> s_playing = new System.Collections.Generic.HashSet<IntPtr>();
+
+    private delegate void IsPlayingCallback([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool isPlaying);
+
+    private IntPtr Self
+    {
+        get
+        {
+            fixed (CPixMediaFileProducer* self = &this)
+                return (IntPtr)self;
+        }
+    }
 
     public CPixMediaFileProducer* Construct(IntPtr timeCallback, IntPtr isPlayingCallback)
     {
-        fixed (CPixMediaFileProducer* self = &this)
-            return self;
+        m_isPlayingCallback = isPlayingCallback;
+        return (CPixMediaFileProducer*)Self;
     }
 
     /// <summary>Opens an existing file; the decoder itself is not stood in, so the duration stays 0.</summary>
@@ -81,11 +100,35 @@ public unsafe struct CPixMediaFileProducer
     public void Play()
     {
         IsPlaying = Base.Base.State == CPixAudioProducer.EState_IsOpen;
+        IsAtEnd = false;
+        lock (s_playing)
+            if (IsPlaying) s_playing.Add(Self);
     }
 
     public void Stop()
     {
         IsPlaying = false;
+        lock (s_playing)
+            s_playing.Remove(Self);
+    }
+
+    /// <summary>The files playing have played to their end: each stops and its player is called back (on the caller's thread).</summary>
+    public static void EndFiles()
+    {
+        IntPtr[] playing;
+        lock (s_playing)
+        {
+            playing = new IntPtr[s_playing.Count];
+            s_playing.CopyTo(playing);
+        }
+        foreach (IntPtr self in playing)
+        {
+            var producer = (CPixMediaFileProducer*)self;
+            producer->Stop();
+            producer->IsAtEnd = true;
+            if (producer->m_isPlayingCallback != IntPtr.Zero)
+                System.Runtime.InteropServices.Marshal.GetDelegateForFunctionPointer(producer->m_isPlayingCallback, typeof(IsPlayingCallback)).DynamicInvoke(false);
+        }
     }
 
     public void SetAbsolutePosition(double seconds)

@@ -1,10 +1,10 @@
 using System;
-using System.Collections.Generic;
 using System.Text;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;
 using Hardware.AWRCHardware;
+using Tests.Shared;
 using Xunit;
 
 public class AWRCTests
@@ -15,7 +15,7 @@ public class AWRCTests
         var device = new CModeSwitch.Device(1024);
         Encoding.ASCII.GetBytes("AW1234").CopyTo(device.Signature, 26);
         CModeSwitch.Plug("awrc", device);
-        var hardware = new TestHardware("awrc");
+        var hardware = new AwrcHardware("awrc");
         using (var awrc = new AWRC(hardware))
         {
             hardware.Device = awrc;
@@ -37,7 +37,7 @@ public class AWRCTests
     [Fact]
     public void OpenFailsWithoutAConnectedDevice()
     {
-        using (var awrc = new AWRC(new TestHardware("awrc-absent")))
+        using (var awrc = new AWRC(new AwrcHardware("awrc-absent")))
         {
             Assert.False(awrc.Open(false));
             Assert.False(awrc.IsOpen);
@@ -52,7 +52,7 @@ public class AWRCTests
         Encoding.ASCII.GetBytes("PL1").CopyTo(device.ProductData, 16); // left probe record
         Encoding.ASCII.GetBytes("PR2").CopyTo(device.ProductData, 140 + 16); // right probe record
         CModeSwitch.Plug("awrc-rem", device);
-        var hardware = new TestHardware("awrc-rem");
+        var hardware = new AwrcHardware("awrc-rem");
         using (var awrc = new AWRC(hardware))
         {
             hardware.Device = awrc;
@@ -70,7 +70,7 @@ public class AWRCTests
     public void SavedRemCalibrationIsReadBackWhenTheDeviceOpensAgain()
     {
         CModeSwitch.Plug("awrc-remcal", new CModeSwitch.Device(1024));
-        var hardware = new TestHardware("awrc-remcal");
+        var hardware = new AwrcHardware("awrc-remcal");
         using (var awrc = new AWRC(hardware))
         {
             hardware.Device = awrc;
@@ -103,7 +103,7 @@ public class AWRCTests
         BitConverter.GetBytes(1u << (int)AudFeature.Masking).CopyTo(device.Signature, 4); // features
         BitConverter.GetBytes(1u << (int)AudFeature.Speech).CopyTo(device.Signature, 16); // licensing
         CModeSwitch.Plug("awrc-features", device);
-        using (var awrc = new AWRC(new TestHardware("awrc-features")))
+        using (var awrc = new AWRC(new AwrcHardware("awrc-features")))
         {
             var features = awrc.GetInterface<IFeatureControl>();
             Assert.True(features.IsAllowed(AudFeature.Masking));
@@ -112,16 +112,5 @@ public class AWRCTests
             Assert.True(features.IsDenied(AudFeature.HighFrequency));
             Assert.False(features.IsAllowed(AudFeature.HighFrequency));
         }
-    }
-
-    internal class TestHardware : IHardware
-    {
-        public TestHardware(string id) { Id = id; }
-        public string Id { get; }
-        public string HardwareId => Id;
-        public IList<string> HardwareIds => null;
-        public IDictionary<string, string> Options { get; } = new Dictionary<string, string>();
-        public IHardwareDevice Device { get; set; }
-        public string Name => Id;
     }
 }

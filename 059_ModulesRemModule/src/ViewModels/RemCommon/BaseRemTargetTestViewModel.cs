@@ -338,7 +338,7 @@ public abstract class BaseRemTargetTestViewModel : BaseRemTestViewModel, ITarget
         // Side panels are view objects, so creation is marshalled to the view's dispatcher thread.
         if (!View.Dispatcher.CheckAccess())
         {
-            View.Dispatcher.Invoke(CreateSidePanels);
+            View.Dispatcher.Invoke(DispatcherPriority.Send, new Action(CreateSidePanels));
             return;
         }
         if (m_sidePanels.Count == 0)
