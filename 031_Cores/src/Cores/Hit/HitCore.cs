@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using Common.Config.TestSettings.Common;
-using Common.Data.Helpers.Calc;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Core.RemHit;
 using Common.Interfaces.Enums;
@@ -24,8 +23,7 @@ namespace Cores.Hit
         private readonly List<GainPoint> m_sweepCalibration = new List<GainPoint>();
         private IRmsStreamMeasurement[] m_rmsStreams = new IRmsStreamMeasurement[0];
         private bool m_isSweeping;
-        private bool m_skipSweepData;
-        private IList<int> m_sweepFrequencies;
+        private ToneSteps m_sweepSteps;
 
         /// <param name="playlistManager">The module's playlists, which the speech and ISTS signals play.</param>
         public HitCore(MeasurementSettings measurementSettings, IPlaylistManager playlistManager = null)
@@ -62,42 +60,28 @@ namespace Cores.Hit
         {
             m_sweepCalibration.Clear();
             MaxFrequency = maxFrequency;
-            m_sweepFrequencies = ToneFrequencies(StartSweepFrequency ?? TestSignal.Frequency, maxFrequency, OctaveBands ?? MeasurementSettings.OctaveBands);
+            m_sweepSteps = new ToneSteps(StartSweepFrequency ?? TestSignal.Frequency, maxFrequency, OctaveBands ?? MeasurementSettings.OctaveBands);
             TestSignal.SignalType = SignalType.Tone;
-            TestSignal.Frequency = m_sweepFrequencies[0];
+            TestSignal.Frequency = m_sweepSteps.Frequencies[0];
             Start(true, Earside.Both);
             m_isSweeping = true;
-            m_skipSweepData = true;
         }
-
-        /// <summary>The tones of a sweep: from start, 1/octaveBands octave apart, the last one max.</summary>
-        internal static IList<int> ToneFrequencies(int start, int max, int octaveBands) =>
-            Enumerable.Range(0, Calc.NumberOfFrequencies(start, max, octaveBands))
-                      .Select(i => Calc.RoundI(Calc.Index2Frequency(i, octaveBands, start)))
-                      .Where(f => f < max).Append(max).ToList();
 
         private void OnSweepData(Earside earside, ProbePoint[] points)
         {
-            if (!m_isSweeping || points.Length == 0 || earside != (ActiveRunningEarside == Earside.Right ? Earside.Right : Earside.Left))
+            int step = m_sweepCalibration.Count;
+            if (!m_isSweeping || points.Length == 0 || !m_sweepSteps.Read(this, earside, points, step, out double input, out double output))
             {
                 return;
             }
-            // The first measurement after a step may still hold the tone before it.
-            if (m_skipSweepData)
-            {
-                m_skipSweepData = false;
-                return;
-            }
-            int frequency = m_sweepFrequencies[m_sweepCalibration.Count];
-            Calc.RmsBandwidth(points, out double input, out double output, frequency, Tests.BaseHitTest.c_toneRmsBandwidth);
-            m_sweepCalibration.Add(new GainPoint(frequency, output - input));
-            if (m_sweepCalibration.Count == m_sweepFrequencies.Count)
+            m_sweepCalibration.Add(new GainPoint(m_sweepSteps.Frequencies[step], output - input));
+            if (m_sweepCalibration.Count == m_sweepSteps.Frequencies.Count)
             {
                 Stop(Earside.Both);
                 return;
             }
-            TestSignal.Frequency = m_sweepFrequencies[m_sweepCalibration.Count];
-            m_skipSweepData = true;
+            TestSignal.Frequency = m_sweepSteps.Frequencies[m_sweepCalibration.Count];
+            m_sweepSteps.Stepped();
             Reset();
         }
 

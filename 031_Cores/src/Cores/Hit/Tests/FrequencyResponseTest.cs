@@ -1,6 +1,4 @@
-using System.Collections.Generic;
 using System.Linq;
-using Common.Data.Helpers.Calc;
 using Common.Interfaces.Core.Common;
 using Common.Interfaces.Core.Hit;
 using Common.Interfaces.Enums;
@@ -16,10 +14,9 @@ namespace Cores.Hit.Tests
     /// </summary>
     internal class FrequencyResponseTest : BaseFrequencyTest, IFrequencyResponseTest
     {
-        private IList<int> m_frequencies;
+        private ToneSteps m_steps;
         private ProbePoint[] m_live;
         private double? m_resultHfa;
-        private bool m_skipData;
 
         public FrequencyResponseTest(HitControl hitControl) : base(hitControl)
         {
@@ -28,15 +25,14 @@ namespace Cores.Hit.Tests
         protected override void Start(bool autoStop)
         {
             if (IsRunning) return;
-            m_frequencies = Hit.HitCore.ToneFrequencies(HitControl.HitSettings.GeneralHitSettings.ToneSweepStartFrequency, MeasurementSettings.MaxFrequency, MeasurementSettings.OctaveBands);
-            Frequency = m_frequencies[0];
+            m_steps = new ToneSteps(HitControl.HitSettings.GeneralHitSettings.ToneSweepStartFrequency, MeasurementSettings.MaxFrequency, MeasurementSettings.OctaveBands);
+            Frequency = m_steps.Frequencies[0];
             base.Start(false);
         }
 
         protected override void OnStart()
         {
             m_live = new ProbePoint[0];
-            m_skipData = true;
             HitCore.OnStableData -= OnToneData;
             HitCore.OnStableData += OnToneData;
         }
@@ -53,24 +49,18 @@ namespace Cores.Hit.Tests
         /// </summary>
         private void OnToneData(Earside earside, ProbePoint[] points)
         {
-            if (earside != (HitCore.ActiveRunningEarside == Earside.Right ? Earside.Right : Earside.Left) || !HitCore.LevelRegulator.IsLevelReached) return;
-            if (m_skipData)
-            {
-                m_skipData = false;
-                return;
-            }
-            int frequency = m_frequencies[m_live.Length];
-            Calc.RmsBandwidth(points, out double input, out double output, frequency, c_toneRmsBandwidth);
-            m_live = m_live.Append(new ProbePoint(frequency, input, output)).ToArray();
+            int step = m_live.Length;
+            if (!HitCore.LevelRegulator.IsLevelReached || !m_steps.Read(HitCore, earside, points, step, out double input, out double output)) return;
+            m_live = m_live.Append(new ProbePoint(m_steps.Frequencies[step], input, output)).ToArray();
             ProcessLiveData(m_live);
-            if (m_live.Length == m_frequencies.Count)
+            if (m_live.Length == m_steps.Frequencies.Count)
             {
                 Stop(true);
                 return;
             }
-            Frequency = m_frequencies[m_live.Length];
-            TestProgress = (double)m_live.Length / m_frequencies.Count;
-            m_skipData = true;
+            Frequency = m_steps.Frequencies[m_live.Length];
+            TestProgress = (double)m_live.Length / m_steps.Frequencies.Count;
+            m_steps.Stepped();
             HitCore.Reset();
             HitCore.LevelRegulator.Reset();
             HitCore.LevelRegulator.SkipCycle(1);
