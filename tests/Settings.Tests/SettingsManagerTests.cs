@@ -8,6 +8,7 @@ using Common.Config.TestSettings.Vo;
 using Common.Interfaces.Access;
 using Common.Interfaces.Configuration;
 using Common.Interfaces.Enums;
+using Common.SuiteTools;
 using Moq;
 using Xunit;
 
@@ -22,7 +23,8 @@ namespace Settings.Tests
         private IConfiguration Config(string name)
         {
             var dir = Path.Combine(m_root, name);
-            return Mock.Of<IConfiguration>(c => c.CommonSettingsPath == Path.Combine(dir, "Common") && c.UserSettingsPath == Path.Combine(dir, "Users")
+            // As at the program's start, the suite's configuration is the one the settings are read with.
+            return SuiteProps.Configuration = Mock.Of<IConfiguration>(c => c.CommonSettingsPath == Path.Combine(dir, "Common") && c.UserSettingsPath == Path.Combine(dir, "Users")
                                                 && c.DataPath == Path.Combine(dir, "Data") && c.DefaultSettingsPath == Path.Combine(dir, "Defaults"));
         }
 
