@@ -149,7 +149,8 @@ namespace Modules.VROAModule.Tests
             Assert.Equal(new[] { VRAResult.Present, VRAResult.Absent }, ((VRALogData)curve.ExtraData).Points.Select(p => p.Result).ToArray());
         }
 
-        // The keys the program ships: Ctrl+S (the VROA map) starts the test, Esc (every module's) goes back.
+        // The keys the program ships: Ctrl+S (the VROA map) starts the test, Right and Up move it to the next
+        // frequency and level, Esc (every module's) goes back.
         [Fact]
         public void AKeyPressRunsTheCommandTheShippedKeyMapGivesIt()
         {
@@ -158,6 +159,10 @@ namespace Modules.VROAModule.Tests
 
             Assert.True(keys.HandlePreviewKeyDown(new KeyEvent(Key.S, ModifierKeys.Control), false));
             Assert.True(test.IsVRAStarted);
+            Assert.Equal((1000, 65), (test.Frequency, test.Level));
+            Assert.True(keys.HandlePreviewKeyDown(new KeyEvent(Key.Right), false));
+            Assert.True(keys.HandlePreviewKeyDown(new KeyEvent(Key.Up), false));
+            Assert.Equal((2000, 70), (test.Frequency, test.Level));
             Assert.True(keys.HandlePreviewKeyDown(new KeyEvent(Key.Escape), false));
             m_controller.Verify(c => c.Back());
         }
