@@ -2,6 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
+using System.Windows;
+using System.Windows.Input;
 using Common.Config;
 using Common.Data.Aud.Ablb;
 using Common.Data.Common;
@@ -9,6 +13,7 @@ using Common.Data.SQLite;
 using Common.Interfaces.Access;
 using Common.Interfaces.Configuration;
 using Common.Interfaces.Core.Aud;
+using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;
 using Common.Interfaces.ModuleInterface;
@@ -21,6 +26,8 @@ using Modules.BaseModule.ViewModels.Common;
 using Moq;
 using Seldavex.MvvmTools.Interfaces;
 using Seldavex.MvvmTools.Services;
+using SelviTix.Studio.Services;
+using SelviTix.Studio.ViewModels;
 using Tests.Shared;
 using Xunit;
 
@@ -39,6 +46,9 @@ namespace Modules.AudModule.Tests
             SeldavexServiceProvider.UnRegister<IKeyboardOverrider>();
             SeldavexServiceProvider.UnRegister<IModuleController>();
             SeldavexServiceProvider.UnRegister<ISettingsManager>();
+            SeldavexServiceProvider.UnRegister<IDialogHelper>();
+            (DatabaseManager.Database as SQLiteDatabase)?.Disconnect();
+            DatabaseManager.Database = null;
             DatabaseManager.Sessions.Clear();
             CModeSwitch.Unplug("aud-one");
             try { Directory.Delete(m_dir, true); } catch (IOException) { }
@@ -79,7 +89,18 @@ namespace Modules.AudModule.Tests
             SuiteProps.Configuration = Fake<IConfiguration>.Create(values);
             var settings = new SettingsManager(SuiteProps.Configuration);
             values["SettingsManager"] = settings;
-            var database = new SQLiteDatabase(Path.Combine(m_dir, "aud.db"));
+            // The host's window doesn't run here: it is taken without its constructor, with what its
+            // start gives it, and connects the store as the program does (a rooted program key keeps its
+            // data folder in the test's folder).
+            var host = (MainViewModel)FormatterServices.GetUninitializedObject(typeof(MainViewModel));
+            var dialog = new Mock<IDialogHelper>();
+            void Set(string field, object value) => typeof(MainViewModel).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(host, value);
+            Set("m_configuration", new ConfigurationNS.Configuration(Path.Combine(m_dir, "aud"), typeof(AblbTests).Assembly) { InstallPath = m_dir });
+            Set("m_sessionFile", new SessionFile());
+            Set("<DialogHelper>k__BackingField", dialog.Object);
+            SeldavexServiceProvider.Register<IDialogHelper>(dialog.Object);
+            var database = (IDatabase)typeof(MainViewModel).GetMethod("ConnectDatabase", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(host, new object[] { DatabaseType.SQLite });
+            Set("<Database>k__BackingField", database);
             var controller = new Mock<IModuleController>();
             controller.Setup(c => c.GetHardware(ModuleId.Aud)).Returns(m_hardware);
             controller.Setup(c => c.SettingsManager).Returns(settings);
@@ -115,6 +136,27 @@ namespace Modules.AudModule.Tests
             ablb.StoreCommand.Execute(null);
             var session = DatabaseManager.Sessions.Single(s => s.ModuleId == ModuleId.Aud);
             var point = session.OfType<AblbDataSet>().Single().Single().Single();
+            Assert.Equal((2000, 90, 100), (point.Frequency, point.LevelLeft, point.LevelRight));
+
+            // Closing asks about it: Cancel keeps the program open. Yes shows the client selector, where
+            // the user chooses a client; the pair is saved into it.
+            var client = database.CreateClient();
+            Assert.True(client.Save());
+            var answer = ButtonType.CancelClose;
+            dialog.Setup(d => d.ShowDialog(It.IsAny<IDialogViewModel>())).Returns(() => answer);
+            dialog.Setup(d => d.ShowWindow(It.IsAny<IWindowViewModel>(), (Rect?)null, true)).Callback<IWindowViewModel, Rect?, bool>((selector, rect, modal) =>
+            {
+                selector.GetType().GetProperty("SelectedClient").SetValue(selector, client);
+                ((ICommand)selector.GetType().GetProperty("SelectClientCommand").GetValue(selector)).Execute(null);
+            });
+            Assert.False(host.CloseApplication());
+            answer = ButtonType.YesOkAndNew;
+            Assert.True(host.SaveSessions(true));
+            dialog.Verify(d => d.ShowDialog(It.IsAny<IDialogViewModel>()), Times.Exactly(2));
+            ((SQLiteDatabase)database).Disconnect();
+            Assert.Equal(ConnectionResult.Success, database.Connect());
+            session = database.Single(c => Equals(c.DatabaseKey, client.DatabaseKey)).Sessions.Single(s => s.ModuleId == ModuleId.Aud);
+            point = session.OfType<AblbDataSet>().Single().Single().Single();
             Assert.Equal((2000, 90, 100), (point.Frequency, point.LevelLeft, point.LevelRight));
             module.Deactivate();
         }

@@ -558,12 +558,12 @@ namespace SelviTix.Studio.ViewModels
 
         /// <summary>
         /// Saves the sessions with new data (after asking when <paramref name="ask"/>: No saves
-        /// nothing); false only when the user cancels or the save fails (also when unsaved data
-        /// can't be saved).
+        /// nothing), without a client into the client then chosen; false only when the user cancels
+        /// or the save fails (also when unsaved data can't be saved).
         /// </summary>
         public bool SaveSessions(bool ask)
         {
-            if (!DatabaseManager.CanSave)
+            if (!DatabaseManager.SupportDataSave || !DatabaseManager.HasNewData)
                 return !DatabaseManager.HasNewData;
             if (ask)
             {
@@ -571,6 +571,8 @@ namespace SelviTix.Studio.ViewModels
                 if (answer != ButtonType.YesOkAndNew)
                     return answer == ButtonType.OkNo;
             }
+            if (DatabaseManager.SelectedClient == null && !ShowClientSelector())
+                return false;
             SuiteProps.StartWaitCursor();
             // HearingBI uploads what is saved.
             if (SuiteProps.Resolve<HBIControl>() is StudioHBIControl hbiControl)
@@ -586,8 +588,9 @@ namespace SelviTix.Studio.ViewModels
         }
 
         /// <summary>
-        /// Before the client's work is left (closing, another client): data that can be saved is
-        /// saved after asking; false when the user cancels or the save fails.
+        /// Before the client's work is left for another client: data that can be saved is saved
+        /// after asking (data without a client goes on to the client chosen); false when the user
+        /// cancels or the save fails.
         /// </summary>
         internal bool AskToSave() => !DatabaseManager.CanSave || SaveSessions(true);
 
@@ -606,7 +609,8 @@ namespace SelviTix.Studio.ViewModels
             {
                 ErrorLogger.Log("AutoSave", e);
             }
-            if (!AskToSave())
+            // Also data without a client is asked about: Yes saves it into the client then chosen.
+            if (DatabaseManager.SupportDataSave && !SaveSessions(true))
             {
                 m_isClosing = false;
                 return false;

@@ -18,6 +18,8 @@ namespace Common.Data.Common
         private static IDatabase s_database;
         private static IJournal s_journal;
         private static ISession s_launchSession;
+        /// <summary>The client whose sessions are open.</summary>
+        private static IClient s_client;
 
         static DatabaseManager()
         {
@@ -216,12 +218,13 @@ namespace Common.Data.Common
         {
             LaunchSession = null;
             // Removed one by one: a reset would make the tests that follow it (ABLB) look up their
-            // module's session before the modules open the new client's sessions.
-            foreach (var session in Sessions.ToList())
+            // module's session before the modules open the new client's sessions. When no client was
+            // selected before, the sessions holding data without a client stay: saving gives them the client.
+            foreach (var session in Sessions.Where(s => s_client != null || s.Client != null || !s.HasData).ToList())
             {
                 Sessions.Remove(session);
             }
-            var client = SelectedClient;
+            var client = s_client = SelectedClient;
             Journal = client != null && IsJournalSupported
                 ? client.Journals?.FirstOrDefault(j => !j.IsReadOnly) ?? Database.CreateJournal()
                 : null;
