@@ -5,5 +5,7 @@ namespace System.Windows.Input
     public static class Keyboard
     {
         public static ModifierKeys Modifiers => ModifierKeys.None;
+
+        public static bool IsKeyDown(Key key) => false;
     }
 }

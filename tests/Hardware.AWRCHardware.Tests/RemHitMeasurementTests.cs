@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using Common.Config.TestSettings.Common;
 using Common.Config.TestSettings.Hit;
 using Common.Config.TestSettings.Rem.Common;
@@ -65,12 +64,6 @@ public class RemHitMeasurementTests
         CModeSwitch.Plug(id, device);
         hardware.Device = new AWRC(hardware);
         return hardware;
-    }
-
-    // At most 30 s: the stand-in feeds its blocks in real time, and a loaded machine may lag.
-    private static void WaitWhile(Func<bool> condition)
-    {
-        for (int i = 0; i < 300 && condition(); i++) Thread.Sleep(100);
     }
 
     /// <summary>Runs the REM core on the left ear with the signal at the level until it ends by itself; its left result.</summary>
@@ -236,26 +229,6 @@ public class RemHitMeasurementTests
 
         Assert.True(core.LevelRegulator.IsLevelReached);
         Assert.InRange(core.TestSignal.Level, 77, 79);
-    }
-
-    [Fact]
-    public void ReferenceTestGainRegulatesToTheReferenceLevelAndEndsAtTheTargetGain()
-    {
-        // The box's speaker reaches the reference microphone 5 dB down; the aid gives 20 dB.
-        var control = new HitControl(new HitSettings());
-        control.Hardware = Plug("awrc-refgain", 20, 5);
-        control.Activate();
-        control.HitCore.UseMicrophone = Earside.Left;
-        control.HearingAid.HfaFrequencies = new[] { 1000, 1600, 2500 };
-        control.Ospl90Hfa = 97; // target gain 20
-        var test = control.GetTest<IReferenceGainTest>();
-        test.AutoStop = true;
-        test.Start();
-        WaitWhile(() => test.IsRunning);
-
-        Assert.False(test.IsRunning);
-        Assert.InRange(test.Gain.Value, 19, 21);
-        Assert.InRange(control.HitCore.TestSignal.Level, 64, 66);
     }
 
     /// <summary>Runs a HIT test at 2 kHz (the aid's AGC frequency) on an aid as <see cref="PlugAid"/> makes it, until it ends with its result.</summary>

@@ -59,9 +59,10 @@ namespace Tests.Shared
         /// frequency: a tone, or a noise of its spectrum (white; pink; speech noise, made up here as
         /// white below 500 Hz and pink above; narrow band, a third of an octave) as pseudo-random noise
         /// repeating every block (its neighbouring bins a quarter period apart, so that each band reads
-        /// its spectrum). Both microphones of a side hear the speaker; the probe the gain [dB] more.
+        /// its spectrum). Both microphones of a side hear the speaker; the probe what an aid makes of
+        /// each sample [Pa] (the sample itself without one), the gain [dB] more.
         /// </summary>
-        public static IHardware Plug(string id, double probeGain, Func<double, double> speaker)
+        public static IHardware Plug(string id, double probeGain, Func<double, double> speaker, Func<double, double> aid = null)
         {
             var hardware = new AwrcHardware(id);
             var device = new CModeSwitch.Device(1024);
@@ -111,7 +112,7 @@ namespace Tests.Shared
                         for (int i = 0; i < count; i++) played[side][i] = re[i] * rms / Math.Sqrt(total / 2);
                     }
                 }
-                return played[side].Select(x => x * Math.Pow(10, (input == 1 ? probeGain : 0) / 20)).ToArray();
+                return played[side].Select(x => (input == 1 ? (aid?.Invoke(x) ?? x) * Math.Pow(10, probeGain / 20) : x)).ToArray();
             };
             CModeSwitch.Plug(id, device);
             hardware.Device = new AWRC(hardware);
@@ -119,5 +120,11 @@ namespace Tests.Shared
         }
 
         public static IHardware Plug(string id, double probeGain, double speakerLoss = 0) => Plug(id, probeGain, f => -speakerLoss);
+
+        // At most 30 s: the stand-in feeds its blocks in real time, and a loaded machine may lag.
+        public static void WaitWhile(Func<bool> condition)
+        {
+            for (int i = 0; i < 300 && condition(); i++) System.Threading.Thread.Sleep(100);
+        }
     }
 }

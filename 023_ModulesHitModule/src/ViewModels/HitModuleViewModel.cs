@@ -596,7 +596,7 @@ namespace Modules.HitModule.ViewModels
 
             // Only the slot for the current ear is updated here. The constructor's
             // SetHearingAidInfo call seeds both ears.
-            HearingAidInfo.Voltage = SelectedHearingAid.Voltage;
+            SetHearingAidInfo(Earside);
             OnPropertyChanged("SelectedHearingAid");
         }
 

@@ -70,6 +70,8 @@ namespace Modules.HitModule.ViewModels.Tests
 
         public bool IsRunning => HitTest?.IsRunning ?? false;
 
+        public HitTestState TestState => HitTest?.TestState ?? HitTestState.Undefined;
+
         public ICommand StartCommand { get; }
 
         public ICommand StopCommand { get; }
@@ -237,6 +239,7 @@ namespace Modules.HitModule.ViewModels.Tests
 
         private void OnHitTestPropertyChanged(object sender, PropertyChangedEventArgs args)
         {
+            if (args.PropertyName == nameof(IHitTest.TestState)) OnPropertyChanged(nameof(TestState));
             if (args.PropertyName != nameof(IHitTest.IsRunning)) return;
             if (!HitTest.IsRunning)
             {

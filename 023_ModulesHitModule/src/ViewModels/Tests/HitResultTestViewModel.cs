@@ -187,7 +187,7 @@ namespace Modules.HitModule.ViewModels.Tests
             switch (args.PropertyName)
             {
                 case nameof(IHitTest.IsRunning):
-                    if (!HitTest.IsRunning && (HitTest.TestState == HitTestState.ResultReady || HitTest is IReferenceGainTest)) SaveTestResult();
+                    if (!HitTest.IsRunning && HitTest.TestState == HitTestState.ResultReady) SaveTestResult();
                     // The results the test holds are shown again.
                     OnPropertyChanged(nameof(HitTest));
                     OnPropertyChanged(nameof(IsRunning));

@@ -46,6 +46,8 @@ namespace Cores.Hit.Tests
                 m_hfa50 = CalcHfa(ResultData, ProbePoint.Type.Gain);
                 if (m_hfa50 != null)
                 {
+                    // The regulator would raise the silent signal: the noise is measured with it off.
+                    HitCore.IsLevelRegulatorDisabled = true;
                     HitCore.TestSignal.SignalType = Common.Interfaces.Enums.SignalType.Silent;
                     TestProgress = 0.5;
                     HitCore.Start(true);

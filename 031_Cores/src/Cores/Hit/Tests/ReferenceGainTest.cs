@@ -40,7 +40,9 @@ namespace Cores.Hit.Tests
 
         protected override void Start(bool autoStop)
         {
-            m_freqs = (Frequencies ?? HitControl.HearingAid.HfaFrequencies).ToArray();
+            var freqs = (Frequencies ?? HitControl.HearingAid.HfaFrequencies).ToArray();
+            if (freqs.Length == 0) return;
+            m_freqs = freqs;
             m_gains = new double[m_freqs.Length];
             m_levels = new double?[m_freqs.Length];
             m_index = 0;
@@ -58,11 +60,14 @@ namespace Cores.Hit.Tests
 
         protected override void Stop(bool saveResult)
         {
-            base.Stop(false);
+            base.Stop(saveResult);
             HitCore.OnRms -= OnRms;
             m_gains = null;
             m_freqs = null;
         }
+
+        /// <summary>Only a gain that auto stop found at the target is the result.</summary>
+        protected override bool ProcessResult() => IsTargetReached;
 
         #endregion
 
@@ -80,11 +85,11 @@ namespace Cores.Hit.Tests
             if (m_index == m_freqs.Length - 1)
             {
                 Gain = m_gains.Sum() / (m_gains.Length) - c_RefLevel;
-                // With AutoStop, the test ends once Gain is within 3 dB of TargetGain; otherwise
-                // it keeps cycling.
-                if (AutoStop && (TargetGain != null) && Math.Abs(Gain.Value - TargetGain.Value) <= 3)
+                // With AutoStop, the test ends with its result once Gain is within 3 dB of
+                // TargetGain; otherwise it keeps cycling.
+                if (IsTargetReached)
                 {
-                    Stop();
+                    Stop(true);
                     return;
                 }
             }
@@ -109,6 +114,8 @@ namespace Cores.Hit.Tests
             (HitControl.FogHfa != null) && (TargetGain != null) && ((double)HitControl.FogHfa >= (double)TargetGain);
 
         public bool AutoStop { get; set; }
+
+        private bool IsTargetReached => AutoStop && (TargetGain != null) && (Gain != null) && Math.Abs(Gain.Value - TargetGain.Value) <= 3;
 
         public IList<int> Frequencies { get; set; }
 

@@ -1,0 +1,117 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Common.Config;
+using Common.Config.TestSettings.Hit;
+using Common.Data.Common;
+using Common.Data.Hit.Common;
+using Common.Data.SQLite;
+using Common.Interfaces.Access;
+using Common.Interfaces.Configuration;
+using Common.Interfaces.Core.Hit;
+using Common.Interfaces.Enums;
+using Common.Interfaces.Hardware;
+using Common.Interfaces.ModuleInterface;
+using Common.Interfaces.Setup;
+using Common.SuiteTools;
+using Modules.BaseModule.ViewModels.Common;
+using Modules.HitModule.ViewModels;
+using Modules.HitModule.ViewModels.Tests;
+using Moq;
+using Seldavex.MvvmTools.Interfaces;
+using Seldavex.MvvmTools.Services;
+using Tests.Shared;
+using Xunit;
+
+namespace Modules.HitModule.Tests
+{
+    public class HitResultTestTests : IDisposable
+    {
+        private readonly string m_dir = Path.Combine(Path.GetTempPath(), "hit-" + Guid.NewGuid().ToString("N"));
+        // The box's speaker reaches the reference microphone 5 dB down; the aid gives 20 dB.
+        private readonly IHardware m_hardware = AwrcHardware.Plug("hit-rtg", 20, 5);
+
+        public void Dispose()
+        {
+            ((IDisposable)m_hardware.Device).Dispose();
+            SeldavexServiceProvider.UnRegister<IConfiguration>();
+            SeldavexServiceProvider.UnRegister<IAccessManager>();
+            SeldavexServiceProvider.UnRegister<IKeyboardOverrider>();
+            SeldavexServiceProvider.UnRegister<IModuleController>();
+            SuiteProps.Configuration = null;
+            DatabaseManager.Sessions.Clear();
+            CModeSwitch.Unplug("hit-rtg");
+            try { Directory.Delete(m_dir, true); } catch (IOException) { }
+        }
+
+        /// <summary>The HIT module as the program's start opens it on the AWRC.</summary>
+        private HitModuleViewModel Open()
+        {
+            Directory.CreateDirectory(m_dir);
+            var values = new Dictionary<string, object> { ["CommonSettingsPath"] = m_dir, ["DataPath"] = m_dir, ["DefaultSettingsPath"] = m_dir, ["CompanyDataPath"] = m_dir };
+            var configuration = SeldavexServiceProvider.Register<IConfiguration>(Fake<IConfiguration>.Create(values));
+            SuiteProps.Configuration = configuration;
+            var settings = new SettingsManager(configuration);
+            values["SettingsManager"] = settings;
+            var controller = new Mock<IModuleController>();
+            controller.Setup(c => c.GetHardware(ModuleId.Hit)).Returns(m_hardware);
+            controller.Setup(c => c.SettingsManager).Returns(settings);
+            controller.Setup(c => c.Configuration).Returns(configuration);
+            controller.Setup(c => c.Sessions).Returns(DatabaseManager.Sessions);
+            controller.Setup(c => c.Database).Returns(new SQLiteDatabase(Path.Combine(m_dir, "hit.db")));
+            controller.Setup(c => c.EarsideController).Returns(new EarsideController());
+            SeldavexServiceProvider.Register<IAccessManager>(new Mock<IAccessManager>().Object);
+            var keyboard = SeldavexServiceProvider.Register<IKeyboardOverrider>(new Mock<IKeyboardOverrider>().Object);
+            controller.Setup(c => c.KeyboardOverrider).Returns(keyboard);
+            SeldavexServiceProvider.Register<IModuleController>(controller.Object);
+            var module = new ModuleCreator().CreateModule(controller.Object);
+            controller.Setup(c => c.SelectedModule).Returns(module);
+            module.Activate();
+            return (HitModuleViewModel)((HitModule)module).ViewModel;
+        }
+
+        // Reference test gain with the custom frequencies of the test settings: an empty list is
+        // refused; on 500 Hz and 2 kHz each tone is regulated to the 60 dB reference (the speaker
+        // plays 65 dB). Stopped while the gain is short of the target (OSPL90 HFA 110 less 77: 33
+        // dB) it stores nothing; with the target at the aid's gain (97 less 77: 20 dB) the test ends
+        // there with its result, which is stored in the ear's session.
+        [Fact]
+        public void ReferenceTestGainOnTheSettingsFrequenciesIsStoredOnlyWhenItEndsAtTheTarget()
+        {
+            var hit = Open();
+            var wrapper = (BaseHitTestWrapperViewModel)hit.SelectedTest;
+            var test = wrapper.Tests.OfType<HitResultTestViewModel>().Single(t => t.TestId == TestId.ReferenceTestGain);
+            wrapper.SelectedTest = test;
+            // One side: without a dispatcher the data of both would come on two threads at once.
+            hit.HitCore.UseMicrophone = Earside.Left;
+            double? Stored() => DatabaseManager.Sessions.SingleOrDefault(s => s.ModuleId == ModuleId.Hit && s.Earside == hit.Earside)
+                ?.OfType<HitDataSet>().SingleOrDefault(d => d.TestId == TestId.ReferenceTestGain)?.RTG;
+            var settings = hit.HitSettings.HitTestSettings;
+            settings.RefTestGainFrequencyToUse = FrequencyToUse.Custom;
+            settings.RefTestGainCustomFrequencies.Clear();
+            test.StartCommand.Execute(null);
+            Assert.False(test.IsRunning);
+
+            settings.RefTestGainCustomFrequencies.Add(500);
+            settings.RefTestGainCustomFrequencies.Add(2000);
+            hit.HitControl.Ospl90Hfa = 110;
+            test.StartCommand.Execute(null);
+            AwrcHardware.WaitWhile(() => ((IReferenceGainTest)test.HitTest).Gain == null);
+            test.StopCommand.Execute(null);
+            Assert.Equal(HitTestState.Stopped, test.TestState);
+            Assert.Null(Stored());
+
+            hit.HitControl.Ospl90Hfa = 97;
+            test.StartCommand.Execute(null);
+            Assert.True(test.IsRunning);
+            AwrcHardware.WaitWhile(() => test.IsRunning);
+
+            Assert.Equal(HitTestState.ResultReady, test.TestState);
+            Assert.Equal(2000, hit.HitCore.TestSignal.Frequency);
+            Assert.InRange(hit.HitCore.TestSignal.Level, 64, 66);
+            Assert.InRange(Stored().Value, 19, 21);
+            hit.Deactivate();
+        }
+    }
+}
