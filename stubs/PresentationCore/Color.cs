@@ -44,6 +44,8 @@ namespace System.Windows.Media
         public static Color Magenta => Color.FromArgb(0xFF, 0xFF, 0x00, 0xFF);
         public static Color Olive => Color.FromArgb(0xFF, 0x80, 0x80, 0x00);
         public static Color SteelBlue => Color.FromArgb(0xFF, 0x46, 0x82, 0xB4);
+        public static Color Gray => Color.FromArgb(0xFF, 0x80, 0x80, 0x80);
+        public static Color DarkGray => Color.FromArgb(0xFF, 0xA9, 0xA9, 0xA9);
     }
 }
 

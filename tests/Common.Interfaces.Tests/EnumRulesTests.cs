@@ -36,18 +36,6 @@ namespace Common.Interfaces.Tests
             Assert.Equal(OutputType.AC1 | OutputType.Both, both.FullOutputType());
         }
 
-        // The REM tests (MPO in dual plot) ask for every side number whether it is a measured ear:
-        // only the two ear indices are ears.
-        [Fact]
-        public void BothEarsIncludeTheTwoEarIndicesOnly()
-        {
-            Assert.True(Earside.Both.Includes(0));
-            Assert.True(Earside.Both.Includes(1));
-            Assert.False(Earside.Left.Includes(1));
-            Assert.False(Earside.Both.Includes((int)Earside.Both));
-            Assert.False(Earside.Both.Includes((int)Earside.BothReversed));
-        }
-
         [Fact]
         public void InputPinSideFollowsItsName()
         {

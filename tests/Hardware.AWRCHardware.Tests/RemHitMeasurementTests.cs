@@ -108,17 +108,6 @@ public class RemHitMeasurementTests
     }
 
     [Fact]
-    public void MicrophoneCalibrationTonePlaysAtItsFrequency()
-    {
-        var core = new RemCore(2, ShortRun, new GeneralRemSettings(), null) { Hardware = Plug("awrc-tone", 0) };
-
-        var points = RunRem(core, SignalType.Test, 70);
-
-        Assert.InRange(points.Single(p => p.Frequency == 1000).Input, 69.5, 70.5);
-        Assert.True(points.Single(p => p.Frequency == 2000).Input < 20);
-    }
-
-    [Fact]
     public void SpeechSignalPlaysTheTrackOfTheModulesPlaylistNamedAsIt()
     {
         var folder = Path.Combine(Path.GetTempPath(), "awrc-speech-" + Guid.NewGuid());

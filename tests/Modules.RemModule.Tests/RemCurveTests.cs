@@ -38,8 +38,7 @@ namespace Modules.RemModule.Tests
         }
 
         // The settings' smoothing is the width of the window a point is averaged over (fewer points
-        // at the ends): by default 5, so a third-octave REUG keeps most of its 15 dB peak (over 11
-        // points it showed 7).
+        // at the ends): by default 5, so a third-octave REUG keeps most of its 15 dB peak.
         [Fact]
         public void DefaultSmoothingAveragesEachPointOverFivePoints_KeepingMostOfAReugPeak()
         {

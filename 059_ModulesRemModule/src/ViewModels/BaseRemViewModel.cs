@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
@@ -457,11 +458,15 @@ namespace Modules.RemModule.ViewModels
             // runs Construct and the core setup when the device differs.
             Hardware = ModuleController.GetHardware(ModuleId.Rem);
             EarsideController.MakeSingleEarside();
+            // The audiogram of the current audiometry session, taken again when the open sessions change.
+            m_audTestViewModel.UpdateDataSet();
             UpdateTargetCalculators();
             // Handlers are removed before being added so that repeated activation never stacks
             // duplicate subscriptions.
             m_audTestViewModel.PropertyChanged -= OnAudDataSetPropertyChanged; // just in case.
             m_audTestViewModel.PropertyChanged += OnAudDataSetPropertyChanged;
+            ModuleController.Sessions.CollectionChanged -= OnSessionsCollectionChanged;
+            ModuleController.Sessions.CollectionChanged += OnSessionsCollectionChanged;
             RemCore.Activate();
             RemCore.PropertyChanged -= OnRemCorePropertyChanged;
             RemCore.PropertyChanged += OnRemCorePropertyChanged;
@@ -515,6 +520,7 @@ namespace Modules.RemModule.ViewModels
             RemCore.PropertyChanged -= OnRemCorePropertyChanged;
             RemCore.Deactivate();
             m_audTestViewModel.PropertyChanged -= OnAudDataSetPropertyChanged;
+            ModuleController.Sessions.CollectionChanged -= OnSessionsCollectionChanged;
             // Clearing Hardware lets the next activation set up again even for the same device.
             Hardware = null;
         }
@@ -770,6 +776,8 @@ namespace Modules.RemModule.ViewModels
                 OnPropertyChanged(nameof(AudDataSet));
             }
         }
+
+        private void OnSessionsCollectionChanged(object sender, NotifyCollectionChangedEventArgs args) => m_audTestViewModel.UpdateDataSet();
         /// <summary>
         /// Gets aud data set.
         /// </summary>

@@ -12,7 +12,8 @@ namespace Cores.Core.RemHit
     /// microphone, or the probe with <see cref="UseProbeReference"/>) it moves the level of the core's
     /// test signal until the measured level is within <see cref="Tolerance"/> of the target
     /// (<see cref="TargetLevel"/> when set, else the core's level when the run started), then
-    /// reports <see cref="RegulationState.LevelReached"/>. It reports an error when the level cannot
+    /// reports <see cref="RegulationState.LevelReached"/>; with <see cref="SignalLevel"/> set it holds the
+    /// signal at that level instead. It reports an error when the level cannot
     /// rise further (at the output's maximum), when a rise of the signal leaves the measured level
     /// where it was once the core's latency has passed, and when the probe exceeds <see cref="ProbeLimit"/>. In the measure and passive
     /// modes it only reports whether the level is reached; inactive (or disabled by the core) it stops.
@@ -75,7 +76,8 @@ namespace Cores.Core.RemHit
         public double TargetLevel { get => m_targetLevel; set { m_targetLevel = value; if (m_core != null && !double.IsNaN(value)) m_core.Level = value; } }
         public double Tolerance { get; set; } = 1.0;
         public bool AutoStop { get; set; }
-        public double SignalLevel { get; set; }
+        /// <summary>The level [dB SPL] the test signal is held at while regulating; NaN (unset) regulates to the target.</summary>
+        public double SignalLevel { get; set; } = double.NaN;
 
         public RegulationState State
         {
@@ -164,6 +166,14 @@ namespace Cores.Core.RemHit
             if (ProbeLimit != null && probeRms > ProbeLimit.Value)
             {
                 Fail(RegulationErrorState.ProbeLimitOverload);
+                return;
+            }
+            if (m_mode == LevelRegulatorMode.Regulate && !double.IsNaN(SignalLevel))
+            {
+                // RECD's ear run replays the coupler run's signal level.
+                m_core.TestSignal.Level = SignalLevel;
+                ProcessState = RegulationProcessState.WithinTolerance;
+                State = RegulationState.LevelReached;
                 return;
             }
             double target = !double.IsNaN(m_targetLevel) ? m_targetLevel : (m_startTarget ?? (m_startTarget = m_core.Level).Value);

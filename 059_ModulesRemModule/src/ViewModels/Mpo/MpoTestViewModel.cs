@@ -55,6 +55,8 @@ namespace Modules.RemModule.ViewModels.Mpo
         #region *** Properties ***
         private IMpoControl MpoControl => RemViewModel.RemCore.MpoControl;
         public override LevelStatus LevelStatus => LevelStatus.Hidden;
+        /// <summary>MPO plays and stores its own signal, whatever the side panel picks.</summary>
+        public override SignalType SignalType => SignalType.IstsMpo;
         #endregion
 
         #region *** Methods ***
@@ -68,6 +70,8 @@ namespace Modules.RemModule.ViewModels.Mpo
             // recomputed below even if the default already matches.
             TargetLevel = m_mpoSettings.DefaultLevel;
             RemCore.TestSignal.SignalType = SignalType.IstsMpo;
+            // The side panel's pick doesn't reach the core while MPO is shown.
+            RemSignalsViewModel.IsActive = false;
 
             // Unsubscribing before subscribing means repeated Activate calls never attach a
             // handler twice. A double handler would build and save each ear twice per finish.

@@ -1,0 +1,173 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Common.Config;
+using Common.Data.Aud.Audiometry;
+using Common.Data.Common;
+using Common.Data.Helpers.Calc;
+using Common.Data.Rem.Recd;
+using Common.Data.Rem.ReXr;
+using Common.Data.SQLite;
+using Common.Interfaces.Access;
+using Common.Interfaces.Configuration;
+using Common.Interfaces.Data;
+using Common.Interfaces.Enums;
+using Common.Interfaces.Hardware;
+using Common.Interfaces.ModuleInterface;
+using Common.Interfaces.Setup;
+using Common.SuiteTools;
+using Modules.BaseModule.ViewModels.Common;
+using Modules.RemModule.ViewModels.Mpo;
+using Modules.RemModule.ViewModels.Recd;
+using Modules.RemModule.ViewModels.ReXr;
+using Moq;
+using Seldavex.MvvmTools.Interfaces;
+using Seldavex.MvvmTools.Services;
+using Tests.Shared;
+using Xunit;
+
+namespace Modules.RemModule.Tests
+{
+    /// <summary>
+    /// The REM module as the program opens it on an AWRC whose probes hear its speaker 10 dB up, and
+    /// both microphones what the ear (or coupler) adds to the speaker.
+    /// </summary>
+    public class RemModuleTests : IDisposable
+    {
+        private readonly string m_dir = Path.Combine(Path.GetTempPath(), "rem-" + Guid.NewGuid().ToString("N"));
+        private readonly IHardware m_hardware;
+        private double m_ear;
+        private RemModule m_module;
+
+        public RemModuleTests()
+        {
+            m_hardware = AwrcHardware.Plug("rem-awrc", 10, f => m_ear);
+        }
+
+        public void Dispose()
+        {
+            m_module?.Deactivate();
+            ((IDisposable)m_hardware.Device).Dispose();
+            SeldavexServiceProvider.UnRegister<IConfiguration>();
+            SeldavexServiceProvider.UnRegister<IAccessManager>();
+            SeldavexServiceProvider.UnRegister<IKeyboardOverrider>();
+            SeldavexServiceProvider.UnRegister<IModuleController>();
+            SuiteProps.Configuration = null;
+            DatabaseManager.Sessions.Clear();
+            CModeSwitch.Unplug("rem-awrc");
+            try { Directory.Delete(m_dir, true); } catch (IOException) { }
+        }
+
+        // At most 30 s: the stand-in feeds its blocks in real time, and a loaded machine may lag.
+        private static void WaitWhile(Func<bool> condition)
+        {
+            for (int i = 0; i < 300 && condition(); i++) Thread.Sleep(100);
+        }
+
+        /// <summary>The program's start, then the REM module opened on the test.</summary>
+        private RemModule Open(TestId testId)
+        {
+            // The audio tracks stay where they are for the program's run (its REM core keeps the playlists it found).
+            var tracks = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "rem-tracks")).FullName;
+            File.WriteAllText(Path.Combine(tracks, "IstsMpo.playlist"), "[Tracks]\nists.wav\n");
+            File.WriteAllBytes(Path.Combine(tracks, "ists.wav"), new byte[0]);
+            var values = new Dictionary<string, object> { ["CommonSettingsPath"] = m_dir, ["DataPath"] = m_dir, ["DefaultSettingsPath"] = m_dir, ["CompanyDataPath"] = m_dir, ["AudioTracksPath"] = tracks };
+            var configuration = SeldavexServiceProvider.Register<IConfiguration>(Fake<IConfiguration>.Create(values));
+            SuiteProps.Configuration = configuration;
+            var settings = new SettingsManager(configuration);
+            values["SettingsManager"] = settings;
+            var controller = new Mock<IModuleController>();
+            controller.Setup(c => c.GetHardware(ModuleId.Rem)).Returns(m_hardware);
+            controller.Setup(c => c.SettingsManager).Returns(settings);
+            controller.Setup(c => c.Configuration).Returns(configuration);
+            controller.Setup(c => c.Sessions).Returns(DatabaseManager.Sessions);
+            controller.Setup(c => c.Database).Returns(new SQLiteDatabase(Path.Combine(m_dir, "rem.db")));
+            controller.Setup(c => c.EarsideController).Returns(new EarsideController());
+            SeldavexServiceProvider.Register<IAccessManager>(new Mock<IAccessManager>().Object);
+            var keyboard = SeldavexServiceProvider.Register<IKeyboardOverrider>(new Mock<IKeyboardOverrider>().Object);
+            controller.Setup(c => c.KeyboardOverrider).Returns(keyboard);
+            SeldavexServiceProvider.Register<IModuleController>(controller.Object);
+            var module = new ModuleCreator().CreateModule(controller.Object);
+            controller.Setup(c => c.SelectedModule).Returns(module);
+            module.Parameters = new List<object> { testId };
+            module.Activate();
+            return m_module = (RemModule)module;
+        }
+
+        private static ISession RemSession(Earside earside) => DatabaseManager.Sessions.Single(s => s.ModuleId == ModuleId.Rem && s.Earside == earside);
+
+        // The MPO signal (ISTS) is the track of the module's playlist (the stand-in plays it as white
+        // noise until ended). MPO starts in dual plot, the default, plays its track twice and stores
+        // each ear's maximum, with its signal whatever the side panel picks.
+        [Fact]
+        public void MpoStartedInDualPlotEndsAfterItsRunsWithEachEarsMaximumStored()
+        {
+            var module = Open(TestId.MPO);
+
+            var mpo = Assert.IsType<MpoTestViewModel>(module.ViewModel.SelectedTest);
+            mpo.RemSignalsViewModel.SignalType = SignalType.PinkNoise;
+            Assert.True(mpo.UseDualPlot);
+            mpo.StartCommand.Execute(null);
+            Assert.True(mpo.IsRunning);
+            // Each ear measured, the track plays to its end twice (the number of runs).
+            var control = mpo.RemViewModel.RemCore.MpoControl;
+            for (int i = 0; i < 300 && (control.MakeMpo(Earside.Left).Length == 0 || control.MakeMpo(Earside.Right).Length == 0); i++) Thread.Sleep(100);
+            CPixMediaFileProducer.EndFiles();
+            Assert.True(mpo.IsRunning);
+            CPixMediaFileProducer.EndFiles();
+
+            Assert.False(mpo.IsRunning);
+            foreach (var earside in new[] { Earside.Left, Earside.Right })
+            {
+                var curve = RemSession(earside).OfType<ReXrDataSet>().Single(d => d.TestId == TestId.MPO).Single();
+                // 90 dB of white noise put 70.2 dB in the third octave at 1 kHz; the probe hears 10 dB more.
+                Assert.InRange(curve.Points.Single(p => p.Frequency == 1000).Output, 79.5, 81);
+                Assert.Equal(90, curve.Conditions.SignalLevel);
+                Assert.Equal(SignalType.IstsMpo, curve.Conditions.SignalType);
+            }
+        }
+
+        // The client's stored audiogram (40 dB HL on the left) is open when REM opens on REUR.
+        [Fact]
+        public void ReurOpenedFirstGivesItsSiiFromAStoredAudiogram()
+        {
+            var audiogram = new AudiometryCurveData { Earside = Earside.Left, ThresholdType = ThresholdType.Threshold, AudioMode = AudioMode.HL };
+            foreach (var frequency in new[] { 250, 500, 1000, 2000, 4000, 8000 }) audiogram.Add(new AudiometryDataPoint(frequency, 40));
+            DatabaseManager.SetSession(new SimpleSession(ModuleId.Aud, Earside.Both) { new AudiometryDataSet { audiogram } });
+            var module = Open(TestId.REUR);
+
+            var reur = Assert.IsType<ReXrTestViewModel>(module.ViewModel.SelectedTest);
+            reur.StartCommand.Execute(null);
+            // Stopped (as its Stop button does) at its first reading, which the noise repeating each
+            // block gives whole: an auto stop comes on the stand-in's thread, from which the data set
+            // made on the test's thread can't be changed under Mono (its Dispatcher.Invoke never returns).
+            WaitWhile(() => reur.RemCore.GetResult(Earside.Left) == null);
+            reur.StopCommand.Execute(null);
+
+            var curve = RemSession(Earside.Left).OfType<ReXrDataSet>().Single(d => d.TestId == TestId.REUR).Single();
+            Assert.NotNull(curve.SII);
+            Assert.Equal(REMSIICalculator.CalculateSII(audiogram, curve.Points), curve.SII);
+        }
+
+        // RECD measured in the coupler, then in an ear that adds 6 dB: the ear run plays the coupler
+        // run's signal level, so the RECD is the ear's 6 dB.
+        [Fact]
+        public void RecdEarRunIsStoredAtTheCouplerRunsLevel()
+        {
+            var module = Open(TestId.RECD);
+
+            var recd = Assert.IsType<RecdTestViewModel>(module.ViewModel.SelectedTest);
+            recd.StartCouplerCommand.Execute(null);
+            WaitWhile(() => recd.IsRunning);
+            m_ear = 6;
+            recd.StartEarCommand.Execute(null);
+            WaitWhile(() => recd.IsRunning);
+
+            Assert.False(recd.IsRunning);
+            var curve = RemSession(module.ViewModel.Earside).OfType<RecdDataSet>().Single().Single();
+            Assert.All(curve.CalcRecd(), p => Assert.InRange(p.Gain, 5.5, 6.5));
+        }
+    }
+}
