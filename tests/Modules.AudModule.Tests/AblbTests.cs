@@ -152,7 +152,12 @@ namespace Modules.AudModule.Tests
             Assert.False(host.CloseApplication());
             answer = ButtonType.YesOkAndNew;
             Assert.True(host.SaveSessions(true));
-            dialog.Verify(d => d.ShowDialog(It.IsAny<IDialogViewModel>()), Times.Exactly(2));
+            // A pair stored for the client now: the host asks before another client is taken, Cancel keeps this one.
+            ablb.StoreCommand.Execute(null);
+            answer = ButtonType.CancelClose;
+            Assert.False(DatabaseManager.SelectClient(database.CreateClient()));
+            Assert.Same(client, DatabaseManager.SelectedClient);
+            dialog.Verify(d => d.ShowDialog(It.IsAny<IDialogViewModel>()), Times.Exactly(3));
             ((SQLiteDatabase)database).Disconnect();
             Assert.Equal(ConnectionResult.Success, database.Connect());
             session = database.Single(c => Equals(c.DatabaseKey, client.DatabaseKey)).Sessions.Single(s => s.ModuleId == ModuleId.Aud);
