@@ -12,6 +12,7 @@ using Common.Data.Rem.ReXr;
 using Common.Data.SQLite;
 using Common.Interfaces.Access;
 using Common.Interfaces.Configuration;
+using Common.Interfaces.Core.RemHit;
 using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;
@@ -168,6 +169,19 @@ namespace Modules.RemModule.Tests
             Assert.False(recd.IsRunning);
             var curve = RemSession(module.ViewModel.Earside).OfType<RecdDataSet>().Single().Single();
             Assert.All(curve.CalcRecd(), p => Assert.InRange(p.Gain, 5.5, 6.5));
+
+            // REUR, picked next from the test list, plays its own level, not the coupler run's, over its first
+            // readings (each reaches the core's level regulator before the test).
+            var reur = module.ViewModel.Tests.OfType<ReXrTestViewModel>().Single(t => t.TestId == TestId.REUR);
+            module.ViewModel.SelectedTest = reur;
+            int readings = 0;
+            NewRmsDelegate onRms = (e, r, p) => readings++;
+            reur.RemCore.OnRms += onRms;
+            reur.StartCommand.Execute(null);
+            WaitWhile(() => readings < 4);
+            reur.StopCommand.Execute(null);
+            reur.RemCore.OnRms -= onRms;
+            Assert.Equal<double>(reur.Level, reur.RemCore.TestSignal.Level);
         }
     }
 }

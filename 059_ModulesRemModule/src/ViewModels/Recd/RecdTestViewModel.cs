@@ -255,6 +255,7 @@ namespace Modules.RemModule.ViewModels.Recd
             }
 
             LevelRegulator.UseProbeReference = false;
+            LevelRegulator.Mode = LevelRegulatorMode.Inactive;
             IsInEditMode = false;
 
             m_recdSettings.PropertyChanged -= OnRecdSettingsProperty;
