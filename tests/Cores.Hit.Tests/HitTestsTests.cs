@@ -53,7 +53,8 @@ public class HitTestsTests
         var control = Activate(Plug("hit-error", 0, 100));
         var test = control.GetTest<IFrequencyResponseTest>();
         test.Start();
-        WaitWhile(() => test.IsRunning);
+        // The error's state is set once the stop (which shows Stopped) has ended the run.
+        WaitWhile(() => test.IsRunning || test.TestState != HitTestState.CannotReachLevel);
 
         Assert.False(test.IsRunning);
         Assert.Equal(HitTestState.CannotReachLevel, test.TestState);
