@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Common.Config;
+using Common.Config.TestSettings.Common;
 using Common.Config.TestSettings.Hit;
 using Common.Data.Common;
 using Common.Data.Hit.Common;
@@ -71,22 +72,33 @@ namespace Modules.HitModule.Tests
             return (HitModuleViewModel)((HitModule)module).ViewModel;
         }
 
-        // Reference test gain with the custom frequencies of the test settings: an empty list is
-        // refused; on 500 Hz and 2 kHz each tone is regulated to the 60 dB reference (the speaker
-        // plays 65 dB). Stopped while the gain is short of the target (OSPL90 HFA 110 less 77: 33
-        // dB) it stores nothing; with the target at the aid's gain (97 less 77: 20 dB) the test ends
-        // there with its result, which is stored in the ear's session.
+        // OSPL90 on octave tones, with an aid chosen after the module opened as its setup tab
+        // chooses one: the curve is stored under that aid's name. Reference test gain with the
+        // custom frequencies of the test settings: an empty list is refused; on 500 Hz and 2 kHz
+        // each tone is regulated to the 60 dB reference (the speaker plays 65 dB). Stopped while the
+        // gain is short of the target (the OSPL90's HFA, 90 dB in and 20 dB gain, less 77: 33 dB) it
+        // stores nothing; with the target at the aid's gain (97 less 77: 20 dB) the test ends there
+        // with its result, which is stored in the ear's session.
         [Fact]
         public void ReferenceTestGainOnTheSettingsFrequenciesIsStoredOnlyWhenItEndsAtTheTarget()
         {
             var hit = Open();
             var wrapper = (BaseHitTestWrapperViewModel)hit.SelectedTest;
-            var test = wrapper.Tests.OfType<HitResultTestViewModel>().Single(t => t.TestId == TestId.ReferenceTestGain);
-            wrapper.SelectedTest = test;
             // One side: without a dispatcher the data of both would come on two threads at once.
             hit.HitCore.UseMicrophone = Earside.Left;
-            double? Stored() => DatabaseManager.Sessions.SingleOrDefault(s => s.ModuleId == ModuleId.Hit && s.Earside == hit.Earside)
-                ?.OfType<HitDataSet>().SingleOrDefault(d => d.TestId == TestId.ReferenceTestGain)?.RTG;
+            HitDataSet DataSet(TestId id) => DatabaseManager.Sessions.SingleOrDefault(s => s.ModuleId == ModuleId.Hit && s.Earside == hit.Earside)
+                ?.OfType<HitDataSet>().SingleOrDefault(d => d.TestId == id);
+            hit.HearingAidManager.SetHearingAid(Earside.Both, new HearingAidSettings("Mine"));
+            hit.HitSettings.MeasurementSettings.OctaveBands = 1;
+            var ospl90 = wrapper.Tests.OfType<FrequencyTestViewModel>().Single(t => t.TestId == TestId.Ospl90);
+            wrapper.SelectedTest = ospl90;
+            ospl90.StartCommand.Execute(null);
+            AwrcHardware.WaitWhile(() => ospl90.IsRunning);
+            Assert.Equal("Mine", DataSet(TestId.Ospl90).OfType<HitProbeCurveData>().Single().Conditions.HearingAidInfo.Name);
+
+            var test = wrapper.Tests.OfType<HitResultTestViewModel>().Single(t => t.TestId == TestId.ReferenceTestGain);
+            wrapper.SelectedTest = test;
+            double? Stored() => DataSet(TestId.ReferenceTestGain)?.RTG;
             var settings = hit.HitSettings.HitTestSettings;
             settings.RefTestGainFrequencyToUse = FrequencyToUse.Custom;
             settings.RefTestGainCustomFrequencies.Clear();
@@ -95,7 +107,6 @@ namespace Modules.HitModule.Tests
 
             settings.RefTestGainCustomFrequencies.Add(500);
             settings.RefTestGainCustomFrequencies.Add(2000);
-            hit.HitControl.Ospl90Hfa = 110;
             test.StartCommand.Execute(null);
             AwrcHardware.WaitWhile(() => ((IReferenceGainTest)test.HitTest).Gain == null);
             test.StopCommand.Execute(null);
