@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using System.Windows.Input;
 using Common.Config;
 using Common.Config.TestSettings.Common;
 using Common.Config.TestSettings.Hit;
@@ -72,6 +75,22 @@ namespace Modules.HitModule.Tests
             return (HitModuleViewModel)((HitModule)module).ViewModel;
         }
 
+        /// <summary>
+        /// Starts a test and waits for its view model to tell the end of the run, which it does once it
+        /// has stored the result (the test itself is seen to end before).
+        /// </summary>
+        private static void RunToEnd(INotifyPropertyChanged viewModel, ICommand start, Func<bool> isRunning)
+        {
+            using (var ended = new ManualResetEventSlim())
+            {
+                PropertyChangedEventHandler onChanged = (sender, args) => { if (args.PropertyName == "IsRunning" && !isRunning()) ended.Set(); };
+                viewModel.PropertyChanged += onChanged;
+                start.Execute(null);
+                Assert.True(ended.Wait(30000));
+                viewModel.PropertyChanged -= onChanged;
+            }
+        }
+
         // OSPL90 on octave tones, with an aid chosen after the module opened as its setup tab
         // chooses one: the curve is stored under that aid's name. Reference test gain with the
         // custom frequencies of the test settings: an empty list is refused; on 500 Hz and 2 kHz
@@ -92,8 +111,7 @@ namespace Modules.HitModule.Tests
             hit.HitSettings.MeasurementSettings.OctaveBands = 1;
             var ospl90 = wrapper.Tests.OfType<FrequencyTestViewModel>().Single(t => t.TestId == TestId.Ospl90);
             wrapper.SelectedTest = ospl90;
-            ospl90.StartCommand.Execute(null);
-            AwrcHardware.WaitWhile(() => ospl90.IsRunning);
+            RunToEnd(ospl90, ospl90.StartCommand, () => ospl90.IsRunning);
             Assert.Equal("Mine", DataSet(TestId.Ospl90).OfType<HitProbeCurveData>().Single().Conditions.HearingAidInfo.Name);
 
             var test = wrapper.Tests.OfType<HitResultTestViewModel>().Single(t => t.TestId == TestId.ReferenceTestGain);
@@ -114,9 +132,7 @@ namespace Modules.HitModule.Tests
             Assert.Null(Stored());
 
             hit.HitControl.Ospl90Hfa = 97;
-            test.StartCommand.Execute(null);
-            Assert.True(test.IsRunning);
-            AwrcHardware.WaitWhile(() => test.IsRunning);
+            RunToEnd(test, test.StartCommand, () => test.IsRunning);
 
             Assert.Equal(HitTestState.ResultReady, test.TestState);
             Assert.Equal(2000, hit.HitCore.TestSignal.Frequency);
