@@ -5,26 +5,15 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows.Input;
-using Common.Config;
 using Common.Config.TestSettings.Common;
 using Common.Config.TestSettings.Hit;
 using Common.Data.Common;
 using Common.Data.Hit.Common;
-using Common.Data.SQLite;
-using Common.Interfaces.Access;
-using Common.Interfaces.Configuration;
 using Common.Interfaces.Core.Hit;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;
-using Common.Interfaces.ModuleInterface;
-using Common.Interfaces.Setup;
-using Common.SuiteTools;
-using Modules.BaseModule.ViewModels.Common;
 using Modules.HitModule.ViewModels;
 using Modules.HitModule.ViewModels.Tests;
-using Moq;
-using Seldavex.MvvmTools.Interfaces;
-using Seldavex.MvvmTools.Services;
 using Tests.Shared;
 using Xunit;
 
@@ -39,38 +28,14 @@ namespace Modules.HitModule.Tests
         public void Dispose()
         {
             ((IDisposable)m_hardware.Device).Dispose();
-            SeldavexServiceProvider.UnRegister<IConfiguration>();
-            SeldavexServiceProvider.UnRegister<IAccessManager>();
-            SeldavexServiceProvider.UnRegister<IKeyboardOverrider>();
-            SeldavexServiceProvider.UnRegister<IModuleController>();
-            SuiteProps.Configuration = null;
-            DatabaseManager.Sessions.Clear();
             CModeSwitch.Unplug("hit-rtg");
-            try { Directory.Delete(m_dir, true); } catch (IOException) { }
+            ModuleStart.Close(m_dir);
         }
 
         /// <summary>The HIT module as the program's start opens it on the AWRC.</summary>
         private HitModuleViewModel Open()
         {
-            Directory.CreateDirectory(m_dir);
-            var values = new Dictionary<string, object> { ["CommonSettingsPath"] = m_dir, ["DataPath"] = m_dir, ["DefaultSettingsPath"] = m_dir, ["CompanyDataPath"] = m_dir };
-            var configuration = SeldavexServiceProvider.Register<IConfiguration>(Fake<IConfiguration>.Create(values));
-            SuiteProps.Configuration = configuration;
-            var settings = new SettingsManager(configuration);
-            values["SettingsManager"] = settings;
-            var controller = new Mock<IModuleController>();
-            controller.Setup(c => c.GetHardware(ModuleId.Hit)).Returns(m_hardware);
-            controller.Setup(c => c.SettingsManager).Returns(settings);
-            controller.Setup(c => c.Configuration).Returns(configuration);
-            controller.Setup(c => c.Sessions).Returns(DatabaseManager.Sessions);
-            controller.Setup(c => c.Database).Returns(new SQLiteDatabase(Path.Combine(m_dir, "hit.db")));
-            controller.Setup(c => c.EarsideController).Returns(new EarsideController());
-            SeldavexServiceProvider.Register<IAccessManager>(new Mock<IAccessManager>().Object);
-            var keyboard = SeldavexServiceProvider.Register<IKeyboardOverrider>(new Mock<IKeyboardOverrider>().Object);
-            controller.Setup(c => c.KeyboardOverrider).Returns(keyboard);
-            SeldavexServiceProvider.Register<IModuleController>(controller.Object);
-            var module = new ModuleCreator().CreateModule(controller.Object);
-            controller.Setup(c => c.SelectedModule).Returns(module);
+            var module = ModuleStart.Create(ModuleId.Hit, m_hardware, m_dir, controller => new ModuleCreator().CreateModule(controller));
             module.Activate();
             return (HitModuleViewModel)((HitModule)module).ViewModel;
         }

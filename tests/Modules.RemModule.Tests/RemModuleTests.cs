@@ -3,29 +3,18 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using Common.Config;
 using Common.Data.Aud.Audiometry;
 using Common.Data.Common;
 using Common.Data.Helpers.Calc;
 using Common.Data.Rem.Recd;
 using Common.Data.Rem.ReXr;
-using Common.Data.SQLite;
-using Common.Interfaces.Access;
-using Common.Interfaces.Configuration;
 using Common.Interfaces.Core.RemHit;
 using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;
-using Common.Interfaces.ModuleInterface;
-using Common.Interfaces.Setup;
-using Common.SuiteTools;
-using Modules.BaseModule.ViewModels.Common;
 using Modules.RemModule.ViewModels.Mpo;
 using Modules.RemModule.ViewModels.Recd;
 using Modules.RemModule.ViewModels.ReXr;
-using Moq;
-using Seldavex.MvvmTools.Interfaces;
-using Seldavex.MvvmTools.Services;
 using Tests.Shared;
 using Xunit;
 
@@ -51,20 +40,8 @@ namespace Modules.RemModule.Tests
         {
             m_module?.Deactivate();
             ((IDisposable)m_hardware.Device).Dispose();
-            SeldavexServiceProvider.UnRegister<IConfiguration>();
-            SeldavexServiceProvider.UnRegister<IAccessManager>();
-            SeldavexServiceProvider.UnRegister<IKeyboardOverrider>();
-            SeldavexServiceProvider.UnRegister<IModuleController>();
-            SuiteProps.Configuration = null;
-            DatabaseManager.Sessions.Clear();
             CModeSwitch.Unplug("rem-awrc");
-            try { Directory.Delete(m_dir, true); } catch (IOException) { }
-        }
-
-        // At most 30 s: the stand-in feeds its blocks in real time, and a loaded machine may lag.
-        private static void WaitWhile(Func<bool> condition)
-        {
-            for (int i = 0; i < 300 && condition(); i++) Thread.Sleep(100);
+            ModuleStart.Close(m_dir);
         }
 
         /// <summary>The program's start, then the REM module opened on the test.</summary>
@@ -74,24 +51,7 @@ namespace Modules.RemModule.Tests
             var tracks = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "rem-tracks")).FullName;
             File.WriteAllText(Path.Combine(tracks, "IstsMpo.playlist"), "[Tracks]\nists.wav\n");
             File.WriteAllBytes(Path.Combine(tracks, "ists.wav"), new byte[0]);
-            var values = new Dictionary<string, object> { ["CommonSettingsPath"] = m_dir, ["DataPath"] = m_dir, ["DefaultSettingsPath"] = m_dir, ["CompanyDataPath"] = m_dir, ["AudioTracksPath"] = tracks };
-            var configuration = SeldavexServiceProvider.Register<IConfiguration>(Fake<IConfiguration>.Create(values));
-            SuiteProps.Configuration = configuration;
-            var settings = new SettingsManager(configuration);
-            values["SettingsManager"] = settings;
-            var controller = new Mock<IModuleController>();
-            controller.Setup(c => c.GetHardware(ModuleId.Rem)).Returns(m_hardware);
-            controller.Setup(c => c.SettingsManager).Returns(settings);
-            controller.Setup(c => c.Configuration).Returns(configuration);
-            controller.Setup(c => c.Sessions).Returns(DatabaseManager.Sessions);
-            controller.Setup(c => c.Database).Returns(new SQLiteDatabase(Path.Combine(m_dir, "rem.db")));
-            controller.Setup(c => c.EarsideController).Returns(new EarsideController());
-            SeldavexServiceProvider.Register<IAccessManager>(new Mock<IAccessManager>().Object);
-            var keyboard = SeldavexServiceProvider.Register<IKeyboardOverrider>(new Mock<IKeyboardOverrider>().Object);
-            controller.Setup(c => c.KeyboardOverrider).Returns(keyboard);
-            SeldavexServiceProvider.Register<IModuleController>(controller.Object);
-            var module = new ModuleCreator().CreateModule(controller.Object);
-            controller.Setup(c => c.SelectedModule).Returns(module);
+            var module = ModuleStart.Create(ModuleId.Rem, m_hardware, m_dir, controller => new ModuleCreator().CreateModule(controller), new Dictionary<string, object> { ["AudioTracksPath"] = tracks });
             module.Parameters = new List<object> { testId };
             module.Activate();
             return m_module = (RemModule)module;
@@ -144,7 +104,7 @@ namespace Modules.RemModule.Tests
             // Stopped (as its Stop button does) at its first reading, which the noise repeating each
             // block gives whole: an auto stop comes on the stand-in's thread, from which the data set
             // made on the test's thread can't be changed under Mono (its Dispatcher.Invoke never returns).
-            WaitWhile(() => reur.RemCore.GetResult(Earside.Left) == null);
+            AwrcHardware.WaitWhile(() => reur.RemCore.GetResult(Earside.Left) == null);
             reur.StopCommand.Execute(null);
 
             var curve = RemSession(Earside.Left).OfType<ReXrDataSet>().Single(d => d.TestId == TestId.REUR).Single();
@@ -161,10 +121,10 @@ namespace Modules.RemModule.Tests
 
             var recd = Assert.IsType<RecdTestViewModel>(module.ViewModel.SelectedTest);
             recd.StartCouplerCommand.Execute(null);
-            WaitWhile(() => recd.IsRunning);
+            AwrcHardware.WaitWhile(() => recd.IsRunning);
             m_ear = 6;
             recd.StartEarCommand.Execute(null);
-            WaitWhile(() => recd.IsRunning);
+            AwrcHardware.WaitWhile(() => recd.IsRunning);
 
             Assert.False(recd.IsRunning);
             var curve = RemSession(module.ViewModel.Earside).OfType<RecdDataSet>().Single().Single();
@@ -178,7 +138,7 @@ namespace Modules.RemModule.Tests
             NewRmsDelegate onRms = (e, r, p) => readings++;
             reur.RemCore.OnRms += onRms;
             reur.StartCommand.Execute(null);
-            WaitWhile(() => readings < 4);
+            AwrcHardware.WaitWhile(() => readings < 4);
             reur.StopCommand.Execute(null);
             reur.RemCore.OnRms -= onRms;
             Assert.Equal<double>(reur.Level, reur.RemCore.TestSignal.Level);
