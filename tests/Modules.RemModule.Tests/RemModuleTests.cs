@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using Common.Data.Aud.Audiometry;
 using Common.Data.Common;
 using Common.Data.Helpers.Calc;
@@ -74,7 +73,7 @@ namespace Modules.RemModule.Tests
             Assert.True(mpo.IsRunning);
             // Each ear measured, the track plays to its end twice (the number of runs).
             var control = mpo.RemViewModel.RemCore.MpoControl;
-            for (int i = 0; i < 300 && (control.MakeMpo(Earside.Left).Length == 0 || control.MakeMpo(Earside.Right).Length == 0); i++) Thread.Sleep(100);
+            AwrcHardware.WaitWhile(() => control.MakeMpo(Earside.Left).Length == 0 || control.MakeMpo(Earside.Right).Length == 0);
             CPixMediaFileProducer.EndFiles();
             Assert.True(mpo.IsRunning);
             CPixMediaFileProducer.EndFiles();
