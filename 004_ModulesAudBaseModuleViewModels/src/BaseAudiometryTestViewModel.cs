@@ -1348,7 +1348,7 @@ namespace Modules.AudBaseModule.ViewModels {
             OnPropertyChanged( "MaxLevel" ) ;
             LevelUpCommand.Update();
             TestLevelUpCommand.Update();
-            break;
+            goto case "OutputChannel";
           case "MinLevel":
             OnPropertyChanged( "MinLevel" ) ;
             LevelDownCommand.Update();

@@ -64,7 +64,7 @@ namespace Modules.VROAModule.Tests
             map.OutputMap[OutputType.AC1] = new TransducerManager().CreateTransducer("EARTONE3A", TransducerType.AC, TransducerSubType.Inserts);
             storage.OutputMap = map;
             var calibration = new TransducerCalibration { TransducerId = "EARTONE3A" };
-            foreach (var frequency in new[] { 500, 1000, 2000, 4000 })
+            foreach (var frequency in new[] { 250, 500, 1000, 2000, 4000 })
                 calibration.SetLevel(Earside.Left, SignalType.Tone, frequency, 0);
             Assert.True(calibration.Save(storage));
 
@@ -150,7 +150,9 @@ namespace Modules.VROAModule.Tests
         }
 
         // The keys the program ships: Ctrl+S (the VROA map) starts the test, Right and Up move it to the next
-        // frequency and level, Esc (every module's) goes back.
+        // frequency and level, Esc (every module's) goes back. From the highest level at 4000 Hz (128.8 dB on
+        // the inserts) Right wraps to 250 Hz, whose maximum is 120.3 dB: the level comes down to it, and Down
+        // lowers it.
         [Fact]
         public void AKeyPressRunsTheCommandTheShippedKeyMapGivesIt()
         {
@@ -163,6 +165,14 @@ namespace Modules.VROAModule.Tests
             Assert.True(keys.HandlePreviewKeyDown(new KeyEvent(Key.Right), false));
             Assert.True(keys.HandlePreviewKeyDown(new KeyEvent(Key.Up), false));
             Assert.Equal((2000, 70), (test.Frequency, test.Level));
+            Assert.True(keys.HandlePreviewKeyDown(new KeyEvent(Key.Right), false));
+            for (var level = 70; level < 130; level += 5)
+                Assert.True(keys.HandlePreviewKeyDown(new KeyEvent(Key.Up), false));
+            Assert.Equal((4000, 130), (test.Frequency, test.Level));
+            Assert.True(keys.HandlePreviewKeyDown(new KeyEvent(Key.Right), false));
+            Assert.Equal((250, 120), (test.Frequency, test.Level));
+            Assert.True(keys.HandlePreviewKeyDown(new KeyEvent(Key.Down), false));
+            Assert.Equal((250, 115), (test.Frequency, test.Level));
             Assert.True(keys.HandlePreviewKeyDown(new KeyEvent(Key.Escape), false));
             m_controller.Verify(c => c.Back());
         }
