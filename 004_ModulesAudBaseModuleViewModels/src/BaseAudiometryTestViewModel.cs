@@ -1330,7 +1330,7 @@ namespace Modules.AudBaseModule.ViewModels {
             }
             break;
           case "OutputChannel":
-            // A new output channel has a different range, so both levels are re-snapped to it.
+            // A new output channel (or maximum) has a different range, so both levels are re-snapped to it.
             // Channel 2 uses channel 1's range only when it carries the binaural signal.
             Level = RoundLevel( Level , 0 );
             Level2 = RoundLevel( Level2 , IsLevelBinaural ? 1 : 0 );
