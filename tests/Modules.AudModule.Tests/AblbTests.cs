@@ -139,24 +139,25 @@ namespace Modules.AudModule.Tests
             Assert.Equal((2000, 90, 100), (point.Frequency, point.LevelLeft, point.LevelRight));
 
             // Closing asks about it: Cancel keeps the program open. Yes shows the client selector, where
-            // the user chooses a client; the pair is saved into it.
+            // OK with no client picked saves nothing and keeps the program open; once the user chooses
+            // a client, the pair is saved into it.
             var client = database.CreateClient();
             Assert.True(client.Save());
             var answer = ButtonType.CancelClose;
+            IClient picked = null;
             dialog.Setup(d => d.ShowDialog(It.IsAny<IDialogViewModel>())).Returns(() => answer);
             dialog.Setup(d => d.ShowWindow(It.IsAny<IWindowViewModel>(), (Rect?)null, true)).Callback<IWindowViewModel, Rect?, bool>((selector, rect, modal) =>
             {
-                selector.GetType().GetProperty("SelectedClient").SetValue(selector, client);
+                selector.GetType().GetProperty("SelectedClient").SetValue(selector, picked);
                 ((ICommand)selector.GetType().GetProperty("SelectClientCommand").GetValue(selector)).Execute(null);
             });
             Assert.False(host.CloseApplication());
             answer = ButtonType.YesOkAndNew;
+            Assert.False(host.CloseApplication());
+            Assert.True(session.HasNewData);
+            Assert.Null(session.Client);
+            picked = client;
             Assert.True(host.SaveSessions(true));
-            // A pair stored for the client now: the host asks before another client is taken, Cancel keeps this one.
-            ablb.StoreCommand.Execute(null);
-            answer = ButtonType.CancelClose;
-            Assert.False(DatabaseManager.SelectClient(database.CreateClient()));
-            Assert.Same(client, DatabaseManager.SelectedClient);
             dialog.Verify(d => d.ShowDialog(It.IsAny<IDialogViewModel>()), Times.Exactly(3));
             ((SQLiteDatabase)database).Disconnect();
             Assert.Equal(ConnectionResult.Success, database.Connect());

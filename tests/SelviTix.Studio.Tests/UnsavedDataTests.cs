@@ -26,6 +26,7 @@ namespace SelviTix.Studio.Tests
         public void Dispose()
         {
             SuiteProps.UnRegister<IDialogHelper>();
+            SuiteProps.Configuration = null;
             (DatabaseManager.Database as SQLiteDatabase)?.Disconnect();
             DatabaseManager.Database = null;
             Directory.Delete(m_dir, true);
@@ -35,8 +36,16 @@ namespace SelviTix.Studio.Tests
         public void CancellingTheSaveQuestionKeepsTheProgramOpenAndTheClient_WithTheUnsavedResults()
         {
             Directory.CreateDirectory(m_dir);
-            var database = new SQLiteDatabase(Path.Combine(m_dir, "Studio.db"));
-            Assert.Equal(ConnectionResult.Success, database.Connect());
+            // The main view model builds its WPF window, which doesn't run here: it is taken without
+            // its constructor, with what its start gives it, and connects the store as the program
+            // does (a rooted program key keeps its data folder in the test's folder).
+            var host = (MainViewModel)FormatterServices.GetUninitializedObject(typeof(MainViewModel));
+            void Set(string field, object value) => typeof(MainViewModel).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(host, value);
+            var configuration = new ConfigurationNS.Configuration(Path.Combine(m_dir, "Studio"), typeof(UnsavedDataTests).Assembly) { InstallPath = m_dir };
+            SuiteProps.Configuration = configuration;
+            Set("m_configuration", configuration);
+            Set("m_sessionFile", new SessionFile());
+            var database = (IDatabase)typeof(MainViewModel).GetMethod("ConnectDatabase", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(host, new object[] { DatabaseType.SQLite });
             var client = database.CreateClient();
             var other = database.CreateClient();
             Assert.True(client.Save() && other.Save());
@@ -52,12 +61,6 @@ namespace SelviTix.Studio.Tests
             var dialog = new Mock<IDialogHelper>();
             dialog.Setup(d => d.ShowDialog(It.IsAny<IDialogViewModel>())).Returns(() => answer);
             SuiteProps.Register<IDialogHelper>(dialog.Object);
-
-            // The main view model builds its WPF window, which doesn't run here: it is taken without
-            // its constructor, with the session file it makes, and asked by the store as it connects it.
-            var host = (MainViewModel)FormatterServices.GetUninitializedObject(typeof(MainViewModel));
-            typeof(MainViewModel).GetField("m_sessionFile", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(host, new SessionFile());
-            database.CanSwitchClientFunc += host.AskToSave;
 
             Assert.False(DatabaseManager.SelectClient(other));
             Assert.False(host.CloseApplication());

@@ -559,7 +559,7 @@ namespace SelviTix.Studio.ViewModels
         /// <summary>
         /// Saves the sessions with new data (after asking when <paramref name="ask"/>: No saves
         /// nothing), without a client into the client then chosen; false only when the user cancels
-        /// or the save fails (also when unsaved data can't be saved).
+        /// (or chooses no client) or the save fails (also when unsaved data can't be saved).
         /// </summary>
         public bool SaveSessions(bool ask)
         {
@@ -571,7 +571,7 @@ namespace SelviTix.Studio.ViewModels
                 if (answer != ButtonType.YesOkAndNew)
                     return answer == ButtonType.OkNo;
             }
-            if (DatabaseManager.SelectedClient == null && !ShowClientSelector())
+            if (DatabaseManager.SelectedClient == null && (!ShowClientSelector() || DatabaseManager.SelectedClient == null))
                 return false;
             SuiteProps.StartWaitCursor();
             // HearingBI uploads what is saved.

@@ -777,7 +777,11 @@ namespace Modules.RemModule.ViewModels
             }
         }
 
-        private void OnSessionsCollectionChanged(object sender, NotifyCollectionChangedEventArgs args) => m_audTestViewModel.UpdateDataSet();
+        private void OnSessionsCollectionChanged(object sender, NotifyCollectionChangedEventArgs args)
+        {
+            m_audTestViewModel.UpdateDataSet();
+        }
+
         /// <summary>
         /// Gets aud data set.
         /// </summary>
