@@ -85,11 +85,9 @@ public class HitTestsTests
     public void EquivalentInputNoiseIsTheNoiseWithTheSignalOffLessTheGainAt50dB()
     {
         // The aid gives 25 dB and adds white noise of 40 dB at its input: 20.2 dB in the third octave at 1 kHz.
-        var settings = new HitSettings();
-        settings.MeasurementSettings.OctaveBands = 3;
         var random = new Random(1);
         double noise = Math.Sqrt(3) * 20e-6 * Math.Pow(10, 40 / 20.0);
-        var control = Activate(Plug("hit-ein", 25, f => 0, x => x + (2 * random.NextDouble() - 1) * noise), settings);
+        var control = Activate(Plug("hit-ein", 25, f => 0, x => x + (2 * random.NextDouble() - 1) * noise));
         control.HearingAid.HfaFrequencies = new[] { 1000 };
         var test = control.GetTest<IEquivalentInputNoiseTest>();
         test.Start();

@@ -5,13 +5,17 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows.Input;
+using Common.Config.Suite;
 using Common.Config.TestSettings.Common;
 using Common.Config.TestSettings.Hit;
 using Common.Data.Common;
 using Common.Data.Hit.Common;
+using Common.Data.Hit.InputOutput;
 using Common.Interfaces.Core.Hit;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;
+using Common.Interfaces.ModuleInterface;
+using Common.SuiteTools;
 using Modules.HitModule.ViewModels;
 using Modules.HitModule.ViewModels.Tests;
 using Tests.Shared;
@@ -29,12 +33,16 @@ namespace Modules.HitModule.Tests
         {
             ((IDisposable)m_hardware.Device).Dispose();
             CModeSwitch.Unplug("hit-rtg");
+            SuiteProps.UnRegister<KeyMapSettings>();
             ModuleStart.Close(m_dir);
         }
 
-        /// <summary>The HIT module as the program's start opens it on the AWRC.</summary>
+        /// <summary>The HIT module as the program's start opens it on the AWRC, with a key map that binds Ctrl+X to the ear switch.</summary>
         private HitModuleViewModel Open()
         {
+            var keys = new KeyMap();
+            keys.DownMap[new KeyEvent(Key.X, ModifierKeys.Control)] = Commands.ToggleEarside;
+            SuiteProps.Register<KeyMapSettings>(new KeyMapSettings(false) { ModuleKeyMaps = { [ModuleId.Hit] = keys } });
             var module = ModuleStart.Create(ModuleId.Hit, m_hardware, m_dir, controller => new ModuleCreator().CreateModule(controller));
             module.Activate();
             return (HitModuleViewModel)((HitModule)module).ViewModel;
@@ -56,13 +64,14 @@ namespace Modules.HitModule.Tests
             }
         }
 
-        // OSPL90 on octave tones, with an aid chosen after the module opened as its setup tab
+        // Ctrl+X through the module's keys switches it to the left ear, whose session then holds
+        // the curves. OSPL90 on octave tones, with an aid chosen after the module opened as its setup tab
         // chooses one: the curve is stored under that aid's name. Reference test gain with the
         // custom frequencies of the test settings: an empty list is refused; on 500 Hz and 2 kHz
         // each tone is regulated to the 60 dB reference (the speaker plays 65 dB). Stopped while the
         // gain is short of the target (the OSPL90's HFA, 90 dB in and 20 dB gain, less 77: 33 dB) it
         // stores nothing; with the target at the aid's gain (97 less 77: 20 dB) the test ends there
-        // with its result, which is stored in the ear's session.
+        // with its result, which is stored in the ear's session. An input/output curve holds the aid too.
         [Fact]
         public void ReferenceTestGainOnTheSettingsFrequenciesIsStoredOnlyWhenItEndsAtTheTarget()
         {
@@ -70,8 +79,10 @@ namespace Modules.HitModule.Tests
             var wrapper = (BaseHitTestWrapperViewModel)hit.SelectedTest;
             // One side: without a dispatcher the data of both would come on two threads at once.
             hit.HitCore.UseMicrophone = Earside.Left;
-            HitDataSet DataSet(TestId id) => DatabaseManager.Sessions.SingleOrDefault(s => s.ModuleId == ModuleId.Hit && s.Earside == hit.Earside)
+            HitDataSet DataSet(TestId id) => DatabaseManager.Sessions.SingleOrDefault(s => s.ModuleId == ModuleId.Hit && s.Earside == Earside.Left)
                 ?.OfType<HitDataSet>().SingleOrDefault(d => d.TestId == id);
+            Assert.True(hit.Module.KeyboardHandler.HandleKeyDown(new KeyEvent(Key.X, ModifierKeys.Control), false));
+            Assert.Equal(Earside.Left, hit.Earside);
             hit.HearingAidManager.SetHearingAid(Earside.Both, new HearingAidSettings("Mine"));
             hit.HitSettings.MeasurementSettings.OctaveBands = 1;
             var ospl90 = wrapper.Tests.OfType<FrequencyTestViewModel>().Single(t => t.TestId == TestId.Ospl90);
@@ -103,6 +114,13 @@ namespace Modules.HitModule.Tests
             Assert.Equal(2000, hit.HitCore.TestSignal.Frequency);
             Assert.InRange(hit.HitCore.TestSignal.Level, 64, 66);
             Assert.InRange(Stored().Value, 19, 21);
+
+            var inputOutput = wrapper.Tests.OfType<HitResultTestViewModel>().Single(t => t.TestId == TestId.InputOutput);
+            wrapper.SelectedTest = inputOutput;
+            settings.InputOutputFrequencyToUse = FrequencyToUse.Custom;
+            settings.InputOutputCustomFrequencies.Add(1000);
+            RunToEnd(inputOutput, inputOutput.StartCommand, () => inputOutput.IsRunning);
+            Assert.Equal("Mine", DataSet(TestId.InputOutput).OfType<InputOutputCurveData>().Single().Conditions.HearingAidInfo.Name);
             hit.Deactivate();
         }
     }

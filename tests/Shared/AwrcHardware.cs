@@ -9,7 +9,7 @@ using Hardware.AWRCHardware;
 namespace Tests.Shared
 {
     /// <summary>
-    /// An AWRC in the device stand-in under the id, as the hardware manager lists it; <see cref="Plug(string, double, Func{double, double})"/>
+    /// An AWRC in the device stand-in under the id, as the hardware manager lists it; <see cref="Plug(string, double, Func{double, double}, Func{double, double})"/>
     /// plugs one whose microphones pick up what its playback makes.
     /// </summary>
     internal class AwrcHardware : IHardware

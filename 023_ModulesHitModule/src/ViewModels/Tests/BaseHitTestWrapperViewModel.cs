@@ -28,6 +28,9 @@ namespace Modules.HitModule.ViewModels.Tests
             m_hitSettings = hitModuleViewModel.HitSettings;
         }
 
+        /// <summary>The module's own ear, which its screen shows and Ctrl+X switches.</summary>
+        public override IEarsideController EarsideController => m_hitModuleViewModel.EarsideController;
+
         public IList<ITest> Tests => m_tests;
 
         public virtual ITest SelectedTest

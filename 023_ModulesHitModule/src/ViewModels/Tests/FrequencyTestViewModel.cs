@@ -12,6 +12,7 @@ using Common.Interfaces.Core.Common;
 using Common.Interfaces.Core.Hit;
 using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
+using Common.Interfaces.ModuleInterface;
 using Common.Interfaces.Setup;
 using Common.SelviTixUiElements.Module.ViewModels.Hit;
 using Modules.BaseModule.ViewModels;
@@ -62,6 +63,9 @@ namespace Modules.HitModule.ViewModels.Tests
         #region Settings and test
 
         public HitSettings HitSettings => m_hitModuleViewModel.HitSettings;
+
+        /// <summary>The module's own ear, which its screen shows and Ctrl+X switches.</summary>
+        public override IEarsideController EarsideController => m_hitModuleViewModel.EarsideController;
 
         protected virtual MeasurementSettings MeasurementSettings => HitSettings.MeasurementSettings;
 

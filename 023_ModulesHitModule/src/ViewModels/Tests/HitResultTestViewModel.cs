@@ -4,11 +4,13 @@ using System.Linq;
 using System.Windows;
 using Common.Config.TestSettings.Hit;
 using Common.Data.Hit.AttackRelease;
+using Common.Data.Hit.Common;
 using Common.Data.Hit.EquivInputNoise;
 using Common.Data.Hit.HarmonicDistortion;
 using Common.Data.Hit.InputOutput;
 using Common.Interfaces.Core.Hit;
 using Common.Interfaces.Enums;
+using Common.Interfaces.ModuleInterface;
 using Common.Interfaces.Setup;
 using Common.SelviTixUiElements.Module.ViewModels.Hit;
 using Common.SelviTixUiElements.Module.ViewModels.Hit.AttackRelease;
@@ -45,6 +47,9 @@ namespace Modules.HitModule.ViewModels.Tests
         }
 
         private HitTestSettings TestSettings => m_hitModuleViewModel.HitSettings.HitTestSettings;
+
+        /// <summary>The module's own ear, which its screen shows and Ctrl+X switches.</summary>
+        public override IEarsideController EarsideController => m_hitModuleViewModel.EarsideController;
 
         private IHitHearingAid HearingAid => m_hitModuleViewModel.HitControl.HearingAid;
 
@@ -108,11 +113,13 @@ namespace Modules.HitModule.ViewModels.Tests
         {
             var dataSet = m_hitModuleViewModel.GetHitDataSet(Earside, TestId, true);
             if (dataSet == null) return;
+            // Each curve holds the aid, as the frequency tests store it.
+            HearingAidInfo Aid() => (HearingAidInfo)m_hitModuleViewModel.HearingAidInfo?.Clone();
             switch (HitTest)
             {
                 case IInputOutputTest inputOutput when inputOutput.ResultData != null:
                     for (int i = 0; i < inputOutput.ResultData.Count; i++)
-                        dataSet.Add(new InputOutputCurveData { Frequency = inputOutput.Frequencies[i], Points = inputOutput.ResultData[i] });
+                        dataSet.Add(new InputOutputCurveData { Frequency = inputOutput.Frequencies[i], Points = inputOutput.ResultData[i], Conditions = { HearingAidInfo = Aid() } });
                     break;
                 case IAttackReleaseTest attackRelease when attackRelease.ResultAttackRelease != null:
                     foreach (var result in attackRelease.ResultAttackRelease)
@@ -125,7 +132,8 @@ namespace Modules.HitModule.ViewModels.Tests
                             AttackTime = result.Attack?.Time ?? 0,
                             AttackStartTime = result.Attack?.StartTime ?? 0,
                             ReleaseTime = result.Release?.Time ?? 0,
-                            ReleaseStartTime = result.Release?.StartTime ?? 0
+                            ReleaseStartTime = result.Release?.StartTime ?? 0,
+                            Conditions = { HearingAidInfo = Aid() }
                         });
                     break;
                 case IReferenceGainTest referenceGain:
@@ -133,10 +141,10 @@ namespace Modules.HitModule.ViewModels.Tests
                     break;
                 case IHarmonicDistortionTest harmonicDistortion when harmonicDistortion.ResultThd != null:
                     foreach (var result in harmonicDistortion.ResultThd)
-                        dataSet.Add(new HarmonicDistortionCurveData(result.Frequency, result.Level, result.Points?.ToArray(), result.Thd));
+                        dataSet.Add(new HarmonicDistortionCurveData(result.Frequency, result.Level, result.Points?.ToArray(), result.Thd) { Conditions = { HearingAidInfo = Aid() } });
                     break;
                 case IEquivalentInputNoiseTest noise when noise.ResultEin != null:
-                    dataSet.Add(new EquivInputNoiseCurveData(noise.ResultData, noise.ResultEin.Value, noise.ResultHfa50 ?? 0));
+                    dataSet.Add(new EquivInputNoiseCurveData(noise.ResultData, noise.ResultEin.Value, noise.ResultHfa50 ?? 0) { Conditions = { HearingAidInfo = Aid() } });
                     break;
             }
             UpdateCurves();

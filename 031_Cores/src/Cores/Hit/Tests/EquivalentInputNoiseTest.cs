@@ -15,6 +15,7 @@ namespace Cores.Hit.Tests
 
         double? m_hfa50;
         double? m_noiseHfa;
+        int? m_octaveBands;
 
         public EquivalentInputNoiseTest(HitControl hitControl) : base(hitControl)
         {
@@ -46,15 +47,28 @@ namespace Cores.Hit.Tests
                 m_hfa50 = CalcHfa(ResultData, ProbePoint.Type.Gain);
                 if (m_hfa50 != null)
                 {
-                    // The regulator would raise the silent signal: the noise is measured with it off.
+                    // The regulator would raise the silent signal: the noise is measured with it off,
+                    // in third-octave bands whatever the resolution (a finer band holds less of the noise).
                     HitCore.IsLevelRegulatorDisabled = true;
                     HitCore.TestSignal.SignalType = Common.Interfaces.Enums.SignalType.Silent;
+                    m_octaveBands = HitCore.OctaveBands;
+                    HitCore.OctaveBands = 3;
                     TestProgress = 0.5;
                     HitCore.Start(true);
                     return;
                 }
             }
             base.Stop(saveResult);
+        }
+
+        /// <summary>When the test ends after its noise run, the bands, signal and regulator that run changed are given back.</summary>
+        protected override void OnStop()
+        {
+            base.OnStop();
+            if (m_hfa50 == null) return;
+            HitCore.OctaveBands = m_octaveBands;
+            HitCore.TestSignal.SignalType = (Common.Interfaces.Enums.SignalType)SignalType;
+            HitCore.IsLevelRegulatorDisabled = null;
         }
 
         protected override bool ProcessResult()

@@ -69,6 +69,8 @@ namespace Cores.Hit.Tests
         /// <summary>Only a gain that auto stop found at the target is the result.</summary>
         protected override bool ProcessResult() => IsTargetReached;
 
+        private bool IsTargetReached => AutoStop && (TargetGain != null) && (Gain != null) && Math.Abs(Gain.Value - TargetGain.Value) <= 3;
+
         #endregion
 
         #region Callbacks
@@ -114,8 +116,6 @@ namespace Cores.Hit.Tests
             (HitControl.FogHfa != null) && (TargetGain != null) && ((double)HitControl.FogHfa >= (double)TargetGain);
 
         public bool AutoStop { get; set; }
-
-        private bool IsTargetReached => AutoStop && (TargetGain != null) && (Gain != null) && Math.Abs(Gain.Value - TargetGain.Value) <= 3;
 
         public IList<int> Frequencies { get; set; }
 
