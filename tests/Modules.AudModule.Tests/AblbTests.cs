@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Runtime.Serialization;
 using System.Windows;
 using System.Windows.Input;
 using Common.Config;
@@ -26,7 +24,6 @@ using Modules.BaseModule.ViewModels.Common;
 using Moq;
 using Seldavex.MvvmTools.Interfaces;
 using Seldavex.MvvmTools.Services;
-using SelviTix.Studio.Services;
 using SelviTix.Studio.ViewModels;
 using Tests.Shared;
 using Xunit;
@@ -89,18 +86,13 @@ namespace Modules.AudModule.Tests
             SuiteProps.Configuration = Fake<IConfiguration>.Create(values);
             var settings = new SettingsManager(SuiteProps.Configuration);
             values["SettingsManager"] = settings;
-            // The host's window doesn't run here: it is taken without its constructor, with what its
-            // start gives it, and connects the store as the program does (a rooted program key keeps its
-            // data folder in the test's folder).
-            var host = (MainViewModel)FormatterServices.GetUninitializedObject(typeof(MainViewModel));
+            // The host (a rooted program key keeps its data folder in the test's folder) connects the store.
+            var host = StudioHost.Create(new ConfigurationNS.Configuration(Path.Combine(m_dir, "aud"), typeof(AblbTests).Assembly) { InstallPath = m_dir });
             var dialog = new Mock<IDialogHelper>();
-            void Set(string field, object value) => typeof(MainViewModel).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(host, value);
-            Set("m_configuration", new ConfigurationNS.Configuration(Path.Combine(m_dir, "aud"), typeof(AblbTests).Assembly) { InstallPath = m_dir });
-            Set("m_sessionFile", new SessionFile());
-            Set("<DialogHelper>k__BackingField", dialog.Object);
+            host.Set("<DialogHelper>k__BackingField", dialog.Object);
             SeldavexServiceProvider.Register<IDialogHelper>(dialog.Object);
-            var database = (IDatabase)typeof(MainViewModel).GetMethod("ConnectDatabase", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(host, new object[] { DatabaseType.SQLite });
-            Set("<Database>k__BackingField", database);
+            var database = host.ConnectDatabase();
+            host.Set("<Database>k__BackingField", database);
             var controller = new Mock<IModuleController>();
             controller.Setup(c => c.GetHardware(ModuleId.Aud)).Returns(m_hardware);
             controller.Setup(c => c.SettingsManager).Returns(settings);

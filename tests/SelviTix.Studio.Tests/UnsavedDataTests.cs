@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Runtime.Serialization;
 using Common.Data.Common;
 using Common.Data.Hit.Common;
 using Common.Data.Hit.FrequencyResponse;
@@ -13,8 +11,8 @@ using Common.Interfaces.Enums;
 using Common.SuiteTools;
 using Moq;
 using Seldavex.MvvmTools.Interfaces;
-using SelviTix.Studio.Services;
 using SelviTix.Studio.ViewModels;
+using Tests.Shared;
 using Xunit;
 
 namespace SelviTix.Studio.Tests
@@ -36,16 +34,10 @@ namespace SelviTix.Studio.Tests
         public void CancellingTheSaveQuestionKeepsTheProgramOpenAndTheClient_WithTheUnsavedResults()
         {
             Directory.CreateDirectory(m_dir);
-            // The main view model builds its WPF window, which doesn't run here: it is taken without
-            // its constructor, with what its start gives it, and connects the store as the program
-            // does (a rooted program key keeps its data folder in the test's folder).
-            var host = (MainViewModel)FormatterServices.GetUninitializedObject(typeof(MainViewModel));
-            void Set(string field, object value) => typeof(MainViewModel).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(host, value);
-            var configuration = new ConfigurationNS.Configuration(Path.Combine(m_dir, "Studio"), typeof(UnsavedDataTests).Assembly) { InstallPath = m_dir };
-            SuiteProps.Configuration = configuration;
-            Set("m_configuration", configuration);
-            Set("m_sessionFile", new SessionFile());
-            var database = (IDatabase)typeof(MainViewModel).GetMethod("ConnectDatabase", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(host, new object[] { DatabaseType.SQLite });
+            // A rooted program key keeps the host's data folder in the test's folder.
+            SuiteProps.Configuration = new ConfigurationNS.Configuration(Path.Combine(m_dir, "Studio"), typeof(UnsavedDataTests).Assembly) { InstallPath = m_dir };
+            var host = StudioHost.Create(SuiteProps.Configuration);
+            var database = host.ConnectDatabase();
             var client = database.CreateClient();
             var other = database.CreateClient();
             Assert.True(client.Save() && other.Save());
