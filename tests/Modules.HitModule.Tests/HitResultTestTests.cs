@@ -37,13 +37,12 @@ namespace Modules.HitModule.Tests
             ModuleStart.Close(m_dir);
         }
 
-        /// <summary>The HIT module as the program's start opens it on the AWRC, with a key map that binds Ctrl+X to the ear switch.</summary>
+        /// <summary>The HIT module as the program's start opens it on the AWRC, with the key map the program ships.</summary>
         private HitModuleViewModel Open()
         {
-            var keys = new KeyMap();
-            keys.DownMap[new KeyEvent(Key.X, ModifierKeys.Control)] = Commands.ToggleEarside;
-            SuiteProps.Register<KeyMapSettings>(new KeyMapSettings(false) { ModuleKeyMaps = { [ModuleId.Hit] = keys } });
-            var module = ModuleStart.Create(ModuleId.Hit, m_hardware, m_dir, controller => new ModuleCreator().CreateModule(controller));
+            var protectedSettings = new Dictionary<string, object> { ["ProtectedSettingsPath"] = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "Settings") };
+            var module = ModuleStart.Create(ModuleId.Hit, m_hardware, m_dir, controller => new ModuleCreator().CreateModule(controller), protectedSettings);
+            SuiteProps.Register<KeyMapSettings>(new KeyMapSettings());
             module.Activate();
             return (HitModuleViewModel)((HitModule)module).ViewModel;
         }
