@@ -2073,7 +2073,7 @@ namespace WelvoVex
                 for (int i = 0; i < num; i++)
                 {
                     name = string.Empty;
-                    USB_GetSDDirectoryName((byte)num, ref name);
+                    USB_GetSDDirectoryName((byte)i, ref name);
                     list[i] = name;
                 }
             }
