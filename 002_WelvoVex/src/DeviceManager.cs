@@ -339,8 +339,8 @@ namespace WelvoVex
         public ERROR_MSG SetSignal(byte channel, bool on)
         {
             // Turning the signal off blocks the caller so the tone can decay before the next
-            // command; the returned code is that of the status read, not of USB_SetSignal, when
-            // switching off.
+            // command; when switching off, the code of the status read is returned only if
+            // USB_SetSignal succeeded.
             ERROR_MSG e = USB_SetSignal(channel, on);
             
             // EN ISO 8253-1:2010 - 5.7 Stimuli-start transients
@@ -350,7 +350,9 @@ namespace WelvoVex
             {
                 //5.2.4.2 tone attenuation-decay time
                 BoardStatus bs = new BoardStatus();
-                e = USB_GetDeviceStatus(ref bs);
+                ERROR_MSG statusError = USB_GetDeviceStatus(ref bs);
+                if (e == ERROR_MSG.NO_ERRORS)
+                    e = statusError;
                 int decayTime = 0;
                 if (channel == 0)
                 {
