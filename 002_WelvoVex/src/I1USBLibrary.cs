@@ -5,22 +5,22 @@ using System.Runtime.Serialization;
 namespace WelvoVex
 {
 	/// <summary>
-	/// Explicit layout of a 56-byte record. The fields end at byte 44 (28 + 16), so the last 12
+	/// Sequential layout of a 56-byte record. The fields end at byte 44 (28 + 16), so the last 12
 	/// bytes are padding that Size keeps, and the managed and wire sizes agree.
 	/// </summary>
-	[StructLayout(LayoutKind.Explicit, Pack = 1, Size = 56)]
+	[StructLayout(LayoutKind.Sequential, Pack = 1, Size = 56)]
 	public struct USB_ChargerStatus
 	{ 
 		/// <summary>
-		/// ByValTStr makes this a fixed 8-byte slot, not a pointer. The offsets below assume that
-		/// width, so changing SizeConst means moving every later FieldOffset.
+		/// ByValTStr makes this a fixed 8-byte slot, not a pointer. The fields below follow in
+		/// order, so changing SizeConst moves every later field.
 		/// </summary>
-		[FieldOffset(0), MarshalAs(UnmanagedType.ByValTStr, SizeConst = 8)] public string Name;
-		[FieldOffset(8), MarshalAs(UnmanagedType.U4)] public UInt32 User;
-		[FieldOffset(12), MarshalAs(UnmanagedType.ByValTStr, SizeConst = 8)] public string Location;
-		[FieldOffset(20), MarshalAs(UnmanagedType.U4)] public UInt32 TimeStamp;
-		[FieldOffset(24), MarshalAs(UnmanagedType.U4)] public UInt32 Sequence;
-		[FieldOffset(28), MarshalAs(UnmanagedType.ByValTStr, SizeConst = 16)] public string Tracking;
+		[MarshalAs(UnmanagedType.ByValTStr, SizeConst = 8)] public string Name;
+		[MarshalAs(UnmanagedType.U4)] public UInt32 User;
+		[MarshalAs(UnmanagedType.ByValTStr, SizeConst = 8)] public string Location;
+		[MarshalAs(UnmanagedType.U4)] public UInt32 TimeStamp;
+		[MarshalAs(UnmanagedType.U4)] public UInt32 Sequence;
+		[MarshalAs(UnmanagedType.ByValTStr, SizeConst = 16)] public string Tracking;
 	}
 
 	/// <summary>
@@ -449,8 +449,9 @@ namespace WelvoVex
 	{
 
 		/// <summary>
-		/// It has no EnumMember attribute, unlike the other members.
+		/// It has an EnumMember attribute, like the other members.
 		/// </summary>
+		[EnumMember(Value = "UNKNOWN")]
 		UNKNOWN               =   0,
 
 		[EnumMember(Value = "TYMP")]
