@@ -27,16 +27,15 @@ namespace WelvoVex
 
         public PumpType(BoardPumpType pump)
         {
-            // Every flag below is read from bit 0 of pumpbits, so all eight always hold the same
-            // value.
+            // Each flag below is read from its own bit of pumpbits, bit 0 through bit 7 in order.
             this.pump_enabled = (pump.pumpbits & 0x01) != 0;
-            this.ctrl_enabled = (pump.pumpbits & 0x01) != 0;
-            this.int_ext = (pump.pumpbits & 0x01) != 0;
-            this.etf_mode = (pump.pumpbits & 0x01) != 0;
-            this.pump_calib = (pump.pumpbits & 0x01) != 0;
-            this.over_current = (pump.pumpbits & 0x01) != 0;
-            this.leakage = (pump.pumpbits & 0x01) != 0;
-            this.pwr_fail = (pump.pumpbits & 0x01) != 0;
+            this.ctrl_enabled = (pump.pumpbits & 0x02) != 0;
+            this.int_ext = (pump.pumpbits & 0x04) != 0;
+            this.etf_mode = (pump.pumpbits & 0x08) != 0;
+            this.pump_calib = (pump.pumpbits & 0x10) != 0;
+            this.over_current = (pump.pumpbits & 0x20) != 0;
+            this.leakage = (pump.pumpbits & 0x40) != 0;
+            this.pwr_fail = (pump.pumpbits & 0x80) != 0;
             this.CurrentPressureInt = pump.CurrentPressureInt;
             this.CurrentPressureExt = pump.CurrentPressureExt;
             this.CurrentTargetPressure = pump.CurrentTargetPressure;
