@@ -653,7 +653,10 @@ namespace WelvoVex
 
         private void ClearAsyncMessaggeQueue()
         {
-            m_asyncMessaggesQueue.Clear();
+            lock (m_asyncMessaggesLock)
+            {
+                m_asyncMessaggesQueue.Clear();
+            }
         }
 
         /// <summary>
@@ -854,6 +857,8 @@ namespace WelvoVex
             else
             {
                 OnMessageParseError?.Invoke(this, String.Format("ParseExtDataRev2 packet inconsistency: expected packet index = {0} received index = {1}", m_extProtRev2LastPacketIdx + 1, index));
+                m_extProtRev2LastPacketIdx = -1;
+                m_extProtRev2PacketReadCount = 0;
             }
         }
 
@@ -1030,6 +1035,7 @@ namespace WelvoVex
                 default:
                     {
                         m_usbIndex = 0;
+                        m_onDataArrivedSync.Set();
                         break;
                     }
             }
@@ -1334,11 +1340,10 @@ namespace WelvoVex
                     }
 
                 }
-                catch
+                catch (Exception ex)
                 {
-                    // Any exception stops the timer for good. Commands are not sent again until
-                    // StartCommandSending runs.
-                    m_commandTimer.Dispose();
+                    // Any exception is logged and the timer keeps running.
+                    m_log.Error("ProcessCommandsObj error", ex);
                 }
             }
         }
