@@ -103,6 +103,10 @@ namespace AudApi
           {
             m_serviceHost.Close();
           }
+          else
+          {
+            m_serviceHost.Abort();
+          }
         }
         catch (Exception)
         {
