@@ -327,12 +327,12 @@ namespace AudApi
             {
                 if (earside.Includes(Common.Interfaces.Enums.Earside.Left))
                 {
-                    this.m_audiometer.Channels[0].OutputChannel = new Cores.Core.Aud.OutputChannel(outputType, this.m_transducerManager.Transducers.FirstOrDefault(n => n.Id == this.m_outputMap[(Common.Interfaces.Enums.OutputType)outputType].Id), Common.Interfaces.Enums.Earside.Left);
+                    this.m_audiometer.Channels[0].OutputChannel = new Cores.Core.Aud.OutputChannel(outputType, this.m_transducerManager.Transducers.FirstOrDefault(n => n.Id == this.GetTransducer((Common.Interfaces.Enums.OutputType)outputType)?.Id), Common.Interfaces.Enums.Earside.Left);
                 }
 
                 if (earside.Includes(Common.Interfaces.Enums.Earside.Right))
                 {
-                    this.m_audiometer.Channels[1].OutputChannel = new Cores.Core.Aud.OutputChannel(outputType, this.m_transducerManager.Transducers.FirstOrDefault(n => n.Id == this.m_outputMap[(Common.Interfaces.Enums.OutputType)outputType].Id), Common.Interfaces.Enums.Earside.Right);
+                    this.m_audiometer.Channels[1].OutputChannel = new Cores.Core.Aud.OutputChannel(outputType, this.m_transducerManager.Transducers.FirstOrDefault(n => n.Id == this.GetTransducer((Common.Interfaces.Enums.OutputType)outputType)?.Id), Common.Interfaces.Enums.Earside.Right);
                 }
             }
 
