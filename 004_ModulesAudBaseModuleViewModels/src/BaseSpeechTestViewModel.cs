@@ -770,7 +770,8 @@ namespace Modules.AudBaseModule.ViewModels
                     break;
 
                 case nameof(GeneralSpeechSettings.MicrophoneIndex):
-                    m_audiometer.MicrophoneIndex = MicrophoneIndex;
+                    if (m_audiometer != null)
+                        m_audiometer.MicrophoneIndex = MicrophoneIndex;
                     OnPropertyChanged("MicrophoneIndex");
                     break;
                 case nameof(GeneralSpeechSettings.TestAudioMode):
@@ -1213,11 +1214,12 @@ namespace Modules.AudBaseModule.ViewModels
             FilePlayerViewModel.Deactivate();
             CdPlayerViewModel.Deactivate();
 
-            // The channel handlers are detached only when a meter exists; without a meter they
-            // stay attached after deactivation.
+            // Meter callbacks are removed when a meter exists; the channel handlers are detached
+            // whenever a device is present.
             if (m_audiometer?.VuMeter != null)
-            {
                 m_audiometer.VuMeter.UnRegisterCallbacks();
+            if (m_audiometer != null)
+            {
                 SignalChannel.PropertyChanged -= OnMainChannelPropertyChanged;
                 MaskingChannel.PropertyChanged -= OnMaskingChannelPropertyChanged;
             }
