@@ -73,6 +73,7 @@ namespace Modules.AudBaseModule.ViewModels
         /// </summary>
         protected virtual void Construct(IAudiometer audiometer)
         {
+            m_audSettings.GeneralAudSettings.PropertyChanged -= OnGeneralAudSettingsPropertyChanged;
             m_audSettings.GeneralAudSettings.PropertyChanged += OnGeneralAudSettingsPropertyChanged;
             m_audSettings.GeneralAudSettings.MonitorSettings.Hardware = Hardware;
             m_audCore.Standard = m_audSettings.GeneralAudSettings.Standard;
@@ -81,9 +82,13 @@ namespace Modules.AudBaseModule.ViewModels
                 m_monitorsViewModel = new MonitorsViewModel(m_audSettings.GeneralAudSettings.MonitorSettings, audiometer.Monitor);
                 m_monitorsViewModel.PropertyChanged += OnMonitorsViewModelPropertyChanged;
             }
-            // Must come after the monitors view model is set up, because the monitor button is
-            // added only when it exists.
-            AddActionButtons();
+            // Added once, by this class or a subclass's override, and after the monitors view
+            // model is set up, because the monitor button is added only when it exists.
+            if (!m_actionButtonsAdded)
+            {
+                AddActionButtons();
+                m_actionButtonsAdded = true;
+            }
         }
 
         protected virtual void AddActionButtons()
@@ -105,7 +110,7 @@ namespace Modules.AudBaseModule.ViewModels
             }
             // Calibration stays disabled for a simulated device. The Hardware setter calls Update
             // so this condition is checked again when the device changes.
-            m_calibrateCommand = new ManualCommand(Calibrate, () => !m_hardware.Device.IsSimulated);
+            m_calibrateCommand = new ManualCommand(Calibrate, () => m_hardware != null && !m_hardware.Device.IsSimulated);
             m_extraActions.Add(
                 new BaseAction(
                     Resources.OpenCalibration,
@@ -274,7 +279,7 @@ namespace Modules.AudBaseModule.ViewModels
             if (m_talkForwardViewModel == null)
             {
                 m_talkForwardViewModel = new TalkForwardViewModel(m_monitorsViewModel, AudSettings.GeneralAudSettings.MonitorSettings, this);
-                m_talkForwardViewModel.Audiometer = m_hardware.Device.GetInterface<IAudiometer>();
+                m_talkForwardViewModel.Audiometer = Audiometer;
             }
             if (!m_talkForwardViewModel.IsShown)
                 SuiteProps.Dialog.ShowDialog(m_talkForwardViewModel);
@@ -428,14 +433,14 @@ namespace Modules.AudBaseModule.ViewModels
                 return;
             // The selected test is deactivated while the calibration dialog is open and
             // reactivated afterwards.
-            SelectedTest.Deactivate(false);
+            SelectedTest?.Deactivate(false);
             // Users with calibration rights can pick a transducer to calibrate. Everyone else gets
             // an information dialog.
             if (CanCalibrate)
                 IsRecalibrated = SuiteProps.Dialog.ShowDialog(new TransducerSelectViewModel(m_hardware, ModuleController.SettingsManager, OutputsViewModel?.Transducer)).IsOK();
             else
                 SuiteProps.Dialog.ShowDialog(new CalibrationInfoViewModel(m_calibrationSettings));
-            SelectedTest.Activate(false);
+            SelectedTest?.Activate(false);
         }
 
         private void OnGeneralAudSettingsPropertyChanged(object sender, PropertyChangedEventArgs args)
@@ -538,6 +543,7 @@ namespace Modules.AudBaseModule.ViewModels
         protected MediaPlayerViewModel m_cdPlayerViewModel;
 
         private ManualCommand m_calibrateCommand;
+        private bool m_actionButtonsAdded;
         private IList<AudSummary> m_audSummary;
         private bool m_isRecalibrated;
 
