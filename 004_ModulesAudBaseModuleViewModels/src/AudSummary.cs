@@ -98,7 +98,11 @@ namespace Modules.AudBaseModule.ViewModels
 		private void UpdateQuickSin()
 		{
 			if (m_quickSinDataSet == null)
+			{
+				QuickSinAvgSNRLoss = null;
+				OnPropertyChanged(nameof(QuickSinText));
 				return;
+			}
 
 			var dataPointsForEarside = m_quickSinDataSet.Where(d => d.Earside == m_earside);
 			// An ear without QuickSIN points shows "-" instead of an average; with two points of
