@@ -439,7 +439,7 @@ namespace Modules.AudModule.ViewModels.Common
         {
             Stop();
 
-            var frequencies = OutputsViewModel?.SelectedOutputViewModel?.Transducer?.Calibration.GetCalibratedFrequencies(Earside, m_signalType);
+            var frequencies = OutputsViewModel?.SelectedOutputViewModel?.Transducer?.Calibration?.GetCalibratedFrequencies(Earside, m_signalType);
             if (frequencies != null && !frequencies.Contains(m_frequency))
             {
                 var next = frequencies.FirstOrDefault(f => f > m_frequency);
