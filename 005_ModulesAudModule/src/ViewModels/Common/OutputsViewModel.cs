@@ -90,7 +90,7 @@ namespace Modules.AudModule.ViewModels.Common
         {
             m_availableOutputTypes = outputTypes;
 
-            var externalPowerMonitor = m_hardware.Device.GetInterface<IExternalPowerMonitor>();
+            var externalPowerMonitor = m_hardware?.Device.GetInterface<IExternalPowerMonitor>();
             // Output types are filtered by the exclusion list and, when hardware is present, by
             // the outputs the audiometer supports, then wrapped as view models.
             var outputTypesViewModelConverter = new ConverterObservableCollection<OutputType, OutputViewModel>(
