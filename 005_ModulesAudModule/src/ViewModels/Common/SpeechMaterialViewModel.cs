@@ -246,6 +246,7 @@ namespace Modules.AudModule.ViewModels.Common
                     SelectedWordList = m_wordlists[wordIdx];
                     return false;
                 }
+                return false;
             }
             else
             {
