@@ -21,6 +21,10 @@ namespace Modules.AudModule.ViewModels.QuickSin
             Text = text;
             Index = index;
             IsScoreable = isScoreable;
+
+            var notifier = m_sentenceData as INotifyPropertyChanged;
+            if (notifier != null) notifier.PropertyChanged += OnSentenceDataPropertyChanged;
+            IsScored = m_sentenceData != null && m_sentenceData.GetScore(Index);
         }
 
         public string Text { get; set; }
@@ -42,8 +46,12 @@ namespace Modules.AudModule.ViewModels.QuickSin
             {
                 // IsScored is recomputed only when SetProperty reports a change, so assigning the
                 // same data again leaves it untouched.
+                var oldNotifier = m_sentenceData as INotifyPropertyChanged;
                 if (SetProperty(value, ref m_sentenceData, "SentenceData"))
                 {
+                    if (oldNotifier != null) oldNotifier.PropertyChanged -= OnSentenceDataPropertyChanged;
+                    var newNotifier = m_sentenceData as INotifyPropertyChanged;
+                    if (newNotifier != null) newNotifier.PropertyChanged += OnSentenceDataPropertyChanged;
                     // With no sentence data the word counts as not scored. Index selects this
                     // word's entry in the sentence's score.
                     IsScored = m_sentenceData != null && m_sentenceData.GetScore(Index);
