@@ -225,10 +225,13 @@ namespace Modules.BaseModule.ViewModels
                     test.ClearData();
                 }
             }
-            // The session is looked up through the controller's selected module, not through this
-            // view model's ModuleId, and only the first match is cleared.
+            // The sessions are looked up through the controller's selected module, not through this
+            // view model's ModuleId, and every match is cleared.
             var moduleId = m_moduleController.SelectedModule.ModuleId.DataSaveIn();
-            m_moduleController.Sessions.FirstOrDefault(s => s.ModuleId == moduleId)?.Clear(false);
+            foreach (var session in m_moduleController.Sessions.Where(s => s.ModuleId == moduleId).ToList())
+            {
+                session.Clear(false);
+            }
             m_selectedTest?.UpdateDataSet();
             OnDataUpdated();
             GC.Collect();
