@@ -81,7 +81,7 @@ namespace Modules.BaseModule.ViewModels.Setup {
                     if(!m_settings.TestsToShow.Any()) {
                         Application.Current?.Dispatcher?.BeginInvoke(new Action(() => {
                             var t = TestViewModels.FirstOrDefault();
-                            if(t != null) t.IsShown = true;
+                            if(t != null) { t.IsShown = false; t.IsShown = true; }
                         }));
                     }
                     break;
