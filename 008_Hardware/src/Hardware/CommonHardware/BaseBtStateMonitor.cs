@@ -50,7 +50,8 @@ namespace Hardware.CommonHardware
             DestroyBtIo();
 
             // callbacks
-            m_onDataReadyHandle.Free();
+            if (m_onDataReadyHandle.IsAllocated)
+                m_onDataReadyHandle.Free();
             m_onDataReadyDelegate = null;
         }
 
