@@ -245,6 +245,8 @@ namespace Hardware.CommonHardware
                 if (m_btShutdownTimer == null)
                     return false;
 
+                m_btCloseSwitches &= ~btSwitches;
+
                 // Stops only when every pending switch is in btSwitches; otherwise the timer keeps
                 // running for the rest.
                 if ((m_btCloseSwitches & ~btSwitches) == 0)
@@ -289,8 +291,8 @@ namespace Hardware.CommonHardware
         /// </summary>
         public void OnBTShutdownTimerTick(object sender, EventArgs eventArgs)
         {
-            StopBTShutdownTimer(m_btCloseSwitches);
             ShutdownBT(false);
+            StopBTShutdownTimer(m_btCloseSwitches);
         }
 
 
