@@ -134,8 +134,8 @@ namespace Hardware.CommonHardware
         /// <summary>
         /// Stores levels negated in tenths of a dB from offset 500, count at 494, first and last
         /// frequency at 496 and 498, and the write time at 486. A level of 1.25 is stored as -13
-        /// (rounded 12.5 negated). No length cap is applied here, so a long array writes past the
-        /// coupler area.
+        /// (rounded 12.5 negated). At most 170 points are written, so the coupler area ends before
+        /// offset 840.
         /// </summary>
         public virtual GainPoint[] CouplerCalibration
         {
@@ -158,15 +158,17 @@ namespace Hardware.CommonHardware
                                 short num2 = (short) -(short) Module1.froundi(m_couplerCalibration[index].Gain*10.0);
                                 *(short*) ((byte*) m_data + index*2 + 500) = num2;
                                 checked { index++; }
-                            } while (index < m_couplerCalibration.Length);
+                            } while (index < m_couplerCalibration.Length && index < 170);
                         }
-                        *(short*) ((byte*) m_data + 494) = (short) m_couplerCalibration.Length;
-                        // Reads value[0] after the loop, so an empty non-null array throws here
-                        // after the field was already replaced.
-                        int num = (short) value[0].Frequency;
-                        *(short*) ((byte*) m_data + 496) = (short) num;
-                        num3 = (short) value[value.Length - 1].Frequency;
-                        *(short*) ((byte*) m_data + 498) = num3;
+                        *(short*) ((byte*) m_data + 494) = (short) Math.Min(m_couplerCalibration.Length, 170);
+                        // The frequency range is written only when the array has points.
+                        if (0 < value.Length)
+                        {
+                            int num = (short) value[0].Frequency;
+                            *(short*) ((byte*) m_data + 496) = (short) num;
+                            num3 = (short) value[value.Length - 1].Frequency;
+                            *(short*) ((byte*) m_data + 498) = num3;
+                        }
                         double num4 = DateTime.Now.ToOADate();
                         *(double*) ((byte*) m_data + 486) = num4;
                     }
@@ -203,15 +205,17 @@ namespace Hardware.CommonHardware
                             num = value.Length;
                         }
                         *(short*) ((byte*) m_data + 20) = (short) num;
-                        int num3 = (short) m_toneSweepCorrections[0].Frequency;
-                        *(short*) ((byte*) m_data + 22) = (short) num3;
-                        num5 = (short) m_toneSweepCorrections[m_toneSweepCorrections.Length - 1].Frequency;
-                        *(short*) ((byte*) m_data + 24) = num5;
+                        if (0 < num)
+                        {
+                            int num3 = (short) m_toneSweepCorrections[0].Frequency;
+                            *(short*) ((byte*) m_data + 22) = (short) num3;
+                            num5 = (short) m_toneSweepCorrections[m_toneSweepCorrections.Length - 1].Frequency;
+                            *(short*) ((byte*) m_data + 24) = num5;
+                        }
                         double num6 = DateTime.Now.ToOADate();
                         *(double*) ((byte*) m_data + 12) = num6;
                         num2 = 0;
-                        // An empty array returns before the loop with count 0, but the frequency
-                        // reads above have already thrown on index 0.
+                        // An empty array returns before the loop with count 0.
                         if (0 >= num)
                         {
                             return;
@@ -248,7 +252,7 @@ namespace Hardware.CommonHardware
 
         /// <summary>
         /// Writes up to 0x2b (43) frequency/level pairs, four bytes each from offset 843, levels in
-        /// hundredths of a dB. Clearing to null leaves the old native data in place.
+        /// hundredths of a dB. Clearing to null sets the native count to 0.
         /// </summary>
         public virtual IEqualization SpeakerEqualization
         {
@@ -261,6 +265,7 @@ namespace Hardware.CommonHardware
                     if (value == null)
                     {
                         m_equalization = null;
+                        *(short*) ((byte*) m_data + 840) = 0;
                     }
                     else
                     {
@@ -301,9 +306,12 @@ namespace Hardware.CommonHardware
                             // Stores the negated peak so the curve can be normalised to 0 dB; a
                             // peak of 2.5 becomes -250. The count at 840 is the full array length
                             // even when only 43 pairs were written.
-                            var num6 = (short) Module1.froundi(-num*100.0);
-                            *(short*) ((byte*) m_data + 1015) = num6;
-                            *((byte*) m_data + 842) = (byte) Module1.froundi(equalizationPoints[0].Bandwidth.Value*10.0);
+                            if (0 < equalizationPoints.Length)
+                            {
+                                var num6 = (short) Module1.froundi(-num*100.0);
+                                *(short*) ((byte*) m_data + 1015) = num6;
+                                *((byte*) m_data + 842) = (byte) Module1.froundi(equalizationPoints[0].Bandwidth.Value*10.0);
+                            }
                         }
                     }
                 }
