@@ -461,7 +461,7 @@ namespace Common.SettingsUi.ViewModels
 		{
 			if (args.PropertyName == nameof(IAccessManager.AvailableAccessLevels))
 			{
-				OnPropertyChanged(nameof(AccessLevel));
+				OnPropertyChanged(nameof(AccessLevels));
 			}
 			else if (args.PropertyName == nameof(IAccessManager.CanEditAccessLevels))
 			{
