@@ -370,8 +370,14 @@ namespace Cores.AudCore
 		internal unsafe void SetExternalLevelOffset(Earside earside, double offset)
 		{
 			int num = ((int)earside <= 1) ? ((int)earside) : 0;
-			if (this.m_externalLevelOffsets[num] != offset) {
-				this.m_externalLevelOffsets[(int)earside] = offset;
+			if (earside >= Earside.Both) {
+				if (this.m_externalLevelOffsets[0] != offset || this.m_externalLevelOffsets[1] != offset) {
+					this.m_externalLevelOffsets[0] = offset;
+					this.m_externalLevelOffsets[1] = offset;
+					this.SetFilterGains();
+				}
+			} else if (this.m_externalLevelOffsets[num] != offset) {
+				this.m_externalLevelOffsets[num] = offset;
 				CPixGainFilter.setLevel((CPixGainFilter*)this.m_gainFilter, this.GetTotalGain(earside), (int)earside);
 				GC.KeepAlive(this);
 			}
