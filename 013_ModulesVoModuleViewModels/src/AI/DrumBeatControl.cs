@@ -196,10 +196,9 @@ namespace Modules.VoModule.ViewModels.AI
         /// </summary>
         private async void SendToDrumBeatTask()
         {
+            AIImageModel aiImage = null;
             try
             {
-                AIImageModel aiImage;
-
                 lock (m_aiImageQueue)
                 {
                     if (!m_aiImageQueue.Any())
@@ -237,6 +236,16 @@ namespace Modules.VoModule.ViewModels.AI
             catch (Exception)
             {
                 m_isSending = false;
+                if (aiImage != null)
+                {
+                    if (aiImage.ImageVM.DataImage != null)
+                        aiImage.ImageVM.DataImage.AIResponse = "Issue processing DrumBeat.ai response";
+                    aiImage.IsDone = true;
+                    aiImage.ImageVM.AIDataStatus = AIDataStatus.Completed;
+
+                    // Carries on with the next queued image after a failed send.
+                    SendToDrumBeatTask();
+                }
             }
 
         }
