@@ -148,18 +148,20 @@ namespace Hardware.Impedance.Timpani {
                     if (e.Type == ExamType.Tympanometry) {
                         var exam = dataTransfer?.TransferTympanometryExam(patientId, e.Id);
                         if (exam?.Traces != null) {
+                            bool parsed = true;
                             foreach (var tymp in exam.Traces) {
-                                ParseTymp(tymp, exam.ExamDate);
+                                parsed &= ParseTymp(tymp, exam.ExamDate);
                             }
-                            // An exam is marked only after its traces were parsed, so an exam with
-                            // no traces stays pending.
-                            dataTransfer.MarkExamAsTransferred(patientId, e.Id);
+                            // An exam is marked only after all its traces were parsed, so an exam
+                            // with no traces or a failed trace stays pending.
+                            if (parsed) {
+                                dataTransfer.MarkExamAsTransferred(patientId, e.Id);
+                            }
                         }
                     }
                     else if (e.Type == ExamType.Reflex) {
                         var exam = dataTransfer?.TransferAcousticReflexExam(patientId, e.Id);
-                        if (exam?.Traces != null) {
-                            ParseReflexes(exam);
+                        if (exam?.Traces != null && ParseReflexes(exam)) {
                             dataTransfer.MarkExamAsTransferred(patientId, e.Id);
                         }
                     }
@@ -172,7 +174,7 @@ namespace Hardware.Impedance.Timpani {
         /// Device values are divided by 1000 to reach ml. Compliance is peak admittance minus ear
         /// canal volume; for example a peak of 1500 and an ECV of 900 give 1.5 - 0.9 = 0.6.
         /// </summary>
-        private void ParseTymp(TympanometryTrace tymp, DateTime? testTime) {
+        private bool ParseTymp(TympanometryTrace tymp, DateTime? testTime) {
             try {
                 TympanometryParameters t = tymp.Parameters;
                 Earside side = (t.Side == Side.Right) ? Earside.Right : Earside.Left;
@@ -195,15 +197,18 @@ namespace Hardware.Impedance.Timpani {
                     }
                 }
                 SendNewTympCurveReady(side, tcdata, testTime);
-            } catch(Exception) {
+            } catch(Exception ex) {
+                ErrorLogger.Log(m_name, ex);
+                return false;
             }
+            return true;
         }
 
         /// <summary>
         /// Groups reflex traces per ear and stimulus frequency into one data line each, so several
         /// intensities at one frequency share a line.
         /// </summary>
-        private void ParseReflexes(Reflex reflexes) {
+        private bool ParseReflexes(Reflex reflexes) {
             try {
                 // Index 0 and 1 follow Earside.Index(); a list is created only when that ear has a
                 // trace.
@@ -262,8 +267,11 @@ namespace Hardware.Impedance.Timpani {
                         }
                     }
                 }
-            } catch(Exception) {
+            } catch(Exception ex) {
+                ErrorLogger.Log(m_name, ex);
+                return false;
             }
+            return true;
         }
 
         /// <summary>
