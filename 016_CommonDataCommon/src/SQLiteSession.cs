@@ -64,6 +64,7 @@ namespace Common.Data.Common
 
       public override Boolean Save( Boolean asNew = false )
       {
+         Load();
          if( asNew )
          {
             m_sqlId = null;
