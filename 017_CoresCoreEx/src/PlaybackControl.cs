@@ -370,9 +370,14 @@ namespace Cores.CoreEx
 
       SuspendUpdate();
 
-      action();
-
-      ResumeUpdate(true);
+      try
+      {
+        action();
+      }
+      finally
+      {
+        ResumeUpdate(true);
+      }
     }
 
     public virtual void SuspendUpdate()
