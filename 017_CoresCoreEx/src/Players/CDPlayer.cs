@@ -19,14 +19,14 @@ namespace Cores.CoreEx.Players
 		[System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
 		protected virtual void Dispose([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool disposing)
 		{
-			// Dispose(true) may run only once, because GCHandle.Free throws
+			// Each handle is freed only while still allocated, because GCHandle.Free throws
 			// InvalidOperationException on a handle that is already freed. After the handles are
 			// freed, the callback delegates can be collected, so native code must not call their
 			// function pointers from then on.
 			if (disposing)
 			{
-				m_timeCallbackHandle.Free();
-				m_isPlayingCallbackHandle.Free();
+				if (m_timeCallbackHandle.IsAllocated) m_timeCallbackHandle.Free();
+				if (m_isPlayingCallbackHandle.IsAllocated) m_isPlayingCallbackHandle.Free();
 				FreeResources();
 			}
 			else
