@@ -58,7 +58,7 @@ namespace Modules.AudModule.ACT.ViewModels
         private ActCurveData m_actCurveData;
 
 
-        private DemoMode m_demoMode;
+        private DemoMode m_demoMode = DemoMode.Stop;
 
         private bool m_isStimulateEnabled;
 
