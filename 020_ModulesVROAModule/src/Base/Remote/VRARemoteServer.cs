@@ -88,9 +88,22 @@ namespace Modules.VROAModule.Base.Remote
         GC.Collect();
         GC.WaitForPendingFinalizers();
 
+        var host = m_serviceHost;
         Task.Factory.StartNew(() =>
         {
-          m_serviceHost.Open();
+          try
+          {
+            host.Open();
+          }
+          catch (Exception openError)
+          {
+            ErrorLogger.Log("VRARemoteServer", openError);
+            host.Abort();
+            if (m_serviceHost == host)
+            {
+              m_serviceHost = null;
+            }
+          }
         });
       }
       catch (Exception e)
