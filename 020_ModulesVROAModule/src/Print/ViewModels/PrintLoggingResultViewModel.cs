@@ -260,6 +260,7 @@ namespace Modules.VROAModule.Print.ViewModels {
             else {
               m_loggingViewModel.EarsFilter = new List<Earside>() { m_vraPrintSelectedEarside };
             }
+            m_loggingViewModel.TransducersFilter = EnabledTransducers();
           }
           // Transducer choices depend on the ear side (see EnabledTransducers), so bound views are
           // told to refresh them.
@@ -370,7 +371,7 @@ namespace Modules.VROAModule.Print.ViewModels {
         return new List<TransducerType> { TransducerType.Bone };
       }
       else {
-        return VRAPrintSelectedTransducers.Where( s => s.IsSelected ).Select( f => f.TransducerType ).ToList();
+        return VRAPrintSelectedTransducers?.Where( s => s.IsSelected ).Select( f => f.TransducerType ).ToList() ?? new List<TransducerType>();
       }
     }
 
