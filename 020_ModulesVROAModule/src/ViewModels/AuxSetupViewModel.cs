@@ -58,8 +58,9 @@ namespace Modules.VROAModule.ViewModels
       if (m_auxOutputDevices == null)
         RefreshDevices();
 
-      AuxOutputDevice = new DeviceInfoWrapper() { DeviceInfo = AuxSettings.OutputDevice };
-      AuxInputDevice = new DeviceInfoWrapper() { DeviceInfo = AuxSettings.InputDevice };
+      // A stored device that is not attached now is kept, so OK does not erase it from the settings.
+      AuxOutputDevice = AuxOutputDevices.FirstOrDefault(d => Equals(d.DeviceInfo, AuxSettings.OutputDevice)) ?? new DeviceInfoWrapper() { DeviceInfo = AuxSettings.OutputDevice };
+      AuxInputDevice = AuxInputDevices.FirstOrDefault(d => Equals(d.DeviceInfo, AuxSettings.InputDevice)) ?? new DeviceInfoWrapper() { DeviceInfo = AuxSettings.InputDevice };
 
       if (m_deviceWatcher == null)
       {
