@@ -718,9 +718,15 @@ namespace Modules.VROAModule.ViewModels
         private void NALVROASetup()
         {
             // Setup runs only while active and with the wrapper closed, so an open connection is
-            // not reinitialised.
-            if (!IsActive || m_vroaWrapper.IsOpen)
+            // not reinitialised; its handlers are only reattached.
+            if (!IsActive)
             {
+                return;
+            }
+
+            if (m_vroaWrapper.IsOpen)
+            {
+                SubscribeVRAEvents(true);
                 return;
             }
 
