@@ -179,6 +179,7 @@ namespace Modules.VROAModule.ViewModels
                 return; // Er is niets te doen
 
             FindCell(point.Level)?.SetPoint(point);
+            m_lastResult = (point.Level, point.Result);
             UpdateMinResult();
         }
 
