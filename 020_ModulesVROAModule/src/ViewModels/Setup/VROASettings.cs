@@ -152,23 +152,23 @@ namespace Modules.VROAModule.ViewModels.Setup
         {
             set
             {
-                // A stored 0 is treated as 10 before mapping. This also keeps 1.0 / value from
-                // being 1.0 / 0.
+                // A stored 0 is treated as 10 before mapping. This also keeps 100.0 / value from
+                // being 100.0 / 0.
                 if (value == 0)
                     value = 10;
 
-                // The step list includes 5, 15 and 30 but leaves out 0, 10, 25, 40 and 50. Only
+                // The step list leaves out the dropdown values 0, 25 and 40. Only
                 // some of the dropdown values can be produced here.
                 int[] steps = { 5, 10, 15, 20, 30, 50 };
                 int nearestIndex = 0;
-                // The distance is measured from 1.0 / value, which is at most 1 for any positive
-                // value. For example, value 4 gives 0.25, which is nearest to 5 (distance 4.75),
-                // so the result is 5.
-                double min = System.Math.Abs(1.0 / value - steps[0]);
+                // The distance is measured from 100.0 / value, the percentage. For example,
+                // value 4 gives 25, which is equally near 20 and 30 (distance 5), so the result
+                // is 20.
+                double min = System.Math.Abs(100.0 / value - steps[0]);
 
                 for (int i = 1; i < steps.Length; i++)
                 {
-                    double diff = System.Math.Abs(1.0 / value - steps[i]);
+                    double diff = System.Math.Abs(100.0 / value - steps[i]);
 
                     // The comparison is strict, so on equal distances the earlier, smaller step
                     // wins.
