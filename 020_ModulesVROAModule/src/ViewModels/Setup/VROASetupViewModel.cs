@@ -224,9 +224,8 @@ namespace Modules.VROAModule.ViewModels.Setup
                 m_cameras.Add(camera.Name);
             }
 
-            // A stored camera that is no longer attached yields null here, and that null is
-            // written back into the settings.
-            SelectedCamera = string.IsNullOrEmpty(VRACommonSettings.MonitorCamera) ? m_noCameraName : Cameras.FirstOrDefault(s => s.Equals(VRACommonSettings.MonitorCamera));
+            // A stored camera that is not attached now is kept, so the saved choice is not lost.
+            SelectedCamera = string.IsNullOrEmpty(VRACommonSettings.MonitorCamera) ? m_noCameraName : Cameras.FirstOrDefault(s => s.Equals(VRACommonSettings.MonitorCamera)) ?? VRACommonSettings.MonitorCamera;
         }
 
         public static bool IsValidCameraName(string cameraName)
