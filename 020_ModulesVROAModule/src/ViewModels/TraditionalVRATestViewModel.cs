@@ -757,6 +757,8 @@ namespace Modules.VROAModule.ViewModels
                     // point was actually removed. This keeps the log and the audiogram in step.
                     if (DeletePoint(m_lastLogPoint.Value))
                         logData.Points.RemoveAt(logData.Points.Count - 1);
+                    else
+                        replaceLast = false;
                 }
                 else
                     replaceLast = false;
