@@ -240,7 +240,7 @@ namespace Modules.VROAModule.ViewModels
             {
                 if (SetProperty(value, ref m_transducersFilter))
                 {
-                    TransducerTypes = m_transducersFilter;
+                    TransducerTypes = m_transducersFilter?.ToList();
                     Update();
                 }
             }
