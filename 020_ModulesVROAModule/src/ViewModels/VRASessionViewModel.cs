@@ -34,7 +34,7 @@ namespace Modules.VROAModule.ViewModels
         private readonly TestId m_testId;
 
 
-        private readonly List<AudiogramLegendViewModel> m_curves = new List<AudiogramLegendViewModel>();
+        private List<AudiogramLegendViewModel> m_curves = new List<AudiogramLegendViewModel>();
         
         private bool m_isShown;
 
@@ -78,9 +78,9 @@ namespace Modules.VROAModule.ViewModels
                 {
                     foreach (AudiometryCurveData curveData in a)
                     {
-                        // Every curve starts grey, whatever the override colour is at the time of
+                        // Every curve starts grey unless an override colour is set at the time of
                         // a rebuild.
-                        m_curves.Add(new AudiogramLegendViewModel(new AudiogramCurveViewModel(curveData, m_audSettings) { Color = Colors.Gray }));
+                        m_curves.Add(new AudiogramLegendViewModel(new AudiogramCurveViewModel(curveData, m_audSettings) { Color = m_overrideColor ?? Colors.Gray }));
                     }
                 }
             }
@@ -92,9 +92,9 @@ namespace Modules.VROAModule.ViewModels
             {
                 // Only a Reset rebuilds the list; adds, removes and replacements on the session
                 // are ignored, so the curves can lag behind the data until the next Reset.
-                m_curves.Clear();
+                m_curves = new List<AudiogramLegendViewModel>();
                 FillCurves();
-                // The list instance stays the same, so a changed notification for Curves is raised
+                // A new list instance replaces the old one, so a changed notification for Curves is raised
                 // to make bindings re-read it.
                 OnPropertyChanged(nameof(Curves));
             }
