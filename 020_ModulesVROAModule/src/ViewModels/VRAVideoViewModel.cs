@@ -333,6 +333,7 @@ namespace Modules.VROAModule.ViewModels
             if (e.PropertyName == nameof(VRACommonSettings.MonitorCamera))
             {
                 // A changed camera setting reopens the device straight away.
+                StopCaptureVideo();
                 OpenWdmDevice();
             }
         }
