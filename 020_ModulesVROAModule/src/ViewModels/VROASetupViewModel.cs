@@ -394,10 +394,10 @@ namespace Modules.VROAModule.ViewModels
                 m_cameras.Add(device.Name);
             }            
 
-            // If the stored camera is no longer enumerated, FirstOrDefault yields null. The setter
-            // then writes null back to the settings, so the saved choice is lost.
+            // If the stored camera is not currently enumerated, the stored name is kept, so the
+            // saved choice is preserved.
             SelectedCamera = string.IsNullOrEmpty(VRACommonSettings.MonitorCamera) ? m_noneName : 
-                m_cameras.FirstOrDefault(s => s.Equals(VRACommonSettings.MonitorCamera));
+                m_cameras.FirstOrDefault(s => s.Equals(VRACommonSettings.MonitorCamera)) ?? VRACommonSettings.MonitorCamera;
         }
 
         private void OnVROASettingsPropertyChanged(object sender, PropertyChangedEventArgs args)
