@@ -210,8 +210,8 @@ namespace OtoAccess
             }
 
             oas.Client = this;
-            // Uses the field directly, so adding before Sessions has been read throws on a null
-            // collection.
+            // Reads Sessions first so the collection is loaded before the insert.
+            _ = Sessions;
             m_sessions.Insert(0,oas);
         }
 
@@ -225,6 +225,7 @@ namespace OtoAccess
             oaj.Client = this;
 
             // Unlike sessions, journals are not added twice.
+            _ = Journals;
             if (!m_journals.Contains(journal))
             {
                 m_journals.Add(journal);
@@ -242,18 +243,22 @@ namespace OtoAccess
         }
 
         /// <summary>
-        /// Clears both collections with notifications suppressed but does not reload them; since
-        /// they are no longer null, the lazy getters will not repopulate them.
+        /// Clears both collections with notifications suppressed and reloads them from the
+        /// database.
         /// </summary>
         public bool Load()
         {
             try
             {
+                m_sessions ??= new AsyncObservableCollection<ISession>();
+                m_journals ??= new AsyncObservableCollection<IJournal>();
                 using (new SuppressCollectionNotifications(m_sessions, true))
                 using (new SuppressCollectionNotifications(m_journals, true))
                 {
                     m_journals.Clear();
                     m_sessions.Clear();
+                    OtoAccessSession.LoadSessions(m_sessions, AtlasPatient);
+                    OtoAccessJournal.LoadJournals(AtlasPatient, m_journals);
                 }
             }
             catch (Exception e)
