@@ -138,9 +138,9 @@ namespace OtoAccess
                 return true;
             }
 
-            // IsConnected is not reset here, so a later Connect returns Success without
-            // reconnecting.
-            AtlasDatabase.Disconnect();
+            // IsConnected is reset here and the helper disconnects, so a later Connect reconnects.
+            Helper.Disconnect();
+            IsConnected = false;
             return true;
         }
 
