@@ -200,7 +200,7 @@ namespace Modules.HitModule.ViewModels.Fitting
             // with a 500 ms interval, so dragging the level does not recalculate on every step.
             // The updater is null while the test is inactive, and then the change is dropped here.
             // Fast calculators rebuild the current-level target at once.
-            if (m_targetCalculator.FittingType.IsSlowCalculator(FittingSettings.ModuleType, FittingCurveType))
+            if (m_targetCalculator != null && m_targetCalculator.FittingType.IsSlowCalculator(FittingSettings.ModuleType, FittingCurveType))
             {
                 if (m_currentLevelTargetsUpdater != null)
                     m_currentLevelTargetsUpdater.Value = level;
