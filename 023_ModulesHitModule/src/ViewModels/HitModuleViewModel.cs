@@ -256,6 +256,7 @@ namespace Modules.HitModule.ViewModels
 
         private void CreateTests()
         {
+            Tests.Clear();
             m_hitTestViewModel = new HitTestWrapperViewModel(this);
             Tests.Add(m_audTestViewModel = new SimpleAudTestViewModel(m_moduleController));
             Tests.Add(m_hitTestViewModel);
