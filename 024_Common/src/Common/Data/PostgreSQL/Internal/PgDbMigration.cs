@@ -50,8 +50,8 @@ namespace Common.Data.PostgreSQL.Internal
 
 		internal static string GetTableSql(Type entityType, string columnName = null)
 		{
-			// The lookup always uses PgDbTest, so entityType does not affect the result.
-			if(GetTableAttributes(typeof(PgDbTest), out var schemaName, out var tableName, quote: true))
+			// The lookup uses the [Table] attribute of entityType.
+			if(GetTableAttributes(entityType, out var schemaName, out var tableName, quote: true))
 			{
 				string tblSql = $"{schemaName}.{tableName}";
 				if (columnName != null)
@@ -314,9 +314,9 @@ namespace Common.Data.PostgreSQL.Internal
 					// The type precedence is the PgColumnAttribute type, then Column.TypeName,
 					// then the type mapped from the CLR type.
 					string storeType = pgAttr?.GetPgTypeName() ??  colAttr.TypeName ?? PgMapper.GetPgTypeName(prop.PropertyType);
-					// Column.Name is not consulted here, unlike the add and validate steps, so the
-					// name used can differ from the one they check.
-					string columnName = pgAttr?.Name ?? prop.Name;
+					// Column.Name is consulted after the PgColumnAttribute name, as in the add and
+					// validate steps.
+					string columnName = pgAttr?.Name ?? colAttr.Name ?? prop.Name;
 
 					AlterTypeIfNeeded(connection, schema, tableName, columnName, storeType);
 				}
