@@ -35,8 +35,8 @@ namespace Common.Data.PostgreSQL.Internal
 
         public static string GetPgTypeName(NpgsqlDbType type)
         {
-            // The enum name lowercased, e.g. Bigint gives "bigint".
-            return type.ToString().ToLower();
+            // The enum name lowercased, e.g. Bigint gives "bigint"; Double gives "double precision".
+            return type == NpgsqlDbType.Double ? "double precision" : type.ToString().ToLower();
         }
 
         public static string GetPgTypeName(Type type)
