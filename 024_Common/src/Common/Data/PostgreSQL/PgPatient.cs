@@ -63,13 +63,13 @@ namespace Common.Data.PostgreSQL
         }
 
         /// <summary>
-        /// Uses the field directly, so if Sessions has not been read or Load not called, m_sessions
-        /// is still null and Insert throws. New sessions are placed first.
+        /// Goes through Sessions, so the collection is loaded first if Sessions has not been read
+        /// or Load not called. New sessions are placed first.
         /// </summary>
         public override void Add(ISession session)
         {
             session.Client = this;
-            m_sessions.Insert(0, session);
+            Sessions.Insert(0, session);
         }
 
         public override void Remove(ISession session)
