@@ -149,6 +149,7 @@ namespace Common.Data.PostgreSQL
 
             DbContextTransaction transaction = null;
             PgLargeData largeData = null;
+            int? savedSessionID = m_sessionID;
 
             try
             {
@@ -201,6 +202,7 @@ namespace Common.Data.PostgreSQL
             {
                 ErrorLogger.Log(ErrorLogger.TimedName("PostgresSQL.SaveSession"), ex);
                 transaction?.Rollback();
+                m_sessionID = savedSessionID;
                 transaction?.Dispose();
                 SuiteProps.ErrorMessageBox(ex.Message);
             }
@@ -411,8 +413,8 @@ namespace Common.Data.PostgreSQL
 
         internal static void Unlink(PgDbContext context, PgDbSession dbSession)
         {
-            // Only the session row is removed here. Its tests are not deleted explicitly, so their
-            // removal relies on the database or EF cascade.
+            // The tests and their large data are removed first, then the session row.
+            UnlinkTests(context, dbSession);
             context.Sessions.Remove(dbSession);
             context.SaveChanges();
             return;
