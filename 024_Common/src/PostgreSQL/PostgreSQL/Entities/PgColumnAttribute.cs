@@ -16,9 +16,9 @@ namespace PostgreSQL.PostgreSQL.Entities
             set
             {
                 _pgType = value;
-                // Setting the Npgsql type also sets the column's TypeName to its lower-cased enum
-                // name, so the type written to the schema follows the enum name.
-                TypeName = value.ToString().ToLower();
+                // Setting the Npgsql type also sets the column's TypeName to the PostgreSQL type
+                // name mapped from it, so the type written to the schema follows that mapping.
+                TypeName = PgMapper.GetPgTypeName(value);
             }
         }
 
