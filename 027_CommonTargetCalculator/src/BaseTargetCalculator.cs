@@ -72,6 +72,8 @@ namespace Common.TargetCalculator
                     m_settings.FittingOutputSettings.PropertyChanged += OnFittingOutputSettingsPropertyChanged;
                 }
 
+                UpdateHearingAidSetting();
+
                 if (!IsSuppressed)
                     UpdateTargets();
             }
@@ -206,7 +208,7 @@ namespace Common.TargetCalculator
                 {
                     AudiometryDataPoint point = validCurveData.FirstOrDefault(p => p.Frequency == f);
                     if (point != null)
-                        curveData.Add(point);
+                        continue;
                     else
                         curveData.Add(new AudiometryDataPoint(f, 999, AudStatus.Estimated));
                 }
