@@ -61,7 +61,7 @@ namespace Common.TargetCalculator
             var result = m_externalCalculators.Where(c => c.Value.SupportedTests.Contains(testId)).Select(c => c.Key);
 
             var internalTypes = testId.GetPrescriptionTypes(false);
-            var conc = result.Concat(internalTypes?.Select(t => EnumLocalizationConverter.Convert(t, null)));
+            var conc = result.Concat(internalTypes?.Select(t => EnumLocalizationConverter.Convert(t, null)) ?? Enumerable.Empty<string>());
             return conc.ToList();
         }
 
