@@ -153,7 +153,7 @@ namespace Modules.HlsMhaModule.ViewModels.Hls
                 case "IsPlaying":
                     // Keeps device playback in step with whichever media player started or
                     // stopped.
-                    if (sender is MediaPlayerViewModel mediaPlayerViewModel)
+                    if (sender is MediaPlayerViewModel mediaPlayerViewModel && m_playbackControl != null)
                         m_playbackControl.IsPlaying = mediaPlayerViewModel.IsPlaying;
                     break;
             }
@@ -340,9 +340,9 @@ namespace Modules.HlsMhaModule.ViewModels.Hls
 
             // store a copy to opposite ear.
             m_hlsCurves[oppositeear.Index()] = curve;
-            // The equalization calculators are not repointed here and may still hold the replaced
-            // curve until the earside changes or the test is activated again.
+            // The equalization calculators are repointed to the curve of the current earside.
             DataSet.Add(curve);
+            OnEarsideChanged();
         }
 
         /// <summary>
@@ -352,15 +352,13 @@ namespace Modules.HlsMhaModule.ViewModels.Hls
         /// <param name="earside"></param>
         internal void DeleteCurveCommand(Earside earside)
         {
-            // Ctrl recursion is bounded because the opposite of the opposite is the original ear,
-            // which is already cleared. That call then clears it again and recurses only while
-            // Ctrl stays down.
+            // With Ctrl down, the opposite ear is cleared directly as well.
             if (m_hlsCurves[earside.Index()] != null)
             {
                 m_hlsCurves[earside.Index()].Clear();
                 // Ctrl + Click + Curve
                 if (KeyboardHelper.IsCtrlDown)
-                    DeleteCurveCommand(earside.Opposite());
+                    m_hlsCurves[earside.Opposite().Index()]?.Clear();
             }
         }
         #endregion
@@ -462,11 +460,11 @@ namespace Modules.HlsMhaModule.ViewModels.Hls
         /// <param name="percent">Value from 0,100 </param>
         private double CalcLevel(int percent)
         {
-            // Takes the larger of the device maximum minus 5 and 120, then scales it by the
-            // percentage. A device maximum of 110 gives 120 * 50 / 100 = 60 at 50 percent, and a
-            // maximum of 130 gives 125 * 50 / 100 = 62.5. The level never goes above that larger
+            // Takes the smaller of the device maximum minus 5 and 120, then scales it by the
+            // percentage. A device maximum of 110 gives 105 * 50 / 100 = 52.5 at 50 percent, and a
+            // maximum of 130 gives 120 * 50 / 100 = 60. The level never goes above that smaller
             // value.
-            return Math.Max(m_playbackControl.MaxLevel - 5, 120) * percent / 100;
+            return Math.Min(m_playbackControl.MaxLevel - 5, 120) * percent / 100;
         }
 
         public int Level
