@@ -144,9 +144,10 @@ namespace Modules.HlsMhaModule.ViewModels
 
         public override void Deactivate()
         {
-            // Deactivates playback but keeps m_hardware, so the cached instance is compared again
-            // when the module is next activated.
+            // Deactivates playback and clears m_hardware, so the hardware is applied again when
+            // the module is next activated.
             m_hardware?.Device.GetInterface<IPlaybackControl>().Deactivate();
+            m_hardware = null;
             base.Deactivate();
         }
 
