@@ -819,7 +819,7 @@ namespace Common.Imc
                 m_remCore.SetProbeLevelLimits(earside, points);
             }
             returnValue = null;
-            Log($"MaxLevel: {(points == null ? "not set" : $"{points.Min(p => p.Output)}")}");
+            Log($"MaxLevel: {(points == null || points.Length == 0 ? "not set" : $"{points.Min(p => p.Output)}")}");
             return IMC2RetParam.OK;
         }
 
@@ -889,6 +889,7 @@ namespace Common.Imc
             {
                 m_measurementConditions.Side = TSide.BothAtOnce;
             }
+            m_earside = m_measurementConditions.Side.ToEarside();
             LogResult(mc.Side);
 
             Log("CouplerAdapter", mc.CouplerAdapter);
