@@ -180,7 +180,7 @@ namespace Common.Imc
           {
             if (testId == TestId.None)
               session.Clear(false);
-            else if (Enumerable.FirstOrDefault<IDataSet>((IEnumerable<IDataSet>) session, (Func<IDataSet, bool>) (n => n.TestId == testId)) is ReXrDataSet reXrDataSet)
+            else if (Enumerable.FirstOrDefault<IDataSet>((IEnumerable<IDataSet>) session, (Func<IDataSet, bool>) (n => n.TestId == testId.ToDataSetId())) is ReXrDataSet reXrDataSet)
             {
               if (index < 0)
                 ((BaseDataSet) reXrDataSet).Clear();
@@ -288,7 +288,7 @@ namespace Common.Imc
       if (data == null)
       {
         data = new AudiometryDataSet();
-        session.Add((IDataSet) data, false);
+        session?.Add((IDataSet) data, false);
       }
       AudiometryCurveData curve = data != null ? Enumerable.FirstOrDefault(data, (Func<AudiometryCurveData, bool>) (c =>
       {
