@@ -321,7 +321,7 @@ namespace Common.Imc
         internal class ImcTargetCalculator : CustomTargetCalculator
         {
             private readonly ImcExternalTargetCalculator m_parent;
-            private IList<GainPoint> m_reug;
+            private readonly Dictionary<Earside, IList<GainPoint>> m_reug = new Dictionary<Earside, IList<GainPoint>>();
             public ImcTargetCalculator(ImcExternalTargetCalculator parent) : base(parent.SupportedCurveTypes)
             {
                 m_parent = parent;
@@ -385,15 +385,16 @@ namespace Common.Imc
             private void RequestTargetFromImc(Earside earside, string imcTargetType, int inputLevel)
             {
                 if (imcTargetType == null) return;
+                m_reug.TryGetValue(earside, out var earReug);
                 var requestTarget = new ImcRpcRequestExternalTarget()
                 {
                     rationale = FromFriendlyName(Name),
                     levels = new[] { inputLevel },
                     sides = new[] { earside.ToString() },
                     targetType = imcTargetType,
-                    reug = m_reug != null ? new ImcRpcRemCurve
+                    reug = earReug != null ? new ImcRpcRemCurve
                     {
-                        points = m_reug.Select(p => new IpcRemPoint { Frequency = p.Frequency, Output = p.Gain }).ToList()
+                        points = earReug.Select(p => new IpcRemPoint { Frequency = p.Frequency, Output = p.Gain }).ToList()
                     } : null
                 };
                 ImcExtensions.RequestExternalTarget(requestTarget);
@@ -403,8 +404,9 @@ namespace Common.Imc
             {
                 // Returns false when the REUG is the same instance or has equal elements, so an
                 // unchanged REUG never drops cached insertion-gain targets or starts a new fetch.
-                if (ReferenceEquals(m_reug, reug) || reug != null && m_reug != null && reug.SequenceEqual(m_reug)) return false; // No need to refetch from Imc if the same REUG
-                m_reug = reug;
+                m_reug.TryGetValue(earside, out var currentReug);
+                if (ReferenceEquals(currentReug, reug) || reug != null && currentReug != null && reug.SequenceEqual(currentReug)) return false; // No need to refetch from Imc if the same REUG
+                m_reug[earside] = reug;
                 // ReSharper disable once InconsistentlySynchronizedField
                 if (RecalculateReig(Name, earside)) NotifyTargetChange(new List<FittingCurveType> { FittingCurveType.REIG });
                 return true;
