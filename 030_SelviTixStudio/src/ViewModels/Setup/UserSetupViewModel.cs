@@ -74,6 +74,7 @@ namespace SelviTix.Studio.ViewModels.Setup
             CreateUserCommand.Update();
             DeleteUserCommand.Update();
             ModifyUserCommand.Update();
+            ChangeNoahUserCommand.Update();
         }
 
         /// <summary>
