@@ -69,7 +69,7 @@ namespace Cores.Hit.Tests
             if ((m_freqs?.Length ?? 0) == 0)
                 m_freqs = HitControl.HearingAid.AgcFrequencies?.ToArray();
 
-            if (m_freqs?.Length == 0)
+            if ((m_freqs?.Length ?? 0) == 0)
                 m_freqs = new []{1000};
             m_fIndex = 0;
 
