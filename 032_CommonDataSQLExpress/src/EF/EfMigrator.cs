@@ -123,6 +123,7 @@ namespace Common.Data.SQLExpress.EF
             }
             catch (Exception ex)
             {
+                throw;
             }
         }
 
