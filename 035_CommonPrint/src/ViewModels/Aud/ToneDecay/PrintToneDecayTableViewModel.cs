@@ -115,10 +115,11 @@ namespace Common.Print.ViewModels.Aud.ToneDecay
 
         private void UpdateToneDecayTable()
         {
-            // When no curve has data the table keeps whatever it showed before instead of being
-            // emptied.
+            // When no curve has data the table is emptied so it does not keep what it showed
+            // before.
             if (!m_toneDecayCurves.Any())
             {
+                TableViewModel.ToneDecayCurveData = m_toneDecayCurves.ToArray();
                 return;
             }
 
