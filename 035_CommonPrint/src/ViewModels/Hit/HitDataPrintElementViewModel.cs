@@ -346,6 +346,7 @@ namespace Common.Print.ViewModels.Hit
         if (showEarside.Includes(i))
         {
           Earside earside = i.ToEarside();
+          curveData = (AudiometryCurveData) null;
           // When a prescription target exists for the ear, its points override the measured
           // audiogram for this threshold type.
           IList<FittingPoint> target = this.TargetCalculator?.CalculateTarget(earside, this.CurveType.FittingCurveType(), 0)?.Target;
