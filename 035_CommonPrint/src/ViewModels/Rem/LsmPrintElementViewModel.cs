@@ -63,7 +63,7 @@ namespace Common.Print.ViewModels.Rem
 
         public override object Clone()
         {
-            var c = new LsmPrintElementViewModel();
+            var c = (LsmPrintElementViewModel)System.Activator.CreateInstance(GetType());
             CloneTo(c);
             return c;
         }
