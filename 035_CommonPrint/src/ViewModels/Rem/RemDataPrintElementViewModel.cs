@@ -793,6 +793,7 @@ namespace Common.Print.ViewModels.Rem
                     if (showEarside.Includes(i))
                     {
                         var curEarside = i.ToEarside();
+                        curveData = null;
 
                         // With a DSL prescription the measured audiogram is converted from HL to
                         // SPL; a missing UCL is predicted from the threshold instead.
@@ -1021,6 +1022,7 @@ namespace Common.Print.ViewModels.Rem
                 // TestId is set first because it rebuilds curve types on the clone, which the
                 // assignments below then override.
                 printElementViewModel.TestId = TestId;
+                printElementViewModel.TestIds.Clear();
                 printElementViewModel.TestIds.AddRange(TestIds);
                 printElementViewModel.Audiograms.AddRange(m_audiogramCurveViewModels);
                 printElementViewModel.VisibleRemCurves.AddRange(m_visibleRemCurves);
@@ -1035,11 +1037,13 @@ namespace Common.Print.ViewModels.Rem
                 if (IsRem)
                 {
                     printElementViewModel.RemCurveType = m_remCurveType;
+                    printElementViewModel.RemCurveTypes.Clear();
                     printElementViewModel.RemCurveTypes.AddRange(RemCurveTypes);
                 }
                 else
                 {
                     printElementViewModel.LsmCurveType = m_lsmCurveType;
+                    printElementViewModel.LsmCurveTypes.Clear();
                     printElementViewModel.LsmCurveTypes.AddRange(LsmCurveTypes);
                 }
             }
