@@ -232,8 +232,8 @@ namespace Common.Print.ViewModels.Standard
 			TextRange textRange = new TextRange(@from.ContentStart, @from.ContentEnd);
 			using (MemoryStream ms = new MemoryStream())
 			{
-				XamlWriter.Save(textRange, ms);
 				textRange.Save(ms, DataFormats.XamlPackage);
+				ms.Position = 0;
 				TextRange destRange = new TextRange(to.ContentEnd, to.ContentEnd);
 				destRange.Load(ms, DataFormats.XamlPackage);
 			}
