@@ -51,13 +51,15 @@ namespace Common.Print.ViewModels.Standard
                 m_macros = new Dictionary<string, string>();
                 // Reads the resource set for the current UI culture, falling back to parent
                 // cultures, so every placeholder is listed even where a translation is missing.
-                foreach (DictionaryEntry res in new ResourceManager(typeof(MacroResources)).GetResourceSet(
-                             CultureInfo.CurrentUICulture, true, true))
+                var resourceManager = new ResourceManager(typeof(MacroResources));
+                foreach (DictionaryEntry res in resourceManager.GetResourceSet(
+                             CultureInfo.InvariantCulture, true, true))
                 {
                     // Keys are stored in their "$" form so they can be matched directly against
                     // document text. Two resource names that differ only by a leading "$" map to
                     // the same key and make Add throw.
-                    m_macros.Add(KeyToMacro(res.Key.ToString()), res.Value.ToString());
+                    m_macros.Add(KeyToMacro(res.Key.ToString()),
+                        resourceManager.GetString(res.Key.ToString(), CultureInfo.CurrentUICulture) ?? res.Value.ToString());
                 }
 
                 // Rebuilt so that enumeration follows the localized description, which gives the
@@ -623,8 +625,8 @@ namespace Common.Print.ViewModels.Standard
         }
         private bool FormatHitCalibrationData(IEnumerable<ISession> hitSessions, StringBuilder sb)
         {
-            // Data sets that are not HitDataSet become null here.
-            var hitDataSets = hitSessions?.SelectMany(x => x).Select(y => y as HitDataSet).ToList();
+            // Data sets that are not HitDataSet are skipped here.
+            var hitDataSets = hitSessions?.SelectMany(x => x).OfType<HitDataSet>().ToList();
             var latestCurve = hitDataSets?.SelectMany(y => y).OrderByDescending(x => x.CreateTime).FirstOrDefault();
             // Uses the data set that holds the most recently created curve.
             var hitDataSet = hitDataSets?.Find(x => x.Contains(latestCurve));
@@ -684,7 +686,7 @@ namespace Common.Print.ViewModels.Standard
         }
         private string GetHearingAidSerial(ISession hitSession)
         {
-            var latestCurve = hitSession?.SelectMany<IDataSet, IHitCurveData>(x => x as HitDataSet).ToList()
+            var latestCurve = hitSession?.SelectMany<IDataSet, IHitCurveData>(x => (x as HitDataSet) ?? Enumerable.Empty<IHitCurveData>()).ToList()
                 .OrderByDescending(x => x.CreateTime)
                 .FirstOrDefault();
             // Serial of the hearing aid recorded with the newest curve. Gives null when no curve
