@@ -154,8 +154,8 @@ namespace Common.Print.Views.Standard
 					SetCaretPosition(CaretPosition.GetPositionAtOffset(-1), LogicalDirection.Backward);
 				}
 
-				// means no "!>" before me, so the caret is inside a tag
-				if (!text.Contains("!>") && text.Contains("<!"))
+				// means no "!>" after the last "<!" before me, so the caret is inside a tag
+				if (text.LastIndexOf("<!") > text.LastIndexOf("!>"))
 				{
 					var left = DeterminIndexEnd(LogicalDirection.Backward);
 					var right = DeterminIndexEnd(LogicalDirection.Forward);
@@ -294,7 +294,7 @@ namespace Common.Print.Views.Standard
 			// For backward, returns a negative offset to the opening "<!". Example: caret after
 			// "<!NAME!>" finds "<!" at index 0 of an 8-character string, so 0 minus 8 gives -8.
 			var text = TextBefore(25, "<!", start);
-			return text.IndexOf("<!") - text.Length;
+			return text.LastIndexOf("<!") - text.Length;
 		}
 
 		/// <summary>
