@@ -141,9 +141,9 @@ namespace Hardware.HardwareUI
 
 		public override void Close(ButtonType buttonType)
 		{
-			// The Start button is treated as OK here, so the button that starts the update is
-			// routed through this branch and never closes the dialog.
-			if (buttonType.IsOK())
+			// The button that starts the update is routed through this branch and never closes
+			// the dialog.
+			if (buttonType == ButtonType.Start)
 			{ 
 				if (CanStart)
 					DoUpdate();
