@@ -23,7 +23,7 @@ namespace Common.SybeVel.Controls
         public StyledWindow()
         {
             SourceInitialized += OnSourceInitialized;
-            Closing += OnClosing;
+            Closed += OnClosed;
 
             // TryFindResource yields null if the style is absent, leaving the default style in
             // place.
@@ -360,10 +360,10 @@ namespace Common.SybeVel.Controls
         }
 
         /// <summary>
-        /// Unhooks at Closing rather than Closed, so messages after this point reach default
+        /// Unhooks once the window has closed, so messages after this point reach default
         /// handling only.
         /// </summary>
-        private void OnClosing(object sender, CancelEventArgs args)
+        private void OnClosed(object sender, EventArgs args)
         {
             if (m_handler != IntPtr.Zero)
             {
@@ -372,9 +372,7 @@ namespace Common.SybeVel.Controls
                 m_handler = IntPtr.Zero;
             }
 
-            // Also unsubscribed when another handler cancels the close, so a later close attempt
-            // skips unhooking.
-            Closing -= OnClosing;
+            Closed -= OnClosed;
         }
 
         /// <summary>
@@ -534,7 +532,7 @@ namespace Common.SybeVel.Controls
             {
                 // Click handlers are attached only here, so a template applied again adds them a
                 // second time.
-                if (NoMinimize || (ResizeMode != ResizeMode.CanResize && ResizeMode != ResizeMode.CanMinimize) || WindowStyleEx == WindowStyle.None)
+                if (NoMinimize || (ResizeMode != ResizeMode.CanResize && ResizeMode != ResizeMode.CanMinimize && ResizeMode != ResizeMode.CanResizeWithGrip) || WindowStyleEx == WindowStyle.None)
                 {
                     m_minimizeButton.Visibility = Visibility.Collapsed;
                 }
@@ -561,6 +559,7 @@ namespace Common.SybeVel.Controls
                 if (WindowStyleEx == WindowStyle.None || NoClose)
                 {
                     m_closeButton.Visibility = Visibility.Collapsed;
+                    m_closeButton.Click += OnCloseButtonClick;
                 }
                 else
                 {
