@@ -562,7 +562,7 @@ namespace Modules.LsmModule.ViewModels.LiveSpeechMap
                 for (var earside = 0; earside < 2; ++earside)
                 {
                     // Redd is set only in HL mode; null removes the correction from every curve.
-                    m_redd[earside] = m_isHlMode ? GetRedd((Earside)earside) : null;
+                    m_redd[earside] = m_isHlMode ? GetRedd(earside.ToEarside()) : null;
 
                     var visibleCurves = m_visibleCurves[earside];
                     if (visibleCurves != null)
