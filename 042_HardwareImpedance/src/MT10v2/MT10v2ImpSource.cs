@@ -141,7 +141,7 @@ namespace Hardware.Impedance.MT10v2
                             }
                             else
                             {
-                                if(perLevel.ReflexDetected == 0)
+                                if(perLevel.ReflexDetected == 0 && (i + 1) * 25 <= result.StapedialProcessedDataArray.Length)
                                 {
                                     //loop through points
                                     int i3 = 0;
@@ -260,7 +260,7 @@ namespace Hardware.Impedance.MT10v2
             if (tm == null || tm.Length != 9)
                 return null;
 
-            return (new DateTime(1900 + tm[5], tm[4], tm[3], tm[2], tm[1], tm[0]));
+            return (new DateTime(1900 + tm[5], tm[4] + 1, tm[3], tm[2], tm[1], tm[0]));
         }
     }
 }
