@@ -119,8 +119,8 @@ namespace Noah.Common
                 }
 
                 base.Journal = value;
-                // Setting null here would throw on the Guid access.
-                m_noahData.JournalGuid = Journal!.Guid;
+                // Setting null clears the stored journal Guid.
+                m_noahData.JournalGuid = value?.Guid ?? default;
                 OnPropertyChanged();
             }
         }
@@ -247,6 +247,7 @@ namespace Noah.Common
                     if (Journal != null && Journal.HasData)
                     {
                         m_noahAction.ActionGroup = Journal.CreateDate;
+                        Group = Journal.CreateDate;
                     }
 
                     // When the converter yields a different action, that one is what gets stored
