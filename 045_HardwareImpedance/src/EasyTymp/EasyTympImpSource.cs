@@ -104,8 +104,8 @@ namespace Hardware.Impedance.EasyTymp
                 foreach (var reflex in fileData.Elements("ReflexList").Elements("Reflex"))
                 {
                     var frequency = XmlConvert.ToInt32(reflex.Element("Frequency").Value);
-                    // Reflexes are grouped by frequency into one data line; mode and probe
-                    // frequency come from the first reflex seen for that frequency.
+                    // Reflexes are grouped by frequency into one data line; mode comes from the
+                    // first reflex seen for that frequency, probe frequency from the tympanometry.
                     var dataLine = dataLines.FirstOrDefault(n => n.Frequency == frequency);
                     if (dataLine == null)
                     {
@@ -113,7 +113,7 @@ namespace Hardware.Impedance.EasyTymp
                         {
                             Frequency = frequency,
                             OutputType = ((reflex.Element("Mode")?.Value ?? "IPSI") == "CONTRA") ? ImpOutputType.Contra : ImpOutputType.Ipsi,
-                            ProbeFrequency = frequency,
+                            ProbeFrequency = fileData.Elements("TympanometryList").Elements("Tympanometry").Elements("Frequency").Select(n => XmlConvert.ToInt32(n.Value)).DefaultIfEmpty(frequency).First(),
                             SignalType = ImpSignalType.PureTone
                         };
                         dataLines.Add(dataLine);
