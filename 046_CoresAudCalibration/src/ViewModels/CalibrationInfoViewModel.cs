@@ -83,11 +83,17 @@ namespace Cores.AudCalibration.ViewModels
             PrintCalibrationCommand = new Command(printTable => PrintCalibration((bool?)printTable), () => CanPrintCalibration);
             m_title = Resources.CalibrationInfo;
             m_icon = new CalibrationIcon();
+            UpdateButtons();
+        }
+
+        /// <summary>
+        /// Run at construction time and again when IsCalibrator is set.
+        /// </summary>
+        private void UpdateButtons()
+        {
             // The base button set is cleared so that only Load (when allowed) and Close appear,
             // with Load first.
             m_buttons.Clear();
-            // Evaluated once, at construction time; IsCalibrator is still false here, so a
-            // calibrator without access rights gets no Load button.
             if (CanLoadCalibration)
                 m_buttons.Add(new DialogButton(ButtonType.Load));
             m_buttons.Add(new DialogButton(ButtonType.Close));
@@ -122,7 +128,17 @@ namespace Cores.AudCalibration.ViewModels
         /// <summary>
         /// Determines if we are showing the dialog from within the calibration wizard
         /// </summary>
-        public bool IsCalibrator { get; set; }
+        public bool IsCalibrator
+        {
+            get => m_isCalibrator;
+            set
+            {
+                m_isCalibrator = value;
+                UpdateButtons();
+            }
+        }
+
+        private bool m_isCalibrator;
 
         /// <summary>
         /// Determines when loading a calibration is allowed.
@@ -181,7 +197,7 @@ namespace Cores.AudCalibration.ViewModels
             if (m_selectedCalibration == null)
                 return;
             // Deletion requires a Yes answer; on No nothing changes.
-            if (SuiteProps.QuestionMessageBox($"{Resources.Clear_Calibration} {m_selectedCalibration.Transducer.LongLocalName}\n\n{Resources.Continue_Question}", null, MessageBoxButton.YesNo))
+            if (SuiteProps.QuestionMessageBox($"{Resources.Clear_Calibration} {m_selectedCalibration.Transducer?.LongLocalName}\n\n{Resources.Continue_Question}", null, MessageBoxButton.YesNo))
             {
                 m_transducerManager.DeleteCalibration(m_selectedCalibration.Calibration);
                 UpdateCalibrations();
