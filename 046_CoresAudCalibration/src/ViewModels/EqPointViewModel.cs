@@ -107,8 +107,8 @@ namespace Cores.AudCalibration.ViewModels
         /// <inheritdoc />
         public new double Q
         {
-            // Falls back to the stored bandwidth and then to 0.7071 when Q is unset.
-            get => base.Q ?? base.Bandwidth ?? 0.7071;
+            // Falls back to the Q derived from the stored bandwidth and then to 0.7071 when Q is unset.
+            get => base.Q ?? (base.Bandwidth is double bw ? CalcQ(bw) : 0.7071);
             set
             {
                 // In order mode the value is always rounded and rewritten, skipping the equality
