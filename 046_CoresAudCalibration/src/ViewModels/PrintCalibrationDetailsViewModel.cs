@@ -232,10 +232,11 @@ namespace Cores.AudCalibration.ViewModels
 			// Runs only when a calibration row is selected; no next-calibration date is set
 			// without an expiration period, e.g. a 12-month period on a calibration from 1 March
 			// gives 1 March of the following year.
-			if (CalibrationDataViewModel.ExpirationMonths != null)
+			var selectedCalibration = CalibrationDataViewModel;
+			if (selectedCalibration?.ExpirationMonths != null)
 			{
 				InformationDisplay.NextCalibration =
-					data.GetTime().AddMonths(CalibrationDataViewModel.ExpirationMonths.Value).ToShortDateString();
+					data.GetTime().AddMonths(selectedCalibration.ExpirationMonths.Value).ToShortDateString();
 			}
 
 			InformationDisplay.Equipment = data.CalibrationNotes?.Equipment?.ToString();
