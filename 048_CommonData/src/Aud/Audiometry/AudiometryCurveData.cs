@@ -197,6 +197,8 @@ public class AudiometryCurveData : BaseMaskedAudiometryCurveData<AudiometryDataP
 				// replace masked threshold with unmasked threshold and clear unmasked/masking
 				// we should have all status ok because on removal, the status of the next point should be cleared
 				point.Level = (int)point.UnmaskedLevel.Value;
+				point.Status = point.UnmaskedStatus ?? point.Status;
+				point.UnmaskedStatus = null;
 				point.UnmaskedLevel = null;
 				point.MaskingLevel = null;
 			}
