@@ -164,7 +164,7 @@ public class CollectionDataSet<T> : DataSet<AsyncObservableDataCollection<T>>, I
             }
             if (hasData != HasData) OnPropertyChanged(nameof(HasData));
             if (hasNewData != HasNewData) OnPropertyChanged(nameof(HasNewData));
-            IsModified = m_data.IsModified;
+            if (m_data != null) IsModified = m_data.IsModified;
         }
     }
 
