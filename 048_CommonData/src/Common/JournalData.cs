@@ -345,6 +345,7 @@ namespace Common.Data.Common
             set
             {
                 m_byteCache = value;
+                m_items = null;
                 // With no document yet, the bytes stay unparsed until they are first needed.
                 if (m_flowDocument == null)
                 {
@@ -365,9 +366,9 @@ namespace Common.Data.Common
         /// <inheritdoc />
         public virtual void SetText(string text)
         {
-            // With no document yet, nothing is cleared, and AddText then creates the document
-            // through the Document property.
-            m_flowDocument?.Blocks.Clear();
+            // The document is created through the Document property if needed, then cleared
+            // before AddText adds the new text.
+            Document.Blocks.Clear();
             AddText(text);
         }
 
