@@ -507,24 +507,32 @@ namespace Common.Data.Helpers
 
 		public virtual object Clone()
 		{
+			AsyncObservableDataCollection<T> newCollection;
+			List<T> clonedItems = new List<T>();
 			lock (m_lock)
 			{
 				// Collection is marked CloneIgnore, so the items are cloned one by one here. Every
 				// item must implement ICloneable.
-				AsyncObservableDataCollection<T> newCollection = (AsyncObservableDataCollection<T>)CloneHelper.CloneObject(this);
+				newCollection = (AsyncObservableDataCollection<T>)CloneHelper.CloneObject(this);
 				if (m_collection != null && m_collection.Count != 0)
 				{
-					// Suppressed while filling so the adds do not raise per-item notifications.
-					// Resuming without a reset relies on the loop in SuppressNotifications to hook
-					// the new items.
-					newCollection.SuppressNotifications(true);
 					foreach (T item in m_collection)
-						newCollection.Add((T)((ICloneable)item).Clone());
-					newCollection.SuppressNotifications(false,false);
+						clonedItems.Add((T)((ICloneable)item).Clone());
 				}
-
-				return newCollection;
 			}
+
+			if (clonedItems.Count != 0)
+			{
+				// Suppressed while filling so the adds do not raise per-item notifications.
+				// Resuming without a reset relies on the loop in SuppressNotifications to hook
+				// the new items.
+				newCollection.SuppressNotifications(true);
+				foreach (T item in clonedItems)
+					newCollection.Add(item);
+				newCollection.SuppressNotifications(false,false);
+			}
+
+			return newCollection;
 		}
 
 		#endregion
