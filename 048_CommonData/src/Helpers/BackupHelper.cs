@@ -361,15 +361,22 @@ namespace Common.Data.Helpers
             }
             if (session != null)
             {
-              using (Stream stream = new CryptoStream(new FileStream(file, FileMode.Open, FileAccess.Read), SuiteProps.Configuration.DecryptorTransform, CryptoStreamMode.Read))
+              try
               {
-                if (session.LoadBackup(stream))
+                using (Stream stream = new CryptoStream(new FileStream(file, FileMode.Open, FileAccess.Read), SuiteProps.Configuration.DecryptorTransform, CryptoStreamMode.Read))
                 {
-                  loadedData.Add((moduleId, earside));
+                  if (session.LoadBackup(stream))
+                  {
+                    loadedData.Add((moduleId, earside));
+                  }
                 }
+                // True even if the session's LoadBackup returned false.
+                hasBackupData = true;
               }
-              // True even if the session's LoadBackup returned false.
-              hasBackupData = true;
+              catch (Exception exc)
+              {
+                ErrorLogger.Log("Recovery", exc);
+              }
             }
           }
         }
@@ -479,9 +486,8 @@ namespace Common.Data.Helpers
       {
         if (SetProperty(value, ref m_autoBackup))
         {
-          // Throws NullReferenceException if this runs before Initialize creates the timer, or
-          // after Close.
-          m_backupTimer.Change(m_autoBackup ? m_backupInterval : -1, -1);
+          // Does nothing to the timer if this runs before Initialize creates it, or after Close.
+          m_backupTimer?.Change(m_autoBackup ? m_backupInterval : -1, -1);
         }
       }
     }
