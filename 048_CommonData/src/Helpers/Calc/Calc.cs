@@ -286,7 +286,7 @@ namespace Common.Data.Helpers.Calc
           return i;
         }
       }
-      return -1;
+      return count > startIndex ? count - 1 : -1;
     }
 
     /// <summary>
@@ -691,7 +691,7 @@ namespace Common.Data.Helpers.Calc
       if (bandsPerOctave >= 12)
       {
         if (smoothIndex <= 0)
-          smoothIndex = (int)Math.Round((double)(smoothIndex << 1) * points.Length / 145);
+          smoothIndex = (int)Math.Round((double)(bandsPerOctave << 1) * points.Length / 145);
         // Forcing the width odd gives a symmetric window; halving it then gives the one-sided
         // radius, e.g. 5 becomes 2.
         smoothIndex |= 1;
@@ -753,7 +753,7 @@ namespace Common.Data.Helpers.Calc
       if (bandsPerOctave >= 12)
       {
         if (smoothIndex <= 0)
-          smoothIndex = (int)Math.Round((double)(smoothIndex << 1) * points.Length / 145);
+          smoothIndex = (int)Math.Round((double)(bandsPerOctave << 1) * points.Length / 145);
         smoothIndex |= 1;
         if (points.Length < smoothIndex)
           return null;
