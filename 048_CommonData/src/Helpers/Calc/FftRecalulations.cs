@@ -72,7 +72,7 @@ namespace Common.Data.Helpers.Calc
                 {
                     var bin = new Bin();
                     bin.Center = Index2Frequency(i, bands, 125);
-                    if (bin.Center < minFreq)
+                    if (bin.Center < minFreq || bin.Center < 1)
                     {
                         break;
                     }
@@ -196,7 +196,7 @@ namespace Common.Data.Helpers.Calc
             var results = new List<GainPoint>();
             int finput = 0;
             // Skips input points below the first bin. Input must be sorted ascending.
-            while (points[finput].Frequency < m_bins[0].Low)
+            while (finput < points.Length && points[finput].Frequency < m_bins[0].Low)
             {
                 finput++;
             }
@@ -319,7 +319,7 @@ namespace Common.Data.Helpers.Calc
             var results = new List<ProbePoint>();
             int finput = 0;
             // Same sorted-input requirement as the GainPoint overload.
-            while (points[finput].Frequency < m_bins[0].Low)
+            while (finput < points.Length && points[finput].Frequency < m_bins[0].Low)
             {
                 finput++;
             }
