@@ -104,9 +104,10 @@ namespace Common.Data.Helpers.Calc
 				return 0;
 
 			double lfa = calculatedLfa ?? CalcLFA(frequencyIndex.Value);
-			double max = Math.Min((lfa - input) / 160, 1);
+			// lfa already holds 1 + (nsm + 10 + bw + ff) / 160, so only the input is divided here.
+			double max = Math.Min(lfa - input / 160, 1);
 
-			return Math.Max(max, 1);
+			return Math.Max(max, 0);
 		}
 
 		internal static double CalcVerifit(double input, double toneThreshold, int frequencyIndex)
