@@ -35,9 +35,11 @@ namespace Common.Data.Helpers.Calc
 				double lfa = REMSII.CalcLFA(i);
 				double sfa = REMSII.CalcSFA(i);
 
-				// The points are offset by one from the band tables. After resampling, at least 19
-				// points are needed.
-				double input = points[i + c].Output;
+				// Each band takes the point nearest its midband frequency, within half a third-octave.
+				int k = FindBandIndex(points, freq);
+				if (k < 0)
+					return null;
+				double input = points[k].Output;
 				double? level = audCurveData.FindLevel(freq, false, true);
 				if (!level.HasValue)
 					return null;
@@ -72,6 +74,24 @@ namespace Common.Data.Helpers.Calc
 		}
 
 		#region Private methods
+
+		private static int FindBandIndex(ProbePoint[] points, int freq)
+		{
+			int best = -1;
+			double bestDist = double.MaxValue;
+			for (int k = 0; k < points.Length; ++k)
+			{
+				double d = System.Math.Abs(System.Math.Log((double)points[k].Frequency / freq));
+				if (d < bestDist)
+				{
+					bestDist = d;
+					best = k;
+				}
+			}
+			if (best < 0 || bestDist > System.Math.Log(2) / 6)
+				return -1;
+			return best;
+		}
 
 		private static bool CheckRequiredFrequencies(AudiometryCurveData audCurveData)
 		{
