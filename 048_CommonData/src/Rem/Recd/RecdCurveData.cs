@@ -294,6 +294,10 @@ namespace Common.Data.Rem.Recd
 
     public bool DeleteRecdPoint(int frequency)
     {
+      // With no ear points there is nothing to delete, and the coupler points are kept.
+      if (m_earPoints == null)
+        return false;
+
       if (!IsCalculated)
       {
         NormalizeRecd();
