@@ -61,9 +61,12 @@ namespace Common.Data.SQLExpress
                     return null;
                 var today = DateTime.Now;
                 var brthDate = DateOfBirth.Value;
-                // This counts the calendar-year difference only. Someone born in December and read
-                // the following January gets 1.
-                return today.Year - brthDate.Year;
+                // This counts completed years. Someone born in December and read the following
+                // January gets 0.
+                var age = today.Year - brthDate.Year;
+                if (brthDate.Date > today.Date.AddYears(-age))
+                    age--;
+                return age;
             }
         }
 
@@ -138,11 +141,17 @@ namespace Common.Data.SQLExpress
         public string Email { get; set; }
 
         /// <summary>
-        /// m_sessions exists only after Sessions has been read once. Before that, Add throws.
+        /// m_sessions exists only after Sessions has been read once. Add loads it first, or starts an
+        /// empty list for a client with no id.
         /// </summary>
         public void Add(ISession session)
         {
             session.Client = this;
+            if (m_sessions == null)
+            {
+                if (ClientId.HasValue) { var loaded = Sessions; }
+                else m_sessions = new AsyncObservableCollection<ISession>();
+            }
             m_sessions.Add(session);
         }
 
