@@ -81,8 +81,9 @@ namespace Common.Data.SQLExpress
                     // runs.
                     entities.Database.Connection.Open();
 
-                    // Connect appends to the existing list and raises no CollectionChanged event,
-                    // so calling it twice duplicates every client.
+                    // Connect replaces the existing list and raises a Reset CollectionChanged
+                    // event, so calling it again does not duplicate clients.
+                    clientList.Clear();
                     var patients = entities.Patients.ToList();
                     foreach (var pat in patients)
                     {
@@ -112,9 +113,11 @@ namespace Common.Data.SQLExpress
                         }); ;
                     }
                 }
+                CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
             }
             catch (Exception ex)
             {
+                CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
                 IsConnected = false;
                 ErrorLogger.Log("SqlDatabase", ex);
                 SuiteProps.WarningMessageBox(ex.Message);
