@@ -485,7 +485,7 @@ namespace Help.ViewModels
 
         private void GoHomeButtonClick(object value)
         {
-            Browser.Navigate("about");
+            Navigate(HelpManager.Current.GetPage("about"));
         }
 
         private void BackButtonClick(object value)
