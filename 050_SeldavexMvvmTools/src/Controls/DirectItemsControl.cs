@@ -83,7 +83,7 @@ namespace Seldavex.MvvmTools.Controls
                         // New elements are appended rather than inserted at NewStartingIndex, so
                         // child order (and z-order) follows arrival.
                         foreach (var item in e.NewItems)
-                            if (m_dataTemplate.LoadContent() is FrameworkElement newElement)
+                            if (m_dataTemplate?.LoadContent() is FrameworkElement newElement)
                             {
                                 newElement.DataContext = item;
                                 Children.Add(newElement);
@@ -111,7 +111,7 @@ namespace Seldavex.MvvmTools.Controls
                             }
 
                         foreach (var item in e.NewItems)
-                            if (m_dataTemplate.LoadContent() is FrameworkElement newElement)
+                            if (m_dataTemplate?.LoadContent() is FrameworkElement newElement)
                             {
                                 newElement.DataContext = item;
                                 Children.Add(newElement);
