@@ -101,6 +101,10 @@ namespace Seldavex.MvvmTools.Controls
             // event, so the text is refreshed here.
             if (m_isHovering)
             {
+                if (AutoToolTip != null)
+                {
+                    AutoToolTip.Content = newValue.ToString("N" + AutoToolTipPrecision);
+                }
                 FormatAutoToolTipContent();
             }
         }
