@@ -30,9 +30,11 @@ namespace Seldavex.MvvmTools.Converters
             if (!m_condition)
                 throw new NotImplementedException();
 
-            // Returns the parameter whatever the incoming value is, so a bound control writes the
-            // parameter back to the source.
-            return parameter;
+            // Returns the parameter (or Value) only when the incoming value is true, so only the
+            // checked control writes back to the source.
+            if (value is bool b && b)
+                return parameter ?? Value;
+            return Binding.DoNothing;
         }
         public override object ProvideValue(IServiceProvider serviceProvider)
         {
