@@ -32,7 +32,7 @@ namespace Seldavex.MvvmTools.Converters
                     throw new InvalidCastException();
                 else doubleValue = newDouble;
             }
-            else doubleValue = value is int ? (int)value : value != null ? (double)value : 0;
+            else doubleValue = value is int ? (int)value : value != null ? System.Convert.ToDouble(value, CultureInfo.InvariantCulture) : 0;
             string strParam = parameter as string;
             // A string parameter replaces the whole format, but values at or above Divisor are
             // still divided first.
