@@ -63,6 +63,11 @@ namespace Seldavex.MvvmTools.Helpers.Implementations
         /// </summary>
         public static object CloneObject(object source, object target)
         {
+            return CloneObject(source, target, new Dictionary<object, object>(new ReferenceComparer()));
+        }
+
+        private static object CloneObject(object source, object target, Dictionary<object, object> visited)
+        {
             if (source == null)
                 return null;
 
@@ -72,6 +77,7 @@ namespace Seldavex.MvvmTools.Helpers.Implementations
             if (target == null)
                 return null;
 
+            visited[source] = target;
 
             // We only care about properties we can write
             var properties = source.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance | BindingFlags.NonPublic);
@@ -108,7 +114,10 @@ namespace Seldavex.MvvmTools.Helpers.Implementations
                         // Any other reference value is cloned recursively; a type with neither a
                         // copy constructor nor a parameterless constructor comes back null, so the
                         // target property is set to null.
-                        pi.SetValue(target, CloneObject(pvalue), null);
+                        object clone;
+                        if (!visited.TryGetValue(pvalue, out clone))
+                            clone = CloneObject(pvalue, null, visited);
+                        pi.SetValue(target, clone, null);
                     }
 
                 }
@@ -172,6 +181,19 @@ namespace Seldavex.MvvmTools.Helpers.Implementations
             }
 
             return result;
+        }
+
+        private sealed class ReferenceComparer : IEqualityComparer<object>
+        {
+            public new bool Equals(object x, object y)
+            {
+                return ReferenceEquals(x, y);
+            }
+
+            public int GetHashCode(object obj)
+            {
+                return System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(obj);
+            }
         }
 
         #region Interface Copying Code
