@@ -390,6 +390,10 @@ namespace Seldavex.MvvmTools.Services
                 dialog.ShowDialog();
                 // Set is shown to false
                 viewModel.IsShown = false;
+                if (viewModel is IMessageBoxViewModel)
+                {
+                    IsMessageBoxShown = false;
+                }
                 // Stop the timer
                 m_waitForresponseTimer.Stop();
                 // Remove model from the stack
@@ -509,6 +513,10 @@ namespace Seldavex.MvvmTools.Services
 
         public MessageBoxResult ShowMessageBoxFromNonUiThread(string title, string text, MessageBoxButton messageBoxButton = MessageBoxButton.OK, UIElement icon = null)
         {
+            if (!RootViewModel.View.Dispatcher.CheckAccess())
+            {
+                return RootViewModel.View.Dispatcher.Invoke(() => ShowMessageBox(title, text, messageBoxButton: messageBoxButton, icon: icon));
+            }
             return ShowMessageBox(title, text, messageBoxButton:messageBoxButton, icon:icon);
         }
 
