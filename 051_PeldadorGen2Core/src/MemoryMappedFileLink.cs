@@ -499,6 +499,11 @@ namespace Peldador.Gen2.Core
                 throw new ArgumentException($"MMFLink: {nameof(data)} cannot be null or empty", nameof(data));
             }
 
+            if (GetBytes(data).Length > m_maxMessageLength)
+            {
+                throw new ArgumentException($"MMFLink: {nameof(data)} exceeds {m_maxMessageLength} bytes", nameof(data));
+            }
+
             int writingAttempt = 0;
             while (true)
             {
@@ -590,8 +595,16 @@ namespace Peldador.Gen2.Core
                         Close();
                     }
 
+                    // The timer is disposed first and any running tick is awaited, since ticks use the mutex.
+                    using (var timerDisposed = new ManualResetEvent(false))
+                    {
+                        if (m_timer.Dispose(timerDisposed))
+                        {
+                            timerDisposed.WaitOne();
+                        }
+                    }
+
                     m_mutex.Dispose();
-                    m_timer.Dispose();
                 }
 
                 m_disposedValue = true;
