@@ -30,6 +30,7 @@ namespace Peldador.Gen2.Core
         private string m_filePath;
         private Tuple<int, int, int, string, int, string, bool, Tuple<bool>> m_gen2CoreRev;
         private bool m_disposedValue = false;
+        private volatile bool m_stopWriter = false;
         #endregion Variables
 
         #region Constructor
@@ -92,8 +93,8 @@ namespace Peldador.Gen2.Core
                 m_RTTDataBuffer.ThrowOnBufferOverrun = false;
 
                 m_autoResetEvent = new AutoResetEvent(false);
-                // The writer runs for as long as the process runs; it blocks on the event and has
-                // no cancellation.
+                // The writer runs until the logger is disposed; it blocks on the event and ends
+                // when Dispose signals it.
                 Task.Factory.StartNew(WriteLogFile, CancellationToken.None, TaskCreationOptions.None, TaskScheduler.Default);
                 // The handler is attached last, after the buffer and the event exist, so an early
                 // event cannot reach null fields.
@@ -127,7 +128,14 @@ namespace Peldador.Gen2.Core
             StringBuilder record = new StringBuilder(200);
             while (true)
             {
-                m_autoResetEvent.WaitOne();
+                try
+                {
+                    m_autoResetEvent.WaitOne();
+                }
+                catch (ObjectDisposedException)
+                {
+                    return;
+                }
                 // The wait only signals that something arrived; this loop drains everything
                 // buffered, so several events raised before the writer wakes are written in one
                 // pass.
@@ -218,6 +226,12 @@ namespace Peldador.Gen2.Core
                     // A failed write leaves the loop, which ends the writer task; later events
                     // still fill the buffer but are not written.
                     break;
+                }
+
+                // Checked after the drain, so records buffered before Dispose are still written.
+                if (m_stopWriter)
+                {
+                    return;
                 }
             }
         }
@@ -313,7 +327,12 @@ namespace Peldador.Gen2.Core
                 {
                     // Unsubscribing stops new records from arriving.
                     m_rttCollector.RTTDataAvailable -= OnRTTDataAvailable;
-                    m_autoResetEvent.Dispose();
+                    m_stopWriter = true;
+                    if (m_autoResetEvent != null)
+                    {
+                        m_autoResetEvent.Set();
+                        m_autoResetEvent.Dispose();
+                    }
                 }
                 m_disposedValue = true;
                 m_log.Info("RTTLogger disposed");
