@@ -167,8 +167,8 @@ namespace Peldador.Gen2.Core
                 {
                     ICollection<string> readBuffer = new List<string>();
 
-                    // A timeout on a line still missing its NewLine is logged, and the loop tries
-                    // again while bytes are still waiting.
+                    // A timeout on a line still missing its NewLine is logged and ends the loop;
+                    // the remaining bytes are left for a later Read.
                     while (m_port.BytesToRead > 0)
                     {
                         try
@@ -181,6 +181,7 @@ namespace Peldador.Gen2.Core
                         catch (TimeoutException e)
                         {
                             m_log.Warn("VirtualCOMLink: serial port timeout while reading up to the NewLine value", e);
+                            break;
                         }
                     }
 
