@@ -31,7 +31,14 @@ namespace Peldador.Gen2.Detector.Sniffers
             {
                 foreach (var agent in m_agents)
                 {
-                    ((ITimerBasedSnifferAgent)agent).SearchDevices();
+                    try
+                    {
+                        ((ITimerBasedSnifferAgent)agent).SearchDevices();
+                    }
+                    catch (Exception ex)
+                    {
+                        m_log.Error("Error while searching timer based devices", ex);
+                    }
                 }
             }
 
@@ -49,7 +56,14 @@ namespace Peldador.Gen2.Detector.Sniffers
                 waitCheckPerf = 50;
             }
 
-            m_timer.Change(waitCheckPerf, Timeout.Infinite);
+            try
+            {
+                m_timer.Change(waitCheckPerf, Timeout.Infinite);
+            }
+            catch (ObjectDisposedException)
+            {
+                // The sniffer was disposed while the search was running; nothing to reschedule.
+            }
         }
 
         public override void StartDetection()
