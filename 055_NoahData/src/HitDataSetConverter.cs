@@ -941,11 +941,19 @@ namespace NoahData
                     child.Add(new NoahHitXElement("Frequency", curve.Frequency));
                     // When a curve has no level, 70 is written as its input level.
                     child.Add(new NoahHitXElement("Input", (curve.Conditions.Level ?? 70.0d).ToFractionString(1)));
-                    // This step expects at least three points, ordered as fundamental, 2nd
-                    // harmonic and 3rd harmonic, matching what the reader produces.
+                    // This step expects the points ordered as fundamental, 2nd harmonic and 3rd
+                    // harmonic, matching what the reader produces. Harmonics without a point are
+                    // not written.
                     child.Add(new NoahHitXElement("Fx1", curve.Points[0].Output.ToFractionString(1)));
-                    child.Add(new NoahHitXElement("Fx2", curve.Points[1].Output.ToFractionString(1)));
-                    child.Add(new NoahHitXElement("Fx3", curve.Points[2].Output.ToFractionString(1)));
+                    if (curve.Points.Length > 1)
+                    {
+                        child.Add(new NoahHitXElement("Fx2", curve.Points[1].Output.ToFractionString(1)));
+                    }
+
+                    if (curve.Points.Length > 2)
+                    {
+                        child.Add(new NoahHitXElement("Fx3", curve.Points[2].Output.ToFractionString(1)));
+                    }
                     child.Add(new NoahHitXElement("ThirdHD", curve.Thd.ToFractionString(2)));
                 }
             }
