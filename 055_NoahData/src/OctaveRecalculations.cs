@@ -41,7 +41,7 @@ namespace NoahData {
                 for(index = -2; true;index -= 2) {
                     Bin bin = new Bin();
                     bin.Center = Index2Frequency(index, step, 125);
-                    if(bin.Center < minFreq) {
+                    if(bin.Center < minFreq || bin.Center <= 0) {
                         break;
                     }
                     bin.High = Index2Frequency(index + 1, step, 125);
