@@ -179,17 +179,17 @@ namespace Common.Playlists.Helpers
 				case 3:
 					{
 						var span = text.LastIndexOf(':');
-						return ToTime(text.Substring(0, span)) + ToTime(text.Substring(span + 1));
+						return ToTime(text.Substring(0, span)) + Convert.ToInt32(text.Substring(span + 1));
 					}
 				default:
 					{
 						// If it's formatted with fractional seconds return total ms
 						if (text.Contains('.'))
 						{
-							// The digits after the dot are added as a raw millisecond count, so
-							// "1.250" gives 1250.
+							// The digits after the dot are read as a fraction of a second, so
+							// "1.250" gives 1250 and "1.5" gives 1500.
 							var v = text.Split('.');
-							return (Convert.ToInt32(v[0]) * 1000) + Convert.ToInt32(v[1]);
+							return (Convert.ToInt32(v[0]) * 1000) + Convert.ToInt32(v[1].PadRight(3, '0').Substring(0, 3));
 						}
 
 						// This has to be checked before the plain "s" suffix, or "250ms" would
