@@ -806,9 +806,9 @@ namespace Modules.RemModule.ViewModels.Recd
                 return;
             }
 
-            ClearOldData(earside);
             frequency = RoundFrequency(frequency);
-            RecdCurveData curveData = TryGetRecdCurveData(earside);
+            RecdCurveData curveData = TryGetRecdCurveData(earside) ?? (m_oldRecdCurveData?[earside.Index()] is { } oldCurveData ? GetStoredRecdCurveData(earside, oldCurveData) : null);
+            ClearOldData(earside);
             if (curveData == null)
             {
                 return;
