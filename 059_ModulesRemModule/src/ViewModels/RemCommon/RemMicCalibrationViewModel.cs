@@ -91,7 +91,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
         protected override bool? Save(Earside earside)
         {
             IsProcessing = true;
-            bool? saveRet;
+            bool? saveRet = null;
             try
             {
                 saveRet = base.Save(earside);
@@ -125,9 +125,12 @@ namespace Modules.RemModule.ViewModels.RemCommon
             }
             finally
             {
-                // Runs on every path, including a failed or thrown save, so closing is never left
-                // blocked by the save itself.
-                IsProcessing = false;
+                // Runs on every path, including a failed or thrown save; processing stays set only
+                // while probe verification of a successful save is pending.
+                if (saveRet != true || RemCore.ProbeStateMonitor == null)
+                {
+                    IsProcessing = false;
+                }
             }
         }
 
@@ -193,14 +196,14 @@ namespace Modules.RemModule.ViewModels.RemCommon
                     && m_calDataVm[i] != null)
                 {
                     // Only ears showing a status, such as the pending verification text, are
-                    // stored and updated.
+                    // updated, and stored once calibrated.
                     if (!string.IsNullOrEmpty(m_calDataVm[i].StatusText))
                     {
                         var earside = EarsideExtensions.ToEarside(i);
-                        SavePrevValues(EarsideExtensions.ToEarside(i));
-                        SaveRollbackValues(EarsideExtensions.ToEarside(i));
                         if (RemCore.ProbeStateMonitor.IsCalibrated(earside).GetValueOrDefault())
                         {
+                            SavePrevValues(EarsideExtensions.ToEarside(i));
+                            SaveRollbackValues(EarsideExtensions.ToEarside(i));
                             // Shows the serial and the Ac and Bc calibration values to one
                             // decimal, e.g. 3.14159 shows as 3.1.
                             m_calDataVm[i].StatusText =
