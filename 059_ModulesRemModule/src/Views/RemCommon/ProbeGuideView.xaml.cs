@@ -11,7 +11,7 @@ namespace Modules.RemModule.Views.RemCommon
 		/// </summary>
 		public ProbeGuideView(object context = null)
 		{
-			DataContext = context;
+			if (context != null) DataContext = context;
 			InitializeComponent();
 		}
 	}
