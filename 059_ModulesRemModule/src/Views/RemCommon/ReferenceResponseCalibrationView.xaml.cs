@@ -9,7 +9,8 @@ namespace Modules.RemModule.Views.RemCommon
 		/// </summary>
 		public ReferenceResponseCalibrationView(object context = null)
 		{
-			DataContext = context;
+			if (context != null)
+				DataContext = context;
 			InitializeComponent();
 		}
 	}
