@@ -113,14 +113,14 @@ namespace Common.Config.Helpers
             if (portName == null)
                 return null;
             // Takes the text inside the first parentheses when there is any. "USB Serial Port
-            // (COM3)" and "COM3" both give @"\.\COM3".
+            // (COM3)" and "COM3" both give @"\\.\COM3".
             var names = portName.Split(new[] { '(', ')' });
             portName = names[names.Length > 1 ? 1 : 0];
             if (String.IsNullOrEmpty(portName))
                 return null;
             // Names that already start with a backslash are kept as they are.
             if (portName[0] != '\\')
-                portName = @"\.\" + portName;
+                portName = @"\\.\" + portName;
             return portName;
         }
 
