@@ -432,7 +432,7 @@ namespace Common.Config
 				m_defaultSettingsDatesChanged = false;
 			}
 			
-			if (UseDefaultDates && m_userDefaultSettingsDates != null && m_userDefaultSettingsDatesChanged)
+			if (UseDefaultDates && m_user != null && m_userDefaultSettingsDates != null && m_userDefaultSettingsDatesChanged)
 			{
 				SaveJson(Path.Combine(m_configuration.UserSettingsPath, m_user.Guid.ToString().ToUpper(), DefaultSettingsDatesFile), m_userDefaultSettingsDates, m_user.EncryptorTransform);
 				m_userDefaultSettingsDatesChanged = false;
