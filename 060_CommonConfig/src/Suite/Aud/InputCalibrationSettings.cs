@@ -9,8 +9,8 @@ namespace Common.Config.Suite.Aud
 {
     /// <summary>
     /// Holds input calibration gains per signal, ear side and optional playlist, read from
-    /// Calibration\AudiometryInput.json under the configured data path. The finalizer is the only
-    /// place that writes them back, and only after a gain has changed.
+    /// Calibration\AudiometryInput.json under the configured data path. A changed gain is written
+    /// back as soon as it is set; the finalizer writes any change that is still pending.
     /// </summary>
     public class InputCalibrationSettings
     {
@@ -66,7 +66,7 @@ namespace Common.Config.Suite.Aud
 
 
         /// <summary>
-        /// Changes are written only here, when the object is finalized.
+        /// Writes any change still pending when the object is finalized.
         /// </summary>
         ~InputCalibrationSettings()
         {
@@ -107,6 +107,7 @@ namespace Common.Config.Suite.Aud
                 m_inputGains.Add(key, gain);
             }
             this.m_changed = true;
+            this.Save();
         }
 
 
