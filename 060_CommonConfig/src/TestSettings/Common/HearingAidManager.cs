@@ -203,6 +203,9 @@ namespace Common.Config.TestSettings.Common
                 hearingAidToUse = hearingAidToUse.Clone() as HearingAidSettings;
 
                 SetHearingAid(earside, hearingAidToUse);
+                HearingAidSettings stored;
+                if (m_hearingAids.TryGetValue(earside == Earside.Same || earside.IsLikeDualSide() ? Earside.Both : earside,
+                    out stored)) hearingAidToUse = stored;
             }
 
             return hearingAidToUse;
