@@ -74,9 +74,9 @@ namespace Common.Config.TestSettings.Rem.Common
         {
             get
             {
-                // Falls back to the diagnostic hardware when no usable audiometer exists. Returns
-                // null only without a hardware manager.
-                var ffHardware = GetAudiometerHardware();
+                // Falls back to the diagnostic hardware when the audiometer is not preferred or no
+                // usable audiometer exists. Returns null only without a hardware manager.
+                var ffHardware = PreferAudiometerOutput ? GetAudiometerHardware() : null;
                 if (ffHardware == null)
                 {
                     var hwManager = SuiteProps.Resolve<IHardwareManager>();
