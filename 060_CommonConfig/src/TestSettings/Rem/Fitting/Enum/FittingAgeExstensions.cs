@@ -22,13 +22,13 @@ namespace Common.Config.TestSettings.Rem.Fitting.Enum
                 return FittingAge.Adult;
             
             // Only calendar months are compared, and the day of the month is ignored. Born 31 Jan,
-            // on 1 Feb the result is 1 month. Born in the current month gives 0, which skips the
-            // 1–12 branch and falls to Months13To15.
+            // on 1 Feb the result is 1 month. Born in the current month or later gives 0 or less,
+            // which is treated as 1 month.
             int ageInMonth = (DateTime.Now.Month - birthDate.Month) + (DateTime.Now.Year - birthDate.Year) * 12;
 
             // Relies on FittingAge values 1–12 existing as single-month members.
-            if (ageInMonth >= 1 && ageInMonth <= 12)
-                return (FittingAge)ageInMonth;
+            if (ageInMonth <= 12)
+                return (FittingAge)Math.Max(ageInMonth, 1);
             // Past 24 months, each bracket is inclusive at its upper end. For example, 37 months
             // gives Years4.
             if (ageInMonth <= 15)
