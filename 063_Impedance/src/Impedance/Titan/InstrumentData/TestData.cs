@@ -214,7 +214,7 @@ namespace Impedance.Titan.InstrumentData
         private static TestNames Detect(XDocument doc)
         {
             var reader = doc.CreateReader();
-            var serializer = new XmlSerializer(typeof(TestBase), new XmlRootAttribute("Test"));
+            var serializer = new XmlSerializer(typeof(TestBase));
             var test = (TestBase)serializer.Deserialize(reader);
             return test.TestName;
         }
@@ -234,14 +234,14 @@ namespace Impedance.Titan.InstrumentData
             var reader = doc.CreateReader();
             if (detectedTestName == TestNames.TYMP)
             {
-                var serializer = new XmlSerializer(typeof(TympTest), new XmlRootAttribute("Test"));
+                var serializer = new XmlSerializer(typeof(TympTest));
                 var test = (TympTest)serializer.Deserialize(reader);
 
                 return new TestData { TympTest = test };
             }
             else if (detectedTestName == TestNames.Reflex)
             {
-                var serializer = new XmlSerializer(typeof(ReflexTest), new XmlRootAttribute("Test"));
+                var serializer = new XmlSerializer(typeof(ReflexTest));
                 var test = (ReflexTest)serializer.Deserialize(reader);
 
                 return new TestData { ReflexTest = test };
