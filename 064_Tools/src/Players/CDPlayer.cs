@@ -159,7 +159,7 @@ namespace Tools.Players
         {
             get
             {
-                return m_driveLetter[0];
+                return string.IsNullOrEmpty(m_driveLetter) ? '\0' : m_driveLetter[0];
             }
 
             // 'd' becomes "D:". Both properties share m_driveLetter, so both change events are
