@@ -253,8 +253,8 @@ namespace Modules.VROA.AUXControl
             [param: MarshalAs(UnmanagedType.U1)]
             set
             {
-                // Only the filter mute changes here; Settings.IsInputEnabled, which the getter
-                // returns, is left unchanged.
+                // Settings.IsInputEnabled, which the getter returns, is stored with the filter mute.
+                Settings.IsInputEnabled = value;
                 if (m_vraInputGainFilter != null)
                 {
                     VROAAuxControlMethods.pix_filter_level_mute(m_vraInputGainFilter, !value, 2);
