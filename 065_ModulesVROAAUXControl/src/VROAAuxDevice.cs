@@ -237,8 +237,9 @@ namespace Modules.VROA.AUXControl
       [param: MarshalAs(UnmanagedType.U1)]
       set
       {
-      // The gain filter is muted when the input is disabled; the setting is not stored here, so
-      // the getter still reads Settings.IsInputEnabled.
+      // The gain filter is muted when the input is disabled; the setting is stored so the getter
+      // and reactivation read it from Settings.IsInputEnabled.
+      Settings.IsInputEnabled = value;
       if(m_vraInputGainFilter != null)
         CPix.SetGainMute(m_vraInputGainFilter, !value, 2);
         GC.KeepAlive(this);
