@@ -36,7 +36,7 @@ namespace Common.Data.PostgreSQL.Internal
         public static string GetPgTypeName(NpgsqlDbType type)
         {
             // The enum name lowercased, e.g. Bigint gives "bigint"; Double gives "double precision".
-            return type == NpgsqlDbType.Double ? "double precision" : type.ToString().ToLower();
+            return type == NpgsqlDbType.Double ? "double precision" : type.ToString().ToLowerInvariant();
         }
 
         public static string GetPgTypeName(Type type)
