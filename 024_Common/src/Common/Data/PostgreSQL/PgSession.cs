@@ -140,6 +140,7 @@ namespace Common.Data.PostgreSQL
                 return false;
             }
 
+            Load();
             // Clearing the id makes the save take the insert path, so a copy is stored as a new
             // session row.
             if (asNew)
