@@ -138,6 +138,7 @@ namespace Common.Data.SQLExpress
             if (DatabaseManager.Database.IsReadOnly)
                 return false;
 
+            Load();
             // Clearing the id makes the save insert a new session row rather than update the
             // existing one.
             if (asNew) m_sessionID = null;
