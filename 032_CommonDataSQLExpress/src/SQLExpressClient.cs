@@ -79,9 +79,9 @@ namespace Common.Data.SQLExpress
         public override void Add(ISession session)
         {
             session.Client = this;
-            // Requires Sessions or Load to have run first, because only they create m_sessions.
-            // The newest session goes to the front.
-            m_sessions.Insert(0, session);
+            // Goes through Sessions, so the collection is loaded first if Sessions has not been read
+            // or Load not called. The newest session goes to the front.
+            Sessions.Insert(0, session);
         }
 
         public override void Add(IJournal journal)
