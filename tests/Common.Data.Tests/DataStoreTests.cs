@@ -104,6 +104,20 @@ namespace Common.Data.Tests
         }
 
         [Fact]
+        public void SavingAStoredSessionWhoseTestsWereNotReadKeepsThem()
+        {
+            var database = OpenWithClient(out _);
+            var session = database.CreateSession(ModuleId.VNG, Earside.Both);
+            session.Add(Recording(4f));
+            Assert.True(session.Save());
+
+            Assert.True(Open().Single().Sessions.Single().Save());
+
+            var recording = (VngTestDataSet)Open().Single().Sessions.Single().Single();
+            Assert.Equal(new[] { 4f }, recording.Data.Original.EyesList.Select(e => e.Left.X));
+        }
+
+        [Fact]
         public void HitAndRemSessionsAreStoredAndReadBackThroughTheSQLiteStore()
         {
             var database = OpenWithClient(out var client);
