@@ -77,6 +77,44 @@ namespace Modules.VROAModule.Tests
             Assert.Equal(4, ((VRALogData)dataSet.Single().ExtraData).Points.Count);
         }
 
+        // A trial logged as no response and then changed to a response is followed, one level lower,
+        // by a trial in the same row, as after a response logged straight away.
+        [Fact]
+        public void ATrialChangedToAResponseKeepsTheNextLowerTrialInItsRow()
+        {
+            var points = new List<VRAPoint>();
+            var dataSet = new VROADataSet(TestId.TraditionalVRA);
+            dataSet.Add(new AudiometryCurveData
+            {
+                Earside = Earside.Left,
+                TransducerData = new TransducerData { Type = TransducerType.AC },
+                ExtraData = new VRALogData { Points = points }
+            });
+            var log = new VRALoggingViewModel(Controller().Object, true) { HideEmptyCells = true, DataSet = dataSet };
+
+            // As the traditional test logs: the point goes into the log data, then into the table.
+            void Log(VRAResult result, double level, bool replace = false)
+            {
+                var point = new LoggingPointViewModel(Earside.Left, TransducerType.AC, 1000, level, result, false);
+                if (replace)
+                    points.RemoveAt(points.Count - 1);
+                points.Add(point.VRAPoint);
+                if (replace)
+                    log.ReplaceLastLogPoint(point);
+                else
+                    log.AddLogPoint(point);
+            }
+
+            Log(VRAResult.Absent, 40);
+            Log(VRAResult.Present, 40, true);
+            Log(VRAResult.Absent, 30);
+
+            var column = log.LoggingTables.Single().Columns.Single(c => c.Equals(1000, Earside.Left, TransducerType.AC));
+            Assert.Equal(new[] { 30.0, 40.0 }, column.Cells.Select(c => c.Level));
+            Assert.Equal(new[] { VRAResult.Absent }, column.Cells[0].VRAResults.Select(r => r.Result).ToArray());
+            Assert.Equal(new[] { VRAResult.Present }, column.Cells[1].VRAResults.Select(r => r.Result).ToArray());
+        }
+
         [Fact]
         public void OneTrialOfEachBlockIsSilentAtThePercentGivenAndNoneWhenTheyAreOff()
         {
