@@ -188,6 +188,9 @@ namespace Common.Data.SQLExpress
                         SaveAdminRecord(context);
                     }
 
+                    // Patients left from an earlier failed attempt are dropped, so a retry does
+                    // not list them twice.
+                    m_clients.Clear();
                     DbSet<EfPatient> sqlPatients = context.Patients;
                     // Every patient row is mapped now, while sessions and journals stay unloaded.
                     foreach (EfPatient sqlPatient in sqlPatients)
@@ -199,7 +202,7 @@ namespace Common.Data.SQLExpress
             }
             catch (Exception ex)
             {
-                // Patients added before the failure remain in m_clients.
+                // Patients added before the failure remain in m_clients until the next Connect.
                 IsConnected = false;
                 ErrorLogger.Log("SqlDatabase",ex);
                 SuiteProps.WarningMessageBox(ex.Message);
