@@ -55,6 +55,24 @@ namespace Common.Playlists.Tests
         }
 
         [Fact]
+        public void WordTimesWithFewerThanThreeDecimalsAreFractionsOfASecond()
+        {
+            var playlist = PlaylistParser.Parse(new[]
+            {
+                "Material=WordList",
+                "[Tracks]",
+                "List1.wav",
+                "[List 1]",
+                "Track=0",
+                "hotdog, 0:01.5, 2.25",
+            }, "spondees.playlist");
+
+            var word = Assert.Single(Assert.IsType<WordList>(Assert.Single(playlist.SpeechMaterial.WordLists)).Words);
+            Assert.Equal(1500, word.StartTime);
+            Assert.Equal(2250, word.EndTime);
+        }
+
+        [Fact]
         public void PlainPlaylistIsNoSpeechMaterial()
         {
             var playlist = PlaylistParser.Parse(new[] { "[Tracks]", "Sound 1.wav" }, "sounds.playlist");
