@@ -142,9 +142,8 @@ namespace Cores.CoreEx.Players
 				[return : System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U2)]
 				get
 				{
-				// This read needs Path or DriveLetter to have been set first, because
-				// m_driveLetter starts out null.
-				char driveLetter = this.m_driveLetter[0];
+				// m_driveLetter starts out null; until Path or DriveLetter is set this gives '\0'.
+				char driveLetter = System.String.IsNullOrEmpty(this.m_driveLetter) ? System.Char.MinValue : this.m_driveLetter[0];
 				GC.KeepAlive(this);
 				return driveLetter;
 		}
