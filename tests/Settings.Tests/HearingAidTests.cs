@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Common.Config.TestSettings.Common;
 using Common.Interfaces.Configuration;
 using Common.SuiteTools;
@@ -37,6 +38,24 @@ namespace Settings.Tests
             Assert.True(loaded.Load(Path.Combine(m_dataPath, "HearingAids", "Mine.haid")));
             Assert.Equal(new[] { 1000, 2500 }, loaded.HfaFrequencies);
             Assert.Equal(new[] { 2000 }, loaded.AgcTestFrequencies);
+        }
+
+        // Saving a loaded preset under a new name makes a new preset file and leaves the one it was loaded from as it was.
+        [Fact]
+        public void ALoadedPresetSavedUnderANewName_LeavesItsOwnFileAsItWas()
+        {
+            SuiteProps.Configuration = Mock.Of<IConfiguration>(c => c.DataPath == m_dataPath);
+            new HearingAidManager().SavePreset("Mine", new HearingAidSettings());
+            var preset = new HearingAidManager().AvailableHearingAidPresets.Single(p => p.Name == "Mine");
+
+            preset.SaveAs("Copy");
+
+            var mine = new HearingAidSettings();
+            var copy = new HearingAidSettings();
+            Assert.True(mine.Load(Path.Combine(m_dataPath, "HearingAids", "Mine.haid")));
+            Assert.True(copy.Load(Path.Combine(m_dataPath, "HearingAids", "Copy.haid")));
+            Assert.Equal("Mine", mine.Name);
+            Assert.Equal("Copy", copy.Name);
         }
     }
 }
