@@ -144,5 +144,24 @@ namespace Settings.Tests
             Assert.Equal(60, vo.JpeqQuality);
             Assert.Equal(3, vo.VideoQuality);
         }
+
+        // Defaults read for a user mark that user's dates changed; saving after the user has logged out still works.
+        [Fact]
+        public void SettingsAreSavedAfterTheUserLogsOut_WhenTheUserReadDefaults()
+        {
+            var dir = Path.Combine(m_root, "a");
+            Directory.CreateDirectory(Path.Combine(dir, "Data", "DefaultSettings"));
+            File.WriteAllText(Path.Combine(dir, "Data", "DefaultSettings", "GeneralSettings.json"), "{ }");
+            var manager = new SettingsManager(Config("a"));
+            manager.Load(m_user);
+            manager.GetSetting<GeneralSettings>().DefaultEarside = Earside.Left;
+
+            manager.Load(null);
+            manager.Save();
+
+            var reloaded = new SettingsManager(Config("a"));
+            reloaded.Load(m_user);
+            Assert.Equal(Earside.Left, reloaded.GetSetting<GeneralSettings>().DefaultEarside);
+        }
     }
 }
