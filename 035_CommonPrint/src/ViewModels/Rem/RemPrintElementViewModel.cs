@@ -47,7 +47,7 @@ namespace Common.Print.ViewModels.Rem
 
         public override object Clone()
         {
-            var c = new RemPrintElementViewModel();
+            var c = (RemPrintElementViewModel)System.Activator.CreateInstance(GetType());
             CloneTo(c);
             return c;
         }
