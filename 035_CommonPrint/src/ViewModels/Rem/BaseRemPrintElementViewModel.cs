@@ -92,21 +92,5 @@ namespace Common.Print.ViewModels.Rem
                 UpdateCurves();
             }
         }
-
-        protected override void CloneTo(Standard.PrintElementViewModel clone)
-        {
-            base.CloneTo(clone);
-            // The extra lists are appended, not replaced, so the clone is expected to start with
-            // empty collections.
-            if (clone is BaseRemPrintElementViewModel bremClone)
-            {
-                bremClone.TestId = TestId;
-                bremClone.TestIds.AddRange(TestIds);
-                bremClone.Audiograms.AddRange(m_audiogramCurveViewModels);
-                bremClone.VisibleRemCurves.AddRange(m_visibleRemCurves);
-                if (LiveRemCurves != null)
-                    bremClone.LiveRemCurves.AddRange(LiveRemCurves);
-            }
-        }
     }
 }
