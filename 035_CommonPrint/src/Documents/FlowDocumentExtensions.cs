@@ -14,6 +14,7 @@ namespace Common.Print.Documents
             using (var stream = new MemoryStream())
             {
                 range.Save(stream, DataFormats.XamlPackage);
+                stream.Position = 0;
                 new TextRange(clone.ContentStart, clone.ContentEnd).Load(stream, DataFormats.XamlPackage);
             }
             return clone;
