@@ -234,6 +234,7 @@ namespace Common.Print.ViewModels.Hit
       // CurveType is set directly, without HitCurveType, so the clone's curves are not rebuilt
       // here.
       destination.CurveType = this.m_hitCurveType;
+      destination.CurveTypes.Clear();
       destination.CurveTypes.AddRange((IEnumerable<HitCurveType>) this.CurveTypes);
     }
 
