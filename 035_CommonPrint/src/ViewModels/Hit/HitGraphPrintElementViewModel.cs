@@ -631,11 +631,12 @@ namespace Common.Print.ViewModels.Hit
                 CurveType = m_curveType,
                 TestId = m_testId
             };
-            // These lists are appended to the clone's own lists and not replaced. The clone
-            // already holds its constructor defaults and any curves created while it was
-            // initialized.
+            // The curve types and test ids replace the clone's own defaults; the curves are
+            // appended to any curves created while it was initialized.
+            clone.CurveTypes.Clear();
             clone.CurveTypes.AddRange(m_curveTypes);
             clone.VisibleHitCurves.AddRange(m_hitCurveViewModels);
+            clone.TestIds.Clear();
             clone.TestIds.AddRange(TestIds);
             return clone;
         }
