@@ -5,6 +5,7 @@ public class CloneHelperTests
 {
     public class Inner { public int Value { get; set; } }
     public class NoDefaultCtor { public NoDefaultCtor(int value) { Value = value; } public int Value { get; set; } }
+    public class Node { public string Name { get; set; } public Node Parent { get; set; } public Node Child { get; set; } }
 
     public interface IBase { string Name { get; set; } }
     public interface IItem : IBase
@@ -59,6 +60,21 @@ public class CloneHelperTests
         // A reference type with neither a copy constructor nor a parameterless one cannot be made.
         Assert.Null(target.Odd);
         Assert.Null(CloneHelper.CloneObject(null));
+    }
+
+    // A child pointing back to its parent is cloned once: the clone's child points to the clone.
+    [Fact]
+    public void CloneOfAGraphWithABackReferenceKeepsItsShape()
+    {
+        var parent = new Node { Name = "p" };
+        parent.Child = new Node { Name = "c", Parent = parent };
+
+        var clone = CloneHelper.Clone(parent);
+
+        Assert.NotSame(parent, clone);
+        Assert.NotSame(parent.Child, clone.Child);
+        Assert.Equal("c", clone.Child.Name);
+        Assert.Same(clone, clone.Child.Parent);
     }
 
     [Fact]
