@@ -19,11 +19,12 @@ namespace Cores.CoreEx.Players
 		[System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
 		protected virtual void Dispose([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool disposing)
 		{
-			// Dispose(true) may run only once, because freeing an already freed GCHandle throws.
+			// Each handle is freed only while still allocated, because freeing an already freed
+			// GCHandle throws.
 			if (disposing)
 			{
-				m_timeCallbackHandle.Free();
-				m_isPlayingCallbackHandle.Free();
+				if (m_timeCallbackHandle.IsAllocated) m_timeCallbackHandle.Free();
+				if (m_isPlayingCallbackHandle.IsAllocated) m_isPlayingCallbackHandle.Free();
 				FreeResources();
 			}
 			else

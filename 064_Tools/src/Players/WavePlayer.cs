@@ -38,8 +38,8 @@ namespace Tools.Players
         /// </summary>
         private void Destruct()
         {
-            m_timeCallbackHandle.Free();
-            m_isPlayingCallbackHandle.Free();
+            if (m_timeCallbackHandle.IsAllocated) m_timeCallbackHandle.Free();
+            if (m_isPlayingCallbackHandle.IsAllocated) m_isPlayingCallbackHandle.Free();
             release_pixie_objects();
         }
 
