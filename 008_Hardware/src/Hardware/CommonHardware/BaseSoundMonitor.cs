@@ -276,10 +276,15 @@ namespace Hardware.CommonHardware
                 return;
             }
 
-            // If the action throws, ResumeUpdate is never reached and the counter stays raised.
             SuspendUpdate();
-            action();
-            ResumeUpdate(true);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                ResumeUpdate(true);
+            }
         }
 
 
