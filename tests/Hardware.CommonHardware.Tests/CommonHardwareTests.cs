@@ -152,6 +152,19 @@ public unsafe class CommonHardwareTests
         }
     }
 
+    [Fact]
+    public void HitToneSweepCalibrationCanBeSetToAnEmptySweep()
+    {
+        CModeSwitch.Plug("sweep", new CModeSwitch.Device(1024));
+        var hardware = new TestHardware("sweep");
+        new TestDevice(hardware);
+        using (var calibration = new HitCalibration(hardware, 0, 0))
+        {
+            calibration.ToneSweepCalibration = new GainPoint[0];
+            Assert.Empty(calibration.ToneSweepCalibration);
+        }
+    }
+
     private class TestHardware : IHardware
     {
         public TestHardware(string id) { Id = id; }
