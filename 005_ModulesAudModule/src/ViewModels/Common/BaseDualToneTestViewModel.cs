@@ -61,7 +61,7 @@ namespace Modules.AudModule.ViewModels.Common
             // a half-switched channel.
             Stop();
 
-            var frequencies = OutputsViewModel?.SelectedOutputViewModel?.Transducer?.Calibration.GetCalibratedFrequencies(Earside, m_signalType);
+            var frequencies = OutputsViewModel?.SelectedOutputViewModel?.Transducer?.Calibration?.GetCalibratedFrequencies(Earside, m_signalType);
             if (frequencies != null && !frequencies.Contains(m_frequency))
             {
                 // Moves to the next calibrated frequency above the current one; 0 means none was
