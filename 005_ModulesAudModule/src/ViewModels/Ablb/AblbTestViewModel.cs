@@ -183,8 +183,8 @@ namespace Modules.AudModule.ViewModels.Ablb
 			{
 				if (m_outputsViewModel != null)
 				{
-					var frequencies = m_outputsViewModel.SelectedOutputViewModel.Transducer.Calibration.GetCalibratedFrequencies(Earside.Left, SignalType.Tone);
-					if (!frequencies.Contains(m_frequency))
+					var frequencies = m_outputsViewModel.SelectedOutputViewModel.Transducer.Calibration?.GetCalibratedFrequencies(Earside.Left, SignalType.Tone);
+					if (frequencies != null && !frequencies.Contains(m_frequency))
 					{
 						int newFrequency = frequencies.FirstOrDefault(n => n > m_frequency);
 
