@@ -66,12 +66,12 @@ namespace Cores.Hit.Tests
             }
 
             m_freqs = autoStop
-                ? (Frequencies?.ToArray() ?? HitControl.HearingAid.AgcFrequencies.ToArray())
+                ? (Frequencies?.ToArray() ?? HitControl.HearingAid.AgcFrequencies?.ToArray())
                 : new[] {base.Frequency};
 
             // With no frequencies to use, the test's own frequency is used instead so that
             // m_freqs[0] is valid.
-            if ( m_freqs?.Length == 0 )
+            if ( (m_freqs?.Length ?? 0) == 0 )
             {
                 m_freqs = new [] { base.Frequency };
             }
