@@ -127,6 +127,10 @@ namespace Common.SettingsUi
                 // the new level.
                 OnAccessLevelChanged(m_accessManager.CurrentAccessLevel);
             }
+            else if (agrs.PropertyName == nameof(IAccessManager.AvailableAccessLevels))
+            {
+                OnPropertyChanged(nameof(AccessLevels));
+            }
         }
 
         public virtual void OnAccessLevelChanged(AccessLevel accessLevel)
