@@ -157,11 +157,11 @@ namespace Common.Imc
     }
 
     /// <summary>
-    /// Clears only the first IMC session found, which holds one ear's data.
+    /// Clears every IMC session found, one for each ear.
     /// </summary>
     public void ClearAll()
     {
-      this.Sessions?.FirstOrDefault<ISession>((Func<ISession, bool>) (s => s.ModuleId == ModuleId.Imc))?.Clear(false);
+      this.Sessions?.Where<ISession>((Func<ISession, bool>) (s => s.ModuleId == ModuleId.Imc)).ToList<ISession>().ForEach(s => s.Clear(false));
     }
 
     /// <summary>
