@@ -97,4 +97,20 @@ public class HitTestsTests
         Assert.InRange(test.ResultHfa50.Value, 24.5, 25.5);
         Assert.InRange(test.ResultEin.Value, 19.5, 21);
     }
+
+    [Fact]
+    public void InputOutputWithoutFrequenciesOrAgcFrequenciesMeasures1000HzFrom50To90dB()
+    {
+        // The aid gives 10 dB; it has no AGC frequency list and the test no frequencies: 1000 Hz is measured.
+        var control = Activate(Plug("hit-io", 10));
+        var test = control.GetTest<IInputOutputTest>();
+        test.Start();
+        WaitWhile(() => test.IsRunning);
+
+        Assert.Equal(HitTestState.ResultReady, test.TestState);
+        var points = Assert.Single(test.ResultData);
+        Assert.Equal(new[] { 50.0, 55, 60, 65, 70, 75, 80, 85, 90 }, points.Select(p => p.Input));
+        Assert.All(points, p => Assert.Equal(1000, p.Frequency));
+        Assert.All(points, p => Assert.InRange(p.Output - p.Input, 9.5, 10.5));
+    }
 }
