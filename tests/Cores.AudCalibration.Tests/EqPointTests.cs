@@ -19,5 +19,14 @@ namespace Cores.AudCalibration.Tests
             Assert.Equal(48, highPass.Order);
             Assert.Equal(250, highPass.Frequency);
         }
+
+        [Fact]
+        public void A_point_given_only_its_bandwidth_keeps_that_bandwidth_and_the_Q_it_means()
+        {
+            var peak = new EqPointViewModel(new EqPoint { Frequency = 1000, Filter = FilterType.Peak, Bandwidth = 1.0 });
+
+            Assert.Equal(1.414, peak.Q, 3);
+            Assert.Equal(1.0, peak.Bandwidth, 3);
+        }
     }
 }
