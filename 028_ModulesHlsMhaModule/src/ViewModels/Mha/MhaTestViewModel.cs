@@ -761,7 +761,7 @@ namespace Modules.HlsMhaModule.ViewModels.Mha
         {
             if( e.PropertyName == nameof( MediaPlayerViewModel.IsPlaying ) )
             {
-                if( sender is MediaPlayerViewModel playerViewModel )
+                if( sender is MediaPlayerViewModel playerViewModel && m_playbackControl != null )
                 {
                     // The device playback state mirrors whichever player raised the change, file
                     // or CD.
