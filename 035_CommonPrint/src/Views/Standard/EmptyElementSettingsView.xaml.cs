@@ -9,7 +9,7 @@ namespace Common.Print.Views.Standard
         public EmptyElementSettingsView(PrintElementViewModel viewModel = null)
         {
             InitializeComponent();
-            DataContext = viewModel;
+            if (viewModel != null) DataContext = viewModel;
         }
     }
 }
