@@ -4,6 +4,7 @@ using System.Xml.Linq;
 using Common.Data.Common;
 using Common.Data.Hit.Common;
 using Common.Data.Hit.FrequencyResponse;
+using Common.Data.Hit.HarmonicDistortion;
 using Common.Interfaces.Configuration;
 using Common.Interfaces.Core.Aud;
 using Common.Interfaces.Core.Common;
@@ -57,6 +58,30 @@ namespace NoahData.Tests
             Assert.Equal(HitSignalType.BbnPink, curve.Conditions.SignalType);
             Assert.Equal(HitOutputType.FF, curve.Conditions.OutputType);
             Assert.Equal(60, curve.Conditions.Level);
+        }
+
+        [Fact]
+        public void DistortionPointRecordedWithItsFundamentalOnlyGoesBackToNoahXml()
+        {
+            SuiteProps.Configuration = Fake<IConfiguration>.Create(new Dictionary<string, object> { ["NoahVendorId"] = (short)7 });
+            var session = new SimpleSession(ModuleId.Hit, Earside.Left);
+            var dataSet = new HitDataSet(TestId.HarmonicDistortion);
+            dataSet.Add(new HarmonicDistortionCurveData(1000, 70, new[] { new ProbePoint(1000, 0, 90), new ProbePoint(2000, 0, 60), new ProbePoint(3000, 0, 50) }, 1.5)
+            {
+                Conditions = new HitDataConditions { SignalType = HitSignalType.Tone, OutputType = HitOutputType.FF, Level = 70 }
+            });
+            session.Add(dataSet);
+            var xml = XElement.Parse(HitDataSetConverter.GenerateXml(session).ToString());
+            // A record that holds the fundamental and the distortion, without the harmonics' levels.
+            xml.Descendants().Where(e => e.Name.LocalName == "Fx2" || e.Name.LocalName == "Fx3").Remove();
+
+            var imported = new SimpleSession(ModuleId.Hit, Earside.Left);
+            imported.Add(Assert.Single(HitDataSetConverter.GetDataSet(xml)));
+            var exported = XElement.Parse(HitDataSetConverter.GenerateXml(imported).ToString());
+
+            var point = Assert.Single(exported.Descendants().Where(e => e.Name.LocalName == "Point"));
+            Assert.Equal(new[] { "Frequency", "Input", "Fx1", "ThirdHD" }, point.Elements().Select(e => e.Name.LocalName));
+            Assert.Equal("90.0", point.Elements().Single(e => e.Name.LocalName == "Fx1").Value);
         }
 
         [Fact]
