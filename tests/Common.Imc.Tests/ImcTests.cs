@@ -155,6 +155,21 @@ namespace Common.Imc.Tests
         }
 
         [Fact]
+        public void InsertionGainIsAskedForWithTheUnaidedGainOfItsOwnEar()
+        {
+            var prescription = new { supportedRationales = new[] { "FVM.FittingRationale.Own" }, supportedLevels = new[] { 65 }, supportedTargetTypes = new[] { "InsertionGain" } };
+            Assert.Equal(IMC2RetParam.SUCCESS, Call("SetPrescription", "11", prescription, out _));
+            var calculator = ImcExternalTargetCalculator.TargetManager.CreateCalculator(TestId.REIG);
+            calculator.SetReug(Earside.Left, new[] { new GainPoint(1000, 10), new GainPoint(2000, 12) });
+            calculator.SetReug(Earside.Right, new[] { new GainPoint(1000, 20), new GainPoint(2000, 22) });
+
+            Assert.Null(calculator.CalculateTarget(Earside.Left, FittingCurveType.REIG, 65));
+            var data = m_imc.Sent.Last()["params"]["data"];
+            Assert.Equal("Left", (string)data["sides"][0]);
+            Assert.Equal(new[] { 10.0, 12.0 }, data["reug"]["points"].Select(p => (double)p["Output"]));
+        }
+
+        [Fact]
         public void ProbeGuideReportsTheTubeDistance()
         {
             m_imc.Control.IsUiMode = false;
