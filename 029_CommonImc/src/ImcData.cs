@@ -157,11 +157,11 @@ namespace Common.Imc
     }
 
     /// <summary>
-    /// Clears only the first IMC session found, which holds one ear's data.
+    /// Clears every IMC session found, one for each ear.
     /// </summary>
     public void ClearAll()
     {
-      this.Sessions?.FirstOrDefault<ISession>((Func<ISession, bool>) (s => s.ModuleId == ModuleId.Imc))?.Clear(false);
+      this.Sessions?.Where<ISession>((Func<ISession, bool>) (s => s.ModuleId == ModuleId.Imc)).ToList<ISession>().ForEach(s => s.Clear(false));
     }
 
     /// <summary>
@@ -180,7 +180,7 @@ namespace Common.Imc
           {
             if (testId == TestId.None)
               session.Clear(false);
-            else if (Enumerable.FirstOrDefault<IDataSet>((IEnumerable<IDataSet>) session, (Func<IDataSet, bool>) (n => n.TestId == testId)) is ReXrDataSet reXrDataSet)
+            else if (Enumerable.FirstOrDefault<IDataSet>((IEnumerable<IDataSet>) session, (Func<IDataSet, bool>) (n => n.TestId == testId.ToDataSetId())) is ReXrDataSet reXrDataSet)
             {
               if (index < 0)
                 ((BaseDataSet) reXrDataSet).Clear();
@@ -288,7 +288,7 @@ namespace Common.Imc
       if (data == null)
       {
         data = new AudiometryDataSet();
-        session.Add((IDataSet) data, false);
+        session?.Add((IDataSet) data, false);
       }
       AudiometryCurveData curve = data != null ? Enumerable.FirstOrDefault(data, (Func<AudiometryCurveData, bool>) (c =>
       {

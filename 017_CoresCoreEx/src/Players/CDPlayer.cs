@@ -19,14 +19,14 @@ namespace Cores.CoreEx.Players
 		[System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
 		protected virtual void Dispose([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool disposing)
 		{
-			// Dispose(true) may run only once, because GCHandle.Free throws
+			// Each handle is freed only while still allocated, because GCHandle.Free throws
 			// InvalidOperationException on a handle that is already freed. After the handles are
 			// freed, the callback delegates can be collected, so native code must not call their
 			// function pointers from then on.
 			if (disposing)
 			{
-				m_timeCallbackHandle.Free();
-				m_isPlayingCallbackHandle.Free();
+				if (m_timeCallbackHandle.IsAllocated) m_timeCallbackHandle.Free();
+				if (m_isPlayingCallbackHandle.IsAllocated) m_isPlayingCallbackHandle.Free();
 				FreeResources();
 			}
 			else
@@ -142,9 +142,8 @@ namespace Cores.CoreEx.Players
 				[return : System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U2)]
 				get
 				{
-				// This read needs Path or DriveLetter to have been set first, because
-				// m_driveLetter starts out null.
-				char driveLetter = this.m_driveLetter[0];
+				// m_driveLetter starts out null; until Path or DriveLetter is set this gives '\0'.
+				char driveLetter = System.String.IsNullOrEmpty(this.m_driveLetter) ? System.Char.MinValue : this.m_driveLetter[0];
 				GC.KeepAlive(this);
 				return driveLetter;
 		}

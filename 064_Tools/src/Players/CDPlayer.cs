@@ -93,8 +93,8 @@ namespace Tools.Players
         /// </summary>
         private void Destruct()
         {
-            m_timeCallbackHandle.Free();
-            m_isPlayingCallbackHandle.Free();
+            if (m_timeCallbackHandle.IsAllocated) m_timeCallbackHandle.Free();
+            if (m_isPlayingCallbackHandle.IsAllocated) m_isPlayingCallbackHandle.Free();
             release_pixie_objects();
         }
 
@@ -159,7 +159,7 @@ namespace Tools.Players
         {
             get
             {
-                return m_driveLetter[0];
+                return string.IsNullOrEmpty(m_driveLetter) ? '\0' : m_driveLetter[0];
             }
 
             // 'd' becomes "D:". Both properties share m_driveLetter, so both change events are

@@ -234,6 +234,7 @@ namespace Common.Print.ViewModels.Hit
       // CurveType is set directly, without HitCurveType, so the clone's curves are not rebuilt
       // here.
       destination.CurveType = this.m_hitCurveType;
+      destination.CurveTypes.Clear();
       destination.CurveTypes.AddRange((IEnumerable<HitCurveType>) this.CurveTypes);
     }
 
@@ -346,6 +347,7 @@ namespace Common.Print.ViewModels.Hit
         if (showEarside.Includes(i))
         {
           Earside earside = i.ToEarside();
+          curveData = (AudiometryCurveData) null;
           // When a prescription target exists for the ear, its points override the measured
           // audiogram for this threshold type.
           IList<FittingPoint> target = this.TargetCalculator?.CalculateTarget(earside, this.CurveType.FittingCurveType(), 0)?.Target;
