@@ -172,40 +172,40 @@ namespace Modules.VROA.VROAWrapper
 		/// null test and the call cannot cause a NullReferenceException. With no subscriber the
 		/// native side gets 0.
 		/// </summary>
-		protected virtual int raise_VROAEvent(VROAEventType value0, int value1)
+		protected virtual int raise_VROAEvent(VROAEventType e, int param)
 		{
 			VROAEventDelegate handler = VROAEvent;
 			if (handler != null)
-				return handler(value0, value1);
+				return handler(e, param);
 			return 0;
 		}
 
-		protected virtual void raise_VROAPresentStimulus(VROAStimulusType value0, int value1, int value2, int value3, int value4)
+		protected virtual void raise_VROAPresentStimulus(VROAStimulusType stimulusType, int ear, int frequency, int level, int msDuration)
 		{
 			VROAPresentStimulusDelegate handler = VROAPresentStimulus;
 			if (handler != null)
-				handler(value0, value1, value2, value3, value4);
+				handler(stimulusType, ear, frequency, level, msDuration);
 		}
 
-		protected virtual void raise_VROAPresentReward(int value0, int value1)
+		protected virtual void raise_VROAPresentReward(int rewardId, int msDuration)
 		{
 			VROAPresentRewardDelegate handler = VROAPresentReward;
 			if (handler != null)
-				handler(value0, value1);
+				handler(rewardId, msDuration);
 		}
 
-		protected virtual void raise_VROAPresentReward2Monitors(int value0, int value1, int value2)
+		protected virtual void raise_VROAPresentReward2Monitors(int rewardId, int msDuration, int nFlag)
 		{
 			VROAPresentReward2MonitorsDelegate handler = VROAPresentReward2Monitors;
 			if (handler != null)
-				handler(value0, value1, value2);
+				handler(rewardId, msDuration, nFlag);
 		}
 
-		protected virtual void raise_VROASaveResults(int[] value0, int[] value1, string value2)
+		protected virtual void raise_VROASaveResults(int[] leftThresholds, int[] rightThresholds, string log)
 		{
 			VROASaveResultsDelegate handler = VROASaveResults;
 			if (handler != null)
-				handler(value0, value1, value2);
+				handler(leftThresholds, rightThresholds, log);
 		}
 
 		private unsafe void RegisterCallbacks()
