@@ -9,7 +9,7 @@ namespace Common.Data.VROA
     /// </summary>
     public class VRAPoint
     {
-        private VRAResult dv;
+        private VRAResult m_result;
 
         public long CreatedTime { get; set; }
         public double Level { get; set; }
@@ -21,13 +21,13 @@ namespace Common.Data.VROA
         /// </summary>
         public VRAResult Result
         {
-            get { return dv; }
+            get { return m_result; }
             set
             {
                 if (value == VRAResult.NoResponseStopPlay)
-                    dv = VRAResult.Limit;
+                    m_result = VRAResult.Limit;
                 else
-                    dv = value;
+                    m_result = value;
             }
         }
 
