@@ -1,14 +1,3 @@
-namespace vc.cppcli.modopts
-{
-    
-    internal class ThisPointer
-    {
-        
-        public ThisPointer()
-        {
-        }
-    }
-}
 namespace Common.Fitting
 {
     using System;
