@@ -64,8 +64,7 @@ namespace Common.Print.ViewModels.Rem
 
         public override bool Load(bool printing)
         {
-            var b = base.Load(printing);
-            return b;
+            return base.Load(printing);
         }
 
         public override object Clone()
