@@ -495,20 +495,17 @@ namespace Seldavex.MvvmTools.Services
 
         public MessageBoxResult ShowMessageBox(string title, string text, MessageBoxButton messageBoxButton = MessageBoxButton.OK, UIElement icon=null)
         {
-            MessageBoxResult rv = IntShowMessageBox(title, text, messageBoxButton, icon);
-            return rv;
+            return IntShowMessageBox(title, text, messageBoxButton, icon);
         }
 
         public MessageBoxResult ShowMessageBoxWithTimeout(string title, string text, MessageBoxButton messageBoxButton = MessageBoxButton.OK, UIElement icon = null, TimeSpan? timeout = null)
         {
-            MessageBoxResult rv = IntShowMessageBox(title, text, messageBoxButton, icon, timeout);
-            return rv;
+            return IntShowMessageBox(title, text, messageBoxButton, icon, timeout);
         }
 
         public MessageBoxResult ShowMessageBoxWindow(string title, string text, MessageBoxButton messageBoxButton = MessageBoxButton.OK, UIElement icon = null)
         {
-            MessageBoxResult rv = IntShowMessageBox(title, text, messageBoxButton, icon);
-            return rv;
+            return IntShowMessageBox(title, text, messageBoxButton, icon);
         }
 
         public MessageBoxResult ShowMessageBoxFromNonUiThread(string title, string text, MessageBoxButton messageBoxButton = MessageBoxButton.OK, UIElement icon = null)
