@@ -94,9 +94,7 @@ public class CollectionDataSet<T> : DataSet<AsyncObservableDataCollection<T>>, I
 
     public bool Remove(T item)
     {
-        bool success = Data.Remove(item);
-
-        return success;
+        return Data.Remove(item);
     }
 
     public override void Clear()

@@ -70,8 +70,7 @@ namespace Common.Data.Helpers.Calc
 
             // Norm points are (level, score); the lookup goes from a score on Y back to a level on
             // X.
-            var level = Calc.FindPoint(m_normCurve.Count, score, i => m_normCurve[i].Y, i => m_normCurve[i].X);
-            return level;
+            return Calc.FindPoint(m_normCurve.Count, score, i => m_normCurve[i].Y, i => m_normCurve[i].X);
         }
 
         /// <summary>

@@ -43,9 +43,7 @@ namespace Common.Data.Hit.Common
 
         public object Clone()
         {
-            var copy = CloneHelper.CloneObject(this);
-            
-            return copy;
+            return CloneHelper.CloneObject(this);
         }
 
         #endregion
