@@ -308,9 +308,7 @@ namespace Common.Fitting
         /// </summary>
         private Circuit_Type GetDSLCircuitType(HiCircuitType type)
         {
-            var retValue = (type == HiCircuitType.Digital) ? Circuit_Type.Digital : Circuit_Type.Analog;
-
-            return retValue;
+            return (type == HiCircuitType.Digital) ? Circuit_Type.Digital : Circuit_Type.Analog;
         }
 
         /// <summary>
