@@ -361,8 +361,7 @@ namespace Common.SuiteTools
             try
             {
                 if (settings == null) settings = DefaultSerializerSettings(flags | Flags.NoTypenames);
-                string result = JsonConvert.SerializeObject(obj, settings);
-                return result;
+                return JsonConvert.SerializeObject(obj, settings);
             }
             catch (Exception e)
             {
