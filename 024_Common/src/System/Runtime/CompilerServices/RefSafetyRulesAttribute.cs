@@ -1,12 +1,3 @@
-namespace Microsoft.CodeAnalysis
-{
-    /// <summary>
-    /// Empty marker attribute with no members.
-    /// </summary>
-    internal sealed class EmbeddedAttribute : System.Attribute
-    {
-    }
-}
 namespace System.Runtime.CompilerServices
 {
     /// <summary>
