@@ -242,9 +242,9 @@ namespace Cores.RemHit
 
 		[System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions()]
 		protected override void Dispose(
-					[System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool A_0)
+					[System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool disposing)
 		{
-			base.Dispose(A_0);
+			base.Dispose(disposing);
 		}
     } // class BaseFftReader
 

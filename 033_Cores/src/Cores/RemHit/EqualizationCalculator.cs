@@ -61,9 +61,9 @@ public partial class EqualizationCalculator : Common.Interfaces.Core.Common.IEqu
 
   [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions()]
   protected virtual void Dispose(
-                [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool A_0)
+                [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool disposing)
   {
-      if(A_0) {
+      if(disposing) {
           releaseImpl();
       }
       else {

@@ -63,11 +63,11 @@ namespace Cores.RemHit
 
         [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions()]
         protected override void Dispose(
-                        [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool A_0)
+                        [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool disposing)
         {
             // True on explicit disposal, false on finalization. Both branches run base.Dispose in
             // a finally, so the base is torn down even if release throws.
-            if(A_0) {
+            if(disposing) {
                 //Dispose managed resources
                 try {
                     releaseImpl();
