@@ -47,7 +47,7 @@ namespace SelviTix.Studio.Services
     {
         #region Private Fields
 
-        private const int c_timeout = (int) 1000 * 7;
+        private const int c_timeout = 1000 * 7;
 
         private bool m_isEnabled = true;
 
