@@ -314,7 +314,7 @@ namespace SelviTix.Studio
          {
             var logWindow = SuiteProps.LogWindow ?? SeldavexServiceProvider.Register<ILogWindow>(new LogWindow());
 
-            var mainWindowHandle = m_configuration.MainWindowHandle;
+            _ = m_configuration.MainWindowHandle;
          }
 
          m_mainViewModel.Activate();
