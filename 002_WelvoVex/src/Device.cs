@@ -2599,7 +2599,7 @@ namespace WelvoVex
             if (calibrationDate.Length != 8)
                 return ERROR_MSG.CALIBRATION_DATE_NOT_VALID;
 
-            ushort command = (ushort)(ushort)USBConst.USBCommands.USB_COM_STORE_CALIBRATION;
+            ushort command = (ushort)USBConst.USBCommands.USB_COM_STORE_CALIBRATION;
             byte[] data = new byte[9];
             data[0] = mode;
             byte[] ret;
