@@ -404,8 +404,7 @@ namespace Hardware.CommonHardware
         private string ReadDeviceSerial()
         {
             var info = m_hardware.Device.GetInterface<IProductInfo>();
-            string str = (info != null) ? info.Serial : String.Empty;
-            return str;
+            return (info != null) ? info.Serial : String.Empty;
         }
 
         /// <summary>
