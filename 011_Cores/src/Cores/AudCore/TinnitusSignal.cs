@@ -511,11 +511,11 @@ namespace Cores.AudCore
 
 		private unsafe void UpdateLevels(Earside earsdie)
         {
-            var num = this.m_audiometer.Channels[0].OutputChannel;
+            var outputChannel = this.m_audiometer.Channels[0].OutputChannel;
             GC.KeepAlive(this);
             // Without an output channel, no gain is applied, since calibration needs the
             // transducer.
-            if (num == null) {
+            if (outputChannel == null) {
                 GC.KeepAlive(this);
 			} else {
                 // The SuspendUpdate batch is disposed in the finally block, so updates resume even
