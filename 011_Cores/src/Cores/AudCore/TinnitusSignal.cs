@@ -502,10 +502,10 @@ namespace Cores.AudCore
 		/// </summary>
 		private unsafe void SetToneToNoiseRatio(double ratio)
 		{
-			double num = (this.m_signalShape == ITinnitusSignal.SignalShapeType.ToneWithNoise) ? ratio : 0.0;
-			double num2 = this.m_muteNoise ? 0.0 : ((this.m_signalShape == ITinnitusSignal.SignalShapeType.Broadband) ? 1.0 : (1.0 - ratio));
-            CPixGainFilter.setGain((CPixGainFilter*)this.m_noiseGainFilter, num2, 0);
-            CPixGainFilter.setGain((CPixGainFilter*)this.m_toneGainFilter, num, 0);
+			double toneGain = (this.m_signalShape == ITinnitusSignal.SignalShapeType.ToneWithNoise) ? ratio : 0.0;
+			double noiseGain = this.m_muteNoise ? 0.0 : ((this.m_signalShape == ITinnitusSignal.SignalShapeType.Broadband) ? 1.0 : (1.0 - ratio));
+            CPixGainFilter.setGain((CPixGainFilter*)this.m_noiseGainFilter, noiseGain, 0);
+            CPixGainFilter.setGain((CPixGainFilter*)this.m_toneGainFilter, toneGain, 0);
             GC.KeepAlive(this);
         }
 
