@@ -460,11 +460,9 @@ namespace Cores.AudCore
 		private double GetTotalGain(Earside earside)
 		{
 			int num = (int)earside;
-			double result;
 			double num2 = this.GetOffset(earside, this.m_frequency) + this.m_levels[num] + this.m_externalLevelOffsets[num];
 			double compensatedLevel = this.GetCompensatedLevel(earside);
-            result = ((this.m_signalShape == ITinnitusSignal.SignalShapeType.Broadband) ? 0 : 14) + num2 - compensatedLevel;
-            return result;
+            return ((this.m_signalShape == ITinnitusSignal.SignalShapeType.Broadband) ? 0 : 14) + num2 - compensatedLevel;
 		}
 
 		private unsafe void SetRouting()
