@@ -199,18 +199,18 @@ namespace Cores.CoreEx.Players
 		public virtual unsafe double Length {
 				get
 				{
-				double num3;
+				double length;
 				// Length is 0 unless a CD producer exists and its audio state is OPEN.
 				if (this.m_cdProducer != null && ((CPixAudioProducer*)(this.m_cdProducer))->get_AudioState() == CPixAudioProducer.CPixAudioState.CPIXAUDIOSTATE_OPEN)
 				{
-				num3 = this.m_cdProducer->GetTotalTimeInSeconds();
+				length = this.m_cdProducer->GetTotalTimeInSeconds();
 				}
 				else
 				{
-					num3 = 0.0;
+					length = 0.0;
 				}
 				GC.KeepAlive(this);
-		return num3;
+		return length;
 	} }
 		public virtual bool Repeat { [return : System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] get => this.m_repeat; }
 		public virtual bool SingleTrack
