@@ -148,15 +148,13 @@ namespace Hardware.CommonHardware
                     if (value != null)
                     {
                         int index = 0;
-                        short num3;
                         if (0 < value.Length)
                         {
                             do
                             {
                                 // The negation makes the stored value the correction to apply, not
                                 // the measured level.
-                                short num2 = (short) -(short) Module1.froundi(m_couplerCalibration[index].Gain*10.0);
-                                *(short*) ((byte*) m_data + index*2 + 500) = num2;
+                                *(short*) ((byte*) m_data + index*2 + 500) = (short) -(short) Module1.froundi(m_couplerCalibration[index].Gain*10.0);
                                 checked { index++; }
                             } while (index < m_couplerCalibration.Length && index < 170);
                         }
@@ -164,13 +162,10 @@ namespace Hardware.CommonHardware
                         // The frequency range is written only when the array has points.
                         if (0 < value.Length)
                         {
-                            int num = (short) value[0].Frequency;
-                            *(short*) ((byte*) m_data + 496) = (short) num;
-                            num3 = (short) value[value.Length - 1].Frequency;
-                            *(short*) ((byte*) m_data + 498) = num3;
+                            *(short*) ((byte*) m_data + 496) = (short) value[0].Frequency;
+                            *(short*) ((byte*) m_data + 498) = (short) value[value.Length - 1].Frequency;
                         }
-                        double num4 = DateTime.Now.ToOADate();
-                        *(double*) ((byte*) m_data + 486) = num4;
+                        *(double*) ((byte*) m_data + 486) = DateTime.Now.ToOADate();
                     }
                     else
                     {
@@ -191,8 +186,6 @@ namespace Hardware.CommonHardware
             set
             {
                 int num2;
-                int num4;
-                short num5;
                 if (m_toneSweepCorrections != value)
                 {
                     m_toneSweepCorrections = value;
@@ -207,13 +200,10 @@ namespace Hardware.CommonHardware
                         *(short*) ((byte*) m_data + 20) = (short) num;
                         if (0 < num)
                         {
-                            int num3 = (short) m_toneSweepCorrections[0].Frequency;
-                            *(short*) ((byte*) m_data + 22) = (short) num3;
-                            num5 = (short) m_toneSweepCorrections[m_toneSweepCorrections.Length - 1].Frequency;
-                            *(short*) ((byte*) m_data + 24) = num5;
+                            *(short*) ((byte*) m_data + 22) = (short) m_toneSweepCorrections[0].Frequency;
+                            *(short*) ((byte*) m_data + 24) = (short) m_toneSweepCorrections[m_toneSweepCorrections.Length - 1].Frequency;
                         }
-                        double num6 = DateTime.Now.ToOADate();
-                        *(double*) ((byte*) m_data + 12) = num6;
+                        *(double*) ((byte*) m_data + 12) = DateTime.Now.ToOADate();
                         num2 = 0;
                         // An empty array returns before the loop with count 0.
                         if (0 >= num)
@@ -222,8 +212,7 @@ namespace Hardware.CommonHardware
                         }
                         do
                         {
-                            num4 = (short) Module1.froundi(m_toneSweepCorrections[num2].Gain*10.0);
-                            *(short*) ((byte*) m_data + num2*2 + 26) = (short) num4;
+                            *(short*) ((byte*) m_data + num2*2 + 26) = (short) Module1.froundi(m_toneSweepCorrections[num2].Gain*10.0);
                             checked { num2++; }
                         } while (num2 < num);
                     }
@@ -291,10 +280,8 @@ namespace Hardware.CommonHardware
                                 {
                                     break;
                                 }
-                                var num2 = (short) equalizationPoints[index].Frequency;
-                                *(short*) ((byte*) m_data + index*4 + 843) = num2;
-                                var num3 = (short) Module1.froundi(equalizationPoints[index].Gain*100.0);
-                                *(short*) ((byte*) m_data + index*4 + 845) = num3;
+                                *(short*) ((byte*) m_data + index*4 + 843) = (short) equalizationPoints[index].Frequency;
+                                *(short*) ((byte*) m_data + index*4 + 845) = (short) Module1.froundi(equalizationPoints[index].Gain*100.0);
                                 if (equalizationPoints[index].Gain > num)
                                 {
                                     num = equalizationPoints[index].Gain;
@@ -308,8 +295,7 @@ namespace Hardware.CommonHardware
                             // even when only 43 pairs were written.
                             if (0 < equalizationPoints.Length)
                             {
-                                var num6 = (short) Module1.froundi(-num*100.0);
-                                *(short*) ((byte*) m_data + 1015) = num6;
+                                *(short*) ((byte*) m_data + 1015) = (short) Module1.froundi(-num*100.0);
                                 *((byte*) m_data + 842) = (byte) Module1.froundi(equalizationPoints[0].Bandwidth.Value*10.0);
                             }
                         }
