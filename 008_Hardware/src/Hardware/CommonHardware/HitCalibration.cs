@@ -185,36 +185,36 @@ namespace Hardware.CommonHardware
             get { return m_toneSweepCorrections; }
             set
             {
-                int num2;
+                int index;
                 if (m_toneSweepCorrections != value)
                 {
                     m_toneSweepCorrections = value;
                     if (value != null)
                     {
                         // The 169-point cap keeps writes within offsets 26 to 363.
-                        int num = 0xa9;
+                        int count = 0xa9;
                         if (value.Length < 0xa9)
                         {
-                            num = value.Length;
+                            count = value.Length;
                         }
-                        *(short*) ((byte*) m_data + 20) = (short) num;
-                        if (0 < num)
+                        *(short*) ((byte*) m_data + 20) = (short) count;
+                        if (0 < count)
                         {
                             *(short*) ((byte*) m_data + 22) = (short) m_toneSweepCorrections[0].Frequency;
                             *(short*) ((byte*) m_data + 24) = (short) m_toneSweepCorrections[m_toneSweepCorrections.Length - 1].Frequency;
                         }
                         *(double*) ((byte*) m_data + 12) = DateTime.Now.ToOADate();
-                        num2 = 0;
+                        index = 0;
                         // An empty array returns before the loop with count 0.
-                        if (0 >= num)
+                        if (0 >= count)
                         {
                             return;
                         }
                         do
                         {
-                            *(short*) ((byte*) m_data + num2*2 + 26) = (short) Module1.froundi(m_toneSweepCorrections[num2].Gain*10.0);
-                            checked { num2++; }
-                        } while (num2 < num);
+                            *(short*) ((byte*) m_data + index*2 + 26) = (short) Module1.froundi(m_toneSweepCorrections[index].Gain*10.0);
+                            checked { index++; }
+                        } while (index < count);
                     }
                     else
                     {
@@ -260,31 +260,31 @@ namespace Hardware.CommonHardware
                     {
                         m_equalization = value;
                         // Start value for the running maximum, below any expected level.
-                        double num = -1000.0;
+                        double maxGain = -1000.0;
                         equalizationPoints = value.EqualizationPoints;
                         if (equalizationPoints != null)
                         {
                             int index = 0;
-                            int num4;
+                            int count;
                             while (true)
                             {
                                 if (equalizationPoints.Length < 0x2b)
                                 {
-                                    num4 = equalizationPoints.Length;
+                                    count = equalizationPoints.Length;
                                 }
                                 else
                                 {
-                                    num4 = 0x2b;
+                                    count = 0x2b;
                                 }
-                                if (index >= num4)
+                                if (index >= count)
                                 {
                                     break;
                                 }
                                 *(short*) ((byte*) m_data + index*4 + 843) = (short) equalizationPoints[index].Frequency;
                                 *(short*) ((byte*) m_data + index*4 + 845) = (short) Module1.froundi(equalizationPoints[index].Gain*100.0);
-                                if (equalizationPoints[index].Gain > num)
+                                if (equalizationPoints[index].Gain > maxGain)
                                 {
-                                    num = equalizationPoints[index].Gain;
+                                    maxGain = equalizationPoints[index].Gain;
                                 }
                                 checked { index++; }
                             }
@@ -295,7 +295,7 @@ namespace Hardware.CommonHardware
                             // even when only 43 pairs were written.
                             if (0 < equalizationPoints.Length)
                             {
-                                *(short*) ((byte*) m_data + 1015) = (short) Module1.froundi(-num*100.0);
+                                *(short*) ((byte*) m_data + 1015) = (short) Module1.froundi(-maxGain*100.0);
                                 *((byte*) m_data + 842) = (byte) Module1.froundi(equalizationPoints[0].Bandwidth.Value*10.0);
                             }
                         }
@@ -322,9 +322,9 @@ namespace Hardware.CommonHardware
                     break;
             }
 
-            double num = DateTime.Now.ToOADate();
-            *(double*) m_data = num;
-            base.SetCalibrationTime(Earside.Left, calType, DateTime.FromOADate(num));
+            double now = DateTime.Now.ToOADate();
+            *(double*) m_data = now;
+            base.SetCalibrationTime(Earside.Left, calType, DateTime.FromOADate(now));
             base.SetCalValue(Earside.Left, calType, value);
             base.OnCalibrationChanged(Earside.Left, calType);
             return true;
@@ -352,8 +352,8 @@ namespace Hardware.CommonHardware
             *(double*) m_data = d;
             OnCalibrationChanged(Earside.Left, RemHitCalibrationType.Speaker_Deprecated);
             // Only a true result counts as success; null and false both return false.
-            bool? flag2 = Save(Earside.Right);
-            return flag2.HasValue && flag2.Value;
+            bool? saved = Save(Earside.Right);
+            return saved.HasValue && saved.Value;
         }
 
         #endregion
