@@ -77,12 +77,12 @@ namespace Peldador.Gen2.Detector.Agents
                      {
                         // One disk can yield several partitions and each partition several logical
                         // disks, so one plug-in can produce several descriptors.
-                        foreach (ManagementObject ponyString in drivesLookup.Get())
+                        foreach (ManagementObject partition in drivesLookup.Get())
                         {
                            // Find logical partition
                            using (ManagementObjectSearcher logicalDisksLookup = new ManagementObjectSearcher(
                                "root\\CIMV2",
-                               "ASSOCIATORS OF {" + String.Format("Win32_DiskPartition.DeviceID='{0}'", ponyString["DeviceID"]) + "} " +
+                               "ASSOCIATORS OF {" + String.Format("Win32_DiskPartition.DeviceID='{0}'", partition["DeviceID"]) + "} " +
                                "WHERE AssocClass = Win32_LogicalDiskToPartition"))
                            {
                               foreach (ManagementObject resLogicalDisk in logicalDisksLookup.Get())
