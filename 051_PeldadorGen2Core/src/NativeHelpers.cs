@@ -298,12 +298,12 @@ namespace Peldador.Gen2.Core
             }
 
             byte[] deviceNameBuffer = new byte[BUFFER_SIZE];
-            // Despite its name this holds the buffer size going in and the number of bytes written
-            // coming out, and is used for the decode length.
-            uint propertyRegDataType = (uint)deviceNameBuffer.Length;
+            // This holds the buffer size going in and the number of bytes written coming out, and
+            // is used for the decode length.
+            uint dataSize = (uint)deviceNameBuffer.Length;
             try
             {
-                if (RegQueryValueEx(hDeviceRegistryKey, "PortName", 0, out uint propertyRegDataType2, deviceNameBuffer, ref propertyRegDataType) != 0)
+                if (RegQueryValueEx(hDeviceRegistryKey, "PortName", 0, out uint propertyRegDataType, deviceNameBuffer, ref dataSize) != 0)
                 {
                     throw new Exception("Cannot read registry value PortName for device " + deviceInfoData.ClassGuid.ToString());
                 }
@@ -315,7 +315,7 @@ namespace Peldador.Gen2.Core
             }
             // For example, a port name of four characters comes back as 10 bytes including the
             // terminator, and 8 bytes are decoded.
-            return Encoding.Unicode.GetString(deviceNameBuffer, 0, (int)propertyRegDataType - UTF16_TERMINATOR_SIZE_BYTES);
+            return Encoding.Unicode.GetString(deviceNameBuffer, 0, (int)dataSize - UTF16_TERMINATOR_SIZE_BYTES);
         }
 
         private static string GetDeviceParent(IntPtr hDeviceInfoSet, SP_DEVINFO_DATA deviceInfoData)
