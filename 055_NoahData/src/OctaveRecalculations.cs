@@ -84,61 +84,61 @@ namespace NoahData {
                 return null;
             }
             List<ProbePoint> list = new List<ProbePoint>();
-            int num1 = 0;
+            int binIndex = 0;
             int i = 0;
-            while(num1 < m_bins.Count) {
-                Bin bin = m_bins[num1];
+            while(binIndex < m_bins.Count) {
+                Bin bin = m_bins[binIndex];
 
                 double power1 = 0;
-                int num2 = 0;
+                int count = 0;
                 int n = i;
                 while(i < points.Length && points[i].Frequency <= bin.High) {
                     power1 += Db2Pow(points[i].Input);
                     ++i;
-                    ++num2;
+                    ++count;
                 }
                 // A band that contains points also takes the point just past its upper edge and
                 // the last point inside it.
-                if(num2 > 0) {
+                if(count > 0) {
                     if(i < points.Length) {
                         power1 += Db2Pow(points[i].Input);
-                        ++num2;
+                        ++count;
                     }
                     if(i != 0) {
                         power1 += Db2Pow(points[i - 1].Input);
-                        ++num2;
+                        ++count;
                     }
                 }
                 // Bins that contain no points produce no output.
-                if(num2 != 0) {
+                if(count != 0) {
                     // With normalize the result is a mean power; without it, the band's powers are
                     // summed.
-                    if (normalize) power1 /= num2;
-                    double num3 = Pow2db(power1);
+                    if (normalize) power1 /= count;
+                    double input = Pow2db(power1);
                     double power2 = 0;
-                    num2 = 0;
+                    count = 0;
                     while(n < points.Length && points[n].Frequency <= bin.High) {
                         power2 += Db2Pow(points[n].Output);
                         ++n;
-                        ++num2;
+                        ++count;
                     }
-                    if(num2 > 0) {
+                    if(count > 0) {
                         if(n < points.Length) {
                             power2 += Db2Pow(points[n].Output);
-                            ++num2;
+                            ++count;
                         }
                         if(n != 0) {
                             power2 += Db2Pow(points[n - 1].Output);
-                            ++num2;
+                            ++count;
                         }
                     }
-                    if(num2 != 0) {
-                        if (normalize) power2 /= num2;
-                        double num4 = Pow2db(power2);
-                        list.Add(new ProbePoint(bin.Center, num3, num4));
+                    if(count != 0) {
+                        if (normalize) power2 /= count;
+                        double output = Pow2db(power2);
+                        list.Add(new ProbePoint(bin.Center, input, output));
                     }
                 }
-                ++num1;
+                ++binIndex;
             }
             return list;
         }
