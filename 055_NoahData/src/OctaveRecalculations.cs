@@ -144,7 +144,7 @@ namespace NoahData {
         }
 
         public IEnumerable<ProbePoint> Calc(RemCurveData remDataCurve, bool normalize) {
-            if ((object)remDataCurve == null || m_bins.Count == 0) {
+            if (remDataCurve == null || m_bins.Count == 0) {
                 return null;
             }
             return Calc(remDataCurve.Points, normalize);
