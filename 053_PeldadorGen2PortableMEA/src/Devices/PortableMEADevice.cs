@@ -328,7 +328,7 @@ namespace Peldador.Gen2.PortableMEA.Devices
                     if (m_batteryManager != null)
                         m_batteryManager.Dispose();
 
-                    if ((object)m_deviceManager is IDisposable)
+                    if (m_deviceManager is IDisposable)
                     {
                         (m_deviceManager as IDisposable).Dispose();
                     }
