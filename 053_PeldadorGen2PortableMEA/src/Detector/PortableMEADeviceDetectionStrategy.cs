@@ -22,7 +22,7 @@ namespace Peldador.Gen2.PortableMEA.Detector
         private static readonly ILog m_log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
         /// <summary>
-        /// Neither constant is used below; the offsets 13, 20 and 2 are written out directly.
+        /// JUNK_LENGTH is not used below; the offsets 13 and 20 are written out directly.
         /// </summary>
         private const int JUNK_LENGTH = 7;
         private const int API_LENGTH = 2;
@@ -69,7 +69,7 @@ namespace Peldador.Gen2.PortableMEA.Detector
             string serialNumber = dependentWithoutBeginAndEndJunk.Substring(0, 13);
             // The API version is the two characters at offsets 20 and 21 after the model code, so
             // the trimmed text must be at least 22 characters long.
-            string apiVersion = dependentWithoutBeginAndEndJunk.Substring(20,2);
+            string apiVersion = dependentWithoutBeginAndEndJunk.Substring(20, API_LENGTH);
             // Convert.ToInt32 throws FormatException if those two characters are not digits, so
             // the descriptor is never built for such an id.
             m_log.Info($"Device {m_deviceModelCode.ToDescription()} with serial number {serialNumber} and API version {Convert.ToInt32(apiVersion, CultureInfo.InvariantCulture)} connected");
