@@ -156,9 +156,7 @@ namespace Common.Config.TestSettings.Common
         {
             get
             {
-                const Earside earside = Earside.Left;
-                var result = GetHearingAid(earside, null, false);
-                return result;
+                return GetHearingAid(Earside.Left, null, false);
             }
         }
 
@@ -171,9 +169,7 @@ namespace Common.Config.TestSettings.Common
         {
             get
             {
-                const Earside earside = Earside.Right;
-                var result = GetHearingAid(earside, null, false);
-                return result;
+                return GetHearingAid(Earside.Right, null, false);
             }
         }
 
