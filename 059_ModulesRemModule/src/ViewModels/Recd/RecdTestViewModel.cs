@@ -134,8 +134,7 @@ namespace Modules.RemModule.ViewModels.Recd
 
         protected override BaseRemGraphViewModel CreateRemGraphViewModel(Earside earside)
         {
-            BaseRemGraphViewModel vm = new RemGraphViewModel(earside, this, EarsideController, this, RemSettings){ CurveTypeUnits = RemCurveType.RECD, StartY = GraphMinLevel };
-            return vm;
+            return new RemGraphViewModel(earside, this, EarsideController, this, RemSettings){ CurveTypeUnits = RemCurveType.RECD, StartY = GraphMinLevel };
         }
 
         protected override RemLegendViewModel CreateLegendViewModel(IRemCurveViewModel curve)
