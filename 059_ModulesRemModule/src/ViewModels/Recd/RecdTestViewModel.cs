@@ -188,7 +188,7 @@ namespace Modules.RemModule.ViewModels.Recd
             RemCore.AveragingMode = AveragingMode.SevenPassPointWise;
             RemCore.AveragingTime = null;
             RemCore.TestSignal.SignalType = SignalType;
-            RemCore.Level = 70.0;
+            RemCore.Level = c_targetLevel;
             RemCore.RmsWeightingType = GeneralRemSettings.RmsWeighting;
             m_remViewModel.FittingSidePanelViewModel.TestId = TestId;
             
