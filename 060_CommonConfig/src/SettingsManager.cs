@@ -167,7 +167,6 @@ namespace Common.Config
 
 		private T LoadGenericSetting<T>(T settings = null, string fileName = null) where T : class
 		{
-			var isRoot = typeof(IRootSettings).IsAssignableFrom(typeof(T));
 			var isUserSpecific = typeof(T).IsDefined(typeof(UserSpecificAttribute));
 			if (fileName == null)
 			{

@@ -40,7 +40,6 @@ namespace Common.Config.Attributes
         {
             if (m_propName == null)
                 return null;
-            Assembly assembly = Assembly.GetExecutingAssembly();
             Type type = setting.GetType();
             var prop = type.GetProperty(m_propName);
             if (prop == null)
