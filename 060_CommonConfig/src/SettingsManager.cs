@@ -252,9 +252,9 @@ namespace Common.Config
 				}
 			}
 
-			if (m_settings.TryGetValue(fileName, out var settings1))
+			if (m_settings.TryGetValue(fileName, out var cached))
 			{
-				if ((object)settings1 != settings)
+				if ((object)cached != settings)
 					m_settings[fileName] = (ISettings)settings;
 			}
 			else
