@@ -19,11 +19,11 @@ namespace Modules.RemModule.ViewModels.RemCommon
     {
       int num = 0;
       if (calType == RemHitCalibrationType.SpeakerPressure)
-        num |= 8;
+        num |= (int)RemHitMicsFlags.Reference;
       else if (calType == RemHitCalibrationType.MicsDifference)
-        num |= 4;
+        num |= (int)RemHitMicsFlags.Probe;
       else if (calType == RemHitCalibrationType.CoilMicsDifference)
-        num |= 4 | 16;
+        num |= (int)(RemHitMicsFlags.Probe | RemHitMicsFlags.Box);
       return (RemHitMics) num;
     }
   }
