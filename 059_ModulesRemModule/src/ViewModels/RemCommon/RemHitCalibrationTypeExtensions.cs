@@ -17,14 +17,14 @@ namespace Modules.RemModule.ViewModels.RemCommon
     /// </summary>
     public static RemHitMics ToMicType(this RemHitCalibrationType calType)
     {
-      int num = 0;
+      int mics = 0;
       if (calType == RemHitCalibrationType.SpeakerPressure)
-        num |= (int)RemHitMicsFlags.Reference;
+        mics |= (int)RemHitMicsFlags.Reference;
       else if (calType == RemHitCalibrationType.MicsDifference)
-        num |= (int)RemHitMicsFlags.Probe;
+        mics |= (int)RemHitMicsFlags.Probe;
       else if (calType == RemHitCalibrationType.CoilMicsDifference)
-        num |= (int)(RemHitMicsFlags.Probe | RemHitMicsFlags.Box);
-      return (RemHitMics) num;
+        mics |= (int)(RemHitMicsFlags.Probe | RemHitMicsFlags.Box);
+      return (RemHitMics) mics;
     }
   }
 }
