@@ -59,13 +59,13 @@ namespace Modules.RemModule.ViewModels.RemCommon
         Color = new Color?(Colors.DarkBlue),
         LineThickness = 2.0
       };
-      StartCommand = new ManualCommand(new Action(Start), (Func<bool>) (() => CanStart));
-      StopCommand = new ManualCommand((Action) (() => Stop()), (Func<bool>) (() => IsCalibrating));
+      StartCommand = new ManualCommand(new Action(Start), () => CanStart);
+      StopCommand = new ManualCommand(() => Stop(), () => IsCalibrating);
       ViewCommand = new ManualCommand(new Action(ViewList));
       m_title = Resources.Speaker_Calibration;
-      m_icon = (FrameworkElement) new CalibrationIcon();
+      m_icon = new CalibrationIcon();
       // Only the Ok button is realigned; dialogs without one keep their default layout.
-      DialogButton dialogButton = Buttons.FirstOrDefault<DialogButton>((Func<DialogButton, bool>) (b => b.ButtonType == ButtonType.OK));
+      DialogButton dialogButton = Buttons.FirstOrDefault<DialogButton>(b => b.ButtonType == ButtonType.OK);
       if (dialogButton == null)
         return;
       dialogButton.HorizontalAlignment = HorizontalAlignment.Right;
@@ -138,7 +138,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
 
     protected virtual void Start()
     {
-      m_visibleCurveData.Points = (ProbePoint[]) null;
+      m_visibleCurveData.Points = null;
       m_visibleCurveViewModel.LineThickness = 1.5;
       // Holding Ctrl+Shift at start switches plotting from immediate to stable data for the rest
       // of this dialog's life; nothing here resets it.
@@ -186,12 +186,12 @@ namespace Modules.RemModule.ViewModels.RemCommon
       GainPoint[] resultPoints = CurrentSpeakerCalibration?.Get(SpeakerSide)?.ResultPoints;
       if (resultPoints == null)
       {
-        m_visibleCurveData.Points = (ProbePoint[]) null;
+        m_visibleCurveData.Points = null;
         VisibleEqualizerPoints.Clear();
       }
       else
       {
-        ProbePoint[] array = resultPoints.Select<GainPoint, ProbePoint>((Func<GainPoint, ProbePoint>) (p => new ProbePoint(p.Frequency, p.Gain, 0.0))).ToArray<ProbePoint>();
+        ProbePoint[] array = resultPoints.Select<GainPoint, ProbePoint>(p => new ProbePoint(p.Frequency, p.Gain, 0.0)).ToArray<ProbePoint>();
         m_visibleCurveData.Points = array;
         VisibleEqualizerPoints.Clear();
         foreach (EqPoint equalizerPoint in CurrentSpeakerCalibration.Get(SpeakerSide).CalibrationPoints)
@@ -315,7 +315,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
       if (m_speakerCalibrationListViewModel == null)
         m_speakerCalibrationListViewModel = CreateSpeakerCalibrationListViewModel();
       m_speakerCalibrationListViewModel.SpeakerCalibration = m_currentSpeakerCalibration;
-      SuiteProps.Dialog.ShowDialog((IDialogViewModel) m_speakerCalibrationListViewModel);
+      SuiteProps.Dialog.ShowDialog(m_speakerCalibrationListViewModel);
     }
   }
 }
