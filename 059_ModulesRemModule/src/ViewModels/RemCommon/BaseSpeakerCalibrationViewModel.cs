@@ -191,8 +191,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
       }
       else
       {
-        ProbePoint[] array = resultPoints.Select<GainPoint, ProbePoint>(p => new ProbePoint(p.Frequency, p.Gain, 0.0)).ToArray<ProbePoint>();
-        m_visibleCurveData.Points = array;
+        m_visibleCurveData.Points = resultPoints.Select<GainPoint, ProbePoint>(p => new ProbePoint(p.Frequency, p.Gain, 0.0)).ToArray<ProbePoint>();
         VisibleEqualizerPoints.Clear();
         foreach (EqPoint equalizerPoint in CurrentSpeakerCalibration.Get(SpeakerSide).CalibrationPoints)
           VisibleEqualizerPoints.Add(equalizerPoint);
