@@ -57,7 +57,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
       m_visibleCurveViewModel = new ReXrCurveViewModel(m_visibleCurveData, RemCurveType.Sound3D, Earside.Right, "Speaker Calibration")
       {
         Color = new Color?(Colors.DarkBlue),
-        LineThickness = 2.0
+        LineThickness = c_LineThickness
       };
       StartCommand = new ManualCommand(new Action(Start), () => CanStart);
       StopCommand = new ManualCommand(() => Stop(), () => IsCalibrating);
@@ -157,7 +157,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
     protected virtual void Stop(bool accept = false)
     {
       m_calibrator.Stop(accept);
-      m_visibleCurveViewModel.LineThickness = 2.0;
+      m_visibleCurveViewModel.LineThickness = c_LineThickness;
       // Only an accepted stop copies and saves results.
       if (!accept)
         return;
@@ -296,7 +296,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
       else
       {
         // The result is 1.5 while calibrating and 2.0 otherwise.
-        m_visibleCurveViewModel.LineThickness = 2.0 * (m_calibrator.IsCalibrating ? 0.75 : 1.0);
+        m_visibleCurveViewModel.LineThickness = c_LineThickness * (m_calibrator.IsCalibrating ? 0.75 : 1.0);
         OnPropertyChanged(nameof (IsCalibrating));
         // Both commands depend on the calibrating state, so they are re-evaluated whenever it
         // changes.
