@@ -310,7 +310,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
             }
             for (int i = 0; i < 2; i++)
             {
-                Earside earside = ((int)i).ToEarside();
+                Earside earside = i.ToEarside();
                 if (string.IsNullOrEmpty(m_statusText[i]))
                 {
                     continue;
