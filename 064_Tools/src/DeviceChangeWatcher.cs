@@ -103,18 +103,18 @@ namespace Tools
             }
         }
 
-        protected virtual void raise_DeviceChanged(Boolean value0) 
+        protected virtual void raise_DeviceChanged(Boolean arrived) 
         {
             DeviceChangedDelegate DeviceChanged = m_DeviceChanged;
             if (DeviceChanged != null)
-                DeviceChanged(value0);
+                DeviceChanged(arrived);
         }
 
-        protected virtual void raise_DeviceChangedEx(Boolean value0, IEnumerable<DeviceChangeWatcher.Device> value1) 
+        protected virtual void raise_DeviceChangedEx(Boolean arrived, IEnumerable<DeviceChangeWatcher.Device> devices) 
         {
             DeviceChangedDelegateEx DeviceChangedEx = m_DeviceChangedEx;
             if (DeviceChangedEx != null)
-                DeviceChangedEx(value0, value1);
+                DeviceChangedEx(arrived, devices);
         }
 
         ~DeviceChangeWatcher()

@@ -393,13 +393,13 @@ namespace Tools.Players
             }
         }
 
-        protected virtual void raise_PropertyChanged(Object value0, PropertyChangedEventArgs value1) 
+        protected virtual void raise_PropertyChanged(Object sender, PropertyChangedEventArgs e) 
         {
             // A local copy is taken so that a removal between the null check and the call cannot
             // leave a null delegate.
             PropertyChangedEventHandler PropertyChanged = m_PropertyChanged;
             if (PropertyChanged != null)
-                PropertyChanged(value0, value1);
+                PropertyChanged(sender, e);
         }
 
         private void OnPropertyChanged(string name)

@@ -212,13 +212,13 @@ namespace Tools.Players
             }
         }
 
-        protected virtual void raise_PropertyChanged(Object value0, PropertyChangedEventArgs value1) 
+        protected virtual void raise_PropertyChanged(Object sender, PropertyChangedEventArgs e) 
         {
             // A local copy is taken so that a concurrent removal cannot null the delegate between
             // the check and the call.
             PropertyChangedEventHandler PropertyChanged = m_PropertyChanged;
             if (PropertyChanged != null)
-                PropertyChanged(value0, value1);
+                PropertyChanged(sender, e);
         }
 
         /// <summary>
