@@ -559,12 +559,8 @@ namespace Common.SybeVel.Controls
                 if (WindowStyleEx == WindowStyle.None || NoClose)
                 {
                     m_closeButton.Visibility = Visibility.Collapsed;
-                    m_closeButton.Click += OnCloseButtonClick;
                 }
-                else
-                {
-                    m_closeButton.Click += OnCloseButtonClick;
-                }
+                m_closeButton.Click += OnCloseButtonClick;
             }
 
             if (m_helpButton != null)
