@@ -77,18 +77,9 @@ namespace Common.Data.Helpers.Calc
 
 		private static int FindBandIndex(ProbePoint[] points, int freq)
 		{
-			int best = -1;
-			double bestDist = double.MaxValue;
-			for (int k = 0; k < points.Length; ++k)
-			{
-				double d = System.Math.Abs(System.Math.Log((double)points[k].Frequency / freq));
-				if (d < bestDist)
-				{
-					bestDist = d;
-					best = k;
-				}
-			}
-			if (best < 0 || bestDist > System.Math.Log(2) / 6)
+			// The distance is the log of the frequency ratio, so the nearest point is taken in octaves.
+			int best = Calc.FindClosest(points.Length, 0, k => System.Math.Log((double)points[k].Frequency / freq));
+			if (best < 0 || System.Math.Abs(System.Math.Log((double)points[best].Frequency / freq)) > System.Math.Log(2) / 6)
 				return -1;
 			return best;
 		}
