@@ -210,9 +210,8 @@ namespace OtoAccess
             }
 
             oas.Client = this;
-            // Reads Sessions first so the collection is loaded before the insert.
-            _ = Sessions;
-            m_sessions.Insert(0,oas);
+            // Goes through Sessions, so the collection is loaded before the insert.
+            Sessions.Insert(0,oas);
         }
 
         public void Add(IJournal journal)
@@ -225,8 +224,7 @@ namespace OtoAccess
             oaj.Client = this;
 
             // Unlike sessions, journals are not added twice.
-            _ = Journals;
-            if (!m_journals.Contains(journal))
+            if (!Journals.Contains(journal))
             {
                 m_journals.Add(journal);
             }
