@@ -149,7 +149,7 @@ namespace Common.Data.SQLExpress
             session.Client = this;
             if (m_sessions == null)
             {
-                if (ClientId.HasValue) { var loaded = Sessions; }
+                if (ClientId.HasValue) _ = Sessions;
                 else m_sessions = new AsyncObservableCollection<ISession>();
             }
             m_sessions.Add(session);
