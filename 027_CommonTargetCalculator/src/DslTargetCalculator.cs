@@ -170,10 +170,11 @@ namespace Common.TargetCalculator
 				return null;
 			}
 
-			UpdateAudiometryData(earside);
-			// The wrapper holds per-ear state, so the library call is serialized across threads.
+			// The wrapper holds per-ear state, so loading it and the library call are serialized
+			// across threads.
 			lock (this)
 			{
+				UpdateAudiometryData(earside);
 				switch (fittingCurveType)
 				{
 					case FittingCurveType.NALNL1:
@@ -250,14 +251,20 @@ namespace Common.TargetCalculator
 
 		private IList<FittingPoint> ACAudiogramInSpl(Earside earside)
 		{
-			UpdateAudiometryData(earside);
-			return m_dslWrapper.ACAudiogramInSPL?.Select(p => (FittingPoint)p).ToList();
+			lock (this)
+			{
+				UpdateAudiometryData(earside);
+				return m_dslWrapper.ACAudiogramInSPL?.Select(p => (FittingPoint)p).ToList();
+			}
 		}
 
 		private IList<FittingPoint> UclAudiogramInSpl(Earside earside)
 		{
-			UpdateAudiometryData(earside);
-			return m_dslWrapper.UCLAudiogramInSPL?.Select(p => (FittingPoint) p).ToList();
+			lock (this)
+			{
+				UpdateAudiometryData(earside);
+				return m_dslWrapper.UCLAudiogramInSPL?.Select(p => (FittingPoint) p).ToList();
+			}
 		}
 
 		protected override void UpdateHearingAidSetting() => base.UpdateHearingAidSetting();
