@@ -349,10 +349,10 @@ namespace Common.TargetCalculator
           if (predictedSoftSpeech != null && predictedLoudSpeech != null &&
             predictedSoftSpeech[i] != 999d && predictedLoudSpeech[i] != 999d)
           {
-            // Max takes the soft-speech value and Min the loud-speech value, and both are shifted
+            // Max takes the loud-speech value and Min the soft-speech value, and both are shifted
             // by the same offset as the gain.
-            point.Max = predictedSoftSpeech[i] + outputLevelOffset;
-            point.Min = predictedLoudSpeech[i] + outputLevelOffset;
+            point.Max = predictedLoudSpeech[i] + outputLevelOffset;
+            point.Min = predictedSoftSpeech[i] + outputLevelOffset;
           }
           target.Add(point);
         }
