@@ -24,8 +24,7 @@ namespace Common.TargetCalculator
     internal class NalNl2TargetCalculator : BaseNalTargetCalculator
     {
         /// <summary>
-        /// Curves reported as changed when UpdateTargets gets no list. It lacks PeakSpl, so it
-        /// differs from the list given to the base constructor.
+        /// Curves reported as changed when UpdateTargets gets no list.
         /// </summary>
         private static readonly FittingCurveType[] c_allTargets =
         {
@@ -34,6 +33,7 @@ namespace Common.TargetCalculator
             FittingCurveType.REARSpl,
             FittingCurveType.SpeechOgramMinMax,
             FittingCurveType.LtasSpl,
+            FittingCurveType.PeakSpl,
             FittingCurveType.PredictedRecd,
             FittingCurveType.PredictedReug,
             FittingCurveType.AcInSpl,
@@ -44,8 +44,7 @@ namespace Common.TargetCalculator
         };
 
         /// <summary>
-        /// Passes the curve types this calculator supports to the base class. PeakSpl is listed
-        /// here even though c_allTargets leaves it out.
+        /// Passes the curve types this calculator supports to the base class.
         /// </summary>
         public NalNl2TargetCalculator()
             : base(

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -124,6 +125,20 @@ namespace Common.TargetCalculator.Tests
             calculator.DataSet = Audiogram("500:40 1000:50 2000:60");
 
             Assert.NotNull(calculator.CalculateTarget(Earside.Left, FittingCurveType.DSLv5, 65));
+        }
+
+        // A NAL setting change reports every curve the NAL-NL2 calculator gives as changed.
+        [Fact]
+        public void NalNl2SettingChangeReportsAllItsCurves()
+        {
+            var calculator = TargetCalculatorManager.CreateTargetCalculator(FittingPrescriptionType.NalNl2);
+            calculator.Settings = m_settings;
+            IList<FittingCurveType> changed = null;
+            calculator.TargetsUpdated += curves => changed = curves;
+
+            m_settings.FittingNalSettings.WidebandSignalCompressionThreshold += 5;
+
+            Assert.Empty(calculator.SupportedCurveTypes.Except(changed));
         }
     }
 }
