@@ -61,7 +61,7 @@ namespace Help
 
         public string GetPage(string name)
         {
-            if (string.IsNullOrEmpty(name))
+            if (string.IsNullOrEmpty(name) || m_path == null)
             {
                 return null;
             }

@@ -35,4 +35,13 @@ public class HelpManagerTests
             Directory.Delete(dir, true);
         }
     }
+
+    [Fact]
+    public void GetPage_WithNoHelpFileFound_FindsNoPage()
+    {
+        typeof(HelpManager).GetField("m_path", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        var help = (HelpManager)FormatterServices.GetUninitializedObject(typeof(HelpManager));
+
+        Assert.Null(help.GetPage("about"));
+    }
 }
