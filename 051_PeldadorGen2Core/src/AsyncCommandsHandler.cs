@@ -58,6 +58,7 @@ namespace Peldador.Gen2.Core
             lock (m_sendCommandLock)
             {
                 m_notifyExecutionProgress = notifyExecutionProgress;
+                m_autoResetEventForPendingCommand.Reset();
 
                 CommandResult<TCommandType> result = m_dispatcher.SendCommand(command);
                 CommandResult<TCommandType> cmdResult;
@@ -66,8 +67,6 @@ namespace Peldador.Gen2.Core
                 if (cmdResult.ReturnValue == ProtocolReturnValue.EXE_PENDING)
                 {
                     //Lets wait until the command finishes or an error occurs
-                    m_autoResetEventForPendingCommand.Reset();
-
                     bool eventReceived;
                     var pendingCommandReturnValue = m_commandResult;
 
