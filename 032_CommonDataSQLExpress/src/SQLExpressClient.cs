@@ -51,11 +51,13 @@ namespace Common.Data.SQLExpress
         {
             get
             {
-                // The first read queries the database. Until then m_sessions stays null.
+                // The first read queries the database, for a client that has a row. Until then
+                // m_sessions stays null.
                 if (m_sessions == null)
                 {
                     m_sessions = new AsyncObservableCollection<ISession>();
-                    SQLExpressSession.LoadSessions(this, (int)DatabaseKey, m_sessions);
+                    if (DatabaseKey != null)
+                        SQLExpressSession.LoadSessions(this, (int)DatabaseKey, m_sessions);
                 }
 
                 return m_sessions;
@@ -102,7 +104,8 @@ namespace Common.Data.SQLExpress
                 m_sessions.Clear();
             }
 
-            SQLExpressSession.LoadSessions(this, (int)DatabaseKey, m_sessions);
+            if (DatabaseKey != null)
+                SQLExpressSession.LoadSessions(this, (int)DatabaseKey, m_sessions);
 
             if (m_journals == null)
             {
