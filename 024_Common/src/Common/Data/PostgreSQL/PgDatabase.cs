@@ -424,8 +424,8 @@ namespace Common.Data.PostgreSQL
         }
 
         /// <summary>
-        /// Adds to the current list without clearing it first. On failure it shows a warning and
-        /// returns Failed instead of throwing.
+        /// Replaces the current list, so a reconnect lists each patient once. On failure it shows a
+        /// warning and returns Failed instead of throwing.
         /// </summary>
         private ConnectionResult LoadPatients()
         {
@@ -434,6 +434,7 @@ namespace Common.Data.PostgreSQL
             {
                 using PgDbContext context = new PgDbContext();
                 context.Database.Connection.Open();
+                m_patients.Clear();
                 foreach (var dbPatient in context.Patients.ToList())
                 {
                     // Each patient is wrapped with its database Id as the key, so later Save and
