@@ -20,6 +20,7 @@ using Cores.Core.Aud;
 using Hardware.CommonHardware;
 using Hardware.ONEHardware;
 using Modules.BaseModule.ViewModels.Common;
+using Modules.VROAModule.Base;
 using Modules.VROAModule.ViewModels;
 using Modules.VROAModule.ViewModels.Setup;
 using Modules.VROAModule.Views;
@@ -175,6 +176,26 @@ namespace Modules.VROAModule.Tests
             Assert.Equal((250, 115), (test.Frequency, test.Level));
             Assert.True(keys.HandlePreviewKeyDown(new KeyEvent(Key.Escape), false));
             m_controller.Verify(c => c.Back());
+        }
+
+        // F9, the stop-reward key, shows no reward during a session on the remote display: the reward the
+        // playlist has selected is not sent and stays the next one to play.
+        [Fact]
+        public void TheStopRewardKeyShowsNoReward()
+        {
+            var test = Open(new SQLiteDatabase(Path.Combine(m_dir, "stop.db")));
+            var keys = m_module.KeyboardHandler;
+            var playlist = new VRAPlaylist { PlaylistName = "toys" };
+            foreach (var name in new[] { "train.mp4", "duck.mp4" })
+                playlist.RewardVideos.Add(new RewardVideoDTO { RewardVideoName = name, RewardVideoPath = "/videos/" + name, RewardVideoPathUri = new Uri("file:///videos/" + name) });
+            test.VRAPlaylistManager.Playlists.Add(playlist);
+            test.VRAPlaylistManager.SelectedPlaylist = playlist;
+
+            Assert.True(keys.HandlePreviewKeyDown(new KeyEvent(Key.S, ModifierKeys.Control), false));
+            Assert.True(test.IsVRAStarted);
+            Assert.True(keys.HandlePreviewKeyDown(new KeyEvent(Key.F9), false));
+            Assert.Null(test.LastPlayedReward);
+            Assert.Equal("train.mp4", test.VRAPlaylistManager.SelectedReward.RewardVideoName);
         }
     }
 }

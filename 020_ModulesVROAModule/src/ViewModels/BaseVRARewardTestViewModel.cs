@@ -1388,8 +1388,7 @@ namespace Modules.VROAModule.ViewModels
                     break;
 
                 case Commands.StopScreen: // F9
-                    // This is bound to PlayReward(All), so F9 shows a reward on all screens.
-                    PlayReward(ScreenSide.All);
+                    StopReward();
                     break;
 
                 case Commands.StopNotBinValPlayRewardContinues: // F10
