@@ -856,7 +856,8 @@ namespace Modules.VROAModule.ViewModels
             {
                 // Remote screens get only the file name and the length; the remote side is
                 // expected to resolve the file itself.
-                RemoteServer?.ShowReward(screenSide, Path.GetFileName(VRAPlaylistManager.SelectedPath.LocalPath), VROASettings.RewardLength);
+                if (VRAPlaylistManager.SelectedPath != null)
+                    RemoteServer?.ShowReward(screenSide, Path.GetFileName(VRAPlaylistManager.SelectedPath.LocalPath), VROASettings.RewardLength);
                 LastPlayedReward = VRAPlaylistManager.SelectedReward;
                 // Ручной переход между роликами. Narrow режим.
                 NextReward();
