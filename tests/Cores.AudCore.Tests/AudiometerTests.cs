@@ -25,9 +25,10 @@ public class AudiometerTests
     }
 
     /// <summary>An output channel on a transducer with a RETSPL of 10 dB and a maximum of 100 dB HL.</summary>
-    private static IOutputChannel Output(Earside earside)
+    private static IOutputChannel Output(Earside earside, ITransducerCalibration calibration = null)
     {
         var transducer = new Mock<ITransducer>();
+        transducer.Setup(t => t.Calibration).Returns(calibration);
         transducer.Setup(t => t.GetRETSPL(It.IsAny<SignalType>(), It.IsAny<int>(), true)).Returns(10.0);
         transducer.Setup(t => t.GetMaxLevel(It.IsAny<SignalType>(), It.IsAny<int>(), It.IsAny<AudioMode>(), null)).Returns(100.0);
         transducer.Setup(t => t.Frequencies).Returns(new List<int> { 250, 1000, 4000 });
@@ -157,6 +158,23 @@ public class AudiometerTests
         Assert.Null(m_audiometer.ActivateTinnitusControl(false, false));
         Assert.Equal(AudioMode.HL, m_audiometer.AudioMode);
         Assert.Empty(tinnitus.Signals);
+    }
+
+    [Fact]
+    public void TinnitusOffsetOfTheRightEarIsTakenFromTheRightEarAlone()
+    {
+        // The left ear's calibration adds 20 dB, the right ear's nothing.
+        var calibration = new Mock<ITransducerCalibration>();
+        calibration.Setup(c => c.TryGetLevel(Earside.Left, It.IsAny<SignalType>(), It.IsAny<int>())).Returns(20.0);
+        m_audiometer.Activate();
+        m_audiometer.Channels[0].OutputChannel = Output(Earside.Both, calibration.Object);
+        var tinnitus = m_audiometer.ActivateTinnitusControl(true, false);
+
+        var signal = tinnitus.CreateSignal();
+        tinnitus.Signals.Add(signal);
+        signal.SetLevel(Earside.Right, 40);
+
+        Assert.Equal(40.0, m_audiometer.Channels[1].Level);
     }
 
     [Fact]

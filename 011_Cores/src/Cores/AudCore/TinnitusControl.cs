@@ -278,9 +278,9 @@ namespace Cores.AudCore
                 {
                     int minFrequency = 125;
                     int maxFrequency = this.m_maxFrequency;
-                    double maxOffset = -1000.0;
                     for (int i = 0; i < 2; i++)
                     {
+                        double maxOffset = -1000.0;
                         for (int j = 0; j < this.Transducer.Frequencies.Count; j++)
                         {
                             int frequency = this.Transducer.Frequencies[j];
