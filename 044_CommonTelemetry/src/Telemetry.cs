@@ -300,6 +300,9 @@ namespace Common.Telemetry
 
       private bool m_isStartupDataSent;
       private bool m_isStarted;
+      // Captured at construction (on the UI thread), so OnStarted runs there even when Start is
+      // reached from a pool thread, such as the network-change handler's.
+      private readonly Dispatcher m_dispatcher = Dispatcher.CurrentDispatcher;
 
       public TelemetryControl(IConfiguration configuration, TelemetrySettings settings = null)
       {
@@ -507,10 +510,6 @@ namespace Common.Telemetry
             {
                return;
             }
-            // Captured on the calling thread, so OnStarted later runs on that dispatcher and not
-            // on the continuation thread.
-            var dispatcher = Dispatcher.CurrentDispatcher;
-
             // The continuation runs even if startup faulted, and then sets the started state with
             // no client. Track in TelemetryBase then drops the items.
             m_telemetryBase.Start().ContinueWith((Task task) =>
@@ -524,7 +523,7 @@ namespace Common.Telemetry
 
                if (OnStarted != null)
                {
-                  dispatcher.Invoke(OnStarted);
+                  m_dispatcher.Invoke(OnStarted);
                }
             });
          }
