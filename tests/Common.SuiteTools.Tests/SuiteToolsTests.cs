@@ -56,6 +56,17 @@ public class SuiteToolsTests : IDisposable
     }
 
     [Fact]
+    public void JsonTextCreatesOnlyTheTypesTheSuiteWrites()
+    {
+        var own = JsonTools.DeserializeObject<object>("{\"$type\":\"SuiteToolsTests+Item, Common.SuiteTools.Tests\",\"Name\":\"own\","
+            + "\"Values\":{\"$type\":\"System.Collections.Generic.List`1[[System.Int32, mscorlib]], mscorlib\",\"$values\":[4]}}");
+        Assert.Equal("own", Assert.IsType<Item>(own).Name);
+        Assert.Equal(new[] { 4 }, ((Item)own).Values);
+
+        Assert.Null(JsonTools.DeserializeObject<object>("{\"$type\":\"System.Version, mscorlib\"}"));
+    }
+
+    [Fact]
     public void CompressionRoundTripsAndRejectsGarbage()
     {
         var data = Encoding.UTF8.GetBytes(new string('a', 1000));
