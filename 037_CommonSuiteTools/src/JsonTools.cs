@@ -209,6 +209,7 @@ namespace Common.SuiteTools
                 NullValueHandling = flags.HasFlag(Flags.IgnoreNull) ? NullValueHandling.Ignore : NullValueHandling.Include,
                 ObjectCreationHandling = flags.HasFlag(Flags.ReplaceObjects) ? ObjectCreationHandling.Replace : ObjectCreationHandling.Auto,
                 TypeNameAssemblyFormatHandling = TypeNameAssemblyFormatHandling.Simple,
+                SerializationBinder = JsonSuiteTypesBinder.Instance,
                 ContractResolver = flags.HasFlag(Flags.BaseClassFirst) ? BaseClassFirstContractResolver : null,
             };
 

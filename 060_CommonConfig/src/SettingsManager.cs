@@ -344,6 +344,7 @@ namespace Common.Config
 			{
 				TypeNameHandling = TypeNameHandling.Auto,
 				TypeNameAssemblyFormatHandling = TypeNameAssemblyFormatHandling.Simple,
+				SerializationBinder = JsonSuiteTypesBinder.Instance,
 				ContractResolver = ChildSettingsResolver.Instance,
 				Converters = new List<JsonConverter>(m_converters)
 			};

@@ -120,6 +120,17 @@ namespace Settings.Tests
         }
 
         [Fact]
+        public void ImportOfASettingThatNamesATypeTheSuiteNeverWrites_IsRefusedAndWritesNothing()
+        {
+            var manager = new SettingsManager(Config("a"));
+            var file = Path.Combine(Directory.CreateDirectory(m_root).FullName, "import.json");
+            File.WriteAllText(file, "{ \"CommonSettings\": { \"VoSettings\": { \"$type\": \"System.Version, mscorlib\" } } }");
+
+            Assert.ThrowsAny<Newtonsoft.Json.JsonException>(() => new SettingsExportImport(manager).Import(file));
+            Assert.False(File.Exists(Path.Combine(m_root, "a", "Common", "VoSettings.cjson")));
+        }
+
+        [Fact]
         public void AccessLevelIsKeptPerSetting()
         {
             var manager = new SettingsManager(Config("a"));
