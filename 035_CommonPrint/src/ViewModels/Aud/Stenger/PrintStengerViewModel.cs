@@ -155,25 +155,23 @@ namespace Common.Print.ViewModels.Aud.Stenger
 
         private void UpdateAudogramCurves()
         {
-            // Curves are cleared before the early returns so a missing session or tone data set
+            // Curves are cleared before the early return so a missing session or tone data set
             // leaves an empty graph rather than stale curves.
             m_audiogramCurveViewModels.Clear();
 
-            if (Content == null || m_audSession == null)
+            if (Content == null)
                 return;
 
-            AudiometryDataSet dataSet = m_audSession.FirstOrDefault(n => n.TestId == TestId.Audiometry) as AudiometryDataSet;
-            // Without pulsed tone audiometry data the Stenger curve is not updated either, so an
-            // earlier value stays in place.
-            if (dataSet == null)
-                return;
-
+            AudiometryDataSet dataSet = m_audSession?.FirstOrDefault(n => n.TestId == TestId.Audiometry) as AudiometryDataSet;
+            // Without pulsed tone audiometry data no audiogram curves are added, but the Stenger
+            // curve is still taken from this session below.
             // With Both selected every ear's curves are added; otherwise only the curves of the
             // selected ear.
-            foreach (var curveData in dataSet.Where(n => n.Earside == m_earside || m_earside == Earside.Both))
-                m_audiogramCurveViewModels.Add(new AudiogramCurveViewModel(curveData, m_audSettings));
+            if (dataSet != null)
+                foreach (var curveData in dataSet.Where(n => n.Earside == m_earside || m_earside == Earside.Both))
+                    m_audiogramCurveViewModels.Add(new AudiogramCurveViewModel(curveData, m_audSettings));
 
-            StengerDataSet stengerDataSet = m_audSession.FirstOrDefault(n => n.TestId == TestId.Stenger) as StengerDataSet;
+            StengerDataSet stengerDataSet = m_audSession?.FirstOrDefault(n => n.TestId == TestId.Stenger) as StengerDataSet;
             // Only the first Stenger curve in the data set is shown; null is passed on when the
             // session has none.
             StengerCurveData = stengerDataSet?.FirstOrDefault();
