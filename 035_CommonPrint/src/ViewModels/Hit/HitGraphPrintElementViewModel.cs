@@ -262,7 +262,7 @@ namespace Common.Print.ViewModels.Hit
                             }
                         }
 
-                        if (m_testId == TestId.REAR && curveData != null)
+                        if (m_testId == TestId.HitFitting && curveData != null)
                         {
                             m_audiogramCurveViewModels.Add(new AudiogramCurveViewModel(curveData, audSettings));
                         }
