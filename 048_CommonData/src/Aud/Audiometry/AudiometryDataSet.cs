@@ -100,7 +100,8 @@ public class AudiometryDataSet : BaseAudDataSet<AudiometryCurveData>
 				return null;
 			set = all.Where(c => c?.TransducerData == null || c.TransducerData.Type.IsAC());
 
-			set ??= all.Where(c => c?.TransducerData != null && c.TransducerData.Type.IsFF());
+			if (!set.Any())
+				set = all.Where(c => c?.TransducerData != null && c.TransducerData.Type.IsFF());
 		}
 
 		// in the set, it should be either AC or FF but not both.  If both somehow exists there will be duplicates
