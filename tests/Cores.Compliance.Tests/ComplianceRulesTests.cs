@@ -163,6 +163,17 @@ namespace Cores.Compliance.Tests
         }
 
         [Fact]
+        public void ToneMaskingRulesReportNoProblemForEarsThatNeedNoMasking()
+        {
+            var tone = new AudiometryDataSet();
+            Curve(tone, Earside.Right, TransducerType.AC, P(1000, 20), P(2000, 25));
+            Curve(tone, Earside.Left, TransducerType.AC, P(1000, 20), P(2000, 25));
+
+            Assert.False(new RangeToleranceCompliance().EffectiveMaskingRules(tone));
+            Assert.Empty(Labels(Categories.EffectiveMaskingRules));
+        }
+
+        [Fact]
         public void UnmaskedSpeechFarAboveTheOtherEarsBoneIsReported()
         {
             var tone = new AudiometryDataSet();

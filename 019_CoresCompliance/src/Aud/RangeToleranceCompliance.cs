@@ -198,7 +198,7 @@ namespace Cores.Compliance.Aud
             }
             AudComplianceControl.Current?.SendEvent(ComplianceEvent);
             ComplianceEvent = new AudComplianceEvent();
-            return true;
+            return result.Any();
         }
         internal bool EffectiveMaskingRules(AudiometryDataSet toneDataSet, SpeechRecognitionDataSet srtDataSet)
         {
