@@ -86,6 +86,17 @@ namespace Cores.Compliance.Tests
         }
 
         [Fact]
+        public void NoRequiredFrequencyIsReportedMissingWhenAllAreTested()
+        {
+            var tone = new AudiometryDataSet();
+            var underTest = Curve(tone, Earside.Right, TransducerType.AC, P(250, 10), P(500, 10), P(1000, 10), P(2000, 10), P(4000, 10), P(8000, 10));
+            var details = new CurveDetails { Earside = Earside.Right, TransducerData = underTest.TransducerData };
+
+            Assert.False(new MissingValueCompliance(details).MissingRequiredFrequencies(tone));
+            Assert.Empty(m_events.Single(e => e.Category == Categories.RequiredFrequencies).Infractions);
+        }
+
+        [Fact]
         public void InteroctaveFrequencyIsRequiredOnlyWhereTheNeighbouringOctavesDifferEnough()
         {
             var tone = new AudiometryDataSet();

@@ -147,10 +147,11 @@ namespace Cores.Compliance.Aud
             }
 
             AudComplianceControl.Current?.SendEvent(ComplianceEvent);
+            // The result is read before the event is replaced.
+            bool hasInfractions = ComplianceEvent.Infractions.Any();
             ComplianceEvent = new AudComplianceEvent();
 
-            // Returns true whenever validation passes, even when infractions were recorded.
-            return true;
+            return hasInfractions;
         }
 
         #endregion Methods
