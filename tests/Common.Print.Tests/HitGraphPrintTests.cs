@@ -37,7 +37,8 @@ namespace Common.Print.Tests
         }
 
         // The fitting graph shows the client's audiogram (threshold and UCL are shown by default);
-        // in the ear canal, whose targets the default prescription gives.
+        // in the ear canal, whose targets the default prescription gives. Both ears are shown, and
+        // the right ear, which has no audiogram, does not repeat the left ear's curve.
         [Fact]
         public void FittingGraphShowsTheAudiogram()
         {
@@ -48,11 +49,11 @@ namespace Common.Print.Tests
             dataSet.Add(audiogram);
             var session = new SimpleSession(ModuleId.Aud, Earside.Both);
             session.Add(dataSet);
-            var element = new HitGraphPrintElementViewModel { TestId = TestId.HitFitting, CurveType = HitCurveType.EarCanal, Sessions = new List<ISession> { session } };
+            var element = new HitGraphPrintElementViewModel { TestId = TestId.HitFitting, CurveType = HitCurveType.EarCanal, Earside = Earside.Both, Sessions = new List<ISession> { session } };
 
             element.Load(true);
 
-            Assert.Contains(element.Audiograms, c => c.AudiometryCurveData.ThresholdType == ThresholdType.Threshold && c.AudiometryCurveData.Earside == Earside.Left);
+            Assert.Single(element.Audiograms, c => c.AudiometryCurveData.ThresholdType == ThresholdType.Threshold && c.AudiometryCurveData.Earside == Earside.Left);
         }
     }
 }

@@ -209,8 +209,6 @@ namespace Common.Print.ViewModels.Hit
 
             if (show)
             {
-                // This is declared outside the ear loop, so a value set for the first ear is still
-                // held when the second ear produces none.
                 AudiometryCurveData curveData = null;
 
                 for (int ear = 0; ear < 2; ear++)
@@ -218,6 +216,7 @@ namespace Common.Print.ViewModels.Hit
                     if (showEarside.Includes(ear))
                     {
                         Earside earside = ear.ToEarside();
+                        curveData = null;
 
                         // With a real prescription the measured audiogram is converted from HL to
                         // SPL. When no UCL was measured, a predicted UCL is derived from the
