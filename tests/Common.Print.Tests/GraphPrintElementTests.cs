@@ -10,6 +10,7 @@ using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Setup;
 using Common.Print.ViewModels.Aud.Stenger;
+using Common.Print.ViewModels.Hit;
 using Common.SuiteTools;
 using Seldavex.MvvmTools.Services;
 using Tests.Shared;
@@ -17,11 +18,12 @@ using Xunit;
 
 namespace Common.Print.Tests
 {
-    public class StengerPrintTests : IDisposable
+    // The graph print elements, loaded with the default settings.
+    public class GraphPrintElementTests : IDisposable
     {
         private readonly string m_dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
 
-        public StengerPrintTests()
+        public GraphPrintElementTests()
         {
             // The settings the element loads: the defaults, in a folder of the test's own.
             Directory.CreateDirectory(m_dir);
@@ -60,6 +62,26 @@ namespace Common.Print.Tests
             element.Sessions = new List<ISession> { StengerSession(curve) };
 
             Assert.Same(curve, element.StengerCurveData);
+        }
+
+        // The fitting graph shows the client's audiogram (threshold and UCL are shown by default);
+        // in the ear canal, whose targets the default prescription gives. Both ears are shown, and
+        // the right ear, which has no audiogram, does not repeat the left ear's curve.
+        [Fact]
+        public void FittingGraphShowsTheAudiogram()
+        {
+            var audiogram = new AudiometryCurveData { Earside = Earside.Left, ThresholdType = ThresholdType.Threshold, AudioMode = AudioMode.HL };
+            foreach (var frequency in new[] { 250, 500, 1000, 2000, 4000 })
+                audiogram.Add(new AudiometryDataPoint(frequency, 50));
+            var dataSet = new AudiometryDataSet();
+            dataSet.Add(audiogram);
+            var session = new SimpleSession(ModuleId.Aud, Earside.Both);
+            session.Add(dataSet);
+            var element = new HitGraphPrintElementViewModel { TestId = TestId.HitFitting, CurveType = HitCurveType.EarCanal, Earside = Earside.Both, Sessions = new List<ISession> { session } };
+
+            element.Load(true);
+
+            Assert.Single(element.Audiograms, c => c.AudiometryCurveData.ThresholdType == ThresholdType.Threshold && c.AudiometryCurveData.Earside == Earside.Left);
         }
     }
 }
