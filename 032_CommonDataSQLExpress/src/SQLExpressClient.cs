@@ -56,8 +56,7 @@ namespace Common.Data.SQLExpress
                 if (m_sessions == null)
                 {
                     m_sessions = new AsyncObservableCollection<ISession>();
-                    if (DatabaseKey != null)
-                        SQLExpressSession.LoadSessions(this, (int)DatabaseKey, m_sessions);
+                    SQLExpressSession.LoadSessions(this, (int?)DatabaseKey, m_sessions);
                 }
 
                 return m_sessions;
@@ -104,8 +103,7 @@ namespace Common.Data.SQLExpress
                 m_sessions.Clear();
             }
 
-            if (DatabaseKey != null)
-                SQLExpressSession.LoadSessions(this, (int)DatabaseKey, m_sessions);
+            SQLExpressSession.LoadSessions(this, (int?)DatabaseKey, m_sessions);
 
             if (m_journals == null)
             {

@@ -233,8 +233,10 @@ namespace Common.Data.SQLExpress
         }
 
         //-------------------------------------------------------------------------------
-        internal static void LoadSessions(SQLExpressClient client, int patientID, AsyncObservableCollection<ISession> sessions)
+        internal static void LoadSessions(SQLExpressClient client, int? patientID, AsyncObservableCollection<ISession> sessions)
         {
+            // An unsaved patient cannot have sessions.
+            if (patientID == null) return;
             try
             {
                 using (new SuppressCollectionNotifications(sessions))
