@@ -209,14 +209,12 @@ namespace Common.Print.ViewModels.Hit
 
             if (show)
             {
-                AudiometryCurveData curveData = null;
-
                 for (int ear = 0; ear < 2; ear++)
                 {
                     if (showEarside.Includes(ear))
                     {
                         Earside earside = ear.ToEarside();
-                        curveData = null;
+                        AudiometryCurveData curveData = null;
 
                         // With a real prescription the measured audiogram is converted from HL to
                         // SPL. When no UCL was measured, a predicted UCL is derived from the
