@@ -155,8 +155,8 @@ namespace Common.Print.ViewModels.Aud.Stenger
 
         private void UpdateAudogramCurves()
         {
-            // Curves are cleared before the early return so a missing session or tone data set
-            // leaves an empty graph rather than stale curves.
+            // Curves are cleared first, so a missing session or tone data set leaves an empty
+            // graph rather than stale curves.
             m_audiogramCurveViewModels.Clear();
 
             if (Content == null)
