@@ -236,9 +236,8 @@ namespace Common.TargetCalculator
       // concurrent targets would mix ears or settings.
       lock (this)
       {
-        // At least 18 crossover frequencies are always passed, even when the aid reports fewer
-        // channels.
-        double[] xOver = CalcXOverFrequencies(earside, Math.Max(18, hearingAidSettings.NumberOfChannels)).ToArray();
+        // The crossovers follow the aid's own channel count, up to 18 channels.
+        double[] xOver = CalcXOverFrequencies(earside, Math.Min(18, hearingAidSettings.NumberOfChannels)).ToArray();
         int xoversize = xOver.Length;
         NalNl1Imports.setBWC(xoversize, xOver);
 

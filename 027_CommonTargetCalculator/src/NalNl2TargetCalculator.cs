@@ -304,9 +304,8 @@ namespace Common.TargetCalculator
             {
                 SetClient();
 
-                // Crossover frequencies are requested for at least 18 channels, however few
-                // channels the aid has.
-                var bwc = CalcXOverFrequencies(earside, Math.Max(18, hearingAidSettings.NumberOfChannels), true).ToArray();
+                // Crossover frequencies follow the aid's own channel count, up to 18 channels.
+                var bwc = CalcXOverFrequencies(earside, Math.Min(18, hearingAidSettings.NumberOfChannels), true).ToArray();
                 var bwcLength = bwc.Length;
                 NalNl2Imports.setBWC(bwcLength, bwc);
 
