@@ -179,7 +179,7 @@ namespace Common.TargetCalculator
                     Params = new RecdParams
                     {
                         IsCalculated = true,
-                        CouplerType = CouplerType.HA2,
+                        CouplerType = FittingSettings.FittingOutputSettings.RecdType.ToCouplerType(),
                         EarpieceType = FittingSettings.FittingOutputSettings.RecdType.ToEarpieceType()
                     }
                 };
