@@ -164,6 +164,9 @@ namespace Common.Imc
                 "NAL_NL3_CIN"
             };
 
+            if (DatabaseManager.Database?.SelectedClient == null)
+                throw new ImcRpcException(ImcRpcErrorCode.InternalError, "Client not selected");
+
             // Only here to validate if MHL is supported;
             ITargetCalculator targetCalc = CreateTargetCalculator(FittingPrescriptionType.NalNl3, true);
             // The calculator is created in suppressed mode only to ask about module support. It is

@@ -98,6 +98,11 @@ namespace Common.Imc.Tests
             Assert.Equal("3", (string)reply["id"]);
             Assert.Equal(2, (int)reply["error"]["code"]);
             Assert.Null(reply["result"]);
+
+            // Target info, like a target, needs a selected client: without one the request's id gets the error.
+            Assert.Equal(IMC2RetParam.SUCCESS, Call("GetTargetInfo", "5", null, out reply));
+            Assert.Equal("5", (string)reply["id"]);
+            Assert.EndsWith("Client not selected", (string)reply["error"]["message"]);
         }
 
         [Fact]
