@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.Text;
@@ -109,6 +110,49 @@ namespace Hardware.Impedance.Tests
             Assert.Equal(Earside.Right, reflexMeasured.EarSide.ToEarside());
             Assert.Equal(ImpOutputType.Contra, reflexMeasured.Output.ToOutputType());
             Assert.Equal(new[] { 2000, 226 }, new[] { reflexMeasured.Stimulus.FixFrequency(), reflexMeasured.ProbeToneFrequency.FixFrequency() });
+        }
+
+        [Fact]
+        public async Task TitanHookKeepsListeningAfterABadNotificationOrAThrowingHandler()
+        {
+            int FreePort()
+            {
+                var socket = new TcpListener(IPAddress.Loopback, 0);
+                socket.Start();
+                int free = ((IPEndPoint)socket.LocalEndpoint).Port;
+                socket.Stop();
+                return free;
+            }
+            int servicePort = FreePort(), hookPort = FreePort();
+            var service = new HttpListener();
+            service.Prefixes.Add($"http://localhost:{servicePort}/");
+            service.Start();
+            var served = Task.Run(() => service.GetContext().Response.Close());
+
+            var newData = new TaskCompletionSource<bool>();
+            using (var client = new WebApiClient { ApiPort = servicePort })
+            using (var http = new HttpClient { Timeout = TimeSpan.FromSeconds(5) })
+            {
+                client.NotificationReceived += (s, n) =>
+                {
+                    if (n?.Type == Notification.NotificationType.NewPrinterReport) throw new InvalidOperationException();
+                    if (n?.Type == Notification.NotificationType.NewData) newData.TrySetResult(true);
+                };
+                Assert.True(await client.RegisterHookAsync(hookPort));
+                await served;
+                service.Close();
+
+                Task<HttpResponseMessage> Post(string body) =>
+                    http.PostAsync($"http://localhost:{hookPort}/", new StringContent(body));
+                for (int i = 0; ; i++) // the listener starts in the background
+                {
+                    try { await Post("{\"Type\":0}"); break; }
+                    catch (HttpRequestException) when (i < 100) { await Task.Delay(50); }
+                }
+                foreach (var body in new[] { "{", "", "{\"Type\":2}", "{\"Type\":1}" })
+                    Assert.Equal(HttpStatusCode.OK, (await Post(body)).StatusCode);
+                Assert.Same(newData.Task, await Task.WhenAny(newData.Task, Task.Delay(5000)));
+            }
         }
     }
 }

@@ -96,8 +96,7 @@ namespace Impedance.Titan
                 return false;
             }
 
-            // The task is not awaited or stored; the loop never exits, and an exception inside it
-            // ends listening silently.
+            // The task is not awaited or stored; the loop never exits.
             Task.Run(async () =>
             {
                 HttpListener http = new HttpListener();
@@ -108,39 +107,48 @@ namespace Impedance.Titan
                 {
                     // Blocking wait for the next request; one request is handled at a time.
                     HttpListenerContext context = http.GetContext();
-                    HttpListenerRequest request = context.Request;
-                    string body;
-
-                    using (StreamReader reader = new StreamReader(request.InputStream, request.ContentEncoding))
+                    try
                     {
-                        body = reader.ReadToEnd();
-                    }
+                        HttpListenerRequest request = context.Request;
+                        string body;
 
-                    var notification = JsonConvert.DeserializeObject<Notification>(body);
-                    // Acknowledge before raising events so a slow handler does not hold up the
-                    // service.
-                    context.Response.StatusCode = 200;
-                    context.Response.OutputStream.Close();
-
-                    // Handlers run on the listener thread, not the caller's thread.
-                    NotificationReceived?.Invoke(this, notification);
-                    if (notification.Type == Notification.NotificationType.ConnectionLost)
-                    {
-                        // The payload is only turned into an Instrument when it came through as a
-                        // JSON object; any other shape raises no specific event.
-                        if (notification.Payload is Newtonsoft.Json.Linq.JObject)
+                        using (StreamReader reader = new StreamReader(request.InputStream, request.ContentEncoding))
                         {
-                            var instrument = (notification.Payload as Newtonsoft.Json.Linq.JObject)?.ToObject<Instrument>();
-                            ConnectionLost?.Invoke(this, instrument);
+                            body = reader.ReadToEnd();
+                        }
+
+                        var notification = JsonConvert.DeserializeObject<Notification>(body);
+                        // Acknowledge before raising events so a slow handler does not hold up the
+                        // service.
+                        context.Response.StatusCode = 200;
+                        context.Response.OutputStream.Close();
+
+                        // Handlers run on the listener thread, not the caller's thread.
+                        NotificationReceived?.Invoke(this, notification);
+                        if (notification.Type == Notification.NotificationType.ConnectionLost)
+                        {
+                            // The payload is only turned into an Instrument when it came through as a
+                            // JSON object; any other shape raises no specific event.
+                            if (notification.Payload is Newtonsoft.Json.Linq.JObject)
+                            {
+                                var instrument = (notification.Payload as Newtonsoft.Json.Linq.JObject)?.ToObject<Instrument>();
+                                ConnectionLost?.Invoke(this, instrument);
+                            }
+                        }
+                        else if (notification.Type == Notification.NotificationType.InstrumentSessionSaved)
+                        {
+                            if (notification.Payload is Newtonsoft.Json.Linq.JObject)
+                            {
+                                var instrument = (notification.Payload as Newtonsoft.Json.Linq.JObject)?.ToObject<Instrument>();
+                                SessionSaved?.Invoke(this, instrument);
+                            }
                         }
                     }
-                    else if (notification.Type == Notification.NotificationType.InstrumentSessionSaved)
+                    catch (Exception)
                     {
-                        if (notification.Payload is Newtonsoft.Json.Linq.JObject)
-                        {
-                            var instrument = (notification.Payload as Newtonsoft.Json.Linq.JObject)?.ToObject<Instrument>();
-                            SessionSaved?.Invoke(this, instrument);
-                        }
+                        // A malformed notification or a throwing handler ends only this request:
+                        // it is answered if it was not yet, and listening goes on.
+                        context.Response.OutputStream.Close();
                     }
                 }
             });
