@@ -139,8 +139,8 @@ namespace Modules.RemModule.ViewModels.RemCommon
       }
 
       // This is the number of rms values that make up one auto average, c_AverageSeconds worth of
-      // samples. At 48000 samples per second it is 96000. Averaging compares this number against
-      // the count of callbacks.
+      // the core's samples (its FFT frames, one rms callback each). At 10 samples per second it is
+      // 20. Averaging compares this number against the count of callbacks.
       m_autoAverageNumber = (int)Math.Round(m_remCore.SamplesPerSecond * c_AverageSeconds);
       m_remCore.PropertyChanged += OnRemCorePropertyChanged;
       m_remCore.Start(false, Earside.Both);
@@ -443,8 +443,7 @@ namespace Modules.RemModule.ViewModels.RemCommon
       }
 
       // Rms callbacks that arrive within the first c_SettlingSeconds of samples are ignored so the
-      // averages only see settled levels; with 48000 samples per second this skips the first
-      // 24000.
+      // averages only see settled levels; with 10 samples per second this skips the first 5.
       if (m_remCore.GetTotalSampleCount(earside) < m_remCore.SamplesPerSecond * c_SettlingSeconds)
         return;
 
