@@ -552,11 +552,11 @@ namespace Seldavex.MvvmTools.Services
             }
 
             // Find if the windows already exists
-            Window window = ((viewModel == null) ? RootViewModel.View : FindView(viewModel)) as Window;
+            Window window = (viewModel == null) ? (RootViewModel.View as Window) ?? Window.GetWindow(RootViewModel.View) : FindView(viewModel) as Window;
             // Create the window if it doesn't exist yet
             if (window == null)
             {
-                // A null viewModel with a root view that is not a Window reaches this line and
+                // A null viewModel reaches this line only when the root view is in no window, and
                 // throws NullReferenceException.
                 window = Activator.CreateInstance(viewModel.WindowsType) as Window;
                 if (window == null)
@@ -595,7 +595,7 @@ namespace Seldavex.MvvmTools.Services
             }
 
             // Find if the windows already exists
-            Window window = ((viewModel == null) ? RootViewModel.View : FindView(viewModel)) as Window;
+            Window window = (viewModel == null) ? (RootViewModel.View as Window) ?? Window.GetWindow(RootViewModel.View) : FindView(viewModel) as Window;
             // Create the window if it doesn't exist yet
             if (window == null)
             {
