@@ -36,7 +36,7 @@ namespace Common.Config {
 			Populate(exportData.CommonSettings, Configuration.CommonSettingsPath, moduleIds);
 			var u = m_settingsManager.User;
 			if (u != null)
-				Populate(exportData.UserSettings, Path.Combine(Configuration.UserSettingsPath, u.Guid.ToString().ToUpper()), moduleIds, u.DecryptorTransform);
+				Populate(exportData.UserSettings, Path.Combine(Configuration.UserSettingsPath, u.Guid.ToString().ToUpper()), moduleIds, u);
 
 			if (exportData.CommonSettings.Count == 0 && exportData.UserSettings.Count == 0)
 				return false;
@@ -52,7 +52,7 @@ namespace Common.Config {
 			Populate(exportData.CommonSettings, Configuration.CommonSettingsPath);
 			var u = m_settingsManager.User;
 			if (u != null)
-				Populate(exportData.UserSettings, Path.Combine(Configuration.UserSettingsPath, u.Guid.ToString().ToUpper()), null, u.DecryptorTransform);
+				Populate(exportData.UserSettings, Path.Combine(Configuration.UserSettingsPath, u.Guid.ToString().ToUpper()), null, u);
 			return exportData.CommonSettings.Values.Concat(exportData.UserSettings.Values).Cast<JObject>()
 				.Where(j => ((j[nameof(Interfaces.Setup.SettingFlags)]?.ToObject<Interfaces.Setup.SettingFlags>() ?? Interfaces.Setup.SettingFlags.None) & Interfaces.Setup.SettingFlags.Module) != 0)
 				.Select(j => j[nameof(RootSettings.SettingModuleId)]?.ToObject<Interfaces.Enums.ModuleId>() ?? Interfaces.Enums.ModuleId.None)
@@ -60,12 +60,14 @@ namespace Common.Config {
 		}
 
 		/// <summary>
-		/// Adds each top-level *.cjson file under its name without extension.
+		/// Adds each top-level settings file under its name without extension: *.cjson, or for a
+		/// user without a decryptor the plain *.json files SettingsManager keeps for that user.
 		/// </summary>
-		private void Populate(Dictionary<string, object>  list, string dir, Interfaces.Enums.ModuleId[] moduleIds = null, System.Security.Cryptography.ICryptoTransform cryptoTransform = null) {
-			var arr = Directory.GetFiles(dir, "*.cjson", SearchOption.TopDirectoryOnly);
+		private void Populate(Dictionary<string, object>  list, string dir, Interfaces.Enums.ModuleId[] moduleIds = null, Interfaces.Access.IUser user = null) {
+			var extension = user != null && user.DecryptorTransform == null ? ".json" : ".cjson";
+			var arr = Directory.GetFiles(dir, "*" + extension, SearchOption.TopDirectoryOnly);
 			foreach (var file in arr) {
-				using (var sr = CryptoFileHelper.CreateStreamReader(file, cryptoTransform ?? Configuration.DecryptorTransform))
+				using (var sr = CryptoFileHelper.CreateStreamReader(file, user != null ? user.DecryptorTransform : Configuration.DecryptorTransform))
 				using (var jr = new JsonTextReader(sr)) {
 					JObject jTemp = null;
 					try {
@@ -122,7 +124,7 @@ namespace Common.Config {
 			if (exportData.UserSettings.Count != 0) {
 				var u = m_settingsManager.User;
 				if (u != null)
-					Save(exportData.UserSettings, Path.Combine(Configuration.UserSettingsPath, u.Guid.ToString().ToUpper()), u.EncryptorTransform);
+					Save(exportData.UserSettings, Path.Combine(Configuration.UserSettingsPath, u.Guid.ToString().ToUpper()), u);
 			}
 
 			return true;
@@ -131,19 +133,21 @@ namespace Common.Config {
 		/// <summary>
 		/// All names are checked before any write, so one bad name writes nothing.
 		/// </summary>
-		private void Save(Dictionary<string, object> list, string dir, System.Security.Cryptography.ICryptoTransform cryptoTransform = null) {
+		private void Save(Dictionary<string, object> list, string dir, Interfaces.Access.IUser user = null) {
+			// As SettingsManager stores them: plain .json files for a user without a decryptor.
+			var extension = user != null && user.DecryptorTransform == null ? ".json" : ".cjson";
 			foreach (var x in list) {
 				// Rejects keys that resolve outside dir, such as "..\x" or a rooted path.
-				if (string.IsNullOrEmpty(x.Key) || !IsFileInDirectory(dir, Path.Combine(dir, x.Key + ".cjson")))
+				if (string.IsNullOrEmpty(x.Key) || !IsFileInDirectory(dir, Path.Combine(dir, x.Key + extension)))
 					throw new Exception("Invalid setting name: " + x.Key);
 			}
 			var bak = Path.Combine(dir, "Backup");
 			FileHelper.CreateDirectory(bak, false);
 			foreach (var x in list) {
-				var fileName = Path.Combine(dir, x.Key + ".cjson");
+				var fileName = Path.Combine(dir, x.Key + extension);
 				// Writes to a .new file first, so the live file is replaced only after a
 				// successful write.
-				if (JsonTools.Save(x.Value, fileName + ".new", cryptoTransform ?? Configuration.EncryptorTransform, JsonTools.Flags.ThrowException)) {
+				if (JsonTools.Save(x.Value, fileName + ".new", user != null ? user.EncryptorTransform : Configuration.EncryptorTransform, JsonTools.Flags.ThrowException)) {
 					if (File.Exists(fileName)) {
 						// Moves the previous file into Backup, replacing any older backup there; a
 						// failure here is ignored.

@@ -19,13 +19,19 @@ namespace Settings.Tests
         private readonly string m_root = Path.Combine(Path.GetTempPath(), "settings-" + Guid.NewGuid().ToString("N"));
         private readonly IUser m_user = Mock.Of<IUser>(u => u.Guid == new Guid("0b5e6c1a-52d1-4f0c-9d3e-7a1f00c2ab44"));
 
-        /// <summary>A configuration whose folders lie under <paramref name="name"/>; files are not encrypted.</summary>
-        private IConfiguration Config(string name)
+        /// <summary>A configuration whose folders lie under <paramref name="name"/>; files are encrypted only when <paramref name="encrypted"/>.</summary>
+        private IConfiguration Config(string name, bool encrypted = false)
         {
             var dir = Path.Combine(m_root, name);
+            var config = Mock.Get(Mock.Of<IConfiguration>(c => c.CommonSettingsPath == Path.Combine(dir, "Common") && c.UserSettingsPath == Path.Combine(dir, "Users")
+                                                && c.DataPath == Path.Combine(dir, "Data") && c.DefaultSettingsPath == Path.Combine(dir, "Defaults")));
+            if (encrypted)
+            {
+                config.SetupGet(c => c.EncryptorTransform).Returns(() => SuiteProps.CreateCryptoTransform("pw", true));
+                config.SetupGet(c => c.DecryptorTransform).Returns(() => SuiteProps.CreateCryptoTransform("pw", false));
+            }
             // As at the program's start, the suite's configuration is the one the settings are read with.
-            return SuiteProps.Configuration = Mock.Of<IConfiguration>(c => c.CommonSettingsPath == Path.Combine(dir, "Common") && c.UserSettingsPath == Path.Combine(dir, "Users")
-                                                && c.DataPath == Path.Combine(dir, "Data") && c.DefaultSettingsPath == Path.Combine(dir, "Defaults"));
+            return SuiteProps.Configuration = config.Object;
         }
 
         public void Dispose()
@@ -117,6 +123,24 @@ namespace Settings.Tests
             Assert.True(other.Import(file));
             Assert.Equal("COM3", other.GetSetting<MT10Settings>().PortName);
             Assert.Equal(-1, other.GetSetting<VoSettings>().VideoQuality);
+        }
+
+        // A user without a key keeps plain .json settings under an encrypting configuration.
+        [Fact]
+        public void SettingsOfAUserWithoutAKey_AreExportedAndImportedAsTheyAreRead()
+        {
+            var manager = new SettingsManager(Config("a", true));
+            manager.Load(m_user);
+            manager.GetSetting<ImpSettings>().Device = "GSI 39";
+            var file = Path.Combine(m_root, "export.json");
+            Assert.True(manager.Export(file));
+
+            var other = new SettingsManager(Config("b", true));
+            other.Load(m_user);
+            Assert.True(other.Import(file));
+            var reloaded = new SettingsManager(Config("b", true));
+            reloaded.Load(m_user);
+            Assert.Equal("GSI 39", reloaded.GetSetting<ImpSettings>().Device);
         }
 
         [Fact]
