@@ -57,7 +57,7 @@ namespace Common.Config
 				{
 					m_defaultSettingsDates = new Dictionary<string, DateTime>();
 					if (File.Exists(Path.Combine(m_configuration.CommonSettingsPath, DefaultSettingsDatesFile)))
-						LoadJson(Path.Combine(m_configuration.CommonSettingsPath, DefaultSettingsDatesFile), DefaultSettingsDates);
+						LoadJson(Path.Combine(m_configuration.CommonSettingsPath, DefaultSettingsDatesFile), DefaultSettingsDates, m_configuration.DecryptorTransform);
 				}
 				return m_defaultSettingsDates;
 			}
@@ -330,7 +330,7 @@ namespace Common.Config
 
 		private void LoadJson(string path, object obj, ICryptoTransform cryptoTransform = null)
 		{
-			using (var currentStream = CryptoFileHelper.CreateStreamReader(path, cryptoTransform ?? m_configuration.DecryptorTransform))
+			using (var currentStream = CryptoFileHelper.CreateStreamReader(path, cryptoTransform))
 				LoadJsonFromText(currentStream.ReadToEnd(), obj);
 		}
 

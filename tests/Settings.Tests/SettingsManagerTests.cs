@@ -143,6 +143,23 @@ namespace Settings.Tests
             Assert.Equal("GSI 39", reloaded.GetSetting<ImpSettings>().Device);
         }
 
+        // Reading a default marks the user's dates, which are kept as plain as the settings of a user without a key.
+        [Fact]
+        public void AUserWithoutAKeyLogsInAgain_AfterReadingDefaultsUnderAnEncryptingConfiguration()
+        {
+            var dir = Path.Combine(m_root, "a");
+            Directory.CreateDirectory(Path.Combine(dir, "Data", "DefaultSettings"));
+            File.WriteAllText(Path.Combine(dir, "Data", "DefaultSettings", "GeneralSettings.json"), "{ }");
+            var manager = new SettingsManager(Config("a", true));
+            manager.Load(m_user);
+            manager.GetSetting<GeneralSettings>().DefaultEarside = Earside.Left;
+            manager.Save();
+
+            var reloaded = new SettingsManager(Config("a", true));
+            reloaded.Load(m_user);
+            Assert.Equal(Earside.Left, reloaded.GetSetting<GeneralSettings>().DefaultEarside);
+        }
+
         [Fact]
         public void ImportOfASettingThatNamesATypeTheSuiteNeverWrites_IsRefusedAndWritesNothing()
         {
