@@ -95,6 +95,7 @@ namespace Tools.Players
         {
             if (m_timeCallbackHandle.IsAllocated) m_timeCallbackHandle.Free();
             if (m_isPlayingCallbackHandle.IsAllocated) m_isPlayingCallbackHandle.Free();
+            if (m_isOpenCallbackHandle.IsAllocated) m_isOpenCallbackHandle.Free();
             release_pixie_objects();
         }
 
