@@ -19,5 +19,16 @@ namespace Common.Data.Tests
             Assert.Same(freeField, set.GetCommonAudiogram(Earside.Right));
             Assert.Null(set.GetCommonAudiogram(Earside.Left));
         }
+
+        [Fact]
+        public void AudiogramOfATransducerTypeSkipsACurveWithoutTransducerData()
+        {
+            var set = new AudiometryDataSet();
+            set.Add(new AudiometryCurveData { Earside = Earside.Right, ThresholdType = ThresholdType.Threshold });
+            var bone = new AudiometryCurveData { Earside = Earside.Right, ThresholdType = ThresholdType.Threshold, TransducerData = new TransducerData { Type = TransducerType.Bone } };
+            set.Add(bone);
+
+            Assert.Same(bone, set.GetAudiogram(Earside.Right, TransducerType.Bone));
+        }
     }
 }

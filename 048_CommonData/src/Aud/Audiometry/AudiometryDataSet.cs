@@ -62,10 +62,10 @@ public class AudiometryDataSet : BaseAudDataSet<AudiometryCurveData>
 	/// <returns></returns>
 	public AudiometryCurveData GetAudiogram(Earside earside, TransducerType transducerType = TransducerType.Undefined, AudioMode audioMode = AudioMode.HL, ThresholdType thresholdType = ThresholdType.Threshold, bool? aided = null)
 	{
-		// Returns the first match in set order. c.TransducerData is read without a null check when
-		// a transducer type is given.
+		// Returns the first match in set order. When a transducer type is given, a curve without
+		// transducer data does not match.
 		return this.FirstOrDefault(c => c != null && c.Earside == earside &&
-										(transducerType == TransducerType.Undefined || c.TransducerData.Type == transducerType) &&
+										(transducerType == TransducerType.Undefined || c.TransducerData?.Type == transducerType) &&
 										c.ThresholdType == thresholdType &&
 										c.AudioMode == audioMode && 
 										(aided == null || aided == c.IsAided));
