@@ -127,6 +127,7 @@ namespace Common.Data.SQLExpress
         public override void Remove(IJournal journal)
         {
             journal.Unlink();
+            m_journals?.Remove(journal);
         }
 
         public override void Unlink()

@@ -17,5 +17,17 @@ namespace SQLExpress.Tests
             Assert.Same(session, Assert.Single(client.Sessions));
             Assert.Same(client, session.Client);
         }
+
+        [Fact]
+        public void RemovedJournalLeavesTheJournals()
+        {
+            var client = new SQLExpressDB().CreateClient();
+            var journal = new SQLExpressJournal(client);
+            client.Journals.Add(journal);
+
+            client.Remove(journal);
+
+            Assert.Empty(client.Journals);
+        }
     }
 }
