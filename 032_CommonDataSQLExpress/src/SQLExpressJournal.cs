@@ -52,6 +52,26 @@ namespace Common.Data.SQLExpress
             }
         }
 
+        /// <summary>
+        /// Deletes the journal's row, if it has one, and clears the key.
+        /// </summary>
+        public override void Unlink()
+        {
+            if (DatabaseKey != null)
+            {
+                using (SelviTixDbContext context = new SelviTixDbContext())
+                {
+                    EfJournal journal = context.Journals.FirstOrDefault(x => x.Id == (int)DatabaseKey);
+                    if (journal != null)
+                    {
+                        context.Journals.Remove(journal);
+                        context.SaveChanges();
+                    }
+                }
+            }
+            base.Unlink();
+        }
+
         private void MapJournaltoEntity(EfJournal data)
         {
             // The patient must be saved before its journals, or this cast throws on a null key.
