@@ -240,10 +240,11 @@ namespace Common.Data.SQLExpress
                 Comment = efPatient.Remarks;
                 Country = efPatient.Country;
                 CreatedBy = efPatient.CreatedBy;
-                // ParseExact throws on a null or malformed CreateDate. The catch below then leaves
-                // every field after this point unset.
-                CreatedDate = DateTime.ParseExact(efPatient.CreateDate, TimeFormat, CultureInfo.InvariantCulture);
-                DateOfBirth = string.IsNullOrEmpty(efPatient.Birthdate) ? (DateTime?)null : DateTime.ParseExact(efPatient.Birthdate, TimeFormat, CultureInfo.InvariantCulture);
+                // A null or malformed CreateDate falls back to the current time, and a null, empty
+                // or malformed Birthdate reads as no birth date, so the fields after them are
+                // still read.
+                CreatedDate = DateTime.TryParseExact(efPatient.CreateDate, TimeFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime createdDate) ? createdDate : DateTime.Now;
+                DateOfBirth = DateTime.TryParseExact(efPatient.Birthdate, TimeFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime dateOfBirth) ? dateOfBirth : (DateTime?)null;
                 Email = efPatient.Email;
                 FirstName = efPatient.FirstName;
                 // Enum.ToObject accepts integers that are not defined in Gender without throwing.
