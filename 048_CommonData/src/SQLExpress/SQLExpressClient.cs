@@ -258,7 +258,7 @@ namespace Common.Data.SQLExpress
             // Gender is stored as its integer value. Connect converts it back with Enum.ToObject.
             data.gender = (int)Gender;
             // Dates are stored as 14-digit text, year through seconds, which must match the
-            // ParseExact format in Connect. An empty string stands for no birth date and is read
+            // TryParseExact format in Connect. An empty string stands for no birth date and is read
             // back as null.
             data.birthdate = DateOfBirth.HasValue ? DateOfBirth.Value.ToString("yyyyMMddHHmmss") : "";
             data.address = Address1;

@@ -87,16 +87,16 @@ namespace Common.Data.SQLExpress
                     var patients = entities.Patients.ToList();
                     foreach (var pat in patients)
                     {
-                        // createdate must hold a 14-digit value, or ParseExact throws and the
-                        // whole connect reports CannotConnect with the list partly filled. A null
-                        // or empty birthdate becomes null, and a null active flag becomes false.
+                        // A null or malformed createdate falls back to the current time, and a
+                        // null, empty or malformed birthdate becomes null, so one such row does not
+                        // fail the whole connect. A null active flag becomes false.
                         clientList.Add(new SQLExpressClient()
                         {
                             ClientId = pat.id,
                             FirstName = pat.firstname,
                             LastName = pat.lastname,
                             Gender = (Gender)Enum.ToObject(typeof(Gender), pat.gender),
-                            DateOfBirth = pat.birthdate!=null && pat.birthdate !=""? DateTime.ParseExact(pat.birthdate, "yyyyMMddHHmmss", System.Globalization.CultureInfo.InvariantCulture): (DateTime?)null,
+                            DateOfBirth = DateTime.TryParseExact(pat.birthdate, "yyyyMMddHHmmss", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out DateTime dateOfBirth) ? dateOfBirth : (DateTime?)null,
                             SSN = pat.pid,
                             Address1 = pat.address,
                             Address2 = pat.address2,
@@ -106,7 +106,7 @@ namespace Common.Data.SQLExpress
                             HomePhone = pat.telephone,
                             MobilePhone = pat.mobile,
                             Email = pat.email,
-                            CreatedDate = DateTime.ParseExact(pat.createdate, "yyyyMMddHHmmss", System.Globalization.CultureInfo.InvariantCulture),
+                            CreatedDate = DateTime.TryParseExact(pat.createdate, "yyyyMMddHHmmss", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out DateTime createdDate) ? createdDate : DateTime.Now,
                             IsActive = pat.active.HasValue? (bool)pat.active:false,
                             Physician = pat.physician,
                             Comment = pat.remarks
