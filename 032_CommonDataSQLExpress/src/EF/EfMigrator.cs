@@ -220,8 +220,12 @@ namespace Common.Data.SQLExpress.EF
                 if (!ColumnExists(context, tableName, columnName))
                 {
                     // A NOT NULL column added to a table that already has rows needs a value for
-                    // those rows. BuildColumnSql supplies no default.
-                    var alterTableSql = $"ALTER TABLE {SchemaName}.{tableName} ADD {BuildColumnSql(propInfo)}";
+                    // those rows, so one that is not the key gets its type's zero as default: 0
+                    // (false for bit, 1900-01-01 for datetime) or the empty Guid.
+                    var columnSql = BuildColumnSql(propInfo);
+                    if (columnSql.EndsWith(" NOT NULL") && propInfo.GetCustomAttribute(typeof(KeyAttribute)) == null)
+                        columnSql += propInfo.PropertyType == typeof(Guid) ? $" DEFAULT '{Guid.Empty}'" : " DEFAULT 0";
+                    var alterTableSql = $"ALTER TABLE {SchemaName}.{tableName} ADD {columnSql}";
                     context.Database.ExecuteSqlCommand(alterTableSql);
                 }
             }
