@@ -1311,7 +1311,10 @@ namespace Modules.AudBaseModule.ViewModels {
               OnLevelUpdated();
               DeletePointCommand.Update();
               if ( IsLevelLocked ) {
+                // As in the Level setter, the locked offset outlasts a Level2 clamped at its range edge.
+                var currentDifference = m_levelDifference;
                 Level2 = RoundLevel( SignalChannel.Level - m_levelDifference );
+                m_levelDifference = currentDifference;
               }
               OnPropertyChanged( "Level" ) ;
             }
