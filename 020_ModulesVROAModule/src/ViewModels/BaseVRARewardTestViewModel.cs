@@ -193,11 +193,11 @@ namespace Modules.VROAModule.ViewModels
                 {
                     // Создаем экземпляр AuxControlViewModel и обновляем список устройств и треков.
                     VROAViewModel.CreateAuxControlViewModel();
-                    // Unsubscribing before subscribing keeps a single handler attached if this
-                    // path runs more than once.
-                    AuxControlViewModel.PropertyChanged -= OnAuxControlViewModelPropertyChanged;
-                    AuxControlViewModel.PropertyChanged += OnAuxControlViewModelPropertyChanged;
                 }
+                // Deactivation unsubscribes, so each activation subscribes again, also to a view
+                // model created before. Unsubscribing first keeps a single handler attached.
+                AuxControlViewModel.PropertyChanged -= OnAuxControlViewModelPropertyChanged;
+                AuxControlViewModel.PropertyChanged += OnAuxControlViewModelPropertyChanged;
 
                 // The view model may have just been created, so bindings are told to fetch it
                 // again before it is activated.
