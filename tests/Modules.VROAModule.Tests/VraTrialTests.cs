@@ -11,6 +11,7 @@ using Common.Data.SQLite;
 using Common.Data.VROA;
 using Common.Interfaces.Access;
 using Common.Interfaces.Configuration;
+using Common.Interfaces.Core.Common;
 using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;
@@ -20,6 +21,7 @@ using Cores.Core.Aud;
 using Hardware.CommonHardware;
 using Hardware.ONEHardware;
 using Modules.BaseModule.ViewModels.Common;
+using Modules.VROA.AUXControl;
 using Modules.VROAModule.Base;
 using Modules.VROAModule.ViewModels;
 using Modules.VROAModule.ViewModels.Setup;
@@ -55,10 +57,13 @@ namespace Modules.VROAModule.Tests
         }
 
         /// <summary>Opens the module at the traditional VRA test for a client of the store.</summary>
-        private unsafe TraditionalVRATestViewModel Open(SQLiteDatabase database)
+        private unsafe TraditionalVRATestViewModel Open(SQLiteDatabase database, byte features = 0)
         {
             Directory.CreateDirectory(m_dir);
-            CModeSwitch.Plug("vra", new CModeSwitch.Device(4096) { Model = "ONE" });
+            var device = new CModeSwitch.Device(4096) { Model = "ONE" };
+            // The features the device's signature grants, a bit for each AUD feature.
+            device.Signature[4] = features;
+            CModeSwitch.Plug("vra", device);
             var hardware = m_hardware = new OneHardware("vra");
             var storage = new AudiometerEpromStorage(hardware, CModeSwitch.Create("vra", IntPtr.Zero, IntPtr.Zero), 0);
             var map = new TransducerOutputMap();
@@ -196,6 +201,36 @@ namespace Modules.VROAModule.Tests
             Assert.True(keys.HandlePreviewKeyDown(new KeyEvent(Key.F9), false));
             Assert.Null(test.LastPlayedReward);
             Assert.Equal("train.mp4", test.VRAPlaylistManager.SelectedReward.RewardVideoName);
+        }
+
+        // With the levels locked 20 dB apart, the device turning the level down until the masking level
+        // stops at its minimum and up again brings the masking level back to 20 dB below it.
+        [Fact]
+        public void TheLockedLevelDifferenceOutlastsTheMaskingLevelsMinimum()
+        {
+            var test = Open(new SQLiteDatabase(Path.Combine(m_dir, "lock.db")), 1 << (int)AudFeature.Masking);
+            test.Level = 60;
+            test.Level2 = 40;
+            test.IsLevelLocked = true;
+
+            test.Audiometer.Channels[0].Level = test.MinLevel;
+            Assert.Equal(test.MinLevel2, test.Level2);
+            test.Audiometer.Channels[0].Level = 60;
+            Assert.Equal(40, test.Level2);
+        }
+
+        // The AUX control's noise type is followed after the module was left and opened again: with noise
+        // for the whole session chosen during a session, the noise is on.
+        [Fact]
+        public void TheAuxNoiseTypeIsFollowedAfterTheModuleIsOpenedAgain()
+        {
+            var test = Open(new SQLiteDatabase(Path.Combine(m_dir, "aux.db")));
+            m_module.Deactivate();
+            m_module.Activate();
+
+            Assert.True(test.CommandExecuter(Commands.ToggleStartStop));
+            test.AuxControlViewModel.NoiseType = AuxNoiseType.All;
+            Assert.True(test.AuxControlViewModel.IsNoiseEnabled);
         }
     }
 }
