@@ -5,12 +5,14 @@ using Common.Config;
 using Common.Data.Aud.Audiometry;
 using Common.Data.Aud.Stenger;
 using Common.Data.Common;
+using Common.Data.Impedance.Tympanometry;
 using Common.Interfaces.Configuration;
 using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Setup;
 using Common.Print.ViewModels.Aud.Stenger;
 using Common.Print.ViewModels.Hit;
+using Common.Print.ViewModels.Impedance;
 using Common.SuiteTools;
 using Seldavex.MvvmTools.Services;
 using Tests.Shared;
@@ -82,6 +84,25 @@ namespace Common.Print.Tests
             element.Load(true);
 
             Assert.Single(element.Audiograms, c => c.AudiometryCurveData.ThresholdType == ThresholdType.Threshold && c.AudiometryCurveData.Earside == Earside.Left);
+        }
+
+        // A copy of a graph element offers the tests and curve types the element offers, each once,
+        // and shows the element's tympanograms, each once.
+        [Fact]
+        public void ACopyHoldsEachTestCurveTypeAndTympanogramOnce()
+        {
+            var hit = new HitGraphPrintElementViewModel { TestId = TestId.EquivalentInputNoise };
+            var hitCopy = (HitGraphPrintElementViewModel)hit.Clone();
+            Assert.Equal(hit.TestIds, hitCopy.TestIds);
+            Assert.Equal(hit.CurveTypes, hitCopy.CurveTypes);
+
+            var tymp = new TympDataSet();
+            tymp.Add(new TympCurveData());
+            var session = new SimpleSession(ModuleId.Impedance, Earside.Left);
+            session.Add(tymp);
+            var element = new PrintTympViewModel { Sessions = new List<ISession> { session } };
+            var copy = (PrintTympViewModel)element.Clone();
+            Assert.Equal(element.TympCurveViewModels, copy.TympCurveViewModels);
         }
     }
 }

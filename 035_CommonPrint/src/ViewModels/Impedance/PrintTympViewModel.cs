@@ -192,8 +192,10 @@ namespace Common.Print.ViewModels.Impedance
             clone.Name = Name;
             clone.Earside = m_earside;
             // Overlay and curve view models are shared by reference with the original, not copied.
-            // The same goes for Content, SettingsView and View.
+            // The same goes for Content, SettingsView and View. The original's curves replace the
+            // ones the clone built from the sessions.
             clone.OverlayCurveViewModels.AddRange(OverlayCurveViewModels);
+            clone.TympCurveViewModels.Clear();
             clone.TympCurveViewModels.AddRange(TympCurveViewModels);
 
             return clone;
