@@ -64,7 +64,7 @@ namespace Common.Config {
 		/// user without a decryptor the plain *.json files SettingsManager keeps for that user.
 		/// </summary>
 		private void Populate(Dictionary<string, object>  list, string dir, Interfaces.Enums.ModuleId[] moduleIds = null, Interfaces.Access.IUser user = null) {
-			var extension = user != null && user.DecryptorTransform == null ? ".json" : ".cjson";
+			var extension = SettingsManager.SettingsFileExtension(user);
 			var arr = Directory.GetFiles(dir, "*" + extension, SearchOption.TopDirectoryOnly);
 			foreach (var file in arr) {
 				using (var sr = CryptoFileHelper.CreateStreamReader(file, user != null ? user.DecryptorTransform : Configuration.DecryptorTransform))
@@ -134,8 +134,7 @@ namespace Common.Config {
 		/// All names are checked before any write, so one bad name writes nothing.
 		/// </summary>
 		private void Save(Dictionary<string, object> list, string dir, Interfaces.Access.IUser user = null) {
-			// As SettingsManager stores them: plain .json files for a user without a decryptor.
-			var extension = user != null && user.DecryptorTransform == null ? ".json" : ".cjson";
+			var extension = SettingsManager.SettingsFileExtension(user);
 			foreach (var x in list) {
 				// Rejects keys that resolve outside dir, such as "..\x" or a rooted path.
 				if (string.IsNullOrEmpty(x.Key) || !IsFileInDirectory(dir, Path.Combine(dir, x.Key + extension)))

@@ -165,15 +165,18 @@ namespace Common.Config
 			return t != null;
 		}
 
+		/// <summary>
+		/// The extension of a user's settings files: plain .json for a user without a decryptor,
+		/// else .cjson, as for the common settings.
+		/// </summary>
+		internal static string SettingsFileExtension(IUser user) => user != null && user.DecryptorTransform == null ? ".json" : ".cjson";
+
 		private T LoadGenericSetting<T>(T settings = null, string fileName = null) where T : class
 		{
 			var isUserSpecific = typeof(T).IsDefined(typeof(UserSpecificAttribute));
 			if (fileName == null)
 			{
-				var extension = ".cjson";
-				if (isUserSpecific && m_user != null && m_user.DecryptorTransform == null)
-					extension = ".json";
-				fileName = typeof(T).Name + extension;
+				fileName = typeof(T).Name + (isUserSpecific ? SettingsFileExtension(m_user) : ".cjson");
 			}
 
 			JObject settingsDefaults = null;
