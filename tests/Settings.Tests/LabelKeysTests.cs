@@ -3,6 +3,8 @@ using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using Common.Config.Attributes;
+using Common.Config.TestSettings.Rem.Recd;
+using Common.Localization.Properties;
 using Xunit;
 
 namespace Settings.Tests
@@ -24,6 +26,16 @@ namespace Settings.Tests
                 .Where(k => k != null && Regex.IsMatch(k, "^[A-Za-z_][A-Za-z0-9_]*$")).Distinct().ToList();
             Assert.Contains("UseDualPlot_Desc", keys);
             Assert.Empty(keys.Where(k => Common.Localization.Properties.Resources.ResourceManager.GetString(k) == null));
+        }
+
+        // The RECD sound source offers every measurement type but Undefined; each choice has its text in the enum table.
+        [Fact]
+        public void EveryRecdSoundSourceChoiceIsInTheEnumTable()
+        {
+            var excluded = typeof(RecdSettings).GetProperty(nameof(RecdSettings.MeasurementType)).GetCustomAttribute<ExcludedValuesAttribute>().GetValues(null);
+            var choices = Enum.GetValues(typeof(RecdMeasurementType)).Cast<object>().Except(excluded).ToList();
+            Assert.Equal(2, choices.Count);
+            Assert.All(choices, c => Assert.NotNull(EnumResources.ResourceManager.GetString("Common_Config_TestSettings_Rem_Recd_RecdMeasurementType_" + c)));
         }
     }
 }

@@ -9,7 +9,7 @@ namespace Common.Config.TestSettings.Rem.Recd
     {
         Undefined = -1,
         Insert = 0,
-        Monitor = 1
+        HearingAid = 1
     }
 
     public static class RecdMeasurementTypeExtensions
